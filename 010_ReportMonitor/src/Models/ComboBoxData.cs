@@ -1,0 +1,18 @@
+using ReportMonitor.ViewModels;
+using System;
+using static Predefine.Define;
+using FastProtocol.Enum;
+using Predefine;
+using ProtocolEnum = FastProtocol.Enum;
+
+namespace ReportMonitor.Models
+{
+    /// <summary>
+    /// Shown text paired with a Tag; plain fields, so binding needs a wrapper.
+    /// </summary>
+    public class ComboBoxData
+    {
+        public string ComboBoxItem;
+        public string Tag;
+    }
+}

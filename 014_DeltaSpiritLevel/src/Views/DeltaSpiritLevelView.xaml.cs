@@ -1,0 +1,2354 @@
+using DeltaSpiritLevel.ViewModels;
+using I4Framework;
+using I4Framework.Define;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Puzzle.Interfaces.Infrastructure;
+using Puzzle.Predefine.Domains;
+using Puzzle.Predefine.Enum;
+using Puzzle.Predefine.Interfaces.Services;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Shapes;
+using TCoreAPI;
+using System.Windows.Threading;
+
+namespace DeltaSpiritLevel.Views
+{
+
+    public partial class DeltaSpiritLevelView : Puzzle.Predefine.Domains.SimpleSymbolWidget
+    {
+        /// <summary>
+        /// Captured on the UI thread in the constructor; background threads and deferred steps post
+        /// work back through it.
+        /// </summary>
+        public SynchronizationContext sync;
+
+        public DeltaSpiritLevelViewModel viewModel;
+
+        private static readonly Puzzle.Interfaces.Infrastructure.ICommonLogs commonLogs = DeltaSpiritLevelModule.CommonLogs;
+
+        /// <summary>
+        /// Number of strikes shown around the at-the-money row; -1 stands for "All", as set by the
+        /// strike combo box.
+        /// </summary>
+        public int m_show_strike_count = 3;
+
+        /// <summary>
+        /// Per-user INI file that holds column visibility, column order and display choices for
+        /// this panel.
+        /// </summary>
+        public string m_strFile = Prop.AppRootPath + "UserSetting.ini";
+
+        private Puzzle.Interfaces.Infrastructure.IEventPlatform eventPlatformSymbolSelected;
+
+        private Puzzle.Interfaces.Infrastructure.IEventPlatformFactory eventPlatformFactory;
+
+        private ScrollViewer scrollViewer_Price;
+
+        private ScrollViewer scrollViewer_C;
+
+        private ScrollViewer scrollViewer_P;
+
+        /// <summary>
+        /// Counts retries of GetScrollViewers so the 1-second retry stops after three attempts.
+        /// </summary>
+        private int error_count;
+
+        public string m_classType_code = "";
+
+        public string m_exchange_code = "";
+
+        public string m_month = "";
+
+        private ScrollViewer scrollViewer_PL;
+
+        private ScrollViewer scrollViewer_greeks;
+
+        private ScrollViewer scrollViewer_underlying;
+
+        public static SolidColorBrush brush1 = new BrushConverter().ConvertFromString("#E8A420") as SolidColorBrush;
+
+        public static SolidColorBrush brush2 = new BrushConverter().ConvertFromString("#009FE8") as SolidColorBrush;
+
+        private string m_setting = "";
+
+        private bool bFirstLoaded = true;
+
+        /// <summary>
+        /// Maps each synchronised scroll viewer to a group key; viewers with the same key scroll
+        /// together in Scroll.
+        /// </summary>
+        private Dictionary<ScrollViewer, string> scrollViewers = new Dictionary<ScrollViewer, string>();
+
+        private Dictionary<string, double> horizontalScrollOffsets = new Dictionary<string, double>();
+
+        private Dictionary<string, double> verticalScrollOffsets = new Dictionary<string, double>();
+
+        private DetailWindowView detail_win;
+
+        public ColumnSettingWindow win_pl;
+
+        public ColumnSettingWindow win_greeks;
+
+        public ColumnSettingWindow win_underlying;
+
+        public ColumnSettingWindow win_call;
+
+        private List<object> list_menuItem = new List<object>();
+
+        public MenuItem item_showOrderConfirm = new MenuItem();
+
+        /// <summary>
+        /// Order matters: the view model comes from the XAML DataContext, so it exists only after
+        /// InitializeComponent, and the grids must be bound before RestoreColumnSetting reads their
+        /// columns.
+        /// </summary>
+        public DeltaSpiritLevelView(Puzzle.Interfaces.Infrastructure.IEventPlatformFactory eventPlatformFactory, Puzzle.Predefine.Interfaces.Services.IGobalSetting gobalSetting)
+        {
+            this.InitializeComponent();
+            this.sync = SynchronizationContext.Current;
+            // A DeltaDisplayType of 1 sets the shared delta multiplier to one; any other value
+            // leaves Common.delta_multiple as it is.
+            if (gobalSetting.DeltaDisplayType == 1)
+            {
+                Common.delta_multiple = decimal.One;
+            }
+            this.viewModel = (base.DataContext as DeltaSpiritLevelViewModel);
+            DeltaSpiritLevelViewModel.gobalSetting = gobalSetting;
+            this.viewModel.view = this;
+            this.viewModel.SetService();
+            // The P&L, greeks and underlying grids each show exactly one row, added here; other
+            // code reads underlyingDatas[0] and relies on that row existing.
+            this.dataGrid_PL.ItemsSource = this.viewModel.plDatas;
+            this.viewModel.plDatas.Add(new PLData(this.viewModel));
+            this.dataGrid_greeks.ItemsSource = this.viewModel.greeksDatas;
+            this.viewModel.greeksDatas.Add(new GreeksData(this.viewModel));
+            this.dataGrid_underlying.ItemsSource = this.viewModel.underlyingDatas;
+            this.viewModel.underlyingDatas.Add(new UnderlyingData(this.viewModel));
+            this.dataGrid_Price.ItemsSource = this.viewModel.priceDatas;
+            this.dataGrid_Call.ItemsSource = this.viewModel.optionDatas_call;
+            this.dataGrid_Put.ItemsSource = this.viewModel.optionDatas_put;
+            RestoreColumnSetting();
+            string ShowSetPRIADJ = Util.ReadString("OptionChains", "ShowSetPRIADJ", "1", this.m_strFile, "utf-8");
+            this.viewModel.ShowSetPRIADJ = (ShowSetPRIADJ == "1");
+            // Column show/hide messages carry this instance's hash code so a settings window only
+            // changes the panel that opened it; the restore and confirm-window messages have no
+            // suffix and reach every instance.
+            Func.RegisterMessage(this, "DeltaSpiritLevel_ChangeColumnShowHide_PL" + base.GetHashCode());
+            Func.RegisterMessage(this, "DeltaSpiritLevel_ChangeColumnShowHide_Greeks" + base.GetHashCode());
+            Func.RegisterMessage(this, "DeltaSpiritLevel_ChangeColumnShowHide_Underlying" + base.GetHashCode());
+            Func.RegisterMessage(this, "DeltaSpiritLevel_ChangeColumnShowHide_Call" + base.GetHashCode());
+            Func.RegisterMessage(this, "DeltaSpiritLevel_RestoreColumnSetting");
+            Func.RegisterMessage(this, "DeltaSpiritLevel_ChangeShowOrderConfirmWindow");
+            this.border_option_qty.ToolTip = Func.GetResource("DeltaSpiritLevel.OptionQty.ToolTip", "Call净持仓|Put净持仓").ToString();
+            this.border_underlying_qty.ToolTip = Func.GetResource("DeltaSpiritLevel.UnderlyingQty.ToolTip", "多头持仓|空头持仓").ToString();
+        }
+
+        /// <summary>
+        /// Handles a symbol-selected message on this widget's channel. If no class type is selected
+        /// yet, the first item in the list becomes this panel's selection and each other item opens
+        /// in a new tab. If a class type is already selected, every item opens in a new tab
+        /// instead.
+        /// </summary>
+        protected override void OnEventPlatformMessage(object obj)
+        {
+            try
+            {
+                EventPlatformArgs eventPlatformArgs = obj as EventPlatformArgs;
+                // Messages for other channels or other event types are ignored.
+                bool flag = eventPlatformArgs != null && eventPlatformArgs.Guid == this.channel && eventPlatformArgs.EventPlatformChannel == EventPlatformChannelEnum.SymbolSelected;
+                if (flag)
+                {
+                    AddNewTabEventPlatformArgs addNewTabEventPlatformArgs = eventPlatformArgs as AddNewTabEventPlatformArgs;
+                    bool flag2 = addNewTabEventPlatformArgs != null && addNewTabEventPlatformArgs.IsAddNewTab;
+                    if (flag2)
+                    {
+                        IList<ClassTypeInfo> list = eventPlatformArgs.Args as IList<ClassTypeInfo>;
+                        bool flag3 = list != null;
+                        if (flag3)
+                        {
+                            for (int i = 0; i < list.Count; i++)
+                            {
+                                ClassTypeInfo tag = list[i];
+                                bool flag4 = this.viewModel.SelectedClassType == null;
+                                if (flag4)
+                                {
+                                    // IndexOf finds the first equal item, so a duplicate of the
+                                    // first entry also counts as index 0 here.
+                                    bool flag5 = list.IndexOf(tag) == 0;
+                                    if (flag5)
+                                    {
+                                        this.viewModel.SelectedClassType = tag;
+                                        this.viewModel.SelectedExchnage = tag.ExchangeInfo;
+                                        Logger.Debug(this, "[OnEventPlatformMessage] 1 SelectedExchnage=" + ((this.viewModel.SelectedExchnage == null) ? null : this.viewModel.SelectedExchnage.ToString()));
+                                        Logger.Debug(this, "1 GetExchangeList");
+                                        // The exchange list is rebuilt first; the matching combo
+                                        // index is set later on the UI thread so the lookup runs
+                                        // against the new list.
+                                        this.viewModel.GetExchangeList();
+                                        this.sync.Post(delegate (object _)
+                                        {
+                                            foreach (ComboBoxItem item in this.viewModel.ListExchange)
+                                            {
+                                                bool flag7 = (item.Tag as ExchangeInfo).Code == this.viewModel.SelectedExchnage.Code;
+                                                if (flag7)
+                                                {
+                                                    this.viewModel.ExchangeIndex = this.viewModel.ListExchange.IndexOf(item);
+                                                    break;
+                                                }
+                                            }
+                                        }, null);
+                                    }
+                                    else
+                                    {
+                                        bool flag6 = i != 0;
+                                        if (flag6)
+                                        {
+                                            // Only the first tab is opened with the last argument
+                                            // true; every later tab gets false.
+                                            mdiWindow.AddTab(tag, tag.Name, false);
+                                        }
+                                        else
+                                        {
+                                            mdiWindow.AddTab(tag, tag.Name, true);
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    bool flag8 = i == 0;
+                                    if (flag8)
+                                    {
+                                        mdiWindow.AddTab(tag, tag.Name, true);
+                                    }
+                                    else
+                                    {
+                                        mdiWindow.AddTab(tag, tag.Name, false);
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    else
+                    {
+                        // A plain selection, not a new-tab request: the first item always replaces
+                        // this panel's class type, even when one is already selected, and the
+                        // others open as tabs.
+                        IList<ClassTypeInfo> list2 = eventPlatformArgs.Args as IList<ClassTypeInfo>;
+                        bool flag9 = list2 != null;
+                        if (flag9)
+                        {
+                            for (int j = 0; j < list2.Count; j++)
+                            {
+                                ClassTypeInfo tag2 = list2[j];
+                                bool flag10 = list2.IndexOf(tag2) == 0;
+                                if (flag10)
+                                {
+                                    this.viewModel.SelectedClassType = tag2;
+                                    this.viewModel.SelectedExchnage = tag2.ExchangeInfo;
+                                    Logger.Debug(this, "[OnEventPlatformMessage] 2 SelectedExchnage=" + ((this.viewModel.SelectedExchnage == null) ? null : this.viewModel.SelectedExchnage.ToString()));
+                                    Logger.Debug(this, "2 GetExchangeList");
+                                    this.viewModel.GetExchangeList();
+                                    this.sync.Post(delegate (object _)
+                                    {
+                                        foreach (ComboBoxItem item in this.viewModel.ListExchange)
+                                        {
+                                            bool flag12 = (item.Tag as ExchangeInfo).Code == this.viewModel.SelectedExchnage.Code;
+                                            if (flag12)
+                                            {
+                                                this.viewModel.ExchangeIndex = this.viewModel.ListExchange.IndexOf(item);
+                                                break;
+                                            }
+                                        }
+                                    }, null);
+                                }
+                                else
+                                {
+                                    mdiWindow.AddTab(tag2, tag2.Name, false);
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(this, ex);
+            }
+        }
+
+        /// <summary>
+        /// Restores a saved layout from JSON with optional ClassType, Exchange, Month and
+        /// ShowStrikeCount keys. Missing keys keep their current field values. A string that is not
+        /// a JSON object throws and is logged.
+        /// </summary>
+        public override void SetSettingString(string setting)
+        {
+            try
+            {
+                commonLogs.Debug(this, "[SetSettingString] setting=" + setting);
+                this.m_setting = setting;
+                int ShowStrikeCount = 0;
+                JObject jobject = JsonConvert.DeserializeObject(setting) as JObject;
+                bool flag = jobject["ClassType"] != null;
+                if (flag)
+                {
+                    this.m_classType_code = jobject["ClassType"].ToString();
+                }
+                bool flag2 = jobject["Exchange"] != null;
+                if (flag2)
+                {
+                    this.m_exchange_code = jobject["Exchange"].ToString();
+                }
+                bool flag3 = jobject["Month"] != null;
+                if (flag3)
+                {
+                    this.m_month = jobject["Month"].ToString();
+                }
+                bool flag4 = jobject["ShowStrikeCount"] != null;
+                if (flag4)
+                {
+                    // If the value does not parse, ShowStrikeCount stays 0 and later falls back to
+                    // m_show_strike_count.
+                    int.TryParse(jobject["ShowStrikeCount"].ToString(), out ShowStrikeCount);
+                }
+                // The exchange combo is positioned only when exchange, class type and month are
+                // all known.
+                bool flag5 = !string.IsNullOrEmpty(this.m_exchange_code) && !string.IsNullOrEmpty(this.m_classType_code) && !string.IsNullOrEmpty(this.m_month);
+                if (flag5)
+                {
+                    this.sync.Post(delegate (object _)
+                    {
+                        foreach (ComboBoxItem item in this.viewModel.ListExchange)
+                        {
+                            bool flag7 = (item.Tag as ExchangeInfo).Code == this.m_exchange_code;
+                            if (flag7)
+                            {
+                                this.viewModel.ExchangeIndex = this.viewModel.ListExchange.IndexOf(item);
+                                break;
+                            }
+                        }
+                    }, null);
+                }
+                // Deferred to the UI thread because the combo items and the handler must be
+                // touched there. Removing the handler before adding it guarantees a single
+                // subscription; selecting an item then raises comboBox_strike_SelectionChanged,
+                // which stores the count.
+                this.sync.Post(delegate (object _)
+                {
+                    try
+                    {
+                        // -1 is how "All" is saved (see comboBox_strike_SelectionChanged), so it
+                        // selects the item tagged "All".
+                        bool flag7 = ShowStrikeCount == -1;
+                        if (flag7)
+                        {
+                            this.comboBox_strike.SelectionChanged -= this.comboBox_strike_SelectionChanged;
+                            this.comboBox_strike.SelectionChanged += this.comboBox_strike_SelectionChanged;
+                            foreach (object item in this.comboBox_strike.Items)
+                            {
+                                ComboBoxItem comboBoxItem = (ComboBoxItem)item;
+                                bool flag8 = comboBoxItem.Tag.ToString() == "All";
+                                if (flag8)
+                                {
+                                    this.comboBox_strike.SelectedItem = comboBoxItem;
+                                    break;
+                                }
+                            }
+                        }
+                        else
+                        {
+                            // 0 or a negative value other than -1 falls back to the current count.
+                            // A count with no matching item (for example 7) selects nothing.
+                            bool flag9 = ShowStrikeCount <= 0;
+                            if (flag9)
+                            {
+                                ShowStrikeCount = this.m_show_strike_count;
+                            }
+                            this.comboBox_strike.SelectionChanged -= this.comboBox_strike_SelectionChanged;
+                            this.comboBox_strike.SelectionChanged += this.comboBox_strike_SelectionChanged;
+                            foreach (object item2 in this.comboBox_strike.Items)
+                            {
+                                ComboBoxItem comboBoxItem2 = (ComboBoxItem)item2;
+                                bool flag10 = comboBoxItem2.Tag.ToString() == ShowStrikeCount.ToString();
+                                if (flag10)
+                                {
+                                    this.comboBox_strike.SelectedItem = comboBoxItem2;
+                                    break;
+                                }
+                            }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Exception(this, ex);
+                    }
+                }, null);
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(this, ex);
+            }
+        }
+
+        /// <summary>
+        /// Builds the JSON that SetSettingString reads back. ClassType, Exchange and Month are
+        /// written only when a class type and an exchange are selected. Otherwise the last setting
+        /// received is returned unchanged, so an empty panel does not erase a saved layout. The
+        /// result is "" when neither exists.
+        /// </summary>
+        public override string GetSettingString()
+        {
+            string result = "";
+            try
+            {
+                JObject jobject = new JObject();
+                jobject["Tag"] = base.Tag.ToString();
+                // Stored as a string; SetSettingString parses it with int.TryParse, so "-1"
+                // round-trips as "All".
+                jobject["ShowStrikeCount"] = this.m_show_strike_count.ToString();
+                bool flag = this.viewModel.SelectedClassType != null;
+                if (flag)
+                {
+                    jobject["ClassType"] = this.viewModel.SelectedClassType.Code;
+                    bool flag2 = this.viewModel.SelectedExchnage != null;
+                    if (flag2)
+                    {
+                        jobject["Exchange"] = this.viewModel.SelectedExchnage.Code;
+                        bool flag3 = this.viewModel.SelectedExchnage != null;
+                        if (flag3)
+                        {
+                            jobject["Month"] = this.viewModel.SelectedMonth;
+                            result = jobject.ToString(Formatting.None, new JsonConverter[0]);
+                        }
+                    }
+                }
+                bool flag4 = string.IsNullOrEmpty(result) && !string.IsNullOrEmpty(this.m_setting);
+                if (flag4)
+                {
+                    result = this.m_setting;
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(this, ex);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Called when this panel is opened as a new tab. A ClassTypeInfo parameter becomes the
+        /// selection; any other parameter is ignored.
+        /// </summary>
+        public override void SetNewTabParameter(Puzzle.Predefine.Interfaces.IMdiWindow mdiWindow, object parameter)
+        {
+            try
+            {
+                ClassTypeInfo classTypeInfo = parameter as ClassTypeInfo;
+                bool flag = classTypeInfo != null;
+                if (flag)
+                {
+                    this.viewModel.SelectedClassType = classTypeInfo;
+                    this.viewModel.SelectedExchnage = classTypeInfo.ExchangeInfo;
+                    Logger.Debug(this, "[SetNewTabParameter] 2 SelectedExchnage=" + ((this.viewModel.SelectedExchnage == null) ? null : this.viewModel.SelectedExchnage.ToString()));
+                    Logger.Debug(this, "4 GetExchangeList");
+                    this.viewModel.GetExchangeList();
+                    this.sync.Post(delegate (object _)
+                    {
+                        try
+                        {
+                            foreach (ComboBoxItem item in this.viewModel.ListExchange)
+                            {
+                                bool flag2 = (item.Tag as ExchangeInfo).Code == this.viewModel.SelectedExchnage.Code;
+                                if (flag2)
+                                {
+                                    this.viewModel.ExchangeIndex = this.viewModel.ListExchange.IndexOf(item);
+                                    break;
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger.Exception(this, ex);
+                        }
+                    }, null);
+                }
+            }
+            catch (Exception ex)
+            {
+                commonLogs.Error(this, ex);
+            }
+        }
+
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            this.viewModel.ExpectDelta = 10000000000L;
+        }
+
+        /// <summary>
+        /// Runs on every Loaded, for example each time the tab is shown again. The gauge is built
+        /// only once; the scroll viewers are looked up again and the settings menu is re-registered
+        /// on each load.
+        /// </summary>
+        private void SimpleSymbolWidget_Loaded(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                this.GetScrollViewers();
+                if (this.bFirstLoaded)
+                {
+                    this.bFirstLoaded = false;
+                    // The ticks go in before text_delta so they are drawn under the delta texts
+                    // and the red indicator.
+                    int Index = this.canvas.Children.IndexOf(this.text_delta);
+                    // 61 tick lines from i=-10 to 50 at 4.5° steps, for example -45° at i=-10, 0°
+                    // at i=0 and 225° at i=50. Each is the indicator's own line rotated about
+                    // (75,93), the needle pivot.
+                    for (int i = -10; i <= 50; i++)
+                    {
+                        Path path = new Path();
+                        path.Stroke = (Func.GetResource("DataGridBG", null) as SolidColorBrush);
+                        path.Data = Geometry.Parse("M75,93 L-20,93");
+                        RotateTransform rotateTransform = new RotateTransform();
+                        rotateTransform.CenterX = 75.0;
+                        rotateTransform.CenterY = 93.0;
+                        rotateTransform.Angle = 4.5 * (double)i;
+                        path.RenderTransform = rotateTransform;
+                        this.canvas.Children.Insert(Index, path);
+                    }
+                    SetCallPutScrollToBegining();
+                    this.comboBox_strike.SelectionChanged -= this.comboBox_strike_SelectionChanged;
+                    this.comboBox_strike.SelectionChanged += this.comboBox_strike_SelectionChanged;
+                }
+                SetSettingItem();
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(this, ex);
+            }
+        }
+
+        /// <summary>
+        /// Attaches the scroll viewers inside the price, put and call grids and puts them in one
+        /// group so vertical scrolling stays in step. The viewers exist only after the grid
+        /// templates are applied. If any is missing, the lookup is retried on the UI thread after
+        /// one second, at most three times in total. Viewers already found are not added again.
+        /// </summary>
+        private void GetScrollViewers()
+        {
+            try
+            {
+                bool flag = false;
+                bool flag2 = this.scrollViewer_Price == null;
+                if (flag2)
+                {
+                    this.scrollViewer_Price = this.GetScrollViewer(this.dataGrid_Price);
+                    bool flag3 = this.scrollViewer_Price != null;
+                    if (flag3)
+                    {
+                        commonLogs.Debug(this, "[GetScrollViewers] scrollViewers add scrollViewer_Price");
+                        this.scrollViewers.Add(this.scrollViewer_Price, "group" + base.GetHashCode());
+                        this.scrollViewer_Price.ScrollChanged += this.scrollViewer_ScrollChanged;
+                    }
+                    else
+                    {
+                        flag = true;
+                        commonLogs.Debug(this, "[GetScrollViewers] scrollViewer_Price is null");
+                    }
+                }
+                bool flag4 = this.scrollViewer_P == null;
+                if (flag4)
+                {
+                    this.scrollViewer_P = this.GetScrollViewer(this.dataGrid_Put);
+                    bool flag5 = this.scrollViewer_P != null;
+                    if (flag5)
+                    {
+                        commonLogs.Debug(this, "[GetScrollViewers] scrollViewers add scrollViewer_P");
+                        this.scrollViewers.Add(this.scrollViewer_P, "group" + base.GetHashCode());
+                        this.scrollViewer_P.ScrollChanged += this.scrollViewer_ScrollChanged;
+                    }
+                    else
+                    {
+                        flag = true;
+                        commonLogs.Debug(this, "[GetScrollViewers] scrollViewer_P is null");
+                    }
+                }
+                bool flag6 = this.scrollViewer_C == null;
+                if (flag6)
+                {
+                    this.scrollViewer_C = this.GetScrollViewer(this.dataGrid_Call);
+                    bool flag7 = this.scrollViewer_C != null;
+                    if (flag7)
+                    {
+                        commonLogs.Debug(this, "[GetScrollViewers] scrollViewers add scrollViewer_C");
+                        this.scrollViewers.Add(this.scrollViewer_C, "group" + base.GetHashCode());
+                        this.scrollViewer_C.ScrollChanged += this.scrollViewer_ScrollChanged;
+                    }
+                    else
+                    {
+                        flag = true;
+                        commonLogs.Debug(this, "[GetScrollViewers] scrollViewer_C is null");
+                    }
+                }
+                bool flag8 = flag && this.error_count < 3;
+                if (flag8)
+                {
+                    new Thread(delegate ()
+                    {
+                        Thread.Sleep(1000);
+                        this.sync.Post(delegate (object _)
+                        {
+                            try
+                            {
+                                GetScrollViewers();
+                            }
+                            catch (Exception ex)
+                            {
+                                commonLogs.Error(this, ex);
+                            }
+                        }, null);
+                    }).Start();
+                    this.error_count++;
+                }
+            }
+            catch (Exception ex)
+            {
+                commonLogs.Error(this, ex);
+            }
+        }
+
+        /// <summary>
+        /// Depth-first search of the visual tree; returns the first ScrollViewer found, or null for
+        /// a null element or none found.
+        /// </summary>
+        private ScrollViewer GetScrollViewer(UIElement element)
+        {
+            bool flag = element == null;
+            ScrollViewer result;
+            if (flag)
+            {
+                result = null;
+            }
+            else
+            {
+                ScrollViewer scrollViewer = null;
+                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element) && scrollViewer == null; i++)
+                {
+                    bool flag2 = VisualTreeHelper.GetChild(element, i) is ScrollViewer;
+                    if (flag2)
+                    {
+                        scrollViewer = (ScrollViewer)VisualTreeHelper.GetChild(element, i);
+                    }
+                    else
+                    {
+                        scrollViewer = this.GetScrollViewer(VisualTreeHelper.GetChild(element, i) as UIElement);
+                    }
+                }
+                result = scrollViewer;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Scroll changes of zero, such as extent or viewport changes, are ignored. This also ends
+        /// the echo when a follower is set to an offset it already has.
+        /// </summary>
+        private void scrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
+        {
+            try
+            {
+                bool flag = !e.VerticalChange.Equals(0.0) || !e.HorizontalChange.Equals(0.0);
+                if (flag)
+                {
+                    ScrollViewer scrollViewer = sender as ScrollViewer;
+                    this.Scroll(scrollViewer);
+                }
+            }
+            catch (Exception ex)
+            {
+                commonLogs.Error(ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// Copies a scroll change to every other viewer in the same group. Vertical offsets are
+        /// copied directly. Horizontal scrolling is mirrored by proportion, because the call and
+        /// put grids run in opposite directions from the strike column. For example, scrollable
+        /// width 200 and offset 50 on the changed grid give a ratio of 0.25, so a follower with
+        /// scrollable width 400 is moved to 400 - 400 × 0.25 = 300.
+        /// </summary>
+        private void Scroll(ScrollViewer changedScrollViewer)
+        {
+            try
+            {
+                string str = this.scrollViewers[changedScrollViewer];
+                this.verticalScrollOffsets[str] = changedScrollViewer.VerticalOffset;
+                this.horizontalScrollOffsets[str] = changedScrollViewer.HorizontalOffset;
+                foreach (KeyValuePair<ScrollViewer, string> keyValuePair in from s in this.scrollViewers
+                                                                            where s.Value == str && !(s.Key == changedScrollViewer)
+                                                                            select s)
+                {
+                    bool flag = !keyValuePair.Key.VerticalOffset.Equals(changedScrollViewer.VerticalOffset);
+                    if (flag)
+                    {
+                        keyValuePair.Key.ScrollToVerticalOffset(changedScrollViewer.VerticalOffset);
+                    }
+                    // Followers that cannot scroll horizontally are skipped, which also avoids
+                    // dividing by zero in the check below.
+                    bool flag2 = !keyValuePair.Key.ScrollableWidth.Equals(0.0);
+                    if (flag2)
+                    {
+                        double num = changedScrollViewer.HorizontalOffset / changedScrollViewer.ScrollableWidth;
+                        // A changed viewer with zero scrollable width gives 0/0 = NaN; in that
+                        // case no horizontal sync is done.
+                        bool flag3 = !double.IsNaN(num);
+                        if (flag3)
+                        {
+                            bool flag4 = !((keyValuePair.Key.ScrollableWidth - keyValuePair.Key.HorizontalOffset) / keyValuePair.Key.ScrollableWidth).Equals(num);
+                            if (flag4)
+                            {
+                                keyValuePair.Key.ScrollToHorizontalOffset(keyValuePair.Key.ScrollableWidth - keyValuePair.Key.ScrollableWidth * num);
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                commonLogs.Error(this, ex);
+            }
+        }
+
+        /// <summary>
+        /// Initial horizontal position: puts start at the left, calls at the right end, so both
+        /// begin next to the strike column. It is deferred to ContextIdle so layout has produced a
+        /// scrollable width. The call grid is scrolled a second time one idle pass later, because
+        /// its width can still grow after the first pass.
+        /// </summary>
+        public void SetCallPutScrollToBegining()
+        {
+            try
+            {
+                base.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(delegate ()
+                {
+                    try
+                    {
+                        bool flag = scrollViewer_P != null;
+                        if (flag)
+                        {
+                            this.scrollViewer_P.ScrollToHorizontalOffset(0.0);
+                        }
+                        bool flag2 = scrollViewer_C != null && scrollViewer_C.ScrollableWidth > 0.0;
+                        if (flag2)
+                        {
+                            scrollViewer_C.ScrollToRightEnd();
+                        }
+                        Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(delegate ()
+                        {
+                            bool flag3 = scrollViewer_C != null && scrollViewer_C.ScrollableWidth > 0.0;
+                            if (flag3)
+                            {
+                                this.scrollViewer_C.ScrollToRightEnd();
+                            }
+                        }));
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Exception(this, ex);
+                    }
+                }));
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(this, ex);
+            }
+        }
+
+        /// <summary>
+        /// A double-click on a price cell re-centres the chain on the at-the-money strike. Clicks
+        /// on the column header, which holds the strike-count combo, are ignored.
+        /// </summary>
+        private void dataGrid_Price_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                DependencyObject dependencyObject = (DependencyObject)e.OriginalSource;
+                while (dependencyObject != null && !(dependencyObject is DataGridCell) && !(dependencyObject is DataGridColumnHeader))
+                {
+                    dependencyObject = VisualTreeHelper.GetParent(dependencyObject);
+                }
+                bool flag = dependencyObject == null;
+                if (!flag)
+                {
+                    bool flag2 = dependencyObject is DataGridCell;
+                    if (flag2)
+                    {
+                        while (dependencyObject != null && !(dependencyObject is DataGridRow))
+                        {
+                            dependencyObject = VisualTreeHelper.GetParent(dependencyObject);
+                        }
+                        bool flag3 = dependencyObject is DataGridRow;
+                        if (flag3)
+                        {
+                            this.viewModel.GoATM();
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(this, ex);
+            }
+        }
+
+        private int FindRowIndex(DataGridRow row)
+        {
+            DataGrid dataGrid = ItemsControl.ItemsControlFromItemContainer(row) as DataGrid;
+            return dataGrid.ItemContainerGenerator.IndexFromContainer(row);
+        }
+
+        private void grid_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+        }
+
+        private void dataGrid_Call_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+        }
+
+        private void dataGrid_Call_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+        }
+
+        private void dataGrid_Call_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Clicking the side cell toggles between 1 and 2 instead of opening the drop-down. The
+        /// event is always marked handled, so the list never opens. A side value other than 1 or 2
+        /// is left unchanged.
+        /// </summary>
+        private void comboBox_side_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                ComboBox comboBox = sender as ComboBox;
+                OptionData optionData = comboBox.Tag as OptionData;
+                bool flag2 = optionData != null;
+                if (flag2)
+                {
+                    bool flag3 = optionData.Side == 1;
+                    if (flag3)
+                    {
+                        optionData.Side = 2;
+                    }
+                    else
+                    {
+                        bool flag4 = optionData.Side == 2;
+                        if (flag4)
+                        {
+                            optionData.Side = 1;
+                        }
+                    }
+                }
+                else
+                {
+                    bool flag5 = comboBox.Tag != null;
+                    if (flag5)
+                    {
+                        UnderlyingData underlyingData = comboBox.Tag as UnderlyingData;
+                        bool flag6 = underlyingData != null;
+                        if (flag6)
+                        {
+                            bool flag7 = underlyingData.Side == 1;
+                            if (flag7)
+                            {
+                                underlyingData.Side = 2;
+                            }
+                            else
+                            {
+                                bool flag8 = underlyingData.Side == 2;
+                                if (flag8)
+                                {
+                                    underlyingData.Side = 1;
+                                }
+                            }
+                        }
+                    }
+                }
+                e.Handled = true;
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(this, ex);
+            }
+        }
+
+        /// <summary>
+        /// On every resize the call and put scroll positions are reset and the chain is re-centred.
+        /// </summary>
+        private void SimpleSymbolWidget_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            try
+            {
+                this.SetCallPutScrollToBegining();
+                this.viewModel.GoATM();
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(this, ex);
+            }
+        }
+
+        /// <summary>
+        /// Keeps the price grid from showing a selection; the same is done for the P&amp;L, greeks
+        /// and underlying grids below.
+        /// </summary>
+        private void dataGrid_Price_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            try
+            {
+                this.dataGrid_Price.SelectedIndex = -1;
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(this, ex);
+            }
+        }
+
+        private void btn_reset_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            this.viewModel.ResetSelection();
+        }
+
+        /// <summary>
+        /// "All" has a non-numeric tag, so it is stored as -1. Nothing happens when the count is
+        /// unchanged, which also absorbs the selection that SetSettingString makes on restore. The
+        /// new count is broadcast together with the exchange and class codes.
+        /// </summary>
+        private void comboBox_strike_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            try
+            {
+                ComboBox comboBox = sender as ComboBox;
+                bool flag = comboBox.SelectedItem == null;
+                if (!flag)
+                {
+                    ComboBoxItem comboBoxItem = comboBox.SelectedItem as ComboBoxItem;
+                    int show_strike_count = 0;
+                    bool flag2 = !int.TryParse(comboBoxItem.Tag.ToString(), out show_strike_count);
+                    if (flag2)
+                    {
+                        show_strike_count = -1;
+                    }
+                    bool flag3 = show_strike_count != this.m_show_strike_count;
+                    if (flag3)
+                    {
+                        this.m_show_strike_count = show_strike_count;
+                        this.viewModel.StartChangeShowStrike();
+                        bool flag4 = this.viewModel.SelectedClassType != null;
+                        if (flag4)
+                        {
+                            string string_data = this.viewModel.SelectedClassType.ExchangeInfo.Code + "," + this.viewModel.SelectedClassType.Code + "," + this.m_show_strike_count.ToString();
+                            Func.SendMessage(this, MessageType.DataMessage, string_data, "DeltaSpiritLevel_ChangeShowStrike");
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(this, ex);
+            }
+        }
+
+        private void dataGrid_PL_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
+        {
+            try
+            {
+                bool flag = this.scrollViewer_PL == null;
+                if (flag)
+                {
+                    this.scrollViewer_PL = this.GetScrollViewer(this.dataGrid_PL);
+                }
+                bool flag2 = this.scrollViewer_PL != null;
+                if (flag2)
+                {
+                    this.ScrollHorizontalScrollBar(this.scrollViewer_PL, e.Delta);
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(this, ex);
+            }
+        }
+
+        private void dataGrid_greeks_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
+        {
+            try
+            {
+                bool flag = this.scrollViewer_greeks == null;
+                if (flag)
+                {
+                    this.scrollViewer_greeks = this.GetScrollViewer(this.dataGrid_greeks);
+                }
+                bool flag2 = this.scrollViewer_greeks != null;
+                if (flag2)
+                {
+                    this.ScrollHorizontalScrollBar(this.scrollViewer_greeks, e.Delta);
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(this, ex);
+            }
+        }
+
+        private void dataGrid_underlying_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
+        {
+            try
+            {
+                bool flag = this.scrollViewer_underlying == null;
+                if (flag)
+                {
+                    this.scrollViewer_underlying = this.GetScrollViewer(this.dataGrid_underlying);
+                }
+                bool flag2 = this.scrollViewer_underlying != null;
+                if (flag2)
+                {
+                    this.ScrollHorizontalScrollBar(this.scrollViewer_underlying, e.Delta);
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(this, ex);
+            }
+        }
+
+        /// <summary>
+        /// Turns the mouse wheel into horizontal scrolling of 30 pixels per event: wheel up moves
+        /// left, wheel down moves right, whatever the size of the delta. A zero delta does nothing.
+        /// </summary>
+        private void ScrollHorizontalScrollBar(ScrollViewer scrolViewer, int delta)
+        {
+            try
+            {
+                bool flag = delta > 0;
+                if (flag)
+                {
+                    scrolViewer.ScrollToHorizontalOffset(scrolViewer.HorizontalOffset - 30.0);
+                }
+                else
+                {
+                    bool flag2 = delta < 0;
+                    if (flag2)
+                    {
+                        scrolViewer.ScrollToHorizontalOffset(scrolViewer.HorizontalOffset + 30.0);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(this, ex);
+            }
+        }
+
+        /// <summary>
+        /// Marking the wheel event handled stops the order quantity from changing while the panel
+        /// is scrolled.
+        /// </summary>
+        private void intUpDown_orderQty_underlying_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
+        {
+            e.Handled = true;
+        }
+
+        private void grid_detail_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                // A closed window cannot be shown again, so a new one is created once the previous
+                // one has unloaded.
+                bool flag = this.detail_win == null || !this.detail_win.IsLoaded;
+                if (flag)
+                {
+                    this.detail_win = new DetailWindowView(this);
+                }
+                this.detail_win.Owner = Window.GetWindow(this);
+                new List<OptionData>(this.viewModel.list_selected_call).AddRange(this.viewModel.list_selected_put);
+                this.viewModel.SetDetailData();
+                this.detail_win.ShowDialog();
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(this, ex);
+            }
+        }
+
+        /// <summary>
+        /// Sums the quantities of the selected calls, the selected puts and the checked underlying.
+        /// Nothing is sent unless the total is positive. The confirmation dialog is shown unless
+        /// the INI flag is "0"; closing it without an explicit true result cancels the send.
+        /// </summary>
+        private void btn_sendOrder_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                int num = 0;
+                foreach (OptionData optionData in this.viewModel.list_selected_call)
+                {
+                    num += optionData.Qty;
+                }
+                foreach (OptionData optionData2 in this.viewModel.list_selected_put)
+                {
+                    num += optionData2.Qty;
+                }
+                // The underlying counts only when an underlying symbol is set and its row is
+                // checked.
+                bool flag = !string.IsNullOrEmpty(this.viewModel.m_underlying) && this.viewModel.underlyingDatas[0].IsChecked;
+                if (flag)
+                {
+                    num += this.viewModel.underlyingDatas[0].Qty;
+                }
+                bool flag2 = num > 0;
+                if (flag2)
+                {
+                    bool flag3 = Util.ReadString("DeltaSpiritLevel", "ShowOrderConfirmWindow", "1", this.m_strFile, "utf-8") == "1";
+                    if (flag3)
+                    {
+                        this.viewModel.SetDetailData();
+                        OrderConfirmWindow orderConfirmWindow = new OrderConfirmWindow(this);
+                        orderConfirmWindow.ShowDialog();
+                        bool? dialogResult = orderConfirmWindow.DialogResult;
+                        bool isCanceled = dialogResult != true;
+                        if (isCanceled)
+                        {
+                            return;
+                        }
+                    }
+                    this.viewModel.SendOrder();
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(this, ex);
+            }
+        }
+
+        /// <summary>
+        /// Unchecks the row that holds the given symbol. The underlying is matched first; otherwise
+        /// the scan stops at the first price row whose call or put symbol matches.
+        /// </summary>
+        public void DeleteSelectProduct(string symbol)
+        {
+            try
+            {
+                bool flag = symbol == this.viewModel.m_underlying;
+                if (flag)
+                {
+                    this.viewModel.underlyingDatas[0].IsChecked = false;
+                }
+                else
+                {
+                    foreach (PriceData priceData in this.viewModel.dict_priceData.Values)
+                    {
+                        bool flag2 = priceData.Symbol_Call == symbol;
+                        if (flag2)
+                        {
+                            priceData.IsChecked_Call = false;
+                            break;
+                        }
+                        bool flag3 = priceData.Symbol_Put == symbol;
+                        if (flag3)
+                        {
+                            priceData.IsChecked_Put = false;
+                            break;
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                commonLogs.Error(this, ex);
+            }
+        }
+
+        private void MenuItem_Click_PL(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                // Tag 1 auto-fits the columns, tag 2 opens the column settings. Any other tag does
+                // nothing, and a non-numeric tag throws and is logged.
+                int num = int.Parse((sender as MenuItem).Tag.ToString());
+                switch (num)
+                {
+                    case 1:
+                        foreach (object obj in this.dataGrid_PL.Columns)
+                        {
+                            DataGridTextColumn dataGridTextColumn = obj as DataGridTextColumn;
+                            bool flag = dataGridTextColumn != null;
+                            if (flag)
+                            {
+                                // Setting a fixed width before Auto forces the grid to measure the
+                                // column again; setting Auto on a column that is already Auto
+                                // would not resize it. Template columns are left as they are.
+                                dataGridTextColumn.Width = new DataGridLength(1.0);
+                                dataGridTextColumn.Width = new DataGridLength(1.0, DataGridLengthUnitType.Auto);
+                            }
+                        }
+                        break;
+                    case 2:
+                        bool flag2 = this.win_pl == null || !this.win_pl.IsLoaded;
+                        if (flag2)
+                        {
+                            // The settings window is reused while it is still loaded; otherwise a
+                            // new one is created for this grid.
+                            this.win_pl = new ColumnSettingWindow(this, this.dataGrid_PL);
+                        }
+                        else
+                        {
+                            this.win_pl.parent = this;
+                        }
+                        Window window = Window.GetWindow(this);
+                        this.win_pl.Owner = window;
+                        this.win_pl.ShowDialog();
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                commonLogs.Error(this, ex);
+            }
+        }
+
+        private void MenuItem_Click_Greeks(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                int num = int.Parse((sender as MenuItem).Tag.ToString());
+                switch (num)
+                {
+                    case 1:
+                        foreach (object obj in this.dataGrid_greeks.Columns)
+                        {
+                            DataGridTextColumn dataGridTextColumn = obj as DataGridTextColumn;
+                            bool flag = dataGridTextColumn != null;
+                            if (flag)
+                            {
+                                dataGridTextColumn.Width = new DataGridLength(1.0);
+                                dataGridTextColumn.Width = new DataGridLength(1.0, DataGridLengthUnitType.Auto);
+                            }
+                        }
+                        break;
+                    case 2:
+                        bool flag2 = this.win_greeks == null || !this.win_greeks.IsLoaded;
+                        if (flag2)
+                        {
+                            this.win_greeks = new ColumnSettingWindow(this, this.dataGrid_greeks);
+                        }
+                        else
+                        {
+                            this.win_greeks.parent = this;
+                        }
+                        Window window = Window.GetWindow(this);
+                        this.win_greeks.Owner = window;
+                        this.win_greeks.ShowDialog();
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                commonLogs.Error(this, ex);
+            }
+        }
+
+        private void MenuItem_Click_Underlying(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                int num = int.Parse((sender as MenuItem).Tag.ToString());
+                switch (num)
+                {
+                    case 1:
+                        foreach (object obj in this.dataGrid_underlying.Columns)
+                        {
+                            DataGridTextColumn dataGridTextColumn = obj as DataGridTextColumn;
+                            bool flag = dataGridTextColumn != null;
+                            if (flag)
+                            {
+                                dataGridTextColumn.Width = new DataGridLength(1.0);
+                                dataGridTextColumn.Width = new DataGridLength(1.0, DataGridLengthUnitType.Auto);
+                            }
+                        }
+                        break;
+                    case 2:
+                        bool flag2 = this.win_underlying == null || !this.win_underlying.IsLoaded;
+                        if (flag2)
+                        {
+                            this.win_underlying = new ColumnSettingWindow(this, this.dataGrid_underlying);
+                        }
+                        else
+                        {
+                            this.win_underlying.parent = this;
+                        }
+                        Window window = Window.GetWindow(this);
+                        this.win_underlying.Owner = window;
+                        this.win_underlying.ShowDialog();
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                commonLogs.Error(this, ex);
+            }
+        }
+
+        /// <summary>
+        /// The call menu is also attached to the put grid, so auto-fit covers both grids and the
+        /// settings window edits the call columns. The put grid is updated to match when the change
+        /// message arrives.
+        /// </summary>
+        private void MenuItem_Click_Call(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                int num = int.Parse((sender as MenuItem).Tag.ToString());
+                switch (num)
+                {
+                    case 1:
+                        foreach (object obj in this.dataGrid_Call.Columns)
+                        {
+                            DataGridTextColumn dataGridTextColumn = obj as DataGridTextColumn;
+                            bool flag = dataGridTextColumn != null;
+                            if (flag)
+                            {
+                                dataGridTextColumn.Width = new DataGridLength(1.0);
+                                dataGridTextColumn.Width = new DataGridLength(1.0, DataGridLengthUnitType.Auto);
+                            }
+                        }
+                        foreach (object obj2 in this.dataGrid_Put.Columns)
+                        {
+                            DataGridTextColumn dataGridTextColumn2 = obj2 as DataGridTextColumn;
+                            bool flag2 = dataGridTextColumn2 != null;
+                            if (flag2)
+                            {
+                                dataGridTextColumn2.Width = new DataGridLength(1.0);
+                                dataGridTextColumn2.Width = new DataGridLength(1.0, DataGridLengthUnitType.Auto);
+                            }
+                        }
+                        break;
+                    case 2:
+                        bool flag3 = this.win_call == null || !this.win_call.IsLoaded;
+                        if (flag3)
+                        {
+                            this.win_call = new ColumnSettingWindow(this, this.dataGrid_Call);
+                        }
+                        else
+                        {
+                            this.win_call.parent = this;
+                        }
+                        Window window = Window.GetWindow(this);
+                        this.win_call.Owner = window;
+                        this.win_call.ShowDialog();
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                commonLogs.Error(this, ex);
+            }
+        }
+
+        private void dataGrid_PL_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            this.dataGrid_PL.SelectedIndex = -1;
+        }
+
+        private void dataGrid_greeks_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            this.dataGrid_greeks.SelectedIndex = -1;
+        }
+
+        private void dataGrid_underlying_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            this.dataGrid_underlying.SelectedIndex = -1;
+        }
+
+        /// <summary>
+        /// Dispatches framework messages by group name. After a visibility change the panel
+        /// broadcasts a restore at ContextIdle, so every open instance reloads the layout that was
+        /// just saved.
+        /// </summary>
+        public void OnFrameworkMessageEx(object sender, MessageType MsgType, object MsgData, object Group)
+        {
+            try
+            {
+                bool flag = Group.ToString() == "DeltaSpiritLevel_ChangeColumnShowHide_PL" + base.GetHashCode();
+                if (flag)
+                {
+                    this.ModifyColumnSetting(this.dataGrid_PL);
+                    Func.SendMessage(this, MessageType.DataMessage, null, DispatcherPriority.ContextIdle, "DeltaSpiritLevel_RestoreColumnSetting");
+                }
+                else
+                {
+                    bool flag2 = Group.ToString() == "DeltaSpiritLevel_ChangeColumnShowHide_Greeks" + base.GetHashCode();
+                    if (flag2)
+                    {
+                        this.ModifyColumnSetting(this.dataGrid_greeks);
+                        Func.SendMessage(this, MessageType.DataMessage, null, DispatcherPriority.ContextIdle, "DeltaSpiritLevel_RestoreColumnSetting");
+                    }
+                    else
+                    {
+                        bool flag3 = Group.ToString() == "DeltaSpiritLevel_ChangeColumnShowHide_Underlying" + base.GetHashCode();
+                        if (flag3)
+                        {
+                            this.ModifyColumnSetting(this.dataGrid_underlying);
+                            Func.SendMessage(this, MessageType.DataMessage, null, DispatcherPriority.ContextIdle, "DeltaSpiritLevel_RestoreColumnSetting");
+                        }
+                        else
+                        {
+                            bool flag4 = Group.ToString() == "DeltaSpiritLevel_ChangeColumnShowHide_Call" + base.GetHashCode();
+                            if (flag4)
+                            {
+                                // Call and put share one visibility setting, so both grids are
+                                // updated from the same column list.
+                                this.ModifyColumnSetting(this.dataGrid_Call);
+                                this.ModifyColumnSetting(this.dataGrid_Put);
+                                Func.SendMessage(this, MessageType.DataMessage, null, DispatcherPriority.ContextIdle, "DeltaSpiritLevel_RestoreColumnSetting");
+                            }
+                            else
+                            {
+                                bool flag5 = Group.ToString() == "DeltaSpiritLevel_RestoreColumnSetting";
+                                if (flag5)
+                                {
+                                    this.RestoreColumnSetting();
+                                }
+                                else
+                                {
+                                    bool flag6 = Group.ToString() == "DeltaSpiritLevel_ChangeShowOrderConfirmWindow";
+                                    if (flag6)
+                                    {
+                                        bool flag7 = Util.ReadString("DeltaSpiritLevel", "ShowOrderConfirmWindow", "1", this.m_strFile, "utf-8") == "1";
+                                        if (flag7)
+                                        {
+                                            this.item_showOrderConfirm.IsChecked = true;
+                                        }
+                                        else
+                                        {
+                                            this.item_showOrderConfirm.IsChecked = false;
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(this, ex);
+            }
+        }
+
+        /// <summary>
+        /// Applies the check boxes of the settings window to the columns whose header text matches
+        /// a ColumnData name, then saves. Columns without a match or without a header keep their
+        /// visibility.
+        /// </summary>
+        public void ModifyColumnSetting(DataGrid datagrid)
+        {
+            try
+            {
+                foreach (object obj in datagrid.Columns)
+                {
+                    DataGridTextColumn dataGridTextColumn = obj as DataGridTextColumn;
+                    bool flag = dataGridTextColumn != null && dataGridTextColumn.Header != null;
+                    if (flag)
+                    {
+                        foreach (ColumnData columnData in ColumnSettingWindow.colDatas)
+                        {
+                            bool flag2 = dataGridTextColumn.Header.ToString() == columnData.Name;
+                            if (flag2)
+                            {
+                                dataGridTextColumn.Visibility = (columnData.Check ? Visibility.Visible : Visibility.Collapsed);
+                                break;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        DataGridTemplateColumn dataGridTemplateColumn = obj as DataGridTemplateColumn;
+                        bool flag3 = dataGridTemplateColumn != null && dataGridTemplateColumn.Header != null;
+                        if (flag3)
+                        {
+                            foreach (ColumnData columnData2 in ColumnSettingWindow.colDatas)
+                            {
+                                bool flag4 = dataGridTemplateColumn.Header.ToString() == columnData2.Name;
+                                if (flag4)
+                                {
+                                    dataGridTemplateColumn.Visibility = (columnData2.Check ? Visibility.Visible : Visibility.Collapsed);
+                                    break;
+                                }
+                            }
+                        }
+                    }
+                }
+                this.SaveColumnSetting();
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.ERROR, this, new string[]
+                {
+            ex.Message + Environment.NewLine + ex.StackTrace
+                });
+            }
+        }
+
+        /// <summary>
+        /// For each grid, saves one visibility flag (1/0) and one DisplayIndex per column, in the
+        /// order of the Columns collection; RestoreColumnSetting reads them back by that position.
+        /// Only text and template columns are written. The put grid is not saved because its order
+        /// is derived from the call grid.
+        /// </summary>
+        private void SaveColumnSetting()
+        {
+            try
+            {
+                List<int> list = new List<int>();
+                List<int> list2 = new List<int>();
+                foreach (object obj in this.dataGrid_PL.Columns)
+                {
+                    DataGridTextColumn dataGridTextColumn = obj as DataGridTextColumn;
+                    bool flag = dataGridTextColumn != null;
+                    if (flag)
+                    {
+                        list.Add((dataGridTextColumn.Visibility == Visibility.Visible) ? 1 : 0);
+                        list2.Add(dataGridTextColumn.DisplayIndex);
+                    }
+                    else
+                    {
+                        DataGridTemplateColumn dataGridTemplateColumn = obj as DataGridTemplateColumn;
+                        bool flag2 = dataGridTemplateColumn != null;
+                        if (flag2)
+                        {
+                            list.Add((dataGridTemplateColumn.Visibility == Visibility.Visible) ? 1 : 0);
+                            list2.Add(dataGridTemplateColumn.DisplayIndex);
+                        }
+                    }
+                }
+                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_PL", string.Join<int>(",", list.ToArray()), this.m_strFile, "utf-8");
+                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_PL", string.Join<int>(",", list2.ToArray()), this.m_strFile, "utf-8");
+                List<int> list3 = new List<int>();
+                List<int> list4 = new List<int>();
+                foreach (object obj2 in this.dataGrid_greeks.Columns)
+                {
+                    DataGridTextColumn dataGridTextColumn2 = obj2 as DataGridTextColumn;
+                    bool flag3 = dataGridTextColumn2 != null;
+                    if (flag3)
+                    {
+                        list3.Add((dataGridTextColumn2.Visibility == Visibility.Visible) ? 1 : 0);
+                        list4.Add(dataGridTextColumn2.DisplayIndex);
+                    }
+                    else
+                    {
+                        DataGridTemplateColumn dataGridTemplateColumn2 = obj2 as DataGridTemplateColumn;
+                        bool flag4 = dataGridTemplateColumn2 != null;
+                        if (flag4)
+                        {
+                            list3.Add((dataGridTemplateColumn2.Visibility == Visibility.Visible) ? 1 : 0);
+                            list4.Add(dataGridTemplateColumn2.DisplayIndex);
+                        }
+                    }
+                }
+                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_Greeks", string.Join<int>(",", list3.ToArray()), this.m_strFile, "utf-8");
+                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_Greeks", string.Join<int>(",", list4.ToArray()), this.m_strFile, "utf-8");
+                List<int> list5 = new List<int>();
+                List<int> list6 = new List<int>();
+                foreach (object obj3 in this.dataGrid_underlying.Columns)
+                {
+                    DataGridTextColumn dataGridTextColumn3 = obj3 as DataGridTextColumn;
+                    bool flag5 = dataGridTextColumn3 != null;
+                    if (flag5)
+                    {
+                        list5.Add((dataGridTextColumn3.Visibility == Visibility.Visible) ? 1 : 0);
+                        list6.Add(dataGridTextColumn3.DisplayIndex);
+                    }
+                    else
+                    {
+                        DataGridTemplateColumn dataGridTemplateColumn3 = obj3 as DataGridTemplateColumn;
+                        bool flag6 = dataGridTemplateColumn3 != null;
+                        if (flag6)
+                        {
+                            list5.Add((dataGridTemplateColumn3.Visibility == Visibility.Visible) ? 1 : 0);
+                            list6.Add(dataGridTemplateColumn3.DisplayIndex);
+                        }
+                    }
+                }
+                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_Underlying", string.Join<int>(",", list5.ToArray()), this.m_strFile, "utf-8");
+                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_Underlying", string.Join<int>(",", list6.ToArray()), this.m_strFile, "utf-8");
+                List<int> list7 = new List<int>();
+                List<int> list8 = new List<int>();
+                foreach (object obj4 in this.dataGrid_Call.Columns)
+                {
+                    DataGridTextColumn dataGridTextColumn4 = obj4 as DataGridTextColumn;
+                    bool flag7 = dataGridTextColumn4 != null;
+                    if (flag7)
+                    {
+                        list7.Add((dataGridTextColumn4.Visibility == Visibility.Visible) ? 1 : 0);
+                        list8.Add(dataGridTextColumn4.DisplayIndex);
+                    }
+                    else
+                    {
+                        DataGridTemplateColumn dataGridTemplateColumn4 = obj4 as DataGridTemplateColumn;
+                        bool flag8 = dataGridTemplateColumn4 != null;
+                        if (flag8)
+                        {
+                            list7.Add((dataGridTemplateColumn4.Visibility == Visibility.Visible) ? 1 : 0);
+                            list8.Add(dataGridTemplateColumn4.DisplayIndex);
+                        }
+                    }
+                }
+                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_Call", string.Join<int>(",", list7.ToArray()), this.m_strFile, "utf-8");
+                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_Call", string.Join<int>(",", list8.ToArray()), this.m_strFile, "utf-8");
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.ERROR, this, new string[]
+                {
+            ex.Message + Environment.NewLine + ex.StackTrace
+                });
+            }
+        }
+
+        /// <summary>
+        /// Reloads visibility and column order for each grid from the INI file. The
+        /// DisplayIndexChanged handler is detached while a grid is restored, so setting
+        /// DisplayIndex does not save a half-restored order over the stored one.
+        /// </summary>
+        private void RestoreColumnSetting()
+        {
+            try
+            {
+                this.dataGrid_PL.ColumnDisplayIndexChanged -= this.Datagrid_ColumnDisplayIndexChanged;
+                string text = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_PL", "", this.m_strFile, "utf-8");
+                string text2 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_PL", "", this.m_strFile, "utf-8");
+                bool flag = text != "";
+                if (flag)
+                {
+                    string[] array = text.Split(new char[]
+                    {
+                ','
+                    });
+                    List<string> list = new List<string>(array);
+                    // Columns added since the last save are appended hidden, and their indices
+                    // continue from the saved count. For example, with 3 saved columns and 5 in
+                    // the grid, "0,0" is added to the flags and ",3,4" to the index list.
+                    bool flag2 = list.Count < this.dataGrid_PL.Columns.Count;
+                    if (flag2)
+                    {
+                        for (int i = 1; i <= this.dataGrid_PL.Columns.Count - array.Length; i++)
+                        {
+                            list.Add("0");
+                            string text3 = text2;
+                            string text4 = ",";
+                            int num = i + array.Length - 1;
+                            text2 = text3 + text4 + num.ToString();
+                        }
+                    }
+                    foreach (object obj in this.dataGrid_PL.Columns)
+                    {
+                        DataGridTextColumn dataGridTextColumn = obj as DataGridTextColumn;
+                        bool flag3 = dataGridTextColumn != null;
+                        if (flag3)
+                        {
+                            int num2 = this.dataGrid_PL.Columns.IndexOf(dataGridTextColumn);
+                            bool flag4 = list.Count > num2;
+                            if (flag4)
+                            {
+                                bool flag5 = list[num2] == "0";
+                                if (flag5)
+                                {
+                                    dataGridTextColumn.Visibility = Visibility.Collapsed;
+                                }
+                                else
+                                {
+                                    dataGridTextColumn.Visibility = Visibility.Visible;
+                                }
+                            }
+                        }
+                    }
+                }
+                bool flag6 = text2 != "";
+                if (flag6)
+                {
+                    string[] array2 = text2.Split(new char[]
+                    {
+                ','
+                    });
+                    // Inverts "display index per column" into "column per display position", then
+                    // assigns positions in ascending order so each assignment moves a column into
+                    // its final place. For example, saved "2,0,1" gives [1,2,0]: column 1 goes to
+                    // position 0, column 2 to position 1, column 0 to position 2. A non-numeric
+                    // entry or an index past the end throws, which ends the whole restore in the
+                    // outer catch.
+                    int[] array3 = new int[array2.Length];
+                    for (int j = 0; j < array2.Length; j++)
+                    {
+                        array3[int.Parse(array2[j])] = j;
+                    }
+                    for (int k = 0; k < array3.Length; k++)
+                    {
+                        bool flag7 = this.dataGrid_PL.Columns.Count > array3[k];
+                        if (flag7)
+                        {
+                            this.dataGrid_PL.Columns[array3[k]].DisplayIndex = k;
+                        }
+                    }
+                }
+                this.dataGrid_PL.ColumnDisplayIndexChanged += this.Datagrid_ColumnDisplayIndexChanged;
+                this.dataGrid_greeks.ColumnDisplayIndexChanged -= this.Datagrid_ColumnDisplayIndexChanged;
+                string text5 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_Greeks", "", this.m_strFile, "utf-8");
+                string text6 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_Greeks", "", this.m_strFile, "utf-8");
+                bool flag8 = text5 != "";
+                if (flag8)
+                {
+                    string[] array4 = text5.Split(new char[]
+                    {
+                ','
+                    });
+                    List<string> list2 = new List<string>(array4);
+                    bool flag9 = list2.Count < this.dataGrid_greeks.Columns.Count;
+                    if (flag9)
+                    {
+                        for (int l = 1; l <= this.dataGrid_greeks.Columns.Count - array4.Length; l++)
+                        {
+                            list2.Add("0");
+                            string text7 = text6;
+                            string text8 = ",";
+                            int num = l + array4.Length - 1;
+                            text6 = text7 + text8 + num.ToString();
+                        }
+                    }
+                    foreach (object obj2 in this.dataGrid_greeks.Columns)
+                    {
+                        DataGridTextColumn dataGridTextColumn2 = obj2 as DataGridTextColumn;
+                        bool flag10 = dataGridTextColumn2 != null;
+                        if (flag10)
+                        {
+                            int num3 = this.dataGrid_greeks.Columns.IndexOf(dataGridTextColumn2);
+                            bool flag11 = list2.Count > num3;
+                            if (flag11)
+                            {
+                                bool flag12 = list2[num3] == "0";
+                                if (flag12)
+                                {
+                                    dataGridTextColumn2.Visibility = Visibility.Collapsed;
+                                }
+                                else
+                                {
+                                    dataGridTextColumn2.Visibility = Visibility.Visible;
+                                }
+                            }
+                        }
+                    }
+                }
+                bool flag13 = text6 != "";
+                if (flag13)
+                {
+                    string[] array5 = text6.Split(new char[]
+                    {
+                ','
+                    });
+                    int[] array6 = new int[array5.Length];
+                    for (int m = 0; m < array5.Length; m++)
+                    {
+                        array6[int.Parse(array5[m])] = m;
+                    }
+                    for (int n = 0; n < array6.Length; n++)
+                    {
+                        bool flag14 = this.dataGrid_greeks.Columns.Count > array6[n];
+                        if (flag14)
+                        {
+                            this.dataGrid_greeks.Columns[array6[n]].DisplayIndex = n;
+                        }
+                    }
+                }
+                this.dataGrid_greeks.ColumnDisplayIndexChanged += this.Datagrid_ColumnDisplayIndexChanged;
+                this.dataGrid_greeks.ColumnDisplayIndexChanged += this.Datagrid_ColumnDisplayIndexChanged;
+                this.dataGrid_underlying.ColumnDisplayIndexChanged -= this.Datagrid_ColumnDisplayIndexChanged;
+                string text9 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_Underlying", "", this.m_strFile, "utf-8");
+                string text10 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_Underlying", "", this.m_strFile, "utf-8");
+                bool flag15 = text9 != "";
+                if (flag15)
+                {
+                    string[] array7 = text9.Split(new char[]
+                    {
+                ','
+                    });
+                    List<string> list3 = new List<string>(array7);
+                    bool flag16 = list3.Count < this.dataGrid_underlying.Columns.Count;
+                    if (flag16)
+                    {
+                        for (int num4 = 1; num4 <= this.dataGrid_underlying.Columns.Count - array7.Length; num4++)
+                        {
+                            list3.Add("0");
+                            string text11 = text10;
+                            string text12 = ",";
+                            int num = num4 + array7.Length - 1;
+                            text10 = text11 + text12 + num.ToString();
+                        }
+                    }
+                    foreach (object obj3 in this.dataGrid_underlying.Columns)
+                    {
+                        DataGridTextColumn dataGridTextColumn3 = obj3 as DataGridTextColumn;
+                        bool flag17 = dataGridTextColumn3 != null;
+                        if (flag17)
+                        {
+                            int num5 = this.dataGrid_underlying.Columns.IndexOf(dataGridTextColumn3);
+                            bool flag18 = list3.Count > num5;
+                            if (flag18)
+                            {
+                                bool flag19 = list3[num5] == "0";
+                                if (flag19)
+                                {
+                                    dataGridTextColumn3.Visibility = Visibility.Collapsed;
+                                }
+                                else
+                                {
+                                    dataGridTextColumn3.Visibility = Visibility.Visible;
+                                }
+                            }
+                        }
+                    }
+                }
+                bool flag20 = text10 != "";
+                if (flag20)
+                {
+                    string[] array8 = text10.Split(new char[]
+                    {
+                ','
+                    });
+                    int[] array9 = new int[array8.Length];
+                    for (int num6 = 0; num6 < array8.Length; num6++)
+                    {
+                        array9[int.Parse(array8[num6])] = num6;
+                    }
+                    for (int num7 = 0; num7 < array9.Length; num7++)
+                    {
+                        bool flag21 = this.dataGrid_underlying.Columns.Count > array9[num7];
+                        if (flag21)
+                        {
+                            this.dataGrid_underlying.Columns[array9[num7]].DisplayIndex = num7;
+                        }
+                    }
+                }
+                this.dataGrid_underlying.ColumnDisplayIndexChanged += this.Datagrid_ColumnDisplayIndexChanged;
+                this.dataGrid_underlying.ColumnDisplayIndexChanged += this.Datagrid_ColumnDisplayIndexChanged;
+                this.dataGrid_Call.ColumnDisplayIndexChanged -= this.Datagrid_ColumnDisplayIndexChanged;
+                string text13 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_Call", "", this.m_strFile, "utf-8");
+                string text14 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_Call", "", this.m_strFile, "utf-8");
+                bool flag22 = text13 != "";
+                if (flag22)
+                {
+                    string[] array10 = text13.Split(new char[]
+                    {
+                ','
+                    });
+                    List<string> list4 = new List<string>(array10);
+                    bool flag23 = list4.Count < this.dataGrid_Call.Columns.Count;
+                    if (flag23)
+                    {
+                        // For the call grid only the flags are padded; the index list is used as
+                        // saved.
+                        for (int num8 = 1; num8 <= this.dataGrid_Call.Columns.Count - array10.Length; num8++)
+                        {
+                            list4.Add("0");
+                        }
+                    }
+                    foreach (object obj4 in this.dataGrid_Call.Columns)
+                    {
+                        DataGridTextColumn dataGridTextColumn4 = obj4 as DataGridTextColumn;
+                        bool flag24 = dataGridTextColumn4 != null;
+                        if (flag24)
+                        {
+                            int num9 = this.dataGrid_Call.Columns.IndexOf(dataGridTextColumn4);
+                            bool flag25 = list4.Count > num9;
+                            if (flag25)
+                            {
+                                bool flag26 = list4[num9] == "0";
+                                if (flag26)
+                                {
+                                    dataGridTextColumn4.Visibility = Visibility.Collapsed;
+                                }
+                                else
+                                {
+                                    dataGridTextColumn4.Visibility = Visibility.Visible;
+                                }
+                            }
+                        }
+                    }
+                }
+                bool flag27 = text14 != "";
+                if (flag27)
+                {
+                    string[] array11 = text14.Split(new char[]
+                    {
+                ','
+                    });
+                    int[] array12 = new int[array11.Length];
+                    for (int num10 = 0; num10 < array11.Length; num10++)
+                    {
+                        array12[int.Parse(array11[num10])] = num10;
+                    }
+                    for (int num11 = 0; num11 < array12.Length; num11++)
+                    {
+                        bool flag28 = this.dataGrid_Call.Columns.Count > array12[num11];
+                        if (flag28)
+                        {
+                            this.dataGrid_Call.Columns[array12[num11]].DisplayIndex = num11;
+                        }
+                    }
+                    // The put grid takes its order from the call grid, mirrored.
+                    this.SetColumnOrderFromCall();
+                }
+                this.dataGrid_Call.ColumnDisplayIndexChanged += this.Datagrid_ColumnDisplayIndexChanged;
+                // Per-header overrides in the form "Header:True,Header:False" are applied after
+                // the positional flags and take precedence over them. Values other than True or
+                // False leave the column as it is. Each grid has its own try block, so a malformed
+                // entry only skips that grid.
+                try
+                {
+                    string[] array13 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_UserColumnSetting_PL", "", this.m_strFile, "utf-8").Split(new char[]
+                    {
+                ','
+                    });
+                    foreach (string text15 in array13)
+                    {
+                        string[] array14 = text15.Split(new char[]
+                        {
+                    ':'
+                        });
+                        foreach (object obj5 in this.dataGrid_PL.Columns)
+                        {
+                            DataGridTextColumn dataGridTextColumn5 = obj5 as DataGridTextColumn;
+                            bool flag29 = dataGridTextColumn5 != null && dataGridTextColumn5.Header.ToString() == array14[0];
+                            if (flag29)
+                            {
+                                bool flag30 = array14[1] == "True";
+                                if (flag30)
+                                {
+                                    dataGridTextColumn5.Visibility = Visibility.Visible;
+                                }
+                                else
+                                {
+                                    bool flag31 = array14[1] == "False";
+                                    if (flag31)
+                                    {
+                                        dataGridTextColumn5.Visibility = Visibility.Collapsed;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger.Exception(this, ex);
+                }
+                try
+                {
+                    string[] array15 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_UserColumnSetting_Greeks", "", this.m_strFile, "utf-8").Split(new char[]
+                    {
+                ','
+                    });
+                    foreach (string text16 in array15)
+                    {
+                        string[] array16 = text16.Split(new char[]
+                        {
+                    ':'
+                        });
+                        foreach (object obj6 in this.dataGrid_greeks.Columns)
+                        {
+                            DataGridTextColumn dataGridTextColumn6 = obj6 as DataGridTextColumn;
+                            bool flag32 = dataGridTextColumn6 != null && dataGridTextColumn6.Header.ToString() == array16[0];
+                            if (flag32)
+                            {
+                                bool flag33 = array16[1] == "True";
+                                if (flag33)
+                                {
+                                    dataGridTextColumn6.Visibility = Visibility.Visible;
+                                }
+                                else
+                                {
+                                    bool flag34 = array16[1] == "False";
+                                    if (flag34)
+                                    {
+                                        dataGridTextColumn6.Visibility = Visibility.Collapsed;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                catch (Exception ex2)
+                {
+                    Logger.Exception(this, ex2);
+                }
+                try
+                {
+                    string[] array17 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_UserColumnSetting_Underlying", "", this.m_strFile, "utf-8").Split(new char[]
+                    {
+                ','
+                    });
+                    foreach (string text17 in array17)
+                    {
+                        string[] array18 = text17.Split(new char[]
+                        {
+                    ':'
+                        });
+                        foreach (object obj7 in this.dataGrid_underlying.Columns)
+                        {
+                            DataGridTextColumn dataGridTextColumn7 = obj7 as DataGridTextColumn;
+                            bool flag35 = dataGridTextColumn7 != null && dataGridTextColumn7.Header.ToString() == array18[0];
+                            if (flag35)
+                            {
+                                bool flag36 = array18[1] == "True";
+                                if (flag36)
+                                {
+                                    dataGridTextColumn7.Visibility = Visibility.Visible;
+                                }
+                                else
+                                {
+                                    bool flag37 = array18[1] == "False";
+                                    if (flag37)
+                                    {
+                                        dataGridTextColumn7.Visibility = Visibility.Collapsed;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                catch (Exception ex3)
+                {
+                    Logger.Exception(this, ex3);
+                }
+                try
+                {
+                    string[] array19 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_UserColumnSetting_Call", "", this.m_strFile, "utf-8").Split(new char[]
+                    {
+                ','
+                    });
+                    foreach (string text18 in array19)
+                    {
+                        string[] array20 = text18.Split(new char[]
+                        {
+                    ':'
+                        });
+                        foreach (object obj8 in this.dataGrid_Call.Columns)
+                        {
+                            DataGridTextColumn dataGridTextColumn8 = obj8 as DataGridTextColumn;
+                            bool flag38 = dataGridTextColumn8 != null && dataGridTextColumn8.Header.ToString() == array20[0];
+                            if (flag38)
+                            {
+                                bool flag39 = array20[1] == "True";
+                                if (flag39)
+                                {
+                                    dataGridTextColumn8.Visibility = Visibility.Visible;
+                                    continue;
+                                }
+                                bool flag40 = array20[1] == "False";
+                                if (flag40)
+                                {
+                                    dataGridTextColumn8.Visibility = Visibility.Collapsed;
+                                    continue;
+                                }
+                                continue;
+                            }
+                        }
+                        // The call setting also applies to put columns with the same header.
+                        foreach (object obj9 in this.dataGrid_Put.Columns)
+                        {
+                            DataGridTextColumn dataGridTextColumn9 = obj9 as DataGridTextColumn;
+                            bool flag41 = dataGridTextColumn9 != null && dataGridTextColumn9.Header.ToString() == array20[0];
+                            if (flag41)
+                            {
+                                bool flag42 = array20[1] == "True";
+                                if (flag42)
+                                {
+                                    dataGridTextColumn9.Visibility = Visibility.Visible;
+                                    continue;
+                                }
+                                bool flag43 = array20[1] == "False";
+                                if (flag43)
+                                {
+                                    dataGridTextColumn9.Visibility = Visibility.Collapsed;
+                                    continue;
+                                }
+                                continue;
+                            }
+                        }
+                    }
+                    this.SetCallPutScrollToBegining();
+                    // Reorder handlers are re-attached only after the layout is restored, and
+                    // removed first so each is subscribed once.
+                    this.dataGrid_Call.ColumnReordered -= this.DataGrid_Call_ColumnReordered;
+                    this.dataGrid_Put.ColumnReordered -= this.DataGrid_Put_ColumnReordered;
+                    this.dataGrid_Call.ColumnReordered += this.DataGrid_Call_ColumnReordered;
+                    this.dataGrid_Put.ColumnReordered += this.DataGrid_Put_ColumnReordered;
+                }
+                catch (Exception ex4)
+                {
+                    Logger.Exception(this, ex4);
+                }
+            }
+            catch (Exception ex5)
+            {
+                Func.SystemLogger(LogStatus.ERROR, this, new string[]
+                {
+            ex5.Message + Environment.NewLine + ex5.StackTrace
+                });
+            }
+        }
+
+        /// <summary>
+        /// Mirrors a reorder of the put grid onto the call grid. Both handlers are detached while
+        /// it runs, so the mirrored change does not bounce back.
+        /// </summary>
+        private void DataGrid_Put_ColumnReordered(object sender, DataGridColumnEventArgs e)
+        {
+            this.dataGrid_Call.ColumnReordered -= this.DataGrid_Call_ColumnReordered;
+            this.dataGrid_Put.ColumnReordered -= this.DataGrid_Put_ColumnReordered;
+            this.SetColumnOrderFromPut();
+            this.dataGrid_Call.ColumnReordered += this.DataGrid_Call_ColumnReordered;
+            this.dataGrid_Put.ColumnReordered += this.DataGrid_Put_ColumnReordered;
+        }
+
+        private void DataGrid_Call_ColumnReordered(object sender, DataGridColumnEventArgs e)
+        {
+            this.dataGrid_Call.ColumnReordered -= this.DataGrid_Call_ColumnReordered;
+            this.dataGrid_Put.ColumnReordered -= this.DataGrid_Put_ColumnReordered;
+            this.SetColumnOrderFromCall();
+            this.dataGrid_Call.ColumnReordered += this.DataGrid_Call_ColumnReordered;
+            this.dataGrid_Put.ColumnReordered += this.DataGrid_Put_ColumnReordered;
+        }
+
+        /// <summary>
+        /// Gives the put grid the mirror image of the call grid's display order. This assumes the
+        /// put columns are defined in the reverse order of the call columns, the same count on both
+        /// sides, and only text columns; any other column throws the cast and is logged. For
+        /// example, with 3 columns and call display indices "2,0,1" (inverted to [1,2,0]), put
+        /// column 1 gets position 2, put column 0 gets position 1, and put column 2 gets position
+        /// 0.
+        /// </summary>
+        public void SetColumnOrderFromCall()
+        {
+            try
+            {
+                string text = "";
+                foreach (object obj in this.dataGrid_Call.Columns)
+                {
+                    DataGridTextColumn dataGridTextColumn = (DataGridTextColumn)obj;
+                    bool flag = text.Length > 0;
+                    if (flag)
+                    {
+                        text += ",";
+                    }
+                    text += dataGridTextColumn.DisplayIndex.ToString();
+                }
+                bool flag2 = text != "";
+                if (flag2)
+                {
+                    string[] array = text.Split(new char[]
+                    {
+                ','
+                    });
+                    int[] array2 = new int[array.Length];
+                    for (int i = 0; i < array.Length; i++)
+                    {
+                        array2[int.Parse(array[i])] = i;
+                    }
+                    for (int j = 0; j < array2.Length; j++)
+                    {
+                        this.dataGrid_Put.Columns[array2.Length - 1 - array2[j]].DisplayIndex = array2.Length - 1 - j;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                commonLogs.Error(ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
+        private void SetColumnOrderFromPut()
+        {
+            try
+            {
+                string text = "";
+                foreach (object obj in this.dataGrid_Put.Columns)
+                {
+                    DataGridTextColumn dataGridTextColumn = (DataGridTextColumn)obj;
+                    bool flag = text.Length > 0;
+                    if (flag)
+                    {
+                        text += ",";
+                    }
+                    text += dataGridTextColumn.DisplayIndex.ToString();
+                }
+                bool flag2 = text != "";
+                if (flag2)
+                {
+                    string[] array = text.Split(new char[]
+                    {
+                ','
+                    });
+                    int[] array2 = new int[array.Length];
+                    for (int i = 0; i < array.Length; i++)
+                    {
+                        array2[int.Parse(array[i])] = i;
+                    }
+                    for (int j = 0; j < array2.Length; j++)
+                    {
+                        this.dataGrid_Call.Columns[array2.Length - 1 - array2[j]].DisplayIndex = array2.Length - 1 - j;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                commonLogs.Error(ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// Any column drag saves every grid's layout straight away.
+        /// </summary>
+        private void Datagrid_ColumnDisplayIndexChanged(object sender, DataGridColumnEventArgs e)
+        {
+            this.SaveColumnSetting();
+        }
+
+        /// <summary>
+        /// Builds the two settings-menu items only once, because list_menuItem is filled on the
+        /// first call, and hands the same list to the MDI window on every load.
+        /// </summary>
+        public void SetSettingItem()
+        {
+            try
+            {
+                bool flag = this.list_menuItem.Count == 0;
+                if (flag)
+                {
+                    this.list_menuItem.Add(this.item_showOrderConfirm);
+                    this.item_showOrderConfirm.IsCheckable = true;
+                    string text = Util.ReadString("DeltaSpiritLevel", "ShowOrderConfirmWindow", "1", this.m_strFile, "utf-8");
+                    bool flag2 = text == "1";
+                    if (flag2)
+                    {
+                        this.item_showOrderConfirm.IsChecked = true;
+                    }
+                    else
+                    {
+                        this.item_showOrderConfirm.IsChecked = false;
+                    }
+                    this.item_showOrderConfirm.StaysOpenOnClick = false;
+                    this.item_showOrderConfirm.Header = Func.GetResource("DeltaSpiritLevel.ShowOrderConfirmWindow", "显示下单确认视窗").ToString();
+                    this.item_showOrderConfirm.Tag = "ShowOrderConfirmWindow";
+                    this.item_showOrderConfirm.Click += this.Item_Click;
+                    MenuItem menuItem = new MenuItem();
+                    this.list_menuItem.Add(menuItem);
+                    menuItem.IsCheckable = true;
+                    menuItem.Header = Func.GetResource("DeltaSpiritLevel.ShowSetPRIADJ", "显示除权息合约").ToString();
+                    menuItem.Tag = "ShowSetPRIADJ";
+                    menuItem.Click += this.Item_Click;
+                    // The "show ex-dividend contracts" item is two-way bound to the view model, so
+                    // IsChecked is already updated when Item_Click reads ShowSetPRIADJ.
+                    Binding binding = new Binding();
+                    binding.Source = this.viewModel;
+                    binding.Path = new PropertyPath("ShowSetPRIADJ", new object[0]);
+                    binding.Mode = BindingMode.TwoWay;
+                    binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                    menuItem.SetBinding(MenuItem.IsCheckedProperty, binding);
+                    Binding binding2 = new Binding();
+                    binding2.Source = this.viewModel;
+                    binding2.Path = new PropertyPath("ShowSetPriADJVisibility", new object[0]);
+                    menuItem.SetBinding(UIElement.VisibilityProperty, binding2);
+                }
+                base.MdiWindow.SetSettingItem2(this.list_menuItem);
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(this, ex);
+            }
+        }
+
+        /// <summary>
+        /// Persists a menu choice. The confirm-window flag is broadcast so the same item in other
+        /// instances is refreshed. Changing the ex-dividend display re-runs at-the-money placement,
+        /// but only when SetPRIADJ is set.
+        /// </summary>
+        private void Item_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                MenuItem menuItem = sender as MenuItem;
+                bool flag = menuItem != null && menuItem.Tag != null;
+                if (flag)
+                {
+                    string tag = menuItem.Tag.ToString();
+                    if (!(tag == "ShowOrderConfirmWindow"))
+                    {
+                        if (tag == "ShowSetPRIADJ")
+                        {
+                            string section = "OptionChains";
+                            string key = "ShowSetPRIADJ";
+                            string value;
+                            bool showSetPRIADJ = this.viewModel.ShowSetPRIADJ;
+                            if (showSetPRIADJ)
+                            {
+                                value = "1";
+                            }
+                            else
+                            {
+                                value = "0";
+                            }
+                            Util.WriteString(section, key, value, this.m_strFile, "utf-8");
+                            bool flag2 = !string.IsNullOrEmpty(this.viewModel.SetPRIADJ);
+                            if (flag2)
+                            {
+                                // Resetting atm_type and firstTimeGoATM makes SetATM recompute and
+                                // re-centre as on first load.
+                                this.viewModel.atm_type = -1;
+                                this.viewModel.firstTimeGoATM = true;
+                                this.viewModel.SetATM();
+                            }
+                        }
+                    }
+                    else
+                    {
+                        bool isChecked = menuItem.IsChecked;
+                        if (isChecked)
+                        {
+                            Util.WriteString("DeltaSpiritLevel", "ShowOrderConfirmWindow", "1", this.m_strFile, "utf-8");
+                        }
+                        else
+                        {
+                            Util.WriteString("DeltaSpiritLevel", "ShowOrderConfirmWindow", "0", this.m_strFile, "utf-8");
+                        }
+                        Func.SendMessage(this, MessageType.DataMessage, null, "DeltaSpiritLevel_ChangeShowOrderConfirmWindow");
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                commonLogs.Error(this, ex);
+            }
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using CommonServiceLocator;
+using Prism.Ioc;
+using Prism.Modularity;
+using Prism.Regions;
+using Puzzle.Predefine.Enum.Menu;
+using Puzzle.Predefine.Interfaces.Services.Quote;
+using SymbolSearch.Views;
+
+namespace SymbolSearch
+{
+    public class SymbolSearchModule : IModule
+    {
+        public static IQuoteService QuoteService { get; private set; }
+        public static ISymbolInfoService SymbolInfoService { get; private set; }
+
+        public void OnInitialized(IContainerProvider containerProvider)
+        {
+            // Services are static and fetched only when still null, so a later module
+            // initialization keeps the first instances.
+            if (QuoteService == null)
+                QuoteService = ServiceLocator.Current.GetInstance<IQuoteServiceFactory>().FetchQuoteService();
+
+            if (SymbolInfoService == null)
+                SymbolInfoService = containerProvider.Resolve<ISymbolInfoService>();
+
+            // The view is registered under the region named after MenuGroupItems.SymbolSearch, so
+            // the menu region must use that exact name.
+            containerProvider.Resolve<IRegionManager>()
+                .RegisterViewWithRegion(MenuGroupItems.SymbolSearch.ToString(), typeof(SymbolSearchControl));
+        }
+
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+        }
+    }
+}

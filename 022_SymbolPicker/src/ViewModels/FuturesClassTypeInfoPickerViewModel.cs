@@ -1,0 +1,19 @@
+using Puzzle.Predefine.Domains;
+using Puzzle.Predefine.Domains.Services.Quote;
+using Puzzle.Predefine.Interfaces.Services.Quote;
+using SymbolPicker.DataStruct;
+
+namespace SymbolPicker.ViewModels
+{
+    /// <summary>
+    /// Class-type picker fixed to futures. All behaviour comes from ClassTypePickerBaseViewModel.
+    /// </summary>
+    class FuturesClassTypeInfoPickerViewModel : ClassTypePickerBaseViewModel
+    {
+        public override SymbolType SymbolType { get; } = SymbolType.Futures;
+        public FuturesClassTypeInfoPickerViewModel(ISymbolInfoService symbolInfoService)
+            : base(symbolInfoService)
+        {
+        }
+    }
+}

@@ -1,0 +1,51 @@
+namespace FlashOrderBox.Properties {
+    /// <summary>
+    ///   一個強類型的資源類別，用於查詢當地語系化的字串等等。
+    /// </summary>
+    // 這個類別是自動利用 StronglyTypedResourceBuilder
+    // 類別透過類似 ResGen 或 Visual Studio 這類工具，
+    // 從 .resx 檔案中利用 Circle 或 重建您的專案。
+    // 若要加入或移除成員，請編輯您的 .ResX 檔案，然後重新執行 ResGen
+    // (以 Microsoft Visual Studio 專案編譯) 或重新執行 VS 中的自訂工具，以利用 Microsoft 為您執行該動作。
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    internal class Resources {
+        
+        private static global::System.Resources.ResourceManager resourceMan;
+        
+        private static global::System.Globalization.CultureInfo resourceCulture;
+        
+        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
+        internal Resources() {
+        }
+        
+        /// <summary>
+        ///   傳回這個類別使用的快取 ResourceManager 執行個體。
+        /// </summary>
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Resources.ResourceManager ResourceManager {
+            get {
+                if (object.ReferenceEquals(resourceMan, null)) {
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("FlashOrderBox.Properties.Resources", typeof(Resources).Assembly);
+                    resourceMan = temp;
+                }
+                return resourceMan;
+            }
+        }
+        
+        /// <summary>
+        ///   覆寫目前執行緒的 CurrentUICulture 屬性，對象是
+        ///   使用這個強類型的資源類別的所有資源查閱。
+        /// </summary>
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Globalization.CultureInfo Culture {
+            get {
+                return resourceCulture;
+            }
+            set {
+                resourceCulture = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using PositionAnalyzerPortfolio.DataStruct;
+using Puzzle.Predefine.Interfaces.Services.Quote;
+
+namespace PositionAnalyzerPortfolio.Model
+{
+    internal static class GroupHelperFactory
+    {
+        /// <summary>
+        /// Any value other than ExpirationDate, including ones added later, falls back to grouping
+        /// by symbol and month.
+        /// </summary>
+        public static GroupHelperBase GetFilter(ISymbolInfoService symbolInfoService, FiltersGroupTypeEnum filtersGroupTypeEnum)
+        {
+            switch (filtersGroupTypeEnum)
+            {
+                case FiltersGroupTypeEnum.ExpirationDate:
+                    return new ExpirationDateGroupHelper(symbolInfoService);
+                default:
+                    return new SymbolMonthGroupHelper(symbolInfoService);
+            }
+        }
+    }
+}

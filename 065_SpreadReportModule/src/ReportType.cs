@@ -1,0 +1,12 @@
+namespace SpreadReportModule
+{
+    /// <summary>
+    /// Kinds of report handled by this module.
+    /// </summary>
+    public enum ReportType
+    {
+        Spread,
+        PositionTrans,
+        Sliced
+    }
+}

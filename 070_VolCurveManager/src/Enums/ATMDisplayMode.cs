@@ -1,0 +1,11 @@
+namespace VolCurveManager.Enums
+{
+    public enum ATMDisplayMode
+    {
+        /// <summary>
+        /// Declaration order sets the underlying values, starting from zero.
+        /// </summary>
+        None,
+        Percentage,
+    }
+}

@@ -1,0 +1,8 @@
+namespace AppManagerDetector
+{
+    using System.Windows;
+
+    public partial class App : Application
+    {
+    }
+}

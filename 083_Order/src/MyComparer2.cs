@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using System.Windows;
+
+namespace Order
+{
+    /// <summary>
+    /// Two positions count as equal when their Symbol values match.
+    /// </summary>
+    class MyComparer2 : IEqualityComparer<PositionData>
+    {
+        public bool Equals(PositionData x, PositionData y)
+        {
+            return (x.Symbol == y.Symbol);
+        }
+
+        public int GetHashCode(PositionData report)
+        {
+            // A null position hashes to zero.
+            if (report == null) return 0;
+
+            int hcname = report.BrokerID.GetHashCode();
+            int hcacc = report.Account.GetHashCode();
+            return hcname ^ hcacc;
+        }
+    }
+}

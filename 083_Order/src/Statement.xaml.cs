@@ -1,0 +1,1501 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Threading;
+using FastOrderBox;
+using I4Framework;
+using I4Framework.Define;
+using NewOrderBox;
+
+namespace Order
+{
+    public partial class Statement : UserControl
+    {
+        /// <summary>
+        /// The query type read from the Tag: 1 for statements, 2 for deliveries.
+        /// </summary>
+        private int m_type;
+
+        /// <summary>
+        /// Key of the selected account in Common.accountMap. An empty string means no account is
+        /// selected.
+        /// </summary>
+        private string m_broker_acc = "";
+
+        private ObservableCollection<CommonGenerayQueryData> stateDatas = new ObservableCollection<CommonGenerayQueryData>();
+
+        /// <summary>
+        /// Set when a reply file's prefix contains "Page". While set, DoQuery keeps the existing
+        /// rows so that each page appends to them.
+        /// </summary>
+        private bool PageMode;
+
+        /// <summary>
+        /// The page size is sent as PAGECNT with every query.
+        /// </summary>
+        private int PageCount = 50;
+
+        /// <summary>
+        /// The zero-based page number sent as PAGEIDX. It is advanced by the next-page button and
+        /// reset to 0 by ResetPageMode.
+        /// </summary>
+        private int PageIndex;
+
+        private bool isFirstLoad = true;
+
+        /// <summary>
+        /// True from sending a statement query until its result file or first error arrives. It
+        /// filters out errors that do not belong to a pending query.
+        /// </summary>
+        private bool isQueryStatement;
+
+        private bool isQueryDeliver;
+
+        /// <summary>
+        /// The font size and row height come from app properties, defaulting to 14 and 30. An
+        /// unparsable value becomes 0 through TryParse, and any value of zero or less falls back to
+        /// the default.
+        /// </summary>
+        public Statement()
+        {
+            InitializeComponent();
+            Common.SetRenderModeSoftwareOnly(this);
+            int num = 14;
+            int num2 = 30;
+            int.TryParse(Func.GetAppCommonProperty("ColumnFontSize", "14").ToString(), out num);
+            int.TryParse(Func.GetAppCommonProperty("ColumnRowHeight", "30").ToString(), out num2);
+            if (num <= 0)
+            {
+                num = 14;
+            }
+            if (num2 <= 0)
+            {
+                num2 = 30;
+            }
+            myDataGrid.FontSize = num;
+            myDataGrid.RowHeight = num2;
+            // With the dark theme, the overlay takes the page background brush instead of the
+            // translucent white set in the XAML.
+            if (Common.AppExtendedResources == "Dark")
+            {
+                border_loading.Background = (Func.GetResource("MainPageBG", null) as SolidColorBrush);
+            }
+            Func.RegisterMessage(this, "OrderManager_OnAccountUpdate", false);
+            Func.RegisterMessage(this, "OrderManager_SizeChange", false);
+            myDataGrid.ContextMenu = CreateContentMenu();
+            btn_down.Content = Func.GetResource("HistoryReport.Next", "下一页 ▶").ToString();
+        }
+
+        /// <summary>
+        /// Runs on every Loaded, which a control in a tab receives each time it is shown again. The
+        /// one-time part reads m_type from the Tag (its text before the first ':'), subscribes to
+        /// the messages for that type and fills the accounts. The date range is reset to the last
+        /// month on every load.
+        /// </summary>
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (isFirstLoad)
+                {
+                    isFirstLoad = false;
+                    // Without a numeric Tag, the panel never subscribes to result messages and
+                    // never fills the account list. Because isFirstLoad is already false, a later
+                    // load does not retry.
+                    if (base.Tag == null)
+                    {
+                        return;
+                    }
+                    string text = base.Tag.ToString();
+                    string[] array = text.Split(':');
+                    text = array[0];
+                    if (!int.TryParse(text, out m_type))
+                    {
+                        return;
+                    }
+                    if (m_type == 1)
+                    {
+                        Func.RegisterMessage(this, "OrderManager_QueryStatement", false);
+                        Func.RegisterMessage(this, "OrderManager_QueryStatement_Error", false);
+                    }
+                    else if (m_type == 2)
+                    {
+                        Func.RegisterMessage(this, "OrderManager_QueryDeliver", false);
+                        Func.RegisterMessage(this, "OrderManager_QueryDeliver_Error", false);
+                    }
+                    string appGlobalPermanentData = Func.GetAppGlobalPermanentData("EnableQueryStatement", "0", false);
+                    // The hosting tab is shown only when the EnableQueryStatement setting is "1".
+                    // Otherwise its visibility is left unchanged.
+                    if (appGlobalPermanentData == "1" && m_type == 1 && base.Parent != null)
+                    {
+                        TabItem tabItem = base.Parent as TabItem;
+                        if (tabItem != null)
+                        {
+                            tabItem.Visibility = Visibility.Visible;
+                        }
+                    }
+                    string appGlobalPermanentData2 = Func.GetAppGlobalPermanentData("EnableQueryDeliver", "0", false);
+                    if (appGlobalPermanentData2 == "1" && m_type == 2 && base.Parent != null)
+                    {
+                        TabItem tabItem2 = base.Parent as TabItem;
+                        if (tabItem2 != null)
+                        {
+                            tabItem2.Visibility = Visibility.Visible;
+                        }
+                    }
+                    OnAccountUpdate();
+                }
+                // Convert round-trips through a "yyyy/MM/dd" string to drop the time of day. This
+                // depends on the current culture parsing that format.
+                DateTime dateTime = Convert.ToDateTime(DateTime.Now.ToString("yyyy/MM/dd"));
+                datePicker_start.DisplayDateEnd = dateTime;
+                datePicker_end.DisplayDateEnd = dateTime;
+                // Setting both dates raises SelectedDateChanged, which resets paging, so a reload
+                // always starts again from the first page.
+                DateTime selectedDate = dateTime.AddMonths(-1);
+                datePicker_start.SelectedDate = selectedDate;
+                DateTime selectedDate2 = dateTime;
+                datePicker_end.SelectedDate = selectedDate2;
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// Rebuilds the account list from Common.accountMap and keeps the previous selection if its
+        /// key is still present. The selection handler is detached during the rebuild so that
+        /// clearing and refilling the list does not reset the grid and paging. The handler is
+        /// attached again at the end.
+        /// </summary>
+        private void OnAccountUpdate()
+        {
+            try
+            {
+                comboBox_account.SelectionChanged -= comboBox_account_SelectionChanged;
+                int num = -1;
+                comboBox_account.Items.Clear();
+                foreach (string key in Common.accountMap.Keys)
+                {
+                    string text = "";
+                    // The display name comes first from dict_brokerAcc_showName. Accounts starting
+                    // with "1998_" or "1999_" show in full. Any other account shows its part after
+                    // the first '-'; for example, "B-123-4" shows "123".
+                    if (ToggleButtons.dict_brokerAcc_showName.ContainsKey(key))
+                    {
+                        text = ToggleButtons.dict_brokerAcc_showName[key];
+                    }
+                    else
+                    {
+                        if (Common.accountMap[key].Account.StartsWith("1998_") || Common.accountMap[key].Account.StartsWith("1999_"))
+                        {
+                            text = Common.accountMap[key].Account;
+                        }
+                        else
+                        {
+                            string[] array = Common.accountMap[key].Account.Split('-');
+                            if (array.Length > 1)
+                            {
+                                text = array[1];
+                            }
+                            else
+                            {
+                                text = Common.accountMap[key].Account;
+                            }
+                        }
+                    }
+                    ComboBoxItem comboBoxItem = new ComboBoxItem();
+                    comboBoxItem.Content = text;
+                    comboBoxItem.Tag = key;
+                    comboBox_account.Items.Add(comboBoxItem);
+                    if (m_broker_acc == key)
+                    {
+                        num = comboBox_account.Items.IndexOf(comboBoxItem);
+                    }
+                }
+                // When the previous account is gone, the first account is selected and its key is
+                // stored directly. The selection handler is detached at this point, so the grid is
+                // cleared here instead of by that handler.
+                if (num >= 0)
+                {
+                    comboBox_account.SelectedIndex = num;
+                }
+                else
+                {
+                    if (comboBox_account.Items.Count > 0)
+                    {
+                        comboBox_account.SelectedIndex = 0;
+                        ComboBoxItem comboBoxItem2 = comboBox_account.Items[0] as ComboBoxItem;
+                        m_broker_acc = comboBoxItem2.Tag.ToString();
+                    }
+                    else
+                    {
+                        m_broker_acc = "";
+                    }
+                    myDataGrid.ItemsSource = null;
+                    stateDatas = new ObservableCollection<CommonGenerayQueryData>();
+                    border_loading.Visibility = Visibility.Collapsed;
+                }
+                comboBox_account.SelectionChanged += comboBox_account_SelectionChanged;
+                // With no accounts left, paging is also reset and the next-page button hidden.
+                if (comboBox_account.Items.Count == 0)
+                {
+                    ResetPageMode();
+                }
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
+        private void btn_query_Click(object sender, RoutedEventArgs e)
+        {
+            ResetPageMode();
+            DoQuery();
+        }
+
+        /// <summary>
+        /// Sends one GeneralQuery per sub-account of the selected account, all for the same date
+        /// range and page. Replies come back asynchronously as files through OnFrameworkMessageEx.
+        /// In paged mode the existing rows are kept, so the next page is appended. Otherwise the
+        /// grid is emptied before the request.
+        /// </summary>
+        private void DoQuery()
+        {
+            try
+            {
+                if (!PageMode)
+                {
+                    myDataGrid.ItemsSource = null;
+                    stateDatas = new ObservableCollection<CommonGenerayQueryData>();
+                }
+                // With no account selected, nothing is sent and the grid stays empty. This happens
+                // when accountMap is empty.
+                if (m_broker_acc == "")
+                {
+                    return;
+                }
+                border_loading.Visibility = Visibility.Visible;
+                // The loading GIF path is rebuilt on every query from Prop.AppDictionariesRPath,
+                // relative to the application's site of origin.
+                string appDictionariesRPath = Prop.AppDictionariesRPath;
+                image_loading.GifSource = "pack://siteoforigin:,,,/" + appDictionariesRPath + "Images/loading.gif";
+                var subBrokerAccountList = Common.GetSubBrokerAccountList(m_broker_acc);
+                // SelectedDate.Value throws if a picker is cleared. The catch only logs it, which
+                // leaves the loading overlay visible.
+                string value = datePicker_start.SelectedDate.Value.ToString("yyyyMMdd");
+                string value2 = datePicker_end.SelectedDate.Value.ToString("yyyyMMdd");
+                foreach (string s in subBrokerAccountList)
+                {
+                    // The in-flight flag is set before sending, so an error that arrives quickly
+                    // is still matched to this query type.
+                    if (m_type == 1)
+                    {
+                        isQueryStatement = true;
+                        // The parameter string is
+                        // START_DATE=yyyyMMdd&END_DATE=yyyyMMdd&PAGECNT=50&PAGEIDX=n, where
+                        // PageIndex starts at 0 and rises by one for each next-page click.
+                        string param = "START_DATE=" + value + "&END_DATE=" + value2 + "&PAGECNT=" + PageCount + "&PAGEIDX=" + PageIndex;
+                        ToggleButtons.TradeAPI.GeneralQuery(1, "QueryStatement", param, 1, s);
+                        Func.SystemLogger(LogStatus.Debug, this, "TradeAPI.GeneralQuery QueryStatement " + s + " param=" + param);
+                    }
+                    else if (m_type == 2)
+                    {
+                        isQueryDeliver = true;
+                        string param2 = "START_DATE=" + value + "&END_DATE=" + value2 + "&PAGECNT=" + PageCount + "&PAGEIDX=" + PageIndex;
+                        ToggleButtons.TradeAPI.GeneralQuery(1, "QueryDeliver", param2, 1, s);
+                        Func.SystemLogger(LogStatus.Debug, this, "TradeAPI.GeneralQuery QueryDeliver " + s + " param=" + param2);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// Switching accounts drops all rows, hides headers and the overlay, and leaves paged mode.
+        /// Replies from the old account are later rejected by the sub-account check in
+        /// ShowDataFromFile. PageIndex is not reset here; the next Query click resets it.
+        /// </summary>
+        private void comboBox_account_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            try
+            {
+                if (comboBox_account.SelectedItem == null)
+                {
+                    m_broker_acc = "";
+                }
+                else
+                {
+                    ComboBoxItem comboBoxItem = comboBox_account.SelectedItem as ComboBoxItem;
+                    m_broker_acc = comboBoxItem.Tag.ToString();
+                }
+                myDataGrid.ItemsSource = null;
+                stateDatas = new ObservableCollection<CommonGenerayQueryData>();
+                myDataGrid.HeadersVisibility = DataGridHeadersVisibility.None;
+                border_loading.Visibility = Visibility.Collapsed;
+                // ChangePageMode only reads PageMode, so the flag must be set before the call.
+                PageMode = false;
+                ChangePageMode();
+                btn_down.IsEnabled = false;
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// Dispatches the framework messages this panel registered for. Result and error groups for
+        /// both query types are accepted here, but each instance registers only the pair matching
+        /// its m_type.
+        /// </summary>
+        public void OnFrameworkMessageEx(object sender, MessageType MsgType, object MsgData, object Group)
+        {
+            try
+            {
+                if (Group.ToString() == "OrderManager_QueryStatement" || Group.ToString() == "OrderManager_QueryDeliver")
+                {
+                    if (MsgData != null)
+                    {
+                        string text = MsgData.ToString();
+                        ShowDataFromFile(text);
+                    }
+                }
+                else if (Group.ToString() == "OrderManager_QueryStatement_Error" || Group.ToString() == "OrderManager_QueryDeliver_Error")
+                {
+                    // An error is acted on only while a query of this panel's type is in flight.
+                    // The flag is cleared so that duplicate error messages show one dialog. An
+                    // instance whose m_type is neither 1 nor 2 follows the deliver-query branch.
+                    if (m_type == 1)
+                    {
+                        if (isQueryStatement)
+                        {
+                            isQueryStatement = false;
+                        }
+                        else
+                        {
+                            return;
+                        }
+                    }
+                    else if (isQueryDeliver)
+                    {
+                        isQueryDeliver = false;
+                    }
+                    else
+                    {
+                        return;
+                    }
+                    if (MsgData != null)
+                    {
+                        // The code is upper-cased and its "ERROR:" prefix removed, leaving text
+                        // such as "-300..." for the prefix checks in ShowQueryFaileMessageWindow.
+                        string text2 = MsgData.ToString().ToUpper().Replace("ERROR:", "");
+                        ShowQueryFaileMessageWindow(text2);
+                    }
+                }
+                else if (Group.ToString() == "OrderManager_OnAccountUpdate")
+                {
+                    OnAccountUpdate();
+                }
+                else if (Group.ToString() == "OrderManager_SizeChange")
+                {
+                    // The size message is "fontSize|rowHeight". Fewer than two parts, or a part
+                    // that is not a number, throws and is only logged, leaving the font size
+                    // possibly changed without the row height.
+                    string[] array = MsgData.ToString().Split('|');
+                    myDataGrid.FontSize = Convert.ToInt32(array[0]);
+                    myDataGrid.RowHeight = Convert.ToInt32(array[1]);
+                    // Column widths are recalculated at idle priority, after the new font and row
+                    // height have been applied. Setting each width to 0 and then back to Auto
+                    // forces the column to measure its content again, so columns can shrink as
+                    // well as grow.
+                    Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, (ThreadStart)delegate
+                    {
+                        try
+                        {
+                            for (int i = 0; i < myDataGrid.Columns.Count; i++)
+                            {
+                                myDataGrid.Columns[i].Width = new DataGridLength(0.0);
+                                myDataGrid.Columns[i].Width = new DataGridLength(1.0, DataGridLengthUnitType.Auto);
+                            }
+                            myDataGrid.UpdateLayout();
+                        }
+                        catch (Exception ex)
+                        {
+                            Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+                        }
+                    });
+                }
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// The next-page button is visible only in paged mode. Its enabled state is managed
+        /// separately by ShowDataFromFile and btn_down_Click.
+        /// </summary>
+        private void ChangePageMode()
+        {
+            if (PageMode)
+            {
+                btn_down.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                btn_down.Visibility = Visibility.Collapsed;
+            }
+        }
+
+        /// <summary>
+        /// Loads one result file from the trading interface into the grid. The file name, without
+        /// its extension, must split on '_' into at least four parts: a prefix, a sub-account
+        /// (which may itself contain '_'), a start date and an end date. A prefix containing "Page"
+        /// switches the panel into paged mode. The file is ignored unless its sub-account belongs
+        /// to the selected account and its dates equal the current picker dates. This rejects late
+        /// replies to an earlier query or account.
+        /// </summary>
+        private void ShowDataFromFile(string file)
+        {
+            try
+            {
+                if (File.Exists(file))
+                {
+                    FileInfo fileInfo = new FileInfo(file);
+                    // Replace removes every occurrence of the extension text, not only the
+                    // trailing one. A name that repeats the extension text elsewhere would be cut
+                    // there too.
+                    string text = fileInfo.Name.Replace(fileInfo.Extension, "");
+                    string[] array = text.Split('_');
+                    if (array.Length >= 4)
+                    {
+                        string text2 = array[array.Length - 2];
+                        string text3 = array[array.Length - 1];
+                        // The sub-account is rebuilt by removing the prefix and both date parts
+                        // from the full name. For "P_acc_x_S_E" the parts are P, acc, x, S and E,
+                        // and the result is "acc_x". An underscore inside the account therefore
+                        // survives, which a single array index would lose.
+                        string text4 = text.Replace(array[0] + "_", "").Replace("_" + text2, "").Replace("_" + text3, "");
+                        // PageMode is only ever set to true here. It is cleared by ResetPageMode
+                        // and by an account change, never by a later file whose prefix lacks
+                        // "Page".
+                        if (array[0].Contains("Page"))
+                        {
+                            PageMode = true;
+                        }
+                        ChangePageMode();
+                        var subBrokerAccountList = Common.GetSubBrokerAccountList(m_broker_acc);
+                        if (subBrokerAccountList.Contains(text4))
+                        {
+                            string value = datePicker_start.SelectedDate.Value.ToString("yyyyMMdd");
+                            string value2 = datePicker_end.SelectedDate.Value.ToString("yyyyMMdd");
+                            // The dates are compared as yyyyMMdd strings, in the same format that
+                            // DoQuery sends as START_DATE and END_DATE.
+                            if (value == text2 && value2 == text3)
+                            {
+                                // Clearing the in-flight flag here means a later error message for
+                                // the same query type is ignored by OnFrameworkMessageEx.
+                                if (m_type == 1)
+                                {
+                                    isQueryStatement = false;
+                                }
+                                else
+                                {
+                                    isQueryDeliver = false;
+                                }
+                                // num ends up as the field count of the last data row read. num2
+                                // counts the data rows in this file. The first data row is kept so
+                                // that a later page can be scrolled to it.
+                                int num = 0;
+                                int num2 = 0;
+                                CommonGenerayQueryData commonGenerayQueryData = null;
+                                using (StreamReader streamReader = new StreamReader(file))
+                                {
+                                    string text6;
+                                    while ((text6 = streamReader.ReadLine()) != null)
+                                    {
+                                        // Lines starting with "**" are skipped. A single "*" marks
+                                        // the header line, and every other line is a
+                                        // comma-separated data row. Values are split on ',' with
+                                        // no quoting, so a field containing a comma shifts every
+                                        // field after it.
+                                        if (!text6.StartsWith("**"))
+                                        {
+                                            if (text6.StartsWith("*"))
+                                            {
+                                                // Headers and column widths are applied only for an
+                                                // unpaged result or the first page. Later pages
+                                                // reuse the columns already set up.
+                                                if (!PageMode || PageIndex == 0)
+                                                {
+                                                    string[] array2 = text6.Substring(1).Split(',');
+                                                    for (int i = 0; i < array2.Length; i++)
+                                                    {
+                                                        string header = array2[i];
+                                                        // Header i goes to grid column i. The XAML defines
+                                                        // 50 columns (Col0 to Col49), so a header line with
+                                                        // more than 50 names throws here. The outer catch
+                                                        // logs the exception, and the rest of the file is
+                                                        // lost.
+                                                        myDataGrid.Columns[i].Header = header;
+                                                        myDataGrid.Columns[i].Visibility = Visibility.Visible;
+                                                        // An Auto width lets each visible column size to its
+                                                        // content again after a previous result had
+                                                        // collapsed it to zero.
+                                                        myDataGrid.Columns[i].Width = new DataGridLength(1.0, DataGridLengthUnitType.Auto);
+                                                    }
+                                                    // Columns beyond the header count are hidden and
+                                                    // given zero width, up to but not including the last
+                                                    // column.
+                                                    for (int j = array2.Length; j < myDataGrid.Columns.Count - 1; j++)
+                                                    {
+                                                        myDataGrid.Columns[j].Visibility = Visibility.Collapsed;
+                                                        myDataGrid.Columns[j].Width = new DataGridLength(0.0);
+                                                    }
+                                                }
+                                            }
+                                            else
+                                            {
+                                                num2++;
+                                                string[] array3 = text6.Split(',');
+                                                num = array3.Length;
+                                                // Each of the 50 fields defaults to "" when the row
+                                                // is shorter, so short rows never index past the
+                                                // array. Fields beyond index 49 are dropped.
+                                                string col  = "";
+                                                if (array3.Length != 0)
+                                                {
+                                                    col  = array3[0];
+                                                }
+                                                string col1 = "";
+                                                if (array3.Length > 1)
+                                                {
+                                                    col1 = array3[1];
+                                                }
+                                                string col2 = "";
+                                                if (array3.Length > 2)
+                                                {
+                                                    col2 = array3[2];
+                                                }
+                                                string col3 = "";
+                                                if (array3.Length > 3)
+                                                {
+                                                    col3 = array3[3];
+                                                }
+                                                string col4 = "";
+                                                if (array3.Length > 4)
+                                                {
+                                                    col4 = array3[4];
+                                                }
+                                                string col5 = "";
+                                                if (array3.Length > 5)
+                                                {
+                                                    col5 = array3[5];
+                                                }
+                                                string col6 = "";
+                                                if (array3.Length > 6)
+                                                {
+                                                    col6 = array3[6];
+                                                }
+                                                string col7 = "";
+                                                if (array3.Length > 7)
+                                                {
+                                                    col7 = array3[7];
+                                                }
+                                                string col8 = "";
+                                                if (array3.Length > 8)
+                                                {
+                                                    col8 = array3[8];
+                                                }
+                                                string col9 = "";
+                                                if (array3.Length > 9)
+                                                {
+                                                    col9 = array3[9];
+                                                }
+                                                string col10 = "";
+                                                if (array3.Length > 10)
+                                                {
+                                                    col10 = array3[10];
+                                                }
+                                                string col11 = "";
+                                                if (array3.Length > 11)
+                                                {
+                                                    col11 = array3[11];
+                                                }
+                                                string col12 = "";
+                                                if (array3.Length > 12)
+                                                {
+                                                    col12 = array3[12];
+                                                }
+                                                string col13 = "";
+                                                if (array3.Length > 13)
+                                                {
+                                                    col13 = array3[13];
+                                                }
+                                                string col14 = "";
+                                                if (array3.Length > 14)
+                                                {
+                                                    col14 = array3[14];
+                                                }
+                                                string col15 = "";
+                                                if (array3.Length > 15)
+                                                {
+                                                    col15 = array3[15];
+                                                }
+                                                string col16 = "";
+                                                if (array3.Length > 16)
+                                                {
+                                                    col16 = array3[16];
+                                                }
+                                                string col17 = "";
+                                                if (array3.Length > 17)
+                                                {
+                                                    col17 = array3[17];
+                                                }
+                                                string col18 = "";
+                                                if (array3.Length > 18)
+                                                {
+                                                    col18 = array3[18];
+                                                }
+                                                string col19 = "";
+                                                if (array3.Length > 19)
+                                                {
+                                                    col19 = array3[19];
+                                                }
+                                                string col20 = "";
+                                                if (array3.Length > 20)
+                                                {
+                                                    col20 = array3[20];
+                                                }
+                                                string col21 = "";
+                                                if (array3.Length > 21)
+                                                {
+                                                    col21 = array3[21];
+                                                }
+                                                string col22 = "";
+                                                if (array3.Length > 22)
+                                                {
+                                                    col22 = array3[22];
+                                                }
+                                                string col23 = "";
+                                                if (array3.Length > 23)
+                                                {
+                                                    col23 = array3[23];
+                                                }
+                                                string col24 = "";
+                                                if (array3.Length > 24)
+                                                {
+                                                    col24 = array3[24];
+                                                }
+                                                string col25 = "";
+                                                if (array3.Length > 25)
+                                                {
+                                                    col25 = array3[25];
+                                                }
+                                                string col26 = "";
+                                                if (array3.Length > 26)
+                                                {
+                                                    col26 = array3[26];
+                                                }
+                                                string col27 = "";
+                                                if (array3.Length > 27)
+                                                {
+                                                    col27 = array3[27];
+                                                }
+                                                string col28 = "";
+                                                if (array3.Length > 28)
+                                                {
+                                                    col28 = array3[28];
+                                                }
+                                                string col29 = "";
+                                                if (array3.Length > 29)
+                                                {
+                                                    col29 = array3[29];
+                                                }
+                                                string col30 = "";
+                                                if (array3.Length > 30)
+                                                {
+                                                    col30 = array3[30];
+                                                }
+                                                string col31 = "";
+                                                if (array3.Length > 31)
+                                                {
+                                                    col31 = array3[31];
+                                                }
+                                                string col32 = "";
+                                                if (array3.Length > 32)
+                                                {
+                                                    col32 = array3[32];
+                                                }
+                                                string col33 = "";
+                                                if (array3.Length > 33)
+                                                {
+                                                    col33 = array3[33];
+                                                }
+                                                string col34 = "";
+                                                if (array3.Length > 34)
+                                                {
+                                                    col34 = array3[34];
+                                                }
+                                                string col35 = "";
+                                                if (array3.Length > 35)
+                                                {
+                                                    col35 = array3[35];
+                                                }
+                                                string col36 = "";
+                                                if (array3.Length > 36)
+                                                {
+                                                    col36 = array3[36];
+                                                }
+                                                string col37 = "";
+                                                if (array3.Length > 37)
+                                                {
+                                                    col37 = array3[37];
+                                                }
+                                                string col38 = "";
+                                                if (array3.Length > 38)
+                                                {
+                                                    col38 = array3[38];
+                                                }
+                                                string col39 = "";
+                                                if (array3.Length > 39)
+                                                {
+                                                    col39 = array3[39];
+                                                }
+                                                string col40 = "";
+                                                if (array3.Length > 40)
+                                                {
+                                                    col40 = array3[40];
+                                                }
+                                                string col41 = "";
+                                                if (array3.Length > 41)
+                                                {
+                                                    col41 = array3[41];
+                                                }
+                                                string col42 = "";
+                                                if (array3.Length > 42)
+                                                {
+                                                    col42 = array3[42];
+                                                }
+                                                string col43 = "";
+                                                if (array3.Length > 43)
+                                                {
+                                                    col43 = array3[43];
+                                                }
+                                                string col44 = "";
+                                                if (array3.Length > 44)
+                                                {
+                                                    col44 = array3[44];
+                                                }
+                                                string col45 = "";
+                                                if (array3.Length > 45)
+                                                {
+                                                    col45 = array3[45];
+                                                }
+                                                string col46 = "";
+                                                if (array3.Length > 46)
+                                                {
+                                                    col46 = array3[46];
+                                                }
+                                                string col47 = "";
+                                                if (array3.Length > 47)
+                                                {
+                                                    col47 = array3[47];
+                                                }
+                                                string col48 = "";
+                                                if (array3.Length > 48)
+                                                {
+                                                    col48 = array3[48];
+                                                }
+                                                string col49 = "";
+                                                if (array3.Length > 49)
+                                                {
+                                                    col49 = array3[49];
+                                                }
+                                                // RightAlignedCellStyle is looked up once per row.
+                                                // It is applied to a whole column as soon as any row
+                                                // has a value that qualifies in that column.
+                                                Style value3 = Func.GetResource("RightAlignedCellStyle", null) as Style;
+                                                // A value counts as a decimal number only if it has
+                                                // a '.' after its first character and ends in "00".
+                                                // For example, "12.3400" is normalised by
+                                                // Common.Normalize and the column is right-aligned,
+                                                // while "12.34" and ".500" are left as text. If the
+                                                // parse fails, the text stays unchanged but the
+                                                // column is still right-aligned.
+                                                if (col.IndexOf('.') > 0 && col.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col, out var result))
+                                                    {
+                                                        col = Common.Normalize(result).ToString();
+                                                    }
+                                                    myDataGrid.Columns[0].CellStyle = value3;
+                                                }
+                                                if (col1.IndexOf('.') > 0 && col1.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col1, out var result2))
+                                                    {
+                                                        col1 = Common.Normalize(result2).ToString();
+                                                    }
+                                                    myDataGrid.Columns[1].CellStyle = value3;
+                                                }
+                                                if (col2.IndexOf('.') > 0 && col2.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col2, out var result3))
+                                                    {
+                                                        col2 = Common.Normalize(result3).ToString();
+                                                    }
+                                                    myDataGrid.Columns[2].CellStyle = value3;
+                                                }
+                                                if (col3.IndexOf('.') > 0 && col3.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col3, out var result4))
+                                                    {
+                                                        col3 = Common.Normalize(result4).ToString();
+                                                    }
+                                                    myDataGrid.Columns[3].CellStyle = value3;
+                                                }
+                                                if (col4.IndexOf('.') > 0 && col4.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col4, out var result5))
+                                                    {
+                                                        col4 = Common.Normalize(result5).ToString();
+                                                    }
+                                                    myDataGrid.Columns[4].CellStyle = value3;
+                                                }
+                                                if (col5.IndexOf('.') > 0 && col5.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col5, out var result6))
+                                                    {
+                                                        col5 = Common.Normalize(result6).ToString();
+                                                    }
+                                                    myDataGrid.Columns[5].CellStyle = value3;
+                                                }
+                                                if (col6.IndexOf('.') > 0 && col6.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col6, out var result7))
+                                                    {
+                                                        col6 = Common.Normalize(result7).ToString();
+                                                    }
+                                                    myDataGrid.Columns[6].CellStyle = value3;
+                                                }
+                                                if (col7.IndexOf('.') > 0 && col7.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col7, out var result8))
+                                                    {
+                                                        col7 = Common.Normalize(result8).ToString();
+                                                    }
+                                                    myDataGrid.Columns[7].CellStyle = value3;
+                                                }
+                                                if (col8.IndexOf('.') > 0 && col8.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col8, out var result9))
+                                                    {
+                                                        col8 = Common.Normalize(result9).ToString();
+                                                    }
+                                                    myDataGrid.Columns[8].CellStyle = value3;
+                                                }
+                                                if (col9.IndexOf('.') > 0 && col9.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col9, out var result10))
+                                                    {
+                                                        col9 = Common.Normalize(result10).ToString();
+                                                    }
+                                                    myDataGrid.Columns[9].CellStyle = value3;
+                                                }
+                                                if (col10.IndexOf('.') > 0 && col10.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col10, out var result11))
+                                                    {
+                                                        col10 = Common.Normalize(result11).ToString();
+                                                    }
+                                                    myDataGrid.Columns[10].CellStyle = value3;
+                                                }
+                                                if (col11.IndexOf('.') > 0 && col11.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col11, out var result12))
+                                                    {
+                                                        col11 = Common.Normalize(result12).ToString();
+                                                    }
+                                                    myDataGrid.Columns[11].CellStyle = value3;
+                                                }
+                                                if (col12.IndexOf('.') > 0 && col12.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col12, out var result13))
+                                                    {
+                                                        col12 = Common.Normalize(result13).ToString();
+                                                    }
+                                                    myDataGrid.Columns[12].CellStyle = value3;
+                                                }
+                                                if (col13.IndexOf('.') > 0 && col13.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col13, out var result14))
+                                                    {
+                                                        col13 = Common.Normalize(result14).ToString();
+                                                    }
+                                                    myDataGrid.Columns[13].CellStyle = value3;
+                                                }
+                                                if (col14.IndexOf('.') > 0 && col14.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col14, out var result15))
+                                                    {
+                                                        col14 = Common.Normalize(result15).ToString();
+                                                    }
+                                                    myDataGrid.Columns[14].CellStyle = value3;
+                                                }
+                                                if (col15.IndexOf('.') > 0 && col15.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col15, out var result16))
+                                                    {
+                                                        col15 = Common.Normalize(result16).ToString();
+                                                    }
+                                                    myDataGrid.Columns[15].CellStyle = value3;
+                                                }
+                                                if (col16.IndexOf('.') > 0 && col16.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col16, out var result17))
+                                                    {
+                                                        col16 = Common.Normalize(result17).ToString();
+                                                    }
+                                                    myDataGrid.Columns[16].CellStyle = value3;
+                                                }
+                                                if (col17.IndexOf('.') > 0 && col17.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col17, out var result18))
+                                                    {
+                                                        col17 = Common.Normalize(result18).ToString();
+                                                    }
+                                                    myDataGrid.Columns[17].CellStyle = value3;
+                                                }
+                                                if (col18.IndexOf('.') > 0 && col18.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col18, out var result19))
+                                                    {
+                                                        col18 = Common.Normalize(result19).ToString();
+                                                    }
+                                                    myDataGrid.Columns[18].CellStyle = value3;
+                                                }
+                                                if (col19.IndexOf('.') > 0 && col19.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col19, out var result20))
+                                                    {
+                                                        col19 = Common.Normalize(result20).ToString();
+                                                    }
+                                                    myDataGrid.Columns[19].CellStyle = value3;
+                                                }
+                                                if (col20.IndexOf('.') > 0 && col20.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col20, out var result21))
+                                                    {
+                                                        col20 = Common.Normalize(result21).ToString();
+                                                    }
+                                                    myDataGrid.Columns[20].CellStyle = value3;
+                                                }
+                                                if (col21.IndexOf('.') > 0 && col21.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col21, out var result22))
+                                                    {
+                                                        col21 = Common.Normalize(result22).ToString();
+                                                    }
+                                                    myDataGrid.Columns[21].CellStyle = value3;
+                                                }
+                                                if (col22.IndexOf('.') > 0 && col22.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col22, out var result23))
+                                                    {
+                                                        col22 = Common.Normalize(result23).ToString();
+                                                    }
+                                                    myDataGrid.Columns[22].CellStyle = value3;
+                                                }
+                                                if (col23.IndexOf('.') > 0 && col23.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col23, out var result24))
+                                                    {
+                                                        col23 = Common.Normalize(result24).ToString();
+                                                    }
+                                                    myDataGrid.Columns[23].CellStyle = value3;
+                                                }
+                                                if (col24.IndexOf('.') > 0 && col24.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col24, out var result25))
+                                                    {
+                                                        col24 = Common.Normalize(result25).ToString();
+                                                    }
+                                                    myDataGrid.Columns[24].CellStyle = value3;
+                                                }
+                                                if (col25.IndexOf('.') > 0 && col25.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col25, out var result26))
+                                                    {
+                                                        col25 = Common.Normalize(result26).ToString();
+                                                    }
+                                                    myDataGrid.Columns[25].CellStyle = value3;
+                                                }
+                                                if (col26.IndexOf('.') > 0 && col26.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col26, out var result27))
+                                                    {
+                                                        col26 = Common.Normalize(result27).ToString();
+                                                    }
+                                                    myDataGrid.Columns[26].CellStyle = value3;
+                                                }
+                                                if (col27.IndexOf('.') > 0 && col27.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col27, out var result28))
+                                                    {
+                                                        col27 = Common.Normalize(result28).ToString();
+                                                    }
+                                                    myDataGrid.Columns[27].CellStyle = value3;
+                                                }
+                                                if (col28.IndexOf('.') > 0 && col28.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col28, out var result29))
+                                                    {
+                                                        col28 = Common.Normalize(result29).ToString();
+                                                    }
+                                                    myDataGrid.Columns[28].CellStyle = value3;
+                                                }
+                                                if (col29.IndexOf('.') > 0 && col29.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col29, out var result30))
+                                                    {
+                                                        col29 = Common.Normalize(result30).ToString();
+                                                    }
+                                                    myDataGrid.Columns[29].CellStyle = value3;
+                                                }
+                                                if (col30.IndexOf('.') > 0 && col30.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col30, out var result31))
+                                                    {
+                                                        col30 = Common.Normalize(result31).ToString();
+                                                    }
+                                                    myDataGrid.Columns[30].CellStyle = value3;
+                                                }
+                                                if (col31.IndexOf('.') > 0 && col31.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col31, out var result32))
+                                                    {
+                                                        col31 = Common.Normalize(result32).ToString();
+                                                    }
+                                                    myDataGrid.Columns[31].CellStyle = value3;
+                                                }
+                                                if (col32.IndexOf('.') > 0 && col32.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col32, out var result33))
+                                                    {
+                                                        col32 = Common.Normalize(result33).ToString();
+                                                    }
+                                                    myDataGrid.Columns[32].CellStyle = value3;
+                                                }
+                                                if (col33.IndexOf('.') > 0 && col33.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col33, out var result34))
+                                                    {
+                                                        col33 = Common.Normalize(result34).ToString();
+                                                    }
+                                                    myDataGrid.Columns[33].CellStyle = value3;
+                                                }
+                                                if (col34.IndexOf('.') > 0 && col34.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col34, out var result35))
+                                                    {
+                                                        col34 = Common.Normalize(result35).ToString();
+                                                    }
+                                                    myDataGrid.Columns[34].CellStyle = value3;
+                                                }
+                                                if (col35.IndexOf('.') > 0 && col35.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col35, out var result36))
+                                                    {
+                                                        col35 = Common.Normalize(result36).ToString();
+                                                    }
+                                                    myDataGrid.Columns[35].CellStyle = value3;
+                                                }
+                                                if (col36.IndexOf('.') > 0 && col36.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col36, out var result37))
+                                                    {
+                                                        col36 = Common.Normalize(result37).ToString();
+                                                    }
+                                                    myDataGrid.Columns[36].CellStyle = value3;
+                                                }
+                                                if (col37.IndexOf('.') > 0 && col37.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col37, out var result38))
+                                                    {
+                                                        col37 = Common.Normalize(result38).ToString();
+                                                    }
+                                                    myDataGrid.Columns[37].CellStyle = value3;
+                                                }
+                                                if (col38.IndexOf('.') > 0 && col38.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col38, out var result39))
+                                                    {
+                                                        col38 = Common.Normalize(result39).ToString();
+                                                    }
+                                                    myDataGrid.Columns[38].CellStyle = value3;
+                                                }
+                                                if (col39.IndexOf('.') > 0 && col39.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col39, out var result40))
+                                                    {
+                                                        col39 = Common.Normalize(result40).ToString();
+                                                    }
+                                                    myDataGrid.Columns[39].CellStyle = value3;
+                                                }
+                                                if (col40.IndexOf('.') > 0 && col40.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col40, out var result41))
+                                                    {
+                                                        col40 = Common.Normalize(result41).ToString();
+                                                    }
+                                                    myDataGrid.Columns[40].CellStyle = value3;
+                                                }
+                                                if (col41.IndexOf('.') > 0 && col41.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col41, out var result42))
+                                                    {
+                                                        col41 = Common.Normalize(result42).ToString();
+                                                    }
+                                                    myDataGrid.Columns[41].CellStyle = value3;
+                                                }
+                                                if (col42.IndexOf('.') > 0 && col42.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col42, out var result43))
+                                                    {
+                                                        col42 = Common.Normalize(result43).ToString();
+                                                    }
+                                                    myDataGrid.Columns[42].CellStyle = value3;
+                                                }
+                                                if (col43.IndexOf('.') > 0 && col43.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col43, out var result44))
+                                                    {
+                                                        col43 = Common.Normalize(result44).ToString();
+                                                    }
+                                                    myDataGrid.Columns[43].CellStyle = value3;
+                                                }
+                                                if (col44.IndexOf('.') > 0 && col44.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col44, out var result45))
+                                                    {
+                                                        col44 = Common.Normalize(result45).ToString();
+                                                    }
+                                                    myDataGrid.Columns[44].CellStyle = value3;
+                                                }
+                                                if (col45.IndexOf('.') > 0 && col45.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col45, out var result46))
+                                                    {
+                                                        col45 = Common.Normalize(result46).ToString();
+                                                    }
+                                                    myDataGrid.Columns[45].CellStyle = value3;
+                                                }
+                                                if (col46.IndexOf('.') > 0 && col46.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col46, out var result47))
+                                                    {
+                                                        col46 = Common.Normalize(result47).ToString();
+                                                    }
+                                                    myDataGrid.Columns[46].CellStyle = value3;
+                                                }
+                                                if (col47.IndexOf('.') > 0 && col47.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col47, out var result48))
+                                                    {
+                                                        col47 = Common.Normalize(result48).ToString();
+                                                    }
+                                                    myDataGrid.Columns[47].CellStyle = value3;
+                                                }
+                                                if (col48.IndexOf('.') > 0 && col48.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col48, out var result49))
+                                                    {
+                                                        col48 = Common.Normalize(result49).ToString();
+                                                    }
+                                                    myDataGrid.Columns[48].CellStyle = value3;
+                                                }
+                                                if (col49.IndexOf('.') > 0 && col49.EndsWith("00"))
+                                                {
+                                                    if (decimal.TryParse(col49, out var result50))
+                                                    {
+                                                        col49 = Common.Normalize(result50).ToString();
+                                                    }
+                                                    myDataGrid.Columns[49].CellStyle = value3;
+                                                }
+                                                // The sub-account is stored with each row, so
+                                                // results for several sub-accounts can share one
+                                                // collection. Fields are passed in file order into
+                                                // Col0 to Col49.
+                                                CommonGenerayQueryData commonGenerayQueryData2 = new CommonGenerayQueryData(text4, col, col1, col2, col3, col4, col5, col6, col7, col8, col9, col10, col11, col12, col13, col14, col15, col16, col17, col18, col19, col20, col21, col22, col23, col24, col25, col26, col27, col28, col29, col30, col31, col32, col33, col34, col35, col36, col37, col38, col39, col40, col41, col42, col43, col44, col45, col46, col47, col48, col49);
+                                                stateDatas.Add(commonGenerayQueryData2);
+                                                // The first data row of this file is kept as the
+                                                // scroll target for the next page.
+                                                if (num2 == 1)
+                                                {
+                                                    commonGenerayQueryData = commonGenerayQueryData2;
+                                                }
+                                            }
+                                        }
+                                    }
+                                    streamReader.Close();
+                                }
+                                // Column visibility is reset from the field count of the last data
+                                // row, overriding the hiding done after the header. If the file
+                                // has no data rows, num is 0 and every column is collapsed.
+                                if (!PageMode || PageIndex == 0)
+                                {
+                                    for (int k = 0; k < myDataGrid.Columns.Count; k++)
+                                    {
+                                        if (k < num)
+                                        {
+                                            myDataGrid.Columns[k].Visibility = Visibility.Visible;
+                                        }
+                                        else
+                                        {
+                                            myDataGrid.Columns[k].Visibility = Visibility.Collapsed;
+                                        }
+                                    }
+                                }
+                                // ItemsSource is only assigned when empty. Later pages and further
+                                // sub-account files then add to the same bound collection instead
+                                // of replacing it. DoQuery and the account change clear both the
+                                // source and the collection, which restarts this cycle.
+                                if (myDataGrid.ItemsSource == null)
+                                {
+                                    myDataGrid.ItemsSource = stateDatas;
+                                }
+                                // Headers stay hidden until at least one row exists, so an empty
+                                // result shows a blank grid rather than stale headers.
+                                if (stateDatas.Count > 0)
+                                {
+                                    myDataGrid.HeadersVisibility = DataGridHeadersVisibility.Column;
+                                }
+                                // The next-page button is enabled whenever this file had any data
+                                // row, even fewer than PageCount. An empty page disables it.
+                                if (num2 > 0)
+                                {
+                                    btn_down.IsEnabled = true;
+                                }
+                                else
+                                {
+                                    btn_down.IsEnabled = false;
+                                }
+                                // A fresh result scrolls to the top through the ScrollViewer
+                                // inside the grid's template. The first child is assumed to be a
+                                // Decorator holding it; any other template skips the scroll. A
+                                // later page instead scrolls to its own first row, so the new rows
+                                // are in view.
+                                if (!PageMode || PageIndex == 0)
+                                {
+                                    if (VisualTreeHelper.GetChild(myDataGrid, 0) is Decorator decorator && decorator.Child is ScrollViewer scrollViewer)
+                                    {
+                                        scrollViewer.ScrollToTop();
+                                    }
+                                }
+                                else if (PageIndex > 0 && commonGenerayQueryData != null && stateDatas.Contains(commonGenerayQueryData))
+                                {
+                                    myDataGrid.ScrollIntoView(commonGenerayQueryData);
+                                }
+                            }
+                        }
+                    }
+                }
+                // The overlay is hidden after every file, including files that were rejected or
+                // failed to parse. With several sub-accounts, it disappears after the first reply.
+                border_loading.Visibility = Visibility.Collapsed;
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
+        public void ShowQueryFaileMessageWindow(string msg_type)
+        {
+            Func.SystemLogger(LogStatus.Debug, this, "[ShowQueryFaileMessageWindow] msg_type=" + msg_type);
+            Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)delegate
+            {
+                try
+                {
+                    int num = -1;
+                    // The prefixes are tested in order with StartsWith, so a code such as "-3001"
+                    // also matches the -300 branch. Keep the order if you add longer codes that
+                    // share a prefix.
+                    if (msg_type.StartsWith("-300"))
+                    {
+                        num = 14;
+                    }
+                    else if (msg_type.StartsWith("-400"))
+                    {
+                        num = 15;
+                    }
+                    else if (msg_type.StartsWith("0"))
+                    {
+                        num = 16;
+                    }
+                    else if (msg_type.StartsWith("-500"))
+                    {
+                        num = 17;
+                    }
+                    // The value -1 means the code was not recognised. No dialog is shown in that
+                    // case.
+                    if (num > 0)
+                    {
+                        DialogWindow dialogWindow = new DialogWindow(num, true, "", "");
+                        dialogWindow.Owner = Window.GetWindow(this);
+                        if (m_broker_acc != "")
+                        {
+                            string text = "";
+                            string text2 = "";
+                            // The account key is split at its first '-' into a broker id and an
+                            // account part. For "B-123", the broker id "B" is replaced by its
+                            // display name from dict_broker_id_name, giving "<name>-123". A key
+                            // with no '-', or with '-' as its first character, is shown unchanged.
+                            if (m_broker_acc.IndexOf('-') > 0)
+                            {
+                                int num2 = m_broker_acc.IndexOf('-');
+                                text = m_broker_acc.Substring(0, num2);
+                                text2 = m_broker_acc.Substring(num2 + 1);
+                                if (Common.dict_broker_id_name.ContainsKey(text))
+                                {
+                                    text = Common.dict_broker_id_name[text];
+                                    dialogWindow.text1.Text = text + "-" + text2 + " " + dialogWindow.text1.Text;
+                                }
+                                else
+                                {
+                                    dialogWindow.text1.Text = m_broker_acc + " " + dialogWindow.text1.Text;
+                                }
+                            }
+                            else
+                            {
+                                dialogWindow.text1.Text = m_broker_acc + " " + dialogWindow.text1.Text;
+                            }
+                        }
+                        dialogWindow.ShowDialog();
+                    }
+                    // The overlay is hidden even when no dialog was shown. Otherwise an
+                    // unrecognised error code would leave the grid covered.
+                    border_loading.Visibility = Visibility.Collapsed;
+                }
+                catch (Exception ex)
+                {
+                    Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Builds the grid's context menu with a single Column Setting entry. If the icon fails to
+        /// load, the exception is logged and the menu is returned without that entry.
+        /// </summary>
+        public ContextMenu CreateContentMenu()
+        {
+            ContextMenu contextMenu = new ContextMenu();
+            try
+            {
+                MenuItem menuItem = new MenuItem();
+                menuItem.Header = Func.GetResource("ColumnSettingWindow.k0100", "Column Setting").ToString();
+                menuItem.Tag = 2;
+                menuItem.FontSize = 14.0;
+                menuItem.Click += subitem_Click;
+                System.Windows.Controls.Image obj = new System.Windows.Controls.Image();
+                obj.Source = Func.GetImageFromFile(this, Prop.AppDictionariesAPath + "Images/tool.png", ImageFormat.Png, true);
+                obj.Height = 16;
+                obj.Width = 16;
+                menuItem.Icon = obj;
+                contextMenu.Items.Add(menuItem);
+                return contextMenu;
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+            return contextMenu;
+        }
+
+        /// <summary>
+        /// The menu item's Tag selects the action; only 2 (column settings) is handled. The screen
+        /// point is computed, but the settings window centres on its owner instead.
+        /// </summary>
+        private void subitem_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (sender is MenuItem menuItem)
+                {
+                    int num = int.Parse(menuItem.Tag.ToString());
+                    if (num == 2)
+                    {
+                        Point point = Mouse.GetPosition(menuItem);
+                        Point point2 = menuItem.PointToScreen(point);
+                        ShowSettingWindow(point2);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
+        private void ShowSettingWindow(Point point)
+        {
+            try
+            {
+                ColumnSettingWindow columnSettingWindow = new ColumnSettingWindow(this);
+                columnSettingWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                columnSettingWindow.ShowDialog();
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// The button is disabled until the next page's file arrives, so repeated clicks cannot
+        /// skip pages. ShowDataFromFile enables it again only if that page had rows.
+        /// </summary>
+        private void btn_down_Click(object sender, RoutedEventArgs e)
+        {
+            btn_down.IsEnabled = false;
+            PageIndex++;
+            DoQuery();
+        }
+
+        private void datePicker_start_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ResetPageMode();
+        }
+
+        private void datePicker_end_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ResetPageMode();
+        }
+
+        /// <summary>
+        /// Leaving paged mode also rewinds to page 0. Any change to the date range therefore makes
+        /// the next query start from the first page.
+        /// </summary>
+        private void ResetPageMode()
+        {
+            PageIndex = 0;
+            PageMode = false;
+            ChangePageMode();
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using I4Framework;
+using I4Framework.Define;
+using Puzzle.Predefine.Domains.Services.Order;
+using System;
+using System.Collections.Generic;
+
+namespace SpreadManager
+{
+    public static class Common
+    {
+        public static void ModifySpreadName(SpreadItem item)
+        {
+            // The path is resolved once and cached: Spread.ini beside the entry assembly.
+            if (String.IsNullOrEmpty(file))
+            {
+                System.IO.FileInfo applicationFile = new System.IO.FileInfo(
+                   System.Reflection.Assembly.GetEntryAssembly().Location);
+                file = applicationFile.Directory.FullName + "\\Spread.ini";
+            }
+                
+            // Only an existing file is updated. Without it the rename is not saved and no file is
+            // created.
+            if (System.IO.File.Exists(file))
+            {
+                TCoreAPI.Util.WriteString(item.Guid, "Name", item.Name.ToString(), file, "utf-8");
+            }
+        }
+
+        public static string file="";
+        public static List<TradingAccount> list_tradingAccount = new List<TradingAccount>();
+
+    }
+}

@@ -1,0 +1,29 @@
+using Puzzle.Predefine.Domains.Infrastructure;
+using Puzzle.Predefine.Domains.Services.Quote;
+using System;
+using System.Collections.Generic;
+
+namespace RenneTix
+{
+    /// <summary>
+    /// Keyed work-set holder for a MatchListDataCount. Setting Value with any other type, or null,
+    /// stores null because the as-cast does not throw.
+    /// </summary>
+    public class MatchListWorkSetDataContext : EPDedicatedEventBase
+    {
+        private MatchListDataCount _value;
+        private string _key;
+
+        public override string Key
+        {
+            get { return _key; }
+            set { _key = value; }
+        }
+        public override object Value
+        {
+            get { return _value; }
+            set { _value = value as MatchListDataCount; }
+        }
+        public override Action<string, object, Dictionary<string, object>, Dictionary<string, object>> DedicateTask { get; set; }
+    }
+}

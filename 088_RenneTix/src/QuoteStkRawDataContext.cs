@@ -1,0 +1,32 @@
+using Puzzle.Predefine.Domains.Infrastructure;
+using Puzzle.Predefine.Domains.Services.Quote;
+using System;
+using System.Collections.Generic;
+using TCQuoteWrapperAPILib;
+
+namespace RenneTix
+{
+
+    /// <summary>
+    /// Holds a QuoteDataStock object from TCQuoteWrapperAPILib as received, before it becomes
+    /// QuoteData. Setting Value with any other type stores null.
+    /// </summary>
+    public class QuoteStkRawDataContext : EPDedicatedEventBase
+    {
+        private QuoteDataStock _value;
+        private string _key;
+
+        public override string Key
+        {
+            get { return _key; }
+            set { _key = value; }
+        }
+        public override object Value
+        {
+            get { return _value; }
+            set { _value = value as QuoteDataStock; }
+        }
+        public override Action<string, object, Dictionary<string, object>, Dictionary<string, object>> DedicateTask { get; set; }
+
+    }
+}
