@@ -26,7 +26,7 @@ using Puzzle.Predefine.Domains.Services;
 
 
 using System.IO.Pipes;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Services.BasicService;
 using Puzzle.Predefine.Domains.Services.Order.LogAccountComm;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using Newtonsoft.Json;
 

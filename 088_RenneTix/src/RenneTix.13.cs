@@ -7,7 +7,7 @@ using System.Xml.XPath;
 using System.Runtime.Remoting.Messaging;
 using Newtonsoft.Json;
 using Prism.Events;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using I4FrameworkComponent.Core;
 using I4FrameworkComponent.Predefine.Interfaces;
 using I4FrameworkComponent.Interfaces.Services;

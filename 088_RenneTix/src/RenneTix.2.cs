@@ -1,6 +1,6 @@
 namespace RenneTix
 {
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     using Newtonsoft.Json.Linq;
     using Puzzle.Predefine.Domains;

@@ -19,7 +19,7 @@ using Puzzle.Predefine.Database.Base;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Puzzle.Predefine.Helper;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Puzzle.Predefine.Interfaces.Configuration.Service;
 using I4Framework;
 using System.Xml.XPath;

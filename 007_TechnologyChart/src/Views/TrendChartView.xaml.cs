@@ -4,7 +4,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Events;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;

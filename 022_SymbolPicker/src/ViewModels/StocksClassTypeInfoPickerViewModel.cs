@@ -1,4 +1,4 @@
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Commands;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Ecoders;

@@ -21,7 +21,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using WpfAppTreeView;
 using static I4Framework.Define;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using PositionTracker.DataModels.ServiceData;
 
 namespace PositionTracker.Views

@@ -1,5 +1,5 @@
 using M2UIControl.Enums;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Utilities;
 using QuikVol.Enums;

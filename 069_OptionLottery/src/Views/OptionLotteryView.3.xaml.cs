@@ -3,7 +3,7 @@ namespace OptionLottery.Views
     using System.ComponentModel.Composition;
     using System.Windows;
     using System.Windows.Controls;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using Prism.Events;
     using Predefine.Domains;
     using Predefine.Event;

@@ -10,7 +10,7 @@ using Puzzle.I4.Api.Domains.Services.ReportData;
 using Puzzle.QuoteTrade.Api.Domains.Main;
 using Puzzle.QuoteTrade.Api.Domains.Services.Order;
 using Prism.Mvvm;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -9,7 +9,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 
 using CombPositionModule.ViewModels;
 using I4Framework;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Runtime.CompilerServices;
 using TradeCore.Models;
 using Prism.Regions;
