@@ -1,4 +1,3 @@
-using I4Framework.Prism.Module;
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;

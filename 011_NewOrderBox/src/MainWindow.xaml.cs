@@ -8,7 +8,6 @@ using System.Windows.Input;
 using TCoreAPI;
 using System.Windows.Controls.Primitives;
 using I4Framework;
-using I4Framework.Domain.Model;
 using System.Threading;
 
 namespace NewOrderBox

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Markup;
-using I4Framework.CoModel;
 using I4Framework;
 using System.Diagnostics;
 

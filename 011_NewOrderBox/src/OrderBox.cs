@@ -10,8 +10,7 @@ using System.Linq;
 using Xceed.Wpf.Toolkit;
 
 using I4Framework;
-using I4Framework.Define;
-using I4Framework.Conn;
+using static I4Framework.Define;
 using System.Windows.Threading;
 using System.Threading;
 using System.Windows.Interop;

@@ -1,7 +1,5 @@
 using I4Framework;
-using I4Framework.Define;
-using I4Framework.Modules;
-using I4Framework.Service;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

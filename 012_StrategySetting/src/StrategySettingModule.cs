@@ -13,7 +13,7 @@ using System;
 using System.Collections.Concurrent;
 using StrategySetting.ViewModels;
 using System.Windows;
-using I4Framework.Define;
+using static I4Framework.Define;
 using StrategySetting.Views;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 

@@ -11,7 +11,7 @@ using TCTradeWrapperAPILib;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Enum;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Hedging;

@@ -9,8 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using I4Framework.Infrastructure.Subscription;
-using I4Framework.Infrastructure.Subscription.Args;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Quote;
 using Puzzle.Predefine.Domains.Services.Notices;
@@ -29,7 +27,6 @@ using Puzzle.Predefine.Utilities;
 using Puzzle.Predefine.ViewModels;
 using AccountBalanceEventArgs = Puzzle.Predefine.Interfaces.Services.Order.AccountBalanceEventArgs;
 using IOrderService = Puzzle.Predefine.Interfaces.Services.Order.IOrderService;
-using KernelLocator = I4Framework.Infrastructure.ServiceLocator.KernelLocator;
 
 namespace TCoreOrderService
 {

@@ -16,7 +16,7 @@ using TCoreAPI;
 using System.Windows.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Controls;

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework;
 using PositionTracker.ViewModels;
 using PositionTracker.Common;

@@ -1,6 +1,6 @@
 using CommonServiceLocator;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using PositionTracker.ViewModels;
 using PositionTracker.Views;
 using Puzzle.Predefine.Domains.Services.Order;

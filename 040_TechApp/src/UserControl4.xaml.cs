@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TechLine;
 using TCoreAPI;
 using TechLine.Controller;

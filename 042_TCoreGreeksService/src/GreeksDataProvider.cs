@@ -1,4 +1,3 @@
-using I4Framework.Commons.Classes;
 using Newtonsoft.Json.Linq;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Enum;

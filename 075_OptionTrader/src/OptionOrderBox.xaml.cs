@@ -16,7 +16,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Xceed.Wpf.Toolkit;
-using I4Framework.Define;
+using static I4Framework.Define;
 using static TCoreAPI.Util;
 using static TCoreAPI.Member;
 using TCoreAPI;

@@ -17,7 +17,7 @@ using Xceed.Wpf.Toolkit;
 using System.Diagnostics;
 using System.Windows.Threading;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 namespace OptionTrader
 {

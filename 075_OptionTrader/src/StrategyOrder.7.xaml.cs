@@ -10,7 +10,6 @@ using TCoreAPI;
 using I4Framework;
 using static TCoreAPI.Util;
 using static I4Framework.Func;
-using LogStatus = I4Framework.Define.LogStatus;
 using TechApp;
 using TechApp.Utils;
 using Newtonsoft.Json;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using TCQuoteWrapperAPILib;
 using I4Framework;
-using LogStatus = I4Framework.Define.LogStatus;
 
 namespace OptionTrader
 {

@@ -1,6 +1,6 @@
 using CommonControl;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using OptionTrader.Define;
 using Order.Define;
 using System;

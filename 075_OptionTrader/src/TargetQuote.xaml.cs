@@ -15,7 +15,6 @@ using GreeksCalculator;
 using I4Framework;
 using TCoreAPI;
 using DataObject = TCoreAPI.DataObject;
-using MessageType = I4Framework.Define.MessageType;
 
 namespace OptionTrader
 {

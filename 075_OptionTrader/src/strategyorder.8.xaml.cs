@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using NewOrderBox;

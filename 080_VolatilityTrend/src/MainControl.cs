@@ -17,9 +17,7 @@ using Newtonsoft.Json;
 
 using Prism.Regions;
 
-using I4Framework.Define;
-using I4Framework.Interface;
-using I4Framework.Mode;
+using static I4Framework.Define;
 
 using Puzzle.CommandConst;
 using Puzzle.Predefine;  //使用全域變數

@@ -1,5 +1,5 @@
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Win.Component.TUVS.API.Quote;
 using I4Win.Component.TUVS.DataCoverter;
 using I4Win.Component.TUVS.Messages;

@@ -15,7 +15,7 @@ namespace Order
     using System.Xml.Serialization;
 
     using I4Framework;
-    using I4Framework.Define;
+    using static I4Framework.Define;
     using CommonControl;
     using TCoreAPI;
     using TCoreAPI.Structure;

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using I4Framework;
 using TCoreAPI;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Xceed.Wpf.Toolkit;
 using System.Threading;
 using System.Windows.Threading;

@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Newtonsoft.Json;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TCoreAPI;
 using static I4Framework.Func;
 using static TCoreAPI.Quote;

@@ -22,7 +22,7 @@ using Xceed.Wpf.Toolkit;
 
 
 using Microsoft.Win32;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Configuration;
 
 

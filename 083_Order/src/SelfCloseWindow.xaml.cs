@@ -1,11 +1,10 @@
 using I4Framework;
-using I4Framework.Logic;
 using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 using TCoreAPI;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 namespace Order
 {

@@ -10,7 +10,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using FastOrderBox;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using NewOrderBox;
 
 namespace Order

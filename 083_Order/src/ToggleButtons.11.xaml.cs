@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using TCTradeWrapperAPILib;
 using System.Windows;
 using System.Runtime.InteropServices;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TCTradeWrapperAPILib;
 
 namespace Order

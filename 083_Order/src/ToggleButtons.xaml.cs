@@ -1,7 +1,5 @@
 using I4Framework;
-using I4Framework.BaseController;
-using I4Framework.Define;
-using I4Framework.Objects;
+using static I4Framework.Define;
 using NewOrderBox;
 using FastOrderBox;
 using System;

@@ -12,7 +12,7 @@ using TCoreAPI;
 using TCoreAPI.Model.redis;
 using TCQuoteWrapperAPILib;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using CommonControl;
 using Newtonsoft.Json;
 

@@ -6,7 +6,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using I4_Product;
 using I4Framework;
-using I4Framework.Attribute;
 using System.Windows.Media;
 using TCoreAPI;
 using System.Windows.Media.Animation;

@@ -11,7 +11,7 @@ using System.Threading;
 using TCoreAPI;
 using System.Windows.Media;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.IO;
 using I4Framework.Utilities;
 using Newtonsoft.Json.Linq;

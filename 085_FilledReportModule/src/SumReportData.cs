@@ -6,7 +6,7 @@ using System.Linq;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
 using TCoreAPI;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework;
 
 namespace FilledReportModule

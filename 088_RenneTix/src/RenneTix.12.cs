@@ -12,7 +12,6 @@ using Puzzle.Predefine.Interfaces.Services.Symbol;
 using Puzzle.Predefine.Utilities;
 
 using I4Framework;
-using I4Framework.Interfaces;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Constants;
 using Puzzle.Predefine.Interfaces.Services.OrderInfo;

@@ -13,11 +13,9 @@ using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services.Trade;
 using I4Framework;
-using I4Framework.Define;
-using I4Framework.Viewable;
+using static I4Framework.Define;
 using Puzzle.Predefine.EventBusType.Model.App;
 using BrateRel.lib;
-using UnityGlobal = I4Framework.Dependency.Unity.UnityGlobal;
 using Puzzle.Predefine.Enum;
 
 namespace RenneTix

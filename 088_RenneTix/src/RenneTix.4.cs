@@ -1,4 +1,3 @@
-using I4Framework.Helper;
 using Newtonsoft.Json;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;

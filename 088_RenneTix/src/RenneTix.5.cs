@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Puzzle.CommonService;
 using Puzzle.CommonService.Domains;
-using I4Framework.Application;
 using Puzzle.I4Service;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;
@@ -23,7 +22,6 @@ using TCoreAPI;
 using TCoreAPI.Domains.Service;
 using TCoreAPI.Enums;
 using TCQuoteWrapperAPILib;
-using Container = I4Framework.DependencyInjection.Core.Container;
 using Puzzle.Predefine.Domains.Services;
 
 namespace RenneTix

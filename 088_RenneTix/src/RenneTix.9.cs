@@ -15,7 +15,6 @@ using System.Windows;
 using TCoreAPI;
 using TCoreAPI.Interface;
 using TCQuoteWrapperAPILib;
-using static I4Framework.SystemCore;
 
 
 namespace RenneTix

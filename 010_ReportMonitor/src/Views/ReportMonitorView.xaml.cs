@@ -1,5 +1,5 @@
 using Prism.Ioc;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;

@@ -11,7 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Puzzle.Interfaces.Infrastructure;
 using System.Threading;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TCoreAPI;
 
 

@@ -1,6 +1,6 @@
 using DeltaSpiritLevel.ViewModels;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Puzzle.Interfaces.Infrastructure;

@@ -1,7 +1,7 @@
 namespace TQuoteOrderBox.Views
 {
     using I4Framework;
-    using I4Framework.Define;
+    using static I4Framework.Define;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using Puzzle.Interfaces.Infrastructure;

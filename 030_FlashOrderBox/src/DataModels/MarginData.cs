@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Windows.Controls;
 using I4Framework;
-using I4Framework.Extend;
 using Predefine.Contracts;
 using Predefine.Enums;
 using Predefine.Models;

@@ -7,8 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using FlashOrderBox.DataModels;
 using FlashOrderBox.Messenger;
-using I4Framework.DataBus.Enums;
-using I4Framework.Extensions;
 using Newtonsoft.Json;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Base.Bases;

@@ -23,7 +23,7 @@ using static TCoreAPI.Util;
 using FlashOrderBox.DataModels;
 using System.Diagnostics;
 using Puzzle.Predefine.Enum.Quote;
-using I4Framework.Define;
+using static I4Framework.Define;
 using static Puzzle.Predefine.Func.Account;
 using I4Framework;
 using System.Timers;

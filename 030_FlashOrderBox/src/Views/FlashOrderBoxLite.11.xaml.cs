@@ -19,7 +19,6 @@ using I4Framework;
 using Puzzle.Infrastructure.Events;
 using System.Collections.Generic;
 using FlashOrderBox.DataLogic;
-using I4Framework.Resource;
 using Xceed.Wpf.Toolkit;
 using Puzzle.Predefine.Domains.Services.Quote;
 

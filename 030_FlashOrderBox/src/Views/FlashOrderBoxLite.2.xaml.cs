@@ -1,4 +1,3 @@
-using I4Framework.Json;
 using I4Framework.Utilities;
 using System;
 using System.Collections.Generic;

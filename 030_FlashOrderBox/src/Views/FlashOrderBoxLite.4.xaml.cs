@@ -2,7 +2,7 @@ using FlashOrderBox.DataModels;
 using FlashOrderBox.SmartOption;
 using FlashOrderBox.TPlusOption;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using Prism.Events;
 using Puzzle;

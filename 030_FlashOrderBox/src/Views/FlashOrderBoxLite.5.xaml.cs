@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using Puzzle.AccountAgent.Domains.Common;
 using Puzzle.Predefine.Domains.Common;
 using Newtonsoft.Json;
-using I4Framework.Utils;
 using Xceed.Wpf.Toolkit;
 using Puzzle.Predefine.Domains.Setting.View;
 using Puzzle.Predefine.Domains.Common.Account;

@@ -24,7 +24,7 @@ using Puzzle.Predefine.Domains.Services.Trading;
 using Puzzle.Predefine.Enum.Services.Order;
 using Puzzle.Predefine.Enum.Services.SmartTrader;
 using TCoreAPI.Domains;
-using I4Framework.Define;
+using static I4Framework.Define;
 using static FlashOrderBox.Function;
 using Prism.Events;
 using FlashOrderBox.DataModels;

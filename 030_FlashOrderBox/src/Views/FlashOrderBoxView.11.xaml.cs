@@ -2,7 +2,7 @@ using FlashOrderBox.CustomControl;
 using FlashOrderBox.DataModels;
 using FlashOrderBox.ViewModels;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Prism.Commands;
@@ -28,7 +28,6 @@ using Puzzle.Predefine.Domains.Services.MarketData;
 using Puzzle.Predefine.Domains.Defines;
 using Prism.Ioc;
 using Puzzle.Services.Extension;
-using I4Framework.Dfine;
 using Puzzle.Predefine.Domains.Services.Extension;
 
 namespace FlashOrderBox.Views

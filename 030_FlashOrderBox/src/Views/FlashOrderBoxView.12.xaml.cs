@@ -11,7 +11,6 @@ using System.Windows.Threading;
 using FlashOrderBox.DataModels;
 using FlashOrderBox.ViewModels;
 using I4Framework;
-using I4Framework.Extensions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Puzzle.Predefine.Domains;

@@ -11,7 +11,7 @@ using FlashOrderBox.BlackSet;
 using FlashOrderBox.DataModels;
 using FlashOrderBox.Models;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Predefine;

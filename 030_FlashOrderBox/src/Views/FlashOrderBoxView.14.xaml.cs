@@ -2,7 +2,7 @@ using FlashOrderBox.DataModels;
 using FlashOrderBox.Providers;
 using FlashOrderBox.ViewModels;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Prism.Ioc;
 using Puzzle.Interfaces.Domains;
 using Puzzle.Interfaces.Infrastructure;

@@ -1,10 +1,7 @@
 using FlashOrderBox.DataModels;
 using FlashOrderBox.PrismEvents;
 using I4Framework;
-using I4Framework.Define;
-using I4Framework.Events.EventArg;
-using I4Framework.Events.PrismEvents;
-using I4Framework.ViewModels;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Prism.Ioc;
@@ -39,7 +36,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using TCoreAPI;
-using LogLevel = I4Framework.Define.LogLevel;
 
 namespace FlashOrderBox.Views
 {

@@ -1,4 +1,3 @@
-using I4Framework.Models;
 using Newtonsoft.Json;
 using Prism.Events;
 using Prism.Ioc;

@@ -1,6 +1,6 @@
 using FlashOrderBox.DataModels;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using Puzzle.Interfaces.Infrastructure;

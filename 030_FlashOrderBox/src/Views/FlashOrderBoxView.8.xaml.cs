@@ -6,7 +6,6 @@ using I4Form.Model;
 using I4Form.Model.Greeks;
 using I4Form.ViewModel;
 using I4Framework;
-using I4Framework.Global.Behavior;
 using Newtonsoft.Json;
 using Predefine.Utilities;
 using Puzzle.Interfaces.Infrastructure;

@@ -3,7 +3,7 @@ using FlashOrderBox.DataModels;
 using FlashOrderBox.DataModels.Messages;
 using FlashOrderBox.DataModels.Strategy;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Predefine.Prism.UnityPrismAdapter;

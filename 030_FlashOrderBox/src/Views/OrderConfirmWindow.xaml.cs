@@ -5,7 +5,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 namespace FlashOrderBox.Views
 {

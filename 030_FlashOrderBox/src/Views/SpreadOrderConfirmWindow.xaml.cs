@@ -1,7 +1,7 @@
 using FlashOrderBox.Models;
 using FlashOrderBox.ViewModels;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Predefine.Database.DataModel;
 using System;
 using System.Collections.Generic;
@@ -10,7 +10,6 @@ using System.Reflection;
 using System.IO;
 using TCoreAPI;
 using System.Windows.Input;
-using I4Framework.AppCommonCache;
 using Repository;
 using Prism.Events;
 using System.Windows;

@@ -6,7 +6,7 @@ using TCoreAPI;
 using TCore.QuoteClient;
 using FlashOrderBox.Models;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Predefine.Database;
 using FlashOrderBox.ViewModels;
 

@@ -26,7 +26,6 @@ using Util;
 using WindowsControl;
 using static Puzzle.Predefine.Domains.Services.Constant;
 using System.Windows.Forms;
-using I4Framework.Connections.Thrift;
 using PositionTracker.Services;
 using PositionTracker.Share;
 using I4Framework;

@@ -25,7 +25,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Application = System.Windows.Application;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Windows.Media;
 using System.Diagnostics;
 using Prism.Mvvm;

@@ -1,6 +1,5 @@
 using I4Framework;
-using I4Framework.BaseModal;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using PositionTracker.DataModels;

@@ -12,7 +12,7 @@ using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Structure;
 using Util = TCoreAPI.Util;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Puzzle.Predefine.Utilities;
 using System;
 using System.Collections;

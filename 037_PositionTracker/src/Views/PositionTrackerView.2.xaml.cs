@@ -17,7 +17,7 @@ using System.Threading;
 using System.ComponentModel;
 using PositionTracker.DataModels;
 using TCoreAPI.EventArgModels;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Func = I4Framework.Func;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Domains;

@@ -1,8 +1,7 @@
 #region
 
 using I4Framework;
-using I4Framework.BindingModels;
-using I4Framework.Define;
+using static I4Framework.Define;
 using PositionTracker.Controls;
 using PositionTracker.DataModels;
 using PositionTracker.ViewModels;

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Utilities;
 using TCoreAPI;

@@ -6,7 +6,7 @@ using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Interfaces;
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 using System;
 using System.Collections;

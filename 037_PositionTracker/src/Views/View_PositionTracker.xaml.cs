@@ -3,7 +3,7 @@
 using System;
 using System.Windows;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using PositionTracker.Define;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

@@ -1,6 +1,6 @@
 using ReportModule.Views;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Prism.Events;
 using Prism.Interactivity.InteractionRequest;
 using Prism.Mvvm;

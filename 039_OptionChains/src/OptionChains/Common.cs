@@ -11,7 +11,6 @@ using TCoreAPI;
 using I4Framework;
 using System.Threading;
 using Microsoft.Win32;
-using LogStatus = I4Framework.Define.LogStatus;
 
 
 namespace OptionChains

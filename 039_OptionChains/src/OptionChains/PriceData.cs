@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Media;
 
-using I4Framework.BaseClass;
 
 using OptionChains.ViewModels;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using I4Framework.Toolkit;
 
 using M2UIControl.Enums;
 using M2UIControl.Models;

@@ -12,7 +12,7 @@ using Prism.Commands;
 using Prism.Regions;
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Domains.Stock;

@@ -9,7 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using TCoreAPI;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 namespace SpreadQuote.Views
 {

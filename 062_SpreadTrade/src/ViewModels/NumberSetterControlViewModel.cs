@@ -7,7 +7,7 @@ using System.Windows;
 using Puzzle.Predefine.Enums;
 using System.Windows.Input;
 using SpreadTrade.DataModels;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework;
 
 namespace SpreadTrade.ViewModels

@@ -1,7 +1,3 @@
-using I4Framework.Exceptions;
-using I4Framework.Extensions;
-using I4Framework.Utils;
-using I4Framework.Wpf.Convert;
 using Prism.Commands;
 using PuzzleClient.Configs;
 using PuzzleClient.Models;
@@ -43,7 +39,6 @@ using Puzzle.Predefine.Domains.Services.TradeServer.Entitys;
 using SpreadTrade.Resources.Messages;
 
 using TCoreAPI;
-using I4Framework.Wpf.Resources;
 using Puzzle.Predefine.Domains.Services.Events.Entitys.Balance;
 using PuzzleClient.Views;
 using Prism.Events;

@@ -1,6 +1,5 @@
 using I4Framework;
 using I4Framework.Utilities;
-using I4Framework.ViewModels;
 using Prism.Ioc;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Utilities;
 using IntercommoditySpread.Models;
 using TCoreAPI;

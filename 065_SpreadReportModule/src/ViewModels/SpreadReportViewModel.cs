@@ -1,5 +1,4 @@
 using I4Framework;
-using I4Framework.ViewModel.Config;
 using Prism.Commands;
 using Prism.Interactivity.InteractionRequest;
 using Prism.Mvvm;
@@ -31,7 +30,6 @@ using Puzzle.Predefine.Utility;
 using Puzzle.Predefine.Interfaces.Services.ControlPanel;
 using Puzzle.Predefine.Interfaces.Commands;
 using Puzzle.Predefine.Interfaces.Services.Log;
-using I4Framework.ViewModel;
 using Prism.Regions;
 using Newtonsoft.Json;
 

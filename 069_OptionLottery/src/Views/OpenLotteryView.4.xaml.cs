@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using I4Framework.async;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using TCoreAPI;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using I4Framework.MVVM;
 using OptionLottery.ViewModels;
 using System;
 using System.Collections.Concurrent;

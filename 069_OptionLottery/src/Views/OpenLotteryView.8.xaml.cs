@@ -25,7 +25,6 @@ using TCore.ThreadHelp;
 using TLot.DataField;
 using TLot.InfoReturn;
 using TLot.TLotIDataType;
-using static I4Framework.SocketService.SocketService;
 using static OptionLottery.Helper.OptionHelper;
 using static OptionLottery.Helper.OptionReturnHelper;
 using static OptionLottery.Models.OptionEnum;

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using OptionLottery.Common;
 using OptionLottery.ViewModels;
 using Prism.Logging;

@@ -1,6 +1,6 @@
 using CombPositionModule.ViewModels;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -19,7 +19,7 @@ using Microsoft.Win32;
 using System.Collections.ObjectModel;
 using System.Text.RegularExpressions;
 using System.Runtime.CompilerServices;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TCoreAPI;
 
 namespace CombPositionModule.Views

@@ -15,7 +15,7 @@ using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Utilities;
 using Puzzle.Predefine.Enum.Services.Quote;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Windows.Input;
 using Puzzle.Predefine.Interfaces;
 using System.Collections.ObjectModel;

@@ -15,7 +15,7 @@ namespace FilledReportModule.Views
     using Puzzle.Predefine.Utilities;
     using Puzzle.Predefine.Domains;
     using Puzzle.Predefine.Enum;
-    using I4Framework.Define;
+    using static I4Framework.Define;
     using System.Collections.ObjectModel;
 
     /// <summary>

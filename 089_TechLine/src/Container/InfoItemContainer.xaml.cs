@@ -10,8 +10,7 @@ using TechLine.Components.Foundation;
 using TechLine.Controller;
 using I4Framework;
 using System.Windows.Input;
-using I4Framework.BaseActor;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 namespace TechLine.Container
 {

@@ -5,8 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using TCoreAPI;
-using I4Framework.KCharting;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Collections.Concurrent;
 
 namespace TechLine.Controller

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Threading;
 
-using I4Framework.Define;                // LogStatus
+using static I4Framework.Define;                // LogStatus
 using TCoreAPI;                          // Util, Quote
 using TCQuoteWrapperAPILib;              // TCQuoteAPIEx
 

@@ -17,9 +17,7 @@ using TechLine.Controller;
 using TCPackLib;
 using TCChartLib;
 using TCQuoteWrapperAPILib;
-using I4Framework.Define;
-using I4Framework.Define.TI5Alert;
-using I4Framework.Utilitys;
+using static I4Framework.Define;
 
 using TCoreAPI;
 using TCoreAPI.DataStruct;

@@ -5,7 +5,7 @@ namespace TechLine.Controller
   using System.Linq;
   using System.Windows;
   using System.Windows.Controls;
-  using I4Framework.Define;
+  using static I4Framework.Define;
   using System.Windows.Media.Animation;
   using System.Diagnostics;
   using System.Windows.Threading;

@@ -1,15 +1,9 @@
 using I4Framework;
-using I4Framework.CSharpUtil.Controls;
-using I4Framework.CSharpUtil.PublicClass;
-using I4Framework.Define;
-using I4Framework.Logic;
-using I4Framework.Style;
+using static I4Framework.Define;
 
 namespace TechLine.Controller
 {
     using System.Security.Cryptography;
-    using I4Framework.Logic.SocketServer;
-    using I4Framework.Object;
     using Microsoft.Win32;
     using System.ComponentModel;
     using System.Data;
@@ -38,7 +32,6 @@ namespace TechLine.Controller
     using TechLine.Container;
     using TechLine.Control;
     using TechLine.DrawLine;
-	using I4Framework.Logic.Communication;
 
     /// <summary>
     /// MultiMainControl

@@ -26,7 +26,7 @@ using TechLine.Components.Base;
 using TCLib.TC_GVTrade;
 using TChart.Main.Func;
 using System.Windows.Threading;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TechLine.Container;
 
 namespace TechLine.Controller

@@ -1,4 +1,3 @@
-using I4Framework.Commands.CoroutineCommand;
 using Puzzle.Predefine.Command;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Order;

@@ -9,9 +9,8 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
-using I4Framework.Controls.Container;
 using Puzzle.MyInformationCenter.Controls;
 
 using Puzzle.Predefine.Interfaces;

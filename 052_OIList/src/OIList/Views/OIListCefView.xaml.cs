@@ -8,7 +8,7 @@ using System.Windows.Threading;
 using CefSharp;
 using CefSharp.Wpf;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Puzzle.Interfaces.Infrastructure;

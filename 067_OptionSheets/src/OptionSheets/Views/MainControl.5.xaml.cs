@@ -17,7 +17,7 @@ using Newtonsoft.Json;
 using System.Diagnostics;
 using I4Framework;
 using static I4Framework.Func;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Puzzle.Predefine.Domains.Services.Quote;
 
 namespace OptionSheets.Views

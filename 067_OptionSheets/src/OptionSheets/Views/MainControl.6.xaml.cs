@@ -28,7 +28,6 @@ using Puzzle.Predefine.Domains.Remoting;
 using OptionSheets.ViewModels;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Framework.Apis;
-using I4Framework.TRDLib.Util;
 using Puzzle.Predefine.Models.Entity;
 using Puzzle.Predefine.Domains.Serilog;
 

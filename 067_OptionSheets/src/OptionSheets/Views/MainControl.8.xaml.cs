@@ -24,7 +24,6 @@ using OptionQuoteSheets;
 using Puzzle.Predefine.Constants;
 using OptionQuoteSheets.ViewModels;
 using Prism.Interactivity.InteractionRequest;
-using I4Framework.Others;
 
 namespace OptionSheets.Views
 {

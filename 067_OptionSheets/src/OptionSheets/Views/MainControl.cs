@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using I4Framework.Log;
 using PresentationFramework.ExControl.DataGridD;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Domains;

@@ -13,7 +13,7 @@ using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Quotes;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TCoreAPI;
 using System.Collections.ObjectModel;
 using Prism.Commands;

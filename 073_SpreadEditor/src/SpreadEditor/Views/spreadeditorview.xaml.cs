@@ -16,7 +16,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.IO;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Puzzle.Interfaces.Infrastructure;
 using TCoreAPI;
 using SpreadEditor.ViewModels;
