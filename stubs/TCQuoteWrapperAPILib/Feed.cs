@@ -71,6 +71,15 @@ namespace TCQuoteWrapperAPILib
         /// <summary>Feed: appends one tick; GetItem(index, item) copies it into the program's item.</summary>
         public void FeedItem(TimeAndSalesItem item) { _items.Add(item); }
 
+        /// <summary>Feed: the value GetItemData gives for the given arguments.</summary>
+        public void FeedValue(string getter, object value, params object[] args) { Store.Put(this, getter, value, args); }
+
+        public int ItemCount { get { return _items.Count; } }
+        public dynamic StartTime { get; set; }
+        public dynamic EndTime { get; set; }
+
+        public dynamic GetItemData(object a0, object a1) { return Store.Get<dynamic>(this, "GetItemData", a0, a1); }
+
         public void GetItem(object a0, object a1)
         {
             int index = System.Convert.ToInt32(a0);

@@ -12,9 +12,6 @@ namespace TCQuoteWrapperAPILib
     {
         private static readonly ConditionalWeakTable<object, Dictionary<string, object>> _values = new ConditionalWeakTable<object, Dictionary<string, object>>();
 
-        /// <summary>Everything the program sent through a call that gives nothing back, in order.</summary>
-        internal static readonly List<string> Sent = new List<string>();
-
         private static string Subject(string name)
         {
             foreach (string prefix in new[] { "Set", "Get", "Add", "Query", "Remove" })
@@ -63,7 +60,8 @@ namespace TCQuoteWrapperAPILib
                 {
                     Of(owner).Remove(Key("Add" + Subject(name), args, args.Length));
                 }
-                Sent.Add(name + "(" + string.Join(",", Array.ConvertAll(args, a => Convert.ToString(a, CultureInfo.InvariantCulture))) + ")");
+                // The last call of each kind is kept with its arguments.
+                Of(owner)["Sent|" + name] = args;
             }
         }
 

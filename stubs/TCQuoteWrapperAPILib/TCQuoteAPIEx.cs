@@ -1,6 +1,7 @@
 // Stand-in for the trading core's COM API (interop library TCQuoteWrapperAPILib): the quote connection.
-// The quote server can't be had: a login is refused, subscriptions and topics are kept in memory, and quotes
-// reach the program only once quote data has been put in through FeedQuoteData (a test's own call).
+// The quote server can't be had: a login (Create/Start) is refused, the credential-less connection to the local
+// core is accepted, subscriptions and topics are kept in memory, and quotes reach the program only once quote
+// data has been put in through FeedQuoteData (a test's own call).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -51,11 +52,26 @@ namespace TCQuoteWrapperAPILib
             OnCommandMsg?.Invoke((int)CommandMsgType.BASIC, LoginRefusedCode, "Login refused: no quote server " + LoginServer);
         }
 
-        /// <summary>Refused: no quote server can check the login (the refusal also comes as a command message).</summary>
+        /// <summary>Message type and code of the connection to the local core (no login or key goes with it).</summary>
+        private const int ConnectionStatusMsg = 0;
+        private const int ConnectedCode = 1;
+
+        /// <summary>
+        /// Connects to the local core: it carries no login, so it is accepted (1, and OnCommandMsg with the
+        /// connected code); quotes still come only from FeedQuoteData.
+        /// </summary>
         public int Connect(object a0)
         {
-            OnCommandMsg?.Invoke((int)CommandMsgType.BASIC, LoginRefusedCode, "Login refused: no quote server (connect type " + Convert.ToString(a0) + ")");
-            return LoginRefusedCode;
+            OnCommandMsg?.Invoke(ConnectionStatusMsg, ConnectedCode, "Connected (connect type " + Convert.ToString(a0) + ")");
+            return ConnectedCode;
+        }
+
+        /// <summary>Feed: a command message of the core (a test's own call), raised on every quote connection of the process.</summary>
+        public static void FeedCommandMsg(int msgType, int msgCode, string msgString)
+        {
+            List<TCQuoteAPIEx> targets;
+            lock (_instances) { targets = new List<TCQuoteAPIEx>(_instances); }
+            foreach (TCQuoteAPIEx api in targets) api.OnCommandMsg?.Invoke(msgType, msgCode, msgString);
         }
 
         public void SubSymbol(object a0) { Subscribe((int)DataType.QUOTE, a0, true); }

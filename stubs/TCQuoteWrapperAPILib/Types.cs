@@ -27,7 +27,7 @@ namespace TCQuoteWrapperAPILib
     public enum USEDEF_QUOTE_DATA_INDEX { uqINDEX_UQKEY, uqINDEX_RTHV20, uqINDEX_IVMA5, uqINDEX_IVMA10, uqINDEX_IVMA20, uqINDEX_VIXMA3, uqINDEX_VIXMA5, uqINDEX_VIXMA10 }
     public enum TORDERSIDE { TORDER_SIDE_BUY = 1, TORDER_SIDE_SELL = 2 }
     public enum TORDERTYPE { TORDER_TYPE_MARKET }
-    public enum SecurityType { SECTYPE_STOCK = 1, Stock = 1, SECTYPE_FUTURE = 2, SECTYPE_IDX_NORMAL = 4 }
+    public enum SecurityType { SECTYPE_STOCK = 1, SECTYPE_FUTURE = 2, SECTYPE_IDX_NORMAL = 4 }
     public enum SECURITY_TYPE { SECURITY_TYPE_OPTION = 3 }
     public enum QUOTE_DATA_OPTION { RecSeqNo, BreakRefPrice }
     public enum EnumTCQuoteOption { PermanentConnection, CheckHeartBeat }

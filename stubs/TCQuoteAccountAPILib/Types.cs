@@ -1,0 +1,6 @@
+// Stand-in for the trading core's COM API (interop library TCQuoteAccountAPILib): the broker's servers behind it can't be had,
+// so it keeps in memory what the program sends and raises the events the program listens for from that input.
+namespace TCQuoteAccountAPILib
+{
+    public partial class QuoteAccount { }
+}
