@@ -22,7 +22,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using TCoreAPI;
 using System.Diagnostics;
-using static APPManager.Define;
 using static I4Framework.Define;
 
 namespace APPManager
@@ -599,7 +598,7 @@ namespace APPManager
                 {
                     if (MainContent.quotePreference.dict_product_setting_default.Count == 0)
                     {
-                        MainContent.quotePreference.Reload(reload_twsc_config: false);
+                        MainContent.quotePreference.Reload(false);
                     }
 
                     Dictionary<string, string> dict_1 = new Dictionary<string, string>();

@@ -13,7 +13,6 @@ using APPManager.Download;
 using ReadINI;
 using TCoreAPI;
 
-using APPManager.UserLog;
 using Newtonsoft.Json;
 using System.Security.Cryptography.X509Certificates;
 using WebModules;

@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Net;  
 using I4Framework;
-using I4Framework.UI;
 using I4Framework.Serializable;
 using System.Threading;
 using System.Windows.Threading;
@@ -19,8 +18,6 @@ using System.Diagnostics;
 using APPManager.Download;
 using System.Windows.Interop;
 using System.Security.Principal;
-using I4Framework.Protocol;
-using APPManager.Lib;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using TCoreAPI;
@@ -37,44 +34,21 @@ namespace APPManager
     public partial class MainContent : UserControl
     {
         public Timer forceUpdateTimer;
-        public static MainContent self;
-        public static string TCSystemName = "TCNET";
-        public static string AppFilesPath;
-        public static bool isReviewVersion = false;
-        public static string ServerURL;
-        public static string AppRegions;
-        public static string login_id;
         /// <summary>
         /// The last accepted catalogue JSON, mirrored in the persisted "AppIdList" value. An empty
         /// string means none has been loaded yet.
         /// </summary>
-        public static string json_appIdList = "";
-        public static string DoNotShowMainWindow = "0";
-        public static Dictionary<string, string> dict_appName = new Dictionary<string, string>();
         /// <summary>
         /// Maps an appid to the version a forced update must install. It is rebuilt by
         /// PreLoadAppsIdFromServer and drained by CheckForceUpdateQueue.
         /// </summary>
-        public static Dictionary<string, string> dict_force_update = new Dictionary<string, string>();
-        public static string AppServiceKeyList = "";
-        public static string NewAppManager = "0";
-        public static string MainWindowPostfix = "1";
-        public static List<AppListItemSmall> list_appListItemSmall = new List<AppListItemSmall>();
-        public static WebProxy m_proxy = null;
         /// <summary>
         /// -1 until the first failed pre-load records the server index to stop at.
         /// </summary>
-        private static int PreLoadAppsIdFromServer_server_idx = -1;
 
-        public static Dictionary<string, string> dict_appid_install_ver = new Dictionary<string, string>();
-        public static Dictionary<string, string> dict_appid_server_ver = new Dictionary<string, string>();
-        public static Dictionary<string, string> dict_appid_update_info = new Dictionary<string, string>();
-        public static Dictionary<string, string> dict_appid_app_name = new Dictionary<string, string>();
         /// <summary>
         /// Appids waiting for a normal update. The Check methods start at most one entry per call.
         /// </summary>
-        public static List<string> update_queue = new List<string>();
-        public static bool isFirstLoadDefaultAppLayout = true;
 
         /// <summary>
         /// Maps each app folder under AppFilesPath to the APPVER in its AppInfo.xml. Folders whose

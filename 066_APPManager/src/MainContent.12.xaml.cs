@@ -1,9 +1,5 @@
-using CommonAPI;
-using pamcomm = AITOOL.Commands;
-using Gma.QrCodeNet.Encoding.Windows.Render;
 using I4Framework;
-using I4Framework.Define;
-using I4Framework.DynamicLoadNewVer;
+using static I4Framework.Define;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -16,9 +12,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using WebModules;
 using CertificateManager;
-using WpfControlLibrary;
-using Xceed.Wpf.Toolkit.Primitives;
-using oyascomm = AITOOL.Commands;
 using static I4Framework.Func;
 
 namespace APPManager {

@@ -17,13 +17,9 @@ using TCoreAPI;
 using APPManager.SystemManager;
 using MessageBox = System.Windows.MessageBox;
 using System.Threading;
-using APPManager.AllSettingControl;
-using TOMPluginAction;
 using Stopwatch = System.Diagnostics.Stopwatch;
-using LSPLogSetting;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.Window;
-using I4Framework.Define;
-using APPManager.SystemManager.Control;
+using static I4Framework.Define;
 using CertificateManager;
 
 namespace APPManager

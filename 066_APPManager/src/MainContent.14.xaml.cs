@@ -1,5 +1,5 @@
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -21,7 +21,7 @@ namespace APPManager
     public partial class MainContent : UserControl
     {
         //  還原預設版型
-        void RestoreDefaultSetting(string layoutName)
+        void RestoreDefaultSetting(string layoutName = "Default")
         {
             // Nothing is reset unless the user confirms dialog 69. After that the steps run in
             // order: settings file, layout file, common properties, alert and order-security
@@ -250,7 +250,7 @@ namespace APPManager
             }
         }
         //  匯入版型
-        void ImportLayout(string layoutName, string importFileName = "")
+        void ImportLayout(string layoutName = "Default", string importFileName = "")
         {
             // An empty importFileName opens a file dialog. Cancelling it leaves sourceFileName
             // empty, and the import returns. A path that does not exist is ignored without a
@@ -305,7 +305,7 @@ namespace APPManager
             }
         }
         //  匯出版型
-        void ExportLayout(string layoutName, string exportFileName = "")
+        void ExportLayout(string layoutName = "Default", string exportFileName = "")
         {
             // When a path is given, no dialog is shown and sourceFileName is not checked, so a
             // missing layout makes File.Copy throw. That exception is only logged by the catch

@@ -1,13 +1,8 @@
-using APPManager.App;
 using APPManager.Download;
-using APPManager.Lang;
-using APPManager.Layout;
 using CertificateManager;
 using CertificateManager.Models;
 using I4Framework;
-using I4Framework.Class;
-using I4Framework.Define;
-using I4Framework.Layout;
+using static I4Framework.Define;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -37,22 +32,13 @@ namespace APPManager
 	public partial class MainContent : UserControl
 	{
 		bool isClosingSystem = false;
-		public static MainContent self;
-		public static string login_id;
 
 		#region static object
-		public static System.Windows.Forms.NotifyIcon m_notifyIcon;
 
-		public static Window loginWin;
 
-		public static Dictionary<string, DialogWindow_ChangePassword> dict_changePwd_win = new Dictionary<string, DialogWindow_ChangePassword>();
-		public static string DoNotShowMainWindow;
-		public static string user_setting_file;
-		public static string MainWindowPostfix;
 		/// <summary>
 		/// 命令列傳入的參數
 		/// </summary>
-		public static string extern_args;
 		#endregion
 
 		#region Update 相關
@@ -438,14 +424,8 @@ namespace APPManager
 
 
 
-		public static string run_as_appid = "";
-		public static Dictionary<string, string> dict_appid_install_ver = new Dictionary<string, string>();
-		public static Dictionary<string, string> dict_appid_server_ver = new Dictionary<string, string>();
 		// 要更新的 app_id 佇列
-		public static List<string> update_queue = new List<string>();
 
-		static bool need_start_UpdateI4Framework = false;
-		static bool isSystemUpdating = false;
 
 		#endregion
 

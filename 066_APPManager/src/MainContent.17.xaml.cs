@@ -1,6 +1,5 @@
 using CefSharp;
 using I4Framework;
-using I4Framework.Controls.Baseic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

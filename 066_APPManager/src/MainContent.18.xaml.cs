@@ -8,8 +8,8 @@ using System.Windows.Documents;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using TCoreAPILib;
 using I4Framework;
+using TCoreAPI;
 using System.IO;
 using System.Windows.Media.Effects;
 using System.Diagnostics;
@@ -20,7 +20,6 @@ using System.Threading;
 using System.Management;
 using APPManager.SystemManager;
 using System.Diagnostics.Eventing.Reader;
-using APPManager.View;
 using CheckBox = System.Windows.Controls.CheckBox;
 using System.Windows.Controls.Primitives;
 using System.Windows.Controls;
@@ -31,8 +30,6 @@ using System.Windows.Threading;
 using System.Threading;
 using Newtonsoft.Json;
 using Application = System.Windows.Application;
-using APPManager.WebService.WebAPI;
-using ICSharpCode.AvalonEdit.Editing;
 
 namespace APPManager
 {

@@ -13,8 +13,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using ICSharpCode.AvalonEdit.Editing;
-using ICSharpCode.AvalonEdit;
 using System.Windows.Ink;
 using System.Timers;
 
@@ -24,14 +22,10 @@ using CefSharp.Wpf;
 using TCoreAPI;
 
 using I4Framework;
-using I4Framework.Define;
-using I4Framework.GUIFramework;
+using static I4Framework.Define;
 
-using APPManager.GUIFramework;
 using APPManager.SystemManager;
 
-using APPManager.OtherModules.aria2;
-using APPManager.OtherModules.Tool.LayoutManager;
 using Newtonsoft.Json.Linq;
 using APPManager.Download;
 using System.Windows.Controls.Primitives;
@@ -46,9 +40,7 @@ using TCMemberLoginAPILib;
 using System.Diagnostics.Eventing;
 using System.Diagnostics.Eventing.Reader;
 
-using PassController;
 using System.Security.AccessControl;
-using GuidLabs.WebModules;
 using System.DirectoryServices.AccountManagement;
 
 namespace APPManager

@@ -17,6 +17,7 @@ using System.Windows.Threading;
 using System.Runtime.InteropServices;
 using System.Windows.Controls;
 using I4Framework;
+using Serializable = I4Framework.Serializable;
 using TCoreAPI;
 
 namespace APPManager
@@ -1090,7 +1091,7 @@ namespace APPManager
                                     Func.SystemLogger(Define.LogStatus.ERROR, Application.Current, "(" + ex1.NativeErrorCode + ") " + ex1.Message + Environment.NewLine + ex1.StackTrace);
                                     if (loadingWin == null || !loadingWin.IsLoaded)
                                     {
-                                        this.GrayWindow(false);
+                                        GrayWindow(false);
 
                                         if (appLoadingTimer != null)
                                         {
@@ -1114,7 +1115,7 @@ namespace APPManager
                                     Func.SystemLogger(Define.LogStatus.ERROR, this, "[ExecuteApp] url=1 " + ex.Message + Environment.NewLine + ex.StackTrace);
                                     if (loadingWin == null || !loadingWin.IsLoaded)
                                     {
-                                        this.GrayWindow(false);
+                                        GrayWindow(false);
 
                                         if (appLoadingTimer != null)
                                         {
@@ -1137,7 +1138,7 @@ namespace APPManager
                                 Logger.Debug(this, "[ExecuteApp] eprocess is null appid=" + appId);
                                 if (loadingWin == null || !loadingWin.IsLoaded)
                                 {
-                                    this.GrayWindow(false);
+                                    GrayWindow(false);
 
                                     if (appLoadingTimer != null)
                                     {
@@ -1160,7 +1161,7 @@ namespace APPManager
                                 Process.Start(psinfo);
                                 if (loadingWin == null || !loadingWin.IsLoaded)
                                 {
-                                    this.GrayWindow(false);
+                                    GrayWindow(false);
 
                                     if (appLoadingTimer != null)
                                     {
@@ -1184,7 +1185,7 @@ namespace APPManager
                             Process.Start(psinfo);
                             if (loadingWin == null || !loadingWin.IsLoaded)
                             {
-                                this.GrayWindow(false);
+                                GrayWindow(false);
 
                                 if (appLoadingTimer != null)
                                 {
@@ -1246,7 +1247,7 @@ namespace APPManager
                         Logger.Debug(this, "[ExecuteApp] eprocess is null appid=" + appId);
                         if (loadingWin == null || !loadingWin.IsLoaded)
                         {
-                            this.GrayWindow(false);
+                            GrayWindow(false);
 
                             if (appLoadingTimer != null)
                             {

@@ -16,7 +16,7 @@ using System.Xml.Linq;
 using System.Linq;
 using Newtonsoft.Json;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using PopupKeyboard;
 using Forms = System.Windows.Forms;
 using Microsoft.Win32;
@@ -24,12 +24,6 @@ using TCoreAPI;
 using Xceed.Wpf.Toolkit;
 using TCMemberLoginAPILib;
 using WebModules;
-using ICSharpCode.AvalonEdit;
-using ICSharpCode.AvalonEdit.Highlighting;
-using ICSharpCode.AvalonEdit.Highlighting.Xshd;
-using ICSharpCode.AvalonEdit.Document;
-using ICSharpCode.AvalonEdit.Editing;
-using ICSharpCode.AvalonEdit.CodeCompletion;
 
 namespace APPManager
 {

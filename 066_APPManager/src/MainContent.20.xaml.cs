@@ -12,6 +12,7 @@ using System.IO;
 using System.Net.NetworkInformation;
 using System.Threading;
 using I4Framework;
+using Serializable = I4Framework.Serializable;
 using TCoreAPI;
 using CefSharp;
 using CefSharp.Wpf;
@@ -24,18 +25,11 @@ using System.Security.AccessControl;
 using System.Security.Cryptography.X509Certificates;
 using System.Diagnostics;
 using APPManager.Download;
-using APPManager.Download.DownloadEngine;
-using APPManager.Download.AutoCrypt;
 using System.Drawing;
 using System.Globalization;
 using Microsoft.Win32;
 using System.Windows.Threading;
 using Xceed.Wpf.Toolkit;
-using TCenter;
-using TControls;
-using APPManager.Element;
-using APPManager.Download.Elements;
-using APPManager.Loading;
 using System.Diagnostics.Eventing.Reader;
 
 namespace APPManager
@@ -115,7 +109,7 @@ namespace APPManager
             }
         }
 
-        public void ShowSystemTrayMessage(string title, string info, string url, string appid, string appver,
+        public void ShowSystemTrayMessage(string title, string info, string url = "", string appid = "", string appver = "",
         bool newOnSale = false, int type = 0, int code = 0, string brokerName = "", string account = "", string msgDate = "", string msgTime = "", bool showPopMessage = true,
         string titleColor = m_titleColor, string contentColor = m_contentColor, string bgColor = m_bgColor)
         {

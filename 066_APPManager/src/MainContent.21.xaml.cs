@@ -28,20 +28,14 @@ using System.CodeDom.Compiler;
 using ReadINI;
 using CertificateManager;
 using CertificateManager.Models;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json;
-using ICSharpCode.AvalonEdit.Document;
-using ICSharpCode.AvalonEdit.Utils;
 using System.Security.Principal;
 using System.Security.Cryptography.X509Certificates;
 using System.CodeDom;
-using TCoreAPI.TcAPIModels.CgiModels;
 using System.Security.Policy;
-using ICSharpCode.AvalonEdit.Search;
 using Microsoft.Win32;
-using TCoreAP.TcApiModels.CommandMessage;
 using System.Windows.Automation;
-using TcAPITransmitter;
 using System.ComponentModel.Design.Serialization;
 
 namespace APPManager

@@ -1,7 +1,5 @@
 using CefSharp;
 using CertificateManager;
-using Gma.QrCodeNet.Encoding;
-using Gma.QrCodeNet.Encoding.Windows.Render;
 using I4Framework;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -22,7 +20,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using TCoreAPI;
 using WebModules;
-using ICSharpCode.AvalonEdit;
 using Microsoft.Win32;
 using System.Net.NetworkInformation;
 using System.Runtime;
@@ -212,85 +209,6 @@ namespace APPManager
             }
         }
 
-        /// <summary>
-        /// Shows the membership-expiry reminder at most once while is_already_check_member_exipred
-        /// stays true. Nothing happens when login_id is empty, and the reminder is not shown when
-        /// neither expiry date is set.
-        /// </summary>
-        internal static void CheckMemberExipre(bool isAsp)
-        {
-            try
-            {
-                if (login_id != "")
-                {
-                    if (member_expire != "" || member_expire_asp != "")
-                    {
-                        if (is_member_expired || is_member_expired_asp)
-                        {
-                            if (!is_already_check_member_exipred)
-                            {
-                                // The flag is set before the modal dialog opens, so a re-entrant
-                                // call during ShowDialog cannot open a second reminder.
-                                is_already_check_member_exipred = true;
-
-                                // In the TW build the login id is written to the log only in
-                                // masked form.
-                                if (Common.IsTW)
-                                    Logger.Debug(instance, "[CheckMemberExipre] login_id=" + Util.MaskID(MainContent.login_id) + " member_expire=" + MainContent.member_expire + " member_left_day=" + MainContent.member_left_day + " is_member_expired=" + is_member_expired
-                                    + " member_expire_asp=" + MainContent.member_expire_asp + " member_left_day_asp=" + MainContent.member_left_day_asp + " is_member_expired_asp=" + is_member_expired_asp
-                                    + " ---> 顯示到期提醒 MemberExpireWindow");
-                                else
-                                    Logger.Debug(instance, "[CheckMemberExipre] login_id=" + MainContent.login_id + " member_expire=" + MainContent.member_expire + " member_left_day=" + MainContent.member_left_day + " is_member_expired=" + is_member_expired
-                                    + " member_expire_asp=" + MainContent.member_expire_asp + " member_left_day_asp=" + MainContent.member_left_day_asp + " is_member_expired_asp=" + is_member_expired_asp
-                                    + " ---> 顯示到期提醒 MemberExpireWindow");
-
-                                var win = new MemberExpireWindow(MainContent.login_id, member_expire, member_left_day, member_expire_asp, member_left_day_asp, isAsp);
-                                // An owner is assigned only when the main window is visible and
-                                // loaded. A WPF window cannot own a dialog before it has been
-                                // shown.
-                                if (DoNotShowMainWindow != "1"
-                                    && Application.Current.MainWindow.Visibility == Visibility.Visible
-                                    && Application.Current.MainWindow.IsLoaded)
-                                {
-                                    win.Owner = Application.Current.MainWindow;
-                                }
-                                win.Topmost = true;
-                                // The dialog is registered in the shared dialog list so other code
-                                // can find and close it.
-                                DialogWindow.list_all_dialogWindow.Add(win);
-                                win.ShowDialog();
-                            }
-                        }
-                        else
-                        {
-                            if (Common.IsTW)
-                                Logger.Debug(instance, "[CheckMemberExipre] login_id=" + Util.MaskID(MainContent.login_id) + " member_expire=" + MainContent.member_expire + " is_member_expired=" + is_member_expired
-                                + " member_expire_asp=" + MainContent.member_expire_asp + "is_member_expired_asp=" + is_member_expired_asp
-                                + " ---> 不顯示到期提醒 MemberExpireWindow");
-                            else
-                                Logger.Debug(instance, "[CheckMemberExipre] login_id=" + MainContent.login_id + " member_expire=" + MainContent.member_expire + " is_member_expired=" + is_member_expired
-                                + " member_expire_asp=" + MainContent.member_expire_asp + " is_member_expired_asp=" + is_member_expired_asp
-                                + " ---> 不顯示到期提醒 MemberExpireWindow");
-                        }
-                    }
-                    else
-                    {
-                        if (Common.IsTW)
-                            Logger.Debug(instance, "[CheckMemberExipre] login_id=" + Util.MaskID(MainContent.login_id) + " member_expire=" + MainContent.member_expire + " is_member_expired=" + is_member_expired
-                            + " member_expire_asp=" + MainContent.member_expire_asp + " is_member_expired_asp=" + is_member_expired_asp
-                            + " ---> 不顯示到期提醒 MemberExpireWindow");
-                        else
-                            Logger.Debug(instance, "[CheckMemberExipre] login_id=" + MainContent.login_id + " member_expire=" + MainContent.member_expire + " is_member_expired=" + is_member_expired
-                            + " member_expire_asp=" + MainContent.member_expire_asp + " is_member_expired_asp=" + is_member_expired_asp
-                            + " ---> 不顯示到期提醒 MemberExpireWindow");
-                    }
-                }
-            }
-            catch (Exception e)
-            {
-                Func.SystemLogger(Define.LogStatus.Error, instance, e.Message + Environment.NewLine + e.StackTrace);
-            }
-        }
 
         /// <summary>
         /// Clears the saved password for the account matching LoginID whose broker name contains
@@ -747,7 +665,7 @@ namespace APPManager
             {
                 if (Common.loginData.ForceLogin)
                 {
-                    var loginWin4 = loginWin as TCoreLoginWindow4;
+                    var loginWin4 = loginWin as TCoreLoginWindow5;
                     if (loginWin4 != null)
                     {
                         loginWin4.DoLogin(true, 0, true, false, "");
@@ -831,7 +749,7 @@ namespace APPManager
                     // Any other login window type leaves doLogin with no effect.
                     if (doLogin)
                     {
-                        var loginWin4 = loginWin as TCoreLoginWindow4;
+                        var loginWin4 = loginWin as TCoreLoginWindow5;
                         if (loginWin4 != null)
                         {
                             loginWin4.DoLogin(true, 0, true, onlyLoginDCore, sid);

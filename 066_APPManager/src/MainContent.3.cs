@@ -48,20 +48,6 @@ namespace APPManager
             }
         }
 
-        private void DequeueCommandMsgQueue()
-        {
-            try
-            {
-                Func.SystemLogger(Define.LogStatus.DEBUG, (this), "[DequeueCommandMsgQueue] -199 call TCLogInOut");
-                // -199 is passed through to TCLogInOut together with false; the debug log line
-                // carries the same code so the call can be traced.
-                TCLogInOut(false, -199);
-            }
-            catch (Exception ex)
-            {
-                Func.SystemLogger(Define.LogStatus.ERROR, (this), ex.Message + Environment.NewLine + ex.StackTrace);
-            }
-        }
 
         private void LoadSavedPwd()
         {
@@ -180,14 +166,14 @@ namespace APPManager
                 {
                     // Only TCoreLoginWindow3 and TCoreLoginWindow4 can retry the login; any other
                     // login window type gets no retry.
-                    TCoreLoginWindow3 inst = loginWin as TCoreLoginWindow3;
+                    TCoreLoginWindow5 inst = loginWin as TCoreLoginWindow5;
                     if (inst != null)
                     {
                         inst.DoLogin(true);
                     }
                     else
                     {
-                        TCoreLoginWindow4 inst2 = loginWin as TCoreLoginWindow4;
+                        TCoreLoginWindow5 inst2 = loginWin as TCoreLoginWindow5;
                         if (inst2 != null)
                         {
                             inst2.DoLogin(true);
@@ -239,14 +225,14 @@ namespace APPManager
                 ErrDialog.ShowDialog();
                 if (ErrDialog.DialogResult.HasValue && ErrDialog.DialogResult.Value)
                 {
-                    TCoreLoginWindow3 inst = loginWin as TCoreLoginWindow3;
+                    TCoreLoginWindow5 inst = loginWin as TCoreLoginWindow5;
                     if (inst != null)
                     {
                         inst.DoLogin(true);
                     }
                     else
                     {
-                        TCoreLoginWindow4 inst2 = loginWin as TCoreLoginWindow4;
+                        TCoreLoginWindow5 inst2 = loginWin as TCoreLoginWindow5;
                         if (inst2 != null)
                         {
                             inst2.DoLogin(true);

@@ -11,7 +11,6 @@ using System.Windows.Threading;
 using I4Framework;
 using static I4Framework.Define;
 using APPManager.SystemManager;
-using APPManager.User_Controls;
 using TCoreAPI;
 using String = System.String;
 
@@ -87,14 +86,14 @@ namespace APPManager
 							{
 								// A payload without "DataType" throws here. ReplayDataType keeps
 								// its previous value, and the drain stops at the outer catch.
-								this.ReplayDataType = ((JObject)objRP)["DataType"].ToString();
+								ReplayDataType = ((JObject)objRP)["DataType"].ToString();
 
-								Func.SystemLogger(LogStatus.INFO, this, "send topic App_OnReplayDataType " + this.ReplayDataType);
+								Func.SystemLogger(LogStatus.INFO, this, "send topic App_OnReplayDataType " + ReplayDataType);
 								topicRet = "";
 								// The change notice is published with lParam 0. The
 								// App_GetReplayDataType reply below uses lParam 1 for the same
 								// topic.
-								memberAPI.TopicPublish("App_OnReplayDataType", 0, this.ReplayDataType, ref topicRet); // 20220221
+								memberAPI.TopicPublish("App_OnReplayDataType", 0, ReplayDataType, ref topicRet); // 20220221
 
 							}
 
@@ -223,9 +222,9 @@ namespace APPManager
 							memberAPI.TopicPublish("App_OnReplaySpeed", 0, serverTimeData.ReplaySpeed, ref topicRet);
 							break;
 						case "App_GetReplayDataType":
-							Func.SystemLogger(LogStatus.INFO, this, "send topic App_OnReplayDataType " + this.ReplayDataType);
+							Func.SystemLogger(LogStatus.INFO, this, "send topic App_OnReplayDataType " + ReplayDataType);
 							topicRet = "";
-							memberAPI.TopicPublish("App_OnReplayDataType", 1, this.ReplayDataType, ref topicRet); // 20220221
+							memberAPI.TopicPublish("App_OnReplayDataType", 1, ReplayDataType, ref topicRet); // 20220221
 							break;
 						case "GQuoteQuality":
 							{
@@ -413,7 +412,7 @@ namespace APPManager
 							{
 								// Command 6 is published only when hash_update_system2 has
 								// entries.
-								if (this.hash_update_system2.Count > 0)
+								if (hash_update_system2.Count > 0)
 								{
 									Func.SystemLogger(LogStatus.INFO, this, "send topic AppManager_Command " + "lParam=" + 6);
 									topicRet = "";

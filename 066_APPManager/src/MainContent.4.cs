@@ -1,11 +1,8 @@
 using CertificateManager;
-using Gma.QrCodeNet.Encoding;
-using Gma.QrCodeNet.Encoding.Windows.Render;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Popup.Keyboard.Control;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,7 +1,5 @@
 using CefSharp;
-using Gma.QrCodeNet.Encoding.Windows.Render;
 using I4Framework;
-using MakeBanner;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -23,7 +21,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Windows.Interop;
 using System.Windows.Documents;
 using System.Windows.Ink;
-using I4Framework.Define;
+using static I4Framework.Define;
 using CertificateManager;
 using CertificateManager.Models;
 
@@ -86,11 +84,11 @@ namespace APPManager
                             switch (loginWindowType)
                             {
                                 case "3":
-                                    loginWin = new TCoreLoginWindow3();
+                                    loginWin = new TCoreLoginWindow5();
                                     hasLoginWindow = true;
                                     break;
                                 case "4":
-                                    loginWin = new TCoreLoginWindow4();
+                                    loginWin = new TCoreLoginWindow5();
                                     hasLoginWindow = true;
                                     break;
                             }
@@ -110,7 +108,7 @@ namespace APPManager
                                     }
                                 case Common.VersionType.AlgoStars:
                                     {
-                                        loginWin = new TCoreLoginWindow4();
+                                        loginWin = new TCoreLoginWindow5();
                                         break;
                                     }
                                 case Common.VersionType.AlgoStarsOEM:
@@ -120,32 +118,32 @@ namespace APPManager
                                         // TCoreLoginWindow3.
                                         if (MainWindowPostfix == "4")
                                         {
-                                            loginWin = new TCoreLoginWindow4();
+                                            loginWin = new TCoreLoginWindow5();
                                         }
                                         else
                                         {
-                                            loginWin = new TCoreLoginWindow3();
+                                            loginWin = new TCoreLoginWindow5();
                                         }
                                         break;
                                     }
                                 case Common.VersionType.SolviTec:
                                     {
-                                        loginWin = new TCoreLoginWindow();
+                                        loginWin = new TCoreLoginWindow5();
                                         break;
                                     }
                                 case Common.VersionType.MCTrader:
                                     {
-                                        loginWin = new TCoreLoginWindow4();
+                                        loginWin = new TCoreLoginWindow5();
                                         break;
                                     }
                                 case Common.VersionType.Other:
                                     {
-                                        loginWin = new TCoreLoginWindow4();
+                                        loginWin = new TCoreLoginWindow5();
                                         break;
                                     }
                                 case Common.VersionType.JALRELOR:
                                     {
-                                        loginWin = new TCoreLoginWindow4();
+                                        loginWin = new TCoreLoginWindow5();
                                         break;
                                     }
                             }
@@ -779,7 +777,7 @@ namespace APPManager
         /// int.MinValue for the day counts, empty strings for the dates and false for the expired
         /// flags. The second argument is 1 to ask the server and 0 otherwise.
         /// </summary>
-        public static void GetMCDRM(bool queryServer)
+        public static void GetMCDRM(bool queryServer = false)
         {
             try
             {

@@ -9,7 +9,6 @@ using System.Configuration;
 using System.Net.Sockets;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using OldTradeAdvAPILib;
 using TCoreAPI;
 using System.IO;
 using System.Windows.Threading;
@@ -20,12 +19,10 @@ using System.Collections.Concurrent;
 using TCTradeAdvAPILib;
 using System.Runtime.CompilerServices;
 using System.Net.Mail;
-using static APPManager.SystemManager;
+using APPManager.SystemManager;
 
 using System.Globalization;
 
-using TASQuoteAPILib;
-using Communication.Http;
 using I4Framework;
 using WebModules;
 

@@ -1,7 +1,5 @@
 using CefSharp;
 using CertificateManager;
-using Gma.QrCodeNet.Encoding;
-using Gma.QrCodeNet.Encoding.Windows.Render;
 using I4Framework;
 using Microsoft.CSharp.RuntimeBinder;
 using System;
@@ -20,8 +18,6 @@ using System.Windows.Interop;
 using System.Windows.Navigation;
 using System.Windows.Threading;
 using TCMemberLoginAPILib;
-using TCUICommonWPF;
-using TCWebClientAPILib;
 using WebModules;
 
 namespace APPManager
@@ -626,7 +622,7 @@ namespace APPManager
         /// Opens a URL in one of three ways: externally with an "ex:" prefix, in the default
         /// browser, or in a modal WebBrowser window. An empty URL does nothing.
         /// </summary>
-        public void ShowWebPage(Window owner, string url, bool needRedirect, bool openInBrowser)
+        public void ShowWebPage(Window owner, string url, bool needRedirect = false, bool openInBrowser = false)
         {
             try
             {

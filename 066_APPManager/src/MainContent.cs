@@ -1,13 +1,9 @@
 using APPManager.Download;
-using APPManager.Helper;
-using APPManager.Language;
-using APPManager.OffLine;
-using CEFSharp.Wpf;
 using CefSharp;
 using CefSharp.Wpf;
 using CertificateManager;
-using FingerVeinApp;
 using I4Framework;
+using LogStatus = I4Framework.Define.LogStatus;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -41,7 +37,6 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Xml;
 using TCoreAPI;
-using LogStatus = I4Framework.Define.LogStatus;
 
 namespace APPManager
 {
@@ -58,7 +53,7 @@ namespace APPManager
 		{
 			try
 			{
-				if (this.json_appIdList != data && data.Trim() != "")
+				if (json_appIdList != data && data.Trim() != "")
 				{
 					I4Framework.Func.SystemLogger(LogStatus.DEBUG, System.Windows.Application.Current, "[UpdateAppListFromJsonString] get app list data ok!!");
 
@@ -102,7 +97,7 @@ namespace APPManager
 				// Ids the server still offers; the cleanup at the end removes list items whose id
 				// is not here.
 				System.Collections.Generic.List<string> add_appid = new System.Collections.Generic.List<string>();
-				if (this.NewAppManager == "2")
+				if (NewAppManager == "2")
 				{
 
 					// A stored text that is not a JSON array yields null here, and the list is
@@ -169,7 +164,7 @@ namespace APPManager
 							string appname = ((JValue)pt["appname"]).ToString();
 							// A local name in dict_appName replaces the server name, here and in
 							// the DEL and ADD paths.
-							if (this.dict_appName.ContainsKey(appid))
+							if (dict_appName.ContainsKey(appid))
 							{
 								appname = dict_appName[appid];
 							}
@@ -207,26 +202,26 @@ namespace APPManager
 							// used instead when no release value is set, or when
 							// CompareVersion2(beta, release) returns true.
 							string forceui_version = forceReleaseVersion;
-							if (this.isReviewVersion && !string.IsNullOrEmpty(forceBetaVersion))
+							if (isReviewVersion && !string.IsNullOrEmpty(forceBetaVersion))
 							{
 								if (string.IsNullOrEmpty(forceReleaseVersion))
 								{
 									forceui_version = forceBetaVersion;
 								}
 
-								if (!string.IsNullOrEmpty(forceReleaseVersion) && this.CompareVersion2(forceBetaVersion, forceReleaseVersion))
+								if (!string.IsNullOrEmpty(forceReleaseVersion) && CompareVersion2(forceBetaVersion, forceReleaseVersion))
 								{
 									forceui_version = forceBetaVersion;
 								}
 							}
 
-							string info_file = this.AppFilesPath + appid + "\\" + "AppInfo.xml";
+							string info_file = AppFilesPath + appid + "\\" + "AppInfo.xml";
 							// Cleared first so an app whose forced version no longer applies drops
 							// out of dict_force_update. The flag is set before the status filter
 							// below, so an app skipped for its status can still be flagged.
-							if (this.dict_force_update.ContainsKey(appid))
+							if (dict_force_update.ContainsKey(appid))
 							{
-								this.dict_force_update.Remove(appid);
+								dict_force_update.Remove(appid);
 							}
 							if (System.IO.File.Exists(info_file))
 							{
@@ -239,9 +234,9 @@ namespace APPManager
 										// returns true; an AppInfo.xml without APPVER is flagged
 										// for any forced version. Read failures are logged and
 										// leave the app unflagged.
-										if (!string.IsNullOrEmpty(forceui_version) && !string.IsNullOrEmpty(map["APPVER"]) && this.CompareVersion2(forceui_version, map["APPVER"]))
+										if (!string.IsNullOrEmpty(forceui_version) && !string.IsNullOrEmpty(map["APPVER"]) && CompareVersion2(forceui_version, map["APPVER"]))
 										{
-											this.dict_force_update[appid] = forceui_version;
+											dict_force_update[appid] = forceui_version;
 
 											I4Framework.Func.SystemLogger(LogStatus.DEBUG, System.Windows.Application.Current, "[UpdateAppListFromJsonString] appid=" + appid + " version=" + map["APPVER"] + " force_ver=" + forceui_version + " --> 需要強制更新");
 										}
@@ -250,7 +245,7 @@ namespace APPManager
 									{
 										if (!string.IsNullOrEmpty(forceui_version))
 										{
-											this.dict_force_update[appid] = forceui_version;
+											dict_force_update[appid] = forceui_version;
 											I4Framework.Func.SystemLogger(LogStatus.DEBUG, System.Windows.Application.Current, "[UpdateAppListFromJsonString] appid=" + appid + " force_ver=" + forceui_version + " --> 需要強制更新");
 										}
 									}
@@ -333,9 +328,9 @@ namespace APPManager
 
 								// Server version, update info and name are recorded only for
 								// entries that passed the status filter.
-								this.dict_appid_server_ver[appid] = version;
-								this.dict_appid_update_info[appid] = update_info;
-								this.dict_appid_app_name[appid] = appname;
+								dict_appid_server_ver[appid] = version;
+								dict_appid_update_info[appid] = update_info;
+								dict_appid_app_name[appid] = appname;
 
 								if (System.IO.File.Exists(info_file))
 								{
@@ -388,7 +383,7 @@ namespace APPManager
 										bool shouldUpdateVersion = false;
 
 										AppListItemBig2 item1_1 = null;
-										foreach (var item in this.list_appListItemBig2)
+										foreach (var item in list_appListItemBig2)
 										{
 											if (item != null && item.appId == appid)
 											{
@@ -432,7 +427,7 @@ namespace APPManager
 												target_audience);
 
 
-											this.list_appListItemBig2.Add(item1_1);
+											list_appListItemBig2.Add(item1_1);
 
 											item1_1.appTag.appid = appid;
 											item1_1.appTag.StartLoadTag(jarray_tag);
@@ -449,22 +444,22 @@ namespace APPManager
 												appname, version,
 												status_code, category,
 												force_update, description, updatedAt, update_info);
-											this.list_appListItemSmall.Add(item2_1);
+											list_appListItemSmall.Add(item2_1);
 
-											if (this.MainWindowPostfix == "4")
+											if (MainWindowPostfix == "4")
 											{
 												var item2_2 = new AppListItemSmall2(appid,
 																	appname, version,
 																	status_code, category,
 																	force_update, description, updatedAt, update_info);
-												this.list_appListItemSmall2.Add(item2_2);
+												list_appListItemSmall2.Add(item2_2);
 											}
 
 											if (appIsInstalled)
 											{
 												AppManagement.self.AddItem(item2_1);
 
-												if (this.MainWindowPostfix == "4")
+												if (MainWindowPostfix == "4")
 												{
 													AppManagement2.self.AddItem(appid);
 													this.AddAppMenuItem(appid, appname);
@@ -541,8 +536,8 @@ namespace APPManager
 												>(json_appIdList);
 
 					//category table
-					if (this.hash_cate_des != null)
-						this.hash_cate_des.Clear();
+					if (hash_cate_des != null)
+						hash_cate_des.Clear();
 
 					if (rootdict.ContainsKey("CATE"))
 					{
@@ -566,15 +561,15 @@ namespace APPManager
 							string res = I4Framework.Func.GetResource("AppCategory.k" + key, "").ToString();
 							if (res != "")
 							{
-								this.hash_cate_des[key + "en-US"] = res;
-								this.hash_cate_des[key + "zh-CHT"] = res;
-								this.hash_cate_des[key + "zh-CHS"] = res;
+								hash_cate_des[key + "en-US"] = res;
+								hash_cate_des[key + "zh-CHT"] = res;
+								hash_cate_des[key + "zh-CHS"] = res;
 							}
 							else
 							{
-								this.hash_cate_des[key + "en-US"] = value[0];
-								this.hash_cate_des[key + "zh-CHT"] = value[1] == "" ? value[0] : value[1];
-								this.hash_cate_des[key + "zh-CHS"] = value[2] == "" ? value[0] : value[2];
+								hash_cate_des[key + "en-US"] = value[0];
+								hash_cate_des[key + "zh-CHT"] = value[1] == "" ? value[0] : value[1];
+								hash_cate_des[key + "zh-CHS"] = value[2] == "" ? value[0] : value[2];
 							}
 
 						}
@@ -650,7 +645,7 @@ namespace APPManager
 									var app_zip_password_decode = System.Text.Encoding.GetEncoding(app_zip_password_encode);
 
 									string appname = appInfoMap["APPNAME"];
-									if (this.dict_appName.ContainsKey(appid))
+									if (dict_appName.ContainsKey(appid))
 									{
 										appname = dict_appName[appid];
 									}
@@ -680,7 +675,7 @@ namespace APPManager
 										Common.DeleteDirectory(dir, this);
 									}
 
-									if (this.NewAppManager == "2" || this.MainWindowPostfix == "4")
+									if (NewAppManager == "2" || MainWindowPostfix == "4")
 									{
 										// Matches are collected first and removed afterwards,
 										// because removing from Children while enumerating it
@@ -699,7 +694,7 @@ namespace APPManager
 											AppManagement.self.stackPanel.Children.Remove(item);
 										}
 
-										if (this.MainWindowPostfix == "4")
+										if (MainWindowPostfix == "4")
 										{
 											var all_delete3 = new System.Collections.Generic.List<AppListItemSmall2>();
 
@@ -743,7 +738,7 @@ namespace APPManager
 									Download.LogMemberAction log_member_action = new LogMemberAction();
 									// Logged with the version the server sent, not the installed
 									// one.
-									log_member_action.LogAction(this.login_id, appid, appversion, this.AppRegions, "REMOTE DEL");
+									log_member_action.LogAction(login_id, appid, appversion, AppRegions, "REMOTE DEL");
 								}
 							}
 						}
@@ -795,7 +790,7 @@ namespace APPManager
 							add_appid.Add(dict["ID"]);
 							string appid = dict["ID"];
 							string appname = dict["NAME"];
-							if (this.dict_appName.ContainsKey(appid))
+							if (dict_appName.ContainsKey(appid))
 							{
 								appname = dict_appName[appid];
 							}
@@ -844,7 +839,7 @@ namespace APPManager
 												instversion = map["VERSION"];
 											}
 
-											if (this.CompareVersion(oldversion, instversion))
+											if (CompareVersion(oldversion, instversion))
 											{
 												Update = true;
 												bAllUpdate = false;
@@ -859,7 +854,7 @@ namespace APPManager
 											// bAllUpdate tells a full install from an update. The
 											// main window owns the dialog only when it is shown.
 											var app = new APPManager.Download.DownloadingApp(appid, appname, instversion, null, time, status, category, false, bAllUpdate, false);
-											if (this.DoNotShowMainWindow != "1")
+											if (DoNotShowMainWindow != "1")
 											{
 												app.Owner = System.Windows.Application.Current.MainWindow;
 											}
@@ -882,7 +877,7 @@ namespace APPManager
 							}
 							else
 							{
-								string info_file = this.AppFilesPath + appid + "\\" + "AppInfo.xml";
+								string info_file = AppFilesPath + appid + "\\" + "AppInfo.xml";
 								bool appIsInstalled = false;
 								if (System.IO.File.Exists(info_file))
 								{
@@ -979,7 +974,7 @@ namespace APPManager
 
 										if (NewAppManager == "1")
 										{
-											foreach (var item in this.list_appListItemBig)
+											foreach (var item in list_appListItemBig)
 											{
 												if (item != null && item.appId == dict["ID"])
 												{
@@ -994,7 +989,7 @@ namespace APPManager
 												item1_1.forceUpdate = force_update;
 											}
 
-											foreach (var item in this.list_appListItemSmall)
+											foreach (var item in list_appListItemSmall)
 											{
 												var tempitem = item as AppListItemSmall;
 												if (tempitem.appId == dict["ID"])
@@ -1009,9 +1004,9 @@ namespace APPManager
 												item2_1.forceUpdate = force_update;
 											}
 										}
-										else if (NewAppManager == "2" || this.MainWindowPostfix == "4")
+										else if (NewAppManager == "2" || MainWindowPostfix == "4")
 										{
-											foreach (var item in this.list_appListItemBig2)
+											foreach (var item in list_appListItemBig2)
 											{
 												if (item != null && item.appId == dict["ID"])
 												{
@@ -1040,7 +1035,7 @@ namespace APPManager
 												item2_1.forceUpdate = force_update;
 											}
 
-											if (this.MainWindowPostfix == "4")
+											if (MainWindowPostfix == "4")
 											{
 												var all_childrens = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<object>(AppManagement2.self.stackPanel.Children));
 												if (Common.IsTC4)
@@ -1093,7 +1088,7 @@ namespace APPManager
 												item_3.forceUpdate = force_update;
 											}
 
-											if (this.MainWindowPostfix == "4")
+											if (MainWindowPostfix == "4")
 											{
 												var all_childrens = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<object>(AppManagement2.self.stackPanel.Children));
 												if (Common.IsTC4)
@@ -1135,7 +1130,7 @@ namespace APPManager
 													item1_1 = new AppListItemBig(dict["ID"],
 													dict["NAME"], dict["VER"],
 													status_, dict["CATE"], force_update);
-													this.list_appListItemBig.Add(item1_1);
+													list_appListItemBig.Add(item1_1);
 
 													if (AppItemOrder.Count == 0)
 													{
@@ -1147,28 +1142,28 @@ namespace APPManager
 													dict["NAME"], dict["VER"],
 													status_, dict["CATE"], force_update, dict.ContainsKey("DES") ? dict["DES"] : "",
 													time, "");
-												this.list_appListItemSmall.Add(item2_1);
+												list_appListItemSmall.Add(item2_1);
 
 												AppManagement.self.AddItem(item2_1);
 
-												if (this.MainWindowPostfix == "4")
+												if (MainWindowPostfix == "4")
 												{
 													var item2_2_4 = new AppListItemSmall2(dict["ID"],
 														dict["NAME"], dict["VER"],
 														status_, dict["CATE"], force_update, dict.ContainsKey("DES") ? dict["DES"] : "",
 														time, "");
-													this.list_appListItemSmall2.Add(item2_2_4);
+													list_appListItemSmall2.Add(item2_2_4);
 
 													AppManagement2.self.AddItem(appid);
 													this.AddAppMenuItem(appid, appname);
 												}
 											}
-											else if (NewAppManager == "2" || this.MainWindowPostfix == "4")
+											else if (NewAppManager == "2" || MainWindowPostfix == "4")
 											{
 												item1_2 = new AppListItemBig2(dict["ID"],
 													dict["NAME"], dict["VER"],
 													status_, dict["CATE"], force_update, "");
-												this.list_appListItemBig2.Add(item1_2);
+												list_appListItemBig2.Add(item1_2);
 												if (AppItemOrder.Count == 0)
 												{
 													if (AppList3.self != null)
@@ -1182,22 +1177,22 @@ namespace APPManager
 													dict["NAME"], dict["VER"],
 													status_, dict["CATE"], force_update, dict.ContainsKey("DES") ? dict["DES"] : "",
 													"", "");
-												this.list_appListItemSmall.Add(item2_1);
+												list_appListItemSmall.Add(item2_1);
 
-												if (this.MainWindowPostfix == "4")
+												if (MainWindowPostfix == "4")
 												{
 													var item2_2_4 = new AppListItemSmall2(dict["ID"],
 														dict["NAME"], dict["VER"],
 														status_, dict["CATE"], force_update, dict.ContainsKey("DES") ? dict["DES"] : "",
 														"", "");
-													this.list_appListItemSmall2.Add(item2_2_4);
+													list_appListItemSmall2.Add(item2_2_4);
 												}
 
 												if (appIsInstalled)
 												{
 													AppManagement.self.AddItem(item2_1);
 
-													if (this.MainWindowPostfix == "4")
+													if (MainWindowPostfix == "4")
 													{
 														AppManagement2.self.AddItem(appid);
 														this.AddAppMenuItem(appid, appname);
@@ -1306,7 +1301,7 @@ namespace APPManager
 											}
 
 										}
-										else if (NewAppManager == "2" || this.MainWindowPostfix == "4")
+										else if (NewAppManager == "2" || MainWindowPostfix == "4")
 										{
 											if (item1_2 != null)
 											{
@@ -1412,7 +1407,7 @@ namespace APPManager
 							{
 								var c1 = new System.Collections.Generic.List<AppListItemBig>();
 								var c2 = new System.Collections.Generic.List<AppListItemBig>();
-								foreach (var item in this.list_appListItemBig)
+								foreach (var item in list_appListItemBig)
 								{
 									// Insertion by saved position; ids absent from AppItemOrder
 									// keep their relative order and go after all ordered ones.
@@ -1452,9 +1447,9 @@ namespace APPManager
 									}
 								}
 								c1.AddRange(c2);
-								this.list_appListItemBig = c1;
+								list_appListItemBig = c1;
 
-								foreach (var item in this.list_appListItemBig)
+								foreach (var item in list_appListItemBig)
 								{
 									AppList2.self.AddAppListItem(item);
 								}
@@ -1469,7 +1464,7 @@ namespace APPManager
 						}
 					}));
 				}
-				else if (NewAppManager == "2" || this.MainWindowPostfix == "4")
+				else if (NewAppManager == "2" || MainWindowPostfix == "4")
 				{
 					//排序
 					this.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
@@ -1481,7 +1476,7 @@ namespace APPManager
 							{
 								var c1 = new System.Collections.Generic.List<AppListItemBig2>();
 								var c2 = new System.Collections.Generic.List<AppListItemBig2>();
-								foreach (var item in this.list_appListItemBig2)
+								foreach (var item in list_appListItemBig2)
 								{
 									if (AppItemOrder.IndexOf(item.appId) >= 0)
 									{
@@ -1516,12 +1511,12 @@ namespace APPManager
 									}
 								}
 								c1.AddRange(c2);
-								this.list_appListItemBig2 = c1;
+								list_appListItemBig2 = c1;
 
 
 								if (AppList3.self != null)
 								{
-									foreach (var item in this.list_appListItemBig2)
+									foreach (var item in list_appListItemBig2)
 									{
 										AppList3.self.AddAppListItem(item);
 									}
@@ -1547,7 +1542,7 @@ namespace APPManager
 					{
 						try
 						{
-							foreach (var item in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<AppListItemBig>(this.list_appListItemBig)))
+							foreach (var item in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<AppListItemBig>(list_appListItemBig)))
 							{
 								if (!add_appid.Contains(item.appId))
 								{
@@ -1574,14 +1569,14 @@ namespace APPManager
 						}
 					}));
 				}
-				else if (NewAppManager == "2" || this.MainWindowPostfix == "4")
+				else if (NewAppManager == "2" || MainWindowPostfix == "4")
 				{
 					this.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
 					new System.Threading.ThreadStart(() =>
 					{
 						try
 						{
-							foreach (var item in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<AppListItemBig2>(this.list_appListItemBig2)))
+							foreach (var item in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<AppListItemBig2>(list_appListItemBig2)))
 							{
 								if (!add_appid.Contains(item.appId))
 								{
@@ -1597,7 +1592,7 @@ namespace APPManager
 								}
 							}
 
-							if (this.MainWindowPostfix == "4")
+							if (MainWindowPostfix == "4")
 							{
 								var all_childrens = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<object>(AppManagement2.self.stackPanel.Children));
 								if (Common.IsTC4)

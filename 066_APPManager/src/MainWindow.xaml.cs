@@ -14,16 +14,14 @@ using System.Windows;
 using System.Windows.Media;
 using System.Xml;
 using I4Framework;
-using I4Framework.AuthControl.WindowsAuthentication;
-using I4Framework.Define;
+using TCoreAPI;
+using static I4Framework.Define;
 using I4Framework.Serializable;
-using I4Framework.NorvoroAPI;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Media.Animation;
-using I4Framework.NorvoroAPI.OrderBook;
 using WebModules;
 using APPManager.SystemManager;
 

@@ -1,4 +1,3 @@
-using APPManager.Settings;
 using I4Framework;
 using System;
 using System.Windows;

@@ -508,7 +508,7 @@ namespace APPManager
                 {
                     // Indexing throws if any of the four keys is missing. The catch logs it, and
                     // both the version texts and the broker list below are then left unfilled.
-                    var xmlValues = Common.ReadUpdateXml() as System.Collections.Concurrent.ConcurrentDictionary<string, string>;
+                    var xmlValues = Common.ReadUpdateXml() as System.Collections.Generic.IDictionary<string, string>;
                     var AppManagerKey = xmlValues["AppManagerKey"];
                     var AppManagerCurrVer = xmlValues["AppManagerCurrVer"];
                     var TCoreKey = xmlValues["TCoreKey"];
@@ -741,7 +741,7 @@ namespace APPManager
             Common.autoLogin = false;
             Common.DoLogin(combobox_server, combobox_group, combobox_connect, text_id, text_pwd, null, null, null, 0);
         }
-        public void DoLogin(bool isCTP, int type, bool isForceLogin = false, bool onlyLoginDCore = false, string forceLoginSid = "")
+        public void DoLogin(bool isCTP, int type = 0, bool isForceLogin = false, bool onlyLoginDCore = false, string forceLoginSid = "")
         {
             Common.DoLogin(combobox_server, combobox_group, combobox_connect, text_id, text_pwd, null, null, null, type, isForceLogin, onlyLoginDCore, forceLoginSid);
         }

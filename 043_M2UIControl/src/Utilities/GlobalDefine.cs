@@ -1,4 +1,3 @@
-using M2UIControl.Behaviors.CustomModifiers;
 using SciChart.Charting.Visuals.Axes;
 using System.Windows;
 

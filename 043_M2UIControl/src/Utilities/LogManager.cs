@@ -39,12 +39,12 @@ namespace M2UIControl.Utilities
         /// </summary>
         /// <param name="strMsg">要寫進log內容的錯誤訊息</param>
         /// <param name="bIsException">是否為例外</param>
-        /// <param name="strCallerName">呼叫函式名稱，不要 set，讓編譯器自己填寫</param>
-        public void WriteLog(string strMsg = "", bool bIsException = false, [CallerMemberName] string strCallerName = "")
+        /// <param name="methodName">呼叫函式名稱，不要 set，讓編譯器自己填寫</param>
+        public void WriteLog(string strMsg = "", bool bIsException = false, [CallerMemberName] string methodName = "")
         {
             // Produces e.g. [hash][M2UIControl][XAxisLabelProvider]FormatLabel() message, with an
             // [owner] prefix when an owner id is given.
-            string strLog = string.Format("[{0}][M2UIControl][{1}]{2}() {3}", m_iHashCode, m_strName, strCallerName, strMsg);
+            string strLog = string.Format("[{0}][M2UIControl][{1}]{2}() {3}", m_iHashCode, m_strName, methodName, strMsg);
             if (!string.IsNullOrEmpty(m_sOwnerId))
             {
                 strLog = "[" + m_sOwnerId + "]" + strLog;

@@ -696,7 +696,7 @@ namespace M2UIControl.ViewModels
             this.m_mapChartModeByAxisId["SecondaryAxis"] = ChartMode.None;
 
             this.ResetYAxisGrowByCommand =
-                new RelayCommand<NumericAxis>(this.ResetYAxisGrowBy);
+                new DelegateCommand<NumericAxis>(this.ResetYAxisGrowBy);
 
             if (bNeedToCreateBlankData)
             {
@@ -1031,9 +1031,9 @@ namespace M2UIControl.ViewModels
                     }
                     else if (iIndex > m_mapLineStatusByName.Count - 1)
                     {
-                        // An index past the end places the line last, given that the item is
-                        // removed before it is inserted.
-                        iIndex = m_mapLineStatusByName.Count;
+                        // An index past the end places the line last: after the removal the last
+                        // position is Count - 1.
+                        iIndex = m_mapLineStatusByName.Count - 1;
                     }
 
                     LineStatusItem.Remove(m_mapLineStatusByName[strName]);
@@ -3601,6 +3601,7 @@ namespace M2UIControl.ViewModels
                                 }
 
                                 var newValues = new SortedDictionary<DateTime, double>();
+                                int iStopIndex = -1;
 
                                 lock (series.SyncRoot)
                                 {
@@ -3616,7 +3617,6 @@ namespace M2UIControl.ViewModels
 
                                     int indexOfData = -1;
                                     int indexOfDataEnd = -1;
-                                    int iStopIndex = -1;
 
                                     DateTime daStartTime = series.XValues[iRangeStart];
                                     DateTime daEndTime = series.XValues[iRangeEnd];

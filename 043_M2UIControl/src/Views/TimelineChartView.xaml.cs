@@ -20,7 +20,6 @@ using CommonServiceLocator;
 using M2UIControl.Converters;
 using M2UIControl.Controller;
 using M2UIControl.Enums;
-using M2UIControl.Extensions;
 using M2UIControl.Models;
 using M2UIControl.ViewModels;
 using M2UIControl.Providers;
@@ -3236,6 +3235,25 @@ namespace M2UIControl.Views
                 {
                     vm.SciChartSurface = scichart;
                 }
+            }
+        }
+
+        /// <summary>
+        /// With IsYAxisZeroCenter the primary Y axis is kept symmetric around zero, e.g. [-3, 10]
+        /// becomes [-10, 10].
+        /// </summary>
+        private void primaryAxis_VisibleRangeChanged(object sender, VisibleRangeChangedEventArgs e)
+        {
+            if (!IsYAxisZeroCenter || !(sender is NumericAxis axis) || e.NewVisibleRange == null)
+            {
+                return;
+            }
+
+            var range = e.NewVisibleRange.AsDoubleRange();
+            var dMax = Math.Max(Math.Abs(range.Min), Math.Abs(range.Max));
+            if (range.Min != -dMax || range.Max != dMax)
+            {
+                axis.VisibleRange = new DoubleRange(-dMax, dMax);
             }
         }
 

@@ -1,4 +1,3 @@
-using APPManager.Command;
 using CefSharp;
 using System;
 using System.Collections.Generic;
@@ -22,7 +21,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using I4Framework.Serializable;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System.Collections;

@@ -1,5 +1,5 @@
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Serializable;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,6 +1,5 @@
 using I4Framework;
-using I4Framework.Define;
-using I4Framework.Dialog;
+using static I4Framework.Define;
 using I4Framework.Serializable;
 using Newtonsoft.Json;
 using System;

@@ -9,7 +9,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TCoreAPI;

@@ -1,7 +1,7 @@
 #region Using Directives
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using PopupKeyboard;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System;
 using System.Windows;
 using System.Windows.Controls;

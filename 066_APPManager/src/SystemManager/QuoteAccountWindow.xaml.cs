@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Linq;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

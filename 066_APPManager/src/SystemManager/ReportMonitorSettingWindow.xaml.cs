@@ -15,7 +15,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using TCoreAPI;
-using TCoreAPI.CSFUNCLib;
 
 namespace APPManager.SystemManager
 {
@@ -823,7 +822,7 @@ namespace APPManager.SystemManager
                 List<string> accItems = new List<string>();
                 // Snapshots of the keys and lists are taken so the shared account table can change
                 // while it is being read.
-                foreach (string BrokerID in TradeAccount.hash_trade_account.Keys.ToList().Cast<string>())
+                foreach (string BrokerID in TradeAccount.hash_trade_account.Keys.Cast<string>().ToList())
                 {
                     foreach (string account in ((List<string>)TradeAccount.hash_trade_account[BrokerID]).ToList())
                     {

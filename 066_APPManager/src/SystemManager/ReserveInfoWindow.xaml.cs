@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using TCoreAPI;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 

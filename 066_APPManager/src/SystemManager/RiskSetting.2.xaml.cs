@@ -1,4 +1,5 @@
 using I4Framework;
+using LogStatus = I4Framework.Define.LogStatus;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -10,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using TCoreAPI;
 using TCTradeAccountAPILib;
-using LogStatus = I4Framework.Define.LogStatus;
 
 namespace APPManager.SystemManager
 {

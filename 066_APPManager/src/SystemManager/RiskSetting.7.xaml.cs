@@ -3,14 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using TCTradeAccountAPILib;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.Primitives;
 using TCTradeAdvAPILib;
 
 namespace APPManager.SystemManager

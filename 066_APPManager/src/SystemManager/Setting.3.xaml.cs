@@ -1,4 +1,5 @@
 using I4Framework;
+using TCoreAPI;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;

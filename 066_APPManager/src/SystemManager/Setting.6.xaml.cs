@@ -1,12 +1,11 @@
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System;
 using System.Collections.Generic;
 using System.Media;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Gma.QrCodeNet.Encoding.Windows.Render;
 using System.Windows.Documents;
 using System.Threading;
 

@@ -1,9 +1,7 @@
 using CertificateManager;
 using I4Framework;
 using Microsoft.Win32;
-using MsgNotify;
 using Newtonsoft.Json;
-using Popup;
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -22,7 +20,6 @@ using TCoreAPI;
 using Newtonsoft.Json.Converters;
 using ReadINI;
 using WebModules;
-using QuoteMainWindow;
 
 
 namespace APPManager.SystemManager

@@ -197,18 +197,18 @@ namespace APPManager.SystemManager
                                 else if (item.Action != (int)TCTradeAccountAPILib.TradeAlertItemAction.tcqDELETE)
                                 {
                                     List<TCTradeAccountAPILib.TradeAlertItem> list;
-                                    if (this.dict_tradeAlertItem.ContainsKey(item.Account))
+                                    if (dict_tradeAlertItem.ContainsKey(item.Account))
                                     {
-                                        list = this.dict_tradeAlertItem[item.Account];
+                                        list = dict_tradeAlertItem[item.Account];
                                     }
                                     else
                                     {
                                         list = new List<TCTradeAccountAPILib.TradeAlertItem>();
                                     }
-                                    this.dict_tradeAlertItem[item.Account] = list;
+                                    dict_tradeAlertItem[item.Account] = list;
 
                                     bool isAdd = true;
-                                    for (int p = 0; p < this.dict_tradeAlertItem[item.Account].Count; p++)
+                                    for (int p = 0; p < dict_tradeAlertItem[item.Account].Count; p++)
                                     {
                                         // Only the account's own list is scanned, so Account
                                         // always matches and the test is really on Symbol and
@@ -217,7 +217,7 @@ namespace APPManager.SystemManager
                                         // is kept. Items come in ascending index order, so for
                                         // each Account, Symbol and UserKey the first one fetched
                                         // wins.
-                                        TCTradeAccountAPILib.TradeAlertItem dict_item = this.dict_tradeAlertItem[item.Account][p];
+                                        TCTradeAccountAPILib.TradeAlertItem dict_item = dict_tradeAlertItem[item.Account][p];
                                         // 2022/3/24 當同帳號下有同symbol與同userKey時，此時要移除Api中比較早的那一筆，以回傳最後一次設定值
                                         if (dict_item.Account == item.Account && dict_item.Symbol == item.Symbol && dict_item.UserKey == item.UserKey)
                                         {
@@ -245,26 +245,26 @@ namespace APPManager.SystemManager
                                         // above, which always holds "ALL".
                                         if (null != item.Symbol && "" != item.Symbol)//ex:FUTURE
                                         {
-                                            if (this.list_tradeAlertAccount.Contains(item.Account))
+                                            if (list_tradeAlertAccount.Contains(item.Account))
                                             {
-                                                if (!this.dict_tradeAlertSymbolList.ContainsKey(item.Account))
+                                                if (!dict_tradeAlertSymbolList.ContainsKey(item.Account))
                                                 {
-                                                    this.dict_tradeAlertSymbolList[item.Account] = new List<String>();
+                                                    dict_tradeAlertSymbolList[item.Account] = new List<String>();
                                                 }
-                                                if (!this.dict_tradeAlertSymbolList[item.Account].Contains(item.Symbol))
+                                                if (!dict_tradeAlertSymbolList[item.Account].Contains(item.Symbol))
                                                 {
-                                                    this.dict_tradeAlertSymbolList[item.Account].Add(item.Symbol);
+                                                    dict_tradeAlertSymbolList[item.Account].Add(item.Symbol);
                                                 }
                                             }
                                             else
                                             {
-                                                if (!this.dict_tradeAlertSymbolList.ContainsKey("ALL"))
+                                                if (!dict_tradeAlertSymbolList.ContainsKey("ALL"))
                                                 {
-                                                    this.dict_tradeAlertSymbolList["ALL"] = new List<String>();
+                                                    dict_tradeAlertSymbolList["ALL"] = new List<String>();
                                                 }
-                                                if (!this.dict_tradeAlertSymbolList["ALL"].Contains(item.Symbol))
+                                                if (!dict_tradeAlertSymbolList["ALL"].Contains(item.Symbol))
                                                 {
-                                                    this.dict_tradeAlertSymbolList["ALL"].Add(item.Symbol);
+                                                    dict_tradeAlertSymbolList["ALL"].Add(item.Symbol);
                                                 }
                                             }
                                         }

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using TCTradeAccountAPILib;
 using Microsoft.Win32;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System;
 using System.Linq;
 using Newtonsoft.Json;
@@ -18,8 +18,6 @@ using System.Windows.Threading;
 using static APPManager.MainContent;
 using static APPManager.Common;
 using System.Runtime.CompilerServices;
-using Gma.QrCodeNet.Encoding;
-using APPManager.ThirdParty;
 using System.Windows.Resources;
 
 namespace APPManager.SystemManager

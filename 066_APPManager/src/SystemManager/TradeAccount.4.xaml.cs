@@ -9,11 +9,11 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Xml.Linq;
 using I4Framework;
+using LogStatus = I4Framework.Define.LogStatus;
 using TCoreAPI;
 using TCTradeAccountAPILib;
 using System.Collections;
 using TCTradeAdvAPILib;
-using LogStatus = I4Framework.Define.LogStatus;
 
 namespace APPManager.SystemManager
 {

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using TCoreAPI;
 
 namespace APPManager.SystemManager
 {

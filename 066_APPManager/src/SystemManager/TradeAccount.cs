@@ -1,5 +1,5 @@
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using System;
 using System.Diagnostics;
@@ -549,7 +549,7 @@ namespace APPManager.SystemManager
                         select_brokerid = BrokerID.Trim();
                     }
                 }
-                bool need_clear_select_brokerid = false;
+                need_clear_select_brokerid = false;
                 // This is true only when the connection exists and its stored selection is the one
                 // chosen above.
                 if (dict_conn.ContainsKey(BrokerID + "," + InventorID) && dict_conn[BrokerID + "," + InventorID].SelectBrokerID == select_brokerid)

@@ -16,22 +16,6 @@ namespace APPManager.SystemManager
     public partial class TradeAccount : UserControl, IComponentConnector
     {
         public int m_count;
-        internal GroupBox groupBox;
-        internal Grid grid;
-        internal TextBlock text_title1;
-        internal Grid grid_filter_account;
-        internal TextBox textBox_filter_account;
-        internal Image image_filter_account;
-        internal Button btn_openAccount;
-        internal Button btn_delete;
-        internal Button btn_done;
-        internal Border border1;
-        internal StackPanel stackPanel1;
-        internal Grid grid_notLogin;
-        internal TextBlock text_title2;
-        internal Border border_notlogin;
-        internal StackPanel stackPanel2;
-        private bool _contentLoaded;
         private readonly string user_setting = (Prop.AppGlobalRootPath + "UserSetting.ini");
         private string ShowSetting_TradeAlertMaxQty = Func.GetAppGlobalPermanentData("ShowSetting_TradeAlertMaxQty", "0", false);
         private string ShowSetting_TradeAlertOpenLimit = Func.GetAppGlobalPermanentData("ShowSetting_TradeAlertOpenLimit", "0", false);

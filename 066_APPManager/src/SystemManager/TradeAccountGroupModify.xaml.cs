@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using I4Framework;
 using APPManager;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using System.Windows.Automation;
 
 

@@ -8,8 +8,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using APPManager.ToolbarManager.ToolbarFunctionManager.Trade;
-using APPManager.WordManager;
 using I4Framework;
 using PopupKeyboard;
 using TCoreAPI;

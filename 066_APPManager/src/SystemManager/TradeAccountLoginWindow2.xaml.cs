@@ -1,5 +1,6 @@
 using CertificateManager;
 using I4Framework;
+using TCoreAPI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PopupKeyboard;

@@ -6,8 +6,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TCoreAPI;
+using DataObject = System.Windows.DataObject;
 using Xceed.Wpf.Toolkit;
 
 namespace APPManager.SystemManager

@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TCoreAPI;
 
 namespace APPManager.SystemManager
@@ -95,7 +95,7 @@ connData.InventorName = InventorName;
 Func.SendMessage(this, MessageType.TradeStatusChanged, connData.BrokerGroup + "-" + connData.InventorID, "UpdateAccountName");
 }
 
-bool need_clear_select_brokerid = false;
+need_clear_select_brokerid = false;
 string UseLastBrokerID = Func.GetAppGlobalPermanentData("UseLastBrokerID", "1");
 if (UseLastBrokerID == "0") {
 string BrokerGroup = "";

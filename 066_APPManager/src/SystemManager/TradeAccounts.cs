@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using I4Framework;
 using System.Windows.Media.Effects;
 using System.DirectoryServices.AccountManagement;
-using CenterConnection;
 using System.Windows;
 using CefSharp.Wpf;
 using CefSharp;
-using GWHelper = TCoreAPI.GWHelper;
 using Xceed.Wpf.Toolkit;
 
 namespace APPManager.SystemManager
