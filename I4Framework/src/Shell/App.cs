@@ -6,7 +6,9 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace I4Framework.Shell
+using I4Framework.Shell;
+
+namespace I4Framework
 {
     /// <summary>
     /// The shell's start (I4Framework.exe). Every app of the program runs in its own shell process: the shell sets Prop
