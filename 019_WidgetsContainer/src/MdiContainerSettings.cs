@@ -33,6 +33,7 @@ namespace WidgetsContainer
 		public string StartRegionType { get; set; }
 
 		public string WindowName { get; set; }
+		public string FileName { get; set; }
 		public double ContainerWidth { get; set; }
 		public double ContainerHeight { get; set; }
 		/// <summary>

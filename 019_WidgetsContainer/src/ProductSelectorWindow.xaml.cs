@@ -4,7 +4,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Enum;

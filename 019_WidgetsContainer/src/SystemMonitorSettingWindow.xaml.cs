@@ -1,5 +1,5 @@
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Predefine.Domains.Infrastructure.ConfigData;
 using System;
 using System.Collections.Generic;

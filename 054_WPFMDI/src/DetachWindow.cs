@@ -11,7 +11,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TCoreAPI;
 using Drawing = System.Drawing;
 using Forms = System.Windows.Forms;

@@ -10,7 +10,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TCoreAPI;
 
 namespace WPF.MDI

@@ -19,7 +19,6 @@ using Puzzle.Predefine.Domains.Menu;
 using TCoreAPI;
 using static I4Framework.Define;
 using static I4Framework.Func;
-using static I4Framework.Member;
 using static I4Framework.Prop;
 using Keys = System.Windows.Forms.Keys;
 using ToolTip = System.Windows.Controls.ToolTip;

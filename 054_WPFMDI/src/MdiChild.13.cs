@@ -1,11 +1,7 @@
 using Prism.Mvvm;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.Services.Product;
-using Puzzle.Predefine.ENumTypes.Order;
-using Puzzle.Predefine.Helper;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.OrderSupplier.Products;
 using System;
 using System.Linq;
 using System.Threading;

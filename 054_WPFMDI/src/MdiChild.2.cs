@@ -14,7 +14,6 @@ namespace WPF.MDI
     using System.Windows.Markup;
     using System.Windows.Media;
 
-    using WPF.MDI.Interface;
     using Puzzle.Predefine.Interfaces;
     using Puzzle.Interfaces.Infrastructure;
     using I4Framework;
@@ -22,9 +21,8 @@ namespace WPF.MDI
     using Puzzle.Predefine.Domains.Menu;
     using Puzzle.Predefine.Enum;
     using System.Windows.Threading;
-	using I4Framework.Define;
+	using static I4Framework.Define;
 	using Puzzle.Predefine.Domains.Services.Order;
-	using Xceed.Wpf.Toolkit.Core.Converters;
 	using System.Windows.Media.Animation;
     using Puzzle.Predefine.Domains.WidgetContainer;
 	using TCoreAPI;

@@ -1,8 +1,7 @@
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Prism.Ioc;
 using Prism.Mvvm;
-using Puzzle.Predefine.Domains.List;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Interfaces;
 using System;
@@ -18,9 +17,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using Xceed.Wpf.Toolkit;
 using ContextMenu = System.Windows.Controls.ContextMenu;
-using MdiWindow = Puzzle.Predefine.Domains.Menu.MdiWindow;
 using MenuItem = System.Windows.Controls.MenuItem;
-using MessageBoxButton = I4Framework.Define.MessageBoxButton;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using UserControl = System.Windows.Controls.UserControl;
 

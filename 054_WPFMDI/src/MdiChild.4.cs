@@ -1,5 +1,5 @@
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Domains;

@@ -1,11 +1,9 @@
 using CommonServiceLocator;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Microsoft.Win32;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Common;
-using Puzzle.Predefine.Domains.Enum;
-using Puzzle.Predefine.Domains.Event;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Interfaces;
 using Prism.Ioc;

@@ -7,17 +7,10 @@ using System.ComponentModel;
 using System.Windows.Threading;
 using System.Threading;
 using I4Framework;
-using WPF.MDI.Behavior;
-using Puzzle.Predefine.Define;
-using Puzzle.Predefine.Enums;
-using Puzzle.Predefine.Domains.Page;
-using Puzzle.Predefine.Domains.Profit;
 using System.Windows.Data;
 using TCoreAPI;
-using Puzzle.Predefine.Static;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Domains.System;
 using System.Linq;
 using System.IO;
 

@@ -14,7 +14,6 @@ using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Global;
 using System.Windows.Threading;
 
 namespace WPF.MDI
@@ -56,7 +55,7 @@ namespace WPF.MDI
             list_filter_broker_acc.Clear();
             list_filter_broker_acc_offline.Clear();
 
-            eventPlatform = this.MdiContainer.EventPlatformFactory.FetchEventPlatform(GetCurrentContentChannel().ToString());
+            eventPlatform = MdiContainer.EventPlatformFactory.FetchEventPlatform(GetCurrentContentChannel().ToString());
 
             EventPlatformArgs eventPlatformArgs = new EventPlatformArgs(this, GetCurrentContentChannel());
             // The filter list has just been cleared, so subscribers receive an empty filter here.
@@ -88,9 +87,9 @@ namespace WPF.MDI
                     list_filter_broker_acc.Add(m_tradingAcc.BrokerId + "-" + m_tradingAcc.AccountId);
             }
 
-            if (this.MdiContainer.EventPlatformFactory != null)
+            if (MdiContainer.EventPlatformFactory != null)
             {
-                eventPlatform = this.MdiContainer.EventPlatformFactory.FetchEventPlatform(GetCurrentContentChannel().ToString());
+                eventPlatform = MdiContainer.EventPlatformFactory.FetchEventPlatform(GetCurrentContentChannel().ToString());
                 if (eventPlatform != null)
                 {
                     EventPlatformArgs eventPlatformArgs = new EventPlatformArgs(this, GetCurrentContentChannel());
@@ -433,9 +432,9 @@ namespace WPF.MDI
             list_filter_broker_acc.Clear();
             list_filter_broker_acc_offline.Clear();
 
-            menuItem_filterAccount.Foreground = this.brush_menuItem;
+            menuItem_filterAccount.Foreground = brush_menuItem;
 
-            eventPlatform = this.MdiContainer.EventPlatformFactory.FetchEventPlatform(GetCurrentContentChannel().ToString());
+            eventPlatform = MdiContainer.EventPlatformFactory.FetchEventPlatform(GetCurrentContentChannel().ToString());
 
             EventPlatformArgs eventPlatformArgs = new EventPlatformArgs(this, GetCurrentContentChannel());
             eventPlatformArgs.Args = list_filter_broker_acc;

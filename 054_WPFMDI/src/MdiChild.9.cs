@@ -1,6 +1,6 @@
 using I4Framework;
-using I4Framework.Define;
-using I4Framework.Prop;
+using static I4Framework.Define;
+using static I4Framework.Prop;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Domains.Menu;

@@ -1,14 +1,7 @@
-using Puzzle.Platform.Predefine.OrderMgmt;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Command;
-using Puzzle.Predefine.Definitions;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.CEP;
-using Puzzle.Predefine.Domains.Presentations;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Events.CommandBar;
-using Puzzle.Predefine.Events.MenuBar;
-using Puzzle.Predefine.Events.OrderMgmt;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using System;
@@ -24,7 +17,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using WPF.MDI.Adorners;
 
 namespace WPF.MDI
 {

@@ -13,8 +13,7 @@ using WidgetsContainer.ViewModels;
 using Xceed.Wpf.Toolkit;
 using TCoreAPI;
 using I4Framework;
-using WidgetsContainerModule;
-using Xceed.Wpf.Toolkit.Core.Converters;
+using static WidgetsContainer.WidgetsContainerModule;
 
 namespace WidgetsContainer.Views
 {

@@ -5,7 +5,7 @@ using System.Windows.Input;
 using WidgetsContainer.ViewModels;
 using System.IO;
 using System.Reflection;
-using WidgetsContainerModule;
+using static WidgetsContainer.WidgetsContainerModule;
 using Newtonsoft.Json;
 using TCoreAPI;
 using WidgetsContainer;

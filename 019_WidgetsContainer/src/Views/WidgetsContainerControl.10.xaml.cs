@@ -1,7 +1,5 @@
 namespace WidgetsContainer.Views
 {
-    using CommonControl.UserControls;
-    using CommonControl.ViewModels.UcBox;
     using I4Framework;
     using Microsoft.Win32;
     using Newtonsoft.Json;
@@ -9,7 +7,6 @@ namespace WidgetsContainer.Views
     using Puzzle.Interfaces.Infrastructure;
     using Puzzle.Predefine.Domains;
     using Puzzle.Predefine.Domains.Menu;
-    using Puzzle.Predefine.Domains.Notepad;
     using Puzzle.Predefine.Domains.Services.Quote;
     using Puzzle.Predefine.Interfaces;
     using System;
@@ -26,7 +23,6 @@ namespace WidgetsContainer.Views
     using System.Windows.Input;
     using System.Windows.Markup;
     using System.Windows.Threading;
-    using WidgetsContainer.CustomControl;
     using WidgetsContainer.ViewModels;
     using WPF.MDI;
     using Application = System.Windows.Application;
@@ -387,11 +383,11 @@ namespace WidgetsContainer.Views
                                                         }
                                                         else if (cw.WidgetArgs is Tuple<ClassTypeInfo, string> tuple_class_type_info_and_type)
                                                         {
-                                                            var class_type_info = tuple_class_type_info_and_type.Item1;
-                                                            var chart_symbol_type = class_type_info.SymbolType;
+                                                            var tuple_class_type_info = tuple_class_type_info_and_type.Item1;
+                                                            var chart_symbol_type = tuple_class_type_info.SymbolType;
                                                             var chart_symbol_type_str = chart_symbol_type.ToString();
-                                                            var chart_class_type_exchangeinfo_code = class_type_info.ExchangeInfo.Code;
-                                                            var chart_class_type_code = class_type_info.Code;
+                                                            var chart_class_type_exchangeinfo_code = tuple_class_type_info.ExchangeInfo.Code;
+                                                            var chart_class_type_code = tuple_class_type_info.Code;
 
                                                             var type = tuple_class_type_info_and_type.Item2;
                                                             predefine["_SymbolType"] = chart_symbol_type_str;

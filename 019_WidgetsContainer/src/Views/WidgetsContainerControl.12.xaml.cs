@@ -23,18 +23,12 @@ using Prism.Events;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Tools;
 using TCoreAPI;
-using TCoreService.API.Domain.WidgetContainer;
-using WidgetsContainerModule.Events;
-using Puzzle.Predefine.Commands;
-using Puzzle.Predefine.Interfaces.Converters;
-using Xceed.Wpf.Toolkit.Core.Converters;
 using I4Framework;
 using System.Diagnostics;
 using System.Windows.Shell;
 using static WPF.MDI.MdiChild;
-using WidgetsContainerModule;
+using static WidgetsContainer.WidgetsContainerModule;
 
 namespace WidgetsContainer.Views
 {
@@ -338,7 +332,7 @@ namespace WidgetsContainer.Views
                                             double workingAreaScreen_top = 0;
                                             double workingAreaScreen_right = 0;
                                             double workingAreaScreen_bottom = 0;
-                                            GetCurrentScreenBound(out workingAreaScreen_left, out workingAreaScreen_top, out workingAreaScreen_right, out workingAreaScreen_bottom);
+                                            GetCurrentScreenBound(ref workingAreaScreen_left, ref workingAreaScreen_top, ref workingAreaScreen_right, ref workingAreaScreen_bottom);
 
                                             // Clamps to the top-left of the screen the window is
                                             // on. The right edge is then checked against the

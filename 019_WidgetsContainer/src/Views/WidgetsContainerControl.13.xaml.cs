@@ -1,31 +1,11 @@
-using CommonControl.Controls;
 using Newtonsoft.Json;
-using Puzzle.Infrastructure.Base.Services;
-using Puzzle.Predefine.Domains.Account;
 using Puzzle.Predefine.Domains.Menu;
-using Puzzle.Predefine.Domains.Quote;
 using Puzzle.Predefine.Interfaces.Services;
-using Puzzle.Predefine.Loader;
-using Puzzle.Predefine.Modules.HandleSettingModify;
-using Puzzle.Predefine.Modules.SetColor;
-using Puzzle.Predefine.Modules.SymbolSearch;
 using TCoreService;
-using TCoreAPI.LogonV3.Domain;
 using WPF.MDI;
-using Puzzle.Predefine.Enums;
 using Puzzle.Interfaces.Infrastructure;
-using Predefine.LanguagePacks;
 using Prism.Events;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.ChartData;
-using Puzzle.Predefine.Enums.REQUESTV2;
-using Puzzle.Predefine.Enums.WIZ;
-using Puzzle.Predefine.Interfaces.Controls;
-using Puzzle.Predefine.Interfaces.Services.History;
-using Puzzle.Predefine.Libraries.Help;
-using Puzzle.Predefine.Modules.KChart;
-using Puzzle.Predefine.Modules.SegmentAnalyManage;
-using Puzzle.WidgetsResoucesSetting.Views;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -263,7 +243,7 @@ namespace WidgetsContainer.Views
             }
         }
 
-        private void StartChildProcess(string layoutSettingFileName, string pageFileName, string window_name, string regionType, int silentMode = 0)
+        private void StartChildProcess(string layoutSettingFileName, string pageFileName, string window_name, string regionType = "", int silentMode = 0)
         {
             try
             {

@@ -12,7 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using I4Framework;
-using Predefine.Utilities;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Enum;
 using WPF.MDI;

@@ -1,10 +1,5 @@
-using CommonControl.Models;
-using CommonControl.Views;
-using ModuleMCAppService;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Extends;
-using Puzzle.Predefine.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -17,37 +12,24 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using WidgetsContainer.Models;
-using WidgetsContainer.Resources;
 using WPF.MDI;
 
 using System.Drawing.Imaging;
 using System.Collections.Concurrent;
-using TCoreService.ViewModel;
-using TCoreService.Models;
 using TCoreService;
 using System.Xml.Linq;
 using I4Framework;
-using I4Framework.Style.ViewModel;
 using TCoreAPI;
 
 using Rectangle = System.Windows.Shapes.Rectangle;
 using Point = System.Windows.Point;
 using Cursors = System.Windows.Input.Cursors;
-using MessageBox = CommonControl.Views.I4MessageBox;
 using Size = System.Windows.Size;
-using static TCoreService.Models.CommonService;
-using static TCoreService.Models.TCoreServiceInitialization;
-using Puzzle.Predefine.Impls;
-using Xceed.Wpf.AvalonDock.Layout;
-using CallinkClient.CustomerClient;
 using Newtonsoft.Json.Linq;
-using System.IO.TC;
 using static I4Framework.Func;
 using ChartSetting;
 using System.Resources;
 using System.Net.NetworkInformation;
-using System.Windows.Media.TC;
 
 namespace WidgetsContainer.Views
 {

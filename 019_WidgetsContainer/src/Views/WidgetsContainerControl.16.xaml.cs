@@ -1,7 +1,5 @@
-using Command2;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Screens;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,13 +1,8 @@
 using CommonControl;
 using I4Framework;
-using I4Framework.BaseUI;
-using I4Framework.Unity;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Prism.Modularity;
-using Puzzle.Interfaces.Services;
-using Puzzle.Interfaces.Services.Common;
-using Puzzle.Predefine.Structure.Quote;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -24,19 +19,14 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Xml;
 using TCoreAPI;
-using TCoreAPI.Services;
 using TCoreService;
 using TCQuoteWrapperAPILib;
-using WidgetsContainer.Models;
 using WidgetsContainer.ViewModels;
 using WPF.MDI;
 using Path = System.IO.Path;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Interfaces.Services.Users;
-using Puzzle.Interfaces.Models;
 using Puzzle.Interfaces.Infrastructure;
 using ChartSetting;
-using Puzzle.Interfaces.Configs;
 
 namespace WidgetsContainer.Views
 {

@@ -11,37 +11,18 @@ using System.Windows.Markup;
 using System.Windows.Threading;
 using TCoreAPI;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Menu;
-using Puzzle.Settings.Views;
-using Settings;
-using Settings.Models;
 using TCoreService;
 using WPF.MDI;
 using TCQuoteWrapperAPILib;
 using System.Windows.Controls;
 using System.Linq.Expressions;
 using System.Windows.Media.TextFormatting;
-using ChartSetting.Views;
-using WidgetsContainer.Events;
 using System.Windows.Controls.Primitives;
 using Newtonsoft.Json.Linq;
-using WidgetsContainer.Framework.Func;
-using TCoreService.Service;
 using Dictionary = System.Collections.Generic.Dictionary<string, string>;
-using Predefine.Domains.Agent;
-using WidgetsContainer.Views.Services;
-using Puzzle.Predefine.Domains.RTD;
-using WidgetsContainer.Views.Mods;
-using WidgetsContainer.Views.Enums;
-using WidgetsContainer.Views.Defines;
-using WidgetsContainer.Models;
-using CommonControl.Window;
-using ChartSetting.Models.Barrier;
-using CommonControl.ChartControls;
-using ChartSetting.AddIn.PriceSpecialPeriod;
-using ChartSetting.Models;
 using Label = System.Windows.Controls.Label;
 
 namespace WidgetsContainer.Views
@@ -184,6 +165,26 @@ namespace WidgetsContainer.Views
                 catch (Exception ex)
                 {
                     CommonLogs.Error(this, ex);
+                }
+            }
+
+            public Worker_SendProfileData() : this(ConnectChecker.QuoteAPI)
+            {
+            }
+
+            public void Start()
+            {
+                thread?.Start();
+            }
+
+            /// <summary>Starts the worker again after Dispose; while it works it takes new jobs from the queue itself.</summary>
+            public void Resume()
+            {
+                if (!onWork)
+                {
+                    thread = new Thread(new ThreadStart(Do)) { IsBackground = true, Name = "SendProfileData" };
+                    onWork = true;
+                    thread.Start();
                 }
             }
 

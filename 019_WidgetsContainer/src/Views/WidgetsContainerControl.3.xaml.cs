@@ -6,6 +6,7 @@ using Predefine.Interfaces.Infrastructure.Config;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using System;
+using WidgetsContainer.ViewModels;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -21,7 +22,6 @@ using System.Windows.Media.Media3D;
 using System.Xml.Linq;
 using I4Framework;
 using TCoreService;
-using WidgetsContainer.ViewModels.Regions;
 using WPF.MDI;
 
 namespace WidgetsContainer.Views

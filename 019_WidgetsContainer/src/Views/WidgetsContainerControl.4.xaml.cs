@@ -1,19 +1,11 @@
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using CommonControl;
-using CommonService;
-using CommonService.Configs;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Prism.Events;
-using Puzzle.Predefine.Domains.AppCommon;
-using Puzzle.Predefine.Domains.ConnectStatus;
-using Puzzle.Predefine.Domains.ConnectStatus.Events;
 using Puzzle.Predefine.Domains.Menu;
-using Puzzle.Predefine.Domains.SendCommand;
-using Puzzle.Predefine.Domains.SilentLogin;
-using Puzzle.Predefine.Domains.Quote.Events;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using System;
 using System.Collections.Concurrent;
@@ -31,16 +23,9 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using System.Diagnostics;
 using WPF.MDI;
-using WidgetsContainer.Views.WindowLayout;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Interfaces.Infrastructure.ServiceLocator;
-using WidgetsContainer.Views.SaveToWorkspace.Popup;
 using System.Threading;
-using Puzzle.Predefine.Icommands;
 using System.Windows.Media.Effects;
-using WidgetsContainer.Views.Extend;
-using WidgetsContainer.extend;
-using WidgetsContainer.Views.Auto;
 
 namespace WidgetsContainer.Views
 {

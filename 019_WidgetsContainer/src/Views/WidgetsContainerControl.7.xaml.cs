@@ -417,8 +417,6 @@ namespace WidgetsContainer.Views {
         }
 
 
-       private void MenuContext_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
-        }
 
         /// <summary>
         /// The Tag holds a page file path. If a workspace file with the same name exists, the page

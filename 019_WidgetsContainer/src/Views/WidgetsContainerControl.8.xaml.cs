@@ -1,24 +1,11 @@
 using I4Framework;
 using Newtonsoft.Json;
-using Predefine.Core.Core;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Menu;
-using Puzzle.Predefine.Interfaces.II4FrameworkService;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Predefine.Interfaces.Infrastructure.Style;
-using Puzzle.Predefine.Interfaces.XQuoteServices;
 using Prism.Events;
 using Prism.Ioc;
-using Profiles.Extension.DataTransferObject;
-using Profiles.Extension.FrameworkServices.Settings;
-using Profiles.Extension.ProfileAgents;
-using PZERP.Business.MetaInfo.Domain;
-using PZERP.Business.MetaInfo.EntityEx;
-using PZERP.Business.MetaInfo.Event;
-using PZERP.Business.MetaInfo.Events;
-using PZERP.Communication.Common.Grpc;
-using PZERP.Communication.Domains.Grpc.ERP;
-using PZERP.Core.Common;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -33,17 +20,11 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using WidgetsContainer.Below.Popup.Shop;
-using WindowsBelow.Fore.TabModify.AbstractForms.ObjectsInTabTemplate;
 using WPF.MDI;
 using CommonControl;
 using Application = System.Windows.Application;
 
-using Puzzle.AppStore.ProfileManagerService.Models;
-using Puzzle.AppStore.ProfileManagerService.Responses;
 
-using CoreQuote;
-using static Puzzle.Predefine.Domains.Pricing.Pricing;
 
 
 using Puzzle.Predefine.Domains;
@@ -52,33 +33,13 @@ using Puzzle.Predefine.Interfaces.Services;
 
 
 
-using PZoperation.Business.PZOperate.Domain;
-using PZoperation.Business.PZOperate.EntityEx;
-using PZoperation.Communication.Domains.Grpc.ERP;
-
-using WidgetsContainer.Below.ServiceAccessComponent;
-using WidgetsContainer.Below.ServiceAccessComponent.Entities.Identities;
-using WidgetsContainer.Below.ServiceAccessComponent.Entities.Responses;
-using WidgetsContainer.Below.ServiceAccessComponent.Entities.Responses.Pz;
-using WidgetsContainer.Below.ServiceAccessComponent.Interfaces;
-using WidgetsContainer.Below.ServiceAccessComponent.Interfaces.Core;
-using WidgetsContainer.Core.Interfaces;
 
 
-using static WindowsBelow.Fore.TabModify.TemplateClasses.TemplateEntities.FundSiteInputter.ProductData;
-using static WindowsBelow.Fore.TabModify.TemplateClasses.TemplateEntities.FundSiteInputter.ProductData.ProductConfigContainer;
-using static WindowsBelow.Fore.TabModify.TemplateClasses.TemplateEntities.FundSiteInputter.ProductData.ProductConfigContainer.Configs;
-using WidgetsContainer.Survives.IPC.Interfaces;
-using Puzzle.Predefine.Interfaces.Services.Base;
+
 
 using TCoreService;
 using TCoreAPI;
-using TCoreAPI.QuoteAPI;
-using Message = TCoreAPI.QuoteAPI.Message;
 using ChartSetting;
-using static WindowsBelow.Fore.TabModify.TemplateClasses.TemplateEntities.FundSiteInputter.IpcData;
-using WidgetsContainer.Profiles;
-using WidgetsContainer.Models;
 
 
 

@@ -15,17 +15,14 @@ using System.Diagnostics;
 using System.Windows.Markup;
 
 using Prism.Regions;
-using Puzzle.Interfaces.ApplicationModel.Models;
 
 
 using System.Management;
 
 
-using WidgetsContainer.Helpers;
 
 using Prism.Events;
 using Prism.Ioc;
-using CommonControl.Global.Resources;
 using Xceed.Wpf.Toolkit;
 
 

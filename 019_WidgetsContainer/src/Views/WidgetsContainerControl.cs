@@ -15,8 +15,6 @@ using TCoreAPI;
 using System.Diagnostics;
 using Newtonsoft.Json;
 using Puzzle.Predefine.Interfaces;
-using Xceed.Wpf.Toolkit.PropertyGrid;
-using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 using Xceed.Wpf.Toolkit;
 using Puzzle.Predefine.Domains;
 
@@ -573,7 +571,7 @@ namespace WidgetsContainer.Views
                             {
                                 Size size = GetMenuContextSize(menuContext);
                                 CommonLogs.Debug(this, "[AddMdiChildToMdiContainer] call AddDetachWindow _size=" + size.ToString());
-                                Window window = searchMdiChild.AddDetachWindow(false, topmost, size.Width, size.Height, -1, -1, searchWindow, openFromMenu, multiScreenVertical: multiScreenVertical, isTriggeredByOpenWidgetEvent: true);
+                                Window window = searchMdiChild.AddDetachWindow(false, topmost, size.Width, size.Height, -1, -1, searchWindow, openFromMenu, multiScreenVertical: multiScreenVertical);
                                 if (isPrepare)
                                 {
                                     //先準備好下單窗口, 需要是detach的

@@ -7,7 +7,6 @@ using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Menu;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Objs;
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
@@ -29,7 +28,6 @@ using System.Security.Policy;
 using System.Windows.Media.Animation;
 using TCoreAPI;
 using System.Management;
-using Puzzle.Predefine.Interfaces.Conn;
 
 namespace WidgetsContainer.Views
 {
