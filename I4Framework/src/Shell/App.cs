@@ -18,10 +18,11 @@ namespace I4Framework
     /// </summary>
     public class App : Application
     {
-        /// <summary>The app's main control by app id: assembly and type. Any other id is the app manager.</summary>
+        /// <summary>The app's main control by app id: assembly and type (a type with a static Start() makes the control
+        /// after starting the app's own services). Any other id is the app manager.</summary>
         private static readonly Dictionary<string, string[]> hostedApps = new Dictionary<string, string[]>
         {
-            { "Master2", new[] { "WidgetsContainer", "WidgetsContainer.Views.WidgetsContainerControl" } },
+            { "Master2", new[] { "WidgetsContainer", "WidgetsContainer.WorkspaceStart" } },
         };
 
         private static readonly string[] appManager = { "APPManager", "APPManager.MainContent" };
@@ -59,7 +60,8 @@ namespace I4Framework
             ShellWindow window = new ShellWindow();
             MainWindow = window;
             Prop.MainWindow = window;
-            Page page = new Page { Content = Activator.CreateInstance(type) };
+            MethodInfo start = type.GetMethod("Start", BindingFlags.Public | BindingFlags.Static, null, Type.EmptyTypes, null);
+            Page page = new Page { Content = start != null ? start.Invoke(null, null) : Activator.CreateInstance(type) };
             Prop.MainPage = page;
             window.main_frame.Navigate(page);
             window.Loaded += delegate { Raise(Define.Status.MainWindowReady); };
