@@ -173,5 +173,25 @@ namespace I4Framework
             lock (globalData)
                 globalData[key] = value;
         }
-    }
+    
+        /// <summary>The profile kept under key in the program-wide settings file (&lt;AppGlobalRootPath&gt;Global.ini,
+        /// section Global, where the workspace writes it); "" when there is none. The profile id names whose profile
+        /// it is; one machine keeps one.</summary>
+        public static string GetProfile(string key, string profileId)
+        {
+            string path = Prop.AppGlobalRootPath + "Global.ini";
+            if (!File.Exists(path))
+                return "";
+            bool inSection = false;
+            foreach (string raw in File.ReadAllLines(path, System.Text.Encoding.UTF8))
+            {
+                string line = raw.Trim();
+                if (line.StartsWith("[") && line.EndsWith("]"))
+                    inSection = line.Substring(1, line.Length - 2).Trim().Equals("Global", StringComparison.OrdinalIgnoreCase);
+                else if (inSection && line.IndexOf('=') > 0 && line.Substring(0, line.IndexOf('=')).Trim().Equals(key, StringComparison.OrdinalIgnoreCase))
+                    return line.Substring(line.IndexOf('=') + 1).Trim();
+            }
+            return "";
+        }
+}
 }

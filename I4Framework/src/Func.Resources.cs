@@ -18,6 +18,14 @@ namespace I4Framework
             return value ?? defaultValue;
         }
 
+        /// <summary>The same lookup where the caller gives a typed default (a string for text): the resource when it is of
+        /// that type, else the default.</summary>
+        public static T GetResource<T>(string key, T defaultValue)
+        {
+            object value = GetResource(key, (object)null);
+            return value is T ? (T)value : defaultValue;
+        }
+
         /// <summary>Loads a loose XAML dictionary file and merges it into the app's resources.</summary>
         public static ResourceDictionary LoadResourceDictionary(string path)
         {

@@ -21,3 +21,21 @@ namespace I4Framework
         }
     }
 }
+
+namespace I4Framework
+{
+    /// <summary>Looks up the apps' widgets in the shell window.</summary>
+    public static class WindowExtensions
+    {
+        /// <summary>The app's main control in the shell window when its name or its type's name starts with the given
+        /// name (the workspace asks for "WidgetsContainer"), else the window's element of that name; null if none.</summary>
+        public static object GetWidget(this System.Windows.Window window, string name)
+        {
+            System.Windows.Controls.Page page = Prop.MainPage as System.Windows.Controls.Page;
+            System.Windows.FrameworkElement main = page != null ? page.Content as System.Windows.FrameworkElement : null;
+            if (main != null && (main.Name == name || main.GetType().Name.StartsWith(name)))
+                return main;
+            return window.FindName(name);
+        }
+    }
+}
