@@ -31,10 +31,10 @@ namespace TimeAndSales
             var menuFactory = containerProvider.Resolve<IMenuManagerFactory>();
             var mm = menuFactory.FetchMenuManager(menuFactory.GetMainMenuName());
             Puzzle.Predefine.Enum.Menu.MenuGroup rootParent = Puzzle.Predefine.Enum.Menu.MenuGroup.mgRootName;
-            Puzzle.Predefine.Enum.Menu.MenuGroupItems wt = Puzzle.Predefine.Enum.Menu.MenuGroupItems.miViewName;
+            Puzzle.Predefine.Enum.Menu.MenuGroupItems wt = Puzzle.Predefine.Enum.Menu.MenuGroupItems.TimeAndSales;
             // The widget type is used both as the menu item key and as MenuGroupItemIndex, so they
-            // always agree. The size numbers set the window's opening size (370 by 600) and the
-            // smallest size it can be shrunk to (320 by 320).
+            // always agree; 067 and 081 open the widget by this type. The size numbers set the
+            // window's opening size (370 by 600) and the smallest size it can be shrunk to (320 by 320).
             mm.UpdateMenuItem(rootParent, (int)wt,
                               new MenuContext
                               {

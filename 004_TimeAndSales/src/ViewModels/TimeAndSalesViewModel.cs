@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Data;
+using CommonServiceLocator;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Predefine.Utilities;
@@ -71,6 +72,11 @@ namespace TimeAndSales.ViewModels
             }
         }
 
+        /// <summary>
+        /// Used by the view's XAML; takes the services from the locator the way the widgets and the workspace do.
+        /// </summary>
+        public TimeAndSalesViewModel() : this(ServiceLocator.Current.GetInstance<IQuoteServiceFactory>().FetchQuoteService(), ServiceLocator.Current.GetInstance<ISymbolInfoService>()) { }
+
         public TimeAndSalesViewModel(IQuoteService quoteService, ISymbolInfoService symbolInfoService)
         {
             this.quoteService = quoteService;
@@ -110,7 +116,7 @@ namespace TimeAndSales.ViewModels
             {
                 isStarted = true;
                 quoteService.OnMatchListData += QuoteService_OnMatchListData;
-                quoteService.SubMatchList(Symbol);
+                quoteService.SubMatchList(Symbol, 0, 0);
                 TimeAndSalesModule.Logger.Debug($"{nameof(TimeAndSalesViewModel)} {nameof(Start)}() {nameof(quoteService.SubMatchList)} = {Symbol}");
             }
         }
@@ -124,7 +130,7 @@ namespace TimeAndSales.ViewModels
             {
                 isStarted = false;
                 quoteService.OnMatchListData -= QuoteService_OnMatchListData;
-                quoteService.UnSubMatchList(Symbol);
+                quoteService.UnSubMatchList(Symbol, 0, 0);
                 TimeAndSalesModule.Logger.Debug($"{nameof(TimeAndSalesViewModel)} {nameof(Stop)}() {nameof(quoteService.UnSubMatchList)} = {Symbol}");
             }
         }
@@ -139,10 +145,9 @@ namespace TimeAndSales.ViewModels
         {
             if (symbol == this.Symbol)
             {
-                // Goes through an empty value because assigning the current symbol is ignored by
-                // the setter's equality check.
-                this.Symbol = string.Empty;
-                this.Symbol = symbol;
+                // Reloads the same symbol: SetSymbol stops, clears and subscribes again (the setter
+                // ignores the current symbol, and an empty one is unknown to the symbol service).
+                this.SetSymbol(symbol);
             }
         }
 

@@ -4,8 +4,6 @@ using SciChart.Charting.ChartModifiers;
 using SciChart.Charting.Model;
 using SciChart.Charting.Model.ChartSeries;
 using SciChart.Charting.Visuals.RenderableSeries;
-using SciChart.Charting.Visuals.RenderableSeries.Hit_Test;
-using SciChart.Drawing.Common;
 namespace CandlestickChart.Tools
 {
     public class SeriesSelectionModifierEx : SeriesSelectionModifier

@@ -4,7 +4,6 @@ using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Numerics;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Visuals.PaletteProviders;
-using SciChart.Charting.Visuals.Renderable;
 using SciChart.Data.Model;
 using System;
 using System.Collections.Concurrent;
