@@ -5,7 +5,6 @@ using System.Windows.Media;
 using I4Framework;
 using TCoreAPI;
 using TechLine.Controller;
-using TechLine.Tool;
 using DataObject = TCoreAPI.DataObject;
 
 namespace TechApp

@@ -6,7 +6,6 @@ using System.Windows.Media;
 using System.Collections.Generic;
 using TechLine.Components;
 using TechLine.Components.Base;
-using TechLine.Components.Foundation;
 using TechLine.Controller;
 using I4Framework;
 using System.Windows.Input;

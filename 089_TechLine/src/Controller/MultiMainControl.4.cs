@@ -9,20 +9,11 @@ using System.Xml.Serialization;
 using System.Windows.Threading;
 using System.Threading;
 
-using TCommon;
-using TCPackage;
-using DradaRenLib;
-using TechLine.Define;
 using TechLine.Controller;
-using TCPackLib;
-using TCChartLib;
 using TCQuoteWrapperAPILib;
 using static I4Framework.Define;
 
 using TCoreAPI;
-using TCoreAPI.DataStruct;
-using TCoreAPI.TCoreParameter;
-using TCoreAPI.TCoreEvent;
 
 namespace TechLine.Controller
 {

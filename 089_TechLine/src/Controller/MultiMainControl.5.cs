@@ -9,11 +9,8 @@ namespace TechLine.Controller
   using System.Windows.Media.Animation;
   using System.Diagnostics;
   using System.Windows.Threading;
-  using TechLine.Components.Model;
   using TechLine.Components.Base;
-  using TechLine.Min;
 
-  using TechLine.Components.Indicator;
   public partial class MultiMainControl : UserControl, MainControlInterface, DrawControlInterface
   {
     /// <summary>
@@ -804,7 +801,7 @@ namespace TechLine.Controller
       foreach (BaseControl pc in techList)
       {
         // Background and Foundation panels get no view limits.
-        if (!(pc is Background) &&  !(pc is Foundation)) 
+        if (!(pc is Components.Base.Background) &&  !(pc is Foundation)) 
           TC_SetViewLimit(pc, isReal);
       }
     }

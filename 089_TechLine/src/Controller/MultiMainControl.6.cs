@@ -125,9 +125,9 @@ namespace TechLine.Controller
 						// Only one control runs recovery at a time: the owner is recorded by hash
 						// code, and other controls add themselves once to the waiting list and
 						// rely on the recovery timer.
-						lock (this.m_listRecoveringHashCode)
+						lock (m_listRecoveringHashCode)
 						{
-							if (this.m_nRecoveringHashCode == 0 || this.m_nRecoveringHashCode == this.GetHashCode())
+							if (m_nRecoveringHashCode == 0 || m_nRecoveringHashCode == this.GetHashCode())
 							{
 								this.SystemLogger(LogStatus.Fail, this, new string[]
 								{
@@ -135,20 +135,20 @@ namespace TechLine.Controller
 								});
 								// Recovery starts now, so the waiting timer is stopped to avoid a
 								// second start.
-								this.m_nRecoveringHashCode = this.GetHashCode();
+								m_nRecoveringHashCode = this.GetHashCode();
 								if (this.m_timerRecoverData.IsEnabled)
 								{
 									this.m_timerRecoverData.Stop();
 								}
 								this.DoQuoteAPIJob(false);
 							}
-							else if (!this.m_listRecoveringHashCode.Contains(this.GetHashCode()))
+							else if (!m_listRecoveringHashCode.Contains(this.GetHashCode()))
 							{
 								this.SystemLogger(LogStatus.Fail, this, new string[]
 								{
 									"ExtendRecoverData MinK Wait " + (this.m_symbol) + " " + (this.m_symbol2) + " :DATA_TYPE_1MK:" + (parameters2.StartTime.ToString()) + "~" + (parameters2.EndTime.ToString())
 								});
-								this.m_listRecoveringHashCode.Add(this.GetHashCode());
+								m_listRecoveringHashCode.Add(this.GetHashCode());
 								if (!this.m_timerRecoverData.IsEnabled)
 								{
 									this.m_timerRecoverData.Start();
@@ -181,28 +181,28 @@ namespace TechLine.Controller
 							});
 							this.m_qQuoteAPIJob.Enqueue(spk_job4);
 						}
-						lock (this.m_listRecoveringHashCode)
+						lock (m_listRecoveringHashCode)
 						{
-							if (this.m_nRecoveringHashCode == 0 || this.m_nRecoveringHashCode == this.GetHashCode())
+							if (m_nRecoveringHashCode == 0 || m_nRecoveringHashCode == this.GetHashCode())
 							{
 								this.SystemLogger(LogStatus.Fail, this, new string[]
 								{
 									"ExtendRecoverData DayK Start " + (this.m_symbol) + " " + (this.m_symbol2) + " :DATA_TYPE_1DK:" + (this.m_startTimeExt) + "~" + (this.m_endTimeExt)
 								});
-								this.m_nRecoveringHashCode = this.GetHashCode();
+								m_nRecoveringHashCode = this.GetHashCode();
 								if (this.m_timerRecoverData.IsEnabled)
 								{
 									this.m_timerRecoverData.Stop();
 								}
 								this.DoQuoteAPIJob(false);
 							}
-							else if (!this.m_listRecoveringHashCode.Contains(this.GetHashCode()))
+							else if (!m_listRecoveringHashCode.Contains(this.GetHashCode()))
 							{
 								this.SystemLogger(LogStatus.Fail, this, new string[]
 								{
 									"ExtendRecoverData DayK Wait " + (this.m_symbol) + " " + (this.m_symbol2) + " :DATA_TYPE_1DK:" + (this.m_startTimeExt) + "~" + (this.m_endTimeExt)
 								});
-								this.m_listRecoveringHashCode.Add(this.GetHashCode());
+								m_listRecoveringHashCode.Add(this.GetHashCode());
 								if (!this.m_timerRecoverData.IsEnabled)
 								{
 									this.m_timerRecoverData.Start();
@@ -233,7 +233,7 @@ namespace TechLine.Controller
 			}
 			// While a quote recovery is running the request is stored and replayed by the
 			// change-symbol timer; the flag makes sure the timer starts only once.
-			if (this.m_bQuoteAPIRecovering)
+			if (m_bQuoteAPIRecovering)
 			{
 				this.m_symbol_temp = symbol;
 				this.m_start_date_k = start_date_k;
@@ -276,7 +276,7 @@ namespace TechLine.Controller
 			{
 				return;
 			}
-			if (this.m_bQuoteAPIRecovering)
+			if (m_bQuoteAPIRecovering)
 			{
 				this.m_symbol_temp = symbol;
 				this.m_start_date_k = start_date_k;
@@ -751,7 +751,7 @@ namespace TechLine.Controller
 												// The date key is parsed as an int, so a key that is
 												// not all digits throws here and is not caught by
 												// the try block below.
-												DateTime dtn = this.UtcToLocal(int.Parse(spre), itimeNext);
+												DateTime dtn = UtcToLocal(int.Parse(spre), itimeNext);
 												if (itime2 >= 240000)
 												{
 													dtn = dtn.AddDays(1.0);
@@ -952,7 +952,7 @@ namespace TechLine.Controller
 			{
 				tech.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate()
 				{
-					if (tech.ChartType == 0 && (tech is Background || tech is KBar))
+					if (tech.ChartType == 0 && (tech is Components.Base.Background || tech is KBar))
 					{
 						// The per-control mutex keeps the scale redraw from overlapping quote
 						// updates to the same control; it is released after the catch so an
@@ -990,14 +990,14 @@ namespace TechLine.Controller
 			Dictionary<string, object> dict = null;
 			// Settings are shared by binding name; the first caller for a key creates the value
 			// from text and later callers get that same object whatever value they pass.
-			if (!this.mapGlobalBinding.ContainsKey(this.m_GlogbalBindingName))
+			if (!mapGlobalBinding.ContainsKey(this.m_GlogbalBindingName))
 			{
 				dict = new Dictionary<string, object>();
-				this.mapGlobalBinding.Add(this.m_GlogbalBindingName, dict);
+				mapGlobalBinding.Add(this.m_GlogbalBindingName, dict);
 			}
 			else
 			{
-				dict = this.mapGlobalBinding[this.m_GlogbalBindingName];
+				dict = mapGlobalBinding[this.m_GlogbalBindingName];
 			}
 			if (!dict.ContainsKey(skey))
 			{

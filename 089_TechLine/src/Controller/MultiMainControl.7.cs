@@ -262,11 +262,11 @@ namespace TechLine.Controller
                 int iBarType = 0;
                 // Maps the chart type to the bar kind whose history cache is removed: types below
                 // minute give 3, minute gives 2, and higher types give 1.
-                if (m_type < Define.TECH_TYPE_MINUTEK)
+                if (m_type < (int)TypePeriod.Minute)
                 {
                     iBarType = 3;
                 }
-                else if (m_type == Define.TECH_TYPE_MINUTEK)
+                else if (m_type == (int)TypePeriod.Minute)
                 {
                     iBarType = 2;
                 }
@@ -318,7 +318,7 @@ namespace TechLine.Controller
             {
                 filepath = I4Framework.Prop.AppUsersPath + m_symbol + "_" + m_symbol2 + "(" + m_type;
             }
-            if (m_type != Define.TECH_TYPE_MINUTEK)
+            if (m_type != (int)TypePeriod.Minute)
             {
                 filepath += ")line.ini";
             }
@@ -364,7 +364,7 @@ namespace TechLine.Controller
             {
                 filepath = I4Framework.Prop.AppUsersPath + m_symbol + "_" + m_symbol2 + "(" + m_type;
             }
-            if (m_type != Define.TECH_TYPE_MINUTEK)
+            if (m_type != (int)TypePeriod.Minute)
             {
                 filepath += ")line.ini";
             }
@@ -1056,7 +1056,7 @@ namespace TechLine.Controller
             int days = 30;
             switch (type)
             {
-                case Define.TECH_TYPE_MINUTEK:
+                case (int)TypePeriod.Minute:
                     // For example, 10 minutes falls in the 6 to 15 range and reads m15DefaultDay.
                     // A non-numeric property throws FormatException, and types not listed keep 30.
                     if (mins <= 5)
@@ -1077,15 +1077,15 @@ namespace TechLine.Controller
                     }
                     break;
 
-                case Define.TECH_TYPE_DAYK:
+                case (int)TypePeriod.Day:
                     days = Convert.ToInt32(I4Framework.Func.GetAppCommonProperty("DDefaultDay", "365").ToString());
                     break;
 
-                case Define.TECH_TYPE_WEEKK:
+                case (int)TypePeriod.Week:
                     days = Convert.ToInt32(I4Framework.Func.GetAppCommonProperty("WDefaultDay", "730").ToString());
                     break;
 
-                case Define.TECH_TYPE_MONTHK:
+                case (int)TypePeriod.Month:
                     days = Convert.ToInt32(I4Framework.Func.GetAppCommonProperty("MDefaultDay", "1460").ToString());
                     break;
             }

@@ -8,8 +8,6 @@ namespace TechLine.Controller
     using System.ComponentModel;
     using System.Data;
     using System.Diagnostics;
-	using TechLine.Containers;
-    using TechLine.Window;
     using TCMemberLoginAPILib;
     using TCQuoteWrapperAPILib;
     using System;
@@ -30,7 +28,6 @@ namespace TechLine.Controller
     using TechLine.Components;
     using TechLine.Components.Base;
     using TechLine.Container;
-    using TechLine.Control;
     using TechLine.DrawLine;
 
     /// <summary>

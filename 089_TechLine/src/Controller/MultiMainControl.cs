@@ -227,7 +227,7 @@ namespace TechLine.Controller
             }
         }
 
-        public void PublicTopic(string strTopic, int iParam, string strParam)
+        public void PublicTopic(string strTopic, int iParam = 0, string strParam = "Ready")
         {
             if (QuoteAPI != null && isQuoteApiConnected && !isCloseing)
             {

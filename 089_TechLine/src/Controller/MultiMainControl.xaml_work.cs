@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using TechLine.Components;
 using TechLine.Components.Base;
 using TechLine.Container;
-using TechLine.Func;
 using TCoreAPI;
 using TCQuoteWrapperAPILib;
 
@@ -208,7 +207,7 @@ namespace TechLine.Controller
                         int irow = tech.TC_row;
                         if (m_chgLimitList.Contains(irow))
                         {
-                            if (!(tech is Background))
+                            if (!(tech is Components.Base.Background))
                             {
                                 // Each indicator is drawn on its own dispatcher, and the caller
                                 // blocks until that finishes. If the indicator shares this
@@ -344,7 +343,7 @@ namespace TechLine.Controller
                     {
                         foreach (BaseControl tech in techList)
                         {
-                            if (!(tech is Background || tech is Foundation))
+                            if (!(tech is Components.Base.Background || tech is Foundation))
                             {
                                 TC_SetTechData(tech, refreshData);
                             }
@@ -533,195 +532,6 @@ namespace TechLine.Controller
                 timeLine.TC_ClearView();
 
             this.SystemLogger(LogStatus.NORMAL, this, "ClearView End:" + symbol);
-        }
-        /// <summary>
-        /// Unsubscribes the symbol's quote and greeks, for type 0 only, then queues an UnsubQuote
-        /// job over the given time window. An empty stime or etime becomes 0. Any other value must
-        /// parse as an Int32, or the catch runs and IsOrderDataIng is reset.
-        /// </summary>
-        private void CancelQuote(string symbol, string stime, string etime, int type = 0)
-        {
-            Dispatcher.BeginInvoke(DispatcherPriority.Send, new ThreadStart(delegate()
-            {
-                try
-                {
-                    this.SystemLogger(LogStatus.NORMAL, this, m_Name + ":CancelQuote Begin:" + symbol + "-" + stime + "~" + etime + ":type=" + type);
-                    DataParameters dp = new DataParameters();
-                    // A symbol starting with "TC.O." is sent as security type 3. Any other symbol
-                    // is sent as 9.
-                    if (symbol.StartsWith("TC.O."))
-                    {
-                        dp.SecurityType = 3;
-                    }
-                    else
-                    {
-                        dp.SecurityType = 9;
-                    }
-                    dp.Symbol = symbol;
-                    if (type == 0)
-                    {
-                        todayDataList.Clear();
-                        todayDataList2.Clear();
-                        string returnStr = Quote.UnSubSymbol(this.QuoteAPI, 1, symbol);
-                        this.SystemLogger(LogStatus.NORMAL, this, m_Name + ":CancelQuote UnSubSymbol:" + symbol + ", " + returnStr);
-                        dp.GreeksType = TC_GreeksType;
-                        string returnStr2 = symbol;
-                        returnStr = Quote.UnSubGreeks(this.QuoteAPI, returnStr2, TC_GreeksType);
-                        this.SystemLogger(LogStatus.NORMAL, this, m_Name + ":CancelQuote UnSubGreeks:" + symbol + ", " + returnStr2 + ", " + returnStr);
-                    }
-
-                    if (string.IsNullOrWhiteSpace(m_strGreeksMultiplier))
-                    {
-                        this.SystemLogger(LogStatus.NORMAL, this, m_Name + ":CancelQuote m_bQuoteAPIRecovering=false 1");
-                        m_bQuoteAPIRecovering = false;
-                    }
-
-                    if (string.IsNullOrEmpty(stime))
-                        dp.StartTime = 0;
-                    else
-                        dp.StartTime = Int32.Parse(stime);
-                    if (string.IsNullOrEmpty(etime))
-                        dp.EndTime = 0;
-                    else
-                    {
-                        dp.EndTime = Int32.Parse(etime);
-                    }
-
-                    QuoteAPIJob qAPIjob = new QuoteAPIJob();
-                    qAPIjob.JobType = QuoteAPIJobType.UnsubQuote;
-                    qAPIjob.DataParameters = dp;
-                    // must Use DataType = DataType_MinK(4), DataType_DayK(5) because of QuoteAPI_OnRealtimeQuote
-                    // ins case, not Use DataType_Minute(0), DataType_Day(1);
-                    if (m_type == 4)
-                        qAPIjob.DataType = 4;
-                    else
-                        qAPIjob.DataType = 5;
-                    this.SystemLogger(LogStatus.NORMAL, this, m_Name + ":CancelQuote Enqueue UnsubQuote:" + symbol + "-" + stime + "~" + etime);
-                    m_qQuoteAPIJobUnsub.Enqueue(qAPIjob);
-
-                    // Only one control at a time, marked by its hash code, runs the quote job
-                    // queue. Others put their hash code in m_listRecoveringHashCode and start the
-                    // recover timer, so their job runs later.
-                    lock (m_listRecoveringHashCode)
-                    {
-                        if (m_nRecoveringHashCode == 0 || m_nRecoveringHashCode == this.GetHashCode())
-                        {
-                            this.SystemLogger(LogStatus.NORMAL, this, m_Name + ":CancelQuote Start DoQuoteAPIJob:" + symbol + "-" + stime + "~" + etime);
-                            m_nRecoveringHashCode = this.GetHashCode();
-                            if (m_timerRecoverData.IsEnabled)
-                            {
-                                m_timerRecoverData.Stop();
-                            }
-                            bool bUnsub = false;
-                            bUnsub = true;
-                            DoQuoteAPIJob(bUnsub);
-                        }
-                        else
-                        {
-                            if (!m_listRecoveringHashCode.Contains(this.GetHashCode()))
-                            {
-                                this.SystemLogger(LogStatus.NORMAL, this, m_Name + ":CancelQuote Wait DoQuoteAPIJob:" + symbol + "-" + stime + "~" + etime);
-                                m_listRecoveringHashCode.Add(this.GetHashCode());
-                                if (!m_timerRecoverData.IsEnabled)
-                                {
-                                    m_timerRecoverData.Start();
-                                }
-                            }
-                        }
-                    }
-
-                    this.SystemLogger(LogStatus.NORMAL, this, m_Name + ":CancelQuote End: " + symbol + "-" + stime + "~" + etime + ":type=" + type);
-                }
-                catch (Exception e)
-                {
-                    IsOrderDataIng = false;
-                    this.SystemLogger(LogStatus.ERROR, this, e.StackTrace);
-                }
-            })).Wait();
-        }
-        /// <summary>
-        /// Does nothing unless the quote API is connected, the symbol lookup is ready and the
-        /// control is not closing. If so, it queues a history request, a live subscription and, for
-        /// type 0 with greeks on, a greeks request.
-        /// </summary>
-        private void RegistQuote(string symbol, string stime, string etime, int type)
-        {
-            if (this.isQuoteApiConnected && this.isOnSymbolLookupUpdate && isCloseing == false)
-            {
-                Dispatcher.BeginInvoke(DispatcherPriority.Send, new ThreadStart(delegate()
-                {
-                    SymbolVarList.SymbolContainer sc = new SymbolVarList.SymbolContainer();
-                    bool analyzed = sc.Parse(I4Framework.Func.TCGWToken.Token, symbol);
-
-                    DataParameters dp = new DataParameters();
-                    dp.SecurityType = (int)sc.SecurityType;
-                    dp.Symbol = sc.Symbol;
-                    dp.Month = sc.Month;
-                    dp.CountMonth = sc.CountMonth;
-                    dp.Strike = sc.Strike;
-                    dp.Right = sc.Right;
-                    dp.ExpiryIndex = sc.ExpiryIndex;
-                    dp.PriceScale = sc.PriceScale;
-                    // stime and etime must parse as Int32, since an empty value here throws,
-                    // unlike in CancelQuote.
-                    dp.StartTime = Int32.Parse(stime);
-                    dp.EndTime = Int32.Parse(etime);
-                    dp.SKCode = sc.SKCode;
-
-                    QuoteAPIJob qAPIjob = new QuoteAPIJob();
-                    qAPIjob.JobType = QuoteAPIJobType.SubQuote;
-                    qAPIjob.DataParameters = dp;
-                    // Use DataType = DataType_Minute(0), DataType_Day(1) to get the history data end with 00:00
-                    if (m_type == 4)
-                        qAPIjob.DataType = 0;
-                    else
-                        qAPIjob.DataType = 1;
-                    this.SystemLogger(LogStatus.NORMAL, this, m_Name + ":OrderData Enqueue SubQuote:" + symbol + "-" + stime + "~" + etime);
-                    this.m_parent.Dispatcher.BeginInvoke(DispatcherPriority.Send, new ThreadStart(delegate()
-                    {
-                        RecoverInterface control = this.m_parent as RecoverInterface;
-                        control.m_qQuoteAPIJob.Enqueue(qAPIjob);
-                    })).Wait();
-
-                    // The same job object is used again for the live subscription. This is only
-                    // correct because the parent's enqueue has already finished, through Wait,
-                    // before DataType is changed.
-                    dp.SecurityType = (int)sc.SecurityType;
-                    // must Use DataType = DataType_MinK(4), DataType_DayK(5) because of QuoteAPI_OnRealtimeQuote
-                    // ins case, not Use DataType_Minute(0), DataType_Day(1);
-                    if (m_type == 4)
-                        qAPIjob.DataType = 4;
-                    else
-                        qAPIjob.DataType = 5;
-                    this.SystemLogger(LogStatus.NORMAL, this, m_Name + ":OrderData Enqueue subRTQuote:" + symbol + "-" + stime + "~" + etime);
-                    m_parent.Dispatcher.BeginInvoke(DispatcherPriority.Send, new ThreadStart(delegate()
-                    {
-                        RecoverInterface control = this.m_parent as RecoverInterface;
-                        control.m_qQuoteAPIJob.Enqueue(qAPIjob);
-                    })).Wait();
-                    if (type == 0 && m_bQuoteApiOnGreeks)
-                    {
-                        dp.GreeksType = TC_GreeksType;
-                        if (dp.GreeksType != "")
-                        {
-                            // The greeks request reuses the same job object and changes its type
-                            // and DataType in place after the earlier enqueues.
-                            this.Dispatcher.BeginInvoke(DispatcherPriority.Send, new ThreadStart(delegate()
-                            {
-                                qAPIjob.JobType = QuoteAPIJobType.RequestGreeks;
-                                qAPIjob.DataParameters = dp;
-                                qAPIjob.DataType = type;
-                                this.SystemLogger(LogStatus.NORMAL, this, m_Name + ":OrderData Enqueue RequestGreeks:" + symbol + "-" + stime + "~" + etime);
-                                m_parent.Dispatcher.BeginInvoke(DispatcherPriority.Send, new ThreadStart(delegate()
-                                {
-                                    RecoverInterface control = this.m_parent as RecoverInterface;
-                                    control.m_qQuoteAPIJob.Enqueue(qAPIjob);
-                                })).Wait();
-                            })).Wait();
-                        }
-                    }
-                })).Wait();
-            }
         }
         /// <summary>
         /// Starts loading a symbol. It works out the date window, and if only the period or

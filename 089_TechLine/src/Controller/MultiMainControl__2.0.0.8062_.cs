@@ -364,7 +364,7 @@ namespace TechLine.Controller
                         // Outside minute mode, a bar is stamped with its session's open time
                         // rather than its own time. A special-session open is used first, then the
                         // special weekday's open, then the regular open.
-                        if (m_type != (int)Define.RingBufferType.HTF_MIN)
+                        if (m_type != (int)TypePeriod.Minute)
                         {
                             
                             int utcTime = D.utcTime;
