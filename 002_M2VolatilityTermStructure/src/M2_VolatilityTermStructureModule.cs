@@ -3,7 +3,6 @@ using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
 using M2_VolatilityTermStructure.Views;
-using Puzzle.Enum.EventPlatform;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Enum.Menu;
@@ -15,7 +14,6 @@ using Puzzle.Predefine.Interfaces.Services.Quote;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Puzzle.Interfaces.IO;
 using Puzzle.Predefine.Interfaces.Services.Order;
 
 

@@ -180,7 +180,7 @@ namespace WebView2WidgetWrapper.Views
                 var url = GetUrl(new DailyChartsURLHash
                 {
                     To = "WEB",
-                    Symbol = Symbol.GetSS2Symbol(symbol),
+                    Symbol = Utils.Symbol.GetSS2Symbol(symbol),
                     TradingDays = _tradingDays
                 });
                 SetBrowserUrl(url);

@@ -248,7 +248,7 @@ namespace WebView2WidgetWrapper.Views
                 var url = GetUrl(new VolatilityConesURLHash
                 {
                     To = "WEB",
-                    Symbol = Symbol.GetSS2Symbol(symbol),
+                    Symbol = Utils.Symbol.GetSS2Symbol(symbol),
                     Interval = "2w"
                 });
                 SetBrowserUrl(url);
