@@ -220,6 +220,68 @@ namespace APPManager
             panel.Children.Add(text);
             Content = panel;
         }
+
+        /// <summary>Downloads and installs the app's new version (install_type 1: install, 2: update), then starts it when autoExec.</summary>
+        public void DoUpdate(string force_ver = null, int install_type = 1, bool isSilent = false, bool autoExec = false, bool showDownloadCompletedWindow = false, bool fromQueue = false)
+        {
+            isUpdateing = true;
+            var win = new Download.DownloadingApp(appId, appName, force_ver ?? appNewVersion, appVersion, "", install_type.ToString(), cate, false, install_type == 1, isSilent);
+            win.OnInstalledCompletedEvent += (s, e) => Dispatcher.BeginInvoke(new System.Action(() =>
+            {
+                AfterInstalled();
+                if (autoExec)
+                    MainContent.self.ExecRunAsApp(appId);
+            }));
+            win.OnFailedEvent += (s, e) => isUpdateing = false;
+            if (isSilent)
+                win.StartDownload();
+            else
+                win.Show();
+        }
+
+        public void DoUpdate(int install_type, bool isSilent, bool autoExec)
+        {
+            DoUpdate(null, install_type, isSilent, autoExec);
+        }
+
+        /// <summary>Takes the server's version: an update is offered when it differs from the installed one.</summary>
+        public virtual void CheckVersion(string version)
+        {
+            appNewVersion = version;
+        }
+
+        public void ShowAppUpdating()
+        {
+            isUpdateing = true;
+        }
+
+        public virtual void AfterInstalled()
+        {
+            isUpdateing = false;
+            appVersion = appNewVersion;
+        }
+
+        /// <summary>Opens the app's detail page in MainContent's Context.</summary>
+        public void GoInfoPage()
+        {
+            if (AppInfoPage.self == null)
+                AppInfoPage.self = new AppInfoPage();
+            AppInfoPage.self.appId = appId;
+            AppInfoPage.self.appName = appName;
+            AppInfoPage.self.image.Source = image.Source;
+            AppInfoPage.self.appVersion = appVersion;
+            AppInfoPage.self.appNewVersion = appNewVersion;
+            AppInfoPage.self.exeFileName = (this as AppListItem)?.ExeFileName ?? "";
+            AppInfoPage.self.statusCode = statusCode;
+            MainContent.self.Context.Content = AppInfoPage.self;
+        }
+
+        public void GoToInfoPage()
+        {
+            GoInfoPage();
+        }
+
+        public bool isUpdateing = false;
     }
 
     /// <summary>An app in the category list (AppList): icon, name, favourite star, beta mark, selection highlight and arrow.</summary>
@@ -227,7 +289,6 @@ namespace APPManager
     {
         public string ExeFileName = "";
         public string IconFileName = "";
-        public bool isUpdateing = false;
         public DragDropEffects dragDropEffect = DragDropEffects.None;
         public Border border_highlight = new Border { Visibility = Visibility.Collapsed };
         public Image favorite = new Image { Width = 16, Height = 16 };
@@ -275,6 +336,7 @@ namespace APPManager
         public Image image_star = new Image { Width = 16, Height = 16 };
         public Button btn_install = new Button { Visibility = Visibility.Collapsed };
         public Button btn_comingSoon = new Button { Visibility = Visibility.Collapsed };
+        public AppTag appTag = new AppTag();
 
         public AppListItemBig2(string appId, string appName, string version, string statusCode, string cate, string forceUpdate, string targetAudience)
             : base(appId, appName, version, statusCode, cate, forceUpdate)
@@ -285,6 +347,28 @@ namespace APPManager
             panel.Children.Add(image_star);
             panel.Children.Add(btn_install);
             panel.Children.Add(btn_comingSoon);
+            panel.Children.Add(appTag);
+        }
+    }
+
+    /// <summary>The tags of an app (the app list's "tags" array), shown as a row of labels.</summary>
+    public class AppTag : UserControl
+    {
+        public string appid = "";
+        private readonly WrapPanel tags = new WrapPanel();
+
+        public AppTag()
+        {
+            Content = tags;
+        }
+
+        public void StartLoadTag(Newtonsoft.Json.Linq.JArray jarray_tag)
+        {
+            tags.Children.Clear();
+            if (jarray_tag == null)
+                return;
+            foreach (var tag in jarray_tag)
+                tags.Children.Add(new TextBlock { Text = tag.ToString(), Margin = new Thickness(0, 0, 4, 0) });
         }
     }
 
@@ -292,7 +376,6 @@ namespace APPManager
     public class AppListItemSmall : AppItemBase
     {
         public string description = "";
-        public bool isUpdateing = false;
         public TextBlock text_newVersion = new TextBlock();
         public TextBlock text_updatedAt = new TextBlock();
         public Button btn_update = new Button { Visibility = Visibility.Collapsed };
@@ -311,6 +394,33 @@ namespace APPManager
             panel.Children.Add(btn_delete);
             panel.Children.Add(btn_cancel);
         }
+
+        public override void CheckVersion(string version)
+        {
+            base.CheckVersion(version);
+            text_newVersion.Text = version;
+            btn_update.Visibility = version != "" && version != appVersion ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        public void SetUpdateInfo(string updateInfo, string description)
+        {
+            this.description = description;
+            ToolTip = updateInfo == "" ? description : updateInfo;
+        }
+
+        public override void AfterInstalled()
+        {
+            base.AfterInstalled();
+            btn_update.Visibility = Visibility.Collapsed;
+        }
+
+        /// <summary>Cancels the running download (AppBinary stops reading while cancelDownload is set).</summary>
+        public void btn_cancel_Click(object sender, RoutedEventArgs e)
+        {
+            Download.DownloadingApp.cancelDownload = true;
+            btn_cancel.Visibility = Visibility.Collapsed;
+            isUpdateing = false;
+        }
     }
 
     /// <summary>A row of the postfix-"4" app list: the app with a cancel button.</summary>
@@ -325,6 +435,45 @@ namespace APPManager
             this.description = description;
             panel.Orientation = Orientation.Horizontal;
             panel.Children.Add(btn_cancel);
+            image.MouseLeftButtonUp += image_MouseLeftButtonUp;
         }
+
+        /// <summary>Starts the app.</summary>
+        public void image_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            MainContent.self.ExecRunAsApp(appId);
+        }
+    }
+}
+
+namespace APPManager
+{
+    /// <summary>An app's detail page (icon, name, installed and new version) that the app lists open in MainContent's Context.</summary>
+    public class AppInfoPage : UserControl
+    {
+        public static AppInfoPage self;
+        public string appId = "";
+        public string appName = "";
+        public string appVersion = "";
+        public string appNewVersion = "";
+        public string exeFileName = "";
+        public string statusCode = "";
+        public Image image = new Image { Width = 96, Height = 96 };
+        public TextBlock text_name = new TextBlock();
+
+        public AppInfoPage()
+        {
+            var panel = new StackPanel { Margin = new Thickness(16) };
+            panel.Children.Add(image);
+            panel.Children.Add(text_name);
+            Content = panel;
+            Loaded += (s, e) => text_name.Text = appName + " " + appVersion + (appNewVersion != "" && appNewVersion != appVersion ? " -> " + appNewVersion : "");
+        }
+    }
+
+    /// <summary>The app detail page of the newer app lists; the back button leaves it for the first page.</summary>
+    public class AppInfoPage2 : UserControl
+    {
+        public static AppInfoPage2 self;
     }
 }

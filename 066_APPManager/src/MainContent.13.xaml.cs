@@ -984,14 +984,14 @@ namespace APPManager
                                     // the lower ContextIdle priority. This ordering makes
                                     // UpdateData and the owner assignment run after Show has been
                                     // processed.
-                                    CertificateManager.MainControl.Show();
+                                    CertificateManager.CertificateManager.MainControl.Show();
                                 }));
 
                                 this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(() =>
                                 {
                                     // In case CertificateManager has been loaded.
-                                    CertificateManager.MainControl.UpdateData(list);
-                                    WindowInteropHelper helper = new WindowInteropHelper(CertificateManager.MainControl);
+                                    CertificateManager.CertificateManager.MainControl.UpdateData(list);
+                                    WindowInteropHelper helper = new WindowInteropHelper(CertificateManager.CertificateManager.MainControl);
                                     // Sets the main window as Win32 owner through the window
                                     // handle, so the certificate manager stays above the main
                                     // window.

@@ -479,7 +479,7 @@ namespace APPManager
 						{
 							Util.WriteString("AppManager", "CloseOption", CloseOption, user_setting_file);
 							// 通知其他 Apps MainWindow 設定變更
-							Func.SendMessage(this, MsgCode.APPAPI_NEW_MSG, null, "AppManager_ChangeCloseOption");
+							Func.SendMessage(this, MessageType.Main, null, "AppManager_ChangeCloseOption");
 						}
 					}
 					else

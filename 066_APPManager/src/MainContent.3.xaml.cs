@@ -13,6 +13,7 @@ using static I4Framework.Define;
 using APPManager.SystemManager;
 using TCoreAPI;
 using String = System.String;
+using MyMessageBox = CommonControl.MyMessageBox;
 
 namespace APPManager
 {
@@ -378,7 +379,7 @@ namespace APPManager
 
 						case "TRADE.SMCert":
 							this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() => {
-								ShowSMCertWindow(strParam, pvparam);
+								HandleTopicSMCert(lParam, strParam);
 							}));
 							break;
 
@@ -434,7 +435,7 @@ namespace APPManager
 							break;
 						case "App_ExecApp":
 							this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate {
-								If_AppRun(strParam);
+								HandleTopicExecApp(strParam);
 							}));
 							break;
 						case "App_ExecMCApp":
@@ -446,7 +447,7 @@ namespace APPManager
 								String tag = arr_app[1];
 
 								this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate {
-									ExecMCApp(name, tag);
+									ExecMCAppSilently(name, tag);
 								}));
 							}
 							break;
@@ -702,7 +703,7 @@ namespace APPManager
 								}
 
 								this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() => {
-									ShowSettlement(broker_account);
+									HandleShowSettlementWindow(broker_account);
 								}));
 							}
 							break;
@@ -1178,12 +1179,8 @@ namespace APPManager
 											// Code 7010002 suppresses only the message box. The
 											// main window is still marked closing and closed.
 											if (!acc.Equals("7010002"))
-												Func.MyMessageBox(errmsg, 0);
-											if (Window is MainWindow mw)
-											{
-												mw.closing = true;
-												mw.Close();
-											}
+												MyMessageBox.Show(errmsg, Common.login_window_title, MessageBoxButton.OK, MessageBoxImage.Warning);
+											CloseSystem(false, false);
 											return;
 										}
 										else if (errmsg.Contains("主機發出授權過期通知, 須待下一次換證"))
@@ -1217,7 +1214,7 @@ namespace APPManager
 											// 是否是登入時跳出來的。
 											if (!(acc.Equals("7010002") && m_login_window_first_load_time.HasValue))
 											{
-												MyMessageBox.Show(errmsg, I4Framework.Common.login_window_title, MessageBoxButton.OK, MessageBoxImage.Warning);
+												MyMessageBox.Show(errmsg, Common.login_window_title, MessageBoxButton.OK, MessageBoxImage.Warning);
 											}
 										}
 										else
@@ -1226,7 +1223,7 @@ namespace APPManager
 										}
 
 
-										NLog.MyLogger.Error_if(broker_account + " - TRADE.VERTIFICATE_ERROR - " + errmsg, "TRADE.VERTIFICATE_ERROR");
+										Func.SystemLogger(LogStatus.ERROR, this, broker_acc + " - TRADE.VERTIFICATE_ERROR - " + errmsg);
 									}
 								}));
 							}

@@ -436,6 +436,7 @@ namespace APPManager
                 if (!isLoaded)
                 {
                     isLoaded = true;
+                    PlaceStatusBar();
 
                     if (Common.version_type == Common.VersionType.TW)
                     {
@@ -860,7 +861,7 @@ else
                     else
                     #endregion
                     {
-                        string closeOption = GeneralModule.profile.Read("AppManager", "CloseOption", user_setting_file);
+                        string closeOption = Util.ReadString("AppManager", "CloseOption", "", user_setting_file);
                         // TC4 always hides, overriding the saved option, so the dialog below is
                         // never shown there.
                         if (Common.IsTC4)
@@ -910,8 +911,8 @@ else
                                 // click only.
                                 if (closeOptionWin.checkBox_doNotShowAgain.IsChecked.Value)
                                 {
-                                    GeneralModule.profile.Write("AppManager", "CloseOption", closeOption, user_setting_file);
-                                    GeneralModule.theApp.SendMsg(this, TMessageType.Debug, null, "AppManager_ChangeCloseOption");
+                                    Util.WriteString("AppManager", "CloseOption", closeOption, user_setting_file);
+                                    Func.SendMessage(this, MessageType.Main, null, "AppManager_ChangeCloseOption");
                                 }
                             }
                             else

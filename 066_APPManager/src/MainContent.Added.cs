@@ -68,6 +68,9 @@ namespace APPManager
         // Reconnects of the trade-account API after a server error (TradeAccount.2.xaml.cs:739).
         public static int tradeAccountAPI_connect_count_max = 3;
         public int UpdateConfirmDialogCount = 0;
+        // Set once the app list has been loaded (MainContent.cs:1682).
+        public bool isFirstLoad = true;
+        public bool m_hasLoadedAppId = false;
 
         // Windows and sounds.
         public static Window systemMessageLogWindow = null;

@@ -44,5 +44,16 @@ namespace APPManager.SystemManager
                 Func.SystemLogger(Define.LogStatus.ERROR, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
+
+        /// <summary>Logs one connection in again (the retry after a server error), through the connection window's login.</summary>
+        public void TradeAccountAPIConnect(ConnectionData data)
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if (MainContent.connWin == null)
+                    MainContent.connWin = new ConnectionWindow();
+                MainContent.connWin.DoLogInOut(data);
+            }));
+        }
     }
 }
