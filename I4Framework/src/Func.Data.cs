@@ -193,5 +193,19 @@ namespace I4Framework
             }
             return "";
         }
+
+        /// <summary>Sets key=value in a properties file of key=value lines (such as an app's GlobalProperties.ini),
+        /// replacing the key's line or adding one; the file and its folder are created when missing.</summary>
+        public static void SaveIniFile(string path, string key, string value)
+        {
+            List<string> lines = File.Exists(path) ? new List<string>(File.ReadAllLines(path, Encoding.UTF8)) : new List<string>();
+            int index = lines.FindIndex(l => l.IndexOf('=') > 0 && l.Substring(0, l.IndexOf('=')).Trim().Equals(key, StringComparison.OrdinalIgnoreCase));
+            if (index >= 0)
+                lines[index] = key + "=" + value;
+            else
+                lines.Add(key + "=" + value);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
+            File.WriteAllLines(path, lines.ToArray(), Encoding.UTF8);
+        }
 }
 }
