@@ -161,5 +161,11 @@ namespace APPManager.SystemManager
         {
             SetThreadExecutionState(EXECUTION_STATE.ES_CONTINUOUS);
         }
+
+        // The trading password row (shown for NeedTradePassword): opens the trading password window of that account.
+        private void Grid_tradePwd_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            MainContent.ShowTradePasswordWindow(MainContent.NeedTradePassword_BrokerAcc, true);
+        }
     }
 }
