@@ -4,7 +4,6 @@ using OrderFills.Views;
 using Prism.Regions;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Menu;
-using Puzzle.Predefine.Enum.Event.Message;
 using Puzzle.Predefine.Enum.Menu;
 using Puzzle.Predefine.Interfaces.Menu;
 using System;

@@ -1,7 +1,7 @@
 namespace FilledReportModule
 {
     using Puzzle.Predefine;
-    using Puzzle.TCore.TCoreAPI;
+    using TCoreAPI;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;

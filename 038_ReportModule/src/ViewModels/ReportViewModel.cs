@@ -27,14 +27,12 @@ using System.Windows.Threading;
 using System.Xml.Serialization;
 using TCoreAPI;
 using CommonServiceLocator;
-using Puzzle.Predefine.Infrastructure.Config;
 using Puzzle.Interfaces.Infrastructure;
 using System.CodeDom;
 using System.Windows.Documents;
 using System.Text.RegularExpressions;
 using System.Globalization;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Services.Position;
 using System.Diagnostics;
 
 namespace ReportModule.ViewModels

@@ -1,4 +1,3 @@
-using Predefine.Factory.Interfaces.Uc;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Regions;

@@ -72,7 +72,7 @@ namespace OrderFills.Views
                     {
                         switch (args.EventPlatformChannel)
                         {
-                            case EventPlatformChannelEnum.FilterAccount:
+                            case EventPlatformChannelEnum.EventPlatformChannel_FilterAccount:
                                 this.FilterAccount(obj);
                                 break;
                         }

@@ -4,7 +4,7 @@ namespace FilledReportModule.Views
     using I4Framework;
     using Puzzle.Predefine;
     using Puzzle.Predefine.Interfaces;
-    using Puzzle.TCore.TCoreAPI.Utilities;
+    using Predefine.Utilities;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -172,7 +172,7 @@ namespace FilledReportModule.Views
 
                 switch (o.EventPlatformChannel)
                 {
-                    case EventPlatformChannelEnum.FilledReportWindow_FilterAccount:
+                    case EventPlatformChannelEnum.EventPlatformChannel_FilterAccount:
                         this.FilterAccount(obj);
                         break;
                     default:
