@@ -10,7 +10,6 @@ using SpreadQuote.Views;
 using SpreadQuote.Models;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Domains.Services.Pub;
 using I4Framework;
 using System.Linq;
 using Puzzle.Predefine.Interfaces.Services.Quote;

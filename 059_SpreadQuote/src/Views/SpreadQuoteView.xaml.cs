@@ -7,7 +7,6 @@ using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
-using Puzzle.Predefine.Log;
 using SpreadQuote.ViewModels;
 using System;
 using System.Collections.Generic;

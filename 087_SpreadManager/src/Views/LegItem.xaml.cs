@@ -43,16 +43,16 @@ namespace SpreadManager.Views
             if (rbtn.Tag.ToString() == "Buy")
             {
                 if (rbtn.IsChecked == true)
-                    viewModel.Side = (int)SideType.OrderSide_Buy;
+                    viewModel.Side = (int)OrderSide.Buy;
                 else
-                    viewModel.Side = (int)SideType.OrderSide_Sell;
+                    viewModel.Side = (int)OrderSide.Sell;
             }
             else if (rbtn.Tag.ToString() == "Sell")
             {
                 if (rbtn.IsChecked == true)
-                    viewModel.Side = (int)SideType.OrderSide_Sell;
+                    viewModel.Side = (int)OrderSide.Sell;
                 else
-                    viewModel.Side = (int)SideType.OrderSide_Buy;
+                    viewModel.Side = (int)OrderSide.Buy;
             }
         }
 
