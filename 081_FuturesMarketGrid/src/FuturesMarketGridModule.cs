@@ -5,7 +5,6 @@ using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Enum.Menu;
 using Puzzle.Predefine.Interfaces.Menu;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Logger;
 using System.Runtime.CompilerServices;
 
 namespace FuturesMarketGrid

@@ -156,7 +156,7 @@ namespace FuturesMarketGrid.Model
         {
             try
             {
-                string configString = await configStore.GetPrivateConfig(configStoreKey);
+                string configString = configStore.GetPrivateConfig(configStoreKey);
                 if (string.IsNullOrEmpty(configString)) return;
                 IReadOnlyList<DataGridColumnSave> dataGridCoulumnSaves = configString.DeserializableFromJson<DataGridColumnSave[]>();
                 // Entries whose DefaultDisplayIndex matches no tracked column are ignored. Tracked

@@ -34,26 +34,18 @@ using TCoreAPI;
 using Puzzle.Predefine.Interfaces.Services;
 using Prism.Mvvm;
 using System.Windows.Controls.Primitives;
-using Puzzle.Predefine.Enum.Order;
 using System.Windows.Media.Animation;
-using Puzzle.Predefine.Domains.Services.Frontend;
 using System.Windows.Threading;
 using System.IO;
-using Puzzle.Predefine.Utilities.Services.Frontend;
 using System.Runtime.InteropServices;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Puzzle.Predefine.Domains.Services.Quote.Options;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Predefine.Domains.Infrastructure;
-using Puzzle.Predefine.Interfaces.Services.Options;
 using Puzzle.Predefine.Enum.Services;
 using Newtonsoft.Json.Linq;
 using System.Windows.Controls.Primitives;
 using System.Threading;
-using Puzzle.Interfaces.DataAccess.Contract;
-using Puzzle.Predefine.Domains.Services.Quote.Futures;
-using Puzzle.FrontEnds.Windows.FormsComponent;
 namespace FuturesMarketGrid.Views
 {
     public partial class FuturesMarketGridView : Puzzle.Predefine.Domains.Widget

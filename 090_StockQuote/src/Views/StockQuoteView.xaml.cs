@@ -3,28 +3,18 @@ using Prism.Mvvm;
 using CommonServiceLocator;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Common;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Services.RiskManagement;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Enum.Common;
 using Puzzle.Predefine.Enum.Menu;
 using Puzzle.Predefine.Interfaces.Services;
-using Puzzle.Predefine.Interfaces.Services.Base;
-using Puzzle.Predefine.Services.ServerManager;
 using Puzzle.Predefine.Utilities;
 using TCoreAPI;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Enum.Quote;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.Services.RiskManagement;
-using Puzzle.Predefine.Interfaces.Services.Base;
-using Puzzle.Predefine.Domains.Common;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Services.ServerManager;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,11 +26,9 @@ using System.Windows.Threading;
 using System.Windows.Input;
 using System.Threading;
 using Puzzle.Interfaces.Infrastructure;
-using static Puzzle.Predefine.Global;
 using StockQuote.ViewModels;
 using StockQuote.Infrastructure;
 using StockQuote;
-using Puzzle.Predefine.Domains.Services.TradingRoom;
 
 namespace StockQuote.Views
 {
@@ -85,7 +73,7 @@ namespace StockQuote.Views
             m_objOrderService.OnPositionRemove -= OnPositionRemove;
             // An empty filter asks for working quantities and positions across all accounts.
             m_objOrderService.QueryWorkingOrderQty("");
-            m_objOrderService.QueryPosition("", "", "", null);
+            m_objOrderService.QueryPosition("", "", "", null, "");
 
             // Apply saved column visibility and order before any column change event can fire.
             ChangeGridVisibleByRecord();
@@ -310,7 +298,7 @@ namespace StockQuote.Views
             if (!string.IsNullOrEmpty(symbol))
             {
                 // Only Buy and Sell are stored. Any other BSType value only triggers the refresh.
-                if (BSType == (int)BSFlagEnum.Buy)
+                if (BSType == (int)Puzzle.Predefine.Domains.Services.Order.BSType.Buy)
                 {
                     if (!m_objViewModel.dict_workingBuyQty.ContainsKey(acct))
                     {
@@ -321,7 +309,7 @@ namespace StockQuote.Views
                     // per symbol.
                     m_objViewModel.dict_workingBuyQty[acct][symbol] = workingQty;
                 }
-                else if (BSType == (int)BSFlagEnum.Sell)
+                else if (BSType == (int)Puzzle.Predefine.Domains.Services.Order.BSType.Sell)
                 {
                     if (!m_objViewModel.dict_workingSellQty.ContainsKey(acct))
                     {
@@ -618,7 +606,7 @@ namespace StockQuote.Views
                 this.m_objViewModel.Initial(arrClassTypeInfo);
                 this.Tag = this.m_objViewModel.CategoryName;
 
-                m_objOrderService.QueryPosition("", "", "", null);
+                m_objOrderService.QueryPosition("", "", "", null, "");
 
                 // The first class in the list becomes this view's product for default-account
                 // handling.
