@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -12,15 +11,9 @@ using Prism.Events;
 using Prism.Regions;
 
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Models;
 using Puzzle.Predefine.Domains.Services;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Events;
-using Puzzle.Predefine.Events.Order;
-using Puzzle.Predefine.Extensions;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Interfaces.Loggers;
-using Puzzle.Predefine.Interfaces.Services.BasicData;
 using Puzzle.Predefine.Interfaces.Services.Order;
 
 using CommonServiceLocator;
@@ -29,9 +22,9 @@ using Newtonsoft.Json;
 
 using TCoreAPI;
 using I4Framework;
-using MDIPrismFramework.Modules.Component.DataGridControl;
-using MDIPrismFramework.ViewModels;
 
+using TCoreOrderService.Command;
+using TCoreOrderService.Context;
 namespace TCoreOrderService
 {
     public partial class TCoreOrderService : IAccountService, IProcessMessageService, IOrderService

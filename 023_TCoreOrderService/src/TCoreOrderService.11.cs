@@ -14,12 +14,12 @@ using I4Framework;
 using static I4Framework.Define;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
-using Puzzle.Predefine.Interfaces.Services.Hedging;
-using Puzzle.Predefine.Interfaces.Unity;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Infrastructure;
 using Newtonsoft.Json;
 
+using TCoreOrderService.Command;
+using TCoreOrderService.Context;
 namespace TCoreOrderService
 {
     public partial class TCoreOrderService : IAccountService, IOrderService, IProcessMessageService

@@ -1,28 +1,12 @@
-using I4_Global_Service;
 using I4Framework;
 using Newtonsoft.Json;
-using Puzzle.NewQuote.Client.Domains.Quote.ViewModels;
-using Puzzle.NewQuote.Client.Services;
-using Puzzle.NewQuote.Client.Services.QuoteDBPuzzle;
 using Puzzle.Predefine.Constants;
-using Puzzle.Predefine.Domains.I4Services.WorkSet;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Events;
-using Puzzle.Predefine.Events.Order;
-using Puzzle.Predefine.FlowComponents.PipelineStage;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Interfaces.BusinessInterfaces.StrategyReport.Analytic;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Utilities;
-using Puzzle.PriceCollector.Interfaces;
-using Puzzle.TCPro.Client.Controls.StrategyReport.VM;
-using Puzzle.TCPro.Client.Services;
-using Puzzle.TCPro.Client.Services.Login;
-using Puzzle.TCPro.Client.Services.QuoteDBPuzzle;
-using Puzzle.TCPro.Client.Services.StrategyReport.Helpers;
-using Puzzle.TCPro.Client.TimSort;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -32,9 +16,10 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Remoting;
 using System.Windows;
 using TCoreAPI;
-using TCoreAPI.Controls;
 using TCTradeWrapperAPILib;
 
+using TCoreOrderService.Command;
+using TCoreOrderService.Context;
 namespace TCoreOrderService
 {
     public partial class TCoreOrderService : Puzzle.Predefine.Interfaces.Services.Order.IAccountService, Puzzle.Predefine.Interfaces.IProcessMessageService, Puzzle.Predefine.Interfaces.Services.Order.IOrderService

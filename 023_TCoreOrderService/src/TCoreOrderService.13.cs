@@ -1,26 +1,11 @@
 using I4Framework;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Interfaces.Utilities;
 using Puzzle.Predefine;
-using Puzzle.Predefine.Channels;
-using Puzzle.Predefine.Configurations;
-using Puzzle.Predefine.DataTransferObjects.Services.Order.Requests;
-using Puzzle.Predefine.DataTransferObjects.Services.Order.Response;
-using Puzzle.Predefine.DataTransferObjects.Services.Trade.Request;
-using Puzzle.Predefine.DataTransferObjects.Services.Trade.Response;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.EventArgs;
-using Puzzle.Predefine.Events;
-using Puzzle.Predefine.Events.ModuleNavigation;
 using Puzzle.Predefine.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Services;
-using Puzzle.Predefine.Interfaces.Services.AlgoRunnerService;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using Puzzle.Predefine.Interfaces.Services.Product;
-using Puzzle.Predefine.Services.Data;
 using Puzzle.Predefine.Utilities;
-using Puzzle.Predefine.ViewModels;
-using Puzzle.Predefine.Windows;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -30,6 +15,8 @@ using System.Threading;
 using System.Windows;
 using TCoreAPI;
 
+using TCoreOrderService.Command;
+using TCoreOrderService.Context;
 namespace TCoreOrderService
 {
     public partial class TCoreOrderService: IAccountService

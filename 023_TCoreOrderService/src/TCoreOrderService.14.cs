@@ -2,12 +2,12 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using Predefine.Utilities;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Enum.Services.Order;
 using Utility = Puzzle.Predefine.Utilities.Utility;
 
+using TCoreOrderService.Context;
 namespace TCoreOrderService
 {
     public partial class TCoreOrderService : Puzzle.Predefine.Interfaces.Services.Order.IAccountService, Puzzle.Predefine.Interfaces.IProcessMessageService, Puzzle.Predefine.Interfaces.Services.Order.IOrderService

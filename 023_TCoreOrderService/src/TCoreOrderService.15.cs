@@ -2,14 +2,12 @@
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Puzzle.Interfaces.FoLib;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Enum.Services.Order;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using Puzzle.Predefine.Messages;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -24,6 +22,7 @@ using Util = TCoreAPI.Util;
 
 #endregion using
 
+using TCoreOrderService.Context;
 namespace TCoreOrderService
 {
     /// <summary>
@@ -484,17 +483,6 @@ namespace TCoreOrderService
             }
 
             _logManager.Info($"[{_shortID}] TCoreOrderService TradeAPI_OnExecutionTCReport[{reportId}] End");
-        }
-
-        private TCTradeWrapperAPILib.RPTExecutionReport GetReportItem()
-        {
-            // The item is cleared after creation so that no field is left over from earlier data.
-            object _RPTExecutionReport = new TCTradeWrapperAPILib.RPTExecutionReport();
-
-            // 清空ITEM DATA
-            (_RPTExecutionReport as TCTradeWrapperAPILib.RPTExecutionReport).GetItemData("ClearAllData");
-
-            return _RPTExecutionReport as TCTradeWrapperAPILib.RPTExecutionReport;
         }
 
         private void DoSlicedReportReset()

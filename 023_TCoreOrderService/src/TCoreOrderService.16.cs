@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CommonServiceLocator;
-using Microsoft.Practices.Unity;
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
@@ -15,7 +14,6 @@ using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Infrastructure;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services;
-using Puzzle.Predefine.Interfaces.Subscriber;
 using System.Threading;
 using System.Xml.Linq;
 using System.Xml;
@@ -23,12 +21,10 @@ using System.Media;
 using TCTradeWrapperAPILib;
 using I4Framework;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Events;
-using Puzzle.Predefine.EventAggregator;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using Puzzle.Predefine.Enum.Interfaces;
 using TCoreAPI;
 
+using TCoreOrderService.Context;
 namespace TCoreOrderService
 {
     public partial class TCoreOrderService : IAccountService, Puzzle.Predefine.Interfaces.IProcessMessageService, Puzzle.Predefine.Interfaces.Services.Order.IOrderService

@@ -3,16 +3,12 @@ using System.Linq;
 using System.Collections.Concurrent;
 
 using TCoreAPI;
-using TCoreAPI.Core;
-using Puzzle.PrismFramework.Core;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Enum.Services.Order;
 using Puzzle.Predefine.Utilities;
-using TCoreAPI.Library;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Domains.Services.Authority;
 
 namespace TCoreOrderService
 {

@@ -14,10 +14,6 @@ using Puzzle.Predefine.Utilities;
 using TCoreAPI;
 using System.Threading;
 using TCTradeWrapperAPILib;
-using Puzzle.Predefine.Interfaces.Workspaces;
-using Puzzle.QuoteMatrixTool.Comparers;
-using Puzzle.Service.Dispatchers.Containers;
-using Puzzle.Predefine.Utilities.Containers;
 using System.Text.RegularExpressions;
 
 namespace TCoreOrderService

@@ -1,18 +1,12 @@
 using Predefine;
 using Prism.Events;
 using Prism.Ioc;
-using Puzzle.Interfaces.AppFramework;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Interfaces.NLog2;
-using Puzzle.Predefine.Domains.Base;
-using Puzzle.Predefine.Domains.InfraStructure;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Events.Exchange;
-using Puzzle.Predefine.Events.Infrastructure;
 using Puzzle.Predefine.Exceptions;
 using Puzzle.Predefine.Interfaces.Infrastructure;
+using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using Puzzle.Predefine.Interfaces.Services.Quotation;
 using Puzzle.Predefine.Utilities;
 using System;
 using System.Collections.Concurrent;
@@ -20,9 +14,7 @@ using System.Linq;
 using System.Timers;
 using TCoreAPI;
 using Util = TCoreAPI.Util;
-using Account = Puzzle.Predefine.Domains.Services.Order.Account;
 using Puzzle.Predefine.Common;
-using Puzzle.Predefine.Interfaces.OrderUtility;
 
 
 #region Spread Order Report 處理
@@ -32,6 +24,7 @@ using Puzzle.Predefine.Interfaces.OrderUtility;
 //      2. 透過 SpreadReport 的 iTouchField (TouchField) 與 ExecTypeText (ExecTypeText)
 //          分別得到 => 目前成交的價格種類、所下的條件單的具體內容
 
+using TCoreOrderService.Context;
 namespace TCoreOrderService
 {
     public partial class TCoreOrderService : IAccountService, IProcessMessageService, IOrderService

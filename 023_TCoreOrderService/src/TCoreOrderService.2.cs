@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Linq;
-using System.Xml;
 using System.Xml.Linq;
 using System.IO;
 using System.Diagnostics;
@@ -12,31 +11,21 @@ using System.Threading;
 using System.Globalization;
 
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.FundLedger;
-using Puzzle.Predefine.Domains.Summary;
 
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Order;
 
-using Puzzle.Codebase.Messaging;
 
 using I4Framework;
-using Puzzle.Codebase.Domains.Client.Gateway.ConnectionManagement;
 using Puzzle.Predefine.Domains.Services;
 
 
 using System.IO.Pipes;
 using CommonServiceLocator;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Domains.Services.BasicService;
-using Puzzle.Predefine.Domains.Services.Order.LogAccountComm;
-using Puzzle.Predefine.Interfaces.Infrastructures;
 using Newtonsoft.Json;
-using Puzzle.Predefine.Interfaces.Services.BasicService;
-using Puzzle.Codebase.Domains.Quote;
 using System.Dynamic;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Interfaces.Messaging;
 #endregion
 
 namespace TCoreOrderService

@@ -10,24 +10,17 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Quote;
-using Puzzle.Predefine.Domains.Services.Notices;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Settings;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Infrastructure;
-using Puzzle.Predefine.Interfaces.Services.Notices;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.ServiceLocators.Services.Notices;
-using Puzzle.Predefine.ServiceLocators.Services.Order;
-using Puzzle.Predefine.ServiceLocators.Services.Quote;
 using Puzzle.Predefine.Utilities;
-using Puzzle.Predefine.ViewModels;
-using AccountBalanceEventArgs = Puzzle.Predefine.Interfaces.Services.Order.AccountBalanceEventArgs;
 using IOrderService = Puzzle.Predefine.Interfaces.Services.Order.IOrderService;
 
+using TCoreOrderService.Command;
+using TCoreOrderService.Context;
 namespace TCoreOrderService
 {
     public partial class TCoreOrderService : IAccountService, IProcessMessageService, IOrderService

@@ -1,8 +1,6 @@
-using EnumPackage;
 using Newtonsoft.Json;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;
-using Puzzle.Predefine.Base.Services;
 using Puzzle.Predefine.Enum.Services.Order;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
@@ -15,15 +13,9 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
-using PriceCollection = System.Collections.Generic.Dictionary<string, Puzzle.Predefine.Domains.Services.Quote.Price>;
-using SymbolCollection = System.Collections.Generic.Dictionary<string, Puzzle.Predefine.Domains.Services.Quote.Symbol>;
 using TCoreOrderService.Command;
 using TCoreOrderService.Context;
-using TCoreOrderService.Response;
 using TCTradeWrapperAPILib;
-using Ext;
-using Puzzle.Core.Toolkit;
-using SymbolsByDataset = System.Collections.Generic.Dictionary<System.Int32, System.Collections.Generic.Dictionary<System.String, Puzzle.Predefine.Domains.Services.Quote.Symbol>>;
 using TCoreAPI;
 
 namespace TCoreOrderService

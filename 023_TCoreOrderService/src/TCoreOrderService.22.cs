@@ -5,8 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using TCoreAPI;
-using TCoreAPI.PushTable;
-using Puzzle.Infrastructure.Common.ServiceImp;
 using Puzzle.Predefine.Interfaces;
 using System.IO;
 using Puzzle.Predefine.Interfaces.Services.Order;
@@ -806,7 +804,7 @@ namespace TCoreOrderService
 
                 System.Windows.Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (ThreadStart)(() =>
                 {
-                    var dialog = new TCoreAPI.DialogWindow(isAlert: false)
+                    var dialog = new TCoreAPI.DialogWindow(false)
                     {
                         Owner = System.Windows.Application.Current.MainWindow,
                         txtBlock1 = { Text = errMsg },

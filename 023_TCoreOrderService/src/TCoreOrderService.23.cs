@@ -1,17 +1,11 @@
 using I4Framework;
 using static I4Framework.Define;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.CommonAPI;
-using Puzzle.Predefine.Domains.Services.Account;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Events;
-using Puzzle.Predefine.Events.Order;
-using Puzzle.Predefine.Exceptions.Services;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using Puzzle.Predefine.Util;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -22,7 +16,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using TCoreAPI;
-using TCoreAPI.ViewModels;
 using TCTradeWrapperAPILib;
 
 namespace TCoreOrderService
@@ -369,7 +362,7 @@ namespace TCoreOrderService
         /// overload, for example 1.25 -&gt; 12500000000. A value whose scaled form exceeds the long
         /// range throws, is logged, and yields an empty string.
         /// </summary>
-        public string TCoreConvertToDisplay(string symbolkey, decimal price, int digit)
+        public string TCoreConvertToDisplay(string symbolkey, decimal price, int digit = -3)
         {
             try
             {
@@ -418,14 +411,14 @@ namespace TCoreOrderService
         /// AvgPriceShowDigitLength, and -3 means margin formatting (0 or 2 decimals with group
         /// separators).
         /// </summary>
-        public string TCoreConvertToDisplay(string symbolkey, long lng, int digit)
+        public string TCoreConvertToDisplay(string symbolkey, long lng, int digit = -3)
         {
+            string result;
             try
             {
                 // The original digit code is kept because digit is overwritten below, and the TW
                 // trimming rule still needs to know whether the caller asked for -2.
                 int digitReserve = digit;
-                string result;
                 if (string.IsNullOrEmpty(symbolkey))
                 {
                     result = "-";

@@ -15,9 +15,6 @@ using Puzzle.Predefine.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Enum.Services.Order;
-using Puzzle.Predefine.Interfaces.SystemDefine;
-using Puzzle.Components.Common;
-using Puzzle.Components.Infrastructure;
 
 namespace TCoreOrderService
 {

@@ -19,6 +19,8 @@ using Puzzle.Predefine.Utilities;
 using TCoreAPI;
 using TCTradeWrapperAPILib;
 
+using TCoreOrderService.Command;
+using TCoreOrderService.Context;
 namespace TCoreOrderService
 {
     public partial class TCoreOrderService : IAccountService

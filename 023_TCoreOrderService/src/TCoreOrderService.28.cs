@@ -9,21 +9,13 @@ using CommonServiceLocator;
 using Newtonsoft.Json;
 
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Domains.Hosting.Profiles;
-using Puzzle.Predefine.Domains.Infrastructure.Unitofworks;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.Services.Order.Accountings;
-using Puzzle.Predefine.Domains.Services.Order.Shortside;
-using Puzzle.Predefine.Enum.Services.InstrumentPartition.Order;
 using Puzzle.Predefine.Enum.Services.Order;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using Puzzle.Predefine.Repositories.Database.Entries;
-using Puzzle.Predefine.Services.Order;
 
 using TCoreOrderService;
-using TCoreOrderService.Classes.Order;
 
 using TCTradeWrapperAPILib;
 
@@ -31,6 +23,8 @@ using Contract = System.Diagnostics.Contracts.Contract;
 using Type = System.Type;
 
 
+using TCoreOrderService.Command;
+using TCoreOrderService.Context;
 namespace TCoreOrderService
 {
     /// <summary>

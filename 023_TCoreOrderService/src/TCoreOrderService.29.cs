@@ -2,35 +2,21 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Prism.Ioc;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Delegates.Services.Order;
-using Puzzle.Predefine.Domains.Product;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.Services.Order.ServiceAPI.Order.Application;
 using Puzzle.Predefine.Enum.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using Puzzle.Predefine.Services.Order;
 using Puzzle.Predefine;
-using Puzzle.Predefine.Network.UDP;
-using Puzzle.Predefine.Utility;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
-using TCoreAPI.ServerAPI;
 using TCoreAPI;
-using Puzzle.Predefine.Enum.Network.UDP;
 using System.IO;
 using System.Linq;
-using Puzzle.Interfaces.System;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Enum.DB;
-using Puzzle.Predefine.Domains.Product.Application.Quote;
-using Puzzle.Interfaces.Services.Orders;
-using Puzzle.Messenger;
-using Puzzle.IntegrationTest.Messenger;
-using Puzzle.Interfaces.Environment.Management;
-using Puzzle.Predefine.Enum.Environment;
 
+using TCoreOrderService.Command;
+using TCoreOrderService.Context;
 namespace TCoreOrderService
 {
     public partial class TCoreOrderService : IAccountService, Puzzle.Predefine.Interfaces.IProcessMessageService, Puzzle.Predefine.Interfaces.Services.Order.IOrderService

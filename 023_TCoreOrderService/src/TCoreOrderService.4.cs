@@ -6,10 +6,9 @@ using TCTradeWrapperAPILib;
 using System.Diagnostics;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Utilities;
-using Puzzle.Predefine.Domains.Services.Trade;
 using Puzzle.Predefine.Interfaces.Services.Order;
+using Puzzle.Predefine.Enum.Services.Order;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Interfaces.Services.Trade;
 using Puzzle.Predefine.Domains.Services.Quote;
 using I4Framework;
 using TCoreAPI;
@@ -22,8 +21,6 @@ using System.Windows.Documents;
 using System.Windows.Controls;
 using System.Threading;
 using System.Threading.Tasks;
-using Puzzle.Predefine.Domains.Models.PrimitiveData;
-using Puzzle.Predefine.Interfaces.Services.Session;
 using Puzzle.Predefine.Domains.Services;
 
 namespace TCoreOrderService
@@ -532,7 +529,7 @@ namespace TCoreOrderService
                                         string acckey = strResults[1];
                                         string broker_id = acckey.Split('-')[0];
                                         string acc = acckey.Replace(broker_id + "-", "");
-                                        QueryCombReportData(broker_id, acc);
+                                        QueryCombReportData(broker_id, acc, "", false);
                                     }
 
                                     if (list_ReQueryOrder_Comb.Count == 0)
@@ -636,7 +633,7 @@ namespace TCoreOrderService
                         {
                             Logger.Debug(this, $"[OnFrameworkMessageEx] Group={Group?.ToString()} do TradeAdvAPI Connect");
                             int iRet = _tradeAdvAPI.Connect(Func.GetAppGlobalPermanentData(GET_TCHOSTADDRESS, ".").ToString(), _systemName_);
-                            this._logManager.Info(string.Format("[{0}] TCTradeAdvAPI Connect result[{0}], {1}", iRet, _systemName_));
+                            _logManager.Info(string.Format("[{0}] TCTradeAdvAPI Connect result[{0}], {1}", iRet, _systemName_));
                         }
                         else
                         {

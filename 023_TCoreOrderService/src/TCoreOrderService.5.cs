@@ -13,14 +13,11 @@ using CommonServiceLocator;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using Puzzle.Predefine.Domains.Entities.Security;
-using Puzzle.Predefine.Interfaces.Random;
 using Puzzle.Predefine.Domains.Services;
-using Puzzle.Predefine.Structs.Service;
 using Puzzle.Predefine.Utilities;
-using LibForAPI;
 
 
+using TCoreOrderService.Command;
 namespace TCoreOrderService
 {
     public partial class TCoreOrderService : IAccountService, IProcessMessageService, IOrderService

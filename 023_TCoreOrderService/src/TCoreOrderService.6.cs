@@ -9,7 +9,7 @@ namespace TCoreOrderService
     using Puzzle.Predefine.Domains.Services.Order;
     using Puzzle.Predefine.Domains.Services.Quote;
     using Puzzle.Predefine.Interfaces;
-    using TCoreOrderService.Command;
+    using global::TCoreOrderService.Command;
 
     public partial class TCoreOrderService : IAccountService, IProcessMessageService, IOrderService
     {

@@ -10,28 +10,18 @@ using System.Xml.Serialization;
 using Newtonsoft.Json;
 
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Domains.StaticResources;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Enums;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.Tags;
-using Puzzle.Predefine.Domains.Models.DataContracts;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Interfaces.Messages;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Infrastructure;
 
 
-using Puzzle.Predefine.Helpers.CommonHelpers;
 
 
 using TCoreOrderService.Command;
 using TCoreOrderService.Context;
-using TCoreAPI.Models.Data;
-using TCoreAPI.Models;
 using TCTradeWrapperAPILib;
-using TCoreAPIService.Interface;
-using Puzzle.Predefine.Domains.StaticResources.TaskExtentions;
 using System.Collections.Concurrent;
 
 namespace TCoreOrderService

@@ -1,34 +1,18 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Prism.Events;
-using Puzzle.NCoreLink.Entity;
-using Puzzle.ProductStrategy.Domain.XQuant;
 using Puzzle.Predefine.Constants;
-using Puzzle.Predefine.Domains.Services.Infrastructure;
-using Puzzle.Predefine.Domains.Services.Market;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.Services.Trading;
-using Puzzle.Predefine.Entity.Market;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Enum.Order;
-using Puzzle.Predefine.Events;
-using Puzzle.Predefine.Extensions;
-using Puzzle.Predefine.I18n;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Interfaces.Dialogs;
 using Puzzle.Predefine.Interfaces.Infrastructure;
-using Puzzle.Predefine.Interfaces.Services.Infrastructure;
-using Puzzle.Predefine.Interfaces.Services.Market;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using Puzzle.Predefine.Interfaces.Services.Trading;
-using Puzzle.Predefine.Messages;
-using Puzzle.Predefine.Structure;
-using Puzzle.Predefine.Structures.Entity.Infrastructure;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 
+using TCoreOrderService.Command;
 namespace TCoreOrderService
 {
     /// <summary>

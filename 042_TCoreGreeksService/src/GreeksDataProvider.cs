@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Interfaces.ProcessScheduler;
 using TCoreAPI;
 using TCQuoteAdvAPILib;
 using TCQuoteWrapperAPILib;

@@ -1,7 +1,6 @@
 namespace RenneTix
 {
     using I4Framework;
-    using Microsoft.Practices.Prism;
     using Puzzle.Interfaces.Infrastructure;
     using Puzzle.Predefine.Domains.Services.Quote;
     using Puzzle.Predefine.Interfaces.Services;

@@ -5,14 +5,11 @@ using System;
 using System.Timers;
 using I4Framework;
 using TCoreAPI;
-using Puzzle.Predefine.Domains.Infrastructure.Abstract;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Constant.Log;
 using Puzzle.Predefine.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Services;
 using System.Windows;
 using Prism.Events;
-using Puzzle.Predefine.Interfaces.Infrastructure.Event;
 using System.Diagnostics;
 using Puzzle.Predefine.Domains.Infrastructure;
 

@@ -6,22 +6,16 @@ using System.Linq;
 
 
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Services.Symbol;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Interfaces.Services.Symbol;
 using Puzzle.Predefine.Utilities;
 
 using I4Framework;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Constants;
-using Puzzle.Predefine.Interfaces.Services.OrderInfo;
-using Puzzle.Predefine.Interfaces.Services.PortfolioRiskAnalysis;
 using Puzzle.Predefine.Interfaces.Services;
 using TCoreAPI;
 using System.Net.NetworkInformation;
 using System.Security.Policy;
-using Puzzle.Predefine.Interfaces.Services.Log;
-using Puzzle.Predefine.Domains.Services.OrderInfo;
 
 namespace RenneTix
 {

@@ -8,21 +8,13 @@ using System.Runtime.Remoting.Messaging;
 using Newtonsoft.Json;
 using Prism.Events;
 using CommonServiceLocator;
-using I4FrameworkComponent.Core;
-using I4FrameworkComponent.Predefine.Interfaces;
-using I4FrameworkComponent.Interfaces.Services;
-using Puzzle.Predefine.ViewItems;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.CommProviders;
 using Puzzle.Predefine.Domains.Services;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Messages.Quote;
-using Puzzle.Predefine.Utility;
 using TCQuoteWrapperAPILib;
 using TCoreAPI;
-using TCoreV4MappingLib;
 
 namespace RenneTix
 {

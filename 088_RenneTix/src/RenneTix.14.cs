@@ -7,15 +7,11 @@ using Prism.Events;
 using Puzzle.Interfaces.Infrastructure;
 using TCoreAPI;
 using Puzzle.Predefine;
-using Puzzle.Predefine.EventBusType;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Interfaces.Services.Trade;
 using I4Framework;
 using static I4Framework.Define;
-using Puzzle.Predefine.EventBusType.Model.App;
-using BrateRel.lib;
 using Puzzle.Predefine.Enum;
 
 namespace RenneTix

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Domains.DataSource.Quote;
 using TCQuoteWrapperAPILib;
 
 namespace RenneTix

@@ -3,19 +3,10 @@ using System.Collections.Generic;
 using System.Threading;
 using TCQuoteWrapperAPILib;
 using System.Windows;
-using Puzzle.Predefine.Hub;
 using Puzzle.Predefine.Utilities;
 using System.Collections.Concurrent;
-using Puzzle.Predefine.ActionModel;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Interfaces.Presentation.Popup;
-using Puzzle.Predefine.Interfaces.Infrastructure.TimeAndSales;
-using Puzzle.Predefine.Interfaces.Infrastructure.Collection;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Interfaces.Services.SkyNet;
-using Puzzle.Predefine.Interfaces.Services.Config;
-using Puzzle.Predefine.Interfaces.Brokers.TCore;
-using Puzzle.Predefine.Interfaces.Services.SmartBar;
 using Puzzle.Predefine.Enum.Services.Quote;
 
 

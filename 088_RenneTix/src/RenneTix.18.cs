@@ -1,8 +1,6 @@
 using I4Framework;
 using Microsoft.Win32;
 using Prism.Ioc;
-using Puzzle.Infrastructure;
-using Puzzle.Predefine.Bases.Infrastructures;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Quote;

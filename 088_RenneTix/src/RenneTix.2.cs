@@ -5,10 +5,7 @@ namespace RenneTix
     using Newtonsoft.Json.Linq;
     using Puzzle.Predefine.Domains;
     using Puzzle.Predefine.Domains.Services.Quote;
-    using Puzzle.Predefine.Domains.Services.System;
     using Puzzle.Predefine.Interfaces.Services.Quote;
-    using Puzzle.Predefine.Interfaces.UICommon.ViewModels;
-    using Puzzle.Predefine.Resources;
     using System;
     using System.Collections.Concurrent;
     using System.Collections.Generic;
@@ -698,11 +695,11 @@ namespace RenneTix
                                     // taken by UseReadLock is released first. Because UseReadLock
                                     // checks IsReadLockHeld in its finally block, it does not try
                                     // to release that lock a second time.
-                                    if (this.readerWriterLockSlim.IsReadLockHeld)
+                                    if (readerWriterLockSlim.IsReadLockHeld)
                                     {
-                                        this.readerWriterLockSlim.ExitReadLock();
+                                        readerWriterLockSlim.ExitReadLock();
                                     }
-                                    this.readerWriterLockSlim.EnterWriteLock();
+                                    readerWriterLockSlim.EnterWriteLock();
 
                                     // Dictionary.Add throws if the symbol is already present. That
                                     // exception is caught and logged here, and the symbol has
@@ -719,7 +716,7 @@ namespace RenneTix
                                 }
                                 finally
                                 {
-                                    this.readerWriterLockSlim.ExitWriteLock();
+                                    readerWriterLockSlim.ExitWriteLock();
                                 }
                             }
                         }
@@ -809,9 +806,9 @@ namespace RenneTix
         {
             try
             {
-                if (!this.readerWriterLockSlim.IsReadLockHeld)
+                if (!readerWriterLockSlim.IsReadLockHeld)
                 {
-                    this.readerWriterLockSlim.EnterReadLock();
+                    readerWriterLockSlim.EnterReadLock();
                 }
                 return func();
             }
@@ -822,9 +819,9 @@ namespace RenneTix
             }
             finally
             {
-                if (this.readerWriterLockSlim.IsReadLockHeld)
+                if (readerWriterLockSlim.IsReadLockHeld)
                 {
-                    this.readerWriterLockSlim.ExitReadLock();
+                    readerWriterLockSlim.ExitReadLock();
                 }
             }
         }

@@ -1,4 +1,3 @@
-using I4C;
 
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Services.Quote;

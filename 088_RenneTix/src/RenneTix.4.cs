@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
+using Logger = TCoreAPI.Logger;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Products;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Services.Quote;
@@ -10,9 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using PriraDorAPI;
 using TCQuoteWrapperAPILib;
-using Puzzle.Predefine.Domains.Exchanges;
 using Puzzle.Predefine.Interfaces.Services;
 
 namespace RenneTix

@@ -4,24 +4,16 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Puzzle.CommonService;
-using Puzzle.CommonService.Domains;
-using Puzzle.I4Service;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;
-using Puzzle.Predefine.Domains.Config;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Events.Quote;
-using Puzzle.Predefine.Interfaces.Config;
 using Puzzle.Predefine.Interfaces.Infrastructure;
-using Puzzle.Predefine.Interfaces.Services.Config;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using CommonServiceLocator;
 using Prism.Ioc;
 using TCoreAPI;
-using TCoreAPI.Domains.Service;
-using TCoreAPI.Enums;
 using TCQuoteWrapperAPILib;
+using TCoreAPI.Enums;
 using Puzzle.Predefine.Domains.Services;
 
 namespace RenneTix

@@ -5,14 +5,9 @@ using Newtonsoft.Json.Linq;
 using Prism.Ioc;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Infrastructure;
-using Puzzle.Predefine.Interfaces.Repositories.Quote;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Utilities.Constants;
-using Puzzle.Predefine.Utilities.Enumerations.Common;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Utilities.Helpers;
-using Puzzle.Utilities.Helpers.Common;
 
 namespace RenneTix
 {

@@ -1,7 +1,6 @@
 using I4Framework;
 using Newtonsoft.Json.Linq;
 using Prism.Logging;
-using Puzzle.Interfaces.Security;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using System;

@@ -2,18 +2,14 @@ using I4Framework;
 using Newtonsoft.Json.Linq;
 using Prism.Events;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Domains.Foundation;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Interfaces.Configuration;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Utils.Extensions;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using TCoreAPI;
-using TCoreAPI.Interface;
 using TCQuoteWrapperAPILib;
 
 
