@@ -1,4 +1,3 @@
-using Puzzle.Predefine.BaseObjects;
 using Puzzle.Predefine.Enum.Services.Order;
 using System;
 using System.Threading;
@@ -12,7 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Windows;
 using StrategyOrder.Views;
-using StrategyOrder.Views.SymbolsSearch;
 
 namespace StrategyOrder
 {

@@ -542,7 +542,7 @@ namespace StrategyOrder.Views
                     {
                         DialogWindow dialog = new DialogWindow(false)
                         {
-                            Owner = GetWindow(this),
+                            Owner = Window.GetWindow(this),
                             txtBlock1 = { Text = Func.GetResource("StrategyMonitor.NoAccount", "请登录并设定下单帐号").ToString() },
                             btn_no = { Visibility = Visibility.Hidden },
                         };

@@ -1,13 +1,10 @@
-using Puzzle.PuzzleApi;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Interfaces.UI.Services;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Prism.Commands;
 using Prism.Mvvm;
-using SolitaireTools;
 using StrategySetting.Views;
 using System;
 using System.Collections.Concurrent;
@@ -19,8 +16,6 @@ using System.Windows;
 using System.Windows.Controls;
 using TCoreAPI;
 using I4Framework;
-using StrategySetting.Others;
-using Puzzle.Predefine.Interfaces.UI;
 using Newtonsoft.Json;
 
 namespace StrategySetting.ViewModels

@@ -103,8 +103,8 @@ namespace StrategySetting.Views
             this.DialogResult = true;
             // With no selection an empty string is written, which clears the saved account and
             // leaves the box blank on the next load.
-            Util.WriteString("ACCOUNT", "TWF.O", this.comboBox_twf_o.SelectedItem == null ? "" : ((TradingAccount)((ComboBoxItem)this.comboBox_twf_o.SelectedItem).Tag).BrokerId + "-" + ((TradingAccount)((ComboBoxItem)this.comboBox_twf_o.SelectedItem).Tag).AccountId, file: Common.file);
-            Util.WriteString("ACCOUNT", "TWF.F", this.comboBox_twf_f.SelectedItem == null ? "" : ((TradingAccount)((ComboBoxItem)this.comboBox_twf_f.SelectedItem).Tag).BrokerId + "-" + ((TradingAccount)((ComboBoxItem)this.comboBox_twf_f.SelectedItem).Tag).AccountId, file: Common.file);
+            Util.WriteString("ACCOUNT", "TWF.O", this.comboBox_twf_o.SelectedItem == null ? "" : ((TradingAccount)((ComboBoxItem)this.comboBox_twf_o.SelectedItem).Tag).BrokerId + "-" + ((TradingAccount)((ComboBoxItem)this.comboBox_twf_o.SelectedItem).Tag).AccountId, Common.file);
+            Util.WriteString("ACCOUNT", "TWF.F", this.comboBox_twf_f.SelectedItem == null ? "" : ((TradingAccount)((ComboBoxItem)this.comboBox_twf_f.SelectedItem).Tag).BrokerId + "-" + ((TradingAccount)((ComboBoxItem)this.comboBox_twf_f.SelectedItem).Tag).AccountId, Common.file);
             // Other parts of the application are notified only after both values are written, so
             // they read the new accounts.
             Func.SendMessage(this, MessageType.Move, null, "StrategySetting.UpdateAccount");

@@ -7,7 +7,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using Puzzle.Predefine.Extensions;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Regions;
@@ -604,7 +603,7 @@ namespace StrategySetting.Views
         {
             if (StrategySettingModule.QuoteService != null)
             {
-                StrategySettingModule.QuoteService.TopicPublish("App_ShowSlicedSettingWindow", 0);
+                StrategySettingModule.QuoteService.TopicPublish("App_ShowSlicedSettingWindow", 0, "");
             }
         }
 

@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Prism.Mvvm;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Domains.Core;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Enum.Services.Order;

@@ -1,0 +1,12 @@
+namespace StrategyOrder
+{
+    /// <summary>
+    /// The position-effect field of a proportion group's sub-account entry
+    /// ("broker|account|multiplier|action|send"), the same string 023 builds for SubAcctOrdData,
+    /// where Auto is sent as -1.
+    /// </summary>
+    public enum OrderSubAcctAction
+    {
+        Auto = -1,
+    }
+}
