@@ -435,7 +435,7 @@ namespace Puzzle.Predefine.Utilities
                 throw new ArgumentException(string.Format("Type {0} is not an enum.", type));
             HashSet<T> values = new HashSet<T>();
             if (!_enumItemDictionary.ContainsKey(type))
-                _enumItemDictionary.Add(type, Enum.GetValues(type));
+                _enumItemDictionary.Add(type, System.Enum.GetValues(type));
             Array eumItems = _enumItemDictionary[type];
             int current = (int)Convert.ChangeType(enums, typeof(int));
             foreach (T item in eumItems)
@@ -571,7 +571,7 @@ namespace Puzzle.Predefine.Utilities
         /// <summary>
         /// 将字符串数据转换为对应的对象类型
         /// </summary>
-        public static T DeserializableFromJson<T>(string data)
+        public static T DeserializableFromJson<T>(this string data)
         {
             // The global setting is resolved lazily on first use, so the service locator must
             // already be configured by then.
@@ -669,7 +669,7 @@ namespace Puzzle.Predefine.Utilities
         /// <summary>
         /// 将对象类型转换为json字符串类型
         /// </summary>
-        public static string SerializableToJson(object obj)
+        public static string SerializableToJson(this object obj)
         {
             string result = "";
             try

@@ -339,5 +339,13 @@ namespace Puzzle.Predefine.Domains.Services.Order
             if (position <= 0) return id;
             return id.Substring(0, position);
         }
+
+        /// <summary>
+        /// A shallow copy of this report.
+        /// </summary>
+        public FilledReport GetClone()
+        {
+            return (FilledReport)MemberwiseClone();
+        }
     }
 }

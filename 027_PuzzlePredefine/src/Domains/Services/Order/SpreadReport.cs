@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using Prism.Mvvm;
-using Puzzle.Predefine.Interfaces.Services.Auth;
-using Predefine.Core.Core;
 using Puzzle.Predefine.Services;
 using Puzzle.Predefine.Interfaces.Services.Order;
 
@@ -155,9 +153,9 @@ namespace Puzzle.Predefine.Domains.Services.Order
                 // BuySell reads resources through App.Current, so it throws when there is no WPF
                 // application or when the resource keys are missing from the merged dictionaries.
                 if (BSType == Predefine.Domains.Services.Order.BSType.Buy)
-                    return App.Current.FindResource("TradeReport.k30").ToString() + "　";
+                    return System.Windows.Application.Current.FindResource("TradeReport.k30").ToString() + "　";
                 else if (BSType == Predefine.Domains.Services.Order.BSType.Sell)
-                    return "　" + App.Current.FindResource("TradeReport.k31").ToString();
+                    return "　" + System.Windows.Application.Current.FindResource("TradeReport.k31").ToString();
                 else
                     return "";
             }

@@ -1,4 +1,3 @@
-using Predefine.Core.Core;
 using Prism.Mvvm;
 using Puzzle.Predefine.Services;
 using System.Collections.Generic;
