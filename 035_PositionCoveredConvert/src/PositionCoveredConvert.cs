@@ -3,7 +3,6 @@ using Prism.Modularity;
 using Prism.Regions;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;
-using Puzzle.Predefine.Enum.General;
 using Puzzle.Predefine.Enum.Menu;
 using Puzzle.Predefine.Interfaces.Menu;
 using Puzzle.Predefine.Interfaces.Services.Order;

@@ -10,9 +10,6 @@ using Puzzle.Predefine.Enum.Menu;
 using Puzzle.Predefine.Interfaces.Menu;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.MessageBus;
-using Puzzle.Predefine.MessageBus.QuoteSubscription;
-using Puzzle.Predefine.MessageBus.SymbolInfo;
 
 namespace PositionDissolve
 {

@@ -1,5 +1,4 @@
 using CommonServiceLocator;
-using Predefine.DataTool;
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;

@@ -14,7 +14,7 @@ namespace I4Framework
             Application app = Application.Current;
             if (app == null || key == null)
                 return defaultValue;
-            object value = app.Dispatcher.CheckAccess() ? app.TryFindResource(key) : app.Dispatcher.Invoke(new Func<object>(() => app.TryFindResource(key)));
+            object value = app.Dispatcher.CheckAccess() ? app.TryFindResource(key) : app.Dispatcher.Invoke(new Func<object>(() => app.TryFindResource(key)), null);
             return value ?? defaultValue;
         }
 

@@ -1,9 +1,7 @@
 using Prism.Events;
 using Prism.Ioc;
-using Puzzle.Interfaces.General;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Enum.Service;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using System;

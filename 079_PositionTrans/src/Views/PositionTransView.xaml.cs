@@ -1,5 +1,4 @@
 using I4Framework;
-using Predefine.Core;
 using PositionTrans.ViewModels;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
@@ -16,7 +15,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Predefine.DataTool;
 using Predefine.Utilities;
 using TCoreAPI;
 
@@ -442,7 +440,7 @@ namespace PositionTrans.Views
         private void TextBlock2_MouseDown(object sender, MouseButtonEventArgs e)
         {
             var e1 = new OpenWidgetEventPlatformArgs(this);            
-            e1.Args = MenuGroupItems.GROUPITEM_SpreadReportView;
+            e1.Args = MenuGroupItems.SpreadReport;
             e1.SetChannel(EventPlatformChannelEnum.EventPlatformChannelEnum_WIDGET_UTILITY);
             eventPlatformFactory.FetchEventPlatform(e1.EventPlatformChannel).Publish(e1);
             // Closes the dialog after asking the utility channel to open the spread report.

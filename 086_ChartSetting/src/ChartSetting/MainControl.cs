@@ -73,6 +73,64 @@ namespace ChartSetting
         }
 
         /// <summary>
+        /// Opens the editor (019's "Chart Setting" menu entry). The quote connection is made on
+        /// first use and the JSON files are loaded before the window reads them; an open window is
+        /// brought to the front.
+        /// </summary>
+        public static void Show()
+        {
+            Init();
+            ReadSettingFile();
+            if (win == null)
+            {
+                win = new MainWindow();
+                win.Owner = I4Framework.Prop.MainWindow;
+                win.Closed += (s, e) => win = null;
+                win.Show();
+                if (list_exchange.Count > 0)
+                    win.SetExchangeList();
+                else
+                    GetSymbolClassifications("SYMSELECT");
+            }
+            win.Activate();
+        }
+
+        /// <summary>
+        /// Creates the quote connection once and hooks the callbacks below.
+        /// </summary>
+        internal static void Init()
+        {
+            if (QuoteAPI != null)
+                return;
+
+            QuoteAPI = new TCQuoteAPIEx();
+            QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
+            QuoteAPI.OnSymbolClassificationsUpdate += QuoteAPI_OnSymbolClassificationsUpdate;
+            QuoteAPI.OnSetTopic += QuoteAPI_OnSetTopic;
+            TCoreAPI.Quote.Connect(QuoteAPI, 0);
+        }
+
+        /// <summary>
+        /// The answer to "App_GetVipApp": a JSON object whose "BDMode" is "1" in BD mode.
+        /// </summary>
+        static void QuoteAPI_OnSetTopic(string strTopic, int lParam, string strParam, ref object pvParam)
+        {
+            try
+            {
+                if (strTopic == "App_VipApp")
+                {
+                    JObject jObj = JsonConvert.DeserializeObject(strParam) as JObject;
+                    if (jObj != null && jObj["BDMode"] != null)
+                        BDMode = jObj["BDMode"].ToString() == "1" ? 1 : 0;
+                }
+            }
+            catch (Exception ex)
+            {
+                TCoreAPI.Logger.Exception("ChartSetting.MainControl", ex);
+            }
+        }
+
+        /// <summary>
         /// Only the pair MsgType 2 and MsgCode 1 triggers the subscribe and publish. Exceptions are
         /// logged and never propagate out of the callback.
         /// </summary>
@@ -566,7 +624,7 @@ namespace ChartSetting
         public static bool GetFilterIvOut()
         {
             bool ret = false;
-            if (bool.TryParse(I4Framework.Func.ReadString("ChartSetting", "FilterIVOut", false.ToString(), user_setting_path, "utf-8", 1024), out ret))
+            if (bool.TryParse(TCoreAPI.Util.ReadString("ChartSetting", "FilterIVOut", false.ToString(), user_setting_path, "utf-8", 1024), out ret))
             {
                 return ret;
             }

@@ -950,7 +950,7 @@ namespace ChartSetting
         private void cb_FilterIVOut_Click(object sender, RoutedEventArgs e)
         {
             // Written to the ini file at once as "True" or "False". No Save click is needed.
-            Func.WriteString("ChartSetting", "FilterIVOut", cb_FilterIVOut.IsChecked.ToString(), user_setting_path, "utf-8");
+            Util.WriteString("ChartSetting", "FilterIVOut", cb_FilterIVOut.IsChecked.ToString(), user_setting_path, "utf-8");
         }
     }
 }
