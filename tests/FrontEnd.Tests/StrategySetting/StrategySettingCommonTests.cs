@@ -28,22 +28,22 @@ namespace FrontEnd.Tests.StrategySetting
         [Fact]
         public void UpdateHistoryName_RenamesEveryHistorySectionOfTheStrategy()
         {
-            TCoreAPI.Util.WriteString("S1", "Name", "Iron condor", Common.file, "utf-8");
-            TCoreAPI.Util.WriteString("S1_A", "Name", "old", Common.file_history, "utf-8");
-            TCoreAPI.Util.WriteString("S1_B", "Name", "old", Common.file_history, "utf-8");
-            TCoreAPI.Util.WriteString("S2_A", "Name", "other", Common.file_history, "utf-8");
+            global::TCoreAPI.Util.WriteString("S1", "Name", "Iron condor", Common.file, "utf-8");
+            global::TCoreAPI.Util.WriteString("S1_A", "Name", "old", Common.file_history, "utf-8");
+            global::TCoreAPI.Util.WriteString("S1_B", "Name", "old", Common.file_history, "utf-8");
+            global::TCoreAPI.Util.WriteString("S2_A", "Name", "other", Common.file_history, "utf-8");
 
             Common.UpdateHistoryName("S1");
 
-            Assert.Equal("Iron condor", TCoreAPI.Util.ReadString("S1_A", "Name", "", Common.file_history, "utf-8"));
-            Assert.Equal("Iron condor", TCoreAPI.Util.ReadString("S1_B", "Name", "", Common.file_history, "utf-8"));
-            Assert.Equal("other", TCoreAPI.Util.ReadString("S2_A", "Name", "", Common.file_history, "utf-8"));
+            Assert.Equal("Iron condor", global::TCoreAPI.Util.ReadString("S1_A", "Name", "", Common.file_history, "utf-8"));
+            Assert.Equal("Iron condor", global::TCoreAPI.Util.ReadString("S1_B", "Name", "", Common.file_history, "utf-8"));
+            Assert.Equal("other", global::TCoreAPI.Util.ReadString("S2_A", "Name", "", Common.file_history, "utf-8"));
         }
 
         [Fact]
         public void UpdateHistoryName_WritesNothingBeforeAnyOrderWasSent()
         {
-            TCoreAPI.Util.WriteString("S1", "Name", "Iron condor", Common.file, "utf-8");
+            global::TCoreAPI.Util.WriteString("S1", "Name", "Iron condor", Common.file, "utf-8");
 
             Common.UpdateHistoryName("S1");
 
