@@ -2,7 +2,6 @@ using System;
 using System.Text.RegularExpressions;
 
 using System.Windows;
-using Prism.Mef.Modularity;
 using Prism.Modularity;
 using Prism.Ioc;
 using Prism.Regions;

@@ -10,17 +10,12 @@ using ExerciseStatus.Views;
 using ExerciseStatus.ViewModels;
 using TCoreAPI;
 using I4Framework;
-using Puzzle.Interfaces.Constant;
-using Puzzle.Interfaces.Constant.Log;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Menu;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Domains.Widget;
-using Puzzle.Predefine.Enum.Widget;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Enum.Menu;
-using Puzzle.Infrastructure.Dependency;
 using System.Linq;
 
 public class ExerciseStatusModule : IModule

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using I4Framework;
 using Prism.Mvvm;
 using ExeAgreement.Model;
-using Puzzle.Predefine.Extentions;
 using Prism.Commands;
 using TCoreAPI;
 

@@ -11,7 +11,6 @@ using TCoreAPI;
 using I4Framework;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
-using TCoreAPI.ViewModels.TradingAccounts;
 using System.Windows.Threading;
 
 

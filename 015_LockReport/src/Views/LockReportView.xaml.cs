@@ -1,12 +1,8 @@
 using I4Framework;
-using Puzzle.Infrastructure.Message;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Order.Data;
-using Puzzle.Predefine.Event.Trade;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
-using Puzzle.Predefine.Interfaces.Services.Trade;
 using System;
 using System.Threading;
 using System.Windows;
