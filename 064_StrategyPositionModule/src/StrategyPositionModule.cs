@@ -11,7 +11,6 @@ using Puzzle.Predefine.Interfaces.Menu;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Interfaces.Services.Strategy;
 using System;
 using CommonServiceLocator;
 using StrategyPositionModule.Views;

@@ -15,7 +15,6 @@ using I4Framework;
 using static I4Framework.Define;
 
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Domains.Stock;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Utilities;
 

@@ -28,7 +28,6 @@ using Puzzle.Predefine.Interfaces;
 using Predefine.Utilities;
 using Puzzle.Interfaces.Infrastructure;
 using TCoreAPI;
-using Themes;
 
 namespace PositionMonitor.Views
 {

@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using StrategyPositionModule.Model;
-using Puzzle.Predefine.DataServices;
 using I4Framework;
 using Puzzle.Predefine.Domains.Services.Order;
 using System.Windows;

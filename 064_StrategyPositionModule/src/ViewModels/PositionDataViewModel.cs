@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using StrategyPositionModule.Model;
-using Puzzle.Predefine.DataServices;
 using I4Framework;
 using Puzzle.Predefine.Domains.Services.Order;
 using System.Windows;

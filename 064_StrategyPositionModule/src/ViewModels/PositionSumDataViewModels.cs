@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using I4Framework;
-using Puzzle.Predefine.Domains.Services.Arbitrage;
 using StrategyPositionModule.Model;
 using System.Windows;
 using System.Windows.Threading;

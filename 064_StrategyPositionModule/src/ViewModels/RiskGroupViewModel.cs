@@ -1,10 +1,8 @@
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 using StrategyPositionModule.Model;
-using Puzzle.Predefine.DataServices;
 using I4Framework;
 using System.Windows;
-using Puzzle.Predefine.Domain;
 
 namespace StrategyPositionModule.ViewModels
 {

@@ -4,7 +4,6 @@ using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Enum.Menu;
-using Puzzle.Predefine.Events;
 using Puzzle.Predefine.Services;
 using StrategyPositionModule.ViewModels;
 using System;
