@@ -2054,13 +2054,13 @@ namespace SpreadReportModule
 		{
 			if (TickSize > 0)
 			{
-				this.AvgPriceString = QuoteService.TCoreConvertToDisplay_Spread(
+				this.AvgPriceString = SpreadReportModule.QuoteService.TCoreConvertToDisplay_Spread(
 					this.Symbol, this.AvgPrice, this.TickSize);
-				this.SlippageString = QuoteService.TCoreConvertToDisplay_Spread(
+				this.SlippageString = SpreadReportModule.QuoteService.TCoreConvertToDisplay_Spread(
 					this.Symbol, this.Slippage, this.TickSize);
-				this.TriggeredPriceString = QuoteService.TCoreConvertToDisplay_Spread(
+				this.TriggeredPriceString = SpreadReportModule.QuoteService.TCoreConvertToDisplay_Spread(
 					this.Symbol, this.TriggeredPrice, this.TickSize);
-				this.LastTriggeredPriceString = QuoteService.TCoreConvertToDisplay_Spread(
+				this.LastTriggeredPriceString = SpreadReportModule.QuoteService.TCoreConvertToDisplay_Spread(
 					this.Symbol, this.LastTriggeredPrice, this.TickSize);
 			}
 		}

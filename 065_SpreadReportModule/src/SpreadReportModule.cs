@@ -70,7 +70,7 @@ namespace SpreadReportModule
             if (GobalSetting == null)
                 GobalSetting = containerProvider.Resolve<IGobalSetting>();
 
-            SpreadReportView spreadReportViewer = new SpreadReportView();
+            SpreadReportView spreadReportViewer = new SpreadReportView(containerProvider.Resolve<IEventPlatformFactory>());
             Attribute attribute = Attribute.GetCustomAttribute(typeof(SpreadReportView), typeof(ViewAttribute));
             ViewAttribute viewAttribute = (ViewAttribute)attribute;
 

@@ -1,9 +1,6 @@
 using ReportMonitor.ViewModels;
 using System;
-using static Predefine.Define;
-using FastProtocol.Enum;
 using Predefine;
-using ProtocolEnum = FastProtocol.Enum;
 
 namespace ReportMonitor.Models
 {

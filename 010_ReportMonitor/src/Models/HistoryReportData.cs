@@ -1,12 +1,8 @@
 using System;
 using Predefine;
-using ProtocolEnum = FastProtocol.Enum;
-using static Predefine.Define;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using ReportMonitor.ViewModels;
-using Predefine.Struct;
-using FastProtocol.Define;
 
 namespace ReportMonitor.Models
 {

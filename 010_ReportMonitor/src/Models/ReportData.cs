@@ -1,13 +1,9 @@
 using System;
 using Predefine;
-using ProtocolEnum = FastProtocol.Enum;
-using static Predefine.Define;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Media;
 using ReportMonitor.ViewModels;
-using Predefine.Struct;
-using FastProtocol.Define;
 using i = I4Framework;
 
 namespace ReportMonitor.Models

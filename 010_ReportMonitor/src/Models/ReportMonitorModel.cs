@@ -1,7 +1,6 @@
 using ReportMonitor.ViewModels;
 using System.Collections.ObjectModel;
 using System.Windows;
-using static Predefine.Define;
 
 namespace ReportMonitor.Models
 {

@@ -6,7 +6,6 @@ using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Interfaces.Services.User;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using static I4Framework.Define;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
-using ReportMonitor.DataAccessObject;
 using ReportMonitor.ViewModels;
 using System;
 using System.Collections;

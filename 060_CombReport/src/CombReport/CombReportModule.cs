@@ -10,10 +10,8 @@ namespace CombReport
     using Puzzle.Predefine.Domains.Menu;
     using Puzzle.Predefine.Enum.Menu;
     using Puzzle.Predefine.Interfaces.Services.Order;
-    using Puzzle.Predefine.Enum.Common;
     using Puzzle.Predefine.Interfaces;
     using I4Framework;
-    using Puzzle.Common.Helpers;
     using Puzzle.Predefine.Domains;
     using TCoreAPI;
     using Puzzle.Interfaces.Infrastructure;

@@ -1,18 +1,13 @@
 using System.ComponentModel;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Enum.Menu;
-using Puzzle.Predefine.Enum.Common;
-using Puzzle.Common.Helpers;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using I4Framework;
 using TCoreAPI;
-using Puzzle.Predefine.Domains.Services.Common;
 using System;
-using static Puzzle.Common.Compare.InstrumentComparer;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Common.Domains.Config;
 
 namespace CombReport
 {

@@ -2,7 +2,6 @@ using I4Framework;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Define;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;

@@ -1,0 +1,11 @@
+namespace Puzzle.Predefine.Domains
+{
+    /// <summary>
+    /// How a history subscription is served; 046 QuikVol's adapters subscribe IV and minute
+    /// history with OnlySource (the source data only).
+    /// </summary>
+    public enum SubscribeModeEnum
+    {
+        OnlySource,
+    }
+}
