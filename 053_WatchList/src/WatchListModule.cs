@@ -7,7 +7,6 @@ using Puzzle.Predefine.Interfaces.Culture;
 using Puzzle.Predefine.Interfaces.Menu;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Tool;
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;

@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using static TVChart.Charting.TVChartObject;
 
 namespace TVChart.Models
 {

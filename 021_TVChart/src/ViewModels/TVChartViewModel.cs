@@ -5,16 +5,9 @@ using System.Security.Principal;
 
 using System.Windows;
 using TVChart.Models;
-using TVChart.Charting;
-using I4.Framework.Prism;
 using Prism.Commands;
 using Prism.Regions;
 using System.Windows.Interop;
-using I4.Framework.Prism.Events;
-using ReadWriteService;
-using Object = I4.Framework.ReadWriteService.Object;
-using I4.Framework.CoreAPI;
-using I4.Framework.Prism.Mobile;
 
 namespace TVChart.ViewModels
 {

@@ -4,7 +4,6 @@ using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Enum.Menu;
-using Puzzle.Predefine.Extension;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Services;

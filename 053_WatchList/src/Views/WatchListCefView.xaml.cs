@@ -181,7 +181,7 @@ namespace WatchList.Views
                         // For each section, only the second key/value line is used, and only the
                         // text after its first '='. A line without '=' throws and aborts the whole
                         // load.
-                        List<string> sectionList = Util.ReadSections(m_strQuotePreferenceFileDefault);
+                        string[] sectionList = Util.ReadSections(m_strQuotePreferenceFileDefault);
                         foreach (var section in sectionList)
                         {
                             string[] keyValuePair = Util.ReadKeyValuePairs(section, m_strQuotePreferenceFileDefault);
@@ -194,7 +194,7 @@ namespace WatchList.Views
 
                     if (File.Exists(m_strQuotePreferenceFile))
                     {
-                        List<string> sectionList = Util.ReadSections(m_strQuotePreferenceFile);
+                        string[] sectionList = Util.ReadSections(m_strQuotePreferenceFile);
                         foreach (var section in sectionList)
                         {
                             string[] keyValuePair = Util.ReadKeyValuePairs(section, m_strQuotePreferenceFile);

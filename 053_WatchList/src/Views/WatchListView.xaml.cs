@@ -24,7 +24,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using TCoreAPI;
-using WatchList.Services;
 
 namespace WatchList.Views
 {

@@ -13,7 +13,7 @@ namespace FrontEnd.Tests.ClosedPosition
         public void WorkersRunAtStartAndOncePerResumeUntilStopped()
         {
             int rows = 0, sums = 0;
-            Worker worker = new Worker();
+            global::ClosedPosition.ViewModels.Worker worker = new global::ClosedPosition.ViewModels.Worker();
             SumWorker sumWorker = new SumWorker();
             worker.Start(() => Interlocked.Increment(ref rows));
             sumWorker.Start(() => Interlocked.Increment(ref sums));

@@ -16,7 +16,6 @@ using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
-using TCoreAPI.DataModels;
 
 namespace OIList.Views
 {
