@@ -10,7 +10,6 @@ using Puzzle.Predefine.Interfaces.Services.Quote;
 using SpreadSetting.Views;
 using CommonServiceLocator;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Addin;
 
 namespace SpreadSetting
 {
@@ -156,7 +155,7 @@ namespace SpreadSetting
                     WindowTitle = "SpreadSetting",//視窗標題
                     //若有設定此代碼，當項目在MainMenuView會使用 IconResourceProvider 來顯示對應圖示            
                     MenuGroupItemIndex = (int)MenuGroupItems.MenuGroupItems_User1,
-                    WidgetType = MenuGroupItems.MenuGroupItems_User1,
+                    WidgetType = MenuGroupItems.SpreadSetting,
                     Group = MenuGroup.MenuGroup_Tools,
                     RegionName = "ContentRegionSpreadSetting",
                     ControlName = "SpreadSetting",

@@ -1,6 +1,4 @@
 using CommonServiceLocator;
-using I4.Shared.Widget;
-using IntercommoditySpread.Infrastructure.Helper;
 using IntercommoditySpread.Views;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;

@@ -6,6 +6,8 @@ using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Quote;
+using SymbolPicker.DataStruct;
+using SymbolPicker.ViewModels;
 using SymbolPicker2.ViewModels;
 using System;
 using System.Collections.Concurrent;

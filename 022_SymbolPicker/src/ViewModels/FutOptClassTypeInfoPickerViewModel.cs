@@ -14,6 +14,9 @@ namespace SymbolPicker.ViewModels
             get;
         } = new List<SymbolType>() { SymbolType.Option, SymbolType.Futures };
 
+        /// <summary>Used by the view's XAML; takes the symbol info service from the locator.</summary>
+        public FutOptClassTypeInfoPickerViewModel() : this(CommonServiceLocator.ServiceLocator.Current.GetInstance<ISymbolInfoService>()) { }
+
         public FutOptClassTypeInfoPickerViewModel(ISymbolInfoService symbolInfoService) : base(symbolInfoService)
         {
         }

@@ -11,6 +11,9 @@ namespace SymbolPicker.ViewModels
     class FuturesClassTypeInfoPickerViewModel : ClassTypePickerBaseViewModel
     {
         public override SymbolType SymbolType { get; } = SymbolType.Futures;
+        /// <summary>Used by the view's XAML; takes the symbol info service from the locator.</summary>
+        public FuturesClassTypeInfoPickerViewModel() : this(CommonServiceLocator.ServiceLocator.Current.GetInstance<ISymbolInfoService>()) { }
+
         public FuturesClassTypeInfoPickerViewModel(ISymbolInfoService symbolInfoService)
             : base(symbolInfoService)
         {

@@ -1,11 +1,8 @@
 using CommonServiceLocator;
 using Prism.Commands;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Ecoders;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.WPF.Base.ViewModels;
-using SymbolPicker.Models;
 using System.Windows;
 
 namespace SymbolPicker.ViewModels
@@ -20,6 +17,9 @@ namespace SymbolPicker.ViewModels
         /// unused.
         /// </summary>
         public override SymbolType SymbolType { get; } = SymbolType.Stocks;
+
+        /// <summary>Used by the view's XAML; takes the symbol info service from the locator.</summary>
+        public StocksClassTypeInfoPickerViewModel() : this(CommonServiceLocator.ServiceLocator.Current.GetInstance<ISymbolInfoService>()) { }
 
         public StocksClassTypeInfoPickerViewModel(ISymbolInfoService symbolInfoService) : base(symbolInfoService)
         {

@@ -3,7 +3,6 @@ using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Infrastructure.Attributes;
 using SymbolPicker.ViewModels;
 using System;
 using System.Linq;

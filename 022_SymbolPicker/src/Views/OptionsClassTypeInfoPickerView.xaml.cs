@@ -10,8 +10,6 @@ using TCoreAPI;
 using System.Collections.Generic;
 using SymbolPicker.DataStruct;
 using System.Threading;
-using Puzzle;
-using Puzzle.Predefine.Define;
 
 namespace SymbolPicker.Views
 {

@@ -1,6 +1,6 @@
 using I4Framework;
-using static I4Framework.Define;
 using Puzzle.Predefine.Define;
+using static I4Framework.Define;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Enum;
 using SymbolPicker.DataStruct;

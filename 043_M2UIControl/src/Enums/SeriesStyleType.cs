@@ -14,5 +14,15 @@ namespace M2UIControl.Enums
         /// 自訂
         /// </summary>
         Custom,
+
+        /// <summary>
+        /// 自動配色 (046)
+        /// </summary>
+        AutoColor,
+
+        /// <summary>
+        /// 線 (046)
+        /// </summary>
+        Line,
     }
 }

@@ -12,12 +12,9 @@ using QuikVol.ViewModels;
 
 using Puzzle.Predefine.Interfaces;
 
-using TCoreAPI.Model.Events;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Domains.Klines;
 using CommonServiceLocator;
 using Puzzle.Predefine.Interfaces.Services;
-using TCoreAPI.Model.XDPrice.Quote;
 using System.Windows;
 using QuikVol.Enums;
 using System.Xml.Linq;

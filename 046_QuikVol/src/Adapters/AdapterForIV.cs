@@ -138,7 +138,7 @@ namespace QuikVol.Adapters
                         // Keeps only points whose second (tick) or minute falls on an interval
                         // boundary. For example, with a 5-minute interval, 10:15 is kept and 10:17
                         // is skipped.
-                        if (_intervalType == IntervalType.Tick)
+                        if (_intervalType == IntervalType.Second)
                         {
                             if (data.TradeingTime.Second % _interval != 0)
                             {
@@ -199,7 +199,7 @@ namespace QuikVol.Adapters
 
         void TimeLineChart_OnChartMouseEvent(ChartMouseEvent obj)
         {
-            if (obj == ChartMouseEvent.MouseLeave)
+            if (obj == ChartMouseEvent.Leave)
             {
                 HideAllIvOutAnnotationInfos();
             }
@@ -348,7 +348,7 @@ namespace QuikVol.Adapters
 
         public override void SubHistoryData(string symbol, SubHistoryInfo historyInfo, IntervalType intervalType)
         {
-            if (intervalType == IntervalType.Tick)
+            if (intervalType == IntervalType.Second)
             {
                 WriteLog($"Sub1SecIv symbol:[{symbol}], QueryIndex:{historyInfo.QueryIndex}, PiecewiseKey:{historyInfo.PiecewiseKey}");
                 QuoteService.Sub1SecIv(symbol, (int)SubscribeModeEnum.OnlySource, historyInfo.QueryIndex, historyInfo.PiecewiseKey);
@@ -369,7 +369,7 @@ namespace QuikVol.Adapters
 
         public override void UnsubHistoryData(string symbol, SubHistoryInfo historyInfo, IntervalType intervalType)
         {
-            if (intervalType == IntervalType.Tick)
+            if (intervalType == IntervalType.Second)
             {
                 WriteLog($"UnSub1SecIv symbol:[{symbol}], QueryIndex:{historyInfo.QueryIndex}, PiecewiseKey:{historyInfo.PiecewiseKey}");
                 QuoteService.UnSub1SecIv(symbol, (int)SubscribeModeEnum.OnlySource, historyInfo.QueryIndex, historyInfo.PiecewiseKey);

@@ -2,6 +2,7 @@ using M2UIControl.Enums;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Utilities;
 using QuikVol.Utilities;
+using QuikVol.Models;
 using QuikVol.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -137,7 +138,7 @@ namespace QuikVol.Adapters
 
         public override void SubHistoryData(string symbol, SubHistoryInfo historyInfo, IntervalType intervalType)
         {
-            if (intervalType == IntervalType.Tick)
+            if (intervalType == IntervalType.Second)
             {
                 WriteLog($"Sub1Sec symbol:[{symbol}], QueryIndex:{historyInfo.QueryIndex}, PiecewiseKey:{historyInfo.PiecewiseKey}");
                 QuoteService.Sub1Sec(symbol, (int)SubscribeModeEnum.OnlySource, historyInfo.QueryIndex, historyInfo.PiecewiseKey);
@@ -159,7 +160,7 @@ namespace QuikVol.Adapters
 
         public override void UnsubHistoryData(string symbol, SubHistoryInfo historyInfo, IntervalType intervalType)
         {
-            if (intervalType == IntervalType.Tick)
+            if (intervalType == IntervalType.Second)
             {
                 WriteLog($"UnSub1Sec symbol:[{symbol}], QueryIndex:{historyInfo.QueryIndex}, PiecewiseKey:{historyInfo.PiecewiseKey}");
                 QuoteService.UnSub1Sec(symbol, (int)SubscribeModeEnum.OnlySource, historyInfo.QueryIndex, historyInfo.PiecewiseKey);

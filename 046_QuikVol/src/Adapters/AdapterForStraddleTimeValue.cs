@@ -5,7 +5,6 @@ using Puzzle.Predefine.Utilities;
 using QuikVol.Enums;
 using QuikVol.Interfaces;
 using QuikVol.Models;
-using QuikVol.Services;
 using QuikVol.Utilities;
 using QuikVol.ViewModels;
 using QuikVol.Views;
@@ -405,7 +404,7 @@ namespace QuikVol.Adapters
         public override void SubHistoryData(string symbol, SubHistoryInfo historyInfo, IntervalType intervalType)
         {
             // Default (ATM) symbols take greeks data; any other symbol takes price bars.
-            if(intervalType == IntervalType.OneSecond)
+            if(intervalType == IntervalType.Second)
             {
                 if (IsDefaultSymbol(symbol))
                 {
@@ -454,7 +453,7 @@ namespace QuikVol.Adapters
 
         public override void UnsubHistoryData(string symbol, SubHistoryInfo historyInfo, IntervalType intervalType)
         {
-            if (intervalType == IntervalType.OneSecond)
+            if (intervalType == IntervalType.Second)
             {
                 if (IsDefaultSymbol(symbol))
                 {

@@ -35,7 +35,8 @@ namespace QuikVol.Enums
         PRIV2,
         PIIV1,
         PIIV2,
-        PIIV3
+        PIIV3,
+        波動率
     }
 
     public enum ThemeColor

@@ -3,7 +3,6 @@ using System;
 using Prism.Mvvm;
 using Puzzle.Predefine.Domains;
 using M2UIControl.Enums;
-using M2UIControl.Helper;
 using System.Windows;
 
 namespace QuikVol.Models

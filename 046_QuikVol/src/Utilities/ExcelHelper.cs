@@ -14,7 +14,7 @@ namespace QuikVol.Utilities
     /// Writes a single Data sheet. Column 0 is the time axis, and each entry adds one column in
     /// list order. A null or empty list writes no file.
     /// </summary>
-    public static void Export(string strOutputPath, List<ExportInfo> arrExportData, bool isFormatDay)
+    public static void Export(string strOutputPath, List<ExportInfo> arrExportData, bool isFormatDay = false)
     {
       if (arrExportData == null || arrExportData.Count == 0)
     return;

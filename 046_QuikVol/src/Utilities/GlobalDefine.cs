@@ -24,6 +24,17 @@ namespace QuikVol.Utilities
     public const string IV_TYPE_PIIV2 = "PIIV2";
     public const string IV_TYPE_PIIV3 = "PIIV3";
 
+    /// <summary>
+    /// AdapterForFreeATM's ATM series: the ".ATM" leg symbols, their strike-up and strike-down
+    /// variants (the last dot part of the symbol, shown with underscores as spaces) and the
+    /// menu names of the three.
+    /// </summary>
+    public const string ATM_DISPLAY_NAME = "ATM";
+    public const string ATM_STRIKE_UP = "ATM_UP";
+    public const string ATM_STRIKE_DOWN = "ATM_DOWN";
+    public const string ATM_STRIKE_UP_DISPLAY_NAME = "ATM UP";
+    public const string ATM_STRIKE_DOWN_DISPLAY_NAME = "ATM DOWN";
+
     public static decimal TCORE_PRICE
     {
       get

@@ -1,4 +1,3 @@
-using M2UIControl.Interfaces;
 using QuikVol.Enums;
 using System;
 using System.Collections.Generic;
@@ -55,7 +54,7 @@ namespace QuikVol.Utilities
       // Unlike GetLocalTime, no UTC conversion is done.
       return DateTime.Parse(date.Substring(0, 4) + "/" + date.Substring(4, 2) + "/" + date.Substring(6, 2) + " " + time);
     }
-    public static string GetSafeMapData(System.Collections.Generic.Dictionary<string, string> mapSetting, string strKey, string strDefault = "")
+    public static string GetSafeMapData(this System.Collections.Generic.Dictionary<string, string> mapSetting, string strKey, string strDefault = "")
     {
       if (mapSetting.ContainsKey(strKey))
     return mapSetting[strKey];
@@ -66,7 +65,7 @@ namespace QuikVol.Utilities
     /// Drops the first two characters: "202504" becomes "2504". Null or shorter input gives an
     /// empty string.
     /// </summary>
-    public static string ConvertMonthDisplay(string m)
+    public static string ConvertMonthDisplay(this string m)
     {
       if (string.IsNullOrEmpty(m) || m.Length < 2)
         return "";
@@ -86,7 +85,7 @@ namespace QuikVol.Utilities
       }
     }
 
-    public static bool CheckVarietyIsTXWeek(string variety)
+    public static bool CheckVarietyIsTXWeek(this string variety)
     {
       // True only for TX1-TX5 and MX1-MX5.
       if ((variety == "TX1") || (variety == "TX2") || (variety == "TX3") || (variety == "TX4") || (variety == "TX5"))

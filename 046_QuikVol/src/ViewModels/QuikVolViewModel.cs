@@ -7,6 +7,7 @@ using Puzzle.Predefine.Enum.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using QuikVol.Adapters;
 using QuikVol.Commands;
+using RelayCommand = Puzzle.Predefine.Command.RelayCommand;
 using QuikVol.Enums;
 using QuikVol.Interfaces;
 using QuikVol.Models;
@@ -771,8 +772,8 @@ namespace QuikVol.ViewModels
                 // Replies are routed back to the line by these keys.
                 Dictionary<IntervalType, SubHistoryInfo> subInfoDict = new Dictionary<IntervalType, SubHistoryInfo>
                 {
-                    [IntervalType.Min] = new SubHistoryInfo { PiecewiseKey = Guid.NewGuid().ToString() },
-                    [IntervalType.Sec] = new SubHistoryInfo { PiecewiseKey = Guid.NewGuid().ToString() }
+                    [IntervalType.Minute] = new SubHistoryInfo { PiecewiseKey = Guid.NewGuid().ToString() },
+                    [IntervalType.Second] = new SubHistoryInfo { PiecewiseKey = Guid.NewGuid().ToString() }
                 };
                 _ = SubInfoByLineNameAndIntervalType.TryAdd(lineName, subInfoDict);
                 if (spreadInfo != null)
@@ -1603,7 +1604,7 @@ namespace QuikVol.ViewModels
                 // code below then adds an empty batch.
                 if (itemCount == 0)
                 {
-                    RestoreComplete(VarietyName, lineName, IntervalType.Min);
+                    RestoreComplete(VarietyName, lineName, IntervalType.Minute);
                 }
                 // Declared outside the loop, so a row whose value is "-" repeats the last parsed
                 // value. Rows before the first parsed value stay NaN.
@@ -1655,7 +1656,7 @@ namespace QuikVol.ViewModels
                 // Records whether the line had no first data before this batch. The view jumps to
                 // the last point only on the batch that brings the first data.
                 bool oldCanDrawData = !_chartController.IsReceiveFirstData(VarietyName, lineName);
-                AddHistoryData(lineName, pointDatas, IntervalType.Min);
+                AddHistoryData(lineName, pointDatas, IntervalType.Minute);
                 if (oldCanDrawData && _chartController.IsReceiveFirstData(VarietyName, lineName))
                 {
                     GoToLastPoint();
@@ -1669,7 +1670,7 @@ namespace QuikVol.ViewModels
             {
                 // Runs even after an early return or an exception, so the query flag never stays
                 // set for this line and interval.
-                UnsubHistoryData(lineName, IntervalType.Min);
+                UnsubHistoryData(lineName, IntervalType.Minute);
             }
         }
 
@@ -1704,7 +1705,7 @@ namespace QuikVol.ViewModels
                 }
                 if (itemCount == 0)
                 {
-                    RestoreComplete(VarietyName, lineName, IntervalType.Sec);
+                    RestoreComplete(VarietyName, lineName, IntervalType.Second);
                 }
                 double tradingPrice = double.NaN;
                 List<PointData> pointDatas = new List<PointData>();
@@ -1748,7 +1749,7 @@ namespace QuikVol.ViewModels
                     pointDatas.Add(new PointData { TradeingTime = localTime, Value = tradingPrice });
                 }
                 bool oldCanDrawData = !_chartController.IsReceiveFirstData(VarietyName, lineName);
-                AddHistoryData(lineName, pointDatas, IntervalType.Sec);
+                AddHistoryData(lineName, pointDatas, IntervalType.Second);
                 if (oldCanDrawData && _chartController.IsReceiveFirstData(VarietyName, lineName))
                 {
                     GoToLastPoint();
@@ -1760,7 +1761,7 @@ namespace QuikVol.ViewModels
             }
             finally
             {
-                UnsubHistoryData(lineName, IntervalType.Sec);
+                UnsubHistoryData(lineName, IntervalType.Second);
             }
         }
 
@@ -1795,7 +1796,7 @@ namespace QuikVol.ViewModels
                 }
                 if (itemCount == 0)
                 {
-                    RestoreComplete(VarietyName, lineName, IntervalType.Min);
+                    RestoreComplete(VarietyName, lineName, IntervalType.Minute);
                 }
                 // The IV field to plot comes from the line name, so one symbol can feed several
                 // lines with different IV types.
@@ -1883,7 +1884,7 @@ namespace QuikVol.ViewModels
                     ivDatas.Add(new IvLineData { TradeingTime = localTime, Value = closePrice, IvOutValue = ivOutValue });
                 }
                 bool oldCanDrawData = !_chartController.IsReceiveFirstData(VarietyName, lineName);
-                AddHistoryData(lineName, ivDatas, IntervalType.Min);
+                AddHistoryData(lineName, ivDatas, IntervalType.Minute);
                 if (oldCanDrawData && _chartController.IsReceiveFirstData(VarietyName, lineName))
                 {
                     GoToLastPoint();
@@ -1895,7 +1896,7 @@ namespace QuikVol.ViewModels
             }
             // Unlike the one-second handler, this call is not in a finally block. An exception is
             // caught above, so it still runs in that case, but the early return on -1 skips it.
-            UnsubHistoryData(lineName, IntervalType.Min);
+            UnsubHistoryData(lineName, IntervalType.Minute);
         }
 
         /// <summary> IV模式的收秒線資料 </summary>
@@ -1929,7 +1930,7 @@ namespace QuikVol.ViewModels
                 }
                 if (itemCount == 0)
                 {
-                    RestoreComplete(VarietyName, lineName, IntervalType.Sec);
+                    RestoreComplete(VarietyName, lineName, IntervalType.Second);
                 }
                 IVType ivType = GlobalFunctions.GetIVTypeByLineName(lineName);
                 List<IvLineData> ivDatas = new List<IvLineData>();
@@ -2012,7 +2013,7 @@ namespace QuikVol.ViewModels
                     ivDatas.Add(new IvLineData { TradeingTime = localTime, Value = closePrice, IvOutValue = ivOutValue });
                 }
                 bool oldCanDrawData = !_chartController.IsReceiveFirstData(VarietyName, lineName);
-                AddHistoryData(lineName, ivDatas, IntervalType.Sec);
+                AddHistoryData(lineName, ivDatas, IntervalType.Second);
                 if (oldCanDrawData && _chartController.IsReceiveFirstData(VarietyName, lineName))
                 {
                     GoToLastPoint();
@@ -2024,7 +2025,7 @@ namespace QuikVol.ViewModels
             }
             finally
             {
-                UnsubHistoryData(lineName, IntervalType.Sec);
+                UnsubHistoryData(lineName, IntervalType.Second);
             }
         }
 
@@ -2059,7 +2060,7 @@ namespace QuikVol.ViewModels
                 }
                 if (itemCount == 0)
                 {
-                    RestoreComplete(VarietyName, lineName, IntervalType.Min);
+                    RestoreComplete(VarietyName, lineName, IntervalType.Minute);
                 }
                 double closePrice = double.NaN;
                 List<PointData> pointDatas = new List<PointData>();
@@ -2093,7 +2094,7 @@ namespace QuikVol.ViewModels
                     }
                 }
                 bool oldCanDrawData = !_chartController.IsReceiveFirstData(VarietyName, lineName);
-                AddHistoryData(lineName, pointDatas, IntervalType.Min);
+                AddHistoryData(lineName, pointDatas, IntervalType.Minute);
                 if (oldCanDrawData && _chartController.IsReceiveFirstData(VarietyName, lineName))
                 {
                     GoToLastPoint();
@@ -2105,7 +2106,7 @@ namespace QuikVol.ViewModels
             }
             // Not in a finally block. The early return for a count of -1 skips this, so the query
             // flag stays set for this line.
-            UnsubHistoryData(lineName, IntervalType.Min);
+            UnsubHistoryData(lineName, IntervalType.Minute);
         }
 
         /// <summary> 走勢圖的收秒線 </summary>
@@ -2140,7 +2141,7 @@ namespace QuikVol.ViewModels
                 }
                 if (itemCount == 0)
                 {
-                    RestoreComplete(VarietyName, lineName, IntervalType.Sec);
+                    RestoreComplete(VarietyName, lineName, IntervalType.Second);
                 }
                 double tradingPrice = double.NaN;
                 List<PointData> pointDatas = new List<PointData>();
@@ -2171,7 +2172,7 @@ namespace QuikVol.ViewModels
                     }
                 }
                 bool oldCanDrawData = !_chartController.IsReceiveFirstData(VarietyName, lineName);
-                AddHistoryData(lineName, pointDatas, IntervalType.Sec);
+                AddHistoryData(lineName, pointDatas, IntervalType.Second);
                 if (oldCanDrawData && _chartController.IsReceiveFirstData(VarietyName, lineName))
                 {
                     GoToLastPoint();
@@ -2183,7 +2184,7 @@ namespace QuikVol.ViewModels
             }
             finally
             {
-                UnsubHistoryData(lineName, IntervalType.Sec);
+                UnsubHistoryData(lineName, IntervalType.Second);
             }
         }
 
@@ -2208,7 +2209,7 @@ namespace QuikVol.ViewModels
             {
                 // Ticks are ignored unless the adapter currently lists the symbol as subscribed.
                 // The interval argument is not used by the check.
-                if (data == null || !IsDataOwner(symbol, IntervalType.Min))
+                if (data == null || !IsDataOwner(symbol, IntervalType.Minute))
                 {
                     return;
                 }
@@ -2279,7 +2280,7 @@ namespace QuikVol.ViewModels
             {
                 // Only volatility greeks are used here. Other greeks types on the same event are
                 // ignored.
-                if (data == null || data.GreeksType != "Volatility" || !IsDataOwner(symbol, IntervalType.Min))
+                if (data == null || data.GreeksType != "Volatility" || !IsDataOwner(symbol, IntervalType.Minute))
                 {
                     return;
                 }
@@ -2681,7 +2682,7 @@ namespace QuikVol.ViewModels
                 // A fixed-day view is switched to one-minute bars while the data is gathered.
                 if (_chartController.FixedDays != 0)
                 {
-                    _chartController.SetDisplayInterval(1, IntervalType.Min);
+                    _chartController.SetDisplayInterval(1, IntervalType.Minute);
                 }
 
                 foreach (var chartName in chartNames)
@@ -2699,7 +2700,7 @@ namespace QuikVol.ViewModels
                 }
 
                 // Widens the range so more history is requested: 30 for minute bars, 5 otherwise.
-                if (_chartController.IntervalType == IntervalType.Min)
+                if (_chartController.IntervalType == IntervalType.Minute)
                 {
                     _chartController.SetTimeAmount(30);
                 }

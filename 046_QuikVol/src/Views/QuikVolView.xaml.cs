@@ -47,7 +47,7 @@ namespace QuikVol.Views
         /// InitializeComponent has run in the constructor.
         /// </summary>
         readonly QuikVolViewModel vm;
-        private readonly ISymbolInfoService symbolInfoService = SymbolInfoService;
+        private readonly ISymbolInfoService symbolInfoService = QuikVolModule.SymbolInfoService;
         private readonly IQuoteService quoteService = QuoteService;
         private readonly IEventPlatform selectSymbolPlatform = SelectSymbolPlatform;
         private string _symbol = null;
@@ -1129,7 +1129,7 @@ namespace QuikVol.Views
         /// after 3 s on success or 5 s on failure. The wait runs on a pool thread so the UI stays
         /// responsive.
         /// </summary>
-        internal void ShowExporting(bool isOpen, bool isSuccess)
+        internal void ShowExporting(bool isOpen, bool isSuccess = false)
         {
             if (isOpen)
             {

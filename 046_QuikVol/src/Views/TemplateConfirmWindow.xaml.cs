@@ -1,7 +1,7 @@
 using I4Framework;
+using static QuikVol.QuikVolModule;
 using QuikVol.Enums;
 using QuikVol.ViewModels;
-using QuikVolModule;
 using System.Linq;
 using System.Windows;
 

@@ -4,9 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Interfaces.Minilook;
 using Puzzle.Predefine.Interfaces.Services;
-using TCoreAPI.TQuote;
 
 namespace SpreadSetting.Views
 {

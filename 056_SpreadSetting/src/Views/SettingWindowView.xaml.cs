@@ -1,6 +1,7 @@
 using I4Framework;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
+using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services;
 using SpreadSetting.ViewModels;
 using System;

@@ -15,7 +15,7 @@ using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Utilities;
 using Puzzle.Predefine.Domains;
 using CommonServiceLocator;
-using Predefine = Puzzle.Predefine;
+using Predefine.Utilities;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Domains.Services.Order;
 using System.Reflection;
@@ -27,7 +27,6 @@ using System.Collections.ObjectModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Puzzle.Predefine.Enum.Menu;
-using Puzzle.Predefine.Interfaces.Widgets;
 using SpreadSetting.ViewModels;
 using System.Threading;
 using System.Windows.Threading;
@@ -200,7 +199,7 @@ namespace SpreadSetting.Views
         {
             OpenAddNewTabWidgetEventPlatformArgs newTabArgs = new OpenAddNewTabWidgetEventPlatformArgs(this, this.channel);
             newTabArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.SpreadSetting);
-            newTabArgs.Args = MenuGroupItems.SpreadSetting_OPEN_NEW_SPREAD;
+            newTabArgs.Args = MenuGroupItems.SpreadEditor;
             newTabArgs.IsTopmost = true;
             newTabArgs.From = this.mdiWindow;
             this.eventPlatformFactory.FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.SpreadSetting).Publish(newTabArgs);
@@ -265,7 +264,7 @@ namespace SpreadSetting.Views
                     viewModel.SubSpreadSymbol(item);
 
                     Func.SendMessage(this, Define.MessageType.Command, null, "SpreadSetting_UpdateOrderSpread");
-                    SpreadSettingModule.QuoteService.TopicPublish("SpreadSetting_UpdateOrderSpread", 0);
+                    SpreadSettingModule.QuoteService.TopicPublish("SpreadSetting_UpdateOrderSpread", 0, "");
                 }
             }
         }
@@ -279,7 +278,7 @@ namespace SpreadSetting.Views
         public void EditSpread(SpreadItem spreadItem, string spread_symbol, string spread_name, List<string> list_symbol, List<int> list_qty, string Formula = "")
         {
             if (list_symbol.Count < 0) { return; }
-            Predefine.Interfaces.SpreadSetting spreadSetting = new Predefine.Interfaces.SpreadSetting();
+            Puzzle.Predefine.Interfaces.SpreadSetting spreadSetting = new Puzzle.Predefine.Interfaces.SpreadSetting();
             spreadSetting.Symbol = spread_symbol;
             spreadSetting.SymbolName = spread_name;
             string strFormula = "";
@@ -1043,7 +1042,7 @@ namespace SpreadSetting.Views
                 if (bUseSpreadEditor)
                 {
                     Func.SendMessage(this, Define.MessageType.Command, null, "SpreadSetting_UpdateOrderSpread");
-                    SpreadSettingModule.QuoteService.TopicPublish("SpreadSetting_UpdateOrderSpread", 0);
+                    SpreadSettingModule.QuoteService.TopicPublish("SpreadSetting_UpdateOrderSpread", 0, "");
                 }
             }
         }
@@ -1806,7 +1805,7 @@ namespace SpreadSetting.Views
             {
                 OpenAddNewTabWidgetEventPlatformArgs newTabArgs = new OpenAddNewTabWidgetEventPlatformArgs(this, this.channel);
                 newTabArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.SpreadSetting);
-                newTabArgs.Args = MenuGroupItems.SpreadSetting_OPEN_NEW_SPREAD;
+                newTabArgs.Args = MenuGroupItems.SpreadEditor;
                 newTabArgs.IsTopmost = true;
                 newTabArgs.From = this.mdiWindow;
                 newTabArgs.Param = item.Guid;
@@ -1876,7 +1875,7 @@ namespace SpreadSetting.Views
                         EditSpread(settingItem, dlg.viewModel.SpreadSymbol, dlg.viewModel.SpreadName, list_symbol1, list_qty1);
 
                         Func.SendMessage(this, Define.MessageType.Command, null, "SpreadSetting_UpdateOrderSpread");
-                        SpreadSettingModule.QuoteService.TopicPublish("SpreadSetting_UpdateOrderSpread", 0);
+                        SpreadSettingModule.QuoteService.TopicPublish("SpreadSetting_UpdateOrderSpread", 0, "");
 
                         viewModel.SpreadItems.Add(settingItem);
                         viewModel.UnSubSpreadSymbol(settingItem);

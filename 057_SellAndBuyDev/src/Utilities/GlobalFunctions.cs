@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Media;
 using SellAndBuyDev.Models;
-using SellAndBuyDevModule;
+using static SellAndBuyDev.SellAndBuyDevModule;
 
 namespace SellAndBuyDev.Utilities
 {

@@ -4,6 +4,7 @@ using Puzzle.Predefine.Interfaces.Culture;
 using System.Collections.ObjectModel;
 using SellAndBuyDev.Models;
 using SellAndBuyDev.Commands;
+using RelayCommand = Puzzle.Predefine.Command.RelayCommand;
 using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 

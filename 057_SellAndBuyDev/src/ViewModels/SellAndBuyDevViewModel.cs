@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using SellAndBuyDev.Commands;
+using RelayCommand = Puzzle.Predefine.Command.RelayCommand;
 using Prism.Mvvm;
 using SellAndBuyDev.Utilities;
 using System.Runtime.CompilerServices;
@@ -441,7 +442,7 @@ namespace SellAndBuyDev.ViewModels
             System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
                 int _ = default;
-                return _chartController.GetLineStyle(chartName, lineName, ref color, ref _);
+                return _chartController.GetLineStyle(chartName, lineName, out color, out _);
             });
             return color;
         }

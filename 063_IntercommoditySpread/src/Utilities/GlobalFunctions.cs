@@ -57,7 +57,7 @@ namespace IntercommoditySpread.Utilities
             return DateTime.Parse(date.Substring(0, 4) + "/" + date.Substring(4, 2) + "/" + date.Substring(6, 2) + " " + time);
         }
         
-        public static string GetSafeMapData(Dictionary<string, string> mapSetting, string strKey, string strDefault = "")
+        public static string GetSafeMapData(this Dictionary<string, string> mapSetting, string strKey, string strDefault = "")
         {
             return mapSetting.ContainsKey(strKey) ? mapSetting[strKey] : strDefault;
         }

@@ -21,6 +21,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using IntercommoditySpread.Commands;
+using RelayCommand = Puzzle.Predefine.Command.RelayCommand;
 using IntercommoditySpread.Enums;
 using IntercommoditySpread.Models;
 using IntercommoditySpread.Utilities;
@@ -1204,7 +1205,7 @@ namespace IntercommoditySpread.ViewModels
             // chart does not overwrite it.
             var color = GlobalDefine.DEFAULT_COLORS[ColorIndex];
             var lineWidth = 0;
-            Application.Current.Dispatcher.Invoke(() => _chartController.GetLineStyle(chartName, lineName, ref color, ref lineWidth));
+            Application.Current.Dispatcher.Invoke(() => _chartController.GetLineStyle(chartName, lineName, out color, out lineWidth));
             return color;
         }
 

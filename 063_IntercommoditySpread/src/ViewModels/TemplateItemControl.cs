@@ -46,7 +46,7 @@ namespace IntercommoditySpread.ViewModels
                     // space, so the row does not shift.
                     var visibilityBinding = new Binding("IsMouseOver")
                     {
-                        Converter = new BooleanToVisibilityConverter {InvisibleType = Visibility.Hidden},
+                        Converter = new Converters.BooleanToVisibilityConverter {InvisibleType = Visibility.Hidden},
                         Source = this
                     };
                     deleteButton.SetBinding(VisibilityProperty, visibilityBinding);

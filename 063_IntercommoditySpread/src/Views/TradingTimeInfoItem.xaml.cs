@@ -85,7 +85,7 @@ public partial class TradingTimeInfoItem : UserControl
                     try
                     {
                         Data.BorderHightLightOpacity = 0.9d;
-                        var dragData = new DataObject();
+                        var dragData = new System.Windows.DataObject();
                         dragData.SetData(_dragDataKey, Data);
                         Cursor_self = CursorHelper.CreateCursor(this, 0, 0, 96, 96);
                         GiveFeedbackEventHandler handler = DragSource_GiveFeedback;

@@ -26,6 +26,9 @@ namespace Prism.Commands
         }
 
         protected override void Execute(object parameter) => _executeMethod();
+
+        /// <summary>Runs the command's action (017 calls it from code).</summary>
+        public void Execute() => _executeMethod();
     }
 
     public class DelegateCommand<T> : DelegateCommandBase

@@ -877,8 +877,8 @@ namespace SpreadEditor.ViewModels
 
         private void InitializeCommand()
         {
-            PreviousPageCommand = new RelayCommand(PreviousPageCommandExecute, PreviousPageCommandCanExecute);
-            NextPageCommand = new RelayCommand(NextPageCommandExecute, NextPageCommandCanExecute);
+            PreviousPageCommand = new RelayCommand(o => PreviousPageCommandExecute(), o => PreviousPageCommandCanExecute());
+            NextPageCommand = new RelayCommand(o => NextPageCommandExecute(), o => NextPageCommandCanExecute());
             RaisePropertyChanged(nameof(PreviousPageCommand));
             RaisePropertyChanged(nameof(NextPageCommand));
 

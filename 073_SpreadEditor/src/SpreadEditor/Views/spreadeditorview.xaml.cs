@@ -21,7 +21,6 @@ using Puzzle.Interfaces.Infrastructure;
 using TCoreAPI;
 using SpreadEditor.ViewModels;
 using System.Windows.Threading;
-using Xceed.Wpf.Toolkit.Primitives;
 
 namespace SpreadEditor.Views
 {

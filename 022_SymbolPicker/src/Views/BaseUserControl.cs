@@ -1,0 +1,104 @@
+using I4Framework;
+using Puzzle.Predefine.Domains;
+using Puzzle.Predefine.Enum;
+using Puzzle.Interfaces.Infrastructure;
+using Puzzle.Predefine.Interfaces;
+using SymbolPicker.ViewModels;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace SymbolPicker.Views
+{
+    /// <summary>
+    /// Base of the picker views: the channel and event platform the picker listens and answers on,
+    /// the MDI window that hosts it, its view model, and the calls that return the selection and
+    /// close the picker.
+    /// </summary>
+    public class BaseUserControl : UserControl, IChannelObject, IMdiChildAppendContent
+    {
+        protected Guid channel = Guid.Empty;
+        protected IMdiWindow mdiWindow;
+        protected IEventPlatform eventPlatform;
+        protected IEventPlatformFactory eventPlatformFactory;
+        protected BaseViewModel viewModel;
+        protected int AddType;
+
+        public bool IsAddNewTab { get; set; }
+        public bool IsAppendContent { get; set; }
+
+        public BaseUserControl()
+        {
+            Loaded += (s, e) => OnLoaded();
+        }
+
+        protected virtual void OnLoaded()
+        {
+        }
+
+        protected virtual void OnEventPlatformMessage(object message)
+        {
+        }
+
+        public Guid GetChannelId()
+        {
+            return channel;
+        }
+
+        public void SetChannelId(Guid channelId)
+        {
+            if (eventPlatform != null)
+                eventPlatform.Unsubscribe(OnEventPlatformMessage);
+            channel = channelId;
+            eventPlatform = eventPlatformFactory.FetchEventPlatform(channel.ToString());
+            eventPlatform.Subscribe(OnEventPlatformMessage);
+        }
+
+        public void SetMdiWindow(IMdiWindow mdiWindow)
+        {
+            this.mdiWindow = mdiWindow;
+        }
+
+        public virtual void ResetState()
+        {
+            viewModel.ResetState();
+        }
+
+        public virtual void SetFocus()
+        {
+        }
+
+        /// <summary>Sends the selection on the picker's channel (or to its window when it has no platform).</summary>
+        protected void FireSymbolSelectedEvent(object args, EventPlatformChannelEnum eventPlatformChannelEnum, bool isMerge = false)
+        {
+            AddNewTabEventPlatformArgs eventPlatformArgs = new AddNewTabEventPlatformArgs(this, channel)
+            {
+                Args = args,
+                IsAddNewTab = IsAddNewTab,
+                AddType = AddType,
+                IsMergeTab = isMerge
+            };
+            eventPlatformArgs.SetChannel(eventPlatformChannelEnum);
+            if (eventPlatform != null)
+                eventPlatform.Publish(eventPlatformArgs);
+            else if (mdiWindow != null)
+                mdiWindow.SendMessage(eventPlatformArgs);
+        }
+
+        /// <summary>Closes the picker: its mask when it is shown as appended content, else its window.</summary>
+        protected void MdiChildClose(bool isCancel = false)
+        {
+            if (mdiWindow == null)
+                return;
+            if (IsAppendContent)
+                mdiWindow.CloseMask(isCancel);
+            else
+                mdiWindow.CloseMdiWindow();
+        }
+
+        protected void SendMessage(Define.MessageType msgType, object data, string group)
+        {
+            Func.SendMessage(this, msgType, data, group);
+        }
+    }
+}
