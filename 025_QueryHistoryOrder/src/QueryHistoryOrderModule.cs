@@ -1,4 +1,3 @@
-using Predefine.Menu.Service;
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
@@ -80,7 +79,7 @@ namespace QueryHistoryOrder
             regionManager.RegisterViewWithRegion("ContentRegionQueryHistoryOrder", typeof(QueryHistoryOrderView));
 
             IMenuManagerFactory menuManagerFactory = containerProvider.Resolve<IMenuManagerFactory>();
-            IMenuManagerService menuManagerService = menuManagerFactory.FetchMenuManager(menuManagerFactory.GetMainMenuName());
+            IMenuManager menuManagerService = menuManagerFactory.FetchMenuManager(menuManagerFactory.GetMainMenuName());
             // The menu item index and WidgetType both come from MenuGroupItems.QueryHistoryOrder;
             // they must stay equal or the menu entry and the opened widget would not match.
             menuManagerService.UpdateMenuItem(

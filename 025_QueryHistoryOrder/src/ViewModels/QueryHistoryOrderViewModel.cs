@@ -1,6 +1,4 @@
 using I4Framework;
-using Puzzle.Predefine.Application;
-using Puzzle.Predefine.Domains.Product;
 using Puzzle.Predefine.Domains.Services.Order;
 using System;
 using System.Collections.ObjectModel;

@@ -116,6 +116,7 @@ namespace QueryHistoryOrder.Views
                 var obj = new JObject();
                 // Only Type is meant to be persisted; SetSettingString reads the same key back.
                 obj["Type"] = ViewModel.m_type.ToString();
+                return obj.ToString(Formatting.None);
             }
             catch (Exception ex)
             {
@@ -137,7 +138,7 @@ namespace QueryHistoryOrder.Views
             }
         }
 
-        public override void SetNewTabParameter(IMdiWindow mdiWindow, object parameter)
+        public override void SetNewTabParameter(Puzzle.Predefine.Interfaces.IMdiWindow mdiWindow, object parameter)
         {
             var param = parameter as ResolveWidgetData;
             if (param != null)
