@@ -4,7 +4,10 @@ using Prism.Unity;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Culture;
 using Puzzle.Predefine.Interfaces.Menu;
+using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
+using Puzzle.Predefine.Interfaces.Services.Order;
+using Puzzle.Predefine.Interfaces.Services.Quote;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,9 +28,34 @@ namespace WidgetsContainer
         public static readonly List<Type> ModuleCatalog = new List<Type>
         {
             typeof(WidgetsContainerModule),
+            typeof(M2_VolatilityTermStructure.M2_VolatilityTermStructureModule),
+            typeof(StrategyOrder.StrategyOrderModule),
+            typeof(TimeAndSales.TimeAndSalesModule),
+            typeof(CandlestickChart.CandlestickChartModule),
+            typeof(WebView2WidgetWrapper.WebView2WidgetWrapperModule),
+            typeof(StrategySetting.StrategySettingModule),
+            typeof(StrategyMonitor.StrategyMonitorModule),
+            typeof(ReportModule.ReportModule),
+            typeof(OrderFills.OrderFillsModule),
+            typeof(FilledReportModule.FilledReportModuleClass),
+            typeof(IVRankList.IVRankListModule),
+            typeof(SpreadSelector.SpreadSelectorModule),
+            typeof(SpreadQuote.SpreadQuoteModule),
+            typeof(FuturesMarketGrid.FuturesMarketGridModule),
+            typeof(SpreadManager.SpreadManagerModule),
+            typeof(StockQuote.StockQuoteModule),
+            typeof(PositionCoveredConvert.PositionCoveredConvertModule),
+            typeof(PositionDissolve.PositionDissolveModule),
+            typeof(PositionTrans.PositionTransModule),
+            typeof(ExeAgreement.ExeAgreementModule),
+            typeof(LockReport.LockReportModule),
+            typeof(ExerciseStatus.ExerciseStatusModule),
+            typeof(ClosedPosition.ClosedPositionModule),
+            typeof(StrategyPositionModule.StrategyPositionModule),
+            typeof(PositionMonitor.PositionMonitorModule),
         };
 
-        /// <summary>Bootstraps Prism with the host services and the catalog's modules.</summary>
+        /// <summary>Bootstraps Prism with the host and trading services and the catalog's modules.</summary>
         public static PrismBootstrapper Bootstrap(string configPath)
         {
             PrismBootstrapper bootstrapper = new PrismBootstrapper();
@@ -38,6 +66,21 @@ namespace WidgetsContainer
             container.RegisterInstance(typeof(ILanguageSupport), new LanguageSupport());
             container.RegisterInstance(typeof(IConfigStore), new ConfigStore(configPath));
             container.RegisterInstance(typeof(IGobalSetting), new GobalSetting());
+            container.RegisterInstance(typeof(ICommonLogs), new CommonLogs());
+            container.RegisterInstance(typeof(IDedicatedEventServiceFactory), new DedicatedEventServiceFactory());
+            container.RegisterInstance(typeof(II4FrameworkService), new I4FrameworkService());
+            container.RegisterInstance(typeof(IRTDService), new RTDService());
+            // The trading services, once each, RenneTix first (the order service reads the symbol service).
+            RenneTix.RenneTix quoteService = new RenneTix.RenneTix();
+            container.RegisterInstance(typeof(IQuoteService), quoteService);
+            container.RegisterInstance(typeof(ISymbolInfoService), quoteService);
+            container.RegisterInstance(typeof(IQuoteServiceFactory), new QuoteServiceFactory(quoteService));
+            TCoreOrderService.TCoreOrderService orderService = new TCoreOrderService.TCoreOrderService();
+            container.RegisterInstance(typeof(IOrderService), orderService);
+            container.RegisterInstance(typeof(IAccountService), orderService);
+            container.RegisterInstance(typeof(IProcessMessageService), orderService);
+            container.RegisterInstance(typeof(IOrderServiceFactory), new OrderServiceFactory(orderService));
+            container.RegisterInstance(typeof(IGreeksService), new TCoreGreeksService.GreeksService());
             foreach (Type moduleType in ModuleCatalog)
             {
                 bootstrapper.ModuleCatalog.AddModule(moduleType);
@@ -46,11 +89,15 @@ namespace WidgetsContainer
             return bootstrapper;
         }
 
-        /// <summary>Bootstraps with the config kept in WorkSpace\Config next to the entry exe, and creates the workspace control.</summary>
+        /// <summary>Bootstraps with the config kept in WorkSpace\Config next to the entry exe, connects the trading services,
+        /// and creates the workspace control.</summary>
         public static WidgetsContainerControl Start()
         {
             string root = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
-            Bootstrap(Path.Combine(root, "WorkSpace", "Config"));
+            IContainerExtension container = Bootstrap(Path.Combine(root, "WorkSpace", "Config")).Container;
+            // The trading services connect once, the quote service first.
+            container.Resolve<IQuoteService>().Initialize();
+            container.Resolve<IOrderService>().Initialize();
             return new WidgetsContainerControl();
         }
     }

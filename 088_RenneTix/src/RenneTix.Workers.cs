@@ -79,6 +79,7 @@ namespace RenneTix
             _quoteApi.OnSetTopic += QuoteAPI_OnSetTopic;
             _quoteApi.OnUserConfigUpdate += _quoteApi_OnUserConfigUpdate;
             _quoteApi.OnSymbolClassificationsUpdate += QuoteAPI_OnSymbolClassificationsUpdate;
+            _quoteApi.OnGeneralServiceUpdate += QuoteAPI_OnGeneralServiceUpdate;
             Connect(_quoteApi);
         }
 

@@ -14,6 +14,7 @@ namespace TCQuoteWrapperAPILib
     public delegate void _ITCQuoteAPIExEvents_OnSetTopicEventHandler(string strTopic, int lParam, string strParam, ref object pvParam);
     public delegate void _ITCQuoteAPIExEvents_OnUserConfigUpdateEventHandler(string strQueryName, string strData);
     public delegate void _ITCQuoteWrapperAPIExEvents_OnSymbolClassificationsUpdateEventHandler();
+    public delegate void _ITCQuoteWrapperAPIExEvents_OnGeneralServiceUpdateEventHandler();
 
     public partial class TCQuoteAPIEx
     {
@@ -32,6 +33,8 @@ namespace TCQuoteWrapperAPILib
         public event _ITCQuoteAPIExEvents_OnSetTopicEventHandler OnSetTopic;
         public event _ITCQuoteAPIExEvents_OnUserConfigUpdateEventHandler OnUserConfigUpdate;
         public event _ITCQuoteWrapperAPIExEvents_OnSymbolClassificationsUpdateEventHandler OnSymbolClassificationsUpdate;
+        /// <summary>The core's general-service data (GetGeneralService) is there: raised once the connection is accepted.</summary>
+        public event _ITCQuoteWrapperAPIExEvents_OnGeneralServiceUpdateEventHandler OnGeneralServiceUpdate;
 
         public TCQuoteAPIEx()
         {
@@ -58,11 +61,12 @@ namespace TCQuoteWrapperAPILib
 
         /// <summary>
         /// Connects to the local core: it carries no login, so it is accepted (1, and OnCommandMsg with the
-        /// connected code); quotes still come only from FeedQuoteData.
+        /// connected code, then OnGeneralServiceUpdate); quotes still come only from FeedQuoteData.
         /// </summary>
         public int Connect(object a0)
         {
             OnCommandMsg?.Invoke(ConnectionStatusMsg, ConnectedCode, "Connected (connect type " + Convert.ToString(a0) + ")");
+            OnGeneralServiceUpdate?.Invoke();
             return ConnectedCode;
         }
 

@@ -1,17 +1,18 @@
 // Stand-in for the trading core's COM API (the quote buffer's codes, namespace TCore.Buffer): the subscription
-// queue's data types and actions. The data-type numbers are those the quote stand-in (TCQuoteWrapperAPILib)
-// subscribes and delivers with: 1 quote, 6 greeks.
+// queue's data types and actions. The data-type numbers are the ones 088's own code subscribes and reads with
+// (RenneTix.21 DequeueSubUnsub, RenneTix.8 OnQuoteData): 1 quote, 2 match list, 6 greeks, 20 second greeks,
+// 700 seconds, 1000/1100 smiles.
 namespace TCore.Buffer
 {
     public enum QueueDataType
     {
-        DataQueueType1Sec = 1,
-        DataQueueType1SecExtend = 2,
+        DataQueueTypeTimeAndSale = 1,
+        DataQueueTypeTimeAndSaleBreakpoint = 2,
         DataQueueTypeGreeks = 6,
-        DataQueueTypeTimeAndSale = 7,
-        DataQueueTypeTimeAndSaleBreakpoint = 8,
-        DataQueueTypeTimeSeriesStatistics = 9,
-        DataQueueTypeTimeSeriesStatisticsDay = 10
+        DataQueueType1SecExtend = 20,
+        DataQueueType1Sec = 700,
+        DataQueueTypeTimeSeriesStatistics = 1000,
+        DataQueueTypeTimeSeriesStatisticsDay = 1100
     }
 
     public enum QueueDataAction { DataQueueActionSubscribe = 1, DataQueueActionUnsubscribe = 2 }

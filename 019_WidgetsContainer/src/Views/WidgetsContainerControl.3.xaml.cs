@@ -580,6 +580,9 @@ namespace WidgetsContainer.Views
 
                     openWidgetEventPlatform = WidgetsContainerModule.EventPlatformFactory.FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.MultiWidgetChannel);
                     openWidgetEventPlatform.Subscribe(OnOpenWidget);
+                    // The parts that ask for a widget on their own channel (012, 058, 064, 079, 087) are heard too.
+                    foreach (var openChannel in new[] { Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannel_StrategySetting, Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatform_Open_Widget, Puzzle.Predefine.Enum.EventPlatformChannelEnum.StrategyPositionView, Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannelEnum_WIDGET_UTILITY, Puzzle.Predefine.Enum.EventPlatformChannelEnum.SpreadOrder })
+                        WidgetsContainerModule.EventPlatformFactory.FetchEventPlatform(openChannel).Subscribe(OnOpenWidget);
 
                     orderTypeMatrixUpdateEventPlatform = WidgetsContainerModule.EventPlatformFactory.FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.OrderTypeMatrixUpdateChannel);
                     this.menuTimeTimer = new Timer(new TimerCallback(this.UpdateMenuTime), null, 0, 1000);

@@ -367,7 +367,7 @@ namespace WidgetsContainer.Views
         {
             if (_quoteService != null)
             {
-                _quoteService.TopicPublish<string>("App_ShowHelpWindow", 0, "");
+                _quoteService.TopicPublish("App_ShowHelpWindow", 0, "");
             }
             e.Handled = true;
         }
