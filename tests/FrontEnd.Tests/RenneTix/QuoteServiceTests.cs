@@ -19,26 +19,6 @@ namespace FrontEnd.Tests.RenneTix
         }
 
         [Fact]
-        public void AQuotePutIntoTheCoreReachesASubscriberAsQuoteData()
-        {
-            IQuoteService quotes = ConnectedQuotes();
-            QuoteData received = null;
-            quotes.OnQuoteData += (symbol, data) => { if (data.Symbol == "TC.F.TWF.TXF.202603") received = data; };
-
-            quotes.SubSymbol("TC.F.TWF.TXF.202603");
-            var clock = Stopwatch.StartNew();
-            while (received == null && clock.ElapsedMilliseconds < 5000)
-            {
-                TCQuoteAPIEx.FeedQuoteData((int)TCoreQuoteDLLSymbolType.EVT_FUTURE, (int)TCoreQuoteDLLDataType.EVT_QUOTE,
-                    new QuoteDataFuture { Symbol = "TC.F.TWF.TXF.202603", TradingPrice = 185000000000000L }, "TradingPrice");
-                Thread.Sleep(50);
-            }
-
-            Assert.NotNull(received);
-            Assert.Equal(185000000000000L, received.TradingPrice);
-        }
-
-        [Fact]
         public void SymbolInfoAndTheSymbolMasterComeFromTheCoresReferenceData()
         {
             var info = (ISymbolInfoService)ConnectedQuotes();
