@@ -11,8 +11,6 @@ using Puzzle.Predefine.Interfaces.Menu;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.XPlatform.Services;
-using Puzzle.Predefine.Services.Quote;
 
 namespace OptionBreakdown
 {

@@ -1,8 +1,5 @@
-using PaperTradeDataSetting.Services;
 using Prism.Commands;
 using Prism.Mvvm;
-using Puzzle.NonBlocking.Linq;
-using Puzzle.Predefine.Helpers;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Runtime.Serialization.Json;
-using Puzzle.UI.Controls;
 using System.Diagnostics;
 
 namespace OptionBreakdown.ViewModels

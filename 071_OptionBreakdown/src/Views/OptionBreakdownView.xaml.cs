@@ -6,14 +6,9 @@ namespace OptionBreakdown.Views
     using Predefine.Utilities;
     using Puzzle.Interfaces.Infrastructure;
     using Puzzle.Predefine.Domains;
-    using Puzzle.Predefine.Domains.Services.CleanupCommands.Quote;
-    using Puzzle.Predefine.Domains.Services.EventHandlings.Quote;
     using Puzzle.Predefine.Domains.Services.Quote;
-    using Puzzle.Predefine.Domains.Services.SubUnSubscribes.Quote;
     using Puzzle.Predefine.Enum;
-    using Puzzle.Predefine.Extensions;
     using Puzzle.Predefine.Interfaces;
-    using Puzzle.Predefine.Interfaces.Mediator;
     using Puzzle.Predefine.Interfaces.Services;
     using ScottLogic.Controls.PieChart;
     using System;
