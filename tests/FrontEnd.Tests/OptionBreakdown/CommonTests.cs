@@ -34,13 +34,13 @@ namespace FrontEnd.Tests.OptionBreakdown
         [Fact]
         public void OtherExchangesLeaveTheFutureAsTheCallerHadIt()
         {
-            TCQuoteAPIEx.FeedReferenceData("GetInstrumentInfo", "TC.F.TWF.TXF.202312", "Underlying", "TC.O.TWF.TXO.202312.C.17000");
-            TCQuoteAPIEx.FeedReferenceData("GetInstrumentInfo", "TC.F.TWF.TXF.202401", "Underlying.F", "TC.O.TWF.TXO.202312.C.17000");
+            TCQuoteAPIEx.FeedReferenceData("GetInstrumentInfo", "TC.F.TWF.TXF.202309", "Underlying", "TC.O.TWF.TXO.202309.C.16000");
+            TCQuoteAPIEx.FeedReferenceData("GetInstrumentInfo", "TC.F.TWF.TXF.202310", "Underlying.F", "TC.O.TWF.TXO.202309.C.16000");
             string underlying = "", future = "kept";
 
-            Common.GetUnderlying("TC.O.TWF.TXO.202312.C.17000", ref underlying, ref future);
+            Common.GetUnderlying("TC.O.TWF.TXO.202309.C.16000", ref underlying, ref future);
 
-            Assert.Equal("TC.F.TWF.TXF.202312", underlying);
+            Assert.Equal("TC.F.TWF.TXF.202309", underlying);
             Assert.Equal("kept", future);
         }
     }
