@@ -5,7 +5,6 @@ using Newtonsoft.Json.Linq;
 using Puzzle;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Enums.Services;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;

@@ -1,0 +1,37 @@
+using Prism.Ioc;
+using Prism.Modularity;
+using Prism.Regions;
+using Puzzle.Interfaces.Infrastructure;
+using Puzzle.Predefine.Interfaces.Services;
+using Puzzle.Predefine.Interfaces.Services.Order;
+using QueryMargin.Views;
+
+namespace QueryMargin
+{
+    /// <summary>
+    /// Prism module of the margin widget (missing from the part, written from its callers): it holds the
+    /// services QueryMarginViewModel reads through statics and registers QueryMarginView with its region,
+    /// the way the sibling query widgets (068 QueryDeliverModule) do.
+    /// </summary>
+    public class QueryMarginModule : IModule
+    {
+        public static IOrderService OrderService { get; private set; }
+        public static IGobalSetting GobalSetting { get; private set; }
+        public static ICommonLogs CommonLogs { get; private set; }
+
+        public void OnInitialized(IContainerProvider containerProvider)
+        {
+            if (null == OrderService)
+                OrderService = containerProvider.Resolve<IOrderServiceFactory>().FetchOrderService();
+            if (null == GobalSetting)
+                GobalSetting = containerProvider.Resolve<IGobalSetting>();
+            if (null == CommonLogs)
+                CommonLogs = containerProvider.Resolve<ICommonLogsFactory>().GetInstance();
+            containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion("ContentRegionQueryMargin", typeof(QueryMarginView));
+        }
+
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System.Windows;
+using System.Windows.Controls;
+using QueryMargin.ViewModels;
+
+namespace QueryMargin.Views
+{
+    /// <summary>
+    /// The margin widget's view (missing from the part, written from QueryMarginViewModel's calls):
+    /// it hands itself to the view model, shows its one row in dataGrid and clears it on account change.
+    /// </summary>
+    public partial class QueryMarginView : UserControl
+    {
+        private readonly QueryMarginViewModel ViewModel;
+
+        public QueryMarginView()
+        {
+            InitializeComponent();
+            ViewModel = new QueryMarginViewModel();
+            ViewModel.view = this;
+            DataContext = ViewModel;
+            dataGrid.ItemsSource = ViewModel.datas;
+            ViewModel.SetServiceEvents();
+        }
+
+        public void ClearData()
+        {
+            ViewModel.datas.Clear();
+            dataGrid.HeadersVisibility = DataGridHeadersVisibility.None;
+        }
+
+        private void btnQuery_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModel.DoQueryMargin(null);
+        }
+
+        private void dataGrid_ColumnReordered(object sender, DataGridColumnEventArgs e)
+        {
+            ViewModel.ColumnReordered();
+        }
+
+        private void UserControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            ViewModel.UnSetServiceEvents();
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using Prism.Ioc;
+using Prism.Modularity;
+using Prism.Regions;
+using Puzzle.Interfaces.Infrastructure;
+using Puzzle.Predefine.Interfaces.Services;
+using Puzzle.Predefine.Interfaces.Services.Order;
+using Puzzle.Predefine.Interfaces.Services.Quote;
+using RealtimeFund.Views;
+
+namespace RealtimeFund
+{
+    /// <summary>
+    /// Prism module of the real-time funds panel (missing from the part, written from its callers): it holds
+    /// the services RealtimeFundView and RealtimeFundViewModel read through statics and registers the view
+    /// with its region, the way the sibling query widgets do.
+    /// </summary>
+    public class RealtimeFundModule : IModule
+    {
+        public static IOrderService _orderService;
+        public static IQuoteService _quoteService;
+        public static IGobalSetting _gobalSetting;
+        public static ICommonLogs CommonLogs { get; private set; }
+
+        public void OnInitialized(IContainerProvider containerProvider)
+        {
+            if (null == _orderService)
+                _orderService = containerProvider.Resolve<IOrderServiceFactory>().FetchOrderService();
+            if (null == _quoteService)
+                _quoteService = containerProvider.Resolve<IQuoteServiceFactory>().FetchQuoteService();
+            if (null == _gobalSetting)
+                _gobalSetting = containerProvider.Resolve<IGobalSetting>();
+            if (null == CommonLogs)
+                CommonLogs = containerProvider.Resolve<ICommonLogsFactory>().GetInstance();
+            containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion("ContentRegionRealtimeFund", typeof(RealtimeFundView));
+        }
+
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+        }
+    }
+}
