@@ -75,6 +75,9 @@ namespace WidgetsContainer
             typeof(QueryDeliver.QueryDeliverModule),
             typeof(QueryMargin.QueryMarginModule),
             typeof(RealtimeFund.RealtimeFundModule),
+            typeof(SpreadOrderTicket.SpreadOrderTicketModule),
+            typeof(CondOrderList.CondOrderListModule),
+            typeof(OrderTicket.OrderTicketModule),
         };
 
         /// <summary>Bootstraps Prism with the host and trading services and the catalog's modules.</summary>

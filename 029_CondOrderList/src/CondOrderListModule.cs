@@ -3,7 +3,6 @@ using Puzzle.Interfaces;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Enum.Menu;
-using Puzzle.Predefine.Extensions;
 using Puzzle.Predefine.Interfaces.Menu;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
@@ -52,7 +51,7 @@ namespace CondOrderList
                     {
                         WindowTitle = "CondOrderList",
                         MenuGroupItemIndex = (int)MenuGroupItems.MenuConditionOrder,
-                        WidgetType = MenuGroupItems.MenuConditionOrder,
+                        WidgetType = MenuGroupItems.WidgetCondOrderList,
                         Group = MenuGroup.OptionService,
                         RegionName = "ContentRegionCondOrderList",
                         ControlName = "CondOrderList",

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Extensions;
 using System;
 using System.Collections.Concurrent;
 using System.ComponentModel;

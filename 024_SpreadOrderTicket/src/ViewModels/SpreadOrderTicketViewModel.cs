@@ -2,7 +2,6 @@ using SpreadOrderTicket.Views;
 using I4Framework;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Enums.Services.Order;
 using Prism.Mvvm;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Services.Order;

@@ -9,7 +9,6 @@ using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Util;
 using Prism.Ioc;
 using Prism.Events;
 using SpreadOrderTicket.ViewModels;

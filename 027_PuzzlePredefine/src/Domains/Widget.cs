@@ -161,5 +161,13 @@ namespace Puzzle.Predefine.Domains
         {
             Title = title;
         }
+
+        /// <summary>The trading account the widget works with, as the account selector or a linked widget hands it on.</summary>
+        protected Puzzle.Predefine.Domains.Services.Order.TradingAccount tradingAccount;
+
+        protected virtual void ApplyTradingAccount(Puzzle.Predefine.Domains.Services.Order.TradingAccount account)
+        {
+            tradingAccount = account;
+        }
     }
 }

@@ -1033,8 +1033,8 @@ namespace CondOrderList.ViewModels
         public RelayCommand NextSymbolCommand { get; private set; }
         private void InitializeCommand()
         {
-            PreviousPageCommand = new RelayCommand(PreviousPageCommandExecute, PreviousPageCommandCanExecute);
-            NextPageCommand = new RelayCommand(NextPageCommandExecute, NextPageCommandCanExecute);
+            PreviousPageCommand = new RelayCommand(o => PreviousPageCommandExecute(), o => PreviousPageCommandCanExecute());
+            NextPageCommand = new RelayCommand(o => NextPageCommandExecute(), o => NextPageCommandCanExecute());
             RaisePropertyChanged("PreviousPageCommand");
             RaisePropertyChanged("NextPageCommand");
 

@@ -16,8 +16,6 @@ using System.Text.RegularExpressions;
 using Puzzle.Predefine.Enum.Services.Order;
 using Newtonsoft.Json.Linq;
 using Prism.Commands;
-using Puzzle.Predefine.Domains.Services.News;
-using Puzzle.Predefine.SystemBase.Services.Auth;
 
 namespace CondOrderList.ViewModels
 {

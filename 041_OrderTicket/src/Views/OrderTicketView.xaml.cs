@@ -7,7 +7,6 @@ using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Infrastructure;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
 using System;
