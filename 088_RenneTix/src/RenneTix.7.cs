@@ -1,6 +1,5 @@
 using I4Framework;
 using Newtonsoft.Json.Linq;
-using Prism.Logging;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using System;

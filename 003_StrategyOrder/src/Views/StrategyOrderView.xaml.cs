@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Prism.Events;
 using Prism.Ioc;
-using Prism.Logging;
 using Predefine.Utilities;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;

@@ -1,4 +1,3 @@
-using Prism.Logging;
 using Prism.Mvvm;
 using Prism.Regions;
 using Predefine.Core;

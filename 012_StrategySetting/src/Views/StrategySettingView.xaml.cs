@@ -37,7 +37,6 @@ using Microsoft.Win32;
 using System.Text.RegularExpressions;
 using System.Net.Sockets;
 using Predefine.Utilities;
-using Prism.Logging;
 using StrategySetting.ViewModels;
 #endregion
 

@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using TCoreAPI;
 using I4Framework;
-using Prism.Common;
 using Newtonsoft.Json;
 using System.Windows.Controls.Primitives;
 using Xceed.Wpf.Toolkit;

@@ -1,7 +1,6 @@
 using I4_OrderService.DBAccess;
 using I4Framework;
 using Prism.Commands;
-using Prism.Logging;
 using Prism.Mvvm;
 using PositionTracker.Views;
 using Puzzle.Predefine.Define;

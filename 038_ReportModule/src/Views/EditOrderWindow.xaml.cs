@@ -1,5 +1,4 @@
 using I4Framework;
-using Prism.Common;
 using Prism.Mvvm;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Enum.Services.Order;
@@ -14,7 +13,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using Prism.Logging;
 using TCoreAPI;
 using static System.Windows.Application;
 

@@ -2,7 +2,6 @@ using M2UIControl.Enums;
 using M2UIControl.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Prism.Services.Dialogs;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Utilities;
 using QuikVol.Models;

@@ -10,7 +10,6 @@ using Prism.Ioc;
 using Prism.Log;
 using Prism.Mvvm;
 using Prism.Regions;
-using Prism.Services.Dialogs;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ using I4Framework;
 using static I4Framework.Define;
 using OptionLottery.Common;
 using OptionLottery.ViewModels;
-using Prism.Logging;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Interfaces;

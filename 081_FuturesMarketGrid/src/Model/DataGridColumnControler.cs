@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Runtime.CompilerServices;
 using System.Windows.Controls;
-using Prism.Common;
 using Predefine.Interfaces.Infrastructure.Config;
 using FuturesMarketGrid.Interface;
 using Predefine.Interfaces.Infrastructure;
