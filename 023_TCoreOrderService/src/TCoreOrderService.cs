@@ -21,7 +21,6 @@ using Logger = TCoreAPI.Logger;
 using Utility = Puzzle.Predefine.Utilities;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Prism.Services;
 using System.Security.RightsManagement;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Enum.Services.Quote;
