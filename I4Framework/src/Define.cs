@@ -41,7 +41,7 @@ namespace I4Framework
             StringDate, SymbolCodeChange_S1, SyncMessage, System, System_Call_UserFunction, Systems, TOOL,
             TOOLBAR, TQuoteOrderBox, TRANSMISSION_SEND, TradePage, TradeStatusChanged, Transmit, UI_Control,
             UI_MESSAGE, UPPER, URI, UpDateGroup_EventPlatform, UpdateUI, UserDefine, UserMessage_MultiCast,
-            VirtualKeyStroke, WRITE_MdiChild, Widget, WidgetMessage, Widget_Refresh, WindowMessage, Write,
+            VirtualKeyStroke, WRITE_MdiChild, Widget, WidgetMessage, Widget_Refresh, WindowMessage, Write, I3,
             asynchronous, cUpdateSubAppParameter, syncExecApp
         }
 

@@ -38,8 +38,9 @@ namespace I4Framework
         private static readonly List<Registration> registrations = new List<Registration>();
         private static readonly Dictionary<Type, MethodInfo> receiverMethods = new Dictionary<Type, MethodInfo>();
 
-        /// <summary>Registers the receiver's OnFrameworkMessageEx for the group. The bus is in-process: bGlobal
-        /// (false keeps a group to this process) changes nothing here.</summary>
+        /// <summary>Registers the receiver's OnFrameworkMessageEx for the group. The bus is in-process (bGlobal,
+        /// false to keep a group to this process, changes nothing here); the groups that ask the shell for something
+        /// go to the app manager's process (ShellMessages).</summary>
         public static void RegisterMessage(object receiver, string group, bool bGlobal = true)
         {
             Register(receiver, group, null);
@@ -92,6 +93,12 @@ namespace I4Framework
 
         private static void Deliver(object sender, Define.MessageType msgType, object data, DispatcherPriority? priority, string group)
         {
+            string[] request = ShellMessages.Request(group, data);
+            if (request != null)
+            {
+                ThreadPool.QueueUserWorkItem(state => ShellMessages.Send(request));
+                return;
+            }
             List<Registration> targets;
             lock (busLock)
                 targets = registrations.Where(r => r.Group == group).ToList();

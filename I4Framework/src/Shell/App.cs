@@ -63,6 +63,8 @@ namespace I4Framework
             MethodInfo start = type.GetMethod("Start", BindingFlags.Public | BindingFlags.Static, null, Type.EmptyTypes, null);
             Page page = new Page { Content = start != null ? start.Invoke(null, null) : Activator.CreateInstance(type) };
             Prop.MainPage = page;
+            if (hosted == appManager)
+                ShellMessages.Listen(page.Content);
             window.main_frame.Navigate(page);
             window.Loaded += delegate { Raise(Define.Status.MainWindowReady); };
             window.Activated += delegate
