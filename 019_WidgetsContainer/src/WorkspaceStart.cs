@@ -78,6 +78,9 @@ namespace WidgetsContainer
             typeof(SpreadOrderTicket.SpreadOrderTicketModule),
             typeof(CondOrderList.CondOrderListModule),
             typeof(OrderTicket.OrderTicketModule),
+            typeof(TQuoteOrderBox.TQuoteOrderBoxModule),
+            typeof(DeltaSpiritLevel.DeltaSpiritLevelModule),
+            typeof(AutoHedgeModule.AutoHedgeModule),
         };
 
         /// <summary>Bootstraps Prism with the host and trading services and the catalog's modules.</summary>

@@ -1,4 +1,3 @@
-using Puzzle.Predefine.ValueObjects.Domains.Order;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

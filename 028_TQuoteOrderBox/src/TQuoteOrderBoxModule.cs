@@ -10,7 +10,6 @@ using Puzzle.Predefine.Interfaces.Menu;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.ValueObjects.Domains.Order;
 using System.Windows.Controls;
 using TQuoteOrderBox.Views;
 

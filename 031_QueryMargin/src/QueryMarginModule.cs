@@ -1,6 +1,9 @@
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
+using Puzzle.Predefine.Domains.Menu;
+using Puzzle.Predefine.Enum.Menu;
+using Puzzle.Predefine.Interfaces.Menu;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Order;
@@ -10,7 +13,7 @@ namespace QueryMargin
 {
     /// <summary>
     /// Prism module of the margin widget (missing from the part, written from its callers): it holds the
-    /// services QueryMarginViewModel reads through statics and registers QueryMarginView with its region,
+    /// services QueryMarginViewModel reads through statics and registers QueryMarginView with its region and its menu entry,
     /// the way the sibling query widgets (068 QueryDeliverModule) do.
     /// </summary>
     public class QueryMarginModule : IModule
@@ -28,6 +31,20 @@ namespace QueryMargin
             if (null == CommonLogs)
                 CommonLogs = containerProvider.Resolve<ICommonLogsFactory>().GetInstance();
             containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion("ContentRegionQueryMargin", typeof(QueryMarginView));
+            var menuManager = containerProvider.Resolve<IMenuManagerFactory>();
+            menuManager.FetchMenuManager(menuManager.GetMainMenuName())
+                .UpdateMenuItem(MenuGroup.WindowMenu, (int)MenuGroupItems.QueryMargin, new MenuContext
+                {
+                    WindowTitle = "QueryMargin",
+                    MenuGroupItemIndex = (int)MenuGroupItems.QueryMargin,
+                    WidgetType = MenuGroupItems.QueryMargin,
+                    Group = MenuGroup.WindowMenu,
+                    RegionName = "ContentRegionQueryMargin",
+                    ControlName = "QueryMargin",
+                    Width = 800.0,
+                    Height = 400.0,
+                    RegionType = typeof(QueryMarginView)
+                });
         }
 
         public void RegisterTypes(IContainerRegistry containerRegistry)

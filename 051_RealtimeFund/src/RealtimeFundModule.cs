@@ -1,6 +1,9 @@
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
+using Puzzle.Predefine.Domains.Menu;
+using Puzzle.Predefine.Enum.Menu;
+using Puzzle.Predefine.Interfaces.Menu;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Order;
@@ -12,7 +15,7 @@ namespace RealtimeFund
     /// <summary>
     /// Prism module of the real-time funds panel (missing from the part, written from its callers): it holds
     /// the services RealtimeFundView and RealtimeFundViewModel read through statics and registers the view
-    /// with its region, the way the sibling query widgets do.
+    /// with its region and its menu entry, the way the sibling query widgets do.
     /// </summary>
     public class RealtimeFundModule : IModule
     {
@@ -32,6 +35,20 @@ namespace RealtimeFund
             if (null == CommonLogs)
                 CommonLogs = containerProvider.Resolve<ICommonLogsFactory>().GetInstance();
             containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion("ContentRegionRealtimeFund", typeof(RealtimeFundView));
+            var menuManager = containerProvider.Resolve<IMenuManagerFactory>();
+            menuManager.FetchMenuManager(menuManager.GetMainMenuName())
+                .UpdateMenuItem(MenuGroup.WindowMenu, (int)MenuGroupItems.RealtimeFund, new MenuContext
+                {
+                    WindowTitle = "RealtimeFund",
+                    MenuGroupItemIndex = (int)MenuGroupItems.RealtimeFund,
+                    WidgetType = MenuGroupItems.RealtimeFund,
+                    Group = MenuGroup.WindowMenu,
+                    RegionName = "ContentRegionRealtimeFund",
+                    ControlName = "RealtimeFund",
+                    Width = 800.0,
+                    Height = 400.0,
+                    RegionType = typeof(RealtimeFundView)
+                });
         }
 
         public void RegisterTypes(IContainerRegistry containerRegistry)

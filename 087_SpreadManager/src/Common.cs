@@ -10,12 +10,10 @@ namespace SpreadManager
     {
         public static void ModifySpreadName(SpreadItem item)
         {
-            // The path is resolved once and cached: Spread.ini beside the entry assembly.
+            // The path is resolved once and cached: the Spread.ini that the list and the setting window use.
             if (String.IsNullOrEmpty(file))
             {
-                System.IO.FileInfo applicationFile = new System.IO.FileInfo(
-                   System.Reflection.Assembly.GetEntryAssembly().Location);
-                file = applicationFile.Directory.FullName + "\\Spread.ini";
+                file = Prop.AppRootPath + "Spread.ini";
             }
                 
             // Only an existing file is updated. Without it the rename is not saved and no file is

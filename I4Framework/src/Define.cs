@@ -17,7 +17,7 @@ namespace I4Framework
             NG, NONE, NORMAL, None, Normal, PMS, Processing, RESPONSE, STAT, STATUS, STATUS_DEBUG,
             STATUS_ERROR, SYSTEM, SYS_DEBUG, SYS_ERROR, Status, Status1, Status12, Success, System, TEST,
             TRACE, Trace, TraceInfo, UIERROR, Verbose, WARN, WARNING, Warn, Warning, critical, debug, error,
-            info, information, log_error, log_fatal, mistake, 直接寫Log, 系統訊息, 錯誤訊息
+            info, information, log_error, log_fatal, mistake, 直接寫Log, 系統訊息, 錯誤訊息, 屬性, 錯誤
         }
 
         /// <summary>The kind of a bus message; the receiver gets it as sent.</summary>

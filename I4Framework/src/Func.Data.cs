@@ -88,7 +88,8 @@ namespace I4Framework
             }
         }
 
-        public static string GetAppGlobalPermanentData(string key, string defaultValue = "", bool reload = false)
+        /// <summary>isEncryptRequired: the values are kept plain in the file, so it changes nothing here.</summary>
+        public static string GetAppGlobalPermanentData(string key, string defaultValue = "", bool reload = false, bool isEncryptRequired = false)
         {
             return Read(GlobalPermanentDataPath, key, defaultValue, reload);
         }
@@ -165,6 +166,31 @@ namespace I4Framework
             {
                 object value;
                 return globalData.TryGetValue(key, out value) ? value : null;
+            }
+        }
+
+        /// <summary>The same in-memory data, as the order box reads it.</summary>
+        public static object GetClientGlobalData(string key)
+        {
+            return GetGlobalData(key);
+        }
+
+        /// <summary>The text of the element at the dotted path (e.g. "Interface.Menu") of the client configuration file
+        /// &lt;AppRootPath&gt;fileName; "" when the file or the element is missing.</summary>
+        public static string GetClientConfigData(string fileName, string path)
+        {
+            try
+            {
+                XmlDocument doc = new XmlDocument();
+                doc.Load(Prop.AppRootPath + fileName);
+                XmlNode node = doc.DocumentElement;
+                foreach (string name in path.Split('.'))
+                    node = node?.SelectSingleNode(name);
+                return node?.InnerText ?? "";
+            }
+            catch (Exception ex) when (ex is IOException || ex is XmlException)
+            {
+                return "";
             }
         }
 

@@ -96,7 +96,7 @@ namespace I4Framework
             string[] request = ShellMessages.Request(group, data);
             if (request != null)
             {
-                ThreadPool.QueueUserWorkItem(state => ShellMessages.Send(request));
+                new Thread(() => ShellMessages.Send(request)) { IsBackground = true }.Start();
                 return;
             }
             List<Registration> targets;

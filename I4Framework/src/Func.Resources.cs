@@ -8,14 +8,29 @@ namespace I4Framework
 {
     public static partial class Func
     {
-        /// <summary>A string, brush or style from the app's resources and their merged dictionaries.</summary>
+        /// <summary>A string, brush or style from the app's resources and their merged dictionaries. Where WPF itself
+        /// is absent (Mono), no resource can be found and the default answers.</summary>
         public static object GetResource(string key, object defaultValue = null)
         {
-            Application app = Application.Current;
-            if (app == null || key == null)
+            if (key == null)
                 return defaultValue;
-            object value = app.Dispatcher.CheckAccess() ? app.TryFindResource(key) : app.Dispatcher.Invoke(new Func<object>(() => app.TryFindResource(key)), null);
+            object value = null;
+            try
+            {
+                value = FindAppResource(key);
+            }
+            catch (Exception ex) when (ex is FileNotFoundException || ex is TypeLoadException)
+            {
+            }
             return value ?? defaultValue;
+        }
+
+        private static object FindAppResource(string key)
+        {
+            Application app = Application.Current;
+            if (app == null)
+                return null;
+            return app.Dispatcher.CheckAccess() ? app.TryFindResource(key) : app.Dispatcher.Invoke(new Func<object>(() => app.TryFindResource(key)), null);
         }
 
         /// <summary>The same lookup where the caller gives a typed default (a string for text): the resource when it is of

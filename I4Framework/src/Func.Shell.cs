@@ -11,6 +11,12 @@ namespace I4Framework
         /// <summary>The splash screen the shell shows at start; CloseSplashScreen closes it.</summary>
         public static SplashScreen SplashScreen { get; set; }
 
+        /// <summary>Whether the app manager, which holds the trading core's login for every app, is running.</summary>
+        public static bool ServerIsConnect()
+        {
+            return ShellMessages.ServerIsConnect();
+        }
+
         public static void CloseSplashScreen()
         {
             SplashScreen splash = SplashScreen;

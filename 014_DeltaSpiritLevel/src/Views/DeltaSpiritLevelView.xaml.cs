@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
+using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces.Services;
 using System;

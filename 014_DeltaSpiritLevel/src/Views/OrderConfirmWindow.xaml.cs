@@ -226,7 +226,7 @@ namespace DeltaSpiritLevel.Views
                     }
                     // Other views are told that the preference changed through an app command
                     // message.
-                    Func.SendMessage(this, Define.MessageType.AppCommand, null, "DeltaSpiritLevelView_ChangeShowOrderConfirmWindow");
+                    Func.SendMessage(this, Define.MessageType.AppCommand, null, "DeltaSpiritLevel_ChangeShowOrderConfirmWindow");
                     // The parent's menu item is set from the value read back from the file, not
                     // from the checkbox, so it always reflects what was actually saved. If the key
                     // is missing, the default "1" ticks the item.

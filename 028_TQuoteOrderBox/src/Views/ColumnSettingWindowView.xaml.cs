@@ -1,7 +1,6 @@
 using I4Framework;
 using Prism.Commands;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Modules.Infrastructure;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

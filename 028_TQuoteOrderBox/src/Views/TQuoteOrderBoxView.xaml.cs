@@ -1057,7 +1057,7 @@ namespace TQuoteOrderBox.Views
                             Util.WriteString("TQuoteOrderBox", "ShowOrderConfirmWindow", "0", this.m_strFile, "utf-8");
                         }
 
-                        Func.SendMessage(this, MessageType.Broadcast, null, "TQuoteOrderBox_ChangeShowOrderConfirmWindow");
+                        Func.SendMessage(this, MessageType.Broadcast, null, "TQuoteOrderBoxView_ChangeShowOrderConfirmWindow");
                         break;
                     case "ShowSetPRIADJ":
                         {

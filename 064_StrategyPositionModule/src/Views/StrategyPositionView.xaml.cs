@@ -1272,7 +1272,7 @@ namespace StrategyPositionModule.Views
                 {
                     Symbol = m_PositionData.Symbol,
                     Lots = 1,
-                    Args = MenuGroupItems.ContextInstrument_OrderTicket,
+                    Args = MenuGroupItems.OrderTicket,
                     SyncSymbol = true
 
                 };
@@ -1295,7 +1295,7 @@ namespace StrategyPositionModule.Views
                 {
                     Symbol = m_PositionData.Symbol,
                     Lots = 1,
-                    Args = MenuGroupItems.ContextInstrument_QuotingBottons,
+                    Args = MenuGroupItems.FlashOrderBoxView,
                     SyncSymbol = true
                 };
                 OpenWidgetEventArg.SetChannel(EventPlatformChannelEnum.StrategyPositionView);
@@ -1317,7 +1317,7 @@ namespace StrategyPositionModule.Views
                 {
                     Symbol = m_PositionData.Symbol,
                     Lots = 1,
-                    Args = MenuGroupItems.ContextInstrument_TechChartView,
+                    Args = MenuGroupItems.TechChartView,
                     SyncSymbol = true
                 };
                 OpenWidgetEventArg.SetChannel(EventPlatformChannelEnum.StrategyPositionView);

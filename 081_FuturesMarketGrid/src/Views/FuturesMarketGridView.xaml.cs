@@ -368,7 +368,7 @@ namespace FuturesMarketGrid.Views
                             viewModel.SelectAccountByUser = false;
                             break;
 
-                        case Puzzle.Predefine.Enum.EventPlatformChannelEnum.SendFilterAccount:
+                        case Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannel_FilterAccount:
                             FilterAccount(obj);
                             break;
 
@@ -1217,7 +1217,7 @@ namespace FuturesMarketGrid.Views
         private void OpenFlashOrderBoxButton_Click(object sender, RoutedEventArgs e)
         {
             if (this.quoteItemModel != null)
-                this.SendOpenWidget(this.quoteItemModel.Symbol, MenuGroupItems.FlashOrderBox, this.quoteItemModel.Last, "1", "", "", "", default(SymbolType), viewModel.SyncSymbol);
+                this.SendOpenWidget(this.quoteItemModel.Symbol, MenuGroupItems.FlashOrderBoxView, this.quoteItemModel.Last, "1", "", "", "", default(SymbolType), viewModel.SyncSymbol);
         }
 
         private void OpenTechnologyChartButton_Click(object sender, RoutedEventArgs e)
@@ -1229,7 +1229,7 @@ namespace FuturesMarketGrid.Views
         private void OpenOrderTicketButton_Click(object sender, RoutedEventArgs e)
         {
             if (this.quoteItemModel != null)
-                this.SendOpenWidget(this.quoteItemModel.Symbol, MenuGroupItems.NewOrderConfirmWindow, this.quoteItemModel.Last, "1", "", "", "", default(SymbolType), viewModel.SyncSymbol);
+                this.SendOpenWidget(this.quoteItemModel.Symbol, MenuGroupItems.OrderTicket, this.quoteItemModel.Last, "1", "", "", "", default(SymbolType), viewModel.SyncSymbol);
         }
         private void OpenTimeAndSalesButton_Click(object sender, RoutedEventArgs e)
         {
@@ -1324,7 +1324,7 @@ namespace FuturesMarketGrid.Views
         private void OpenCandlestickChartButton_Click(object sender, RoutedEventArgs e)
         {
             if (this.quoteItemModel != null)
-                this.SendOpenWidget(this.quoteItemModel.Symbol, MenuGroupItems.CandlestickChart, this.quoteItemModel.Last, "1", "", "", "", default(SymbolType), false);
+                this.SendOpenWidget(this.quoteItemModel.Symbol, MenuGroupItems.PresetCandleChart, this.quoteItemModel.Last, "1", "", "", "", default(SymbolType), false);
         }
 
         public void OnFrameworkMessageEx(object sender, I4Framework.Define.MessageType MsgType, object MsgData, object Group)

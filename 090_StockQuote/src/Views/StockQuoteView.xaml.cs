@@ -489,7 +489,7 @@ namespace StockQuote.Views
                         }
                         break;
 
-                    case EventPlatformChannelEnum.FilterAccountChannel:
+                    case EventPlatformChannelEnum.EventPlatformChannel_FilterAccount:
                         FilterAccount(obj);
                         break;
 

@@ -55,6 +55,21 @@ namespace I4Framework
             }
         }
 
+        /// <summary>Whether the app manager's process, the server of the apps' shells, answers.</summary>
+        internal static bool ServerIsConnect()
+        {
+            try
+            {
+                using (NamedPipeClientStream pipe = new NamedPipeClientStream(".", pipeName, PipeDirection.Out))
+                    pipe.Connect(500);
+                return true;
+            }
+            catch (Exception ex) when (ex is TimeoutException || ex is IOException)
+            {
+                return false;
+            }
+        }
+
         /// <summary>Called by the shell that hosts the app manager: serves the other processes' requests.</summary>
         internal static void Listen(object manager)
         {

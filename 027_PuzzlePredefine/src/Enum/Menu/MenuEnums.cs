@@ -187,6 +187,8 @@ namespace Puzzle.Predefine.Enum.Menu
         showflyer = 121,
         showflyersetting = 122,
         風控登錄_1_服務 = 123,
+        QueryMargin = 124,
+        RealtimeFund = 125,
         AdditionalOptionStrategiesParams = 90048,
         CondOrderList = 90049,
         DeltaSpiritLevel = 90050,
