@@ -81,6 +81,9 @@ namespace WidgetsContainer
             typeof(TQuoteOrderBox.TQuoteOrderBoxModule),
             typeof(DeltaSpiritLevel.DeltaSpiritLevelModule),
             typeof(AutoHedgeModule.AutoHedgeModule),
+            typeof(PositionTracker.PositionTrackerModule),
+            typeof(TechChart.TechChartModule),
+            typeof(SpreadTechChart.SpreadTechChartModule),
         };
 
         /// <summary>Bootstraps Prism with the host and trading services and the catalog's modules.</summary>
@@ -109,6 +112,7 @@ namespace WidgetsContainer
             container.RegisterInstance(typeof(IProcessMessageService), orderService);
             container.RegisterInstance(typeof(IOrderServiceFactory), new OrderServiceFactory(orderService));
             container.RegisterInstance(typeof(IGreeksService), new TCoreGreeksService.GreeksService());
+            container.RegisterInstance(typeof(ITradingSessionService), new TradingSessionService());
             foreach (Type moduleType in ModuleCatalog)
             {
                 bootstrapper.ModuleCatalog.AddModule(moduleType);

@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Windows;
 using TechChart.Views;
 using System.Diagnostics;
-using Puzzle.Predefine.Domains.Const;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Enum.Menu;
 using Puzzle.Predefine.Interfaces;
@@ -12,11 +11,9 @@ using Puzzle.Predefine.Interfaces.Menu;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Interfaces.UIConfig;
 using Prism.Ioc;
 using Prism.Modularity;
 using CommonServiceLocator;
-using TechChart.Utilities.Constants;
 namespace TechChart
 {
     /// <summary>
@@ -92,7 +89,7 @@ namespace TechChart
                 new MenuContext
                 {
                     WindowTitle = nameof(TechChartView),
-                    WidgetType = MenuGroupItems.TechChartViewType,
+                    WidgetType = MenuGroupItems.TechChartView,
                     Group = MenuGroup.FINItemRegion,
                     RegionName = "ContentRegionTechChart",
                     MenuGroupItemIndex = (int)MenuGroupItems.TechChartViewType,

@@ -267,7 +267,7 @@ namespace PositionTracker
                     // Headers equal to the localized RealtimeFund.Title.k16 text or to "RiskRate"
                     // are left out when the position type is fromMaster, so for that view they can
                     // be neither shown nor saved.
-                    if ((name == Func.GetResource("RealtimeFund.Title.k16").ToString() || name == "RiskRate") && parent.m_PositionType == EnmPositionType.fromMaster)
+                    if ((name == Func.GetResource("RealtimeFund.Title.k16").ToString() || name == "RiskRate") && parent.m_PositionType == PositionTrackerView.PositionType.fromMaster)
                     {
                         continue;
                     }
@@ -387,7 +387,7 @@ namespace PositionTracker
                 {
                     string name = this.list_column_order[i];
 
-                    if ((name == Func.GetResource("RealtimeFund.Title.k16").ToString() || name == "RiskRate") && parent.m_PositionType == EnmPositionType.fromMaster)
+                    if ((name == Func.GetResource("RealtimeFund.Title.k16").ToString() || name == "RiskRate") && parent.m_PositionType == PositionTrackerView.PositionType.fromMaster)
                     {
                         continue;
                     }

@@ -1,4 +1,3 @@
-using PositionTracker.Common;
 using PositionTracker.ViewModels;
 using System;
 using System.Windows;

@@ -5,7 +5,6 @@ using System.Windows.Media;
 using static I4Framework.Define;
 using I4Framework;
 using PositionTracker.ViewModels;
-using PositionTracker.Common;
 using System.Diagnostics;
 
 namespace PositionTracker

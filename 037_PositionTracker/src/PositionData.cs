@@ -5,8 +5,6 @@ using PositionTracker.ViewModels;
 using PositionTracker.Views;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Services.Scenario;
-using Puzzle.Predefine.Expands.Services.Quote;
 using Puzzle.Predefine.Utilities;
 using Prism.Commands;
 using Prism.Events;
@@ -442,9 +440,9 @@ namespace PositionTracker
                 // parsed is reused for every field. A text that does not parse sets it to 0, so
                 // that column shows "0" instead of keeping its old value.
                 decimal parsed = 0;
-                // Monetary mode shows the position's texts as they are. Any other mode, including
+                // Original-value (Ori) mode shows the position's texts as they are. Any other mode, including
                 // a null ViewModel, shows them divided by the account premium.
-                if (ViewModel != null && ViewModel.m_GreeksType == GreeksType.Monetary)
+                if (ViewModel != null && ViewModel.m_GreeksType == PositionTrackerViewModel.GreeksType.Ori)
                 {
                     ShowPositionGammaString = pos.PosGammaString;
                     ShowQtyDeltaString = pos.DDeltaString;
@@ -635,7 +633,7 @@ namespace PositionTracker
                 // ShowPositionDeltaString is copied unscaled in both modes.
                 ShowPositionDeltaString = pos.PositionDeltaString;
                 decimal parsed = 0;
-                if (ViewModel != null && ViewModel.m_GreeksType == GreeksType.Monetary)
+                if (ViewModel != null && ViewModel.m_GreeksType == PositionTrackerViewModel.GreeksType.Ori)
                 {
                     ShowQtyDeltaString = pos.QtyDeltaString;
                     ShowQtyDeltaString2 = pos.QtyDeltaString2;
@@ -788,7 +786,7 @@ namespace PositionTracker
             {
                 ShowPositionDeltaString = PositionDeltaString;
                 decimal parsed = 0;
-                if (ViewModel != null && ViewModel.m_GreeksType == GreeksType.Monetary)
+                if (ViewModel != null && ViewModel.m_GreeksType == PositionTrackerViewModel.GreeksType.Ori)
                 {
                     ShowQtyDeltaString = QtyDeltaString;
                     ShowQtyDeltaString2 = QtyDeltaString2;

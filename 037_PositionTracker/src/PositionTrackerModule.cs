@@ -4,23 +4,17 @@ using Newtonsoft.Json;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;
-using PositionTracker.Utils;
 using PositionTracker.ViewModels;
 using PositionTracker.Views;
-using Puzzle.Core;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Model.Account;
-using Puzzle.Model.Account.Accounting;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Enum.Menu;
-using Puzzle.Predefine.Format;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Menu;
 using Puzzle.Predefine.Interfaces.Services;
-using Puzzle.Predefine.Interfaces.Services.Account;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using System;
@@ -29,8 +23,6 @@ using System.Linq;
 using System.Timers;
 using System.Windows.Controls;
 using TCoreAPI;
-using static Puzzle.Predefine.Interfaces.Services.ICalendarService;
-using static Puzzle.Predefine.Interfaces.Services.IOpenApiService;
 
 namespace PositionTracker
 {

@@ -22,6 +22,15 @@ namespace WidgetsContainer.Services
         public IQuoteService FetchQuoteService() { return service; }
     }
 
+    /// <summary>A symbol's trading hours, from the tradable time the core gives for it.</summary>
+    public class TradingSessionService : ITradingSessionService
+    {
+        public Puzzle.Predefine.Domains.TradingSessionBase GetTradingSession(string symbol)
+        {
+            return new Puzzle.Predefine.Domains.TradingSessionBase(symbol, TCoreAPI.Util.GetInstrumentInfo(symbol).TradableTime);
+        }
+    }
+
     /// <summary>Hands out the workspace's one order service, whatever name is asked.</summary>
     public class OrderServiceFactory : IOrderServiceFactory
     {

@@ -580,8 +580,8 @@ namespace WidgetsContainer.Views
 
                     openWidgetEventPlatform = WidgetsContainerModule.EventPlatformFactory.FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.MultiWidgetChannel);
                     openWidgetEventPlatform.Subscribe(OnOpenWidget);
-                    // The parts that ask for a widget on their own channel (012, 058, 064, 079, 087) are heard too.
-                    foreach (var openChannel in new[] { Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannel_StrategySetting, Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatform_Open_Widget, Puzzle.Predefine.Enum.EventPlatformChannelEnum.StrategyPositionView, Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannelEnum_WIDGET_UTILITY, Puzzle.Predefine.Enum.EventPlatformChannelEnum.SpreadOrder })
+                    // The parts that ask for a widget on their own channel (012, 030, 037, 056, 058, 064, 073, 078, 079, 087) are heard too.
+                    foreach (var openChannel in new[] { Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannel_StrategySetting, Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatform_Open_Widget, Puzzle.Predefine.Enum.EventPlatformChannelEnum.StrategyPositionView, Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannelEnum_WIDGET_UTILITY, Puzzle.Predefine.Enum.EventPlatformChannelEnum.SpreadOrder, Puzzle.Predefine.Enum.EventPlatformChannelEnum.OpenWidget, Puzzle.Predefine.Enum.EventPlatformChannelEnum.SpreadSetting, Puzzle.Predefine.Enum.EventPlatformChannelEnum.EVENTPLATFORMCHANNEL_TOPIC_DOCKING_TABWIDGET, Puzzle.Predefine.Enum.EventPlatformChannelEnum.TrendIV })
                         WidgetsContainerModule.EventPlatformFactory.FetchEventPlatform(openChannel).Subscribe(OnOpenWidget);
 
                     orderTypeMatrixUpdateEventPlatform = WidgetsContainerModule.EventPlatformFactory.FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.OrderTypeMatrixUpdateChannel);

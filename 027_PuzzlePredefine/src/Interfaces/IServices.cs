@@ -58,7 +58,7 @@ namespace Puzzle.Predefine.Interfaces
     /// </summary>
     public interface ITradingSessionService
     {
-        object GetTradingSession(string symbol);
+        Puzzle.Predefine.Domains.TradingSessionBase GetTradingSession(string symbol);
     }
 
     /// <summary>

@@ -1,11 +1,8 @@
 using CommonServiceLocator;
-using TechChart.Definition.Consts;
-using TechChart.Prism.EventAggregation.Events.ChartNotify;
 using TechChart.Annotations.Interfaces;
 using TechChart.Utilities;
 using SciChart.Charting.Model.ChartSeries;
 using SciChart.Charting.Visuals.Annotations;
-using TechChart.Prism.EventAggregation;
 
 namespace TechChart.Annotations
 {

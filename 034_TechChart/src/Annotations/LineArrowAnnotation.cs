@@ -1,8 +1,4 @@
-using TechChart.Definition.Consts;
-using TechChart.Prism.EventAggregation.Events.ChartNotify;
 using TechChart.Annotations.Interfaces;
-using TechChart.ModuleDependedServices.Interfaces.BaseChart;
-using TechChart.Prism.EventAggregation;
 using CommonServiceLocator;
 using System.Windows.Media;
 using SciChart.Charting.Model.ChartSeries;

@@ -34,7 +34,7 @@ namespace TechChart.Models
 			set => SetProperty(ref _titleColor, value);
 		}
 
-		public SeriesInfoModel(string alias, string title)
+		public SeriesInfoModel(string alias, string title = "")
 		{
 			Alias = alias;
 			Title = title;

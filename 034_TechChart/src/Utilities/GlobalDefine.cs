@@ -10,7 +10,7 @@ namespace TechChart.Utilities
         /// </summary>
         public static readonly double TCORE_PRICE = Math.Pow(10, 10);
 
-        public static readonly string STRING_DEFAULT = "Default";
+        public const string STRING_DEFAULT = "Default";
         /// <summary>
         /// Prefix string kept as is; its meaning is not defined here.
         /// </summary>

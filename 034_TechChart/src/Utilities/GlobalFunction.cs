@@ -48,7 +48,7 @@ namespace TechChart.Utilities
         /// </summary>
         /// <param name="colorString">色碼</param>
         /// <returns>Color</returns>
-        public static System.Windows.Media.Color GetStringColor(string colorString)
+        public static System.Windows.Media.Color GetStringColor(this string colorString)
         {
             // Text without '#' gives default(Color), which is transparent black, instead of
             // throwing. Text with '#' that is malformed still throws from ConvertFromString.
@@ -307,7 +307,7 @@ namespace TechChart.Utilities
         /// <summary>
         /// 計算前景色彩
         /// </summary>
-        public static Color CalculateForegroundColor(Color daBackground)
+        public static Color CalculateForegroundColor(this Color daBackground)
         {
             // Light or dark test on linear ScRGB channels. A weighted sum below 0.45 gets white
             // text, otherwise black.

@@ -1,10 +1,7 @@
 using Prism.Mvvm;
 using Puzzle.Predefine.Command;
-using Puzzle.Predefine.Log;
 using System;
 using System.Windows.Input;
-using TCoreAPI.AppMgr;
-using TCoreAPI.Log.Interface;
 using TechChart.Managers;
 
 namespace TechChart.ViewModels

@@ -21,7 +21,6 @@ using Prism.Mvvm;
 using SciChart.Charting;
 using SciChart.Charting.ChartModifiers;
 using SciChart.Charting.DrawingTools;
-using SciChart.Charting.DrawingTools.Model;
 using SciChart.Charting.DrawingTools.TradingAnnotations.ViewModels;
 using SciChart.Charting.Model.ChartSeries;
 using SciChart.Charting.Model.DataSeries;

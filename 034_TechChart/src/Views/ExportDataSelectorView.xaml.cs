@@ -7,7 +7,6 @@ using Microsoft.Win32;
 using System.Collections.Generic;
 using NPOI.SS.UserModel;
 using System;
-using TechChart.Services;
 
 namespace TechChart.Views
 {

@@ -1,4 +1,3 @@
-using DrawingTools.Models;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Utilities;
 using SciChart.Charting.ChartModifiers;
@@ -9,14 +8,11 @@ using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Visuals.RenderableSeries;
 using SciChart.Core.Framework;
 using SciChart.Data.Model;
-using SciChart.Drawing.Common;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using TechChart.Models.Charting;
-using TechChart.Resources.Strings;
 using TechChart.ViewModels;
 using System.Windows.Media.Animation;
 using SciChart.Charting.Visuals.Annotations;
@@ -24,11 +20,9 @@ using Color = System.Windows.Media.Color;
 using Point = System.Windows.Point;
 using Size = System.Windows.Size;
 using SciChart.Charting.Common.Extensions;
-using DrawingTools.Common;
 using SciChart.Charting.Visuals.TradeChart;
 using HorizontalAlignment = System.Windows.HorizontalAlignment;
 using System.Windows.Controls.Primitives;
-using TechChart.Common;
 
 namespace TechChart.Views
 {

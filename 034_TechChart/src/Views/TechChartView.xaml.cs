@@ -11,9 +11,7 @@ using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces;
 using SciChart;
 using SciChart.Charting;
-using Puzzle.Predefine.Logger;
 using Puzzle.Predefine.Utilities;
-using TechChart.Common;
 using TechChart.ViewModels;
 
 namespace TechChart.Views

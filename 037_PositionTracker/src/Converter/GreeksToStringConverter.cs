@@ -53,7 +53,7 @@ namespace PositionTracker.Converter
                     return "-";
                 // Original mode shows the raw figure; every other GreeksType goes through the
                 // scaled formatter.
-                return model.m_GreeksType == Enums.GreeksType.Original
+                return model.m_GreeksType == ViewModels.PositionTrackerViewModel.GreeksType.Ori
                     ? model.GreeksToDisplayOri(toCon) : model.GreeksToDisplayPer(toCon);
             }
             catch (Exception ex)

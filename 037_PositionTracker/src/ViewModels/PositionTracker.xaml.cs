@@ -3,11 +3,7 @@ using Newtonsoft.Json.Linq;
 using PositionTracker.DataModels;
 using PositionTracker.Views;
 using Prism.Mvvm;
-using Puzzle.Predefine.Domains.Entities;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Interfaces.IServices;
-using Puzzle.Predefine.Providers;
-using Puzzle.Predefine.Share;
 using Puzzle.Predefine.Utilities;
 using System;
 using System.Collections.Concurrent;
@@ -19,15 +15,7 @@ using System.Threading;
 using System.Windows;
 using System.Xml.Serialization;
 using TCoreAPI;
-using TCoreAPI.Events;
-using TCoreAPI.FuncParams;
-using TCoreAPI.ViewUtility.Tool.Chart;
-using Util;
-using WindowsControl;
-using static Puzzle.Predefine.Domains.Services.Constant;
 using System.Windows.Forms;
-using PositionTracker.Services;
-using PositionTracker.Share;
 using I4Framework;
 
 namespace PositionTracker.ViewModels

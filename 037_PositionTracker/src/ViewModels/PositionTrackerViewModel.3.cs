@@ -3,7 +3,6 @@ using static I4Framework.Define;
 using PositionTracker.DataModels;
 using PositionTracker.Views;
 using Prism.Mvvm;
-using Puzzle.APIs;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Utilities;
 using System;
@@ -14,10 +13,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using ExchangeID = Puzzle.Predefine.Domains.Services.Quote.ExchangeID;
 using Position = Puzzle.Predefine.Domains.Services.Order.Position;
-using PositionCalculate = Puzzle.Predefine.Domains.Services.Order.PositionCalculate;
-using SymbolInfo = Puzzle.Predefine.Domains.Services.Quote.SymbolInfo;
 using SymbolType = Puzzle.Predefine.Domains.Services.Quote.SymbolType;
 
 namespace PositionTracker.ViewModels

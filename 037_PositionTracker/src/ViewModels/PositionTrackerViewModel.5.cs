@@ -19,10 +19,7 @@ using Puzzle.Predefine.Utilities;
 using PositionTracker.DataModels;
 using PositionTracker.Views;
 using TCoreAPI;
-using Puzzle.Predefine.Event;
-using Puzzle.Predefine.Definitions;
 using I4Framework;
-using Puzzle.APIServiceFramework;
 using System.Windows.Controls;
 
 namespace PositionTracker.ViewModels

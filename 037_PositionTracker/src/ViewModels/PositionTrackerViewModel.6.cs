@@ -1,9 +1,7 @@
 using I4Framework;
 using static I4Framework.Define;
 using Newtonsoft.Json;
-using PositionTracker.ActionCommand;
 using PositionTracker.DataModels;
-using PositionTracker.Services;
 using Prism.Mvvm;
 using System;
 using System.Collections.Concurrent;

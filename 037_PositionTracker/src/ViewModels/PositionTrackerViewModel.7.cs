@@ -2,10 +2,7 @@ using CommonServiceLocator;
 using PositionTracker.DataModels;
 using PositionTracker.Views;
 using Prism.Mvvm;
-using Puzzle.Predefine.Domains.Common;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.Services.UI;
-using Puzzle.Predefine.Enums;
 using Puzzle.Predefine.Utilities;
 using System;
 using System.Collections.Concurrent;
@@ -123,7 +120,7 @@ namespace PositionTracker.ViewModels
                                     {
                                         _month_dicSumPosGreek.Add(greeks.Key, greeks.Value.Clone());
 
-                                        if(m_GreeksType == GreeksType.Delta)
+                                        if(m_GreeksType == GreeksType.Ori)
                                         {
                                             _month_dicSumPosGreek[greeks.Key].D_Delta = greeks.Value.D_Delta;
                                             _month_dicSumPosGreek[greeks.Key].D_SkewDelta = greeks.Value.D_SkewDelta;
@@ -238,7 +235,7 @@ namespace PositionTracker.ViewModels
                                         // += updates the running total in place.
                                         SumPosGreeks tmp = _month_dicSumPosGreek[greeks.Key];
 
-                                        if (m_GreeksType == GreeksType.Delta)
+                                        if (m_GreeksType == GreeksType.Ori)
                                         {
                                             tmp.D_Delta += greeks.Value.D_Delta;
                                             tmp.D_SkewDelta += greeks.Value.D_SkewDelta;

@@ -1,13 +1,9 @@
-using I4_OrderService.DBAccess;
 using I4Framework;
 using Prism.Commands;
 using Prism.Mvvm;
 using PositionTracker.Views;
 using Puzzle.Predefine.Define;
-using Puzzle.Predefine.Define.Trading;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Interface;
-using Puzzle.Predefine.Interface.Trading;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -202,7 +198,7 @@ namespace PositionTracker.ViewModels
 
         public string GreeksToDisplay(decimal greeks)
         {
-            if (m_GreeksType == GreeksType.Quantity)
+            if (m_GreeksType == GreeksType.Ori)
             {
                 if (PositionTrackerModule.GobalSetting.ShortDollarGreeks == 1)
                 {

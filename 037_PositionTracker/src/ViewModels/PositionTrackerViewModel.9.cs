@@ -288,7 +288,7 @@ namespace PositionTracker.ViewModels
             do
             {
                 _pauseEvent.WaitOne(Timeout.Infinite);
-                ViewModel.SummaryUpdate();
+                ViewModel.SummaryUpdate(null);
 
             } while (_shutdownEvent.WaitOne(0) == false);
 
@@ -341,7 +341,7 @@ namespace PositionTracker.ViewModels
             do
             {
                 _pauseEvent.WaitOne(Timeout.Infinite);
-                ViewModel.MonthGreeksUpdate();
+                ViewModel.MonthGreeksUpdate(null);
 
             } while (_shutdownEvent.WaitOne(0) == false);
 
@@ -388,7 +388,7 @@ namespace PositionTracker.ViewModels
             do
             {
                 _pauseEvent.WaitOne(Timeout.Infinite);
-                ViewModel.GroupingSummaryUpdate();
+                ViewModel.GroupingSummaryUpdate(null);
 
             } while (_shutdownEvent.WaitOne(0) == false);
 

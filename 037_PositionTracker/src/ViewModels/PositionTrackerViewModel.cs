@@ -13,7 +13,7 @@ using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services.PositionService;
 using Puzzle.Predefine.Notifications;
-using Puzzle.Services.PositionService.DataModels;
+using Puzzle.Predefine.Utilities;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -141,11 +141,6 @@ namespace PositionTracker.ViewModels
         private bool EnableSubTotalQueue = true;
         private PositionSummary _subTitleSelectedSummary = null;
         private PositionSummary _subTotalSelectedSummary = null;
-        public enum GreeksType
-        {
-            OriginalValue,
-            Percentage
-        }
         public GreeksType m_GreeksType;
         public SymbolInfoBase SelectedSymbolInfo
         {
@@ -703,7 +698,7 @@ namespace PositionTracker.ViewModels
                 }
                 else if (vMessageGroup == "PositionTracker_ChangeGreeksType")
                 {
-                    if (m_GreeksType == GreeksType.OriginalValue)
+                    if (m_GreeksType == GreeksType.Ori)
                     {
                         view.Dispatcher.BeginInvoke(
             DispatcherPriority.Normal,

@@ -3,11 +3,9 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PositionTracker.DataModels;
-using PositionTracker.Helpers;
 using PositionTracker.ViewModels;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.PubSubEvents;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -132,7 +130,7 @@ namespace PositionTracker.Views
                 ItemGreeksPer.Header = SP;
                 ItemGreeksPer.Tag = "GreeksPer";
                 ItemGreeksPer.Click += new RoutedEventHandler(Item_Click);
-                if (m_PositionType == PositionType.Cur)
+                if (m_PositionType == PositionType.Normal)
                 {
                     list_menuItem.Add(item_hideNoPosMonth);
                     item_hideNoPosMonth.IsCheckable = true;

@@ -10,7 +10,6 @@ using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Structure;
 using Util = TCoreAPI.Util;
 using static I4Framework.Define;
 using Puzzle.Predefine.Utilities;
@@ -25,10 +24,7 @@ using System.Runtime.Serialization.Json;
 using System.Runtime.Versioning;
 using System.Windows;
 using System.Windows.Controls;
-using PositionTracker.Logic;
-using PositionTracker.Module;
 using System.Windows.Controls.Primitives;
-using Xceed.Wpf.AvalonDock.Layout;
 using System.Windows.Automation.Peers;
 
 #endregion Using Directives
@@ -55,7 +51,7 @@ namespace PositionTracker.Views
                 EventPlatformChannelEnum channel = argsfirst.EventPlatformChannel;
                 switch (channel)
                 {
-                    case EventPlatformChannelEnum.FilterAccount:
+                    case EventPlatformChannelEnum.EventPlatformChannel_FilterAccount:
                         FilterAccount(obj);
                         break;
                     case EventPlatformChannelEnum.ClassTypeInfoSelected:

@@ -16,7 +16,6 @@ using PositionTracker.ViewModels;
 using System.Threading;
 using System.ComponentModel;
 using PositionTracker.DataModels;
-using TCoreAPI.EventArgModels;
 using static I4Framework.Define;
 using Func = I4Framework.Func;
 using Puzzle.Predefine.Enum;

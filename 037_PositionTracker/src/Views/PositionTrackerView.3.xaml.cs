@@ -2,10 +2,8 @@
 
 using I4Framework;
 using static I4Framework.Define;
-using PositionTracker.Controls;
 using PositionTracker.DataModels;
 using PositionTracker.ViewModels;
-using Predefine.Define;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Enum.Menu;
@@ -24,13 +22,11 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.ComponentModel;
-using CircularProgressBar;
 using System.Timers;
 using System.Diagnostics;
 using TCoreAPI;
 using Puzzle.Predefine.Interfaces;
 using Xceed.Wpf.Toolkit;
-using Common = PositionTracker.ViewModels.Common;
 using Path = System.Windows.Shapes.Path;
 using System.Windows.Input.StylusPlugIns;
 using System.Windows.Media.Effects;
@@ -571,7 +567,7 @@ namespace PositionTracker.Views
                             openvargs.Symbol = pd.Symbol;
                             openvargs.BrokerId = pd.BrokerID;
                             openvargs.AccountId = pd.AccountID;
-                            openvargs.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.E_RAPID_TRANSACTION_TICKET;
+                            openvargs.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.FlashOrderBoxView;
                             // Order tickets open with SyncSymbol true, so they follow later symbol
                             // changes. The chart entries below pass false.
                             openvargs.SyncSymbol = true;
@@ -587,7 +583,7 @@ namespace PositionTracker.Views
                             openvargs.Symbol = pd.Symbol;
                             openvargs.BrokerId = pd.BrokerID;
                             openvargs.AccountId = pd.AccountID;
-                            openvargs.Args = MenuGroupItems.E_NEW_ORDER_BOX;
+                            openvargs.Args = MenuGroupItems.OrderTicket;
                             openvargs.SyncSymbol = true;
                             openvargs.SetChannel(EventPlatformChannelEnum.EVENTPLATFORMCHANNEL_TOPIC_DOCKING_TABWIDGET);
                             openvargs.AddNewWindow = true;
@@ -606,7 +602,7 @@ namespace PositionTracker.Views
                             // chart.
                             if (dict_widget_name.ContainsKey("CandlestickChart"))
                             {
-                                openvargs.Args = MenuGroupItems.E_CANDLESTICK_CHART;
+                                openvargs.Args = MenuGroupItems.PresetCandleChart;
                             }
                             else
                             {
@@ -626,7 +622,7 @@ namespace PositionTracker.Views
                             openvargs.Symbol = pd.Symbol;
                             openvargs.BrokerId = pd.BrokerID;
                             openvargs.AccountId = pd.AccountID;
-                            openvargs.Args = MenuGroupItems.E_SYSTEMTECHANALYSIS_CHART;
+                            openvargs.Args = MenuGroupItems.TechChartView;
                             openvargs.SyncSymbol = false;
                             openvargs.SetChannel(EventPlatformChannelEnum.EVENTPLATFORMCHANNEL_TOPIC_DOCKING_TABWIDGET);
                             openvargs.AddNewWindow = true;
@@ -640,7 +636,7 @@ namespace PositionTracker.Views
                             openvargs.Symbol = pd.Symbol;
                             openvargs.BrokerId = pd.BrokerID;
                             openvargs.AccountId = pd.AccountID;
-                            openvargs.Args = MenuGroupItems.E_TV_CHART;
+                            openvargs.Args = MenuGroupItems.TVChartView;
                             openvargs.SyncSymbol = false;
                             openvargs.SetChannel(EventPlatformChannelEnum.EVENTPLATFORMCHANNEL_TOPIC_DOCKING_TABWIDGET);
                             openvargs.AddNewWindow = true;
@@ -736,7 +732,7 @@ namespace PositionTracker.Views
                         // The ticket takes an unsigned lot count, so a hedge quantity of -3 opens
                         // a ticket for 3 lots. The direction is not carried in the lot count.
                         openArgs.Lots = Math.Abs(m_sumPos.HedgeQty);                                           
-                        openArgs.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.E_RAPID_TRANSACTION_TICKET;                       
+                        openArgs.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.FlashOrderBoxView;                       
                         openArgs.SyncSymbol = false;
                         openArgs.SetChannel(EventPlatformChannelEnum.EVENTPLATFORMCHANNEL_TOPIC_DOCKING_TABWIDGET);
                         openArgs.AddNewWindow = true;

@@ -3,9 +3,7 @@ using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Prism.Ioc;
-using Puzzle.Predefine.Events;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Library;
 using Puzzle.Predefine.Utilities;
 using System;
 using System.Collections.Generic;
@@ -15,7 +13,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using TCoreAPI;
-using PositionTracker.Libs;
 using Point = System.Windows.Point;
 
 namespace PositionTracker.Views

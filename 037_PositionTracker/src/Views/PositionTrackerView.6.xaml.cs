@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Predefine.Prime.Coast.RiskManagementV2.CommonClass;
 using PositionTracker.DataModels;
 using PositionTracker.ViewModels;
 using Puzzle.Predefine.Domains;
@@ -19,7 +18,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Controls.Ext;
 using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Threading;

@@ -1,7 +1,4 @@
-using Puzzle.Predefine.Consts;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Entitys;
-using Puzzle.Predefine.Domains.Entitys.Order;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Interfaces;
 
@@ -20,7 +17,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Prism;
 using Prism.Regions;
-using Puzzle.Predefine.Domains.Services.Setting;
 using Xceed.Wpf.Toolkit;
 using System.Diagnostics;
 using System.Windows.Controls.Primitives;
@@ -77,7 +73,11 @@ namespace PositionTracker.Views
             /// <summary>
             /// 总持仓
             /// </summary>
-            All
+            All,
+            // Tested by the risk-rate queue and the column settings; nothing in this version opens
+            // the view in these modes.
+            NoEquityOption,
+            fromMaster
         }
 
         public enum SubtotalType
@@ -97,7 +97,9 @@ namespace PositionTracker.Views
             /// <summary>
             /// 交易所分类
             /// </summary>
-            Exchange
+            Exchange,
+            // Tested by the sub-total filter; the sub-total combo box offers only the four above.
+            Category
         };
 
         /// <summary>

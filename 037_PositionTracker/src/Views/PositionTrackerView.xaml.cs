@@ -1,11 +1,8 @@
 using Xceed.Wpf.Toolkit;
 using PositionTracker.DataModels;
-using PositionTracker.Modules;
-using PositionTracker.Utility;
 using PositionTracker.ViewModels;
 using I4Framework;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.NEW.Framework.General.Utility;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Utilities;
@@ -19,10 +16,8 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using WpfAppTreeView;
 using static I4Framework.Define;
 using CommonServiceLocator;
-using PositionTracker.DataModels.ServiceData;
 
 namespace PositionTracker.Views
 {

@@ -6,6 +6,8 @@ namespace SpreadTechChart.Enums
     public enum PeriodType
     {
         None = 0,
+        /// <summary>Tick by tick: no bar period, so nothing is regrouped or rescaled.</summary>
+        Tick = -1,
         OneMinute = 1,
         ThreeMinutes = 3,
         FiveMinutes = 5,

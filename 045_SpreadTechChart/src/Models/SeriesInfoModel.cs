@@ -47,7 +47,7 @@ namespace SpreadTechChart.Models
             }
         }
 
-        public SeriesInfoModel(string alias, string title)
+        public SeriesInfoModel(string alias, string title = "")
         {
             Alias = alias;
             Title = title;

@@ -1,4 +1,4 @@
-using SpreadTechChartModule;
+using static SpreadTechChart.SpreadTechChartModule;
 using System.IO;
 using System.Reflection;
 
@@ -11,7 +11,7 @@ namespace SpreadTechChart.Utilities
     internal static class GlobalDefine
     {
         public readonly static double TCORE_PRICE = 10000000000.0;
-        public readonly static string STRING_DEFAULT = "Default";
+        public const string STRING_DEFAULT = "Default";
 
         // 取得指標名稱
         public readonly static string TITLE_VOL = LanguageSupport.GetString("SpreadTechChart.Indicator.Volume");

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Media;
 using SpreadTechChart.Models;
+using static SpreadTechChart.SpreadTechChartModule;
 using System.Windows;
-using SpreadTechChartModule;
 
 namespace SpreadTechChart.Utilities
 {
@@ -234,7 +234,7 @@ namespace SpreadTechChart.Utilities
             return Math.Abs(a - b) <= 0.0000001;
         }
 
-        public static Color CalculateForegroundColor(Color daBackground)
+        public static Color CalculateForegroundColor(this Color daBackground)
         {
             // ScR, ScG and ScB are linear components from 0 to 1. A weighted brightness below 0.45
             // counts as dark and gets white text.

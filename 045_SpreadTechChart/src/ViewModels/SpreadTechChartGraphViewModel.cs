@@ -1170,7 +1170,7 @@ namespace SpreadTechChart.ViewModels
 
         public void OnReload()
         {
-            SpreadTechChartModule.OrderService.QueryStrategyPosition();
+            SpreadTechChartModule.OrderService.QueryStrategyPosition("", null, "");
             WriteLog();
             ShowChartMask = true;
             Reload(Symbol);

@@ -1,7 +1,6 @@
 using I4Framework;
 using static I4Framework.Define;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Interfaces.Services.Quote;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Enum.Menu;
@@ -22,7 +21,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using TCoreAPI;
-using static Puzzle.Predefine.Utilities.ExceptionUtility;
 
 namespace SpreadTechChart.Views
 {
@@ -91,12 +89,12 @@ namespace SpreadTechChart.Views
 
         public void OpenSpreadTrade()
         {
-            OpenWidget(MenuGroupItems.SpreadTrade);
+            OpenWidget(MenuGroupItems.SpreadTradeProgram);
         }
 
         /// <summary>
-        /// Asks the host, over the Open_Widget channel, to open another widget as a topmost window
-        /// owned by this window; param carries the settings section to edit, or null to add a new
+        /// Asks the host, over the EventPlatform_Open_Widget channel, to open another widget as a topmost
+        /// window owned by this window; param carries the settings section to edit, or null to add a new
         /// one.
         /// </summary>
         private void OpenWidget(MenuGroupItems widgetType, string param = null)
@@ -104,12 +102,12 @@ namespace SpreadTechChart.Views
             try
             {
                 var openWidgetEventArgs = new OpenAddNewTabWidgetEventPlatformArgs(this, channel);
-                openWidgetEventArgs.SetChannel(EventPlatformChannelEnum.Open_Widget);
+                openWidgetEventArgs.SetChannel(EventPlatformChannelEnum.EventPlatform_Open_Widget);
                 openWidgetEventArgs.Args = widgetType;
                 openWidgetEventArgs.IsTopmost = true;
                 openWidgetEventArgs.From = mdiWindow;
                 openWidgetEventArgs.Param = param;
-                SpreadTechChartModule.EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.Open_Widget).Publish(openWidgetEventArgs);
+                SpreadTechChartModule.EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.EventPlatform_Open_Widget).Publish(openWidgetEventArgs);
             }
             catch (Exception ex)
             {
@@ -165,7 +163,7 @@ namespace SpreadTechChart.Views
                         // writes False. The broadcast then lets every chart widget re-read the
                         // same setting, including this one.
                         Util.WriteString("SpreadTechChart", "Order-DontRemind", (!menuItem.IsChecked).ToString(), GlobalDefine.USER_SETTING_PATH);
-                        Func.SendMessage(this, MessageType.ResourceFileChanged, null, Group: "SpreadTechChart_ChangeShowOrderConfirmWindow");
+                        Func.SendMessage(this, MessageType.ResourceFileChanged, null, group: "SpreadTechChart_ChangeShowOrderConfirmWindow");
                     }
                 }
             }

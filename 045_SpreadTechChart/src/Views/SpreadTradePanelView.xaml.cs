@@ -3,7 +3,7 @@ using Puzzle.Predefine.Domains.Services.Order;
 using SpreadTechChart.Models;
 using SpreadTechChart.ViewModels;
 using SpreadTechChart.Views.Interfaces;
-using SpreadTechChartModule;
+using static SpreadTechChart.SpreadTechChartModule;
 using System;
 using System.Windows;
 using System.Windows.Controls;

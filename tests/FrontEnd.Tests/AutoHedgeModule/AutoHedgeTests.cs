@@ -19,7 +19,6 @@ namespace FrontEnd.Tests.AutoHedgeModule
     /// them on to the trade core). The pool and position rows arrive through the batching lists. OnHedgePool/OnPosition
     /// hand rows to the WPF dispatcher, which doesn't load under Mono, so the lists are fed directly.
     /// </summary>
-    [Collection("ServiceLocator")]
     public class AutoHedgeTests
     {
         private readonly FakeService<IOrderService> orders = new FakeService<IOrderService>();

@@ -9,7 +9,6 @@ using Xunit;
 namespace FrontEnd.Tests.M2UIControl
 {
     // Axis labels of the timeline chart, and the paging search over the pane times.
-    [Collection("ServiceLocator")]
     public class ProviderTests
     {
         public ProviderTests() => TestLog.Install();

@@ -13,7 +13,6 @@ namespace FrontEnd.Tests.Predefine
 {
     // Option pickers (022, 048, 050 ...) list a product's months through GetMixSymbolList; layouts and
     // column settings go through SerializableToJson/DeserializableFromJson.
-    [Collection("ServiceLocator")]
     public class UtilityTests
     {
         private static ClassTypeInfo Product(string exchange, string code, params string[] months)

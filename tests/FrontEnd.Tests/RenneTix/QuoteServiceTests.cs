@@ -8,7 +8,6 @@ using Xunit;
 
 namespace FrontEnd.Tests.RenneTix
 {
-    [Collection("ServiceLocator")]
     public class QuoteServiceTests
     {
         // The workspace's service, connected as WorkspaceStart.Start connects it.

@@ -16,7 +16,6 @@ namespace FrontEnd.Tests.TCoreOrderService
     /// only behind the login that sends the service key, which the trade core refuses without a key; Connect, which
     /// makes that login, also names the WPF Application for its error dialog and can't be compiled under Mono.
     /// </summary>
-    [Collection("ServiceLocator")]
     public class OrderServiceTests
     {
         [Fact]

@@ -15,7 +15,6 @@ using SciChart.Core.Framework;
 using Prism.Mvvm;
 using Puzzle.Predefine.Utilities;
 using Puzzle.Predefine.Command;
-using Puzzle.Predefine.DataTransfer;
 using System.Windows.Threading;
 using SciChart.Charting.ChartModifiers;
 

@@ -20,10 +20,8 @@ using System.Collections.ObjectModel;
 using TechChart.Utilities;
 using SciChart.Core.Framework;
 using Prism.Mvvm;
-using Predefine.Class.Class;
 using Puzzle.Predefine.Command;
 using Puzzle.Predefine.Utilities;
-using Puzzle.Predefine.DataTransfer;
 using System.Windows.Threading;
 using SciChart.Charting.ChartModifiers;
 
@@ -243,7 +241,7 @@ namespace TechChart.ViewModels.ChartPanes
             }
         }
 
-        public IAxisViewModel AddYAxis(string id, string title, bool visible, AxisAlignment axisAlignment, ILabelProvider labelProvider = null)
+        public IAxisViewModel AddYAxis(string id, string title = "", bool visible = false, AxisAlignment axisAlignment = AxisAlignment.Right, ILabelProvider labelProvider = null)
         {
             var yAxis = new NumericAxisViewModel
             {
@@ -424,7 +422,7 @@ namespace TechChart.ViewModels.ChartPanes
         public string GetSettingString()
         {
             // Both parts are already JSON strings. Either part is "" if its serialisation failed.
-            return new c<string, string>(GetYAxesSettingString(), GetIndicatorsSettingString()).SerializableToJson();
+            return new Dictionary<string, string> { ["YAxes"] = GetYAxesSettingString(), ["Indicators"] = GetIndicatorsSettingString() }.SerializableToJson();
         }
 
         string GetYAxesSettingString()

@@ -1,6 +1,5 @@
 using System.Windows;
 using SciChart.Charting.Visuals;
-using SciChart.Charting.Visuals.Rendering;
 using SciChart.Charting.Visuals.TradeChart;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Model.ChartSeries;

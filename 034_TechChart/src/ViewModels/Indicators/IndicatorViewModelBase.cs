@@ -772,9 +772,9 @@ namespace TechChart.ViewModels.Indicators
         /// The prefix carries the pane's log id when attached and the indicator type, plus the
         /// calling member's name.
         /// </summary>
-        protected void WriteLog(string msg = "", bool isException = false, [CallerMemberName] string callerName = "")
+        protected void WriteLog(string msg = "", bool isError = false, [CallerMemberName] string callerName = "")
         {
-            TechChartModule.WriteLog($"[{ParentChartPane?.ParentViewModel?.LogId}][IndicatorViewModelBase][{IndicatorType}Indicator]{callerName}() {msg}", isException);
+            TechChartModule.WriteLog($"[{ParentChartPane?.ParentViewModel?.LogId}][IndicatorViewModelBase][{IndicatorType}Indicator]{callerName}() {msg}", isError);
         }
         #endregion
     }

@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
 using TechChart.Annotations;
-using TechChart.DataBases;
 using TechChart.Enums;
 using TechChart.Managers;
 using TechChart.Models;

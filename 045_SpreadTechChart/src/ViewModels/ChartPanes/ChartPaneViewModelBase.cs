@@ -3,7 +3,6 @@ using SciChart.Charting.Common.Helpers;
 using SciChart.Charting.Model.ChartSeries;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Visuals.TradeChart;
-using SciChart.Charting.Visuals.TradeChart.Y_RangeAreas;
 using SciChart.Core;
 using SciChart.Core.Framework;
 using SciChart.Data.Model;

@@ -82,7 +82,7 @@ namespace SpreadTechChart.ViewModels.Indicators
                 // The live managers are passed in, not the clones. That is why the accepted branch
                 // below reads its values from StyleSettingManager and ParamSettingManager
                 // themselves.
-                IndicatorSettingView view = OpenSettingWindow(_isUseStyle: true, _isUseParam: true, _paramSettingManager: ParamSettingManager, _styleSettingManager: StyleSettingManager);
+                IndicatorSettingView view = OpenSettingWindow(true, true, ParamSettingManager, StyleSettingManager);
                 if (view.ShowDialog() == true)
                 {
                     // Values are applied only when the dialog's view model carries a style

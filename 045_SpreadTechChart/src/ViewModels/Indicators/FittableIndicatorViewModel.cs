@@ -13,7 +13,6 @@ using System.Windows.Controls;
 using SciChart.Data.Model;
 using SpreadTechChart.Models;
 using SpreadTechChart.Utilities;
-using CVisionAPI;
 using SpreadTechChart.Views;
 using SpreadTechChart.ViewModels.Indicators.Interfaces;
 

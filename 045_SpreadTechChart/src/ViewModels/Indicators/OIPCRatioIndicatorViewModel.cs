@@ -1,22 +1,14 @@
-using Puzzle.ChartLib.DataViewModels;
-using Puzzle.Predefine.Logger;
 using SciChart.Charting.Visuals.RenderableSeries;
 using System;
 using SpreadTechChart.Enums;
 using SpreadTechChart.Managers;
 using SpreadTechChart.Models;
 using SpreadTechChart.Utilities;
-using SpreadTechChart.Models.Users;
-using SciChart.Data.Model.DoubleSeries;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Data.Model;
-using SpreadTechChart.Services;
-using SpreadTechChart.CustomComponent;
 using System.Windows;
 using SciChart.Charting.Model.ChartSeries;
 using Puzzle.Predefine.Command;
-using TCoreControlLibrary.ViewModels.Dialogs;
-using TCoreControlLibrary.Views;
 
 namespace SpreadTechChart.ViewModels.Indicators
 {

@@ -1,8 +1,6 @@
 using Puzzle.Predefine.Command;
-using Puzzle.Predefine.Help;
 using SciChart.Charting.Model.ChartSeries;
 using SciChart.Charting.Model.DataSeries;
-using SciChart.Charting.Model.RenderableSeriesSurface;
 using SpreadTechChart.Enums;
 using SpreadTechChart.Managers;
 using SpreadTechChart.Models;

@@ -1,10 +1,8 @@
 using Puzzle.Predefine.Command;
-using Puzzle.Predefine.Infrastructure;
 using SciChart.Charting.Model.DataSeries;
 using SpreadTechChart.Enums;
 using SpreadTechChart.Managers;
 using SpreadTechChart.Models;
-using SpreadTechChart.SharedInterface;
 using SpreadTechChart.Utilities;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using SpreadTechChart.Enums;
 using SpreadTechChart.Managers;
 using SpreadTechChart.Models;
 using SpreadTechChart.Utilities;
-using SpreadTechChart.ViewModels.Indicators.Base;
 
 namespace SpreadTechChart.ViewModels.Indicators
 {

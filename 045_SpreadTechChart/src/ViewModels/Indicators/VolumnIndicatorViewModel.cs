@@ -10,10 +10,10 @@ using SciChart.Charting.Visuals.Annotations;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Data.Model;
 using SpreadTechChart.Enums;
+using SpreadTechChart.Managers;
 using SpreadTechChart.Models;
 using SpreadTechChart.Providers;
 using SpreadTechChart.Utilities;
-using SpreadTechChart.ViewModels.Indicators.Base;
 
 namespace SpreadTechChart.ViewModels.Indicators
 {

@@ -5,7 +5,6 @@ using System.Windows;
 using TechChart.Enums;
 using TechChart.Managers;
 using TechChart.Models;
-using TechChart.UserControls;
 using TechChart.Utilities;
 
 namespace TechChart.ViewModels.Indicators.GreeksIndicators
