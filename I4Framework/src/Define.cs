@@ -17,8 +17,14 @@ namespace I4Framework
             NG, NONE, NORMAL, None, Normal, PMS, Processing, RESPONSE, STAT, STATUS, STATUS_DEBUG,
             STATUS_ERROR, SYSTEM, SYS_DEBUG, SYS_ERROR, Status, Status1, Status12, Success, System, TEST,
             TRACE, Trace, TraceInfo, UIERROR, Verbose, WARN, WARNING, Warn, Warning, critical, debug, error,
-            info, information, log_error, log_fatal, mistake, 直接寫Log, 系統訊息, 錯誤訊息, 屬性, 錯誤
+            info, information, log_error, log_fatal, mistake, 直接寫Log, 系統訊息, 錯誤訊息, 屬性, 錯誤, EXCPT
         }
+
+        /// <summary>Time in force, as an order's TimeInForce holds it.</summary>
+        public enum ORDTYPE { ROD = 1, IOC = 2, FOK = 3, GIS = 7 }
+
+        /// <summary>The price kind of an order leg (OrderType2: 0 market, 1 and 3 the core's own price kinds, 4 limit).</summary>
+        public enum PRC { MARKET = 0, P_CLOSE = 1, P_LIMIT = 3, LIMIT = 4 }
 
         /// <summary>The kind of a bus message; the receiver gets it as sent.</summary>
         public enum MessageType

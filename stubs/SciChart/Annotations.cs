@@ -59,7 +59,10 @@ namespace SciChart.Charting.Visuals.Annotations
     }
 
     public class CustomAnnotation : AnnotationBase { }
-    public class TextAnnotation : AnnotationBase { }
+    public class TextAnnotation : AnnotationBase
+    {
+        public string Text { get; set; }
+    }
     public class LineAnnotationForMvvm : AnnotationBase { }
 
     public class CompositeAnnotationForMvvm : AnnotationBase

@@ -32,6 +32,8 @@ namespace SciChart.Charting.Visuals.Axes
     public interface IAxis
     {
         IRange DataRange { get; }
+        IRange VisibleRange { get; set; }
+        string Id { get; }
         DoubleRange GrowBy { get; set; }
         Canvas ModifierAxisCanvas { get; }
         Visibility Visibility { get; set; }

@@ -11,6 +11,7 @@ namespace SciChart.Data.Model
         IComparable Max { get; set; }
         IComparable Diff { get; }
         DoubleRange AsDoubleRange();
+        IRange GrowBy(double minFraction, double maxFraction);
     }
 
     /// <summary>A closed range [Min, Max] of one value type.</summary>
@@ -25,6 +26,13 @@ namespace SciChart.Data.Model
         IComparable IRange.Max { get => Max; set => Max = (T)Convert.ChangeType(value, typeof(T)); }
         IComparable IRange.Diff => Diff;
         public DoubleRange AsDoubleRange() => new DoubleRange(Convert.ToDouble(Min), Convert.ToDouble(Max));
+
+        /// <summary>A range of the same type, widened by those fractions of its size below Min and above Max.</summary>
+        public IRange GrowBy(double minFraction, double maxFraction)
+        {
+            double min = Convert.ToDouble(Min), max = Convert.ToDouble(Max), diff = max - min;
+            return RangeFactory.NewRange(GetType(), min - diff * minFraction, max + diff * maxFraction);
+        }
     }
 
     public class IndexRange : Range<int>

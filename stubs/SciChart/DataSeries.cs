@@ -23,6 +23,8 @@ namespace SciChart.Charting.Model.DataSeries
         IList YValues { get; }
         int FindIndex(IComparable x, SearchMode searchMode = SearchMode.Exact);
         void Clear();
+        /// <summary>The surface that shows the series; null until one does.</summary>
+        SciChart.Charting.Visuals.ISciChartSurface ParentSurface { get; set; }
     }
 
     /// <summary>X values and one or more Y columns, in the order they are given; X is taken as ascending unless unsorted data is accepted.</summary>
@@ -33,6 +35,7 @@ namespace SciChart.Charting.Model.DataSeries
 
         public object SyncRoot { get; } = new object();
         public string SeriesName { get; set; }
+        public SciChart.Charting.Visuals.ISciChartSurface ParentSurface { get; set; }
         public bool AcceptsUnsortedData { get; set; }
         public int Count => X.Count;
         public IList<TX> XValues => X;

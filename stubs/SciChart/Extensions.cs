@@ -19,6 +19,11 @@ namespace SciChart.Core.Extensions
             }
             return -1;
         }
+
+        public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
+        {
+            foreach (var item in items) collection.Add(item);
+        }
     }
 
     public static class ComparableExtensions

@@ -51,6 +51,11 @@ namespace SciChart.Charting.Visuals
             Loaded += (s, e) => OnSciChartSurfaceLoaded();
             XAxes.CollectionChanged += (s, e) => Adopt(e.NewItems);
             YAxes.CollectionChanged += (s, e) => Adopt(e.NewItems);
+            RenderableSeries.CollectionChanged += (s, e) =>
+            {
+                foreach (var series in e.NewItems?.OfType<IRenderableSeries>() ?? Enumerable.Empty<IRenderableSeries>())
+                    if (series.DataSeries != null) series.DataSeries.ParentSurface = this;
+            };
         }
 
         void Adopt(IList axes)

@@ -13,6 +13,7 @@ namespace TCQuoteWrapperAPILib
     public delegate void _ITCQuoteAPIExEvents_OnCommandMsgEventHandler(int MsgType, int MsgCode, string MsgString);
     public delegate void _ITCQuoteAPIExEvents_OnSetTopicEventHandler(string strTopic, int lParam, string strParam, ref object pvParam);
     public delegate void _ITCQuoteAPIExEvents_OnUserConfigUpdateEventHandler(string strQueryName, string strData);
+    public delegate void _ITCQuoteAPIExEvents_OnServerTimeDiffEventHandler(int TimeDiff);
     public delegate void _ITCQuoteWrapperAPIExEvents_OnSymbolClassificationsUpdateEventHandler();
     public delegate void _ITCQuoteWrapperAPIExEvents_OnGeneralServiceUpdateEventHandler();
 
@@ -31,6 +32,9 @@ namespace TCQuoteWrapperAPILib
         public event _ITCQuoteAPIExEvents_OnQuoteDataSynEventHandler OnQuoteDataSyn;
         public event _ITCQuoteAPIExEvents_OnCommandMsgEventHandler OnCommandMsg;
         public event _ITCQuoteAPIExEvents_OnSetTopicEventHandler OnSetTopic;
+        public event _ITCQuoteAPIExEvents_OnSetTopicEventHandler OnTopicUpdate;
+        /// <summary>Seconds between the core's clock and this machine's: the local core shares the clock, so 0 on Connect.</summary>
+        public event _ITCQuoteAPIExEvents_OnServerTimeDiffEventHandler OnServerTimeDiff;
         public event _ITCQuoteAPIExEvents_OnUserConfigUpdateEventHandler OnUserConfigUpdate;
         public event _ITCQuoteWrapperAPIExEvents_OnSymbolClassificationsUpdateEventHandler OnSymbolClassificationsUpdate;
         /// <summary>The core's general-service data (GetGeneralService) is there: raised once the connection is accepted.</summary>
@@ -65,10 +69,25 @@ namespace TCQuoteWrapperAPILib
         /// </summary>
         public int Connect(object a0)
         {
+            connected = true;
             OnCommandMsg?.Invoke(ConnectionStatusMsg, ConnectedCode, "Connected (connect type " + Convert.ToString(a0) + ")");
+            OnServerTimeDiff?.Invoke(0);
             OnGeneralServiceUpdate?.Invoke();
             return ConnectedCode;
         }
+
+        private bool connected;
+
+        public bool IsConnected() { return connected; }
+
+        /// <summary>The logged-in quote account's fund name and token login: no login is accepted, so none is known.</summary>
+        public string FundName => "";
+        public bool IsToken => false;
+
+        /// <summary>The account subscriptions and trust-account request go to the broker's server, which can't be had:
+        /// nothing comes back.</summary>
+        public void SubCAApp_Account(string brokerGroupAccount) { }
+        public void ReqTrustAccount() { }
 
         /// <summary>Feed: a command message of the core (a test's own call), raised on every quote connection of the process.</summary>
         public static void FeedCommandMsg(int msgType, int msgCode, string msgString)
@@ -164,6 +183,8 @@ namespace TCQuoteWrapperAPILib
             lock (_topics) { _topics.Remove(Convert.ToString(a0)); }
         }
 
+        public void TopicDes(object a0) { TopicUnsub(a0); }
+
         /// <summary>Hands a topic to every quote connection of this process that subscribed it (the core's topic relay).</summary>
         public void TopicPublish<T>(object a0, object a1, object a2, ref T a3)
         {
@@ -183,6 +204,10 @@ namespace TCQuoteWrapperAPILib
                 if (subscribed && api.OnSetTopic != null)
                 {
                     api.OnSetTopic(topic, Convert.ToInt32(a1), Convert.ToString(a2), ref a3);
+                }
+                if (subscribed && api.OnTopicUpdate != null)
+                {
+                    api.OnTopicUpdate(topic, Convert.ToInt32(a1), Convert.ToString(a2), ref a3);
                 }
             }
         }
@@ -204,6 +229,17 @@ namespace TCQuoteWrapperAPILib
         public void SubUserConfig(object a0, object a1)
         {
             lock (_userConfigSubscriptions) { _userConfigSubscriptions.Add(Convert.ToString(a0) + "|" + Convert.ToString(a1)); }
+        }
+
+        /// <summary>The value last set under that query name; null until one was.</summary>
+        public dynamic GetUserConfig(string queryName)
+        {
+            lock (_userConfig)
+            {
+                foreach (KeyValuePair<string, string> entry in _userConfig)
+                    if (entry.Key.StartsWith(queryName + "|")) return entry.Value;
+            }
+            return null;
         }
 
         /// <summary>Answers with OnUserConfigUpdate when a value was set for that name; otherwise nothing comes back.</summary>

@@ -36,3 +36,9 @@ namespace TCQuoteWrapperAPILib
     public enum TCQuoteDataType { QUOTE_DATA_NOTIFY }
     public enum CommandMsgType { BASIC, CMD_OP_CHANNEL_INFO }
 }
+
+namespace TC
+{
+    /// <summary>The quote query kinds SubQuote takes, as data types: Tick is the trade (time and sale) data.</summary>
+    public enum QuoteQueryType { Tick = 1 }
+}
