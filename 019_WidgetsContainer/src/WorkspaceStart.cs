@@ -84,6 +84,7 @@ namespace WidgetsContainer
             typeof(PositionTracker.PositionTrackerModule),
             typeof(TechChart.TechChartModule),
             typeof(SpreadTechChart.SpreadTechChartModule),
+            typeof(TechnologyChart.TechnologyChartModule),
         };
 
         /// <summary>Bootstraps Prism with the host and trading services and the catalog's modules.</summary>

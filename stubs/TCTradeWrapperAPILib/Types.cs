@@ -55,4 +55,15 @@ namespace TCTradeWrapperAPILib
     public enum enum_OrderType { otMarket = 1, otLimit = 2, otHit = 10, otJoin = 11, otMarketWith5 = 22, otMarketWithLeftOverAsLimit = 24 }
     public enum AccountSummaryReportDataType { llReportQty_BuySell_AndNewPending, llReportQty_TimeSeqPos }
     public enum TM_CallBackType { cbt_SPOrderReport }
+    /// <summary>Kinds of account data (OnAccountUpdate's type, QueryAccountData's and GeneralQuery's data type). The first commit
+    /// gives no numbers: the stand-in's own, distinct, used alike by its feed and its callers.</summary>
+    public enum ACCOUNT_DATA_TYPE
+    {
+        ACCOUNT_DATA_TYPE_ACCOUNT = 1, ACCOUNT_DATA_TYPE_MARGIN = 2, ACCOUNT_DATA_TYPE_MARGIN_LIST = 3, ACCOUNT_DATA_TYPE_BANK = 4,
+        ACCOUNT_DATA_TYPE_BANKTRANSFER = 5, ACCOUNT_DATA_TYPE_TRANSPORTSTATE = 8, ACCOUNT_DATA_TYPE_COMMANDMSG = 9,
+        ACCOUNT_DATA_TYPE_SYSTEMSTATE = 10, ACCOUNT_DATA_TYPE_UI_EVENT = 11
+    }
+    /// <summary>OnCommandMsg's message type and code of the trading environment's state (the refused login is type 0).</summary>
+    public enum DATA_SYSTEMSTATE_TYPE { SYSTEM_DATA_STATE_TYPE_INFO = 1 }
+    public enum SYSTEM_DATA_STATE_CODE { SYSTEM_DATA_STATE_CODE_ENV_DISCONNECT = 0, SYSTEM_DATA_STATE_CODE_ENV_CONNECTED = 1 }
 }

@@ -2,6 +2,7 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Collections.Generic;
 using TechnologyChart.Model;
+using TechnologyChart.DataStruct;
 using SciChart.Charting.Model.ChartSeries;
 using SciChart.Charting.Visuals.RenderableSeries;
 namespace TechnologyChart.Controls
@@ -43,8 +44,7 @@ namespace TechnologyChart.Controls
                 IndicatorSettingProxyItemBase item = null;
                 switch (paramter)
                 {
-                    case ParameterTypeEnum.CalculatePeriod:
-                    case ParameterTypeEnum.MaxPointCount:
+                    case ParameterTypeEnum.Interval:
                         item = new IndicatorIntParameterSettingProxyItem(wapper, paramter);
                         break;
 

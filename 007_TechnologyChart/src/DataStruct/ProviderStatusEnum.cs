@@ -14,6 +14,14 @@ namespace TechnologyChart.DataStruct
 
         Reviced,
 
-        Make
+        Make,
+
+        /// <summary>
+        /// Ready for a new request: the value an unset status holds, the same as Finished, so a
+        /// maker or provider that has finished may be asked again (reload, older history).
+        /// </summary>
+        None = Finished,
+
+        Initialized = Finished
     }
 }

@@ -27,6 +27,19 @@ namespace TechnologyChart.Model {
         private Timer setY1Timer;
         private Timer findSciShartSurfaceTimer;
 
+        public BandRenderableSeriesViewModelWapper(System.Collections.ObjectModel.ObservableCollection<SciChart.Charting.Model.ChartSeries.IRenderableSeriesViewModel> renderableSeriesViewModels, System.Collections.ObjectModel.ObservableCollection<SciChart.Charting.Model.ChartSeries.IAxisViewModel> yaxisViewModels, bool isMain)
+            : base(renderableSeriesViewModels, yaxisViewModels, new SciChart.Charting.Model.ChartSeries.BandRenderableSeriesViewModel(), isMain) {
+            this.noBoxingViewModel = (SciChart.Charting.Model.ChartSeries.BandRenderableSeriesViewModel)this.renderableSeriesViewModel;
+            this.noBoxingDataSeries = new XyyKDataDataSeries<double> { SeriesName = GetYValueName() };
+            this.renderableSeriesViewModel.DataSeries = this.noBoxingDataSeries;
+            this.setY1Timer = new Timer(500) { AutoReset = false };
+            this.setY1Timer.Elapsed += this.SetY1Timer_Elapsed;
+            this.findSciShartSurfaceTimer = new Timer(500);
+            this.findSciShartSurfaceTimer.Elapsed += this.FindSciShartSurfaceTimer_Elapsed;
+            this.findSciShartSurfaceTimer.Start();
+            this.RestoreDefaultStyleExecute();
+        }
+
         #region Y1 public Propertys
 
         private double y1Value;

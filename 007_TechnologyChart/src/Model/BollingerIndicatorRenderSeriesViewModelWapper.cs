@@ -5,8 +5,8 @@ using SciChart.Charting;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Model.ChartSeries;
 using Puzzle.Predefine.Utilities;
+using Predefine.Utilities;
 using SciChart.Data.Model;
-using Puzzle.Predefine.UI.Utilities.Extensions;
 using System.Collections.ObjectModel;
 using TechnologyChart.Interface;
 

@@ -3,7 +3,7 @@ using SciChart.Charting.Model.ChartSeries;
 using TechnologyChart.DataStruct;
 using SciChart.Charting.Model.DataSeries;
 using Puzzle.Predefine.Utilities;
-using Puzzle.Predefine.UI.Utilities.Extensions;
+using Predefine.Utilities;
 using System.Collections.ObjectModel;
 using TechnologyChart.Interface;
 

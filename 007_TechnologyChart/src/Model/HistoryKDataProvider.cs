@@ -44,6 +44,13 @@ namespace TechnologyChart.Model {
 
         #region Methods
 
+        /// <summary>
+        /// The minute K event also carries the piecewise key, which these requests leave empty.
+        /// </summary>
+        private void OnKData(string symbol, int startTime, int endTime, int count, string piecewiseKey) {
+            OnKData(symbol, startTime, endTime, count);
+        }
+
         #region Data Callback
 
         /// <summary>查询数据返回</summary>

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Puzzle.Predefine.Utilities;
-using Puzzle.Predefine.UI.Utilities.Extensions;
 using SciChart.Charting.Model.ChartSeries;
 using TechnologyChart.DataStruct;
 using TechnologyChart.Interface;

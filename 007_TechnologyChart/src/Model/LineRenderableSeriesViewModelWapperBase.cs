@@ -5,7 +5,6 @@ namespace TechnologyChart.Model
     using i = System.Int32;
     using l = System.Collections.Generic.List<TechnologyChart.DataStruct.DataSeriesInfo>;
 
-    using Predefine.Core;
     using SciChart.Charting.Model.ChartSeries;
     using System.Collections.ObjectModel;
     using System.Windows.Media;

@@ -45,6 +45,7 @@ namespace TechnologyChart.ViewModels
                 this.selectedItem = value;
 
                 RaisePropertyChanged("SelectedItem");
+                OnSelectedItemChanged();
             }
         }
 

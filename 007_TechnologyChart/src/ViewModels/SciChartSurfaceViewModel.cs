@@ -1,6 +1,5 @@
 using Prism.Mvvm;
 using Prism.Regions;
-using Predefine.Core;
 using SciChart.Charting;
 using SciChart.Charting.Model.ChartSeries;
 using SciChart.Charting.Visuals.Annotations;

@@ -12,19 +12,12 @@ using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces;
 using SciChart.Charting.Model;
 using SciChart.Charting.Model.DataSeries;
-using SciChart.Charting.Model.DataSeries.SeriesSource;
 using SciChart.Charting.Visuals;
 using SciChart.Data.Model;
-using TechnologyChart.Const;
 using TechnologyChart.DataStruct;
-using TechnologyChart.Helper;
 using TechnologyChart.Model;
-using TechnologyChart.Services;
 using TechnologyChart.ViewModels;
 using SciChart.Charting.Visuals.Axes;
-using TechnologyChart.ExportModule;
-using TechnologyChart.FrameworkSlimExtension;
-using TechnologyChart.ModelForDataSeries;
 
 namespace TechnologyChart.Views
 {

@@ -23,6 +23,7 @@ namespace I4Framework
         private static readonly Dictionary<string, string[]> hostedApps = new Dictionary<string, string[]>
         {
             { "Master2", new[] { "WidgetsContainer", "WidgetsContainer.WorkspaceStart" } },
+            { "FutureMarginTransfer", new[] { "FutureMarginTransfer", "FutureMarginTransfer.UserControl1" } },
         };
 
         private static readonly string[] appManager = { "APPManager", "APPManager.MainContent" };

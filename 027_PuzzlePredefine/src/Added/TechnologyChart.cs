@@ -1,0 +1,14 @@
+namespace Predefine.Utilities
+{
+    /// <summary>
+    /// Number conversions of the technical chart (007): bar prices are decimals, the chart's
+    /// series take doubles.
+    /// </summary>
+    public static class DecimalExtensions
+    {
+        public static double ToDouble(this decimal value)
+        {
+            return (double)value;
+        }
+    }
+}
