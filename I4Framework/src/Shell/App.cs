@@ -49,6 +49,7 @@ namespace I4Framework
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
+            Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/I4Framework;component/src/Shell/BlackWindow.xaml") });
             LoadDictionaries();
             Func.SplashScreen = new SplashScreen(typeof(App).Assembly, "src/shell/splash.png");
             Func.SplashScreen.Show(false);
