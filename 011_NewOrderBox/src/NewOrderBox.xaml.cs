@@ -11,7 +11,6 @@ using System.Xml.Serialization;
 // TCore
 using I4Framework;
 using TCoreAPI;
-using TCoreAPI.OrderObject;
 using System.Windows.Media.Animation;
 using System.Diagnostics.Eventing.Reader;
 using Xceed.Wpf.Toolkit;

@@ -925,38 +925,6 @@ namespace NewOrderBox
             Func.UnRegisterMessage(this, "NewOrderBox_CheckTradeCostResult");
         }
 
-        /// <summary>
-        /// The work runs on a new thread, but Join blocks the caller until it ends. On return,
-        /// m_list_subSymbol and Dic_quotesymbol are empty, unless an unsubscribe call threw; in
-        /// that case the remaining symbols stay listed.
-        /// </summary>
-        public void UnSubAll()
-        {
-            Thread td = new Thread(new ThreadStart(delegate
-            {
-                try
-                {
-                    Func.SystemLogger(LogStatus.DEBUG_FILTER, this, "UnSubAll");
-                    foreach (string symbol in this.m_list_subSymbol)
-                    {
-                        Func.SystemLogger(LogStatus.DEBUG_FILTER, this, "UnSubSymbol:" + symbol);
-                        Func.SystemLogger(LogStatus.DEBUG_FILTER, this, "UnSubGreeks:" + symbol);
-                        // Each symbol is unsubscribed from both quotes and greeks.
-                        Quote.UnSubSymbol(QuoteAPI, 1, symbol);
-                        Quote.UnSubGreeks(QuoteAPI, symbol);
-
-                    }
-                    m_list_subSymbol.Clear();
-                    Dic_quotesymbol.Clear();
-                }
-                catch (Exception ex)
-                {
-                    Func.SystemLogger(LogStatus.ERROR, this, ex.Message + Environment.NewLine + ex.StackTrace);
-                }
-            }));
-            td.Start();//启动新线程
-            td.Join();
-        }
         #endregion
     }
 }

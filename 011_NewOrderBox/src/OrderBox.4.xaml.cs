@@ -10,7 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using TCoreAPI;
-using TCoreData;
+using static I4Framework.Define;
 using System.Windows.Threading;
 using I4Framework;
 
@@ -222,7 +222,7 @@ namespace NewOrderBox
                                         // ticks of the same type do not queue it again.
                                         this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate ()
                                         {
-                                            GetTradePreferenceSetting(m_symbol, _qty, isBasicEvent: true, isResetLimitPrice: true);
+                                            GetTradePreferenceSetting(m_symbol, _qty, true, true);
                                             // The sliced and iceberg settings are keyed by
                                             // "BrokerGroup-Account" plus the symbol, so a type
                                             // change refreshes them for the current account.

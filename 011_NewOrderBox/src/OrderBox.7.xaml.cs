@@ -13,16 +13,10 @@ using System.Windows.Media.Animation;
 using System.Collections.Concurrent;
 using System.IO;
 using Xceed.Wpf.Toolkit;
-using TCoreAPI.Data;
 using static I4Framework.Define;
-using static TCoreAPI.Define;
-using static MutilControl.Data;
-using static TCoreAPI.Data.SPolicyDataCenter;
-using static TCoreAPI.Data.Qt370Config;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using TCoreAPI.OverwriteDAO;
 using Newtonsoft.Json.Linq;
 
 namespace NewOrderBox

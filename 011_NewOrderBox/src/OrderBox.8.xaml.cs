@@ -9,8 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using TCoreAPI;
-using TCoreAPI.OrderAPI;
-using TCoreAPI.QuoteAPI;
 
 
 namespace NewOrderBox

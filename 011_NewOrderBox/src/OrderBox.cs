@@ -376,7 +376,7 @@ namespace NewOrderBox
                 this.DataContext = orderData;
                 // Trade-cost checking is on only when the user setting reads exactly "1"; a
                 // missing entry falls back to "0".
-                if (TCoreAPI.Util.ReadString("NewOrderBox", "CheckTradeCost", "0", this.user_setting_file, "utf-8", 1024) == "1")
+                if (TCoreAPI.Util.ReadString("NewOrderBox", "CheckTradeCost", "0", user_setting_file, "utf-8", 1024) == "1")
                 {
                     orderData.CheckTradeCost = true;
                 }

@@ -491,6 +491,7 @@ namespace NewOrderBox
                             Bconn = true;
                             Func.UpdateUI();
                             QuoteAPI.OnUserConfigUpdate += QuoteAPI_OnUserConfigUpdate;
+                            QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
                             if (string.IsNullOrEmpty(topic))
                             {
                                 // The topic name is unique per control instance, and

@@ -8,7 +8,7 @@ namespace NewOrderBox
     /// visibility flags. Each setter returns early on an unchanged value, so bindings are only
     /// notified of real changes.
     /// </summary>
-    public class OrderBoxData : INotifyPropertyChanged
+    public partial class OrderBoxData : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
         /// <summary>

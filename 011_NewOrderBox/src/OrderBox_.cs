@@ -248,9 +248,9 @@ namespace NewOrderBox
 
                         int BreakRefMultiple = 0;
                         decimal BreakRefPercent = 0;
-                        if (this.BreakRefMultiple.TryGetValue(exchange, out BreakRefMultiple))
+                        if (OrderBox.BreakRefMultiple.TryGetValue(exchange, out BreakRefMultiple))
                         {
-                            if (this.BreakRefPercent.TryGetValue(exchange, out BreakRefPercent))
+                            if (OrderBox.BreakRefPercent.TryGetValue(exchange, out BreakRefPercent))
                             {
                                 TCoreAPI.Logger.Debug(this, $"[CheckBreakRefPrice] exchange={exchange} multiple={BreakRefMultiple} percent={BreakRefPercent}");
 

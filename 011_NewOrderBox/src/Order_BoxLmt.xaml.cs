@@ -9,13 +9,9 @@ using System.Windows.Controls;
 using System.Diagnostics;
 
 using I4Framework;
-using MainUI;
 using NewOrderBox;
 
 using TCoreAPI;
-using TCoreAPI.Parser;
-using TCoreAPI.Parser.Data;
-using TCoreClient;
 
 using Xceed.Wpf.Toolkit;
 using Newtonsoft.Json;

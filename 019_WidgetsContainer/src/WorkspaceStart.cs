@@ -85,6 +85,10 @@ namespace WidgetsContainer
             typeof(TechChart.TechChartModule),
             typeof(SpreadTechChart.SpreadTechChartModule),
             typeof(TechnologyChart.TechnologyChartModule),
+            typeof(PositionModule.PositionModule),
+            typeof(CombPositionModule.CombPositionModule),
+            typeof(PositionAnalyzer.PositionAnalyzerModule),
+            typeof(PositionAnalyzerPortfolio.PositionAnalyzerPortfolioModule),
         };
 
         /// <summary>Bootstraps Prism with the host and trading services and the catalog's modules.</summary>

@@ -1,12 +1,10 @@
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
-using PositionAnalyzer.Utilities.Interfaces;
 using PositionAnalyzer.Views;
 using Puzzle;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Interfaces.Commands;
 using Puzzle.Predefine.Interfaces.Culture;
 using Puzzle.Predefine.Interfaces.Menu;
 using Puzzle.Predefine.Interfaces.Services;

@@ -3,9 +3,7 @@ using PositionModule.Views;
 using Prism.Mvvm;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Services.Server;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Interfaces.Services.Administration;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using System;
@@ -19,6 +17,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using TCoreAPI;
+using static PositionModule.PositionModule;
 
 namespace PositionModule.DataStruct
 {

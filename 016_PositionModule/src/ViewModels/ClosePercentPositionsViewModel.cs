@@ -7,6 +7,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using Prism.Mvvm;
+using static PositionModule.PositionModule;
 
 namespace PositionModule.ViewModels
 {
@@ -223,6 +224,11 @@ namespace PositionModule.ViewModels
         /// 來源
         /// </summary>
         public ObservableCollection<PercentItem> ItemsSource { get; } = new ObservableCollection<PercentItem>();
+
+        /// <summary>The view's XAML creates this view model as its DataContext, with the workspace's language service.</summary>
+        public ClosePercentPositionsViewModel() : this(CommonServiceLocator.ServiceLocator.Current.GetInstance<ILanguageSupport>())
+        {
+        }
 
         /// <summary>
         /// Initializes an instance of the <see cref="ClosePercentPositionsViewModel" /> class.

@@ -1,5 +1,4 @@
 using PositionModule.DataStruct;
-using Puzzle.ViewModels.Models;
 
 namespace PositionModule.ViewModels
 {

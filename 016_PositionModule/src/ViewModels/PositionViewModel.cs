@@ -27,9 +27,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using Xceed.Wpf.Toolkit;
 using System.Windows.Input;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
-using Puzzle.Predefine.Domains.Infrastructure.Trading;
-using Puzzle.Predefine.Domains.Infrastructure.Trading.Order;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -112,7 +109,7 @@ namespace PositionModule.ViewModels
         {
             get
             {
-                return new RelayCommand(ReloadCommandExcute, CanReloadCommandExcute);
+                return new RelayCommand(o => ReloadCommandExcute(), o => CanReloadCommandExcute());
             }
         }
 
@@ -261,6 +258,11 @@ namespace PositionModule.ViewModels
         private Dictionary<string, QuoteData> m_dicFutureQuote = new Dictionary<string, QuoteData>();
 
         private string m_txid = "";
+        /// <summary>The view's XAML creates this view model as its DataContext, with the services the module resolved.</summary>
+        public PositionViewModel() : this(PositionModule.m_objQuoteService, PositionModule.OrderService, CommonServiceLocator.ServiceLocator.Current.GetInstance<ICommonLogsFactory>())
+        {
+        }
+
         public PositionViewModel(IQuoteService quoteService, IOrderService orderService, ICommonLogsFactory commonLogsFactory)
         {
             //当前线程者的同步上下文

@@ -5,11 +5,9 @@ using System.Windows.Input;
 using Predefine.Utilities;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Order;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using PositionModule.DataStruct;
 using PositionModule.ViewModels;
-using TCore.PostMessager;
 
 namespace PositionModule.Views
 {

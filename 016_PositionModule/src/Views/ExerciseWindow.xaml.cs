@@ -2,7 +2,6 @@ using I4Framework;
 using PositionModule.DataStruct;
 using PositionModule.Models;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Services.Quote.Entities;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

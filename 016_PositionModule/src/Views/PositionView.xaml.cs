@@ -34,6 +34,7 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Windows.Input;
 
+using static PositionModule.PositionModule;
 
 namespace PositionModule.Views
 {
@@ -285,7 +286,7 @@ namespace PositionModule.Views
                 // ObservableCollection of DataGridColumnSetting is ignored.
                 if (Group.ToString() == "PositionModule_ChangeColumnShowHide" + this.GetHashCode())
                 {
-                    var tmp = MsgData as ObservableCollection<PositionModule.DataStruct.DataGridColumnSetting>;
+                    var tmp = MsgData as ObservableCollection<global::PositionModule.DataStruct.DataGridColumnSetting>;
                     if (tmp != null)
                     {
                         ChangeGridVisibleByRecord(tmp);
@@ -807,13 +808,13 @@ namespace PositionModule.Views
                 PositionViewData _changingData = fe.DataContext as PositionViewData;
                 if (_changingData != null)
                 {
-                    SendOpenWidget((_changingData).Symbol, MenuGroupItems.PositionOpenFlash, "0", "0", _changingData.BrokerID, _changingData.AccountID, _changingData.Exchange, _changingData.SymbolType);
+                    SendOpenWidget((_changingData).Symbol, MenuGroupItems.FlashOrderBoxView, "0", "0", _changingData.BrokerID, _changingData.AccountID, _changingData.Exchange, _changingData.SymbolType);
                     return;
                 }
             }
             if (viewModel.SelectedPosition != null)
             {
-                SendOpenWidget(viewModel.SelectedPosition.Symbol, MenuGroupItems.PositionOpenFlash, "0", "0", viewModel.SelectedPosition.BrokerID, viewModel.SelectedPosition.AccountID, viewModel.SelectedPosition.Exchange, viewModel.SelectedPosition.SymbolType);
+                SendOpenWidget(viewModel.SelectedPosition.Symbol, MenuGroupItems.FlashOrderBoxView, "0", "0", viewModel.SelectedPosition.BrokerID, viewModel.SelectedPosition.AccountID, viewModel.SelectedPosition.Exchange, viewModel.SelectedPosition.SymbolType);
             }
 
         }
@@ -826,13 +827,13 @@ namespace PositionModule.Views
                 PositionViewData _changingData = fe.DataContext as PositionViewData;
                 if (_changingData != null)
                 {
-                    SendOpenWidget(_changingData.Symbol, MenuGroupItems.PositionOrderTicket, "0", "0", _changingData.BrokerID, _changingData.AccountID, _changingData.Exchange, _changingData.SymbolType);
+                    SendOpenWidget(_changingData.Symbol, MenuGroupItems.OrderTicket, "0", "0", _changingData.BrokerID, _changingData.AccountID, _changingData.Exchange, _changingData.SymbolType);
                     return;
                 }
             }
             if (viewModel.SelectedPosition != null)
             {
-                SendOpenWidget(viewModel.SelectedPosition.Symbol, MenuGroupItems.PositionOrderTicket, "0", "0",viewModel.SelectedPosition.BrokerID, viewModel.SelectedPosition.AccountID,  viewModel.SelectedPosition.Exchange, viewModel.SelectedPosition.SymbolType);
+                SendOpenWidget(viewModel.SelectedPosition.Symbol, MenuGroupItems.OrderTicket, "0", "0",viewModel.SelectedPosition.BrokerID, viewModel.SelectedPosition.AccountID,  viewModel.SelectedPosition.Exchange, viewModel.SelectedPosition.SymbolType);
             }
         }
 
@@ -858,7 +859,7 @@ namespace PositionModule.Views
                 // The candlestick chart is used when the culture file defines a CandlestickChart
                 // entry; otherwise the trend chart opens.
                 if (dict_widget_name.ContainsKey("CandlestickChart"))
-                    SendOpenWidget(symbol, MenuGroupItems.PositionOpenCandlestickChart);
+                    SendOpenWidget(symbol, MenuGroupItems.PresetCandleChart);
                 else
                     SendOpenWidget(symbol, MenuGroupItems.PositionOpenTrendChart);
             }
@@ -1363,7 +1364,7 @@ namespace PositionModule.Views
                 }
                 if (!String.IsNullOrEmpty(symbol))
                 {
-                    SendOpenWidget(symbol, MenuGroupItems.PositionOpenTechChart);
+                    SendOpenWidget(symbol, MenuGroupItems.TechChartView);
                     return;
                 }
             }
@@ -1393,7 +1394,7 @@ namespace PositionModule.Views
                 }
                 if (!String.IsNullOrEmpty(symbol))
                 {
-                    SendOpenWidget(symbol, MenuGroupItems.PositionOpenTradingViewChart);
+                    SendOpenWidget(symbol, MenuGroupItems.TVChartView);
                     return;
                 }
             }

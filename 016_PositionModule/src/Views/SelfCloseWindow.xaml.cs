@@ -6,9 +6,9 @@ using System.Windows.Input;
 using Xceed.Wpf.Toolkit;
 using PositionModule.DataStruct;
 using I4Framework;
-using Puzzle.Predefine.Domains.Helpers;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Order;
+using static PositionModule.PositionModule;
 
 namespace PositionModule.Views
 {

@@ -37,13 +37,11 @@ namespace Puzzle.Predefine.Domains
         public string SpreadGuid { get; set; }
     }
 
-    public class OpenWidgetByClassTypeEventPlatformArgs : EventPlatformArgs
+    public class OpenWidgetByClassTypeEventPlatformArgs : OpenWidgetEventPlatformArgs
     {
         public OpenWidgetByClassTypeEventPlatformArgs(object sender) : base(sender)
         {
         }
-        public bool AddNewWindow { get; set; }
-        public ClassTypeInfo ClassTypeInfo { get; set; }
         public object Tag { get; set; }
     }
 

@@ -22,6 +22,7 @@ namespace Puzzle.Predefine.Interfaces
         public string ChasePriceD { get; set; }
         public string ChasePriceE { get; set; }
         public string Formula { get; set; }
+        public int TicksSize { get; set; }
         public int MultiplierA { get; set; }
         public int MultiplierB { get; set; }
         public int MultiplierC { get; set; }

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Media;
-using FlashOrderBox.Ini;
 using FlashOrderBox.ViewModels;
 using I4Framework;
 using Prism.Mvvm;

@@ -2,16 +2,7 @@ using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Windows.Controls;
 using I4Framework;
-using Predefine.Contracts;
-using Predefine.Enums;
-using Predefine.Models;
-using Predefine.Models.TradingDataModels;
 using TCoreAPI;
-using Predefine.Constants;
-using Predefine.Utils;
-using Xceed.Wpf.Toolkit.Primitives;
-using static Predefine.Constants.TCoreAPIConstants;
-using static Predefine.Constants.PropertyNameConstants;
 using System.Resources;
 
 namespace FlashOrderBox.DataModels

@@ -9,7 +9,7 @@ using System.Threading;
 namespace FlashOrderBox.ViewModels
 {
     /// <summary>
-    /// State behind the quick-quantity buttons. In Clear mode a button sets the quantity; in any
+    /// State behind the quick-quantity buttons. In Set mode a button sets the quantity; in any
     /// other mode it adds to the quantity.
     /// </summary>
     public class NumberSetterControlViewModel : BindingDataBase
@@ -545,7 +545,7 @@ namespace FlashOrderBox.ViewModels
         public NumberSetterControlViewModel()
         {
             synchronizationContext = SynchronizationContext.Current;
-            this.PositionQtyClickCommand = new RelayCommand(this.PositionQtyClickCommanndExecute, this.PositionQtyClickCommanndCanExecute);
+            this.PositionQtyClickCommand = new RelayCommand(o => this.PositionQtyClickCommanndExecute(), o => this.PositionQtyClickCommanndCanExecute());
         }
 
         /// <summary>
@@ -567,7 +567,7 @@ namespace FlashOrderBox.ViewModels
             }
             if (int.TryParse(tmpSende, out var parameter))
             {
-                if (this.NumberSetterOperatingType == NumberSetterOperatingTypeEnum.Clear)
+                if (this.NumberSetterOperatingType == NumberSetterOperatingTypeEnum.Set)
                 {
                     this.CurrentNumber = parameter;
                 }
@@ -585,7 +585,7 @@ namespace FlashOrderBox.ViewModels
         /// <returns>顯示數字字串，大於千為Ｋ單位</returns>
         private string GetDisplayNumber(int number)
         {
-            return (this.NumberSetterOperatingType == NumberSetterOperatingTypeEnum.Clear ? string.Empty : IsAddInsertChar) + (number > ReplaceUnit ? (number / ReplaceUnit) + ReplaceUnitChar : number.ToString());
+            return (this.NumberSetterOperatingType == NumberSetterOperatingTypeEnum.Set ? string.Empty : IsAddInsertChar) + (number > ReplaceUnit ? (number / ReplaceUnit) + ReplaceUnitChar : number.ToString());
         }
     }
 }

@@ -6,17 +6,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using FlashOrderBox.DataModels;
-using FlashOrderBox.Messenger;
 using Newtonsoft.Json;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Base.Bases;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using Puzzle.Predefine.MessageHub;
 using Predefine.Utilities;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Events.ViewPartEvents;
-using Puzzle.Predefine.Interfaces.Containers;
 
 namespace FlashOrderBox.Views
 {

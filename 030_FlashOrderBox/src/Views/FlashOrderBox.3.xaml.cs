@@ -1,15 +1,10 @@
 using FlashOrderBox.DataModels;
-using FlashOrderBox.Helpor;
 using FlashOrderBox.Properties;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Enums;
-using Puzzle.Predefine.Event;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Models.Arguments.FirstReport;
-using Puzzle.Predefine.Models.Quotes;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -18,10 +13,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using Puzzle.Common.Abstracts.Window;
-using Puzzle.Interfaces.Events;
-using Puzzle.DI;
-using TCoreAPI.Common.Enums;
 
 namespace FlashOrderBox.Views
 {

@@ -1,7 +1,4 @@
 using FlashOrderBox.DataModels;
-using FlashOrderBox.Helpers;
-using FlashOrderBox.Model;
-using FlashOrderBox.Utilities;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -14,20 +11,13 @@ using System.Windows.Documents;
 using Xceed.Wpf.Toolkit;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Utilities;
-using Puzzle.Client;
-using Puzzle.Predefine.Enum.Translator;
 using System.Windows.Threading;
 using Puzzle.Predefine.Domains.Services.Order;
 using System.Net.NetworkInformation;
-using Puzzle.Predefine.Domains.Services.Account;
-using Puzzle.Predefine.Enum.Services.Account;
 using Prism.Events;
-using Puzzle.Predefine.Models;
 using Puzzle.Predefine.Enum.Services.Order;
 using System.Windows.Media.Animation;
-using Puzzle.Predefine.Domains.Services.Profit;
 using Prism.Regions;
-using Puzzle.Predefine.Enum.Share;
 
 namespace FlashOrderBox.Views
 {

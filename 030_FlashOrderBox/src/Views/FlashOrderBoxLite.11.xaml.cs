@@ -1,7 +1,6 @@
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Services.Casting;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Enum.Services.Order;
@@ -13,14 +12,11 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Interfaces.Services.Reference;
-using Puzzle.Predefine.Model.Service.Reference;
 using I4Framework;
-using Puzzle.Infrastructure.Events;
 using System.Collections.Generic;
-using FlashOrderBox.DataLogic;
 using Xceed.Wpf.Toolkit;
 using Puzzle.Predefine.Domains.Services.Quote;
+using DataGridColumnsView = OrderTicket.Views.DataGridColumnsView;
 
 namespace FlashOrderBox.Views
 {

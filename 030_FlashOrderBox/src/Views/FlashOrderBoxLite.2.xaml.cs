@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using FlashOrderBox.DataModels;
-using FlashOrderBox.Resources;
 using FlashOrderBox.ViewModels;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;

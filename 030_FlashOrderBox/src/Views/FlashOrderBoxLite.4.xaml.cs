@@ -1,26 +1,12 @@
 using FlashOrderBox.DataModels;
-using FlashOrderBox.SmartOption;
-using FlashOrderBox.TPlusOption;
 using I4Framework;
 using static I4Framework.Define;
 using Newtonsoft.Json;
 using Prism.Events;
 using Puzzle;
-using Puzzle.Config;
-using Puzzle.Config.Infrastructure;
-using Puzzle.Domains;
-using Puzzle.Domains.Services.Account;
-using Puzzle.Domains.Services.Order;
-using Puzzle.Domains.Services.Quote;
-using Puzzle.Extensions;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Extensions;
-using Puzzle.Predefine.Infrastructure;
-using Puzzle.Predefine.Listener;
-using Puzzle.Services;
-using Puzzle.Utils.Helping;
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -28,13 +14,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using FlashOrderBox.Controllers;
-using Puzzle.Infrastructure;
 using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
 using Keyboard = System.Windows.Input.Keyboard;
-using Puzzle.Predefine.Domains.Services.Position;
-using Xceed.Wpf.Toolkit.Primitives;
 
 namespace FlashOrderBox.Views
 {

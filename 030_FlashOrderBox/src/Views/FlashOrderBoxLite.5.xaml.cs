@@ -1,4 +1,3 @@
-using FlashOrderBox.Class.CustomInstruments;
 using FlashOrderBox.DataModels;
 using Puzzle.Predefine.Domains.Services.Order;
 using System;
@@ -10,16 +9,9 @@ using System.Windows.Input;
 using System.Collections.Concurrent; // .NET Framework 4.8 支援
 using System.Windows.Threading;
 using System.Collections.Generic;
-using Puzzle.AccountAgent.Domains.Common;
-using Puzzle.Predefine.Domains.Common;
 using Newtonsoft.Json;
 using Xceed.Wpf.Toolkit;
-using Puzzle.Predefine.Domains.Setting.View;
-using Puzzle.Predefine.Domains.Common.Account;
-using Puzzle.Predefine.Domains.Services.Account;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using TCoreAPI;
-using SmartPlatform.Domains.DataModels.Bussiness;
 using System.Windows.Media.Animation;
 
 namespace FlashOrderBox.Views

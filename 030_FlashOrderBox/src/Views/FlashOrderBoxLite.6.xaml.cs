@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using FlashOrderBox.Modules;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Puzzle.Predefine.Domains;

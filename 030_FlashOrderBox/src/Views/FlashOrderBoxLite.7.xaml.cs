@@ -1,13 +1,8 @@
-using FlashOrderBox.Base;
 using FlashOrderBox.DataModels;
 using I4Framework;
-using I4Sample;
 using Predefine.Domains.Infrastructure.ConfigData;
-using Predefine.Domains.Services.Order;
-using Predefine.Domains.Symbol;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Services.Order;
-using PuzzleUI.Commands;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -20,15 +20,10 @@ using System.Windows.Threading;
 using System.Windows.Automation;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.Services.Trading;
 using Puzzle.Predefine.Enum.Services.Order;
-using Puzzle.Predefine.Enum.Services.SmartTrader;
-using TCoreAPI.Domains;
 using static I4Framework.Define;
-using static FlashOrderBox.Function;
 using Prism.Events;
 using FlashOrderBox.DataModels;
-using static TCoreAPI.DriveModels.Flash360;
 
 namespace FlashOrderBox.Views
 {

@@ -13,7 +13,7 @@ namespace FlashOrderBox.Views {
     /// <summary>
     /// FlashOrderBoxLite
     /// </summary>
-    public partial class FlashOrderBoxLite : Puzzle.Predefine.Domains.SimpleSymbolWidget, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
+    public partial class FlashOrderBoxLite : Puzzle.Predefine.Domains.SimpleSymbolWidget {
         
         /// <summary>
         /// Only group accounts are refreshed here. The account list is searched for the entry with

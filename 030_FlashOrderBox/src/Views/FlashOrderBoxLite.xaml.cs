@@ -1,18 +1,12 @@
 using FlashOrderBox.DataModels;
-using FlashOrderBox.Mvvm;
 using FlashOrderBox.Properties;
-using FlashOrderBox.Service;
-using I4.LogReplay.Subscribers;
 using I4Framework;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Prism.Events;
-using Puzzle.Predefine.Abstractions;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Events;
-using Puzzle.Predefine.Infos;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -29,7 +23,6 @@ using System.Windows.Threading;
 using TCoreAPI;
 using Util = TCoreAPI.Util;
 using Puzzle.Predefine;
-using TCoreAPI.EventModel;
 
 namespace FlashOrderBox.Views
 {

@@ -1,4 +1,3 @@
-using FlashOrderBox.CustomControl;
 using FlashOrderBox.DataModels;
 using FlashOrderBox.ViewModels;
 using I4Framework;
@@ -9,9 +8,7 @@ using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.DataAccessObjects.DTOs.Orders;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Infrastructure.ConfigData;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using System;
@@ -22,13 +19,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using TCoreAPI.DataType;
-using Puzzle.Interfaces.Services.Order;
-using Puzzle.Predefine.Domains.Services.MarketData;
-using Puzzle.Predefine.Domains.Defines;
 using Prism.Ioc;
-using Puzzle.Services.Extension;
-using Puzzle.Predefine.Domains.Services.Extension;
 
 namespace FlashOrderBox.Views
 {

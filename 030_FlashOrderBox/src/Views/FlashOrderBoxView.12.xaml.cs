@@ -22,7 +22,7 @@ namespace FlashOrderBox.Views
     /// <summary>
     /// FlashOrderBoxView.xaml 的互動邏輯
     /// </summary>
-    public partial class FlashOrderBoxView : SimpleSymbolWidget, IComponentConnector, IStyleConnector
+    public partial class FlashOrderBoxView : SimpleSymbolWidget
     {
         /// <summary>
         /// This shows the flatten, close-net, lock-net and reverse columns according to their

@@ -7,9 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using FlashOrderBox.BlackSet;
 using FlashOrderBox.DataModels;
-using FlashOrderBox.Models;
 using I4Framework;
 using static I4Framework.Define;
 using Newtonsoft.Json;
@@ -17,15 +15,9 @@ using Newtonsoft.Json.Linq;
 using Predefine;
 using Prism.Events;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Json.Services.Order;
-using Puzzle.Predefine.Domains.Object;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.Services.Order.Json;
-using Puzzle.Predefine.Domains.Widget;
 using Puzzle.Predefine.Enum.Services.Order;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Shared.Services.Order;
-using Puzzle.Predefine.Utility;
 using TCoreAPI;
 
 namespace FlashOrderBox.Views

@@ -1,13 +1,9 @@
 using FlashOrderBox.DataModels;
-using FlashOrderBox.Providers;
 using FlashOrderBox.ViewModels;
 using I4Framework;
 using static I4Framework.Define;
 using Prism.Ioc;
-using Puzzle.Interfaces.Domains;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Ioc;
-using Puzzle.Predefine.Commands;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -16,27 +16,15 @@ using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using Xceed.Wpf.Toolkit;
 using Point = System.Windows.Point;
-using Line = Puzzle.Predefine.Domains.Line;
 using Path = System.Windows.Shapes.Path;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Data;
-using Puzzle.Predefine.Domains.Service;
 using FlashOrderBox.DataModels;
-using FlashOrderBox.FlashOrderBoxService;
-using FlashOrderBox.Functions;
 using TCoreAPI;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.Data.MarketData;
-using Puzzle.Predefine.Domains.OrderMonitorService;
-using FlashOrderBox.Messages;
-using static Puzzle.Predefine.Domains.TickSizeData;
-using ClickableTransparentVisual;
-using Puzzle.Predefine.Domains.Service.Authorization;
 using Prism.Events;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using FlashOrderBox.ViewModels;
-using Predefine.Functions;
 using I4Framework;
 
 namespace FlashOrderBox.Views

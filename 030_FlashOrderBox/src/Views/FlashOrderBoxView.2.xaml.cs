@@ -1,20 +1,14 @@
 namespace FlashOrderBox.Views;
 
 using FlashOrderBox.DataModels;
-using FlashOrderBox.Services.Stream;
 using I4Framework;
 using static I4Framework.Define;
 using I4Framework.Utilities;
 using Newtonsoft.Json;
 using Prism.Commands;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Interfaces.Services.Commands;
-using Puzzle.Interfaces.Services.Events;
-using Puzzle.Layout.Domains;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.Services.Quotation;
-using Puzzle.Predefine.Domains.Services.Quotation.Data;
 using Puzzle.Predefine.Enum.Services.Order;
 using System;
 using System.Collections.Generic;

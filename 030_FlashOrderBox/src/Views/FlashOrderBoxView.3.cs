@@ -24,14 +24,7 @@ using System.Windows.Threading;
 using Newtonsoft.Json.Linq;
 using Prism.Commands;
 using Prism.Mvvm;
-using Puzzle.Predefine.Interfaces.Services.Market;
-using Puzzle.Predefine.Domains.Services.Market;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using Puzzle.Predefine.Interfaces.Services.Store;
-using Puzzle.Predefine.Interfaces.Services.Control;
-using Puzzle.Predefine.Events.Market;
-using Puzzle.Predefine.Events.Store;
-using Puzzle.Predefine.Events.Order;
 
 #endregion
 
@@ -40,9 +33,8 @@ using Puzzle.Predefine.Events.Order;
 using Xceed.Wpf.Toolkit;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Symbols;
-using Puzzle.Predefine.Domains.Services.Automation;
 using Puzzle.Predefine.Interfaces.Infrastructure;
+using DataGridColumnsView = OrderTicket.Views.DataGridColumnsView;
 
 #endregion
 

@@ -17,7 +17,7 @@ using Position = Puzzle.Predefine.Domains.Services.Order.Position;
 
 namespace FlashOrderBox.Views
 {
-    public partial class FlashOrderBoxView : SimpleSymbolWidget, IComponentConnector, IStyleConnector
+    public partial class FlashOrderBoxView : SimpleSymbolWidget
     {
         /// <summary>
         /// Detaches every quote, trade and order-service handler this widget attached, so a closed

@@ -4,26 +4,13 @@ using System.Windows;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Services.Trade;
-using Puzzle.Predefine.Domains.Trove;
-using Puzzle.Predefine.Domains.Users;
-using Puzzle.Predefine.Domains.Widget;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.WPF.UI.Assist.CsvAssist;
 using FlashOrderBox.DataModels;
-using Puzzle.Predefine.WPF.UI.Assist;
 using Puzzle.Predefine.Domains.Services;
 using System.Windows.Controls;
-using Puzzle.Predefine.Interfaces.Services.Trade;
-using Puzzle.Predefine.Domains.Messages;
 using TCoreAPI;
-using Puzzle.Predefine.WPF.MVVMBase;
-using Puzzle.Predefine.Domains.Configuration;
-using Puzzle.Predefine.Interfaces.Datas;
 using Xceed.Wpf.Toolkit;
-using FlashOrderBox.Tools;
-using TCoreInterface;
 using Newtonsoft.Json.Linq;
 
 namespace FlashOrderBox.Views

@@ -1,10 +1,4 @@
 using FlashOrderBox.DataModels;
-using FlashOrderBox.Helper;
-using FlashOrderBox.LogUtilities;
-using I4Form.Instrument;
-using I4Form.Model;
-using I4Form.Model.Greeks;
-using I4Form.ViewModel;
 using I4Framework;
 using Newtonsoft.Json;
 using Predefine.Utilities;

@@ -1,25 +1,13 @@
-using Eor;
 using FlashOrderBox.DataModels;
 using I4Framework;
 using Newtonsoft.Json;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Commands;
-using Puzzle.Predefine.Domains.Commands.Order;
-using Puzzle.Predefine.Domains.Controls;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.Views;
-using Puzzle.Predefine.Enum.Main;
 using Puzzle.Predefine.Enum.Services.Order;
-using Puzzle.Predefine.Events;
-using Puzzle.Predefine.Events.Main;
-using Puzzle.Predefine.Events.Order;
-using Puzzle.Predefine.Events.Quotes;
-using Puzzle.Predefine.Extensions;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Tools;
 using TCoreAPI;
 using System;
 using System.Collections.Concurrent;
@@ -32,13 +20,12 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Threading;
-using static FlashOrderBox.DataModels.CommonHelper;
 using ExecType = Puzzle.Predefine.Enum.Services.Order.ExecType;
 using ListSortDirection = System.ComponentModel.ListSortDirection;
 
 namespace FlashOrderBox.Views;
 
-public partial class FlashOrderBoxView : SimpleSymbolWidget, IComponentConnector, IStyleConnector
+public partial class FlashOrderBoxView : SimpleSymbolWidget
 {
 	
 	private void DoUnSubSymbol(string symbol)

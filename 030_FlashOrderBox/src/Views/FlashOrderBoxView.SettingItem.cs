@@ -9,11 +9,9 @@ using I4Framework;
 
 using Puzzle.Predefine;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.DB;
 using Puzzle.Predefine.Domains.Services;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Helper;
 
 using FlashOrderBox;
 using FlashOrderBox.DataModels;

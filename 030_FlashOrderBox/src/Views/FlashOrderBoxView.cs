@@ -1,20 +1,11 @@
 using FlashOrderBox.DataModels;
-using FlashOrderBox.Models;
 using FlashOrderBox.Properties;
-using I4PrivateSetting;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Predefine;
-using PredefineGlobalType;
-using PredefineGlobalType.Proto.Quote;
-using PredefineGlobalType.ProtoOrder;
-using Puzzle.Domains;
-using Puzzle.Domains.Services.Account;
-using Puzzle.Domains.Services.Order;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Extension;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -28,9 +19,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using TradingAPIWrapper;
-using TradingSystemAPIWrapper;
-using TradingSystemExtendedImport;
 using Puzzle.Predefine.Domains.Services.Order;
 
 namespace FlashOrderBox.Views

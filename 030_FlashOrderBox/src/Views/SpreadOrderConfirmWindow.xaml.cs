@@ -1,8 +1,6 @@
-using FlashOrderBox.Models;
 using FlashOrderBox.ViewModels;
 using I4Framework;
 using static I4Framework.Define;
-using Predefine.Database.DataModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,22 +8,11 @@ using System.Reflection;
 using System.IO;
 using TCoreAPI;
 using System.Windows.Input;
-using Repository;
 using Prism.Events;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using TCoreAPI.DCEFunction;
-using Puzzle.OrderManagementV2.Tools;
-using Puzzle.OrderManagement.Models;
-using Puzzle.Predefine.Database.DataModel;
-using Infrastructure.RealtimeV5;
-using Puzzle.Predefine.Domains.Notification.Message;
-using IPC.Interface;
-using IPC.Notification.Message;
-using IPC.Model;
-using Puzzle.Predefine.Domains.Notification;
 
 namespace FlashOrderBox.Views
 {

@@ -1,13 +1,9 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using TCore.PostOffice;
 using TCoreAPI;
-using TCore.QuoteClient;
-using FlashOrderBox.Models;
 using I4Framework;
 using static I4Framework.Define;
-using Predefine.Database;
 using FlashOrderBox.ViewModels;
 
 namespace FlashOrderBox.Views

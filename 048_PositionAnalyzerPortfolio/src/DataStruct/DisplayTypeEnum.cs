@@ -26,5 +26,7 @@ public enum ShowTypeEnum
 public enum SkewTypeEnum
 {
     Static,
-    Dynamic
+    Dynamic,
+    /// <summary>Each underlying's IV is asked once and given to every provider of its symbols.</summary>
+    Vol
 }

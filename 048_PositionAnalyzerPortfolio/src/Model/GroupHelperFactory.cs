@@ -6,14 +6,14 @@ namespace PositionAnalyzerPortfolio.Model
     internal static class GroupHelperFactory
     {
         /// <summary>
-        /// Any value other than ExpirationDate, including ones added later, falls back to grouping
+        /// Any value other than Expirations, including ones added later, falls back to grouping
         /// by symbol and month.
         /// </summary>
         public static GroupHelperBase GetFilter(ISymbolInfoService symbolInfoService, FiltersGroupTypeEnum filtersGroupTypeEnum)
         {
             switch (filtersGroupTypeEnum)
             {
-                case FiltersGroupTypeEnum.ExpirationDate:
+                case FiltersGroupTypeEnum.Expirations:
                     return new ExpirationDateGroupHelper(symbolInfoService);
                 default:
                     return new SymbolMonthGroupHelper(symbolInfoService);

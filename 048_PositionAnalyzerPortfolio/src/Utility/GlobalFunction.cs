@@ -3,13 +3,13 @@ using PositionAnalyzerPortfolio.DataStruct;
 
 namespace PositionAnalyzerPortfolio.Utility
 {
-    internal class GlobalFunction
+    internal static class GlobalFunction
     {
         /// <summary>
         /// Field 0 of the dotted symbol is skipped; fields 1 to 5 fill Type, Exchange, Variety,
         /// Month and CallPut. Returns null only for null or empty input.
         /// </summary>
-        public static TCoreSymbolInfo ParseTCoreSymbol(string strSymbol)
+        public static TCoreSymbolInfo ParseTCoreSymbol(this string strSymbol)
         {
             if (string.IsNullOrEmpty(strSymbol))
                 return null;

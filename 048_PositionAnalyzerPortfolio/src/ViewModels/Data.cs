@@ -2,6 +2,7 @@ using PositionAnalyzerPortfolio.DataStruct;
 using PositionAnalyzerPortfolio.Interface;
 using Prism.Mvvm;
 using M2UIControl.Views;
+using ColorDialog;
 using Puzzle.Predefine.Command;
 using Puzzle.Predefine.Domains;
 using SciChart.Charting.Model;

@@ -1,9 +1,6 @@
 using PositionAnalyzer.Utilities;
-using Predefine.Domains.Services.Product;
-using Predefine.Domains.Infrastructure.Services.Position;
 using PositionAnalyzer.ViewModels;
 using Predefine.Domains.Infrastructure.ConfigData;
-using Predefine.Domains.Infrastructure.Services.SymbolData;
 using System.Diagnostics.CodeAnalysis;
 
 namespace PositionAnalyzer.DataStruct

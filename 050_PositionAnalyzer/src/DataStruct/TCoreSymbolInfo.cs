@@ -1,4 +1,3 @@
-using Predefine.Domains.Infrastructure.Services.SymbolData;
 using System;
 
 namespace PositionAnalyzer.DataStruct

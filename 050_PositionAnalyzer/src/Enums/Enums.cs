@@ -1,4 +1,3 @@
-using Predefine.Languages;
 using PositionAnalyzer.Model;
 using System;
 using System.Collections.Generic;

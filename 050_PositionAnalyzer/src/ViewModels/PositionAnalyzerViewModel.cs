@@ -1715,7 +1715,7 @@ namespace PositionAnalyzer.ViewModels
                     // These two Y-axis types fix which PnL pair is shown and hide the switch
                     // button. Any other type shows the by-day pair and enables the switch button
                     // that SwitchPnlType toggles.
-                    if (this.ChartParameters.YAxisType == DataStruct.YAxisType.PnLFloatProfit)
+                    if (this.ChartParameters.YAxisType == DataStruct.YAxisType.PnLFloatProfitByDay)
                     {
                         m_pnlByDayRow.Item1.SetField<bool>(ColumnName.IS_VISIBLE, true);
                         m_pnlByDayRow.Item2.SetField<bool>(ColumnName.IS_VISIBLE, true);
@@ -2377,7 +2377,7 @@ namespace PositionAnalyzer.ViewModels
             {
                 string strRowName = dataTable.Rows[iRowIndex][ColumnName.GAP].ToString();
 
-                if ((enumYAxisSelected == DataStruct.YAxisType.PnLFloatProfit) 
+                if ((enumYAxisSelected == DataStruct.YAxisType.PnLFloatProfitByDay) 
                     || (enumYAxisSelected == DataStruct.YAxisType.PnLFloatProfitByTrade))
                 {
                     // For the PnL Y-axis types, only PnL rows of the matching kind are drawn:
@@ -2389,7 +2389,7 @@ namespace PositionAnalyzer.ViewModels
                     {
                         continue;
                     }
-                    if ((enumYAxisSelected == DataStruct.YAxisType.PnLFloatProfit) && RowName.IsPNLByTrade(strRowName))
+                    if ((enumYAxisSelected == DataStruct.YAxisType.PnLFloatProfitByDay) && RowName.IsPNLByTrade(strRowName))
                     {
                         continue;
                     }

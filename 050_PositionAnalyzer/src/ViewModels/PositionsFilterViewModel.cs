@@ -12,7 +12,6 @@ using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Predefine.Utilities;
-using Puzzle.TCOM.Domains;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -1051,7 +1050,7 @@ namespace PositionAnalyzer.ViewModels
                         // Real rows are split into buy and sell legs. The entry price comes from
                         // the side averages for by-date P&L, or from the open price for by-trade
                         // P&L. With any other axis, no legs are added.
-                        if (yAxisType == YAxisType.FloatProfitByDate)
+                        if (yAxisType == YAxisType.PnLFloatProfitByDay)
                         {
                             if (decimal.TryParse(objPositionItemViewModel.BuyAvg, out var ct))
                             {

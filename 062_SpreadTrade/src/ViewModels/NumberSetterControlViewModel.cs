@@ -4,7 +4,6 @@ using System.Collections.Concurrent;
 using Puzzle.Predefine.Command;
 using System.Threading;
 using System.Windows;
-using Puzzle.Predefine.Enums;
 using System.Windows.Input;
 using SpreadTrade.DataModels;
 using static I4Framework.Define;
@@ -13,7 +12,7 @@ using I4Framework;
 namespace SpreadTrade.ViewModels
 {
     /// <summary>
-    /// Holds the order quantity and nine preset buttons. In Insert mode a button replaces the
+    /// Holds the order quantity and nine preset buttons. In Set mode a button replaces the
     /// quantity, and in any other mode it adds to it.
     /// </summary>
     public class NumberSetterControlViewModel : BindingDataBase
@@ -34,7 +33,7 @@ namespace SpreadTrade.ViewModels
             // Must be built on a thread that has a SynchronizationContext, normally the UI thread.
             // Otherwise this stays null and setting PositionQty throws.
             this.synchronizationContext = SynchronizationContext.Current;
-            PositionQtyClickCommand = new Puzzle.Predefine.Command.RelayCommand(PositionQtyClickCommanndExecute, PositionQtyClickCommanndCanExecute);
+            PositionQtyClickCommand = new Puzzle.Predefine.Command.RelayCommand(o => PositionQtyClickCommanndExecute(), o => PositionQtyClickCommanndCanExecute());
         }
         #endregion
 
@@ -449,7 +448,7 @@ namespace SpreadTrade.ViewModels
             // by a 5 button gives 15.
             if (int.TryParse(strNumber, out number))
             {
-                if (this.NumberSetterOperatingType == NumberSetterOperatingTypeEnum.Insert)
+                if (this.NumberSetterOperatingType == NumberSetterOperatingTypeEnum.Set)
                 {
                     this.CurrentNumber = number;
                 }
@@ -464,7 +463,7 @@ namespace SpreadTrade.ViewModels
         {
             // Integer division truncates, so 1500 shows as "1K" and 1000 shows in full as "1000".
             // Add mode prefixes "+", for example "+10K".
-            return (this.NumberSetterOperatingType == NumberSetterOperatingTypeEnum.Insert ? string.Empty : IsAddInsertChar) +
+            return (this.NumberSetterOperatingType == NumberSetterOperatingTypeEnum.Set ? string.Empty : IsAddInsertChar) +
                 (number > ReplaceUnit ? (number / ReplaceUnit).ToString() + ReplaceUnitChar : number.ToString());
         }
         #endregion

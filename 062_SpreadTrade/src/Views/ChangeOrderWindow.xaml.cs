@@ -1,10 +1,7 @@
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Enum.Apps;
 using Puzzle.Predefine.Enum.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using Puzzle.Predefine.Resources.Assets.Shared;
-using Puzzle.Predefine.Resources.MVVM;
 using Predefine.Utilities;
 using System;
 using System.Collections.Generic;
@@ -16,7 +13,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using static Puzzle.Predefine.Enum.Apps.Language;
 using static SpreadTrade.Views.SpreadTradeView;
 
 namespace SpreadTrade.Views

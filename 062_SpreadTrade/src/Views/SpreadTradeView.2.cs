@@ -16,15 +16,10 @@ namespace SpreadTrade.Views
     using I4Framework;
     using SpreadTrade.DataModels;
     using TCoreAPI;
-    using Puzzle.Predefine.Properties;
     using System.Windows.Media;
-    using Puzzle.Predefine.Utility;
     using Puzzle.Predefine.Domains;
-    using SpreadTrade.Helpers;
-    using Puzzle.Predefine.Domains.Services.Market;
     using Puzzle.Predefine.Domains.Services.Order;
     using Puzzle.Predefine.Domains.Services;
-    using Puzzle.Predefine.Domains.Dialog;
     using Predefine.Utilities;
 
     /// <summary>

@@ -15,17 +15,10 @@ using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Services.Quote.Request;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Helper;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using Puzzle.Predefine.Properties;
 using SpreadTrade.DataModels;
-using SpreadTrade.Model;
 using TCoreAPI;
-using Quantity = SpreadTrade.Model.Quantity;
-using OrderType = Puzzle.Predefine.Enum.OrderType;
-using TimeInForce = Puzzle.Predefine.Enum.TimeInForce;
 
 #endregion
 

@@ -1,26 +1,9 @@
 using Prism.Commands;
-using PuzzleClient.Configs;
-using PuzzleClient.Models;
-using Puzzle.Interfaces.Domains.Services;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Interfaces.Modules.QuickTrade;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services;
-using Puzzle.Predefine.Domains.Services.Labels;
-using Puzzle.Predefine.Domains.Services.Logger;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Services.Quote.Entitys;
-using Puzzle.Predefine.Domains.Services.Quote.Entitys.Ensconce;
-using Puzzle.Predefine.Domains.Services.Quote.Requests;
-using Puzzle.Predefine.Domains.Services.TradeServer;
-using Puzzle.Predefine.Domains.Services.TradeServer.Argss;
-using Puzzle.Predefine.Domains.Services.TradeServer.Strategys;
-using Puzzle.Predefine.Domains.Services.TradeServer.Requests.SP;
-using Puzzle.Predefine.Domains.Services.TradeServer.Responses;
-using PuzzleClient.Windows;
 using SpreadTrade.DataModels;
-using SpreadTrade.Enums;
-using SpreadTrade.Utils;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -30,19 +13,10 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using PuzzleClient.Enums;
-using Puzzle.Predefine.Enums;
 using System.Windows.Controls.Primitives;
-using PuzzleClient.Managers;
-using Xceed.Wpf.Toolkit.Primitives;
-using Puzzle.Predefine.Domains.Services.TradeServer.Entitys;
-using SpreadTrade.Resources.Messages;
 
 using TCoreAPI;
-using Puzzle.Predefine.Domains.Services.Events.Entitys.Balance;
-using PuzzleClient.Views;
 using Prism.Events;
-using Puzzle.Predefine.Domains.Services.TradeServer.Entitys.Deal;
 
 namespace SpreadTrade.Views
 {
@@ -288,7 +262,6 @@ namespace SpreadTrade.Views
         private long lBid = 0;
         private long lAsk = 0;
 
-        private static readonly ICommonLogs commonLogs = Framework.Resolve<ICommonLogs>();
 
         /// <summary>
         /// This is static, so a change affects every ladder view in the process at once.

@@ -11,17 +11,11 @@ using Puzzle.Predefine;
 using SpreadTrade.DataModels;
 using SpreadTrade.ViewModels;
 using Prism.Events;
-using TCoreAPI.SysEvent;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.Services.Symbol;
-using Puzzle.Predefine.Interfaces.Services.Symbol;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Notifications.Quote;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Services.Account;
-using Puzzle.Predefine.Interfaces.Services.Fcm;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 

@@ -10,15 +10,12 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Enums.Order;
-using Puzzle.Predefine.Domains.Enums.Symbol;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces;
 using SpreadTrade.DataModels;
-using SpreadTrade.Model;
 using TCoreAPI;
-using PositionEffect = Puzzle.Predefine.Domains.Services.Order.PositionEffect;
+using NumberSetterControl = FlashOrderBox.Views.NumberSetterControl;
 namespace SpreadTrade.Views
 {
     public partial class SpreadTradeView : SimpleSymbolWidget

@@ -23,7 +23,6 @@ namespace SpreadTrade.Views
         private static readonly IAccountService AccountAPI = SpreadTradeModule.AccountService;
         private static readonly IQuoteService QuoteAPI = SpreadTradeModule.QuoteService;
 
-        public static double max_multiplier = 1.05;
         public static int StopPriceType = 1;
         public static SolidColorBrush OM_FG_Par = (SolidColorBrush)new BrushConverter().ConvertFromString("#d1d1d1");
         public static SolidColorBrush OM_FG_Up = (SolidColorBrush)new BrushConverter().ConvertFromString("#FF666D");
@@ -45,7 +44,6 @@ namespace SpreadTrade.Views
         public static SolidColorBrush OptionTrader_BG_UpperLimit_Highlight = (SolidColorBrush)new BrushConverter().ConvertFromString("#D0492D");
         public static SolidColorBrush OptionTrader_BG_LowerLimit_Highlight = (SolidColorBrush)new BrushConverter().ConvertFromString("#68AC4E");
 
-        public static int capacity = 512;
 
         #endregion
 

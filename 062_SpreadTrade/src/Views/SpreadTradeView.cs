@@ -5,16 +5,9 @@ using System.Windows.Input;
 using System.Collections.Generic;
 using System;
 using SpreadTrade.DataModels;
-using Puzzle.Predefine.Interfaces.Services.Master;
 using Puzzle.Predefine.Domains;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using Puzzle.Predefine.Infrastructure;
-using Puzzle.QuoteRouter.Entity;
-using Puzzle.QuoteRouter.Mapper;
-using SpreadTrade.Infrastructure;
-using TCoreAPI = MFClient.tcoreapi.TCoreAPI;
-using TCoreAPIIntPtr = MFClient.tcoreapi.TCoreAPIIntPtr;
 
 namespace SpreadTrade.Views
 {

@@ -15,7 +15,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using TCore.TCSystem;
 using TCoreAPI;
 
 namespace SpreadTrade.Views

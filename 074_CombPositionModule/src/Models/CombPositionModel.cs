@@ -1,8 +1,7 @@
 namespace CombPositionModule.Models
 {
     using Puzzle.Predefine.Domains.Services.Order;
-    using Puzzle.Predefine.Domains.Services.Product;
-    using CombPositionModule.ViewModels;
+    using global::CombPositionModule.ViewModels;
     using System.Collections.ObjectModel;
 
     /// <summary>

@@ -1,5 +1,4 @@
 using CombPositionModule.ViewModels;
-using Puzzle.Predefine.Domains.Services.Product;
 
 namespace CombPositionModule.Models
 {

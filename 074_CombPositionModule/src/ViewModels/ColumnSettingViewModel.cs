@@ -1,7 +1,4 @@
-using ActionModule.Views;
-using CombPositionModule.Events;
 using CombPositionModule.Models;
-using CombPositionModule.Properties;
 using CombPositionModule.Views;
 using I4Framework;
 using CommonServiceLocator;
@@ -13,19 +10,8 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows;
 using System.Windows.Threading;
 using System.Xml.Xsl;
-using TAOLauncher.Events;
-using TCDataCommon.ColumnSetting;
 using TCoreAPI;
-using TCoreAPI.Model.Quote;
-using TResources.Events;
-using TradeCore;
-using TradeCore.Models;
-using TradeView.Models;
-using TradeView.Events;
-using TTSLib;
-using TIM.TimServer.Service;
 using System.Security.Cryptography;
-using Xceed.Wpf.Toolkit.Primitives;
 using System.Timers;
 
 namespace CombPositionModule.ViewModels

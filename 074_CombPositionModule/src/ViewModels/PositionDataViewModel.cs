@@ -1,13 +1,4 @@
-using Puzzle.QuoteTrade.Net.Common.Domains.Services.Order;
-using CommonLib.Helper;
-using CommonLib.Helper.ServiceLocator;
-using CommonLib.I4.Api.Domains.Base;
-using CommonLib.I4.Api.Domains.Main;
-using CommonLib.I4.Api.Domains.ReportServices;
 using CombPositionModule.Models;
-using Puzzle.I4.Api.Domains.Services.ReportData;
-using Puzzle.QuoteTrade.Api.Domains.Main;
-using Puzzle.QuoteTrade.Api.Domains.Services.Order;
 using Prism.Mvvm;
 using CommonServiceLocator;
 using System;

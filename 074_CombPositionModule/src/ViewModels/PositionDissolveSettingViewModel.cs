@@ -1,8 +1,8 @@
 namespace CombPositionModule.ViewModels
 {
-    using CombPositionModule.Models;
+    using global::CombPositionModule.Models;
     using System.Runtime.CompilerServices;
-    using CombPositionModule.Views;
+    using global::CombPositionModule.Views;
 
     /// <summary>
     /// Dialog state for dissolving a strategy position. Every property forwards to a

@@ -1,5 +1,4 @@
 using CombPositionModule.Models;
-using Puzzle.Predefine.Domains.Services.Product;
 
 namespace CombPositionModule.ViewModels
 {

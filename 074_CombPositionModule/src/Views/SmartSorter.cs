@@ -1,5 +1,3 @@
-using ActionModule.Views;
-using CombPositionModule.Events;
 using CombPositionModule.Models;
 using CombPositionModule.ViewModels;
 using I4Framework;
@@ -20,20 +18,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using System.Xml.Serialization;
-using TAOLauncher.Events;
 using TCoreAPI;
-using TCoreAPI.Model;
-using TExchangeCommon.Models;
-using TIM.TimServer.Service;
-using TOptiLocalAction.Models;
-using TradeCore;
-using TradeCore.Models;
-using TradeCore.Services;
-using TradeView.Events;
-using TradeView.Models;
-using TResources.Events;
-using TTSLib;
-using Xceed.Wpf.Toolkit.Primitives;
 
 namespace CombPositionModule.Views
 {

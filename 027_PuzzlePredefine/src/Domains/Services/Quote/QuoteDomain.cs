@@ -119,7 +119,7 @@ namespace Puzzle.Predefine.Domains.Services.Quote
         public string FirstDerivedBid { get; set; }
         public int FirstDerivedBidVolume { get; set; }
         public int FlagOfBuySell { get; set; }
-        public decimal Future { get; set; }
+        public string Future { get; set; }
         public string HOT { get; set; }
         public long HighPrice { get; set; }
         public string HighPriceString { get; set; }

@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Windows;
+
+using TCTradeWrapperAPILib;
+
+namespace NewOrderBox
+{
+    /// <summary>
+    /// The state every order ticket shares: the trade API, the account and position maps the host fills, the pending
+    /// orders of the trade-cost check, and the open ticket windows. 083 opens tickets through ShowOrderBox.
+    /// </summary>
+    public static class MutilControl
+    {
+        public static CTCTradeAPIEx TradeAPI;
+
+        public static ConcurrentDictionary<string, ADIAccount> accountMap = new ConcurrentDictionary<string, ADIAccount>();
+        public static ConcurrentDictionary<string, ADIAccount> accountGroupMap = new ConcurrentDictionary<string, ADIAccount>();
+        public static ConcurrentDictionary<string, List<string>> accountGroupDetail = new ConcurrentDictionary<string, List<string>>();
+        public static ConcurrentDictionary<string, ADIAccount> dic_BrokerIDAccount2ADIAccount = new ConcurrentDictionary<string, ADIAccount>();
+        public static ConcurrentDictionary<string, ADIAccount> dic_BrokerIDAccount2Group = new ConcurrentDictionary<string, ADIAccount>();
+        public static Dictionary<string, string> dict_brokerGroup = new Dictionary<string, string>();
+        public static Dictionary<string, string> dict_brokerID_brokerGroup = new Dictionary<string, string>();
+        public static ConcurrentDictionary<string, List<PositionData>> dict_position = new ConcurrentDictionary<string, List<PositionData>>();
+        public static Dictionary<string, Dictionary<string, int>> dict_enable_cover_qty = new Dictionary<string, Dictionary<string, int>>();
+        public static Dictionary<string, Dictionary<string, int>> dict_enable_stk = new Dictionary<string, Dictionary<string, int>>();
+        public static Dictionary<string, Timer> dict_timer = new Dictionary<string, Timer>();
+        public static Dictionary<string, NOPFutOpt> dict_futopt = new Dictionary<string, NOPFutOpt>();
+
+        /// <summary>
+        /// Shows a ticket for the contract: an open window whose contract is not locked takes the new data, else a new
+        /// window opens (type: TCoreAPI.Define.Definition.WindowType).
+        /// </summary>
+        public static OrderBoxWindow ShowOrderBox(int type, string account, string brokerid, string symbol, int qty, int side, string underlying, List<string> list_account, int orderTypes, int price)
+        {
+            OrderBoxWindow window = OrderBoxWindow.Open.Where(w => !w.Value).Select(w => w.Key).FirstOrDefault();
+            if (window != null && window.Content is OrderBox box)
+            {
+                box.SetData(type, account, brokerid, symbol, qty, side, underlying, list_account, orderTypes, price.ToString(), false);
+            }
+            else
+            {
+                window = new OrderBoxWindow { Content = new OrderBox(type, account, brokerid, symbol, qty, side, underlying, list_account, orderTypes, price.ToString(), false) };
+                OrderBoxWindow.Open[window] = false;
+                window.Closed += (sender, e) => OrderBoxWindow.Open.Remove((OrderBoxWindow)sender);
+                window.Owner = Application.Current?.MainWindow;
+            }
+            window.Show();
+            window.Activate();
+            return window;
+        }
+
+        /// <summary>Records whether the ticket's contract is locked (a locked ticket is not reused by ShowOrderBox).</summary>
+        public static void ChangeStateWin(OrderBox box, bool symbolLock)
+        {
+            OrderBoxWindow window = box.Parent as OrderBoxWindow;
+            if (window != null && OrderBoxWindow.Open.ContainsKey(window))
+                OrderBoxWindow.Open[window] = symbolLock;
+        }
+    }
+
+    /// <summary>The window that holds one order ticket.</summary>
+    public class OrderBoxWindow : Window
+    {
+        /// <summary>The open ticket windows and whether each one's contract is locked.</summary>
+        internal static readonly Dictionary<OrderBoxWindow, bool> Open = new Dictionary<OrderBoxWindow, bool>();
+
+        public OrderBoxWindow()
+        {
+            SizeToContent = SizeToContent.WidthAndHeight;
+            ResizeMode = ResizeMode.NoResize;
+        }
+
+        /// <summary>Closes the window (the ticket's close and after-order paths).</summary>
+        public void WindowClose()
+        {
+            Close();
+        }
+    }
+}

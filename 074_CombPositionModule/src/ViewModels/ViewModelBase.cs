@@ -1,0 +1,17 @@
+using System.ComponentModel;
+
+namespace CombPositionModule.ViewModels
+{
+    /// <summary>
+    /// Base for view models. It raises PropertyChanged to bound views.
+    /// </summary>
+    public class ViewModelBase : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected virtual void OnPropertyChanged(string strPropertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(strPropertyName));
+        }
+    }
+}
