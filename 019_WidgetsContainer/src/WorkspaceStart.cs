@@ -89,6 +89,7 @@ namespace WidgetsContainer
             typeof(CombPositionModule.CombPositionModule),
             typeof(PositionAnalyzer.PositionAnalyzerModule),
             typeof(PositionAnalyzerPortfolio.PositionAnalyzerPortfolioModule),
+            typeof(OptionLottery.OptionLotteryModule),
         };
 
         /// <summary>Bootstraps Prism with the host and trading services and the catalog's modules.</summary>

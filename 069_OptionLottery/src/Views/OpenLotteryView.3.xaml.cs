@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
+using I4Framework;
 using OptionLottery.ViewModels;
 
 namespace OptionLottery.Views

@@ -4,17 +4,11 @@ using System.Windows.Controls;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using TCoreAPI;
 using System.Collections.Generic;
-using Predefine.Interfaces.Services;
-using Puzzle.Predefine.Interfaces.Services.Symbol;
 using OptionLottery.ViewModels;
-using Puzzle.Predefine.Enums.Symbol;
-using Puzzle.Predefine.Enums.Order;
 using System.Security.Policy;
-using Puzzle.Predefine.Interfaces.Services.MarketDataSubscription;
 
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Puzzle.Predefine.Interfaces.Services.Underlying;
 
 
 namespace OptionLottery.Views

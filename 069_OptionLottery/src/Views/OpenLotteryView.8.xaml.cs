@@ -1,13 +1,8 @@
 using Newtonsoft.Json;
-using OptionLottery.Common;
-using OptionLottery.Helper;
 using OptionLottery.Models;
-using OptionLottery.Services.FrameService;
 using OptionLottery.ViewModels;
-using OptionLottery.ViewModels.PrintObject;
 using Prism.Events;
 using Prism.Ioc;
-using Prism.Log;
 using Prism.Mvvm;
 using Prism.Regions;
 using System;
@@ -18,18 +13,6 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using TCore;
-using TCore.TCoreERR;
-using TCore.ThreadHelp;
-using TLot.DataField;
-using TLot.InfoReturn;
-using TLot.TLotIDataType;
-using static OptionLottery.Helper.OptionHelper;
-using static OptionLottery.Helper.OptionReturnHelper;
-using static OptionLottery.Models.OptionEnum;
-using static OptionLottery.ViewModels.IndexViewModel;
-using static TCore.TCoreData;
-using static TCore.TCoreErrDB;
 
 namespace OptionLottery.Views
 {

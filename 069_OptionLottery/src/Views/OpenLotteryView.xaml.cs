@@ -1,4 +1,3 @@
-using OptionLottery.Properties;
 using OptionLottery.ViewModels;
 using Prism.Regions;
 using System;

@@ -5,23 +5,15 @@ namespace OptionLottery.Views
     using System.Windows.Controls;
     using CommonServiceLocator;
     using Prism.Events;
-    using Predefine.Domains;
-    using Predefine.Event;
-    using Predefine.Enums;
-    using Predefine.Data;
+    using Puzzle.Predefine.Domains;
     using OptionLottery.Views;
     using OptionLottery.ViewModels;
     using System;
     using TCoreAPI;
     using System.Security.Cryptography;
-    using Valtetor.Common;
     using Newtonsoft.Json;
     using System.Windows.Threading;
     using Xceed.Wpf.Toolkit;
-    using Valtetor.Utils.Json;
-    using Puzzle.Predefine.Enums;
-    using Puzzle.Predefine.Event;
-    using Puzzle.Predefine.Persistent.Domains;
 
     /// <summary>
     /// OptionLotteryView.xaml

@@ -1,6 +1,5 @@
 #region Using Directives
 using OptionLottery.Models;
-using OptionLottery.Properties;
 using OptionLottery.ViewModels;
 using Puzzle.Predefine.Domains;
 using System;

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using I4Framework;
 using static I4Framework.Define;
-using OptionLottery.Common;
 using OptionLottery.ViewModels;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using OptionLottery.Models;
 using OptionLottery.ViewModels;
-using Xceed.Wpf.AvalonDock.Controls;
 using Xceed.Wpf.Toolkit;
 using Puzzle.Predefine.Domains;
 using I4Framework;

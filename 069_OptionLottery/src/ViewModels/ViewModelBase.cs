@@ -1,0 +1,18 @@
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+
+namespace OptionLottery.ViewModels
+{
+    /// <summary>
+    /// Base for the strategy runner's view models. It raises PropertyChanged to bound views.
+    /// </summary>
+    public class ViewModelBase : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected virtual void OnPropertyChanged([CallerMemberName] string strPropertyName = "")
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(strPropertyName));
+        }
+    }
+}
