@@ -90,6 +90,7 @@ namespace WidgetsContainer
             typeof(PositionAnalyzer.PositionAnalyzerModule),
             typeof(PositionAnalyzerPortfolio.PositionAnalyzerPortfolioModule),
             typeof(OptionLottery.OptionLotteryModule),
+            typeof(SpreadTrade.SpreadTradeModule),
         };
 
         /// <summary>Bootstraps Prism with the host and trading services and the catalog's modules.</summary>

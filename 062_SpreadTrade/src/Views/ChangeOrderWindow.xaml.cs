@@ -3,6 +3,7 @@ using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Enum.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Predefine.Utilities;
+using PositionEffect = Puzzle.Predefine.Domains.Services.Order.OpenCloseType;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -241,7 +242,7 @@ namespace SpreadTrade.Views
                             order.BSType = er.BSType;
                             order.OrderType = er.OrderType;
                             order.TimeInForce = (TimeInForce)er.TimeInForce;
-                            order.Price = er.Price;
+                            order.Price = (int)er.Price;
                             order.StopPrice = er.StopPrice.ToString();
                             order.SymbolType = Puzzle.Predefine.Domains.Services.Quote.SymbolType.Spread;
                             orderService.SendOrder(order);

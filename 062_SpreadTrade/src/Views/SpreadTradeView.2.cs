@@ -643,10 +643,10 @@ namespace SpreadTrade.Views
             SelectedAccount.TodaySellQty = 0;
 
             // 查詢持倉
-            TradeAPI.QuerySpreadPosition();
+            TradeAPI.QuerySpreadPosition(new HashSet<string> { SubedSymbol }, string.Empty);
         }
 
-        private void TradeAPI_OnQuerySpreadPosition(List<SpreadPosition> list)
+        private void TradeAPI_OnQuerySpreadPosition(List<Position> list)
         {
             if (m_tradingAccount == null)
             {
@@ -677,7 +677,7 @@ namespace SpreadTrade.Views
             }
         }
 
-        private void TradeAPI_OnSpreadPosition(SpreadPosition position, bool isLast)
+        private void TradeAPI_OnSpreadPosition(Position position, string txId, bool isLast)
         {
             if (m_tradingAccount == null)
             {

@@ -17,6 +17,7 @@ using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces.Services.Order;
+using Puzzle.Predefine.Utilities;
 using SpreadTrade.DataModels;
 using TCoreAPI;
 

@@ -667,7 +667,7 @@ namespace SpreadTrade.Views
                             else
                             {
                                 this.UpdateBidAskList(quote.Symbol, this.AskPriceVolume, this.BidPriceVolume);
-                                this.UpdateListColor(isRecurrence: false);
+                                this.UpdateListColor(false);
                                 if (compressLevel > 0)
                                 {
                                     this.UpdateBidAskGrid();
@@ -1035,7 +1035,7 @@ namespace SpreadTrade.Views
                             else
                             {
                                 this.UpdateBidAskList(quote.Symbol, this.AskPriceVolume, this.BidPriceVolume);
-                                this.UpdateListColor(isRecurrence: false);
+                                this.UpdateListColor(false);
                                 if (compressLevel > 0)
                                 {
                                     this.UpdateBidAskGrid();

@@ -35,7 +35,7 @@ namespace SpreadTrade.Views
             }
             catch (Exception e2)
             {
-                this.commonLogs.Error(this, e2);
+                commonLogs.Error(this, e2);
             }
         }
 
@@ -67,7 +67,7 @@ namespace SpreadTrade.Views
             }
             catch (Exception e)
             {
-                this.commonLogs.Error(this, e);
+                commonLogs.Error(this, e);
             }
         }
 
@@ -104,7 +104,7 @@ namespace SpreadTrade.Views
             }
             catch (Exception e2)
             {
-                this.commonLogs.Error(this, e2.Message + Environment.NewLine + e2.StackTrace);
+                commonLogs.Error(this, e2.Message + Environment.NewLine + e2.StackTrace);
             }
         }
 
@@ -526,7 +526,7 @@ namespace SpreadTrade.Views
             }
             catch (Exception e2)
             {
-                this.commonLogs.Error(this, e2.Message + Environment.NewLine + e2.StackTrace);
+                commonLogs.Error(this, e2.Message + Environment.NewLine + e2.StackTrace);
             }
         }
 
@@ -562,7 +562,7 @@ namespace SpreadTrade.Views
             }
             catch (Exception e2)
             {
-                this.commonLogs.Error(this, e2.Message + Environment.NewLine + e2.StackTrace);
+                commonLogs.Error(this, e2.Message + Environment.NewLine + e2.StackTrace);
             }
         }
 
@@ -625,7 +625,7 @@ namespace SpreadTrade.Views
             }
             catch (Exception e)
             {
-                this.commonLogs.Error(this, e);
+                commonLogs.Error(this, e);
             }
         }
 
@@ -662,7 +662,7 @@ namespace SpreadTrade.Views
             }
             catch (Exception e2)
             {
-                this.commonLogs.Error(this, e2);
+                commonLogs.Error(this, e2);
             }
         }
 
