@@ -50,7 +50,7 @@ namespace Puzzle.Predefine.Domains
         public AccountLockEventPlatformArgs(object sender, Guid guid) : base(sender, guid)
         {
         }
-        public string LockAccount { get; set; }
+        public bool LockAccount { get; set; }
         public string LockAccountID { get; set; }
         public string LockBrokerID { get; set; }
     }

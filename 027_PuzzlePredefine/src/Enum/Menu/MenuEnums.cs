@@ -189,6 +189,7 @@ namespace Puzzle.Predefine.Enum.Menu
         風控登錄_1_服務 = 123,
         QueryMargin = 124,
         RealtimeFund = 125,
+        PositionAnalyzerPortfolio = 126,
         AdditionalOptionStrategiesParams = 90048,
         CondOrderList = 90049,
         DeltaSpiritLevel = 90050,

@@ -74,12 +74,12 @@ namespace Puzzle.Predefine.Domains.Services.Order
         public int GroupType { get; set; }
         public decimal Interval { get; set; }
         public decimal LeftoverAction { get; set; }
-        public decimal OnErrorCallback { get; set; }
+        public System.Action<string> OnErrorCallback { get; set; }
         public OpenCloseType OpenClose { get; set; }
         public OrderAction OrderAction { get; set; }
         public int OrderQty { get; set; }
         public OrderType OrderType { get; set; }
-        public int Price { get; set; }
+        public long Price { get; set; }
         public decimal ProtectMarket { get; set; }
         public string ReportID { get; set; }
         public int SlicedType { get; set; }
@@ -429,7 +429,7 @@ namespace Puzzle.Predefine.Domains.Services.Order
         public int GroupType { get; set; }
         public int MaxOrderQty { get; set; }
         public decimal OCOsDownTicks { get; set; }
-        public string OCOsTime { get; set; }
+        public int OCOsTime { get; set; }
         public decimal OCOsUpTicks { get; set; }
         public decimal OrderAction { get; set; }
         public int OrderInterval { get; set; }
