@@ -91,6 +91,7 @@ namespace WidgetsContainer
             typeof(PositionAnalyzerPortfolio.PositionAnalyzerPortfolioModule),
             typeof(OptionLottery.OptionLotteryModule),
             typeof(SpreadTrade.SpreadTradeModule),
+            typeof(FlashOrderBox.FlashOrderBoxModule),
         };
 
         /// <summary>Bootstraps Prism with the host and trading services and the catalog's modules.</summary>

@@ -8,6 +8,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Puzzle.Predefine.Domains.Services.Order;
+using Puzzle.Predefine.Enum.Services.Order;
 
 namespace FlashOrderBox.DataModels
 {
@@ -98,6 +99,7 @@ namespace FlashOrderBox.DataModels
             contrastOrdIDMap.Clear();
 
             keyset.Clear();
+            ClearReports();
         }
 
         /// <summary>

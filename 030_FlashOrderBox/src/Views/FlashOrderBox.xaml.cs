@@ -574,7 +574,7 @@ namespace FlashOrderBox.Views
                         // UserKey1 is marked so the check is not repeated.
                         if (order.OrderType == OrderType.Marketable)
                         {
-                            bool canSend = this.TradeAPI.GetNoMktTransByOrderMatrix(order);
+                            bool canSend = TradeAPI.GetNoMktTransByOrderMatrix(order);
                             if (!canSend)
                             {
                                 return;
@@ -588,7 +588,7 @@ namespace FlashOrderBox.Views
                         {
                             // Confirmation is asked only when the user setting is "1". The setting
                             // is read fresh on every order.
-                            string ShowOrderConfirmWindow = Util.ReadString("FlashOrderBox", "ShowOrderConfirmWindow", "0", this.user_setting_file, "utf-8", 1024);
+                            string ShowOrderConfirmWindow = Util.ReadString("FlashOrderBox", "ShowOrderConfirmWindow", "0", user_setting_file, "utf-8", 1024);
                             bool bCancel = false;
                             if (ShowOrderConfirmWindow == "1")
                             {
@@ -727,7 +727,7 @@ namespace FlashOrderBox.Views
                         }
                         // Follow-up orders start from a copy of the sent order, so changes to
                         // order2 do not touch the sent order.
-                        this.TradeAPI.SendOrder(order);
+                        TradeAPI.SendOrder(order);
                         OrderData order2 = CopyOrderData(order);
                         // Follow-ups depend only on the UID and the strategy, not on IsSpread.
                         if (uid != "" && !String.IsNullOrEmpty(ATM_Strategy))
@@ -834,7 +834,7 @@ namespace FlashOrderBox.Views
                                                     break;
                                             }
                                         }
-                                        this.TradeAPI.SendOrder(order2); //1:1停損
+                                        TradeAPI.SendOrder(order2); //1:1停損
                                     }
                                     else if (atm1 == 2)
                                     {
@@ -921,7 +921,7 @@ namespace FlashOrderBox.Views
                                                     break;
                                             }
                                         }
-                                        this.TradeAPI.SendOrder(order2); //1:1停損
+                                        TradeAPI.SendOrder(order2); //1:1停損
                                     }
                                     break;
                                 // Grid: ATM_CycleCount limit orders, each flipping side from the
@@ -1051,7 +1051,7 @@ namespace FlashOrderBox.Views
                                             }
                                             else
                                             {
-                                                this.TradeAPI.SendOrder(order2); //網格1
+                                                TradeAPI.SendOrder(order2); //網格1
                                             }
                                             j++;
                                         }
@@ -1197,7 +1197,7 @@ namespace FlashOrderBox.Views
                                             }
                                             else
                                             {
-                                                this.TradeAPI.SendOrder(order2); //網格
+                                                TradeAPI.SendOrder(order2); //網格
                                             }
                                             i++;
                                         }
@@ -1217,7 +1217,7 @@ namespace FlashOrderBox.Views
                                             decimal.TryParse(price, out price2);
                                             price2 = Util.GetPriceByTick(this.Symbol, price2, viewModel.ATM_Gamma_Tick);
                                             order2.DisplayPrice = price2.ToString();
-                                            this.TradeAPI.SendOrder(order2);
+                                            TradeAPI.SendOrder(order2);
                                         }
                                         break;
                                     }

@@ -12,6 +12,7 @@ using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Order;
+using Puzzle.Predefine.Enum.Services.Order;
 
 namespace FlashOrderBox.Views
 {
@@ -197,14 +198,14 @@ namespace FlashOrderBox.Views
             // price text without float rounding. For example, 12345000000000 becomes 1234.5. Only
             // the top level, index 0, is used.
             string orderPrice = ((decimal)BidPrice[0] / (decimal)10000000000L).ToString();
-            NewOrder((int)OrderType.Normal, (int)OrderBookSide.Bid, orderPrice);
+            NewOrder((int)OrderType.Limit, (int)OrderBookSide.Bid, orderPrice);
             SendStatisticsData("Button_btn_Bid");
         }
 
         private void btn_Offer_Click(object sender, RoutedEventArgs e)
         {
             string orderPrice = ((decimal)AskPrice[0] / (decimal)10000000000L).ToString();
-            NewOrder((int)OrderType.Normal, (int)OrderBookSide.Ask, orderPrice);
+            NewOrder((int)OrderType.Limit, (int)OrderBookSide.Ask, orderPrice);
             SendStatisticsData("Button_btn_Offer");
         }
 
@@ -306,7 +307,7 @@ namespace FlashOrderBox.Views
                 // upgraded.
                 if (OrderSetting.EnableTrailing == true)
                 {
-                    if (orderType == (int)OrderType.Normal)
+                    if (orderType == (int)OrderType.Limit)
                     {
                         if (OrderSetting.TrailingType == (int)TrailingType.Limit || OrderSetting.TrailingType == (int)TrailingType.Both)
                         {
@@ -336,7 +337,7 @@ namespace FlashOrderBox.Views
 
                 List<string> ttifList = new List<string>();
 
-                if (orderType == (int)OrderType.Normal) // Limit
+                if (orderType == (int)OrderType.Limit) // Limit
                 {
                     if (dict_orderTypeMatrix.ContainsKey("LIMIT"))
                     {

@@ -204,36 +204,36 @@ namespace FlashOrderBox.Views
                             && string.IsNullOrEmpty(QuoteDataGridItemsSource[i].Sell)
                             )
                             {
-                                QuoteDataGridItemsSource[i].Color_OrderBack = (uint)gridColorIndex.gci_PriceMidOrderBack;
+                                QuoteDataGridItemsSource[i].Color_OrderBack = (int)gridColorIndex.gci_PriceMidOrderBack;
                             }
                         }
                         else if (string.IsNullOrEmpty(QuoteDataGridItemsSource[i].Buy)
                             && string.IsNullOrEmpty(QuoteDataGridItemsSource[i].Sell)
                             )
                         {
-                            QuoteDataGridItemsSource[i].Color_OrderBack = (uint)gridColorIndex.gci_PriceDefaultBack;
+                            QuoteDataGridItemsSource[i].Color_OrderBack = (int)gridColorIndex.gci_PriceDefaultBack;
                         }
 
                         if (px == bestBid)
                         {
-                            QuoteDataGridItemsSource[i].Color_Bid = (uint)gridColorIndex.gci_PriceBidHighlight;
+                            QuoteDataGridItemsSource[i].Color_Bid = (int)gridColorIndex.gci_PriceBidHighlight;
                         }
                         else
                         {
-                            QuoteDataGridItemsSource[i].Color_Bid = (uint)gridColorIndex.gci_PriceBid;
+                            QuoteDataGridItemsSource[i].Color_Bid = (int)gridColorIndex.gci_PriceBid;
                         }
                         if (px == bestAsk)
                         {
-                            QuoteDataGridItemsSource[i].Color_Ask = (uint)gridColorIndex.gci_PriceAskHighlight;
+                            QuoteDataGridItemsSource[i].Color_Ask = (int)gridColorIndex.gci_PriceAskHighlight;
                         }
                         else
                         {
-                            QuoteDataGridItemsSource[i].Color_Ask = (uint)gridColorIndex.gci_PriceAsk;
+                            QuoteDataGridItemsSource[i].Color_Ask = (int)gridColorIndex.gci_PriceAsk;
                         }
 
-                        QuoteDataGridItemsSource[i].Color_TAsk = (uint)gridColorIndex.gci_PriceGridAskTotal;
-                        QuoteDataGridItemsSource[i].Color_TBid = (uint)gridColorIndex.gci_PriceGridBidTotal;
-                        QuoteDataGridItemsSource[i].Color_Price = (uint)gridColorIndex.gci_PriceSplit;
+                        QuoteDataGridItemsSource[i].Color_TAsk = (int)gridColorIndex.gci_PriceGridAskTotal;
+                        QuoteDataGridItemsSource[i].Color_TBid = (int)gridColorIndex.gci_PriceGridBidTotal;
+                        QuoteDataGridItemsSource[i].Color_Price = (int)gridColorIndex.gci_PriceSplit;
                         QuoteDataGridItemsSource[i].Color_Up2 = 0;
                         QuoteDataGridItemsSource[i].Color_Down2 = 0;
 
@@ -241,19 +241,19 @@ namespace FlashOrderBox.Views
                         // same row the cost colour is the one shown.
                         if (QuoteDataGridItemsSource[i].PriceLong == tradingPrice && QuoteDataGridItemsSource[i].PriceLong != long.MinValue)
                         {
-                            QuoteDataGridItemsSource[i].Color_Price = (uint)gridColorIndex.gci_PriceLast;
+                            QuoteDataGridItemsSource[i].Color_Price = (int)gridColorIndex.gci_PriceLast;
                         }
 
                         // High and low are matched on the formatted price string, not the long
                         // value, so the string must use the same digits as the row's Price.
                         if (QuoteDataGridItemsSource[i].Price == strHighPrice && QuoteDataGridItemsSource[i].Price != "")
                         {
-                            QuoteDataGridItemsSource[i].Color_Up2 = (uint)gridColorIndex.gci_PriceHigh;
+                            QuoteDataGridItemsSource[i].Color_Up2 = (int)gridColorIndex.gci_PriceHigh;
                         }
 
                         if (QuoteDataGridItemsSource[i].Price == strLowPrice && QuoteDataGridItemsSource[i].Price != "")
                         {
-                            QuoteDataGridItemsSource[i].Color_Down2 = (uint)gridColorIndex.gci_PriceLow;
+                            QuoteDataGridItemsSource[i].Color_Down2 = (int)gridColorIndex.gci_PriceLow;
                         }
 
                         decimal longAvgPrice = 0;
@@ -266,11 +266,11 @@ namespace FlashOrderBox.Views
                         // row.
                         if ((decimal)QuoteDataGridItemsSource[i].PriceLong == longAvgPrice * 10000000000m)
                         {
-                            QuoteDataGridItemsSource[i].Color_Price = (uint)gridColorIndex.gci_PriceLongOpen;
+                            QuoteDataGridItemsSource[i].Color_Price = (int)gridColorIndex.gci_PriceLongOpen;
                         }
                         if ((decimal)QuoteDataGridItemsSource[i].PriceLong == shortAvgPrice * 10000000000m)
                         {
-                            QuoteDataGridItemsSource[i].Color_Price = (uint)gridColorIndex.gci_PriceShortOpen;
+                            QuoteDataGridItemsSource[i].Color_Price = (int)gridColorIndex.gci_PriceShortOpen;
 
                         }
                     }
@@ -303,9 +303,9 @@ namespace FlashOrderBox.Views
 
                 QuoteDataGridItemsSource[i].Color_Report = 0;
                 QuoteDataGridItemsSource[i].Color_Report2 = 0;
-                QuoteDataGridItemsSource[i].Color_OrderBack = (uint)gridColorIndex.gci_PriceDefaultBack;
-                QuoteDataGridItemsSource[i].Color_OrderBackAsk = (uint)gridColorIndex.gci_PriceDefaultBack;
-                QuoteDataGridItemsSource[i].Color_OrderBackBid = (uint)gridColorIndex.gci_PriceDefaultBack;
+                QuoteDataGridItemsSource[i].Color_OrderBack = (int)gridColorIndex.gci_PriceDefaultBack;
+                QuoteDataGridItemsSource[i].Color_OrderBackAsk = (int)gridColorIndex.gci_PriceDefaultBack;
+                QuoteDataGridItemsSource[i].Color_OrderBackBid = (int)gridColorIndex.gci_PriceDefaultBack;
                 QuoteDataGridItemsSource[i].Color_OrderBackOCOBid = 0;
                 QuoteDataGridItemsSource[i].Color_OrderBackOCOAsk = 0;
                 QuoteDataGridItemsSource[i].Buy = "";

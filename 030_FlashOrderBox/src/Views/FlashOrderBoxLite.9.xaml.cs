@@ -24,6 +24,7 @@ using Puzzle.Predefine.Enum.Services.Order;
 using static I4Framework.Define;
 using Prism.Events;
 using FlashOrderBox.DataModels;
+using DataGridColumnsView = OrderTicket.Views.DataGridColumnsView;
 
 namespace FlashOrderBox.Views
 {

@@ -135,7 +135,7 @@ namespace FlashOrderBox.Views
             }
             catch (Exception ex)
             {
-                this.commonLogs.Error(this, ex);
+                commonLogs.Error(this, ex);
             }
         }
         /// <summary>
@@ -215,7 +215,7 @@ namespace FlashOrderBox.Views
 
                 if (string.IsNullOrEmpty(openWidgetEventPlatformArgs.Symbol))
                 {
-                    this.commonLogs.Debug(this, "[SetOpenParameter] Symbol is null");
+                    commonLogs.Debug(this, "[SetOpenParameter] Symbol is null");
                     return;
                 }
                 m_symbol = openWidgetEventPlatformArgs.Symbol;
@@ -284,7 +284,7 @@ namespace FlashOrderBox.Views
                         // request is applied at most once.
                         this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, new ThreadStart(delegate
                         {
-                            this.commonLogs.Debug(this, "[SetOpenParameter] m_broker=" + m_broker + " m_account=" + m_account);
+                            commonLogs.Debug(this, "[SetOpenParameter] m_broker=" + m_broker + " m_account=" + m_account);
 
                             if (symbolInfoBase != null)
                             {
@@ -305,7 +305,7 @@ namespace FlashOrderBox.Views
 
                                                 this.ApplyTradingAccount(tradingAccount);
 
-                                                this.commonLogs.Debug(this, "[SetOpenParameter] 1 TradingAccountSelected " +
+                                                commonLogs.Debug(this, "[SetOpenParameter] 1 TradingAccountSelected " +
                                                                             "AcceptTradingAccount" + tradingAccount.BrokerId + " " + tradingAccount.AccountId);
 
                                                 this.AcceptTradingAccount(tradingAccount);
@@ -329,7 +329,7 @@ namespace FlashOrderBox.Views
                             }
                             else
                             {
-                                this.commonLogs.Debug(this, "[SetOpenParameter] symbolInfo is null");
+                                commonLogs.Debug(this, "[SetOpenParameter] symbolInfo is null");
                             }
                             m_broker = "";
                             m_account = "";
@@ -340,7 +340,7 @@ namespace FlashOrderBox.Views
             }
             catch (Exception ex)
             {
-                this.commonLogs.Error(this,ex);
+                commonLogs.Error(this,ex);
             }
         }
         /// <summary>
@@ -666,7 +666,7 @@ namespace FlashOrderBox.Views
         {
             string strPrice = this.QuoteSummary.Bid;
 
-            this.commonLogs.Debug(this, "[btn_buy_bid_Click] strPrice = " + strPrice);
+            commonLogs.Debug(this, "[btn_buy_bid_Click] strPrice = " + strPrice);
 
 
             // The first NewOrder argument 2 is used for limit-style price orders, 3 for STP and 4
@@ -680,7 +680,7 @@ namespace FlashOrderBox.Views
         {
             string strPrice = this.QuoteSummary.Bid;
 
-            this.commonLogs.Debug(this, "[btn_sell_bid_Click] strPrice = " + strPrice);
+            commonLogs.Debug(this, "[btn_sell_bid_Click] strPrice = " + strPrice);
 
             this.NewOrder(2, 2, strPrice);
 
@@ -693,7 +693,7 @@ namespace FlashOrderBox.Views
             // being reachable only while a row is selected.
             string strPrice = this.m_data.Price;
 
-            this.commonLogs.Debug(this, "[btn_buy_limit_Click] strPrice = " + strPrice);
+            commonLogs.Debug(this, "[btn_buy_limit_Click] strPrice = " + strPrice);
 
             this.NewOrder(2, 1, strPrice);
 
@@ -704,7 +704,7 @@ namespace FlashOrderBox.Views
         {
             string strPrice = this.m_data.Price;
 
-            this.commonLogs.Debug(this, "[btn_buy_stop_Click] strPrice = " + strPrice);
+            commonLogs.Debug(this, "[btn_buy_stop_Click] strPrice = " + strPrice);
 
             if (OrderSetting.Stop == "STP")
             {
@@ -721,7 +721,7 @@ namespace FlashOrderBox.Views
         {
             string strPrice = this.QuoteSummary.Ask;
 
-            this.commonLogs.Debug(this, "[btn_buy_ask_Click] strPrice = " + strPrice);
+            commonLogs.Debug(this, "[btn_buy_ask_Click] strPrice = " + strPrice);
 
             this.NewOrder(2, 1, strPrice);
 
@@ -732,7 +732,7 @@ namespace FlashOrderBox.Views
         {
             string strPrice = this.QuoteSummary.Ask;
 
-            this.commonLogs.Debug(this, "[btn_sell_ask_Click] strPrice = " + strPrice);
+            commonLogs.Debug(this, "[btn_sell_ask_Click] strPrice = " + strPrice);
 
 
             this.NewOrder(2, 2, strPrice);
@@ -744,7 +744,7 @@ namespace FlashOrderBox.Views
         {
             string strPrice = this.m_data.Price;
 
-            this.commonLogs.Debug(this, "[btn_sell_limit_Click] strPrice = " + strPrice);
+            commonLogs.Debug(this, "[btn_sell_limit_Click] strPrice = " + strPrice);
 
             this.NewOrder(2, 2, strPrice);
 
@@ -755,7 +755,7 @@ namespace FlashOrderBox.Views
         {
             string strPrice = this.m_data.Price;
 
-            this.commonLogs.Debug(this, "[btn_sell_stop_Click] strPrice = " + strPrice);
+            commonLogs.Debug(this, "[btn_sell_stop_Click] strPrice = " + strPrice);
 
 
             if (OrderSetting.Stop == "STP")
@@ -1038,7 +1038,7 @@ namespace FlashOrderBox.Views
             }
             catch(Exception ex)
             {
-                this.commonLogs.Error(this, ex.Message + "\r\n" + ex.StackTrace);
+                commonLogs.Error(this, ex.Message + "\r\n" + ex.StackTrace);
             }
         }
 
@@ -1077,7 +1077,7 @@ namespace FlashOrderBox.Views
             }
             catch (Exception ex)
             {
-                this.commonLogs.Error(this, ex.Message + "\r\n" + ex.StackTrace);
+                commonLogs.Error(this, ex.Message + "\r\n" + ex.StackTrace);
             }
         }
 

@@ -20,6 +20,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using TCoreAPI;
+using DataGridColumnsView = OrderTicket.Views.DataGridColumnsView;
 
 namespace FlashOrderBox.Views
 {

@@ -732,7 +732,7 @@ namespace FlashOrderBox.Views
             // starts with that price.
             decimal.TryParse(t.Tag.ToString(), out old_price);
 
-            DataObject _data = new DataObject();
+            System.Windows.DataObject _data = new System.Windows.DataObject();
             _data.SetData("ChangeOrderPrice", old_price);
             // Side "1" marks the dragged order as a buy. The drop target reads it together with
             // "ChangeOrderPrice" to know which order to reprice.
@@ -760,7 +760,7 @@ namespace FlashOrderBox.Views
             old_price = 0;
             decimal.TryParse(t.Tag.ToString(), out old_price);
 
-            DataObject _data = new DataObject();
+            System.Windows.DataObject _data = new System.Windows.DataObject();
             _data.SetData("ChangeOrderPrice", old_price);
             // Side "2" marks the dragged order as a sell.
             _data.SetData("Side", "2"); // sell

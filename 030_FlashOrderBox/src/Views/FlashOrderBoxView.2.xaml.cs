@@ -222,7 +222,7 @@ public partial class FlashOrderBoxView : SimpleSymbolWidget
             {
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)delegate
                 {
-                    new DialogWindow(isOk: false) { txtBlock1 = { Text = Func.GetResource("FlashOrderBox.PleaseLoginAccount", "请先登录价差账号").ToString() }, Owner = Window.GetWindow(this), btn_no = { Visibility = Visibility.Collapsed } }.ShowDialog();
+                    new DialogWindow(false) { txtBlock1 = { Text = Func.GetResource("FlashOrderBox.PleaseLoginAccount", "请先登录价差账号").ToString() }, Owner = Window.GetWindow(this), btn_no = { Visibility = Visibility.Collapsed } }.ShowDialog();
                 }).Wait();
                 return;
             }
@@ -240,7 +240,7 @@ public partial class FlashOrderBoxView : SimpleSymbolWidget
             // confirm this; closing the dialog or declining cancels the order.
             if (this.viewModel.EndTime < this.viewModel.StartTime)
             {
-                DialogWindow temp_Dialog = new(isOk: false);
+                DialogWindow temp_Dialog = new(false);
                 temp_Dialog.txtBlock1.Text = Func.GetResource("FlashOrderBox.EndTimeBeforeStartTimeMessage", "结束时间早于开始时间，确认将结束时间设置为 [TIME] ？").ToString().Replace("[TIME]", this.viewModel.EndTime.AddDays(1).ToString("yyyy/MM/dd HH:mm"));
                 temp_Dialog.Owner = Window.GetWindow(this);
                 temp_Dialog.ShowDialog();
@@ -257,7 +257,7 @@ public partial class FlashOrderBoxView : SimpleSymbolWidget
             // and needs confirmation.
             if (this.viewModel.EndTime < DateTime.Now)
             {
-                DialogWindow temp_Dialog = new(isOk: false);
+                DialogWindow temp_Dialog = new(false);
 
                 temp_Dialog.txtBlock1.Text = Func.GetResource("FlashOrderBox.EndTimeBeforeNowMessage", "结束时间早于当前时间，确认将结束时间设置为 [TIME] ？").ToString().Replace("[TIME]", this.viewModel.EndTime.AddDays(1).ToString("yyyy/MM/dd HH:mm"));
                 temp_Dialog.Owner = Window.GetWindow(this);

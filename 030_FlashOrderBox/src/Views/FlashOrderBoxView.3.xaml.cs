@@ -705,8 +705,8 @@ namespace FlashOrderBox.Views
 
                 // Position tracking comes from the module's order service, separate from the
                 // TradeAPI position events above.
-                Modules.FlashOrderBoxModule.OrderService.OnPosition += new Action<Position, string, bool>(OnPositionTrack);
-                Modules.FlashOrderBoxModule.OrderService.OnGrpAcctPosition += new Action<Position, string, bool>(OnGrpAcctPositionTrack);
+                FlashOrderBoxModule.OrderService.OnPosition += new Action<Position, string, bool>(OnPositionTrack);
+                FlashOrderBoxModule.OrderService.OnGrpAcctPosition += new Action<Position, string, bool>(OnGrpAcctPositionTrack);
 
                 TradeAPI.OnAccountUpdate += new Action(OnAccountUpdate);
 

@@ -169,7 +169,7 @@ namespace FlashOrderBox.Views
                                     }
                                     if (tmpvol > 0)
                                     {
-                                        decimal dp = QuoteAPI.TCoreConvertToDisplay(symbol, p2);
+                                        decimal dp = Convert.ToDecimal(QuoteAPI.TCoreConvertToDisplay(symbol, p2));
                                         if (p2 < upPrice && p2 >= curPrice)
                                         {
                                             // A non-numeric Bid text parses as 0, so accumulation
@@ -197,7 +197,7 @@ namespace FlashOrderBox.Views
                                     }
                                     if (tmpvol > 0)
                                     {
-                                        decimal dp = QuoteAPI.TCoreConvertToDisplay(symbol, p2);
+                                        decimal dp = Convert.ToDecimal(QuoteAPI.TCoreConvertToDisplay(symbol, p2));
                                         // Asks belong to a row when they sit at or below its price
                                         // and strictly above the next row's price, so each ask
                                         // level lands in exactly one band.

@@ -62,7 +62,7 @@ public partial class FlashOrderBoxView : SimpleSymbolWidget
 			// Price list subscriptions exist only for non-spread symbols.
 			if (!IsSpread)
 			{
-				QuoteAPI.UnSubPriceList(symbol, 0);
+				QuoteAPI.UnSubPriceList(symbol, 0, 0);
 			}
 		}
 		catch (Exception ex)

@@ -780,7 +780,7 @@ namespace FlashOrderBox.Views
                 // UserKey3 tags the order as coming from this panel.
                 jObject["UserKey3"] = "FlashOrderBoxLite";
                 
-                TradeAPI.ReverseNetPosition(SelectedAccount.BrokerID, SelectedAccount.Account, this.Symbol, OrderType.Market, timeInForce, jObject.ToString(Formatting.None), list_acc,IsSubThread: true);
+                TradeAPI.ReverseNetPosition(SelectedAccount.BrokerID, SelectedAccount.Account, this.Symbol, OrderType.Market, timeInForce, jObject.ToString(Formatting.None), list_acc);
                 // 反轉
             }
         }
@@ -810,7 +810,7 @@ namespace FlashOrderBox.Views
                 TimeInForce timeInForce = SwitchTimeInForce(str_tif);
                 var jObject = new JObject();
                 jObject["UserKey3"] = "FlashOrderBoxLite";
-                TradeAPI.CloseAllPosition(SelectedAccount.BrokerID, SelectedAccount.Account, Symbol, OrderType.Market, timeInForce, jObject.ToString(Formatting.None), list_acc, IsSubThread: true);
+                TradeAPI.CloseAllPosition(SelectedAccount.BrokerID, SelectedAccount.Account, Symbol, OrderType.Market, timeInForce, jObject.ToString(Formatting.None), list_acc);
                 // 平倉
             }
         }
