@@ -242,7 +242,7 @@ namespace SpreadTrade.Views
                             order.BSType = er.BSType;
                             order.OrderType = er.OrderType;
                             order.TimeInForce = (TimeInForce)er.TimeInForce;
-                            order.Price = (int)er.Price;
+                            order.Price = er.Price;
                             order.StopPrice = er.StopPrice.ToString();
                             order.SymbolType = Puzzle.Predefine.Domains.Services.Quote.SymbolType.Spread;
                             orderService.SendOrder(order);
