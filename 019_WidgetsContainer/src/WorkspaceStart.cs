@@ -92,6 +92,8 @@ namespace WidgetsContainer
             typeof(OptionLottery.OptionLotteryModule),
             typeof(SpreadTrade.SpreadTradeModule),
             typeof(FlashOrderBox.FlashOrderBoxModule),
+            typeof(VolatilityTrend2.VolatilityTrend2Module),
+            typeof(VolatilityTrend2Lite.VolatilityTrend2LiteModule),
         };
 
         /// <summary>Bootstraps Prism with the host and trading services and the catalog's modules.</summary>

@@ -4,9 +4,7 @@ using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Command;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Utilities;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Interfaces.UI;
 using Puzzle.Predefine.Utilities;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Data.Model;
@@ -35,9 +33,7 @@ using VolatilityTrend2Lite.Utilities;
 using Puzzle.Predefine.Interfaces.Services;
 using VolatilityTrend2.Utilities;
 using VolatilityTrend2.Providers;
-using VolatilityTrend2.Setting;
 using Puzzle.Predefine.Interfaces.Culture;
-using Puzzle.Predefine.Utilities.UI;
 using System.Windows.Interop;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Enums = VolatilityTrend2.Enums;
@@ -445,7 +441,7 @@ namespace VolatilityTrend2Lite.ViewModels
             XAxisLabelProvider = new XAxisLabelProvider();
             Interval = 1;
             IntervalType = IntervalType.Minute;
-            TimeAmount = TimeAmount.All;
+            TimeAmount = TimeAmount.None;
             // Second intervals and data export are enabled only when the permission value is
             // exactly "1".
             String strSec = m_objIGobalSetting.GetWidgetPermission("VolatilityTrend2-AllowSec");
@@ -486,13 +482,13 @@ namespace VolatilityTrend2Lite.ViewModels
 
                 ThemeColorMenuViewModel objThemeColorMenuViewModel = new ThemeColorMenuViewModel();
                 objThemeColorMenuViewModel.Header = VolatilityTrend2LiteModule.m_objLanguageSupport.GetString("VolatilityTrend2Lite.DarkColor");
-                objThemeColorMenuViewModel.ThemeColorType = ThemeColor.DarkThemeColor;
+                objThemeColorMenuViewModel.ThemeColorType = ThemeColor.Dark;
                 objThemeColorMenuViewModel.ClickCommand = m_objThemeColorMenuClickCommand;
                 ThemeColorMenu.Add(objThemeColorMenuViewModel);
 
                 objThemeColorMenuViewModel = new ThemeColorMenuViewModel();
                 objThemeColorMenuViewModel.Header = VolatilityTrend2LiteModule.m_objLanguageSupport.GetString("VolatilityTrend2Lite.LightColor");
-                objThemeColorMenuViewModel.ThemeColorType = ThemeColor.LightThemeColor;
+                objThemeColorMenuViewModel.ThemeColorType = ThemeColor.Light;
                 objThemeColorMenuViewModel.ClickCommand = m_objThemeColorMenuClickCommand;
                 ThemeColorMenu.Add(objThemeColorMenuViewModel);
             }
@@ -653,11 +649,11 @@ namespace VolatilityTrend2Lite.ViewModels
                 CreateMonthAlias(objInfo.MonthList);
 
                 m_objColorManager = new SeriesColorManager(objInfo.MonthList);
-                m_objColorManager.SetGroup(ThemeColor == ThemeColor.DarkThemeColor
+                m_objColorManager.SetGroup(ThemeColor == ThemeColor.Dark
                                         ? DARK_THEME_GROUP
                                         : LIGHT_THEME_GROUP);
 
-                Mode = ChartMode.Normal;
+                Mode = ChartMode.None;
 
                 m_objInfoBak = objInfo;
                 m_strVarietyNameCode = objInfo.Code;
@@ -783,7 +779,7 @@ namespace VolatilityTrend2Lite.ViewModels
                 }
                 else
                 {
-                    m_objChartSetting.ApplyTemplate(timeTemplateProduce, TemplateItemType.Exchange);
+                    m_objChartSetting.ApplyTemplate(timeTemplateProduce, TemplateItemType.Global);
                     customSession = m_objChartSetting.GetSession();
                     listTradingTimeInfo = GetTradingTime(customSession, false);
                 }
@@ -930,7 +926,7 @@ namespace VolatilityTrend2Lite.ViewModels
                                                                                      iSpreadTickSize,
                                                                                      this,
                                                                                      m_arrTradingTimeInfo,
-                                                                                     ChartDataType.Quote,
+                                                                                     ChartDataType.Normal,
                                                                                      IntervalType,
                                                                                      m_blankData);
                         return m_objCalculateUnderlyingChart;
@@ -940,7 +936,7 @@ namespace VolatilityTrend2Lite.ViewModels
                                                                    iSpreadTickSize,
                                                                    this,
                                                                    m_arrTradingTimeInfo,
-                                                                   ChartDataType.Quote,
+                                                                   ChartDataType.Normal,
                                                                    IntervalType,
                                                                    m_blankData);
                         return m_objUnderlyingChart;
@@ -953,7 +949,7 @@ namespace VolatilityTrend2Lite.ViewModels
                                                            iSpreadTickSize,
                                                            this,
                                                            m_arrTradingTimeInfo,
-                                                           ChartDataType.Greek,
+                                                           ChartDataType.Greeks,
                                                            IntervalType,
                                                            m_blankData);
                         return m_objATMSTDChart;
@@ -964,7 +960,7 @@ namespace VolatilityTrend2Lite.ViewModels
                                                                iSpreadTickSize,
                                                                this,
                                                                m_arrTradingTimeInfo,
-                                                               ChartDataType.Greek,
+                                                               ChartDataType.Greeks,
                                                                IntervalType,
                                                                m_blankData);
                         return m_objATMSTDTVChart;
@@ -975,7 +971,7 @@ namespace VolatilityTrend2Lite.ViewModels
                                                    iSpreadTickSize,
                                                    this,
                                                    m_arrTradingTimeInfo,
-                                                   ChartDataType.Greek,
+                                                   ChartDataType.Greeks,
                                                    IntervalType,
                                                    m_blankData);
                         m_objIVChart.OnParamChanged += ProcessInsufficientData;
@@ -989,7 +985,7 @@ namespace VolatilityTrend2Lite.ViewModels
                                                            iSpreadTickSize,
                                                            this,
                                                            m_arrTradingTimeInfo,
-                                                           ChartDataType.Greek,
+                                                           ChartDataType.Greeks,
                                                            IntervalType,
                                                            m_blankData);
                         return m_objCPSkewChart;
@@ -999,7 +995,7 @@ namespace VolatilityTrend2Lite.ViewModels
                                                            iSpreadTickSize,
                                                            this,
                                                            m_arrTradingTimeInfo,
-                                                           ChartDataType.Quote,
+                                                           ChartDataType.Normal,
                                                            IntervalType,
                                                            m_blankData);
                         return m_objSpreadChart;
@@ -1010,7 +1006,7 @@ namespace VolatilityTrend2Lite.ViewModels
                                                      iSpreadTickSize,
                                                      this,
                                                      m_arrTradingTimeInfo,
-                                                     ChartDataType.Greek,
+                                                     ChartDataType.Greeks,
                                                      IntervalType,
                                                      m_blankData);
                         return m_objFIVChart;
@@ -1021,7 +1017,7 @@ namespace VolatilityTrend2Lite.ViewModels
                                                        iSpreadTickSize,
                                                        this,
                                                        m_arrTradingTimeInfo,
-                                                       ChartDataType.Greek,
+                                                       ChartDataType.Greeks,
                                                        IntervalType,
                                                        m_blankData);
                         return m_objTailChart;
@@ -1032,7 +1028,7 @@ namespace VolatilityTrend2Lite.ViewModels
                                                            iSpreadTickSize,
                                                            this,
                                                            m_arrTradingTimeInfo,
-                                                           ChartDataType.Greek,
+                                                           ChartDataType.Greeks,
                                                            IntervalType,
                                                            m_blankData);
                         return m_objD25STDChart;
@@ -1043,7 +1039,7 @@ namespace VolatilityTrend2Lite.ViewModels
                                                                iSpreadTickSize,
                                                                this,
                                                                m_arrTradingTimeInfo,
-                                                               ChartDataType.Greek,
+                                                               ChartDataType.Greeks,
                                                                IntervalType,
                                                                m_blankData);
                         return m_objD25STDTVChart;
@@ -1054,7 +1050,7 @@ namespace VolatilityTrend2Lite.ViewModels
                                                                                iSpreadTickSize,
                                                                                this,
                                                                                m_arrTradingTimeInfo,
-                                                                               ChartDataType.Greek,
+                                                                               ChartDataType.Greeks,
                                                                                IntervalType,
                                                                                m_blankData);
                         return m_objCPSkewDifferenceChart;
@@ -1065,7 +1061,7 @@ namespace VolatilityTrend2Lite.ViewModels
                                                                                iSpreadTickSize,
                                                                                this,
                                                                                m_arrTradingTimeInfo,
-                                                                               ChartDataType.Greek,
+                                                                               ChartDataType.Greeks,
                                                                                IntervalType,
                                                                                m_blankData);
                         return m_objCPSkewDifferenceChart2;
@@ -1076,7 +1072,7 @@ namespace VolatilityTrend2Lite.ViewModels
                                                      iSpreadTickSize,
                                                      this,
                                                      m_arrTradingTimeInfo,
-                                                     ChartDataType.Quote,
+                                                     ChartDataType.Normal,
                                                      IntervalType,
                                                      m_blankData);
                         m_objCC_Chart.OnParamChanged += OnParamChanged;
@@ -1088,7 +1084,7 @@ namespace VolatilityTrend2Lite.ViewModels
                                                            iSpreadTickSize,
                                                            this,
                                                            m_arrTradingTimeInfo,
-                                                           ChartDataType.Greek,
+                                                           ChartDataType.Greeks,
                                                            IntervalType,
                                                            m_blankData);
                         return m_objCPIV25Chart;
@@ -1099,7 +1095,7 @@ namespace VolatilityTrend2Lite.ViewModels
                                                             iSpreadTickSize,
                                                             this,
                                                             m_arrTradingTimeInfo,
-                                                            ChartDataType.Quote,
+                                                            ChartDataType.Normal,
                                                             IntervalType,
                                                             m_blankData);
                         return m_objCPSkewPercentileChart;
@@ -1110,7 +1106,7 @@ namespace VolatilityTrend2Lite.ViewModels
                                                                    iSpreadTickSize,
                                                                    this,
                                                                    m_arrTradingTimeInfo,
-                                                                   ChartDataType.Quote,
+                                                                   ChartDataType.Normal,
                                                                    IntervalType,
                                                                    m_blankData);
                         return m_objIVPercentileChart;
@@ -1121,7 +1117,7 @@ namespace VolatilityTrend2Lite.ViewModels
                                                                            iSpreadTickSize,
                                                                            this,
                                                                            m_arrTradingTimeInfo,
-                                                                           ChartDataType.Quote,
+                                                                           ChartDataType.Normal,
                                                                            IntervalType,
                                                                            m_blankData);
                         return m_objSpreadPercentileChart;
@@ -1383,7 +1379,7 @@ namespace VolatilityTrend2Lite.ViewModels
                 // A fixed time amount overrides whatever the user asked for. The left edge is set
                 // to the first bar of that many days back, and the right edge is the last bar plus
                 // 20% of that span.
-                if (TimeAmount != TimeAmount.All)
+                if (TimeAmount != TimeAmount.None)
                 {
                     if (TechnicalChart != null)
                     {
@@ -1408,9 +1404,9 @@ namespace VolatilityTrend2Lite.ViewModels
                 // The go-to-last-point button appears only when the last bar is outside the view.
                 IsShowGoToLastPoint = m_objModel.VisibleRange.Max < (iMaxSeriesCount - 1);
 
-                // Annotations alone are refreshed in Normal mode. Other modes recompute the lines
+                // Annotations alone are refreshed in None mode. Other modes recompute the lines
                 // for the new window.
-                if (Mode != ChartMode.Normal)
+                if (Mode != ChartMode.None)
                 {
                     UpdateLine();
                 }
@@ -1501,7 +1497,7 @@ namespace VolatilityTrend2Lite.ViewModels
                     IntervalType = JsonHelper.GetSafeJsonEnumData<IntervalType>(m_objWidgetSetting, "IntervalType", IntervalType.Minute);
                 }
                 // The theme has to be known before Initial, which picks the colour group from it.
-                ThemeColor = JsonHelper.GetSafeJsonEnumData<ThemeColor>(m_objWidgetSetting, "ThemeColor", ThemeColor.DarkThemeColor);
+                ThemeColor = JsonHelper.GetSafeJsonEnumData<ThemeColor>(m_objWidgetSetting, "ThemeColor", ThemeColor.Dark);
 
                 if (objTemp2 != null)
                 {
@@ -1783,7 +1779,7 @@ namespace VolatilityTrend2Lite.ViewModels
                     SecData objData = m_objQuoteService.Get1SecData(strSymbol, iStartTime, iEndTime, i, strTCorePiecewiseKey);
                     if (objData != null)
                     {
-                        if (GlobalFunction.GetLocalTime(objData.Date, objData.FilledTime, ref dtTemp) == false)
+                        if (GlobalFunction.GetLocalTime(objData.Date, objData.FilledTime, out dtTemp) == false)
                         {
                             WriteLog($"time error!! Symbol:{strSymbol}, TradingDay:{objData.Date}, FilledTime:{objData.FilledTime}");
                             continue;
@@ -1876,7 +1872,7 @@ namespace VolatilityTrend2Lite.ViewModels
                     MinKData objData = m_objQuoteService.GetMinKData(strSymbol, iStartTime, iEndTime, i, strTCorePiecewiseKey);
                     if (objData != null)
                     {
-                        if (GlobalFunction.GetLocalTime(objData.Date, objData.Time, ref dtTemp) == false)
+                        if (GlobalFunction.GetLocalTime(objData.Date, objData.Time, out dtTemp) == false)
                         {
                             WriteLog($"time error!! Symbol:{strSymbol}, TradingDay:{objData.Date}, Time:{objData.Time}");
                             continue;
@@ -2001,7 +1997,7 @@ namespace VolatilityTrend2Lite.ViewModels
                     
                     if (TechnicalChart.CheckAcceptSymbol(strTempSymbol))
                     {
-                        if (GlobalFunction.GetLocalTime(objTempData.TradeDate, objTempData.FilledTime, ref dtTemp) == false)
+                        if (GlobalFunction.GetLocalTime(objTempData.TradeDate, objTempData.FilledTime, out dtTemp) == false)
                         {
                             WriteLog($"time error!! Symbol:{strTempSymbol}, TradeDate:{objTempData.TradeDate}, FilledTime:{objTempData.FilledTime}");
                             continue;
@@ -2073,7 +2069,7 @@ namespace VolatilityTrend2Lite.ViewModels
 
                     if (TechnicalChart.CheckAcceptSymbol(strTempSymbol))
                     {
-                        if (GlobalFunction.GetLocalTime(objTempData.TradeDate, objTempData.FilledTime, ref dtTemp) == false)
+                        if (GlobalFunction.GetLocalTime(objTempData.TradeDate, objTempData.FilledTime, out dtTemp) == false)
                         {
                             WriteLog($"time error!! Symbol:{strTempSymbol}, TradeDate:{objTempData.TradeDate}, FilledTime:{objTempData.FilledTime}");
                             continue;
@@ -2126,7 +2122,7 @@ namespace VolatilityTrend2Lite.ViewModels
                 // The view follows new bars only when a fixed time amount is selected, or when the
                 // newest bar is already in view (within 5 bars past the right edge). A user who
                 // has scrolled back into history is left where they are.
-                if (TimeAmount != TimeAmount.All || (m_objModel.VisibleRange.Min < iMaxSeriesCount && iMaxSeriesCount < (m_objModel.VisibleRange.Max + 5)))
+                if (TimeAmount != TimeAmount.None || (m_objModel.VisibleRange.Min < iMaxSeriesCount && iMaxSeriesCount < (m_objModel.VisibleRange.Max + 5)))
                 {
                     // While fewer than 30 bars exist, the window stays pinned at 0..30 rather than
                     // sliding.
@@ -2190,7 +2186,7 @@ namespace VolatilityTrend2Lite.ViewModels
                     SecGreeksData objData = m_objQuoteService.Get1SecGreeksData(strSymbol, iStartTime, iEndTime, i, strTCorePiecewiseKey);
                     if (objData != null)
                     {
-                        if (GlobalFunction.GetLocalTime(objData.Date, objData.Time, ref dtTemp) == false)
+                        if (GlobalFunction.GetLocalTime(objData.Date, objData.Time, out dtTemp) == false)
                         {
                             WriteLog($"time error!! Symbol:{strSymbol}, TradingDay:{objData.Date}, TradingHours:{objData.Time}");
                             continue;
@@ -2410,7 +2406,7 @@ namespace VolatilityTrend2Lite.ViewModels
                     VolData objData = m_objQuoteService.GetMinGreeksData(strSymbol, iStartTime, iEndTime, i, strTCorePiecewiseKey);
                     if (objData != null)
                     {
-                        if (GlobalFunction.GetLocalTime(objData.Date, objData.Time, ref dtTemp) == false)
+                        if (GlobalFunction.GetLocalTime(objData.Date, objData.Time, out dtTemp) == false)
                         {
                             WriteLog($"time error!! Symbol:{strSymbol}, TradingDay:{objData.Date}, TradingHours:{objData.Time}");
                             continue;
@@ -2650,7 +2646,7 @@ namespace VolatilityTrend2Lite.ViewModels
 
                     if (TechnicalChart.CheckAcceptSymbol(strTempSymbol))
                     {
-                        if (GlobalFunction.GetLocalTime(objTempData.TradingDay, objTempData.TradingHours, ref dtTemp) == false)
+                        if (GlobalFunction.GetLocalTime(objTempData.TradingDay, objTempData.TradingHours, out dtTemp) == false)
                         {
                             WriteLog($"time error!! Symbol:{strTempSymbol}, TradingDay:{objTempData.TradingDay}, TradingHours:{objTempData.TradingHours}");
                             continue;
@@ -2973,10 +2969,10 @@ namespace VolatilityTrend2Lite.ViewModels
                             // Before exporting, the widest span is chosen (5 days for seconds, 30
                             // for minutes) so that the chart loads that much history. The user's
                             // span and window are restored once loading ends.
-                            TimeAmount = TimeAmount.Day5;
+                            TimeAmount = TimeAmount.FiveDays;
                             break;
                         case IntervalType.Minute:
-                            TimeAmount = TimeAmount.Day30;
+                            TimeAmount = TimeAmount.ThirtyDays;
                             break;
                     }
                     IsExporting = true;
@@ -3018,14 +3014,14 @@ namespace VolatilityTrend2Lite.ViewModels
 
         private void OnVisibleRange(Int32 iMin, Int32 iMax)
         {
-            if (TimeAmount != TimeAmount.All)
+            if (TimeAmount != TimeAmount.None)
             {
                 // Dragging or scrolling while a fixed time amount is active switches back to All
                 // and discards this range change. The change to TimeAmount then re-applies the
                 // current range.
                 if (m_bIsMouseDown || m_bIsMouseScrolling)
                 {
-                    TimeAmount = TimeAmount.All;
+                    TimeAmount = TimeAmount.None;
                     return;
                 }
             }
@@ -3054,7 +3050,7 @@ namespace VolatilityTrend2Lite.ViewModels
             try
             {
                 WriteLog();
-                TimeAmount = TimeAmount.All;
+                TimeAmount = TimeAmount.None;
                 ShowLastPoint();
             }
             catch (Exception ex) { WriteLog($"{ex}", true); }
@@ -3104,11 +3100,11 @@ namespace VolatilityTrend2Lite.ViewModels
                     TechnicalChart is CPSkewDifferenceChart2 ||
                     TechnicalChart is CPSkewPercentileChart)
                 {
-                    // Skew charts have no combined view, so Combine falls back to Normal for them.
-                    // Mode itself still holds Combine.
-                    if (setMode == ChartMode.Combine)
+                    // Skew charts have no percentage view, so Percentage falls back to None for them.
+                    // Mode itself still holds Percentage.
+                    if (setMode == ChartMode.Percentage)
                     {
-                        setMode = ChartMode.Normal;
+                        setMode = ChartMode.None;
                     }
                 }
                 TechnicalChart.SetMode(setMode);
@@ -3123,7 +3119,7 @@ namespace VolatilityTrend2Lite.ViewModels
         /// </summary>
         private void UpdateLine()
         {
-            if (Mode == ChartMode.Normal)
+            if (Mode == ChartMode.None)
             {
                 UpdateAnnotations();
             }
@@ -3202,7 +3198,7 @@ namespace VolatilityTrend2Lite.ViewModels
         {
             try
             {
-                if (objViewModel.ThemeColorType == ThemeColor.DarkThemeColor)
+                if (objViewModel.ThemeColorType == ThemeColor.Dark)
                 {
                     m_objColorManager.SetGroup(DARK_THEME_GROUP);
                 }

@@ -915,8 +915,8 @@ namespace VolatilityTrend2.Charts
                 {
                     foreach (var annotation in lineData.Annotations)
                     {
-                        // Arrows are shown only in DateTime mode.
-                        annotation.IsHidden = enumMode != ChartMode.DateTime;
+                        // Arrows are shown only in the plain (None) mode, where the values are not rescaled.
+                        annotation.IsHidden = enumMode != ChartMode.None;
                     }
                 }
             }

@@ -47,8 +47,8 @@ namespace VolatilityTrend2.Converters
                         return VolatilityTrend2Module.m_objLanguageSupport.GetString("VolatilityTrend2.DifferenceBetweenCallAndPut");
                     case (int)Chart.CC:
                         return VolatilityTrend2Module.m_objLanguageSupport.GetString("VolatilityTrend2.CC");
-                    // CPSkewP uses the CallAndPutIV25 key.
-                    case (int)Chart.CPSkewP:
+                    // CPIV25 uses the CallAndPutIV25 key.
+                    case (int)Chart.CPIV25:
                         return VolatilityTrend2Module.m_objLanguageSupport.GetString("VolatilityTrend2.CallAndPutIV25");
                     case (int)Chart.CPSkewPercentile:
                         return VolatilityTrend2Module.m_objLanguageSupport.GetString("VolatilityTrend2.CallAndPutSkewPercentile");

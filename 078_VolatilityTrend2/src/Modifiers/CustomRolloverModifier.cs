@@ -1,13 +1,10 @@
 using SciChart.Charting.ChartModifiers;
 using SciChart.Charting.Visuals;
-using SciChart.Charting.Visuals.RenderableSeries.MetaData;
 using SciChart.Core.Extensions;
 using SciChart.Core.Utility.Mouse;
 using System.Windows;
 using System.Windows.Controls;
-using VolatilityTrend2.Gateway;
 using VolatilityTrend2.Models;
-using VolatilityTrend2.Services.ViewServices;
 using VolatilityTrend2.ViewModels;
 using VolatilityTrend2.Views;
 

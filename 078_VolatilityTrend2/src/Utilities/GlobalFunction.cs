@@ -17,7 +17,7 @@ namespace VolatilityTrend2.Utilities
         /// <summary>
         /// Returns strDefault when the key is absent. mapSetting itself must not be null.
         /// </summary>
-        public static string GetSafeMapData(Dictionary<string, string> mapSetting, string strKey, string strDefault)
+        public static string GetSafeMapData(this Dictionary<string, string> mapSetting, string strKey, string strDefault)
         {
             if (mapSetting.ContainsKey(strKey) == true)
             {
@@ -50,7 +50,7 @@ namespace VolatilityTrend2.Utilities
             // Rounds the first session's open up to the next interval boundary. Example: interval
             // 5, open 08:47:00 gives 5 - 2 = 3, so 08:50:00. An already aligned open still moves a
             // full interval forward.
-            if (intervalType == IntervalType.S)
+            if (intervalType == IntervalType.Second)
             {
                 //計算 按週期取整
                 int iAdjustSec = interval - (daOpenTime.Second % interval);
@@ -415,7 +415,7 @@ namespace VolatilityTrend2.Utilities
         }
 
         //'這是一種演算法邏輯，去判斷背景顏色是明是暗
-        public static Color CalculateForegroundColor(Color daBackground)
+        public static Color CalculateForegroundColor(this Color daBackground)
         {
             // 計算亮度
             double luminance = 0.2126 * daBackground.ScR + 0.7152 * daBackground.ScG + 0.0722 * daBackground.ScB;
@@ -440,7 +440,7 @@ namespace VolatilityTrend2.Utilities
 
             // Seconds round up to a multiple of the interval. Example: 5-second interval, :12
             // becomes :15, while :10 stays.
-            if (enumIntervalType == IntervalType.S)
+            if (enumIntervalType == IntervalType.Second)
             {
                 // 秒: 取多少秒的倍數(5秒線，秒數只能調到0,5,10,15...45,50,55)
                 int iNumber = objTime.Second;
@@ -490,7 +490,7 @@ namespace VolatilityTrend2.Utilities
                 iInterval = 1;
             }
 
-            if (enumIntervalType == IntervalType.S)
+            if (enumIntervalType == IntervalType.Second)
             {
                 // 秒: 取多少秒的倍數(5秒線，秒數只能調到0,5,10,15...45,50,55)
                 int iNumber = objTime.Second;

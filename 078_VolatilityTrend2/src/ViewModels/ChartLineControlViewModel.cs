@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 
+using ColorDialog;
 using M2UIControl.Views;
 
 using Prism.Mvvm;

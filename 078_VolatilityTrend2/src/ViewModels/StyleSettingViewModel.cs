@@ -8,6 +8,7 @@ using System.Windows.Media;
 using VolatilityTrend2.Charts;
 using VolatilityTrend2.Enums;
 using VolatilityTrend2.Models;
+using ColorDialog;
 using M2UIControl.Views;
 
 namespace VolatilityTrend2.ViewModels

@@ -10,8 +10,6 @@ using SciChart.Charting.Model.DataSeries;
 using Prism.Mvvm;
 using SciChart.Charting.Model.ChartSeries;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using VolatilityTrend2.Request;
-using VolatilityTrend2.Response;
 using Puzzle.Predefine.Enum.Services.Quote;
 using System.Timers;
 using System.CodeDom;
@@ -28,13 +26,10 @@ using SciChart.Data.Model;
 using SciChart.Charting.Visuals.Axes.LabelProviders;
 using System.Diagnostics.Eventing.Reader;
 using SciChart.Charting.Visuals.RenderableSeries;
-using SciChart.Charting.Visuals.SceneElements;
 using SciChart.Charting.Visuals.TradeChart;
 using System.Windows.Media;
 using System.Security.Policy;
 using System.Windows.Input;
-using Puzzle.QuoteService.Observer;
-using VolatilityTrend2.IBApi;
 
 
 namespace VolatilityTrend2.ViewModels
@@ -2352,7 +2347,7 @@ namespace VolatilityTrend2.ViewModels
             {
                 this.m_enumMode = enumMode;
                 (this.YAxisLabelProvider as YAxisLabelProvider).IsPercentMode = this.m_enumMode == ChartMode.Percentage;
-                if (this.m_enumMode == ChartMode.Normal)
+                if (this.m_enumMode == ChartMode.None)
                 {
                     this.m_mapDatumValue.Clear();
                     this.RefreshLine();
@@ -3060,7 +3055,7 @@ namespace VolatilityTrend2.ViewModels
 
                                 // The chart data type picks the quote or Greeks history call.
                                 // Unsubscribe must use the matching call.
-                                if (this.m_enumChartDataType == ChartDataType.Quote)
+                                if (this.m_enumChartDataType == ChartDataType.Normal)
                                 {
                                     m_objQuoteService.Sub1Sec(strSymbol, 0, objInfo.QryIndex, objInfo.PiecewiseKey);
                                 }
@@ -3080,7 +3075,7 @@ namespace VolatilityTrend2.ViewModels
                             if (!this.m_arrSubMinHistoryQuote.Contains(strSymbol))
                             {
                                 this.m_arrSubMinHistoryQuote.Add(strSymbol);
-                                if (this.m_enumChartDataType == ChartDataType.Quote)
+                                if (this.m_enumChartDataType == ChartDataType.Normal)
                                 {
                                     m_objQuoteService.SubMinK(strSymbol, 0, objInfo.QryIndex, objInfo.PiecewiseKey); //昨夜條件滙欄位分鐘K 新增索引重新取得分K
                                 }
@@ -3144,7 +3139,7 @@ namespace VolatilityTrend2.ViewModels
                             // pending, so a duplicate call does not unsubscribe twice.
                             if (this.m_arrSubSecHistoryQuote.Remove(strSymbol))
                             {
-                                if (this.m_enumChartDataType == ChartDataType.Quote)
+                                if (this.m_enumChartDataType == ChartDataType.Normal)
                                 {
                                     m_objQuoteService.UnSub1Sec(strSymbol, 0, objInfo.QryIndex, objInfo.PiecewiseKey);
                                 }
@@ -3160,7 +3155,7 @@ namespace VolatilityTrend2.ViewModels
                         {
                             if (this.m_arrSubMinHistoryQuote.Remove(strSymbol))
                             {
-                                if (this.m_enumChartDataType == ChartDataType.Quote)
+                                if (this.m_enumChartDataType == ChartDataType.Normal)
                                 {
                                     m_objQuoteService.UnSubMinK(strSymbol, 0, objInfo.QryIndex, objInfo.PiecewiseKey);
                                 }
@@ -3205,7 +3200,7 @@ namespace VolatilityTrend2.ViewModels
                             WriteLog("cannot find the key:" + strKey);
                             continue;
                         }
-                        if (this.m_enumChartDataType == ChartDataType.Quote)
+                        if (this.m_enumChartDataType == ChartDataType.Normal)
                         {
                             m_objQuoteService.UnSub1Sec(this.m_arrSubSecHistoryQuote[i], 0, objInfo.QryIndex, objInfo.PiecewiseKey);
                         }
@@ -3237,7 +3232,7 @@ namespace VolatilityTrend2.ViewModels
                             WriteLog("cannot find the key:" + strKey);
                             continue;
                         }
-                        if (this.m_enumChartDataType == ChartDataType.Quote)
+                        if (this.m_enumChartDataType == ChartDataType.Normal)
                         {
                             m_objQuoteService.UnSubMinK(this.m_arrSubMinHistoryQuote[i], 0, objInfo.QryIndex, objInfo.PiecewiseKey);
                         }
@@ -3281,7 +3276,7 @@ namespace VolatilityTrend2.ViewModels
                     {
                         this.m_arrSubQuote.Add(strSymbol);
 
-                        if (this.m_enumChartDataType == ChartDataType.Quote)
+                        if (this.m_enumChartDataType == ChartDataType.Normal)
                         {
                             m_objQuoteService.SubSymbol(strSymbol);
                         }
@@ -3328,7 +3323,7 @@ namespace VolatilityTrend2.ViewModels
                     {
                         this.m_arrSubQuote.Remove(strSymbol);
 
-                        if (this.m_enumChartDataType == ChartDataType.Quote)
+                        if (this.m_enumChartDataType == ChartDataType.Normal)
                         {
                             m_objQuoteService.UnSubSymbol(strSymbol);
                         }
@@ -3364,7 +3359,7 @@ namespace VolatilityTrend2.ViewModels
                 {
                     for (int i = 0; i < this.m_arrSubQuote.Count; i++)
                     {
-                        if (this.m_enumChartDataType == ChartDataType.Quote)
+                        if (this.m_enumChartDataType == ChartDataType.Normal)
                         {
                             m_objQuoteService.UnSubSymbol(this.m_arrSubQuote[i]);
                         }
@@ -3546,7 +3541,7 @@ namespace VolatilityTrend2.ViewModels
             // symbol, so the next request fetches it again.
             foreach (string strSymbol in this.m_arrSubQuote)
             {
-                if (this.m_enumChartDataType == ChartDataType.Quote)
+                if (this.m_enumChartDataType == ChartDataType.Normal)
                 {
                     m_objQuoteService.RemoveHistoryCache(HistoryType.R1Sec, strSymbol);
                     m_objQuoteService.RemoveHistoryCache(HistoryType.MinK, strSymbol);

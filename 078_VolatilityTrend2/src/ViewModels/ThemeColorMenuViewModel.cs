@@ -4,7 +4,6 @@ using VolatilityTrend2.Models;
 using VolatilityTrend2.Utilities;
 using VolatilityTrend2.Views;
 using Prism.Mvvm;
-using VolatilityTrend2.ViewModels.ConfigForTCOMDialog;
 using SciChart.Core.Extensions;
 
 namespace VolatilityTrend2.ViewModels

@@ -2,23 +2,18 @@ using Newtonsoft.Json.Linq;
 using Prism.Commands;
 using Prism.Mvvm;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.DataSource;
-using Puzzle.Predefine.Domains.Messages;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.TradePlatform.Dallavik.Enums;
 using Puzzle.Predefine.Utilities;
 using SciChart.Charting.Visuals;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Visuals.Axes.LabelProviders;
 using SciChart.Charting.Visuals.RenderableSeries;
-using SciChart.Core.Model;
 using SciChart.Data.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Puzzle.QCAutoUpdateV2.Utilities;
 using VolatilityTrend2.Charts;
 using VolatilityTrend2.Enums;
 using VolatilityTrend2.Interfaces;
@@ -26,12 +21,8 @@ using VolatilityTrend2.Models;
 using VolatilityTrend2.Utilities;
 using Newtonsoft.Json;
 using ChartSetting;
-using Puzzle.Predefine.Domains.Services.Quote.SymbolStatus;
-using Predefine.Utility;
 using System.Windows;
 using Prism.Events;
-using Puzzle.Predefine.Utilities.Bsse;
-using Puzzle.Predefine.Domains.Messages.Quote;
 
 namespace VolatilityTrend2.ViewModels
 {
@@ -616,7 +607,7 @@ namespace VolatilityTrend2.ViewModels
 
                     ProcessInsufficientData(false);
                     UpdateLoadingBar();
-                    UpdateChartStatus();
+                    UpdateChartStatus(null);
                     // Sorting runs only when months were added, since deleting lines alone leaves
                     // the rest in order.
                     if (createMonthList.Count > 0) // 有創建新的月份時才排序, 避免只刪除時無變化

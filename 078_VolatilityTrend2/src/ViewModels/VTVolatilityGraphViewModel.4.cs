@@ -3,7 +3,6 @@ using NPOI.SS.Formula;
 using Prism.Commands;
 using Prism.Mvvm;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.DataObject;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using System;
@@ -15,7 +14,6 @@ using VolatilityTrend2.Charts;
 using VolatilityTrend2.Enums;
 using VolatilityTrend2.Models;
 using VolatilityTrend2.Utilities;
-using static VolatilityTrend2.Models.VolatilityCalculate_GT2;
 namespace VolatilityTrend2.ViewModels
 {
 	/// <summary>

@@ -653,7 +653,7 @@ namespace VolatilityTrend2.ViewModels
                 iMin = 0;
                 iMax = m_iMinVisibleRange;
             }
-            else if (IsFixedDays || TimeAmount != TimeAmount.Default || m_bIsPinVisibleMin)
+            else if (IsFixedDays || TimeAmount != TimeAmount.None || m_bIsPinVisibleMin)
             {
                 // 如果「設定幾天固定幾天顯示」、「釘選開/關」或功能選項是特定區間，就當新點插入到最後時統一往後移
                 iMin = m_objModel.VisibleRange.Min;

@@ -8,8 +8,6 @@ using M2TimePicker;
 using Prism.Interactivity.InteractionRequest;
 using Prism.Events;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Structure;
-using Puzzle.Predefine.WPF;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Model.ChartSeries;
 using SciChart.Charting.Visuals;
@@ -25,19 +23,14 @@ using Prism.Mvvm;
 using Prism.Regions;
 using TCoreAPI;
 using VolatilityTrend2.Utilities;
-using TCoreAPI.Entities;
-using TCoreAPI.Interfaces;
 using Newtonsoft.Json;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using SciChart.Charting.Visuals.Events;
 using SciChart.Charting.Common.Helpers;
-using VolatilityTrend2.Events;
-using VolatilityTrend2.Models.NotUsed;
 using SciChart.Charting.Visuals.Axes.LabelProviders;
 using VolatilityTrend2.Models;
 using VolatilityTrend2.Views;
-using VolatilityTrend2.Models.WebApi;
 using VolatilityTrend2.Charts;
 using VolatilityTrend2.Enums;
 using VolatilityTrend2.Interfaces;
@@ -1005,7 +998,7 @@ namespace VolatilityTrend2.ViewModels
         {
             try
             {
-                if (objViewModel.ThemeColorType == ThemeColorType.DarkTheme)
+                if (objViewModel.ThemeColorType == ThemeColor.Dark)
                 {
                     m_objColorManager.SetGroup(DARK_THEME_GROUP);
                 }

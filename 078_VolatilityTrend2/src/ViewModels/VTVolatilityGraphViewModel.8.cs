@@ -7,15 +7,11 @@ using Puzzle.Predefine;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Enum.Menu;
-using Puzzle.Predefine.Interface;
 using Puzzle.Predefine.Utilities;
-using Puzzle.QuoteService.EventPlatformAgent;
-using Puzzle.QuoteService.EventPlatformAgent.Interface;
 using SciChart.Charting.ChartModifiers;
 using SciChart.Charting.Model.ChartSeries;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Visuals.RenderableSeries;
-using SciChart.Core.Model;
 using SciChart.Data.Model;
 using System;
 using System.Collections.Generic;
@@ -23,25 +19,14 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
-using VolatilityTrend2.Drag_and_Drop;
 using VolatilityTrend2.Enums;
-using VolatilityTrend2.Events;
 using VolatilityTrend2.Interfaces;
 using VolatilityTrend2.Models;
-using VolatilityTrend2.Services;
-using VolatilityTrend2.SciChart;
-using VolatilityTrend2.Behaviors;
 using VolatilityTrend2.Utilities;
 using VolatilityTrend2.Views;
 using Point = System.Windows.Point;
-using VolatilityTrend2.Tools;
-using Puzzle.QuoteService.Tools;
-using Puzzle.QuoteCommon.Interface;
 using System.Collections.Concurrent;
 using static VolatilityTrend2.Views.ChartSettingView;
-using Puzzle.Predefine.GridPage;
-using Puzzle.QuoteService.DomainInfo;
-using Puzzle.QuoteService.Tools.QuoteService;
 using M2TimePicker;
 
 namespace VolatilityTrend2.ViewModels
@@ -206,7 +191,7 @@ namespace VolatilityTrend2.ViewModels
 
                     DateTime dtNow;
 
-                    if (objWindow.timePicker.TimeInputType == TimeInputType.OnlyDate &&
+                    if (objWindow.timePicker.TimeInputType == TimeInputType.Day &&
                         GlobalFunction.GetOpenTime(m_arrTradingTimeInfo, IntervalType, Interval, out dtNow))
                     {
                         // 如果是只可輸入日期的狀態，可能會跳到當天還沒開盤的時間(沒有時間索引的值會讓數值讀取異常)

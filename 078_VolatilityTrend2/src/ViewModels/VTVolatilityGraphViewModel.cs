@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using Prism.Events;
 using Prism.Mvvm;
-using Puzzle.DataSerializes;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Command;
 using Puzzle.Predefine.Domains;
@@ -9,12 +8,8 @@ using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using ReadFile;
 using SciChart.Charting.Model.ChartSeries;
 using SciChart.Data.Model;
-using SciChart.Data.Numerics;
-using SciChart.Drawing.HighQualityRasterizer;
-using SciChart.Drawing.VisualXcceleratorRasterizer;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -34,8 +29,6 @@ using VolatilityTrend2.Models;
 using VolatilityTrend2.Providers;
 using VolatilityTrend2.Utilities;
 using VolatilityTrend2.Views;
-using static SciChart.Drawing.HighQualityRasterizer.HighQualityRenderSurface;
-using static SciChart.Drawing.VisualXcceleratorRasterizer.VisualXcceleratorRenderSurface;
 
 namespace VolatilityTrend2.ViewModels
 {

@@ -12,7 +12,6 @@ using Puzzle.Interfaces.Infrastructure;
 using TCoreAPI;
 using VolatilityTrend2.Utilities;
 using VolatilityTrend2.ViewModels;
-using static Puzzle.Predefine.Enum.Culture.Language;
 using static VolatilityTrend2.VolatilityTrend2Module;
 
 namespace VolatilityTrend2.Views

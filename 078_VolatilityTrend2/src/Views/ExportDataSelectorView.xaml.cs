@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using VolatilityTrend2.Utilities;
 using VolatilityTrend2.ViewModels;
-using static Puzzle.Predefine.Enum.Culture.Language;
 
 namespace VolatilityTrend2.Views
 {

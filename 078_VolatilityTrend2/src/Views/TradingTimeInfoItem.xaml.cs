@@ -94,7 +94,7 @@ namespace VolatilityTrend2.Views
                             //拖曳時的突顯border
                             this.Data.BorderHightLightOpacity = 0.9;
 
-                            DataObject data = new DataObject();
+                            System.Windows.DataObject data = new System.Windows.DataObject();
                             data.SetData(this._dragDataKey, this.Data);
 
                             this.Cursor_self = I4Framework.Utilities.CursorHelper.CreateCursor(this, 0, 0, 96, 96);

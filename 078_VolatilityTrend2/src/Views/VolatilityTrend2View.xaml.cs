@@ -1,10 +1,6 @@
 using I4Framework;
-using I4UI.UserControls.Excel;
-using I4UI.Utilities;
-using M2UIControl.Log;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Predefine.UIFramework.Events;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Quote;

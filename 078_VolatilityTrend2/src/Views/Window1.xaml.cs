@@ -8,6 +8,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.ComponentModel;
 using TCoreAPI;
+using ColorDialog;
 using M2UIControl.Views;
 using Prism.Mvvm;
 using System.Reflection;

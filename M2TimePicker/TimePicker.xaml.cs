@@ -1,5 +1,4 @@
-// M2TimePicker: the date and time picker that 043 (TimelineChartView) and 078 (assembly=M2TimePicker) open.
-// Built inside M2UIControl (internal) until its own project M2TimePicker/ exists; see /work/notes/requests/M2TimePicker.md.
+// M2TimePicker: the program's date and time picker that 043 (TimelineChartView) and 078 (assembly=M2TimePicker) open.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,7 +10,7 @@ namespace M2TimePicker
     /// <summary>
     /// How the time was given: typed (NumPad) or a whole day with no time (Day).
     /// </summary>
-    internal enum TimeInputType
+    public enum TimeInputType
     {
         NumPad,
         Day,
@@ -20,7 +19,7 @@ namespace M2TimePicker
     /// <summary>
     /// A calendar for the date and a text box for the time ("0930", "09:30" or "09:30:15").
     /// </summary>
-    internal partial class TimePicker : UserControl
+    public partial class TimePicker : UserControl
     {
         private static readonly string[] s_arrTimeFormats = { @"hh\:mm", @"hh\:mm\:ss", "hhmm", "hhmmss", "%h" };
 
