@@ -94,6 +94,7 @@ namespace WidgetsContainer
             typeof(FlashOrderBox.FlashOrderBoxModule),
             typeof(VolatilityTrend2.VolatilityTrend2Module),
             typeof(VolatilityTrend2Lite.VolatilityTrend2LiteModule),
+            typeof(VolCurveManager.VolCurveManagerModule),
         };
 
         /// <summary>Bootstraps Prism with the host and trading services and the catalog's modules.</summary>

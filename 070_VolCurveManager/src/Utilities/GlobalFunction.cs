@@ -39,7 +39,7 @@ namespace VolCurveManager.Utilities
         /// <param name="mapSetting">來源字典</param>
         /// <param name="strKey">欲取得的 Key</param>
         /// <param name="strDefault">預設值</param>
-        public static string GetSafeMapData(Dictionary<string, string> mapSetting, string strKey, string strDefault)
+        public static string GetSafeMapData(this Dictionary<string, string> mapSetting, string strKey, string strDefault = "")
         {
             // Returns the stored value even when it is null or empty; the default applies only
             // when the key is absent.

@@ -114,7 +114,7 @@ namespace VolCurveManager.Utilities
         /// 解析 JObject
         /// </summary>
         /// <param name="strJson">來源資料</param>
-        public static JObject TryParseJObject(string strJson)
+        public static JObject TryParseJObject(this string strJson)
         {
             // Invalid or null input gives an empty JObject, so callers cannot tell a parse failure
             // from "{}".

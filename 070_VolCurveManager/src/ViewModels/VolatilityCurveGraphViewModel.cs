@@ -22,6 +22,7 @@ using Puzzle.Predefine.Interfaces.Services.Quote;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using VolCurveManager.Enums;
+using SelectionMode = VolCurveManager.Enums.SelectionMode;
 using VolCurveManager.Models;
 using VolCurveManager.Views;
 using VolCurveManager.Utilities;

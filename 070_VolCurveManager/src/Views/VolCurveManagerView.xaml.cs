@@ -17,6 +17,7 @@ using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Predefine.Utilities;
 using TCoreAPI;
+using DataObject = System.Windows.DataObject;
 using VolCurveManager.Utilities;
 using VolCurveManager.ViewModels;
 
