@@ -95,6 +95,9 @@ namespace WidgetsContainer
             typeof(VolatilityTrend2.VolatilityTrend2Module),
             typeof(VolatilityTrend2Lite.VolatilityTrend2LiteModule),
             typeof(VolCurveManager.VolCurveManagerModule),
+            typeof(OptionChains.OptionChainsModule),
+            typeof(OptionQuoteSheets.OptionQuoteSheetsModule),
+            typeof(OptionsMatrix.OptionsMatrixModule),
         };
 
         /// <summary>Bootstraps Prism with the host and trading services and the catalog's modules.</summary>

@@ -92,13 +92,13 @@ namespace Puzzle.Predefine.Domains
     /// <summary>
     /// Reference data of an option symbol.
     /// </summary>
-    public class OptionSymbolInfo : SymbolInfoBase
+    /// <summary>An option is a settlement contract: its month is the settlement month (039 reads it through that type).</summary>
+    public class OptionSymbolInfo : SettlementSymbolInfo
     {
         public string Adj { get; set; }
         public CallPutTypeEnum CallPutType { get; set; }
         public string DisplayStrike { get; set; }
         public bool IsHot { get; set; }
-        public string Month { get; set; }
         public string Strike { get; set; }
     }
 }

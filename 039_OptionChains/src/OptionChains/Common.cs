@@ -9,6 +9,7 @@ using System.Windows;
 using System.Windows.Media;
 using TCoreAPI;
 using I4Framework;
+using static I4Framework.Define;
 using System.Threading;
 using Microsoft.Win32;
 

@@ -3,7 +3,6 @@ using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Interfaces.Language;
 using Puzzle.Predefine.Enum.Menu;
 using Puzzle.Predefine.Interfaces.Menu;
 

@@ -1,5 +1,4 @@
 using I4Framework;
-using Predefine.Pages;
 using Puzzle.Predefine.Domains;
 using System;
 using System.Windows;

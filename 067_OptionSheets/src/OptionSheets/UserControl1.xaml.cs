@@ -1,9 +1,6 @@
 using I4Framework;
 using Newtonsoft.Json;
-using OptionSheets.Core.Command;
-using OptionSheets.ViewModels;
 using OptionSheets.Views;
-using Puzzle.Predefine.Core;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services;
 using Puzzle.Predefine.Domains.Services.Order;

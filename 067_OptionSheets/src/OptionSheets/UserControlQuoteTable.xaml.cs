@@ -22,22 +22,11 @@ using System.Windows.Media.Media3D;// 3D.
 using System.Windows.Navigation;// Provides functionality for navigating to localized resources for the current culture.
 using I4Framework;
 using Newtonsoft.Json.Linq; // JObject
-using Puzzle.EnumType.Enums;
-using Puzzle.Predefine.Communication;
 using Puzzle.Predefine.Domains; // OpenWidgetEventPlatformArgs.
-using Puzzle.Predefine.Entity;
-using Puzzle.Predefine.Enum.CommandEnum;
 using Puzzle.Predefine.Enum.Menu;// MenuEnum.
-using Puzzle.Predefine.Widget;
-using Puzzle.Predefine.Widget.Opt;
-using Puzzle.Predefine.Enum.Order;
-using OrderConfirmWindow;
 using System.Windows.Threading;
-using Puzzle.Predefine.Widget.MenuItemHelper;
-using Puzzle.Predefine.Entity.Opt;
 using System.Windows.Media.Effects;
 using TCoreAPI;
-using Puzzle.EnumType.Enums.Position;
 using OptionSheets.Views;
 
 namespace OptionSheets
@@ -374,7 +363,7 @@ namespace OptionSheets
 
                 var eventArgs = new Puzzle.Predefine.Domains.OpenWidgetEventPlatformArgs(this);
                 eventArgs.Symbol = right_click_symbol;
-                eventArgs.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.CondOrderList;
+                eventArgs.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.WidgetCondOrderList;
 
                 if (MainControl.SelectTradingAccount != null)
                 {
@@ -398,7 +387,7 @@ namespace OptionSheets
                 jobject["template"] = template_key;
                 eventArgs.Param = jobject.ToString(Newtonsoft.Json.Formatting.None);
 
-                eventArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.option_window);
+                eventArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.MultiWidgetChannel);
 
                 MainControl.eventPlatformFactory.FetchEventPlatform(eventArgs.EventPlatformChannel).Publish(eventArgs);
             }
@@ -436,7 +425,7 @@ namespace OptionSheets
                                     eventArgs.Price = d_temp;
                                 }
 
-                                eventArgs.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.OpenOrderTicketWindow;
+                                eventArgs.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.OrderTicket;
 
                                 eventArgs.SyncSymbol = MainControl.viewModel.SyncSymbol;
 
@@ -446,7 +435,7 @@ namespace OptionSheets
                                     eventArgs.AccountId = MainControl.SelectTradingAccount.AccountId;
                                 }
 
-                                eventArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.option_window);
+                                eventArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.MultiWidgetChannel);
 
                                 MainControl.eventPlatformFactory.FetchEventPlatform(eventArgs.EventPlatformChannel).Publish(eventArgs);
                             }
@@ -467,7 +456,7 @@ namespace OptionSheets
                                     eventArgs.Price = d_temp;
                                 }
 
-                                eventArgs.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.OpenOrderBoxWindow;
+                                eventArgs.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.FlashOrderBoxView;
 
                                 eventArgs.SyncSymbol = MainControl.viewModel.SyncSymbol;
 
@@ -477,7 +466,7 @@ namespace OptionSheets
                                     eventArgs.AccountId = MainControl.SelectTradingAccount.AccountId;
                                 }
 
-                                eventArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.option_window);
+                                eventArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.MultiWidgetChannel);
 
                                 MainControl.eventPlatformFactory.FetchEventPlatform(eventArgs.EventPlatformChannel).Publish(eventArgs);
                             }
@@ -493,7 +482,7 @@ namespace OptionSheets
 
                                 eventArgs.SyncSymbol = false;
 
-                                eventArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.option_window);
+                                eventArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.MultiWidgetChannel);
 
                                 MainControl.eventPlatformFactory.FetchEventPlatform(eventArgs.EventPlatformChannel).Publish(eventArgs);
                             }
@@ -508,7 +497,7 @@ namespace OptionSheets
 
                                 eventArgs.SyncSymbol = false;
 
-                                eventArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.option_window);
+                                eventArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.MultiWidgetChannel);
 
                                 MainControl.eventPlatformFactory.FetchEventPlatform(eventArgs.EventPlatformChannel).Publish(eventArgs);
                             }
@@ -519,11 +508,11 @@ namespace OptionSheets
                             {
                                 var eventArgs = new Puzzle.Predefine.Domains.OpenWidgetEventPlatformArgs(this);
                                 eventArgs.Symbol = right_click_symbol;
-                                eventArgs.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.TechChart;
+                                eventArgs.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.TechChartView;
 
                                 eventArgs.SyncSymbol = false;
 
-                                eventArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.option_window);
+                                eventArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.MultiWidgetChannel);
 
                                 MainControl.eventPlatformFactory.FetchEventPlatform(eventArgs.EventPlatformChannel).Publish(eventArgs);
                             }
@@ -533,11 +522,11 @@ namespace OptionSheets
                             {
                                 var eventArgs = new Puzzle.Predefine.Domains.OpenWidgetEventPlatformArgs(this);
                                 eventArgs.Symbol = right_click_symbol;
-                                eventArgs.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.OpenTVChart;
+                                eventArgs.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.TVChartView;
 
                                 eventArgs.SyncSymbol = false;
 
-                                eventArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.option_window);
+                                eventArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.MultiWidgetChannel);
 
                                 MainControl.eventPlatformFactory.FetchEventPlatform(eventArgs.EventPlatformChannel).Publish(eventArgs);
                             }
@@ -552,7 +541,7 @@ namespace OptionSheets
 
                                 eventArgs.SyncSymbol = false;
 
-                                eventArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.option_window);
+                                eventArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.MultiWidgetChannel);
 
                                 MainControl.eventPlatformFactory.FetchEventPlatform(eventArgs.EventPlatformChannel).Publish(eventArgs);
                             }
@@ -563,7 +552,7 @@ namespace OptionSheets
                             {
                                 var eventArgs = new Puzzle.Predefine.Domains.OpenWidgetEventPlatformArgs(this);
                                 eventArgs.Symbol = right_click_symbol;
-                                eventArgs.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.CondOrderList;
+                                eventArgs.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.WidgetCondOrderList;
 
                                 if (MainControl.SelectTradingAccount != null)
                                 {
@@ -580,7 +569,7 @@ namespace OptionSheets
                                     eventArgs.Lots = -1;
                                 }
 
-                                eventArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.option_window);
+                                eventArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.MultiWidgetChannel);
 
                                 MainControl.eventPlatformFactory.FetchEventPlatform(eventArgs.EventPlatformChannel).Publish(eventArgs);
                             }

@@ -7,7 +7,6 @@ using OptionsMatrix.Interface;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Interfaces.Infrastructure;
 using System.Windows;
-using Puzzle.Predefine.Constructs.Services;
 using OptionsMatrix.ViewModels;
 
 namespace OptionsMatrix.DataStruct

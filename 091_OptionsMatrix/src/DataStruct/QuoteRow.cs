@@ -14,7 +14,6 @@ using System.Collections.Specialized;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using OptionsMatrix.global_definition;
 using Puzzle.Interfaces.Infrastructure;
 
 namespace OptionsMatrix.DataStruct

@@ -353,8 +353,8 @@ namespace OptionsMatrix.ViewModels
             this.OrderService.OnPositionRemove += OrderService_OnPositionRemove;
             this.OrderService.OnSimPosition += this.OnSimPosition;
             this.OrderService.OnQuerySimPosition += this.OnQuerySimPosition;
-            this.previousMonthCommand = new RelayCommand(this.PreviousMonthCommandExcute, this.CanPreviousMonthCommandExcute);
-            this.nextMonthCommand = new RelayCommand(this.NextMonthCommandExcute, this.CanNextMonthCommandExcute);
+            this.previousMonthCommand = new RelayCommand(o => this.PreviousMonthCommandExcute(), o => this.CanPreviousMonthCommandExcute());
+            this.nextMonthCommand = new RelayCommand(o => this.NextMonthCommandExcute(), o => this.CanNextMonthCommandExcute());
             // Builds the fixed starting panels. Each panel's grids are added to the parallel
             // collections at the same index.
             for (int i = 0; i < OptionsMatrixQuoteCount; i++)

@@ -11,51 +11,30 @@ using System.Windows.Media.Animation;
 using I4Framework;
 using static I4Framework.Define;
 
-using Puzzle.MyInformationCenter.Controls;
 
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Sdk.Client;
 using Puzzle.Predefine.Domains;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Constant;
 using OptionsMatrix.ViewModels;
 using System.ComponentModel.Composition;
 using System.Windows.Markup;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces.Services;
-using Puzzle.Predefine.Interfaces.Services.FriendAccount;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Service.Interfaces.QuoteCenter;
 using OptionsMatrix.DataStruct;
-using Puzzle.Predefine.Domains.Trade;
 using OptionsMatrix.Tool;
-using Puzzle.Predefine.Domains.Services.ClassTypeInfo;
-using Puzzle.Predefine.Constant.Path;
-using Puzzle.Predefine.Domains.Services.Trade;
-using Puzzle.Predefine.Interfaces.Services.Trade;
-using Puzzle.Predefine.Constant.Skin;
-using Puzzle.Predefine.Helpers;
 using System.Windows.Threading;
-using Puzzle.Service.Interfaces.TradeAPI.Record;
 
 using System.Data;
 
-using Puzzle.Predefine.Helpers.Win32;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Service.Interfaces.Trade.Order;
 using Puzzle.Predefine.Domains.Services;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Xml.Linq;
-using Puzzle.Service.Interfaces.TradeAPI.TPlus;
-using Puzzle.Predefine.Enum.TradeAPI;
 using TCoreAPI;
 using System.Diagnostics;
-using Puzzle.MyInformationCenter.Containers.Components;
-using Puzzle.Predefine.Constant.Channel;
-using Puzzle.Predefine.Interfaces.Options;
-using Puzzle.Predefine.Domains.Quote;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -343,7 +322,7 @@ namespace OptionsMatrix.Views
                                 }
                             }
                             break;
-                        case EventPlatformChannelEnum.FilterAccountRequest:
+                        case EventPlatformChannelEnum.EventPlatformChannel_FilterAccount:
                             FilterAccount(obj);
                             break;
 

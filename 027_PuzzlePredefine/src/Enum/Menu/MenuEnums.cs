@@ -190,7 +190,7 @@ namespace Puzzle.Predefine.Enum.Menu
         QueryMargin = 124,
         RealtimeFund = 125,
         PositionAnalyzerPortfolio = 126,
-        AdditionalOptionStrategiesParams = 90048,
+        AdditionalOptionStrategiesParams = 1004,
         CondOrderList = 90049,
         DeltaSpiritLevel = 90050,
         E_RAPID_TRANSACTION_TICKET = 90051,

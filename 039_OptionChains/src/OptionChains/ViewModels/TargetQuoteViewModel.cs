@@ -1,9 +1,6 @@
 using System;
 using Prism.Mvvm;
-using Puzzle.Predefine.Domains.Model.DataModels;
-using Puzzle.Predefine.Domains.Collections;
 using Puzzle.Predefine.Domains.Services.Quote;
-using OptionChains.Services;
 using TCoreAPI;
 
 namespace OptionChains.ViewModels

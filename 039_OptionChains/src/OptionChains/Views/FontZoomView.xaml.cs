@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using ComLib.Account;
-using ComLib.AddressBook;
 using Newtonsoft.Json;
 using Puzzle.Interfaces.Infrastructure;
 using Prism.Ioc;

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Xceed.Wpf.Toolkit;
 using I4Framework;
-using ComLib.Application;
 using Puzzle.Interfaces.Infrastructure;
 using Prism.Ioc;
 

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using OptionChains.Delegates;
 using Prism;
 using Prism.Events;
 using Prism.Interactivity.InteractionRequest;
@@ -30,6 +29,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 using TCoreAPI;
+using InstrumentInfo = TCoreAPI.Util.InstrumentInfo;
 using OptionChains.ViewModels;
 using Puzzle.Predefine.Enum.Menu;
 using Puzzle.Predefine.Enum;
@@ -253,7 +253,7 @@ namespace OptionChains.Views
 
             // The unsubscribe delay is in milliseconds. The default of 600000 is 10 minutes, and
             // an unparsable value falls back to it.
-            if (!int.TryParse(I4Framework.Func.GetAppGlobalPermanentData(key: "TimeToUnSub", defaultValue: "600000", isSave: false), out waitTime))
+            if (!int.TryParse(I4Framework.Func.GetAppGlobalPermanentData(key: "TimeToUnSub", defaultValue: "600000"), out waitTime))
             {
                 waitTime = 600000;
             }
@@ -2590,7 +2590,7 @@ namespace OptionChains.Views
                 OpenWidgetEventPlatformArgs widgetInfo = new OpenWidgetEventPlatformArgs(this, Guid.Empty);
                 widgetInfo.Symbol = symbol;
                 widgetInfo.Args = gobalSetting.OrderBoxType;
-                widgetInfo.SetChannel(EventPlatformChannelEnum.EventPlatformChannel_OpenWidget);
+                widgetInfo.SetChannel(EventPlatformChannelEnum.MultiWidgetChannel);
                 eventPlatformFactory.FetchEventPlatform(widgetInfo.EventPlatformChannel).Publish(widgetInfo);
             }
         }
@@ -2694,7 +2694,7 @@ namespace OptionChains.Views
                 OpenWidgetEventPlatformArgs widgetInfo = new OpenWidgetEventPlatformArgs(this, Guid.Empty);
                 widgetInfo.Args = MenuGroupItems.MENU_TrackVolatility;
                 widgetInfo.ClassTypeInfo = m_classTypeInfo;
-                widgetInfo.SetChannel(EventPlatformChannelEnum.EventPlatformChannel_OpenWidget);
+                widgetInfo.SetChannel(EventPlatformChannelEnum.MultiWidgetChannel);
                 eventPlatformFactory.FetchEventPlatform(widgetInfo.EventPlatformChannel).Publish(widgetInfo);
             }
         }
@@ -2708,7 +2708,7 @@ namespace OptionChains.Views
                 OpenWidgetEventPlatformArgs widgetInfo = new OpenWidgetEventPlatformArgs(this, Guid.Empty);
                 widgetInfo.Args = MenuGroupItems.MENU_SkewChartView;
                 widgetInfo.ClassTypeInfo = m_classTypeInfo;
-                widgetInfo.SetChannel(EventPlatformChannelEnum.EventPlatformChannel_OpenWidget);
+                widgetInfo.SetChannel(EventPlatformChannelEnum.MultiWidgetChannel);
                 eventPlatformFactory.FetchEventPlatform(widgetInfo.EventPlatformChannel).Publish(widgetInfo);
             }
         }
@@ -2720,9 +2720,9 @@ namespace OptionChains.Views
             if (m_classTypeInfo != null)
             {
                 OpenWidgetEventPlatformArgs widgetInfo = new OpenWidgetEventPlatformArgs(this, Guid.Empty);
-                widgetInfo.Args = MenuGroupItems.MENU_PositionAnalyzer;
+                widgetInfo.Args = MenuGroupItems.MGPQM_COLUMN_POSITIONANALYZER;
                 widgetInfo.ClassTypeInfo = m_classTypeInfo;
-                widgetInfo.SetChannel(EventPlatformChannelEnum.EventPlatformChannel_OpenWidget);
+                widgetInfo.SetChannel(EventPlatformChannelEnum.MultiWidgetChannel);
                 eventPlatformFactory.FetchEventPlatform(widgetInfo.EventPlatformChannel).Publish(widgetInfo);
             }
         }

@@ -14,9 +14,7 @@ using Puzzle.Interfaces.Infrastructure;
 using I4Framework;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Provider;
 using OptionChains.ViewModels;
-using OptionChains.ViewModels.Normals;
 
 namespace OptionChains.Views
 {
@@ -766,7 +764,7 @@ namespace OptionChains.Views
                 publishArgs.Price = this.viewModel.TradingPrice;
                 publishArgs.Args = OptionChainsView.gobalSetting.OrderBoxType;
                 publishArgs.SyncSymbol = this.viewModel.SyncSymbol;
-                publishArgs.SetChannel(EventPlatformChannelEnum.EventPlatformChannel_Order_OpenEditWidget);
+                publishArgs.SetChannel(EventPlatformChannelEnum.MultiWidgetChannel);
                 this.parent.eventPlatformFactory.FetchEventPlatform(publishArgs.EventPlatformChannel).Publish(publishArgs);
             }
             else

@@ -5,10 +5,7 @@ using System.Threading;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using OptionSheets.Views;
-using Puzzle.DataStructure.Collections;
-using Puzzle.Predefine.Domains.Services.Calculator;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.Settings;
 
 namespace OptionQuoteSheets.ViewModels
 {

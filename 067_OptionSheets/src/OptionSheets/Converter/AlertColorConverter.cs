@@ -1,5 +1,4 @@
 using OptionSheets.Views;
-using Puzzle.Predefine.Infrastructure;
 using System;
 using System.Collections.ObjectModel;
 using System.Globalization;

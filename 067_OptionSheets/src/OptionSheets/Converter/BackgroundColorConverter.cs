@@ -1,7 +1,5 @@
 using OptionSheets.Views;
-using OrderManager;
 using Puzzle.Predefine;
-using Puzzle.Predefine.Infrastructure;
 using System;
 using System.Globalization;
 using System.Windows.Data;

@@ -1,23 +1,9 @@
-using I4MyComboBox;
-using I4NewGrid;
-using I4SYSDK;
-using I4SYSDK.Models;
-using I4SYSDK.Services;
 using Newtonsoft.Json;
-using OptionQuoteSheets.Business.Domain.Models;
-using OptionQuoteSheets.Business.VM.QuoteSheetVM;
-using OptionQuoteSheets.Business.VM.WidgetVM;
-using OptionQuoteSheets.Extensions.ConsoleHelper;
 using OptionQuoteSheets.Properties;
-using OptionQuoteSheets.View.Pages.WarningParamsPage.Model;
 using OptionQuoteSheets.ViewModels;
-using OrderManager;
-using OrderManagerView;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.ReusableDics;
-using Puzzle.Predefine.ReusableHelpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -359,23 +345,6 @@ namespace OptionSheets.Views
         {
             int temp = m_index;
             JumpToATM(temp);
-        }
-        public  void InitializeComponent()
-        {
-            //防止后面加载器中再次调用引发异常
-            if (this._contentLoaded)
-            {
-                return;
-            }
-            this._contentLoaded = true;
-            this.Loaded += new System.Windows.RoutedEventHandler(this.MainControl_Loaded);
-            this.Unloaded += new System.Windows.RoutedEventHandler(this.UserControl_Unloaded);
-            System.Windows.Controls.Grid layoutRoot = new System.Windows.Controls.Grid();
-            this.uc2 = new UserControl2();
-            layoutRoot.Children.Add(this.uc2);
-            this.uc1 = new UserControl1();
-            layoutRoot.Children.Add(this.uc1);
-            this.Content = layoutRoot;
         }
     }
 

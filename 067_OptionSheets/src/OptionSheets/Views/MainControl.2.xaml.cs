@@ -1,6 +1,6 @@
 using I4Framework;
 using Newtonsoft.Json;
-using OptionQuoteSheets.Utility;
+using OptionQuoteSheets;
 using OptionQuoteSheets.ViewModels;
 using Predefine.Interfaces.Infrastructure.Config;
 using Puzzle.Interfaces.Infrastructure;

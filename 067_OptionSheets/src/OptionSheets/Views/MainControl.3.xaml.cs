@@ -5,9 +5,6 @@ using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Events;
-using Puzzle.Predefine.Interfaces.Presenter;
-using Puzzle.Predefine.Interfaces.Services.Account;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using System;
@@ -21,7 +18,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using static Puzzle.Predefine.Interfaces.IGobalSetting;
 
 namespace OptionSheets.Views
 {

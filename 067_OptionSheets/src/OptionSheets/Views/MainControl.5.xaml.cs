@@ -5,7 +5,6 @@ using System.Data;
 using System.Windows;
 using System.Windows.Xps.Packaging;
 using Puzzle.Predefine.Domains;
-using TCoreAPI.DataModel;
 using System.Runtime.InteropServices.ComTypes;
 using System.Linq;
 using System.Collections.Generic;

@@ -1,16 +1,6 @@
 using I4Framework;
 using Newtonsoft.Json;
-using OptionSheets.Models;
 using Prism.Events;
-using Puzzle.Framework;
-using Puzzle.QuoteCore.Define;
-using Puzzle.QuoteCore.Models.option;
-using Puzzle.QuoteCore.Models.stock;
-using Puzzle.QuoteCore.Utils;
-using Puzzle.TonicForOM.QuoteCore.Models;
-using Puzzle.TWImplied.Api;
-using Puzzle.TWImplied.Api.Models;
-using Puzzle.TWImplied.Models;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -18,18 +8,10 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using TCoreAPI;
-using TCoreAPI.Quote.Model;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using Prism.Regions;
-using Puzzle.Predefine.Models;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Remoting;
-using OptionSheets.ViewModels;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Framework.Apis;
-using Puzzle.Predefine.Models.Entity;
-using Puzzle.Predefine.Domains.Serilog;
 
 namespace OptionSheets.Views
 {

@@ -1,19 +1,8 @@
-using HelperService;
-using I4.Base;
-using I4.Communication;
-using I4.FrameworkGUI;
-using I4.Persistent;
 using Newtonsoft.Json;
-using OptionQuoteSheets.Services;
 using OptionQuoteSheets.ViewModels;
 using Prism.Events;
-using Puzzle.Interfaces.Domains.Options.Analytics;
-using Puzzle.Interfaces.Domains.Options.Options;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.InversePath.GUIApp;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Exchanges;
-using Puzzle.Predefine.Domains.Services.Greeks;
 using Puzzle.Predefine.Domains.Services.Quote;
 using System;
 using System.Collections.Concurrent;
@@ -23,12 +12,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using Xceed.Wpf.Toolkit;
-using static OptionQuoteSheets.Services.DataFormateHelper;
-using Puzzle.Predefine.Domains.Services.GM;
-using static Puzzle.Interfaces.Domains.Exchanges.ISubscribeHelperChecker;
-using Puzzle.Interfaces.Domains.Options.Hedges;
 using System.Windows.Markup;
-using static Puzzle.Mapping.Domains.ContractMappingSH.Share;
 using System.Runtime.InteropServices.ComTypes;
 
 namespace OptionSheets.Views

@@ -7,19 +7,13 @@ using System.Windows;
 using System.Windows.Threading;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Services.DataSrc.Types;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services;
-using QuoteService;
 using TCoreAPI;
 using Prism.Commands;
 using Prism.Events;
-using Puzzle.Predefine.Interfaces.Services.SubscribeManager;
 using System.Windows.Controls;
 using I4Framework;
-using PullMarketDataSvr.Libs;
-using Puzzle.Predefine.Modules;
-using Puzzle.Predefine.Interfaces.Services.Trade;
 using OptionQuoteSheets;
 using Puzzle.Predefine.Constants;
 using OptionQuoteSheets.ViewModels;
@@ -330,7 +324,7 @@ namespace OptionSheets.Views
         /// Scrolls the grid to the ATM column at ContextIdle priority, after pending layout, so the
         /// columns exist first. An index of -1 reuses the last stored m_index.
         /// </summary>
-        private void JumpToATM(int index=-1)
+        internal void JumpToATM(int index=-1)
         {
             Logger.Debug(this, "mylog JumpToAtm index=" + index);
             if (index >= 0) m_index = index;

@@ -1,9 +1,7 @@
 using Newtonsoft.Json;
-using PresentationFramework.ExControl.DataGridD;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Interface;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -14,26 +12,15 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Xps.Packaging;
-using PresentationFramework.View;
-using PresentationFramework.ViewModel;
-using Xceed.Wpf.Toolkit.Core.Utilities;
 using System.Runtime.InteropServices;
 using Newtonsoft.Json.Linq;
-using OptionSheets.Utilities;
-using OptionSheets.ViewModels;
 using TCoreAPI;
 using System.Net.Sockets;
 using OptionSheets;
-using OptionSheets.MyApi;
-using OptionSheets.Integration;
-using Puzzle.Predefine.ViewModel;
 
 using System.Runtime.ExceptionServices;
 using System.Windows.Threading;
-using OptionSheets.Controls;
-using OptionMatrix.Controls;
 using System.Windows.Interop;
-using OptionSheets.Windows;
 
 namespace OptionSheets.Views
 {
@@ -873,9 +860,9 @@ namespace OptionSheets.Views
                     args.BrokerId = SelectTradingAccount.BrokerId;
                     args.AccountId = SelectTradingAccount.AccountId;
                 }
-                args.SetChannel(EventPlatformChannelEnum.ShowOrderBox);
+                args.SetChannel(EventPlatformChannelEnum.MultiWidgetChannel);
 
-                // Delivery happens through the event platform on the ShowOrderBox channel. This
+                // Delivery happens through the event platform on the workspace's open-widget channel. This
                 // method does not open any window itself.
                 EventPlatformFactory.FetchEventPlatform(args.EventPlatformChannel).Publish(args);
             }

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace OptionSheets.Views
+{
+    public partial class MainControl
+    {
+        /// <summary>The session half the break-price alert compares in (nothing sets it: the first half).</summary>
+        private Enum.OPERATION_TYPE operation_type;
+
+        /// <summary>The last traded price per option (scaled long) the break-price alert compares with.</summary>
+        private Dictionary<string, long> dict_opt_tradeingPrice_long_last = new Dictionary<string, long>();
+    }
+}
