@@ -98,6 +98,7 @@ namespace WidgetsContainer
             typeof(OptionChains.OptionChainsModule),
             typeof(OptionQuoteSheets.OptionQuoteSheetsModule),
             typeof(OptionsMatrix.OptionsMatrixModule),
+            typeof(OptionSkew.OptionSkewModule),
         };
 
         /// <summary>Bootstraps Prism with the host and trading services and the catalog's modules.</summary>

@@ -12,19 +12,15 @@ using System.Windows.Controls;
 
 using System.Windows.Threading;
 
-using Xceed.Wpf.Toolkit.PropertyGrid.Commands;
 using Newtonsoft.Json;
 
 using Prism.Regions;
 
 using static I4Framework.Define;
 
-using Puzzle.CommandConst;
 using Puzzle.Predefine;  //使用全域變數
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Services.Config;
 
-using TCoreAPI.Struct;  //使用TCore的struct
 
 
 using SciChart.Charting.Model.ChartSeries;

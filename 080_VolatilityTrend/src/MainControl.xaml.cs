@@ -1,17 +1,8 @@
 using I4Framework;
 using static I4Framework.Define;
-using I4Win.Component.TUVS.API.Quote;
-using I4Win.Component.TUVS.DataCoverter;
-using I4Win.Component.TUVS.Messages;
 using Prism.Events;
-using Puzzle.Predefine.Cache;
-using Puzzle.Predefine.Datas;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.EventArgsBase;
-using Puzzle.Predefine.Interfaces.Services.Model;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Services;
-using Puzzle.Services.Messages;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;

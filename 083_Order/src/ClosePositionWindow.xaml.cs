@@ -8,6 +8,7 @@ using System.Windows.Input;
 using System.Runtime.InteropServices;
 using I4Framework;
 using TCoreAPI;
+using TCTradeWrapperAPILib;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Threading;
@@ -609,7 +610,7 @@ namespace Order
                         Func.SystemLogger(Define.LogStatus.INFORMATION, this, "[New Order] error message = " + ErrorMsg + " symbol = " + newOrder.Symbol);
 
                         //彈出下單失敗的警示窗
-                        DialogWindow dialog = new DialogWindow(wContentType: (int)DialogWindow.DialogResourceConstant.OrderFail, par_use_in_trade: true);
+                        DialogWindow dialog = new DialogWindow(type: (int)DialogWindow.DialogResourceConstant.OrderFail, showButton: true);
                         dialog.Owner = Prop.MainWindow;
                         dialog.text1.Text = ErrorMsg + System.Environment.NewLine + "(" + pdata.ProductName + ")";
                         dialog.ShowDialog();
@@ -851,7 +852,7 @@ namespace Order
                                 Func.SystemLogger(Define.LogStatus.INFORMATION, this, "[New Order] error message = " + ErrorMsg + " symbol = " + newOrder.Symbol);
 
                                 //彈出下單失敗的警示窗
-                                DialogWindow dialog = new DialogWindow(wContentType: (int)DialogWindow.DialogResourceConstant.OrderFail, par_use_in_trade: true);
+                                DialogWindow dialog = new DialogWindow(type: (int)DialogWindow.DialogResourceConstant.OrderFail, showButton: true);
                                 dialog.Owner = Prop.MainWindow;
                                 dialog.text1.Text = ErrorMsg + System.Environment.NewLine + "(" + pdata.ProductName + ")";
                                 dialog.ShowDialog();
@@ -929,7 +930,7 @@ namespace Order
                                     Func.SystemLogger(Define.LogStatus.INFORMATION, this, "[New Order] error message = " + ErrorMsg + " symbol = " + newOrder.Symbol);
 
                                     //彈出下單失敗的警示窗
-                                    DialogWindow dialog = new DialogWindow(wContentType: (int)DialogWindow.DialogResourceConstant.OrderFail, par_use_in_trade: true);
+                                    DialogWindow dialog = new DialogWindow(type: (int)DialogWindow.DialogResourceConstant.OrderFail, showButton: true);
                                     dialog.Owner = Prop.MainWindow;
                                     dialog.text1.Text = ErrorMsg + System.Environment.NewLine + "(" + pdata.ProductName + ")";
                                     dialog.ShowDialog();
@@ -1035,7 +1036,7 @@ namespace Order
                         Func.SystemLogger(Define.LogStatus.INFORMATION, this, "[New Order] error message = " + ErrorMsg + " symbol = " + newOrder.Symbol);
 
                         //彈出下單失敗的警示窗
-                        DialogWindow dialog = new DialogWindow(wContentType: (int)DialogWindow.DialogResourceConstant.OrderFail, par_use_in_trade: true);
+                        DialogWindow dialog = new DialogWindow(type: (int)DialogWindow.DialogResourceConstant.OrderFail, showButton: true);
                         dialog.Owner = Prop.MainWindow;
                         dialog.text1.Text = ErrorMsg + System.Environment.NewLine + "(" + pdata.ProductName + ")";
                         dialog.ShowDialog();

@@ -14,8 +14,6 @@ using TCTradeWrapperAPILib;
 using NewOrderBox;
 using I4Framework;
 using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.Core;
-using Xceed.Wpf.Toolkit.Primitives;
 using FastOrderBox;
 using System.Windows.Media.Animation;
 using Newtonsoft.Json.Linq;

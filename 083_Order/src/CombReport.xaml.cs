@@ -13,7 +13,6 @@ using System.Windows.Media;
 using I4Framework;
 using static I4Framework.Define;
 using TCoreAPI;
-using OrderGridComponet;
 using System.Drawing.Imaging;
 using System.Threading;
 using static Order.ToggleButtons;

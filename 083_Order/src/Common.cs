@@ -1,4 +1,5 @@
 using I4Framework;
+using static I4Framework.Define;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;
@@ -24,7 +25,7 @@ using Microsoft.Win32;
 
 namespace Order
 {
-    public static class Common
+    public static partial class Common
     {
         #region [Field]
         #region dllimport

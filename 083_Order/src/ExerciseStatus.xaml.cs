@@ -18,7 +18,6 @@ namespace Order
     using static I4Framework.Define;
     using CommonControl;
     using TCoreAPI;
-    using TCoreAPI.Structure;
     using TCTradeWrapperAPILib;
 
     /// <summary>
@@ -180,7 +179,7 @@ namespace Order
                 }
                 else
                 {
-                    DialogWindow Window = new DialogWindow(false);
+                    TCoreAPI.DialogWindow Window = new TCoreAPI.DialogWindow(false);
                     Window.txtBlock1.Text = Func.GetResource("OrderManager.DialogWindow.NoOptionAccount", "未选择期权帐号").ToString();
                     Window.btn_no.Visibility = Visibility.Collapsed;
                     Window.Owner = System.Windows.Window.GetWindow(this);
@@ -203,7 +202,7 @@ namespace Order
                 if (this.myDataGrid.Items.Count == 0)
                     return;
 
-                DialogWindow Window = new DialogWindow(false);
+                TCoreAPI.DialogWindow Window = new TCoreAPI.DialogWindow(false);
                 Window.Owner = Application.Current.MainWindow;
                 Window.Width = 320;
                 Window.Height = 180;
@@ -897,7 +896,7 @@ namespace Order
                 // row.
                 var data = optBtn.Tag as ExerciseData;
 
-                DialogWindow Window = new DialogWindow(false);
+                TCoreAPI.DialogWindow Window = new TCoreAPI.DialogWindow(false);
                 Window.Owner = Application.Current.MainWindow;
                 Window.Width = 320;
                 Window.Height = 180;

@@ -7,11 +7,11 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using I4Framework;
 using TCoreAPI;
+using TCQuoteWrapperAPILib;
 using static I4Framework.Define;
 using Xceed.Wpf.Toolkit;
 using System.Threading;
 using System.Windows.Threading;
-using AttachResource;
 using CommonControl;
 
 namespace Order

@@ -1,4 +1,3 @@
-using Order.InformationBoxes;
 using System;
 using System.Reflection;
 using System.Windows;

@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using WinHKFuture.Product.UI.TCoreAPI;
 using Xceed.Wpf.Toolkit;
 using System.Drawing.Imaging;
 using Newtonsoft.Json;

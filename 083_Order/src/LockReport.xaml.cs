@@ -3,8 +3,6 @@ using I4Framework;
 using NewOrderBox;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Order_FastOrderBox;
-using Order_OrderBox;
 using System;
 using System.Collections.Generic;
 using System.Drawing.Imaging;

@@ -1,6 +1,4 @@
-using I4Util;
 using System.Collections.Generic;
-using TCoreAPI.DBClass;
 
 
 namespace Order

@@ -11,7 +11,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using TCoreAPI;
-using Xceed.Wpf.Toolkit.Primitives;
 
 namespace Order
 {

@@ -810,7 +810,7 @@ namespace Order
                                            "",//ContractExpMonth
                                            "",//StrikePrice
                                            "",//UnderlyingCategory
-                                           "",//UnderlyingSymbol
+                                           0,//UnderlyingSymbol
                                            dsQty,//DSQty
                                            0,//MatchedFilledQty
                                            0,//OffsetFilledQty

@@ -22,7 +22,6 @@ namespace Order
     public partial class ToggleButtons : UserControl
     {
         public static ToggleButtons self = null;
-        public static CTCTradeAPIEx TradeAPI = null;
         public static Dictionary<string, List<string>> dict_orderTypeMatrix = new Dictionary<string, List<string>>();
         public static int productType = 0;
         public static string OrderManager_Touchance = Func.GetAppCommonProperty("OrderManager_Touchance", "0").ToString();
@@ -43,7 +42,7 @@ namespace Order
 
         private static Worker_OnAccountUpdate worker_OnAccountUpdate = null;
         private static Worker_OnExecutionReport worker_executionReport = null;
-        private static Worker_Report worker_report = null;
+        private static Order.Worker_Report worker_report = null;
         public static int[] list_execType1 = new int[] { 0, 1, 2, 4, 6, 11, 13, 14, 15, 16, 23 };
         public static int[] list_execType2 = new int[] { 3, 4, 5, 6, 7 };
         public static int[] list_execType3 = new int[] { 5, 8, 9, 10, 12, 18 };
@@ -104,41 +103,6 @@ namespace Order
         }
 
 
-        private void DequeueOnAccountUpdate()
-        {
-            try
-            {
-                wrapPanel_Group.Children.Clear();
-                Func.SystemLogger(LogStatus.Info, this, "[DequeueOnAccountUpdate] wrapPanel_Group Clear");
-                // The "all" checkbox is shown only while at least one account or group button
-                // exists.
-                if (wrapPanel.Children.Count == 0 && wrapPanel_Group.Children.Count == 0)
-                {
-                    checkBox_all.Visibility = Visibility.Collapsed;
-                }
-                else
-                {
-                    checkBox_all.Visibility = Visibility.Visible;
-                }
-                // Trade buttons are only switched while this panel is visible; a hidden panel
-                // leaves them as they are.
-                if (this.Visibility == Visibility.Visible)
-                {
-                    if (Common.accountGroupMap.Count > 0 || Common.accountMap.Count > 0)
-                    {
-                        Func.SendMessage(this, MessageType.A, null, "OrderManager_EnableTradeButtons");
-                    }
-                    else
-                    {
-                        Func.SendMessage(this, MessageType.A, null, "OrderManager_DisableTradeButtons");
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
-            }
-        }
         /// <summary>
         /// Adds one button per account group. The last key is flagged so AddBtn can tell which
         /// button ends the row.

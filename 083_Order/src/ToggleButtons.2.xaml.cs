@@ -17,14 +17,7 @@
     {
         public partial class ToggleButtons : UserControl
         {
-            private Worker_Position worker_position = null;
-            TCTradeWrapperAPILib.ADIExerciseStatus exercise;
-            ConcurrentQueue<string> realTimePositionQueue = new ConcurrentQueue<string>();
-            Dictionary<string, Int32> dict_position_accMask_itemCount = new Dictionary<string, Int32>();
-            ConcurrentQueue<OnAccountUpdateStruct> onAccountUpdateQueue = new ConcurrentQueue<OnAccountUpdateStruct>();
-            Dictionary<string, int> dict_log = new Dictionary<string, int>();
             public static TCTradeWrapperAPILib.CTCTradeAPIEx TradeAPI = new TCTradeWrapperAPILib.CTCTradeAPIEx();
-            static Worker_OnAccountUpdate worker_OnAccountUpdate = null;
 
             #region Trade API Handler
 

@@ -3521,17 +3521,17 @@ namespace Order
                                                 // left in the list.
                                                 if (position.SumLongQty == 0 && position.SumShortQty == 0 && position.Quantity == 0)
                                                 {
-                                                    foreach (PositionData posData in Common.list_all_position2.ToList())
+                                                    foreach (PositionData posData2 in Common.list_all_position2.ToList())
                                                     {
-                                                        if (posData.Account == position.Account && posData.Symbol == position.Symbol && posData.OptCombID == position.GetItemData("OptCombID") && posData.SpreadTypeString == position.GetItemData("SpreadTypeString") && posData.Side == position.Side)
+                                                        if (posData2.Account == position.Account && posData2.Symbol == position.Symbol && posData2.OptCombID == position.GetItemData("OptCombID") && posData2.SpreadTypeString == position.GetItemData("SpreadTypeString") && posData2.Side == position.Side)
                                                         {
-                                                            posData.IsShow = false;
-                                                            posData.Qty = 0;
-                                                            posData.SumLongQty = 0;
-                                                            posData.SumShortQty = 0;
-                                                            posData.CalcMarketValue();
-                                                            posData.TQty = 0;
-                                                            posData.YQty = 0;
+                                                            posData2.IsShow = false;
+                                                            posData2.Qty = 0;
+                                                            posData2.SumLongQty = 0;
+                                                            posData2.SumShortQty = 0;
+                                                            posData2.CalcMarketValue();
+                                                            posData2.TQty = 0;
+                                                            posData2.YQty = 0;
                                                             break;
                                                         }
                                                     }

@@ -45,7 +45,7 @@ namespace Order
                             {
                                 // The worker is created on the first report kept and later only
                                 // resumed, so it is started once.
-                                worker_report = new Worker_Report();
+                                worker_report = new Order.Worker_Report();
                                 worker_report.Start();
                             }
                             else

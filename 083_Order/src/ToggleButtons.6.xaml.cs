@@ -14,7 +14,6 @@ using System.Windows.Controls.Primitives;
 using System.Diagnostics;
 using TCoreAPI;
 using System.Runtime.InteropServices;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using System.Xml.XPath;

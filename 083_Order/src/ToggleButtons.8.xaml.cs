@@ -367,7 +367,7 @@ namespace Order
                             // timer, so they recover even if a later status report never arrives.
                             if (isExecTypeChange)
                             {
-                                foreach (Order.UserControl2.UserControl2 uc2 in Common.list_uc2)
+                                foreach (Order.UserControl2 uc2 in Common.list_uc2)
                                 {
                                     //20220427 For 活動單使用 TimerTrigger (因為TradeLibAPP確認報價停泊收單失敗後, 不一定有收到活動單的改功回報 (可能會因為ECS更新, 重置了shm))
                                     if (!string.IsNullOrEmpty(uc2.listType) && uc2.listType != "0")
@@ -525,7 +525,7 @@ namespace Order
                         {
                             try
                             {
-                                foreach (Order.UserControl2.UserControl2 i in Common.list_uc2)
+                                foreach (Order.UserControl2 i in Common.list_uc2)
                                 {
                                     i.SetFilter(null, true, reportData, false);
                                 }
@@ -554,7 +554,7 @@ namespace Order
                                         // a later report makes to the same object before the
                                         // dispatcher runs it.
                                         Common.list_all_report.Insert(0, reportData);
-                                        foreach (Order.UserControl2.UserControl2 i in Common.list_uc2)
+                                        foreach (Order.UserControl2 i in Common.list_uc2)
                                         {
                                             i.SetFilter(null, true, reportData, false);
                                         }
@@ -779,7 +779,7 @@ namespace Order
 
                         if (isExecTypeChange)
                         {
-                            foreach (Order.UserControl2.UserControl2 uc2 in Common.list_uc2)
+                            foreach (Order.UserControl2 uc2 in Common.list_uc2)
                             {
                                 //20220427 For 活動單使用 TimerTrigger (因為TradeLibAPP確認報價停泊收單失敗後, 不一定有收到活動單的改功回報 (可能會因為ECS更新, 重置了shm))
                                 if (!string.IsNullOrEmpty(uc2.listType) && uc2.listType != "0")
@@ -806,7 +806,7 @@ namespace Order
                 if (reportData.ExecType < 0)
                 {
                     //delete
-                    foreach (Order.UserControl2.UserControl2 i in Common.list_uc2)
+                    foreach (Order.UserControl2 i in Common.list_uc2)
                     {
                         i.SetFilter(null, true, reportData, false);
                     }
@@ -817,7 +817,7 @@ namespace Order
                     if (!isAdded)
                     {
                         Common.list_all_report.Insert(0, reportData);
-                        foreach (Order.UserControl2.UserControl2 i in Common.list_uc2)
+                        foreach (Order.UserControl2 i in Common.list_uc2)
                         {
                             i.SetFilter(null, true, reportData, false);
                         }

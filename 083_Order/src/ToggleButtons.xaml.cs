@@ -20,7 +20,6 @@ using System.Windows.Threading;
 using TCoreAPI;
 
 using TCTradeWrapperAPILib;
-using OrderManager.Cmd;
 using static I4Framework.Prop;
 using static I4Framework.Func;
 
@@ -851,13 +850,4 @@ namespace Order
         #endregion
     }
 
-    public partial class ToggleButtons : UserControl
-    {
-        internal System.Windows.Controls.CheckBox checkBox_all;
-        internal System.Windows.Controls.WrapPanel wrapPanel;
-        internal System.Windows.Controls.WrapPanel wrapPanel_Group;
-        internal System.Windows.Controls.Button test_btn;
-        internal System.Windows.Controls.Button test_btn2;
-        internal System.Windows.Controls.CheckBox checkBox_showAllButton;
-    }
 }

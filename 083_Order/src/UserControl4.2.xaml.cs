@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
 using TCoreAPI;
-using TCoreAPI.Model.redis;
 using TCQuoteWrapperAPILib;
 using I4Framework;
 using static I4Framework.Define;

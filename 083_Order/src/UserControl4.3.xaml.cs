@@ -1,9 +1,5 @@
-using Math201808;
 using Newtonsoft.Json.Linq;
-using Order.Controls;
 using Order.Converter;
-using Order.Define;
-using Order.Observer;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -20,6 +16,7 @@ using TCQuoteWrapperAPILib;
 using FastOrderBox;
 using I4Framework;
 using Order;
+using static I4Framework.Define;
 
 
 namespace Order
@@ -472,7 +469,7 @@ namespace Order
                     {
                         return;
                     }
-                    int rv = ToggleButtons.TradeAPI.NewOrder2(Define.ProdType.STOCK, stockOrder);
+                    int rv = ToggleButtons.TradeAPI.NewOrder2(ProdType.STOCK, stockOrder);
                     Func.SystemLogger(Define.LogStatus.LOG, this, new[]{
                         $"[CloseStockPositionNetQty] [New Order] ret={rv}" +
                         $"[Exchange]{stockOrder.Exchange}" +

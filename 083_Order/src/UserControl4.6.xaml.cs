@@ -4,20 +4,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using I4_Product;
 using I4Framework;
 using System.Windows.Media;
 using TCoreAPI;
 using System.Windows.Media.Animation;
 using System.Linq;
-using HistoryOrderClient;
 using FastOrderBox;
 using System.Diagnostics;
 using System.Windows.Threading;
-using TCoreAPI.Business;
-using ToolKitAPI;
-using FundamentalAPI;
-using FundamentalAPI.Business;
 
 namespace Order
 {
@@ -45,11 +39,11 @@ namespace Order
                     // selected.
                     if(gd.Tag.ToString() == "1")
                     {
-                        this.ShowOrderBox(OP_Order, 2);
+                        this.ShowOrderBox(OP_Order, 2, 0);
                     }
                     else if (gd.Tag.ToString() == "2")
                     {
-                        this.ShowOrderBox(OP_Order, 1);
+                        this.ShowOrderBox(OP_Order, 1, 0);
                     }
                 }
             }
@@ -77,11 +71,11 @@ namespace Order
                     // with 1.
                     if (btn.Tag.ToString() == "1")
                     {
-                        this.ShowOrderBox(OP_Order, 2);
+                        this.ShowOrderBox(OP_Order, 2, 0);
                     }
                     else if (btn.Tag.ToString() == "2")
                     {
-                        this.ShowOrderBox(OP_Order, 1);
+                        this.ShowOrderBox(OP_Order, 1, 0);
                     }
                 }
             }

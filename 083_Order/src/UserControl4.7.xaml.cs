@@ -5,23 +5,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
-using DataGrid;
 using I4Framework;
-using Order.Class;
 using System.Windows.Media.Animation;
 
 using System.Windows.Forms;//引用获得关联本机屏幕数目的类
 using Newtonsoft.Json;
 using CommonControl;
 using Xceed.Wpf.Toolkit;
-using I4;
-using Order.Layout.Position.Class;
-using Order.Class.Position;
-using Order.Class.Position.Informationquery;
-using Order.Class.Position.ConfiguraTion;
 using System.Windows.Threading;
-using TCoreAPI.Config;
-using Common;
 namespace Order
 {
     /// <summary>

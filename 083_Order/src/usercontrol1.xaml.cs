@@ -16,7 +16,6 @@ using System.IO;
 using I4Framework.Utilities;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using CommonControl.CDataGrid;
 
 namespace Order
 {
@@ -617,11 +616,11 @@ namespace Order
             {
                 CheckBox checkBox = sender as CheckBox;
                 string groupID = checkBox.Tag.ToString();
-                if (UserControl3.self != null)
+                if (ToggleButtons.self != null)
                 {
                     // Children of wrapPanel must all be ToggleButton with a Tag, or the cast or
                     // ToString throws and the error is logged.
-                    foreach (ToggleButton tButton in UserControl3.self.wrapPanel.Children)
+                    foreach (ToggleButton tButton in ToggleButtons.self.wrapPanel.Children)
                     {
                         if (groupID == tButton.Tag.ToString())
                         {

@@ -771,8 +771,8 @@ namespace Order
                                     }
                                     data.ColorSettlementPrice = colorSettlementPrice;
 
-                                    data.ColorUpper = (int)Color.Up;
-                                    data.ColorLower = (int)Color.Down;
+                                    data.ColorUpper = 3;
+                                    data.ColorLower = 4;
                                     long avgPrice = data.AvgPrice;
                                     int colorAvgPrice = Common.getColorType(1, avgPrice, previousPrice, upper_limit, lower_limit);
                                     data.ColorAvgPrice = colorAvgPrice;
@@ -878,7 +878,7 @@ namespace Order
                 // static list.
                 foreach (string symbol in UserControl4.m_subSymbolList)
                 {
-                    Quote.UnSubSymbol(QuoteAPI, (int)SecurityType.Stock, symbol);
+                    Quote.UnSubSymbol(QuoteAPI, (int)TCoreAPI.Define.SecurityType.Stock, symbol);
                     Quote.UnSubGreeks(QuoteAPI, symbol, "");
                 }
                 UserControl4.m_subSymbolList.Clear();                

@@ -20,6 +20,21 @@ namespace I4Framework
             info, information, log_error, log_fatal, mistake, 直接寫Log, 系統訊息, 錯誤訊息, 屬性, 錯誤, EXCPT
         }
 
+        /// <summary>OnAccountUpdate's data kinds as the order app switches on them (023 names the first five with these
+        /// numbers); the rest have no number in the first commit: the trade stand-in's own, distinct.</summary>
+        public const int ACCOUNT_DATA_TYPE_ACCOUNT = 1, ACCOUNT_DATA_TYPE_POSITION = 7, ACCOUNT_DATA_TYPE_CLOSED_POSITION = 12,
+            ACCOUNT_DATA_TYPE_EXERCISE_STATUS = 21, ACCOUNT_DATA_TYPE_GROUP_ACCOUNT = 31, ACCOUNT_DATA_TYPE_BALANCE = 41,
+            ACCOUNT_DATA_TYPE_BALANCE_QUERY = 42, ACCOUNT_DATA_TYPE_SUMMARY = 43, ACCOUNT_DATA_TYPE_POSITION_QUERY = 44,
+            ACCOUNT_DATA_TYPE_REPORT_RESET = 45;
+
+        /// <summary>The order app's own failure-message ids.</summary>
+        public enum SHOW_MSG_TYPE { QUERY_MARGIN, QUERY_POSITION, CLOSED_POSITION_DATA, CLOSED_POSITION_NOT_SUPPORT }
+
+        /// <summary>GeneralQuery's platform and asset kinds, and the option-combination action the order app asks for.</summary>
+        public enum TPlatform { Order_all }
+        public enum TAssetType { Options }
+        public enum OptCombActionType { Split }
+
         /// <summary>Time in force, as an order's TimeInForce holds it.</summary>
         public enum ORDTYPE { ROD = 1, IOC = 2, FOK = 3, GIS = 7 }
 
@@ -47,7 +62,7 @@ namespace I4Framework
             StringDate, SymbolCodeChange_S1, SyncMessage, System, System_Call_UserFunction, Systems, TOOL,
             TOOLBAR, TQuoteOrderBox, TRANSMISSION_SEND, TradePage, TradeStatusChanged, Transmit, UI_Control,
             UI_MESSAGE, UPPER, URI, UpDateGroup_EventPlatform, UpdateUI, UserDefine, UserMessage_MultiCast,
-            VirtualKeyStroke, WRITE_MdiChild, Widget, WidgetMessage, Widget_Refresh, WindowMessage, Write, I3,
+            VirtualKeyStroke, WRITE_MdiChild, Widget, WidgetMessage, Widget_Refresh, WindowMessage, Write, I3, API, SaveAppCommonProperty,
             asynchronous, cUpdateSubAppParameter, syncExecApp
         }
 

@@ -17,6 +17,13 @@ namespace I4Framework
             return ShellMessages.ServerIsConnect();
         }
 
+        /// <summary>A framework command line of the sender's app (such as an RT_OC query of its account data). The shell has no
+        /// connection of its own to the trading core that would carry it, so it is written to the system log.</summary>
+        public static void ExecuteCommandLine(object sender, string commandLine)
+        {
+            SystemLogger(Define.LogStatus.INFO, sender, "[ExecuteCommandLine] " + commandLine);
+        }
+
         public static void CloseSplashScreen()
         {
             SplashScreen splash = SplashScreen;

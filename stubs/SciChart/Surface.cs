@@ -74,6 +74,14 @@ namespace SciChart.Charting.Visuals
         public object GridLinesPanel => ModifierSurface;
         public object RenderSurface => ModifierSurface;
         public IUpdateSuspender SuspendUpdates() => new UpdateSuspender();
+
+        /// <summary>Shows all the data: each axis's visible range becomes its data range.</summary>
+        public void ZoomExtents()
+        {
+            foreach (var axis in XAxes.Concat(YAxes))
+                if (axis.DataRange != null) axis.VisibleRange = axis.DataRange;
+        }
+
         public void InvalidateElement() { }
         protected virtual void OnSciChartSurfaceLoaded() { }
     }

@@ -23,6 +23,7 @@ namespace TCQuoteWrapperAPILib
     [Guid("43480A74-349B-4CAB-9416-BEF0932BF3CD")]
     public partial class PriceByVolumeItem { }
     public partial class GeneralData { }
+    public enum DS_DATA_TYPE { QUOTE = 1 }
     public enum DataType { QUOTE = 1, DATA_MARKET = 1, GREEKS = 6, DATA_GREEKS = 6, DATA_USEDEF_QUOTE = 20 }
     public enum USEDEF_QUOTE_DATA_INDEX { uqINDEX_UQKEY, uqINDEX_RTHV20, uqINDEX_IVMA5, uqINDEX_IVMA10, uqINDEX_IVMA20, uqINDEX_VIXMA3, uqINDEX_VIXMA5, uqINDEX_VIXMA10 }
     public enum TORDERSIDE { TORDER_SIDE_BUY = 1, TORDER_SIDE_SELL = 2 }
@@ -41,4 +42,7 @@ namespace TC
 {
     /// <summary>The quote query kinds SubQuote takes, as data types: Tick is the trade (time and sale) data.</summary>
     public enum QuoteQueryType { Tick = 1 }
+
+    /// <summary>OnQuoteData's symbol type of an option contract (= SECURITY_TYPE_OPTION).</summary>
+    public enum TCSYMBOLTYPE { TC_OPTIONCONTRACT = 3 }
 }

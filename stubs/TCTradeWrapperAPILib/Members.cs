@@ -8,13 +8,13 @@ namespace TCTradeWrapperAPILib
     public partial class CTCTradeAPIEx
     {
         public void CancelSpreadOrder(object a0) { Store.Call(this, "CancelSpreadOrder", a0); }
-        public void ChangeOrderAction(object a0, object a1) { Store.Call(this, "ChangeOrderAction", a0, a1); }
+        public int ChangeOrderAction(object a0, object a1) { Store.Call(this, "ChangeOrderAction", a0, a1); return 0; }
         public void DoSomething<T3>(object a0, object a1, object a2, ref T3 a3) { Store.Call(this, "DoSomething", a0, a1, a2, a3); }
         public void ExtendOrder(object a0, object a1, object a2) { Store.Call(this, "ExtendOrder", a0, a1, a2); }
         public void GeneralQuery(object a0, object a1, object a2, object a3, object a4) { Store.Call(this, "GeneralQuery", a0, a1, a2, a3, a4); }
         public string GetGeneralService(object a0) { return Store.Get<string>(this, "GetGeneralService", a0); }
         public string GetNoMarketTrans(object a0, object a1) { return Store.Get<string>(this, "GetNoMarketTrans", a0, a1); }
-        public string GetOrderTypeMatrix(object a0, object a1, object a2, object a3) { return Store.Get<string>(this, "GetOrderTypeMatrix", a0, a1, a2, a3); }
+        public string GetOrderTypeMatrix(object a0, object a1, object a2, object a3 = null) { return Store.Get<string>(this, "GetOrderTypeMatrix", a0, a1, a2, a3); }
         public void GetPositionTracker(object a0) { Store.Call(this, "GetPositionTracker", a0); }
         public dynamic GetTradeDate(object a0, object a1, object a2, object a3) { return Store.Get<dynamic>(this, "GetTradeDate", a0, a1, a2, a3); }
         public void NewBankFutTransfer(object a0, object a1) { Store.Call(this, "NewBankFutTransfer", a0, a1); }
@@ -319,14 +319,14 @@ namespace TCTradeWrapperAPILib
         public dynamic NumberOfRetries { get; set; }
         public int OrderQty { get; set; }
         public dynamic OrderType { get; set; }
-        public int PositionEffect { get; set; }
+        public dynamic PositionEffect { get; set; }
         public string Price { get; set; }
         public dynamic RetryInterval { get; set; }
         public void SetExtraStr(object a0, object a1) { Store.Call(this, "SetExtraStr", a0, a1); }
         public int Side { get; set; }
         public int Side1 { get; set; }
         public int Side2 { get; set; }
-        public int SlicedType { get; set; }
+        public dynamic SlicedType { get; set; }
         public int SpreadType { get; set; }
         public string StopPrice { get; set; }
         public string Strategy { get; set; }

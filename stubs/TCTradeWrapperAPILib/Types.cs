@@ -55,6 +55,19 @@ namespace TCTradeWrapperAPILib
     public enum enum_OrderType { otMarket = 1, otLimit = 2, otHit = 10, otJoin = 11, otMarketWith5 = 22, otMarketWithLeftOverAsLimit = 24 }
     public enum AccountSummaryReportDataType { llReportQty_BuySell_AndNewPending, llReportQty_TimeSeqPos }
     public enum TM_CallBackType { cbt_SPOrderReport }
+    /// <summary>Order kinds, position effects and message kinds of the order requests and of OnCommandMsg that 083 names. The first
+    /// commit gives few numbers: where a name matches one the stand-in already uses, the same number, else the stand-in's own.</summary>
+    public enum NOP10OrderType { MARKET = 1, FOK_OR_LIMIT, FAK_OR_LIMIT, LIMITCHASE, MIT, STOP_LOSS_LIMIT }
+    public enum NOP10AlgoUsageConstants { DEFAULT = 0 }
+    public enum NOP10OrderPositionEffect { COMMON_CLOSE = 1 }
+    public enum NOP50OrderPositionEffect { DAYTRADE_CLOSE = 6 }
+    public enum TC_ComplexOrderType { cotSlicedMarket, cotSlicedLimit, cotDmaMarket, cotDmaLimit, cotPov, cotIceberg }
+    public enum TC_OrderMessageType { omtNewRequest_STK = 1, omtNewRequest_FUT_OPT = 9 }
+    public enum enum_PosEffect { pefClose = 1 }
+    public enum enum_SlicedType { stNone = 0 }
+    /// <summary>The trade API's OnCommandMsg type and code of a completed login (the refused login is type 0, code -1).</summary>
+    public enum CommandMsgType { BASIC = 0 }
+    public enum CommandMsgBasic { LOGIN_OK = 1 }
     /// <summary>Kinds of account data (OnAccountUpdate's type, QueryAccountData's and GeneralQuery's data type). The first commit
     /// gives no numbers: the stand-in's own, distinct, used alike by its feed and its callers.</summary>
     public enum ACCOUNT_DATA_TYPE

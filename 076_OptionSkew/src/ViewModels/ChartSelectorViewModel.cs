@@ -1,4 +1,4 @@
-using M2UIControl.Views;
+using ColorDialog;
 using OptionSkew.Models;
 using OptionSkew.Utilities;
 using Prism.Mvvm;

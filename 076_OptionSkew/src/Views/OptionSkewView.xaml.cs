@@ -1,11 +1,9 @@
-using M2UIControl.Controls;
 using OptionSkew.Utilities;
 using OptionSkew.ViewModels;
 using Predefine.Utilities;
 using Prism.Events;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Services.Quote;
-using PuzzleService;
 using SciChart.Charting.Numerics.CoordinateCalculators;
 using SciChart.Charting.Visuals;
 using SciChart.Charting.Visuals.Axes;

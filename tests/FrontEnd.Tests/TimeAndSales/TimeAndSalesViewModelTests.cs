@@ -122,7 +122,7 @@ namespace FrontEnd.Tests.TimeAndSales
             ticks[5] = null;
             viewModel.Symbol = "TC.F.TWF.FITX";
             quotes.Raise("OnMatchListData", "TC.F.TWF.FITX", 0, 0, 120);
-            Assert.True(SpinWait.SpinUntil(() => quotes.Calls.Contains("GetMatchListData(TC.F.TWF.FITX,0,0,5)"), 5000));
+            Assert.True(SpinWait.SpinUntil(() => { lock (quotes.Calls) return quotes.Calls.Contains("GetMatchListData(TC.F.TWF.FITX,0,0,5)"); }, 5000));
             Assert.True(SpinWait.SpinUntil(() => viewModel.ItemsSource.Count == 0, 5000));
             Assert.True(viewModel.IsLoading);
 

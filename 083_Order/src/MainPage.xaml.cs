@@ -1,0 +1,30 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Order
+{
+    /// <summary>
+    /// The order manager's page, which the shell hosts by app id inside its Page (Prop.MainPage). The parts look each
+    /// other up with Prop.MainPage.FindName, so the page takes this control's names once it is placed in it.
+    /// </summary>
+    public partial class MainPage : UserControl
+    {
+        public MainPage()
+        {
+            InitializeComponent();
+            // The order tickets this page opens (NewOrderBox) work on the page's trade API and account maps.
+            NewOrderBox.MutilControl.TradeAPI = ToggleButtons.TradeAPI;
+            NewOrderBox.MutilControl.accountMap = Common.accountMap;
+            NewOrderBox.MutilControl.accountGroupMap = Common.accountGroupMap;
+            NewOrderBox.MutilControl.accountGroupDetail = Common.accountGroupDetail;
+        }
+
+        protected override void OnVisualParentChanged(DependencyObject oldParent)
+        {
+            base.OnVisualParentChanged(oldParent);
+            FrameworkElement page = Parent as FrameworkElement;
+            if (page != null && NameScope.GetNameScope(page) == null)
+                NameScope.SetNameScope(page, NameScope.GetNameScope(this));
+        }
+    }
+}
