@@ -99,6 +99,7 @@ namespace WidgetsContainer
             typeof(OptionQuoteSheets.OptionQuoteSheetsModule),
             typeof(OptionsMatrix.OptionsMatrixModule),
             typeof(OptionSkew.OptionSkewModule),
+            typeof(VolatilityTrend.VolatilityTrendModule),
         };
 
         /// <summary>Bootstraps Prism with the host and trading services and the catalog's modules.</summary>

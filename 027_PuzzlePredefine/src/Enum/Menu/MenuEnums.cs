@@ -190,6 +190,7 @@ namespace Puzzle.Predefine.Enum.Menu
         QueryMargin = 124,
         RealtimeFund = 125,
         PositionAnalyzerPortfolio = 126,
+        VolatilityTrend = 127,
         AdditionalOptionStrategiesParams = 1004,
         CondOrderList = 90049,
         DeltaSpiritLevel = 90050,
