@@ -670,9 +670,9 @@ namespace OptionTrader
                                 name = Func.GetResource("OptionTrader.k1411", "部份商品").ToString();
                             }
                             
-                            var w = TCoreAPI.Util.ShowDialogMessage(OrderSetType.Market, name, Window.GetWindow(this));
+                            var dialog = TCoreAPI.Util.ShowDialogMessage(OrderSetType.Market, name, Window.GetWindow(this));
 
-                            if (w.DialogResult != null && w.DialogResult == false)
+                            if (dialog.DialogResult != null && dialog.DialogResult == false)
                             {
                                 return;
                             }

@@ -2,6 +2,7 @@ using I4Framework;
 using static I4Framework.Define;
 using NewOrderBox;
 using Order;
+using PositionData = Order.PositionData;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -227,7 +228,7 @@ namespace OptionTrader
                     StrategyOrder.sodata.AddTargetButtonEnable = false;
                     StrategyOrder.sodata.FlipButtonEnable = false;
                     StrategyOrder.sodata.AddPositionButtonEnable = false;
-                    this.ChangePositionEnableAnalysis();
+                    ChangePositionEnableAnalysis();
                     Func.SendMessage(this, MessageType.Port, "0", "OrderManager_EnableAnalysisAll");
                     for (int i = 0; i < this.myDataGrid.Columns.Count; i++)
                     {
@@ -336,7 +337,7 @@ namespace OptionTrader
                 {
                     if (StrategyOrder.QuoteAPI == null)
                     {
-                        new Thread(delegate
+                        new Thread(delegate ()
                         {
                             StrategyOrder.QuoteAPI = Common.GetQuoteAPI();
                         }).Start();
@@ -344,7 +345,7 @@ namespace OptionTrader
                     if (StrategyOrder.QuoteAdvAPI == null)
                     {
                         StrategyOrder.QuoteAdvAPI = Common.GetQuoteAdvAPI();
-                        new Thread(delegate
+                        new Thread(delegate ()
                         {
                             StrategyOrder.QuoteAdvAPI = Common.GetQuoteAdvAPI();
                         }).Start();

@@ -1,5 +1,4 @@
 using I4Framework;
-using LastFiveOrderBox;
 using Newtonsoft.Json;
 using NewOrderBox;
 using Order;
@@ -16,11 +15,8 @@ using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using System.Xml.Linq;
 using TCoreAPI;
-using TCoreAPI.DrawText;
-using TCoreAPI.Property;
 using TCQuoteWrapperAPILib;
 using TechApp;
-using Util;
 
 namespace OptionTrader
 {
@@ -758,7 +754,7 @@ namespace OptionTrader
 
                         #region 複製交易偏好設定                        
 
-                        SPTradePreferenceConfig tradePefConfig = Util.GetTradePreferenceSetting(od.Symbol);
+                        Util.TradePreferenceInfo tradePefConfig = Util.GetTradePreferenceSetting(od.Symbol);
 
                         // PRICE values other than "0" to "3" leave OrderType2 at the default set
                         // by the constructor.

@@ -19,7 +19,7 @@ namespace OptionTrader
     /// <summary>
     /// StrategyOrder.xaml 的互動邏輯
     /// </summary>
-    public partial class StrategyOrder : UserControl, INotifyPropertyChanged, IComponentConnector, IStyleConnector
+    public partial class StrategyOrder : UserControl, INotifyPropertyChanged
     {
         public void OnFrameworkMessageEx(object sender, Define.MessageType MsgType, object MsgData, object Group)
         {
@@ -219,7 +219,7 @@ namespace OptionTrader
                                 //查詢口數是否已經清空
                                 //因為在OrderListView進入這行時，已經刪除該部位的口數了
                                 //所以只要Position是空，都確認為口數是空的
-                                var position = Order.Common.positionDatas.FirstOrDefault(x => x.Symbol == msgdata.Symbol && x.Side.Replace("Side_", "") == (msgSide == 1 ? "Buy" : "Sell"));
+                                var position = Order.Common.positionDatas.FirstOrDefault(x => x.Symbol == msgdata.Symbol && x.Side == (msgSide == 1 ? 1 : 2));
                                 if (position != null)
                                 {
                                     position.IsAnalysis = false;

@@ -521,15 +521,15 @@ namespace OptionTrader
                     StrategyAnalysis.self = new StrategyAnalysis();
                 }
                 StrategyAnalysis.self.ClearData();
-                foreach (OrderData od in Common.orderDatas)
+                foreach (OrderData leg in Common.orderDatas)
                 {
                     lock (Order.Common.positionDatas)
                     {
                         foreach (Order.PositionData pd in Order.Common.positionDatas.ToList())
                         {
-                            if (pd.IsShow && pd.IsAnalysis && pd.Symbol == od.Symbol && pd.BrokerID == Common.m_trade_account.BrokerID && pd.Account == Common.m_trade_account.Account)
+                            if (pd.IsShow && pd.IsAnalysis && pd.Symbol == leg.Symbol && pd.BrokerID == Common.m_trade_account.BrokerID && pd.Account == Common.m_trade_account.Account)
                             {
-                                if (od.Position != 0)
+                                if (leg.Position != 0)
                                 {
                                     StrategyAnalysis.analysisData.PositionPL += pd.DayPL;
                                 }
@@ -542,10 +542,10 @@ namespace OptionTrader
 
                 // Greeks cached on every remaining row are cleared so that ReSendOrder recomputes
                 // them for the new leg set.
-                foreach (OrderData od in Common.orderDatas)
+                foreach (OrderData leg in Common.orderDatas)
                 {
-                    od.GreeksList = null;
-                    I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.DEBUG, this, new string[] { "[Button_Click] 清除 GreeksList " + od.Symbol });
+                    leg.GreeksList = null;
+                    I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.DEBUG, this, new string[] { "[Button_Click] 清除 GreeksList " + leg.Symbol });
                 }
                 ReSendOrder();
             }

@@ -8,10 +8,10 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using TCoreAPI;
 using I4Framework;
+using static I4Framework.Define;
 using static TCoreAPI.Util;
 using static I4Framework.Func;
 using TechApp;
-using TechApp.Utils;
 using Newtonsoft.Json;
 using Xceed.Wpf.Toolkit;
 

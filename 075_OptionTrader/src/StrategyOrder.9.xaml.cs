@@ -15,7 +15,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using TechApp;
 using TCoreAPI;
-using static TCoreAPI.Order;
 using static I4Framework.Define;
 
 namespace OptionTrader

@@ -39,14 +39,6 @@ namespace OptionTrader
         private string _vega;
         public string vega { get { return _vega; } set { _vega = value; Notify("vega"); } }
 
-        /// <summary>
-        /// These statics are shared by all instances of the control, not kept per panel.
-        /// </summary>
-        public static StrategyOrder self;
-        public static SOData sodata;
-        public static Window analysisWindow;
-        public static string m_greeksColumnType;
-
         private System.Windows.Data.ListCollectionView view;
         private bool m_registerMessage = true;
         private MenuItem item_greeks = new MenuItem();

@@ -1,7 +1,6 @@
 using I4Framework;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using OptionTrader.Controls;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

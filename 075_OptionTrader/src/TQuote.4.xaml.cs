@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using TCQuoteWrapperAPILib;
 using I4Framework;
+using static I4Framework.Define;
 
 namespace OptionTrader
 {

@@ -17,7 +17,7 @@ using System.Runtime.CompilerServices;
 
 namespace OptionTrader
 {
-    public partial class TQuote : UserControl, IComponentConnector, IStyleConnector
+    public partial class TQuote : UserControl
     {
         /// <summary>
         /// Queues two identical width passes, one at ContextIdle and one at ApplicationIdle, so the

@@ -1,7 +1,6 @@
 using CommonControl;
 using I4Framework;
 using static I4Framework.Define;
-using OptionTrader.Define;
 using Order.Define;
 using System;
 using System.Collections;
@@ -19,7 +18,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using TCoreAPI.Common;
 using TCoreAPI.Define;
 
 namespace OptionTrader
@@ -45,16 +43,6 @@ namespace OptionTrader
 		private Timer timer_UpdatePositionValue;
 
 		private Timer timer_UpdateWorkBuySellQty;
-
-		public static TQuote self;
-
-		public static ListCollectionView view1;
-
-		public static ListCollectionView view2;
-
-		public static ListCollectionView view3;
-
-		public static int fontsize;
 
 		public string ColumnSync = "1";
 

@@ -11,10 +11,10 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using GreeksCalculator;
 using I4Framework;
 using TCoreAPI;
 using DataObject = TCoreAPI.DataObject;
+using MessageType = I4Framework.Define.MessageType;
 
 namespace OptionTrader
 {

@@ -1,5 +1,4 @@
 using CommonControl;
-using iExcel;
 using I4Framework;
 using System;
 using System.Collections.Generic;
@@ -13,11 +12,7 @@ using static I4Framework.Define;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using NewOrderBox;
-using GreeksCalculator;
-using FastOrderBox;
-using LastFiveOrderBox;
 using TCoreAPI;
-using ImportStrategyOrder;
 using System.Threading;
 
 namespace OptionTrader

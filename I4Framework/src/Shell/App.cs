@@ -25,6 +25,7 @@ namespace I4Framework
             { "Master2", new[] { "WidgetsContainer", "WidgetsContainer.WorkspaceStart" } },
             { "FutureMarginTransfer", new[] { "FutureMarginTransfer", "FutureMarginTransfer.UserControl1" } },
             { "OrderManager", new[] { "Order", "Order.MainPage" } },
+            { "OptionTrader", new[] { "OptionTrader", "OptionTrader.MainPage" } },
         };
 
         private static readonly string[] appManager = { "APPManager", "APPManager.MainContent" };
