@@ -81,8 +81,8 @@ namespace SpreadTrade
                 MinWidth = 300d,
                 Height = 670d,
                 RegionType = typeof(SpreadTradeView),
-                MdiChildTitleRegionType = MenuGroupItems.SpreadTradeMask.ToString(),
-                MdiChildMaskRegionType = MenuGroupItems.SpreadTradeMask.ToString(),
+                MdiChildTitleRegionType = MenuGroupItems.showflyer.ToString(),
+                MdiChildMaskRegionType = MenuGroupItems.showflyer.ToString(),
                 EnableMaximize = false,
                 Topmost = true
             });

@@ -40,7 +40,6 @@ namespace Puzzle.Predefine.Enum
         EventPlatformChannelEnum_WIDGET_UTILITY,
         EventPlatformChannelSymbolChange,
         EventPlatformChannel_Account,
-        EventPlatformChannel_AddNewTab,
         EventPlatformChannel_Broker_Subscription,
         EventPlatformChannel_ChangeMode,
         EventPlatformChannel_ChangeSymbol,

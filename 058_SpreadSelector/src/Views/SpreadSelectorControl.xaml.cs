@@ -327,7 +327,7 @@ namespace SpreadSelector.Views
             eventPlatformArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatform_Open_Widget);
             // Asks the workspace to open the spread settings widget, topmost, with this window as
             // its origin.
-            eventPlatformArgs.Args = MenuGroupItems.showflyersetting;
+            eventPlatformArgs.Args = MenuGroupItems.SpreadSetting;
             eventPlatformArgs.IsAddNewTab = this.IsAddNewTab;
             eventPlatformArgs.IsTopmost = true;
             eventPlatformArgs.From = this.mdiWindow;

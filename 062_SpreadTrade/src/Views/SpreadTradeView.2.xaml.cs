@@ -46,7 +46,7 @@ namespace SpreadTrade.Views
             switch (e.EventPlatformChannel)
             {
                 //GroupDataGrid需要应用信息
-                case EventPlatformChannelEnum.EventPlatformChannel_AddNewTab:
+                case EventPlatformChannelEnum.EventPlatform_AddNewTab:
                     // Spread 數據已經都準備好，你可以任意使用  
                     if (e is AddNewTabEventPlatformArgs && e.Args is string)
                     {

@@ -149,8 +149,7 @@ namespace Puzzle.Predefine.Enum.Menu
         SpreadSetting_OPEN_STRATEGY = 96,
         SpreadTechChart = 97,
         SpreadTrade = 98,
-        SpreadTradeMask = 99,
-        SpreadTradeProgram = 100,
+        SpreadTradeProgram = 90022, // the number 087 opens the spread order window by
         StrategyManager_StrategyMonitor = 101,
         StrategySymbolSearch = 102,
         SymbolSearch = 103,
@@ -172,7 +171,6 @@ namespace Puzzle.Predefine.Enum.Menu
         Widget_SyntheticOrder = 119,
         WidgetsMaxSize = 120,
         showflyer = 121,
-        showflyersetting = 122,
         風控登錄_1_服務 = 123,
         QueryMargin = 124,
         RealtimeFund = 125,
