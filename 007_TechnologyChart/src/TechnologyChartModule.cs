@@ -12,7 +12,7 @@ namespace TechnologyChart
 {
     /// <summary>
     /// The chart's Prism module: keeps the log and the language texts the chart classes read, and
-    /// registers the chart under MenuGroupItems.TechnologyChart, the name 081 opens it by.
+    /// registers the chart under MenuGroupItems.TechnologyChart, the name 081 opens it by, and the trend chart.
     /// </summary>
     public class TechnologyChartModule : IModule
     {
@@ -39,6 +39,24 @@ namespace TechnologyChart
                 MinWidth = 400.0,
                 MinHeight = 300.0,
                 RegionType = typeof(TechnologyChartView),
+                MdiChildTitleRegionType = MenuGroupItems.WidgetDragMdiTitleBar.ToString(),
+                MdiChildMaskRegionType = MenuGroupItems.WidgetDragMdiMaskBar.ToString(),
+                SingleInstance = false
+            });
+            // The trend chart, under MenuGroupItems.TrendChartMenu, the name 090 and 016 open it by.
+            widgetMenuManager.UpdateMenuItem(PredefineMenu.WidgetMenuGroup, (int)MenuGroupItems.TrendChartMenu, new MenuContext()
+            {
+                WindowTitle = "TrendChart",
+                WidgetType = MenuGroupItems.TrendChartMenu,
+                Group = PredefineMenu.WidgetMenuGroup,
+                RegionName = "ContentRegionTrendChart",
+                MenuGroupItemIndex = (int)MenuGroupItems.TrendChartMenu,
+                ControlName = "TrendChart",
+                Width = 762.0,
+                Height = 489.0,
+                MinWidth = 400.0,
+                MinHeight = 300.0,
+                RegionType = typeof(TrendChartView),
                 MdiChildTitleRegionType = MenuGroupItems.WidgetDragMdiTitleBar.ToString(),
                 MdiChildMaskRegionType = MenuGroupItems.WidgetDragMdiMaskBar.ToString(),
                 SingleInstance = false

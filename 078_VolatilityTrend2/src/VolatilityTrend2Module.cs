@@ -131,6 +131,7 @@ namespace VolatilityTrend2
             {
                 WindowTitle = "VolatilityTrend2",
                 Group = MenuGroup.Default,
+                WidgetType = MenuGroupItems.MENU_TrackVolatility,
                 RegionName = "ContentRegionVolatilityTrend2",
                 ControlName = "VolatilityTrend2",
                 Width = 1383,

@@ -861,7 +861,7 @@ namespace PositionModule.Views
                 if (dict_widget_name.ContainsKey("CandlestickChart"))
                     SendOpenWidget(symbol, MenuGroupItems.PresetCandleChart);
                 else
-                    SendOpenWidget(symbol, MenuGroupItems.PositionOpenTrendChart);
+                    SendOpenWidget(symbol, MenuGroupItems.TrendChartMenu);
             }
         }
         private void ExportToExcelButton_Click(object sender, RoutedEventArgs e)

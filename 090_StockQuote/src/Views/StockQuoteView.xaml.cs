@@ -949,7 +949,7 @@ namespace StockQuote.Views
                     WriteLog("OpenFlashOrderBoxButton_Click() Contract:" + objQuoteItemModel.Symbol);
                     // The two "0" arguments and the account come from the current trading account.
                     // Empty strings are passed when no account is set.
-                    this.SendOpenWidget(objQuoteItemModel.Symbol, MenuGroupItems.FastOrderBoxMenu, "0", "0", brokerid, accountid, "", SymbolType.Future, m_objViewModel.SyncSymbol);
+                    this.SendOpenWidget(objQuoteItemModel.Symbol, MenuGroupItems.FlashOrderBoxView, "0", "0", brokerid, accountid, "", SymbolType.Future, m_objViewModel.SyncSymbol);
                 }
                 else
                 {
@@ -994,7 +994,7 @@ namespace StockQuote.Views
                         accountid = m_tradingAcc.AccountId;
                     }
                     WriteLog("OpenOrderTicketButton_Click() Contract:" + objQuoteItemModel.Symbol);
-                    this.SendOpenWidget(objQuoteItemModel.Symbol, MenuGroupItems.OrderBoxMenu, "0", "0", brokerid, accountid, "", SymbolType.Future, m_objViewModel.SyncSymbol);
+                    this.SendOpenWidget(objQuoteItemModel.Symbol, MenuGroupItems.OrderTicket, "0", "0", brokerid, accountid, "", SymbolType.Future, m_objViewModel.SyncSymbol);
                 }
                 else
                 {
@@ -1042,7 +1042,7 @@ namespace StockQuote.Views
                 if (objQuoteItemModel != null)
                 {
                     WriteLog("OpenCandlestickChartButton_Click() Contract:" + objQuoteItemModel.Symbol);
-                    this.SendOpenWidget(objQuoteItemModel.Symbol, MenuGroupItems.CandlestickChartMenu, "0", "1", "", "", "", SymbolType.Future, false);
+                    this.SendOpenWidget(objQuoteItemModel.Symbol, MenuGroupItems.PresetCandleChart, "0", "1", "", "", "", SymbolType.Future, false);
                 }
                 else
                 {
@@ -1065,7 +1065,7 @@ namespace StockQuote.Views
                 if (objQuoteItemModel != null)
                 {
                     WriteLog("OpenTimeAndSalesButton_Click() Contract:" + objQuoteItemModel.Symbol);
-                    this.SendOpenWidget(objQuoteItemModel.Symbol, MenuGroupItems.TimeAndSalesMenu, "0", "1", "", "", "", SymbolType.Future, false);
+                    this.SendOpenWidget(objQuoteItemModel.Symbol, MenuGroupItems.TimeAndSales, "0", "1", "", "", "", SymbolType.Future, false);
                 }
                 else
                 {
@@ -1539,7 +1539,7 @@ namespace StockQuote.Views
                 if (objQuoteItemModel != null)
                 {
                     WriteLog("OpenTechChartViewButton_Click() Contract:" + objQuoteItemModel.Symbol, false);
-                    this.SendOpenWidget(objQuoteItemModel.Symbol, MenuGroupItems.TechChartMenu, "0", "1", "", "", "", SymbolType.Future, false);
+                    this.SendOpenWidget(objQuoteItemModel.Symbol, MenuGroupItems.TechChartView, "0", "1", "", "", "", SymbolType.Future, false);
                 }
                 else
                 {
@@ -1562,7 +1562,7 @@ namespace StockQuote.Views
                 if (objQuoteItemModel != null)
                 {
                     WriteLog("OpenTVChartViewButton_Click() Contract:" + objQuoteItemModel.Symbol, false);
-                    this.SendOpenWidget(objQuoteItemModel.Symbol, MenuGroupItems.TradingViewMenu, "0", "1", "", "", "", SymbolType.Future, false);
+                    this.SendOpenWidget(objQuoteItemModel.Symbol, MenuGroupItems.TVChartView, "0", "1", "", "", "", SymbolType.Future, false);
                 }
                 else
                 {
