@@ -834,7 +834,7 @@ namespace SpreadSetting.Views
         }
 
         /// <summary>
-        /// Opens the strategy widget for this row, passing its GUID as {"StrategyGuid": ...}.
+        /// Opens the strategy order window (003) for this row, passing its GUID as {"StrategyGuid": ...}.
         /// </summary>
         private void btn_submit_Click(object sender, RoutedEventArgs e)
         {
@@ -849,7 +849,7 @@ namespace SpreadSetting.Views
                     JObject jsonObject = new JObject();
                     jsonObject["StrategyGuid"] = item.Guid;
                     newWidgetArgs.Param = jsonObject.ToString(Formatting.None);
-                    newWidgetArgs.Args = MenuGroupItems.SpreadSetting_OPEN_STRATEGY;
+                    newWidgetArgs.Args = MenuGroupItems.Group_OrderSubmit;
                     newWidgetArgs.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.SpreadSetting);
                     newWidgetArgs.AddNewWindow = false;
                     this.eventPlatformFactory.FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.SpreadSetting).Publish(newWidgetArgs);

@@ -606,7 +606,7 @@ namespace SpreadReportModule.Views
                     // The row's SpreadGuid is passed as Param so that the quick trading window
                     // opens on this exact spread.
                     eventArgs.Param = data.SpreadGuid;
-                    eventArgs.Args = MenuGroupItems.SpreadQuickDeal;
+                    eventArgs.Args = MenuGroupItems.SpreadFlashOrderBoxView;
                     eventArgs.SyncSymbol = true;
                     eventArgs.SetChannel(EventPlatformChannelEnum.Order);
                     eventPlatformFactory.FetchEventPlatform(eventArgs.EventPlatformChannel).Publish(eventArgs);

@@ -137,12 +137,10 @@ namespace Puzzle.Predefine.Enum.Menu
         SpreadEditor = 88,
         SpreadFlashOrderBoxView = 89,
         SpreadFlashOrderBoxViewTitle = 90,
-        SpreadQuickDeal = 91,
         SpreadQuote = 92,
         SpreadReport = 93,
         SpreadSetting = 94,
         SpreadSetting_OPEN_NEW_SPREAD = 95,
-        SpreadSetting_OPEN_STRATEGY = 96,
         SpreadTechChart = 97,
         SpreadTrade = 98,
         SpreadTradeProgram = 90022, // the number 087 opens the spread order window by
