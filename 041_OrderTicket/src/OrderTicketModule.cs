@@ -94,8 +94,8 @@ namespace OrderTicket
                 Left = 0,
                 Top = 0,
                 RegionType = typeof(OrderTicketView),
-                MdiChildTitleRegionType = MenuGroupItems.WidgetsMaxSize.ToString(),
-                MdiChildMaskRegionType = MenuGroupItems.WidgetsMaxSize.ToString(),
+                MdiChildTitleRegionType = MenuGroupItems.SymbolSearch.ToString(),
+                MdiChildMaskRegionType = MenuGroupItems.SymbolSearch.ToString(),
                 Topmost = true
             });
         }

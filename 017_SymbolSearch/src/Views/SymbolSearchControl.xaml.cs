@@ -263,8 +263,8 @@ namespace SymbolSearch.Views
                 Args = symbolInfoBase,
                 IsAddNewTab = this.IsAddNewTab
             };
-            // The channel must be set before publishing so subscribers on ADDNEWTAB receive it.
-            response.SetChannel(EventPlatformChannelEnum.ADDNEWTAB);
+            // The channel must be set before publishing so subscribers on AddNewTab receive it.
+            response.SetChannel(EventPlatformChannelEnum.AddNewTab);
 
             if (this.eventPlatform != null)
             {

@@ -5,7 +5,6 @@ namespace Puzzle.Predefine.Enum
     /// </summary>
     public enum EventPlatformChannelEnum
     {
-        ADDNEWTAB,
         Account_FilterSelectedAccount,
         AddNewTab,
         AddNewTabToWidget,

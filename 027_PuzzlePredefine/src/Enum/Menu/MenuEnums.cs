@@ -160,7 +160,6 @@ namespace Puzzle.Predefine.Enum.Menu
         Widget_QuikVol = 117,
         Widget_SpreadManager = 118,
         Widget_SyntheticOrder = 119,
-        WidgetsMaxSize = 120,
         showflyer = 121,
         風控登錄_1_服務 = 123,
         QueryMargin = 124,
