@@ -281,7 +281,7 @@ namespace SymbolSearch.Views
         {
             // IsSync is the reverse of IsLock, matching the reading in OnEventPlatformMessage.
             var args = new SetSyncSymbolEventPlatformArgs(this, this.channel) { IsSync = !viewModel.IsLock };
-            args.SetChannel(EventPlatformChannelEnum.SetSymbolSynchronous);
+            args.SetChannel(EventPlatformChannelEnum.SetSyncSymbol);
 
             if (this.eventPlatform != null)
             {

@@ -128,7 +128,6 @@ namespace Puzzle.Predefine.Enum
         Select_Symbol,
         SendAccountChanged,
         SetSpreadFromLayout,
-        SetSymbolSynchronous,
         SetSyncSymbol,
         ShowOrderBox,
         ShowSymbolPicker,
