@@ -111,6 +111,7 @@ namespace WidgetsContainer
             container.RegisterInstance(typeof(IEventPlatformFactory), new EventPlatformFactory());
             container.RegisterInstance(typeof(IMenuManagerFactory), new MenuManagerFactory());
             container.RegisterInstance(typeof(ILanguageSupport), new LanguageSupport());
+            container.RegisterInstance(typeof(Puzzle.Predefine.Interfaces.Infrastructure.Style.IStyleManager), new StyleManager());
             container.RegisterInstance(typeof(IConfigStore), new ConfigStore(configPath));
             container.RegisterInstance(typeof(IGobalSetting), new GobalSetting());
             container.RegisterInstance(typeof(ICommonLogs), new CommonLogs());

@@ -16,7 +16,7 @@ namespace AppManagerDetector
     /// </summary>
     public partial class MainWindow : Window
     {
-        string[] watchlist = { "AlgoStars", "AppManager", "MCTrader", "TOUCHANCE", "AlgoMaster", "MCVolTrader", "TCVolTrader" };
+        string[] watchlist = { "I4Framework", "AlgoStars", "AppManager", "MCTrader", "TOUCHANCE", "AlgoMaster", "MCVolTrader", "TCVolTrader" };
 
         Process appm = null;
         Process tcore = null;

@@ -85,14 +85,18 @@ namespace I4Framework
 
         public static string AppServiceKey { get; set; }
 
-        /// <summary>The app's culture, such as "zh-TW": the third field of the app's argument, else the UI culture.</summary>
+        /// <summary>The app's culture id, en-US, zh-CHT or zh-CHS: the third field of the app's argument, else the UI culture
+        /// mapped onto those ids (Traditional Chinese: zh-TW, zh-HK, zh-MO, zh-Hant; any other Chinese: zh-CHS).</summary>
         public static string AppCulture
         {
             get
             {
                 if (appCulture != null)
                     return appCulture;
-                return AppArguments.Length > 2 && AppArguments[2] != "" ? AppArguments[2] : CultureInfo.CurrentUICulture.Name;
+                if (AppArguments.Length > 2 && AppArguments[2] != "")
+                    return AppArguments[2];
+                string name = CultureInfo.CurrentUICulture.Name;
+                return !name.StartsWith("zh") ? "en-US" : new[] { "zh-TW", "zh-HK", "zh-MO", "zh-Hant", "zh-CHT" }.Any(name.StartsWith) ? "zh-CHT" : "zh-CHS";
             }
             set { appCulture = value; }
         }

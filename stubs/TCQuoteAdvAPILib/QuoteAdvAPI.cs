@@ -5,7 +5,7 @@ namespace TCQuoteAdvAPILib
     public delegate void _IQuoteAdvAPIEvents_OnCommandMsgEventHandler(int MsgType, int MsgCode, string MsgString);
     public delegate void _IQuoteAdvAPIEvents_OnStatusInfoUpdateEventHandler(string bstrType, int Status);
 
-    [System.Runtime.InteropServices.Guid("DD72C177-CF3C-4D8C-A1E4-5552BF1B9688")]
+    [System.Runtime.InteropServices.ComVisible(true), System.Runtime.InteropServices.Guid("DD72C177-CF3C-4D8C-A1E4-5552BF1B9688")]
     public partial class QuoteAdvAPI
     {
         /// <summary>Status of the engine that can't be started.</summary>

@@ -5,6 +5,6 @@ using System.Runtime.InteropServices;
 namespace TCQuoteAdvAPILib
 {
     public partial class QuoteAdvAPI { }
-    [Guid("247EE934-CA08-4D15-85B7-4096C95FB292")]
+    [ComVisible(true), Guid("247EE934-CA08-4D15-85B7-4096C95FB292")]
     public partial class GreeksParameters { }
 }

@@ -6,36 +6,36 @@ using System.Runtime.InteropServices;
 namespace TCTradeWrapperAPILib
 {
     public partial class CTCTradeAPIEx { }
-    [Guid("758B63D4-D8C9-492B-AB2B-A1014AAC1FA3")]
+    [ComVisible(true), Guid("758B63D4-D8C9-492B-AB2B-A1014AAC1FA3")]
     public partial class ADIAccount { }
-    [Guid("D5F1627F-0150-45C4-86EB-6FAAC952775C")]
+    [ComVisible(true), Guid("D5F1627F-0150-45C4-86EB-6FAAC952775C")]
     public partial class ADIPosition { }
-    [Guid("000F4D92-9D84-4B59-AFEF-8EBCDE144D36")]
+    [ComVisible(true), Guid("000F4D92-9D84-4B59-AFEF-8EBCDE144D36")]
     public partial class ADIMargin { }
-    [Guid("8823D1F7-95BF-47C2-B576-F3C9AB38F610")]
+    [ComVisible(true), Guid("8823D1F7-95BF-47C2-B576-F3C9AB38F610")]
     public partial class ADIExerciseStatus { }
     public partial class ADIFutureClosedPosition { }
-    [Guid("6E586DA2-9AA7-48DA-83EB-510F61E3CBB9")]
+    [ComVisible(true), Guid("6E586DA2-9AA7-48DA-83EB-510F61E3CBB9")]
     public partial class adiPositionTracker { }
-    [Guid("461286A0-EC62-47C9-B93D-9CBED37194ED")]
+    [ComVisible(true), Guid("461286A0-EC62-47C9-B93D-9CBED37194ED")]
     public partial class adiCombinationOrderItem { }
-    [Guid("C4D0CDB7-8F21-4752-AF97-025ADC7B7FD9")]
+    [ComVisible(true), Guid("C4D0CDB7-8F21-4752-AF97-025ADC7B7FD9")]
     public partial class RPTExecutionReport { }
-    [Guid("597B9AE7-55D3-48B4-92F0-12840541C8C7")]
+    [ComVisible(true), Guid("597B9AE7-55D3-48B4-92F0-12840541C8C7")]
     public partial class RPTReports { }
     public class RPTReportsClass : RPTReports { }
     public partial class RptFilledOrder { }
     public partial class RptSpreadOrder { }
-    [Guid("FD1350F3-7D1B-4DAF-840F-B7BF6DE06607")]
+    [ComVisible(true), Guid("FD1350F3-7D1B-4DAF-840F-B7BF6DE06607")]
     public partial class NOPFutOpt { }
-    [Guid("26A9FCF9-93E2-486F-8139-A3D2772957B9")]
+    [ComVisible(true), Guid("26A9FCF9-93E2-486F-8139-A3D2772957B9")]
     public partial class NOPStock { }
     public partial class NOPReplaceOrder { }
-    [Guid("5782D96A-C1EB-4B76-B890-3BB7830A71D4")]
+    [ComVisible(true), Guid("5782D96A-C1EB-4B76-B890-3BB7830A71D4")]
     public partial class adiBankItem { }
-    [Guid("89EE20A3-4802-4733-924D-477994292BC3")]
+    [ComVisible(true), Guid("89EE20A3-4802-4733-924D-477994292BC3")]
     public partial class adiBankTransfer { }
-    [Guid("26513241-B185-4848-BB11-74A81195C5E0")]
+    [ComVisible(true), Guid("26513241-B185-4848-BB11-74A81195C5E0")]
     public partial class nopBankFutTransfer { }
     /// <summary>The account view of an ADIAccount.</summary>
     public interface adiAccountItem

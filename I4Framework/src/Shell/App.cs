@@ -12,7 +12,7 @@ namespace I4Framework
 {
     /// <summary>
     /// The shell's start (I4Framework.exe). Every app of the program runs in its own shell process: the shell sets Prop
-    /// from its folder and command line, loads the culture's resource dictionaries, shows the splash screen, creates its
+    /// from its folder and command line, loads its default and culture dictionaries, shows the splash screen, creates its
     /// main window and puts the app's main control into it, and tells the app of each start step through the app's
     /// static I4EventInitialize(I4EventArgs): OnInitializeComplete, MainWindowReady, MainWindowActived.
     /// </summary>
@@ -52,6 +52,7 @@ namespace I4Framework
         {
             base.OnStartup(e);
             Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/I4Framework;component/src/Shell/BlackWindow.xaml") });
+            Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/I4Framework;component/src/Shell/DefaultDictionary.xaml") });
             LoadDictionaries();
             Func.SplashScreen = new SplashScreen(typeof(App).Assembly, "src/shell/splash.png");
             Func.SplashScreen.Show(false);
@@ -70,7 +71,13 @@ namespace I4Framework
             if (hosted == appManager)
                 ShellMessages.Listen(page.Content);
             window.main_frame.Navigate(page);
-            window.Loaded += delegate { Raise(Define.Status.MainWindowReady); };
+            window.Loaded += delegate
+            {
+                // The app manager closes the splash after its login; a hosted app is ready once its window is.
+                if (hosted != appManager)
+                    Func.CloseSplashScreen();
+                Raise(Define.Status.MainWindowReady);
+            };
             window.Activated += delegate
             {
                 if (activated)
