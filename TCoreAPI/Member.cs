@@ -1,3 +1,5 @@
+using System.IO;
+using System.Xml;
 using I4Framework;
 
 namespace TCoreAPI
@@ -5,10 +7,24 @@ namespace TCoreAPI
     /// <summary>The logged-in member.</summary>
     public static class Member
     {
-        /// <summary>The member id the app manager keeps in the common property "MemberID" (as stored there).</summary>
+        /// <summary>The member id the app manager keeps in its common property "MemberID" (as stored there): the app manager
+        /// runs at the install root with no app id, so its common properties are Users\I4Framework.App.xml of that root,
+        /// whichever app reads them.</summary>
         public static string MemberID
         {
-            get { return (Func.GetAppCommonProperty("MemberID", "") ?? "").ToString(); }
+            get
+            {
+                string path = Prop.AppRootPath + "Users" + Path.DirectorySeparatorChar + "I4Framework.App.xml";
+                if (File.Exists(path))
+                {
+                    XmlDocument doc = new XmlDocument();
+                    doc.Load(path);
+                    foreach (XmlElement element in doc.GetElementsByTagName("property"))
+                        if (element.GetAttribute("key") == "MemberID")
+                            return element.GetAttribute("value");
+                }
+                return "";
+            }
         }
     }
 }

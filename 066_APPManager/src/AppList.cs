@@ -282,6 +282,23 @@ namespace APPManager
         }
 
         public bool isUpdateing = false;
+
+        /// <summary>Starts the installed app (ExecRunAsApp reads its AppInfo.xml and runs ExecuteApp, which checks its
+        /// ServiceKey); an app not installed yet is installed and then started.</summary>
+        public void StartApp()
+        {
+            if (System.IO.File.Exists(MainContent.AppFilesPath + appId + "\\AppInfo.xml"))
+                MainContent.self.ExecRunAsApp(appId);
+            else
+                DoUpdate(1, false, true);
+        }
+
+        /// <summary>Removes the app: its folder under AppFiles, then the lists drop the items of apps no longer installed.</summary>
+        public void RemoveApp()
+        {
+            Common.DeleteDirectory(MainContent.AppFilesPath + appId + "\\", this);
+            MainContent.self.UpdateAppList();
+        }
     }
 
     /// <summary>An app in the category list (AppList): icon, name, favourite star, beta mark, selection highlight and arrow.</summary>
@@ -306,6 +323,13 @@ namespace APPManager
             panel.Children.Add(image_arrow);
             Content = null;
             Content = new Grid { Children = { border_highlight, panel } };
+            string appDir = MainContent.AppFilesPath + appId + "\\";
+            var info = System.IO.File.Exists(appDir + "AppInfo.xml") ? Download.AppInfo.GetAppInfoMap(appDir + "AppInfo.xml", this, false) : null;
+            if (info != null && info.ContainsKey("APPDIR") && info.ContainsKey("APPEXE"))
+                ExeFileName = appDir + info["APPDIR"] + "\\" + info["APPEXE"];
+            image.MouseLeftButtonUp += (s, e) => StartApp();
+            text.MouseLeftButtonUp += (s, e) => StartApp();
+            image_arrow.MouseLeftButtonUp += (s, e) => GoInfoPage();
         }
     }
 
@@ -325,7 +349,10 @@ namespace APPManager
     public class AppListItemBig : AppItemBase
     {
         public AppListItemBig(string appId, string appName, string version, string statusCode, string cate, string forceUpdate)
-            : base(appId, appName, version, statusCode, cate, forceUpdate) { }
+            : base(appId, appName, version, statusCode, cate, forceUpdate)
+        {
+            image.MouseLeftButtonUp += (s, e) => StartApp();
+        }
     }
 
     /// <summary>A big app icon of AppList3, with its category, audience, rating star and install / coming-soon buttons.</summary>
@@ -348,6 +375,9 @@ namespace APPManager
             panel.Children.Add(btn_install);
             panel.Children.Add(btn_comingSoon);
             panel.Children.Add(appTag);
+            image.MouseLeftButtonUp += (s, e) => StartApp();
+            text.MouseLeftButtonUp += (s, e) => GoInfoPage();
+            btn_install.Click += (s, e) => StartApp();
         }
     }
 
@@ -393,6 +423,10 @@ namespace APPManager
             panel.Children.Add(btn_update);
             panel.Children.Add(btn_delete);
             panel.Children.Add(btn_cancel);
+            btn_update.Click += (s, e) => DoUpdate(2, false, false);
+            btn_delete.Click += (s, e) => RemoveApp();
+            btn_cancel.Click += btn_cancel_Click;
+            image.MouseLeftButtonUp += (s, e) => StartApp();
         }
 
         public override void CheckVersion(string version)
@@ -460,12 +494,20 @@ namespace APPManager
         public string statusCode = "";
         public Image image = new Image { Width = 96, Height = 96 };
         public TextBlock text_name = new TextBlock();
+        public Button btn_start = new Button { Content = "Start" };
 
         public AppInfoPage()
         {
             var panel = new StackPanel { Margin = new Thickness(16) };
             panel.Children.Add(image);
             panel.Children.Add(text_name);
+            panel.Children.Add(btn_start);
+            // The installed app's exe (AppListItem.ExeFileName) starts through ExecuteApp, which checks its ServiceKey.
+            btn_start.Click += (s, e) =>
+            {
+                if (exeFileName != "")
+                    MainContent.self.ExecuteApp(exeFileName, appId, "", "", appName);
+            };
             Content = panel;
             Loaded += (s, e) => text_name.Text = appName + " " + appVersion + (appNewVersion != "" && appNewVersion != appVersion ? " -> " + appNewVersion : "");
         }

@@ -103,8 +103,7 @@ namespace APPManager
         private static void MemberLogin()
         {
             loginData.LoginEnable = false;
-            string hostAddress = Func.GetAppGlobalPermanentData("TCHostAddress", ".", false).ToString();
-            int ret = MainContent.memberAPI.Connect(hostAddress, MainContent.TCSystemName);
+            int ret = MainContent.memberAPI.Login(loginData.Id, pwd_ice);
             Func.SystemLogger(Define.LogStatus.SYSTEM, "Common", new string[] { "[MemberLogin] id=" + loginData.Id + " return=" + ret });
             if (ret < 0)
             {

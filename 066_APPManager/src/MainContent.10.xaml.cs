@@ -218,6 +218,14 @@ namespace APPManager
                             }
                         }
 
+                        // The apps asked for (I4_APP_RUN "run") while the login was pending start now.
+                        SYSTEM_STATUS_LOGINOK = true;
+                        foreach (string queuedAppId in hash_ranas_app.Keys.Cast<string>().ToList())
+                        {
+                            hash_ranas_app.Remove(queuedAppId);
+                            ExecRunAsApp(queuedAppId);
+                        }
+
                         APPManager.SystemManager.Setting.SetNoSystemSuspend();
 
                         if (UserInfo.self != null)
@@ -362,6 +370,7 @@ namespace APPManager
                 // The logout state is reset on the calling thread at once, so the Linux status
                 // update queued below reads an empty login_id.
                 islogined = false;
+                SYSTEM_STATUS_LOGINOK = false;
                 login_id = "";
                 run_as_appid = "";
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (ThreadStart)delegate ()

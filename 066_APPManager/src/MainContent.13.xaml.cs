@@ -269,8 +269,9 @@ namespace APPManager
 
                             dw.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                             // ShowDialog is modal, so this blocks until the user closes the update
-                            // dialog.
-                            dw.ShowDialog();
+                            // dialog; its OK starts the update.
+                            if (dw.ShowDialog() == true)
+                                DoSystemUpdate();
                             break;
                         case "trace_account_group":
                             // TW builds always use the standalone window. Other builds use the

@@ -496,6 +496,7 @@ namespace APPManager
                     contextMenuStrip.Items.Add(ts100);
 
                     //2023.01.04 add fromCreateSystemTrayMenu
+                    loginMenuItem = new System.Windows.Forms.ToolStripMenuItem();
                     if (Common.UseLocalLogin != "1")
                     {
                         if (login_id == "")
@@ -786,8 +787,9 @@ namespace APPManager
             }
 
 
-            // This blocks until the dialog closes.
-            dialog.ShowDialog();
+            // This blocks until the dialog closes; its OK starts the update.
+            if (dialog.ShowDialog() == true)
+                DoSystemUpdate();
         }
 
 

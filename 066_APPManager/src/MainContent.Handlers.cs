@@ -108,9 +108,8 @@ namespace APPManager
     {
         // The last report count published to the apps (App_ReportCount).
         public static string ReportCount_data = "";
-        // Read by the shortcut run (apps wait in hash_ranas_app until the system status is login-ok), the
-        // layout export (NewAppExtraSoftGold "6" skips it) and the relaunch after a data-path change;
-        // nothing in this part sets the first two yet (see the closing note).
+        // Read by the shortcut run (apps wait in hash_ranas_app until the login succeeds, memberAPI_OnMemberStatus),
+        // the layout export (NewAppExtraSoftGold "6" skips it) and the relaunch after a data-path change.
         public static bool SYSTEM_STATUS_LOGINOK = false;
         public static string NewAppExtraSoftGold = "";
         public static bool RebootFlag = false;

@@ -24,23 +24,25 @@ namespace APPManager
         }
     }
 
-    /// <summary>The second menu bar: each of its two entries has a normal and a "back" form (btn1/btn1_2, btn2/btn2_2).</summary>
+    /// <summary>The second menu bar (NewAppManager "2", postfix "4"): each of its two entries has a selected and an unselected form
+    /// (btn1/btn1_2 app list, btn2/btn2_2 app management); either opens its page through ShowPage.</summary>
     public class MenuBar2 : UserControl
     {
         public static MenuBar2 self = null;
-        public Button btn1 = new Button();
-        public Button btn2 = new Button();
-        public Button btn1_2 = new Button { Visibility = Visibility.Collapsed };
-        public Button btn2_2 = new Button { Visibility = Visibility.Collapsed };
+        public Button btn1 = new Button { Tag = "1" };
+        public Button btn2 = new Button { Tag = "2" };
+        public Button btn1_2 = new Button { Tag = "1", Visibility = Visibility.Collapsed };
+        public Button btn2_2 = new Button { Tag = "2", Visibility = Visibility.Collapsed };
 
         public MenuBar2()
         {
             self = this;
             var panel = new StackPanel { Orientation = Orientation.Horizontal };
-            panel.Children.Add(btn1);
-            panel.Children.Add(btn1_2);
-            panel.Children.Add(btn2);
-            panel.Children.Add(btn2_2);
+            foreach (Button b in new[] { btn1, btn1_2, btn2, btn2_2 })
+            {
+                b.Click += (s, e) => MainContent.self?.ShowPage(int.Parse((string)((Button)s).Tag));
+                panel.Children.Add(b);
+            }
             Content = panel;
         }
     }

@@ -183,6 +183,22 @@ namespace APPManager
             Width = 400;
             Height = 500;
             Closed += (s, e) => { if (self == this) self = null; if (self3 == this) self3 = null; };
+            // The product (a symbol such as TC.F.TWF.TXF) goes to the setting that opened the picker as "symbol,name":
+            // the chasing setting (type 3) or the risk setting (m_type 0); the trade preference's type 2 has no listener.
+            var text_symbol = new TextBox();
+            var ok = new Button { Content = "OK", IsDefault = true };
+            ok.Click += (s, e) =>
+            {
+                string symbol = text_symbol.Text.Trim();
+                if (symbol != "" && m_type != 2)
+                    Func.SendMessage(this, Define.MessageType.Signal, symbol + "," + symbol, m_type == 3 ? "APPM_AddChasingProduct" : "APPM_AddRiskProduct");
+                Hide();
+            };
+            Closing += (s, e) => { e.Cancel = true; Hide(); };
+            var panel = new StackPanel { Margin = new Thickness(12) };
+            panel.Children.Add(text_symbol);
+            panel.Children.Add(ok);
+            Content = panel;
         }
     }
 

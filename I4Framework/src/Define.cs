@@ -85,10 +85,10 @@ namespace I4Framework
             public const int BUY = 1, Buy = 1, SELL = 2, Sell = 2;
         }
 
-        /// <summary>What a trade-alert item asks the account API to do with the entry.</summary>
+        /// <summary>What a trade-alert item asks the account API to do with the entry: 066 writes 1 to add and 3 to delete.</summary>
         public enum ACTION
         {
-            LAST_OR_INSERT, DELETE
+            LAST_OR_INSERT = 1, DELETE = 3
         }
 
         public enum ORDER_TYPE

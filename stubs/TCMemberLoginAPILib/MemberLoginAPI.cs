@@ -1,5 +1,5 @@
 // Stand-in for the trading core's COM API (interop library TCMemberLoginAPILib): the member login to the core.
-// The member server can't be had, so a login (Connect) is refused; general-service values and topics the
+// The connection to the local core is accepted; the member server can't be had, so a login is refused; general-service values and topics the
 // program sets are kept in memory and handed back.
 using System;
 using System.Collections.Generic;
@@ -32,10 +32,19 @@ namespace TCMemberLoginAPILib
             lock (_instances) { _instances.Add(this); }
         }
 
-        /// <summary>Refused: no member server can check the login.</summary>
+        /// <summary>Code of an accepted connection to the local core.</summary>
+        private const int ConnectedCode = 1;
+
+        /// <summary>Connects to the local core (host, system name): it carries no login, so it is accepted.</summary>
         public int Connect(object a0, object a1)
         {
-            OnCommandMsg?.Invoke(0, LoginRefusedCode, "Login refused: no member server " + Convert.ToString(a0, CultureInfo.InvariantCulture));
+            return ConnectedCode;
+        }
+
+        /// <summary>The member login (id, password): refused, no member server can check it.</summary>
+        public int Login(object a0, object a1)
+        {
+            OnCommandMsg?.Invoke(0, LoginRefusedCode, "Login refused: no member server for " + Convert.ToString(a0, CultureInfo.InvariantCulture));
             return LoginRefusedCode;
         }
 

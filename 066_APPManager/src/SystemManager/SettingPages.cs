@@ -75,6 +75,18 @@ namespace APPManager.SystemManager
         {
             self = this;
             Content = new ScrollViewer { Content = stackPanel1 };
+            // One quote-info page per quote group; the logout empties stackPanel1, so the pages are made again on the next show.
+            Loaded += (s, e) =>
+            {
+                if (stackPanel1.Children.Count > 0)
+                    return;
+                foreach (string group in dict_quoteHeader.Keys.ToList())
+                {
+                    QuoteInfoPageEX page = new QuoteInfoPageEX { group = group };
+                    stackPanel1.Children.Add(page);
+                    page.UpdateAccountInfo();
+                }
+            };
         }
 
         public void StartGreekEngine()
@@ -203,6 +215,8 @@ namespace APPManager.SystemManager
     public class AllSettingWindow : Window
     {
         public ContentControl Context = new ContentControl();
+        // The quantity presets section shows the trade and the quote preference together.
+        private readonly StackPanel preferences = new StackPanel();
 
         public AllSettingWindow()
         {
@@ -217,6 +231,7 @@ namespace APPManager.SystemManager
         public void ChangeSettingSection(int group, int item)
         {
             FrameworkElement page = null;
+            preferences.Children.Clear();
             switch ((SettingViewControl.ItemGroupType)group)
             {
                 case SettingViewControl.ItemGroupType.軟體設定: page = MainContent.page5; break;
@@ -226,7 +241,19 @@ namespace APPManager.SystemManager
                     {
                         case SettingItem交易設定.風險設定: page = MainContent.riskSetting; break;
                         case SettingItem交易設定.追單設定: page = MainContent.chasingSetting; break;
-                        case SettingItem交易設定.張數代入設定: page = MainContent.slicedSetting; break;
+                        case SettingItem交易設定.張數代入設定:
+                            foreach (FrameworkElement preference in new FrameworkElement[] { MainContent.tradePreference, MainContent.quotePreference })
+                            {
+                                if (preference == null)
+                                    continue;
+                                if (preference.Parent is ContentControl host)
+                                    host.Content = null;
+                                preferences.Children.Add(preference);
+                            }
+                            page = preferences;
+                            break;
+                        case SettingItem交易設定.靜置沖銷設定: page = MainContent.slicedSetting; break;
+                        case SettingItem交易設定.DefaultAccount追單因子設定: page = MainContent.page10; break;
                         case SettingItem交易設定.市場代號設定轉換: page = MainContent.marketConvertSetting; break;
                         case SettingItem交易設定.指價設定: page = MainContent.adjustedPriceSetting; break;
                         case SettingItem交易設定.標的清單設定: page = MainContent.investGropuSetting; break;
@@ -242,6 +269,7 @@ namespace APPManager.SystemManager
         protected override void OnClosed(EventArgs e)
         {
             Context.Content = null;
+            preferences.Children.Clear();
             base.OnClosed(e);
         }
     }
