@@ -33,10 +33,11 @@ namespace TCoreAPI.Define
         DATA_USEDEF_QUOTE = 20
     }
 
-    /// <summary>Message types of the quote API's command callback (the channel-info messages).</summary>
+    /// <summary>Message types of the quote API's command callback: 2 carries the connection state (code 1 connected, 0
+    /// disconnected), as the first-commit handlers (011, 066, 075, 086) read it.</summary>
     public enum TopicMsgType
     {
-        Type_OnCommand = 1
+        Type_OnCommand = 2
     }
 
     /// <summary>Kinds used by the order parts' windows, exports and topics.</summary>

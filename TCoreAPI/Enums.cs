@@ -67,10 +67,10 @@ namespace TCoreAPI
 
 namespace TCoreAPI.Enums
 {
-    /// <summary>Message types of the quote API's command callback (the COM stand-in's numbers).</summary>
+    /// <summary>Message types of the quote API's command callback: 2 the connection state, as 011, 066, 075 and 086 read it.</summary>
     public enum TCoreQuoteDLLEventType
     {
-        EVT_CONNECTIONSTATUS = 0,
+        EVT_CONNECTIONSTATUS = 2,
         EVT_DATASERVICE = 1
     }
 

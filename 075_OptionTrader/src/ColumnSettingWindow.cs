@@ -36,12 +36,15 @@ namespace OptionTrader
             SizeToContent = SizeToContent.WidthAndHeight;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
             Owner = Application.Current.MainWindow;
+            // The board keeps this window and opens it again with ShowDialog: closing only hides it.
+            Closing += (sender, e) => { e.Cancel = true; Hide(); };
 
             if (colDatas.Count == 0)
             {
                 foreach (DataGridTextColumn column in tquote.dataGrid_Call.Columns.OfType<DataGridTextColumn>())
                 {
-                    string name = column.Header.ToString();
+                    // One entry stands for the call side's CIV and the put side's PIV (ChangeColumnShowHide's "CIV/PIV").
+                    string name = column.Header.ToString() == "CIV" ? "CIV/PIV" : column.Header.ToString();
                     DataGridColumn put = tquote.dataGrid_Put.Columns.FirstOrDefault(c => c.Header != null && c.Header.ToString() == name);
                     colDatas.Add(new ColumnData { Name = name, Call = column.Visibility == Visibility.Visible, Put = put == null || put.Visibility == Visibility.Visible });
                 }

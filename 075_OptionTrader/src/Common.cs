@@ -202,6 +202,7 @@ namespace OptionTrader
         public static void ChangeScenarioType(int type)
         {
             scenarioType = type;
+            Func.SendMessage(Application.Current, Define.MessageType.Update, "", "OptionTrader_ChangeScenarioType");
         }
 
         /// <summary>Days to years, as the pricing models take time.</summary>
@@ -375,16 +376,11 @@ namespace OptionTrader
             return Func.GetImageFromFile(null, path, format, true);
         }
 
-        /// <summary>The quote API the app shares (Func.GetGlobalData("QuoteAPI")), made once.</summary>
+        /// <summary>The strategy panel's quote API (StrategyOrder.QuoteAPI): its own connection, with the panel's quote,
+        /// connection and topic handlers attached.</summary>
         public static TCQuoteWrapperAPILib.TCQuoteAPIEx GetQuoteAPI()
         {
-            TCQuoteWrapperAPILib.TCQuoteAPIEx api = Func.GetGlobalData("QuoteAPI") as TCQuoteWrapperAPILib.TCQuoteAPIEx;
-            if (api == null)
-            {
-                api = new TCQuoteWrapperAPILib.TCQuoteAPIEx();
-                Func.SetGlobalData("QuoteAPI", api);
-            }
-            return api;
+            return StrategyOrder.self.ConnectQuote();
         }
 
         public static TCQuoteAdvAPILib.QuoteAdvAPI GetQuoteAdvAPI()

@@ -1082,10 +1082,8 @@ namespace OptionTrader
                     case "9":
                         price = text_stopPrice_d4.Text;
                         break;
-                    // For tag "10", the value is read from text_price_d5, the limit ladder's text,
-                    // not from a stop-ladder field.
                     case "10":
-                        price = text_price_d5.Text;
+                        price = text_stopPrice_d5.Text;
                         break;
                 }
                 // The price goes to the leg stored when the ladder was opened, not to whatever the

@@ -60,7 +60,7 @@ namespace TCQuoteWrapperAPILib
         }
 
         /// <summary>Message type and code of the connection to the local core (no login or key goes with it).</summary>
-        private const int ConnectionStatusMsg = 0;
+        private const int ConnectionStatusMsg = 2;
         private const int ConnectedCode = 1;
 
         /// <summary>

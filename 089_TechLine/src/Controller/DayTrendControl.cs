@@ -69,6 +69,8 @@ namespace TechLine.Controller
             grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             mainControl.AddTimeScale(grid, null, containers.Count);
             Content = grid;
+            // The symbol its panel's opener sends on the group (075: "ChangeSymbol1", "ChangeSymbol" + symbol).
+            I4Framework.Func.RegisterMessage(this, groupName);
         }
 
         /// <summary>The first chart row.</summary>
