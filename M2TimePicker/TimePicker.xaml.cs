@@ -48,6 +48,10 @@ namespace M2TimePicker
         public void SetDisableTimeRange(DateTime daFrom, DateTime daTo)
         {
             m_listDisabledRanges.Add(Tuple.Create(daFrom, daTo));
+            // The calendar refuses a blackout range that holds its selected date (today on a
+            // holiday): that date is unselected first.
+            if (calendar.SelectedDate >= daFrom.Date && calendar.SelectedDate <= daTo.Date)
+                calendar.SelectedDate = null;
             calendar.BlackoutDates.Add(new CalendarDateRange(daFrom.Date, daTo.Date));
         }
 

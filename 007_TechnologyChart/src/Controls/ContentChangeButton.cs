@@ -7,9 +7,10 @@ using System.Windows.Markup;
 namespace TechnologyChart.Controls
 {
     /// <summary>
-    /// A button that steps through its Items on each click (wrapping to the first), shows the
-    /// current one and reports it through OnSelectionChanged. (067's OptionQuoteSheets holds the
-    /// same control; that part is not in the build, so the chart has its own.)
+    /// A button that shows its first item on load; each click reports the shown item through
+    /// OnSelectionChanged (the item names the action the click performs) and shows the next one,
+    /// wrapping to the first. (067's OptionQuoteSheets holds a similar control; that part is not in
+    /// the build, so the chart has its own.)
     /// </summary>
     [ContentProperty("Items")]
     public class ContentChangeButton : Button
@@ -22,26 +23,26 @@ namespace TechnologyChart.Controls
             {
                 if (selectedIndex == -1 && Items.Count != 0)
                 {
-                    Select(0);
+                    selectedIndex = 0;
+                    Content = Items[0];
                 }
             };
-            Click += (s, e) => Select(selectedIndex + 1 < Items.Count ? selectedIndex + 1 : 0);
+            Click += (s, e) =>
+            {
+                if (selectedIndex == -1)
+                {
+                    return;
+                }
+
+                var item = Items[selectedIndex];
+                selectedIndex = selectedIndex + 1 < Items.Count ? selectedIndex + 1 : 0;
+                Content = Items[selectedIndex];
+                OnSelectionChanged?.Invoke(this, item);
+            };
         }
 
         public event Action<ContentChangeButton, object> OnSelectionChanged;
 
         public ObservableCollection<object> Items { get; } = new ObservableCollection<object>();
-
-        private void Select(int index)
-        {
-            if (index >= Items.Count)
-            {
-                return;
-            }
-
-            selectedIndex = index;
-            Content = Items[index];
-            OnSelectionChanged?.Invoke(this, Items[index]);
-        }
     }
 }

@@ -468,9 +468,15 @@ namespace TechnologyChart.Views
 
                         case WindowState.Maximized:
                         {
-                            // Assumes the view is hosted directly by a TabControl; Parent being
-                            // something else makes these casts null.
-                            var tabControl = this.Parent as TabControl;
+                            // The MDI child fills its TabControl through ItemsSource, so the view's
+                            // Parent is null there: the TabControl is found up the visual tree.
+                            DependencyObject host = this;
+                            while (host != null && !(host is TabControl))
+                            {
+                                host = System.Windows.Media.VisualTreeHelper.GetParent(host);
+                            }
+
+                            var tabControl = host as TabControl;
                             var tabItem = tabControl.ItemContainerGenerator.ContainerFromItem(this) as TabItem;
                             var index = tabControl.ItemContainerGenerator.IndexFromContainer(tabItem);
                             var tabData = tabControl.Items[index];

@@ -22,8 +22,10 @@ namespace M2UIControl.Converters
         {
             string strValue = "";
 
-            // This cast throws if values[1] is unset or not an IntervalType. An unlisted type
-            // leaves the suffix empty, so no parameter matches.
+            // Before the view's DataContext is set the values are unset: no button matches. An
+            // unlisted type leaves the suffix empty, so no parameter matches.
+            if (!(values[1] is IntervalType))
+                return false;
             switch ((IntervalType)values[1])
             {
                 case IntervalType.Second:

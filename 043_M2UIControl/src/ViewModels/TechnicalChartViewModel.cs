@@ -2305,8 +2305,10 @@ namespace M2UIControl.ViewModels
                     case ChartMode.None:
                         // In None mode with a non-price display, the marker shows both price and
                         // percentage against the first visible non-NaN value. A value of 210
-                        // against 200, at two decimals, reads "210.00\n5.00%".
-                        if (MainViewModel.YAxisDisplayType == M2UIControl.Enums.YAxisDisplayType.Price)
+                        // against 200, at two decimals, reads "210.00\n5.00%"; AbsoluteValue
+                        // shows the value alone and PercentageValue the percentage alone.
+                        if (MainViewModel.YAxisDisplayType == M2UIControl.Enums.YAxisDisplayType.Price ||
+                            MainViewModel.YAxisDisplayType == M2UIControl.Enums.YAxisDisplayType.AbsoluteValue)
                         {
                             return dValue.ToString(string.Format("F{0}", m_iYAxisDecimalPoint));
                         }
@@ -2356,6 +2358,11 @@ namespace M2UIControl.ViewModels
 
                         if (!double.IsNaN(dPercentModeValue))
                         {
+                            if (MainViewModel.YAxisDisplayType == M2UIControl.Enums.YAxisDisplayType.PercentageValue)
+                            {
+                                return string.Format("{0:F2}%", dPercentModeValue);
+                            }
+
                             return string.Format(
                                 "{0}\n{1:F2}%",
                                 dValue.ToString(string.Format("F{0}", m_iYAxisDecimalPoint)), dPercentModeValue);

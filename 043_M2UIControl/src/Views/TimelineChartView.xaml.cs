@@ -322,9 +322,6 @@ namespace M2UIControl.Views
         public TimelineChartView()
         {
             InitializeComponent();
-            // Bindings inside the grid resolve against this view, so TechnicalCharts,
-            // TimeAmountList and the commands come from here.
-            m_objGrid.DataContext = this;
 
             // The label provider must exist before IntervalType is assigned, because that setter
             // writes to it.
@@ -365,6 +362,10 @@ namespace M2UIControl.Views
             m_objRequestSwitchCommand = new DelegateCommand<string>(OnRequestSwitch);
             m_objFixedDaysClickCommand = new DelegateCommand<int>(OnFixedDaysClick);
             m_objOpenTimePickerWindowCommand = new RelayCommand(OnOpenTimePickerWindow);
+            // Bindings inside the grid resolve against this view, so TechnicalCharts,
+            // TimeAmountList and the commands come from here; the command properties raise no
+            // change, so the commands exist before this.
+            m_objGrid.DataContext = this;
 
             // Interval changes made through the converter reach the view through this event.
             IntervalConverter objIntervalConverter = FindResource("IntervalConverter") as IntervalConverter;
@@ -2422,8 +2423,8 @@ namespace M2UIControl.Views
                 UpdateLine(IsFixedDays);
 
                 // Percentage labels are recalculated for the new range, but only in None mode with
-                // PriceAndPercentage display.
-                if (Mode == ChartMode.None && YAxisDisplayType == YAxisDisplayType.PriceAndPercentage)
+                // PriceAndPercentage or PercentageValue display.
+                if (Mode == ChartMode.None && (YAxisDisplayType == YAxisDisplayType.PriceAndPercentage || YAxisDisplayType == YAxisDisplayType.PercentageValue))
                 {
                     UpdateAnnotations();
                 }
@@ -3224,6 +3225,14 @@ namespace M2UIControl.Views
         }
 
         #endregion Chart chevron
+
+        private void PART_ChartPaneView_MouseMove(object sender, MouseEventArgs e) => ChartMouseMoveCommand.Execute(null);
+
+        private void PART_ChartPaneView_MouseLeave(object sender, MouseEventArgs e) => ChartMouseLeaveCommand.Execute(null);
+
+        private void PART_ChartPaneView_MouseDown(object sender, MouseButtonEventArgs e) => ChartMouseDownCommand.Execute(null);
+
+        private void PART_ChartPaneView_MouseUp(object sender, MouseButtonEventArgs e) => ChartMouseUpCommand.Execute(null);
 
         private void PART_ChartPaneView_Loaded(object sender, RoutedEventArgs e)
         {

@@ -1,6 +1,10 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using Prism.Mvvm;
+using Puzzle.Predefine.Domains.Services.Order;
+using Puzzle.Predefine.Domains.Services.Quote;
+using SpreadTechChart.Enums;
 using SpreadTechChart.Models;
 using SpreadTechChart.Views;
 
@@ -10,6 +14,8 @@ namespace SpreadTechChart.ViewModels
     /// The spread list beside the chart: one SpreadInfoModel per spread of OrderSpread.ini, in
     /// file order, so a row's index is the index into the chart's OrderSpreadModels. Selecting a
     /// row (its UpdateGrapgh event) makes the view switch the chart and the trade panel to it.
+    /// Each row's spread symbol is subscribed: its quotes fill the prices (with the direction
+    /// against the previous quote) and its spread position the quantity and profit.
     /// Written from its callers (SpreadInfoView, SpreadTechChartView, SpreadTradePanelViewModel).
     /// </summary>
     public class SpreadInfoViewModel : BindableBase
@@ -23,6 +29,8 @@ namespace SpreadTechChart.ViewModels
             Clear();
             if (orderSpreadModels == null)
                 return;
+            SpreadTechChartModule.QuoteService.OnQuoteData += OnQuoteData;
+            SpreadTechChartModule.OrderService.OnSpreadPosition += OnSpreadPosition;
             for (int i = 0; i < orderSpreadModels.Count; i++)
             {
                 var spread = orderSpreadModels[i];
@@ -36,7 +44,41 @@ namespace SpreadTechChart.ViewModels
                 };
                 item.UpdateGrapgh += OnUpdateGrapgh;
                 SpreadInfoItemsSource.Add(item);
+                SpreadTechChartModule.QuoteService.SubSymbol(spread.SpreadSymbol);
             }
+            SpreadTechChartModule.OrderService.QuerySpreadPosition(new HashSet<string>(SpreadInfoItemsSource.Select(i => i.SpreadSymbol)), string.Empty);
+        }
+
+        private void OnQuoteData(string symbol, QuoteData quoteData)
+        {
+            foreach (var item in SpreadInfoItemsSource.Where(i => i.SpreadSymbol == symbol).ToList())
+            {
+                item.BidChange = Compare(quoteData.Bid, item.PreBidLong);
+                item.AskChange = Compare(quoteData.Ask, item.PreAskLong);
+                item.LatestPriceChange = Compare(quoteData.TradingPrice, item.PreLatestPriceLong);
+                item.PreBidLong = quoteData.Bid;
+                item.PreAskLong = quoteData.Ask;
+                item.PreLatestPriceLong = quoteData.TradingPrice;
+                item.BidPrice = quoteData.BidString;
+                item.AskPrice = quoteData.AskString;
+                item.LatestPrice = quoteData.TradingPriceString;
+            }
+        }
+
+        private void OnSpreadPosition(Position position, string txid, bool isLast)
+        {
+            foreach (var item in SpreadInfoItemsSource.Where(i => i.SpreadSymbol == position?.Symbol).ToList())
+            {
+                item.PosQuantity = position.Quantity;
+                item.PosPnl = position.FloatProfitByDateString;
+                item.FloatProfitByTrade = position.FloatProfitByTradeString;
+            }
+        }
+
+        /// <summary>Up or Down against the previous quote; the first quote (no previous) is Par.</summary>
+        private static ChangedType Compare(long value, long previous)
+        {
+            return previous == 0 || value == previous ? ChangedType.Par : value > previous ? ChangedType.Up : ChangedType.Down;
         }
 
         /// <summary>The list keeps no settings of its own; the rows come from OrderSpread.ini.</summary>
@@ -62,9 +104,12 @@ namespace SpreadTechChart.ViewModels
 
         private void Clear()
         {
+            SpreadTechChartModule.QuoteService.OnQuoteData -= OnQuoteData;
+            SpreadTechChartModule.OrderService.OnSpreadPosition -= OnSpreadPosition;
             foreach (var item in SpreadInfoItemsSource)
             {
                 item.UpdateGrapgh -= OnUpdateGrapgh;
+                SpreadTechChartModule.QuoteService.UnSubSymbol(item.SpreadSymbol);
             }
             SpreadInfoItemsSource.Clear();
         }
