@@ -139,11 +139,14 @@ namespace NewOrderBox
                 PageSelectedValue = "1";
         }
 
-        /// <summary>With sliced settings off, the slice kind stays on its first entry.</summary>
+        /// <summary>With sliced settings off, the slice kind stays on its first entry (set on the UI thread: the caller runs on a worker).</summary>
         private void budongxuan()
         {
-            ComboBox_slice.SelectedIndex = 0;
-            ComboBox_slice.IsEnabled = false;
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                ComboBox_slice.SelectedIndex = 0;
+                ComboBox_slice.IsEnabled = false;
+            }));
         }
 
         /// <summary>Subscribes the ticket's contract again (after the quote account changed).</summary>
@@ -174,8 +177,9 @@ namespace NewOrderBox
         }
 
         /// <summary>
-        /// Builds the order from the ticket (prices by order type: 2 limit takes the price box, 3 stop the stop box,
-        /// 4 stop-limit both) and parks it under a new id, then sends it through ContinueSendOrder.
+        /// Builds the order from the ticket (prices by order type: 2 limit takes the price box, 3 and 300 stop the stop box,
+        /// 4 and 400 stop-limit both; the iceberg variance and the chase ticks as given) and parks it under a new id, then sends
+        /// it through ContinueSendOrder.
         /// </summary>
         private void SendNewOrder(int qty, int side, int positionEffect, int orderType, int timeInForce, int tick, int icbType, int disclosedQty, int variance)
         {
@@ -190,10 +194,20 @@ namespace NewOrderBox
             futopt.OrderType = orderType;
             futopt.PositionEffect = positionEffect;
             futopt.TimeInForce = timeInForce;
-            futopt.Price = orderType == 2 || orderType == 4 ? TCoreAPI.Util.ConvertToTrade(orderData.Symbol, orderType == 4 ? textBox_limitPrice.Text : textBox_price.Text).ToString() : "";
-            futopt.StopPrice = orderType == 3 || orderType == 4 ? TCoreAPI.Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text).ToString() : "";
+            // The local stop kinds 300 and 400 take their prices as stop (3) and stop-limit (4) do.
+            int priceKind = orderType == 300 || orderType == 400 ? orderType / 100 : orderType;
+            futopt.Price = priceKind == 2 || priceKind == 4 ? TCoreAPI.Util.ConvertToTrade(orderData.Symbol, priceKind == 4 ? textBox_limitPrice.Text : textBox_price.Text).ToString() : "";
+            futopt.StopPrice = priceKind == 3 || priceKind == 4 ? TCoreAPI.Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text).ToString() : "";
             futopt.SlicedType = icbType;
             futopt.DiscloseQty = disclosedQty;
+            futopt.Variance = variance;
+            if (tick != 0)
+            {
+                // The chase the tick box asks for, in the form 083's close window sends: tick size x 10^10|ticks|1 s|from bid.
+                decimal tickSize;
+                decimal.TryParse(TCoreAPI.Util.GetInstrumentInfo(orderData.Symbol).TickSize, out tickSize);
+                futopt.ChasePrice = (long)(tickSize * 10000000000m) + "|" + tick + "|1|M";
+            }
             futopt.UserKey1 = "";
             futopt.UserKey2 = "";
             futopt.UserKey3 = "";

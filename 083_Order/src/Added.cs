@@ -26,18 +26,6 @@ namespace Order
 
         /// <summary>Pending margin queries of the query dialog, by "BrokerID-Account"; the summary's arrival drops its entry.</summary>
         public static ConcurrentDictionary<string, MarginDataQuery> dict_queryMargin_QueryDialog = new ConcurrentDictionary<string, MarginDataQuery>();
-
-        /// <summary>The quote API the app shares (Func.GetGlobalData("QuoteAPI")), made once.</summary>
-        public static TCQuoteAPIEx GetQuoteAPI()
-        {
-            TCQuoteAPIEx api = Func.GetGlobalData("QuoteAPI") as TCQuoteAPIEx;
-            if (api == null)
-            {
-                api = new TCQuoteAPIEx();
-                Func.SetGlobalData("QuoteAPI", api);
-            }
-            return api;
-        }
     }
 
     /// <summary>A margin query the query dialog waits for (Common.dict_queryMargin_QueryDialog).</summary>
@@ -133,12 +121,15 @@ namespace Order
 
     public partial class UserControl4
     {
-        /// <summary>Takes the shared quote API (the first positions grid starts it) and listens to it.</summary>
+        /// <summary>The positions grid's quote connection, as 075's panels make theirs: its own API, its callbacks hooked, then
+        /// connected; the subscriptions follow on the connected message (QuoteAPI_OnCommandMsg).</summary>
         private void fq()
         {
-            QuoteAPI = Common.GetQuoteAPI();
-            QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
-            QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
+            TCQuoteAPIEx api = new TCQuoteAPIEx();
+            api.OnCommandMsg += QuoteAPI_OnCommandMsg;
+            api.OnQuoteData += QuoteAPI_OnQuoteData;
+            QuoteAPI = api;
+            Quote.Connect(api, 0);
         }
     }
 
@@ -146,9 +137,11 @@ namespace Order
     {
         private void fu()
         {
-            QuoteAPI = Common.GetQuoteAPI();
-            QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
-            QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
+            TCQuoteAPIEx api = new TCQuoteAPIEx();
+            api.OnCommandMsg += QuoteAPI_OnCommandMsg;
+            api.OnQuoteData += QuoteAPI_OnQuoteData;
+            QuoteAPI = api;
+            Quote.Connect(api, 0);
         }
     }
 
@@ -156,9 +149,11 @@ namespace Order
     {
         private void du()
         {
-            QuoteAPI = Common.GetQuoteAPI();
-            QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
-            QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
+            TCQuoteAPIEx api = new TCQuoteAPIEx();
+            api.OnCommandMsg += QuoteAPI_OnCommandMsg;
+            api.OnQuoteData += QuoteAPI_OnQuoteData;
+            QuoteAPI = api;
+            Quote.Connect(api, 0);
         }
     }
 
@@ -170,7 +165,7 @@ namespace Order
 
     public partial class CloseSinglePositionWindow
     {
-        /// <summary>Closes (part of) one position: the position's symbol is quoted and its order types loaded.</summary>
+        /// <summary>Closes (part of) one position: its order types are loaded and the position's symbol is quoted.</summary>
         public CloseSinglePositionWindow(PositionData pdata)
         {
             InitializeComponent();
@@ -182,16 +177,13 @@ namespace Order
             {
                 TradeAPI.OnCommandMsg += TradeAPI_OnCommandMsg;
             }
-            QuoteAPI = Common.GetQuoteAPI();
-            QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
-            QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
-            if (isQuoteConnected && !string.IsNullOrEmpty(Symbol))
-            {
-                SubbedSymbol = Symbol;
-                Quote.SubSymbol(QuoteAPI, 1, SubbedSymbol);
-            }
             SetSymbol();
             GetOrderTypeMatrix();
+            // Its own quote connection, as 075's panels make theirs: the symbol is subscribed on the connected message.
+            QuoteAPI = new TCQuoteAPIEx();
+            QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
+            QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
+            Quote.Connect(QuoteAPI, 0);
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)

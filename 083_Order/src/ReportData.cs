@@ -464,15 +464,15 @@ namespace Order
         public string TimeInForceString => TCoreAPI.Util.GetTimeInForceText(TimeInForce);
 
         /// <summary>
-        /// Finished, cancelled and rejected exec types can no longer be cancelled or sent to market; those, parked (31)
-        /// and pending (20) orders, an empty quantity and limit legs of OTO/OCO groups can't be changed.
+        /// The exec types 083 can't cancel (ToggleButtons.list_canNotCancel, the same list its report filter "6" and the
+        /// hub's re-filter signature use) can no longer be cancelled or sent to market; those, parked (31) and pending
+        /// (20) orders, an empty quantity and limit legs of OTO/OCO groups can't be changed.
         /// </summary>
         public void SetButtonEnable()
         {
-            int[] finished = { 3, 5, 7, 8, 10, 11, 12, 15, 18, 21, 22, 27, 28 };
-            BtnEnable = !finished.Contains(ExecType);
+            BtnEnable = !ToggleButtons.list_canNotCancel.Contains(ExecType);
             MarketBtnEnable = BtnEnable && ExecType != 31;
-            if (OrderQty <= 0 || finished.Contains(ExecType) || ExecType == 31 || ExecType == 20)
+            if (OrderQty <= 0 || !BtnEnable || ExecType == 31 || ExecType == 20)
             {
                 ChangeBtnEnable = false;
                 MarketBtnEnable = false;

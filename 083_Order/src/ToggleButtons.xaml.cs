@@ -104,6 +104,14 @@ namespace Order
                 Common.SetRenderModeSoftwareOnly(this);
 
 
+                // The shared trade API's replies are heard once, by the first hub (075's page places one too).
+                if (self == null)
+                {
+                    TradeAPI.OnAccountUpdate += TradeAPI_OnAccountUpdate;
+                    TradeAPI.OnExecutionReport += TradeAPI_OnExecutionReport;
+                    TradeAPI.OnReportReset += TradeAPI_OnReportReset;
+                    TradeAPI.OnSetTopic += TradeAPI_OnSetTopic;
+                }
                 self = this;
                 default_BrokerAccount = acc;
 

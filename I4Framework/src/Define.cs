@@ -20,12 +20,14 @@ namespace I4Framework
             info, information, log_error, log_fatal, mistake, 直接寫Log, 系統訊息, 錯誤訊息, 屬性, 錯誤, EXCPT
         }
 
-        /// <summary>OnAccountUpdate's data kinds as the order app switches on them (023 names the first five with these
-        /// numbers); the rest have no number in the first commit: the trade stand-in's own, distinct.</summary>
-        public const int ACCOUNT_DATA_TYPE_ACCOUNT = 1, ACCOUNT_DATA_TYPE_POSITION = 7, ACCOUNT_DATA_TYPE_CLOSED_POSITION = 12,
-            ACCOUNT_DATA_TYPE_EXERCISE_STATUS = 21, ACCOUNT_DATA_TYPE_GROUP_ACCOUNT = 31, ACCOUNT_DATA_TYPE_BALANCE = 41,
-            ACCOUNT_DATA_TYPE_BALANCE_QUERY = 42, ACCOUNT_DATA_TYPE_SUMMARY = 43, ACCOUNT_DATA_TYPE_POSITION_QUERY = 44,
-            ACCOUNT_DATA_TYPE_REPORT_RESET = 45;
+        /// <summary>OnAccountUpdate's data kinds as the order app switches on them, each one its account filter queues
+        /// (083 ToggleButtons.2): 1, 31, 21, 12 as 023 names them; the combination positions 8 and 11 (023's CombPosition
+        /// kinds, the "8strLog"/"11strLog" of 083's case); 9 the margin rows (023's OnMarginUpdate); 10 the reply to the
+        /// position reload query 10 that ends its loading; 2 the summary; 99 the report reset 083 queues itself.</summary>
+        public const int ACCOUNT_DATA_TYPE_ACCOUNT = 1, ACCOUNT_DATA_TYPE_POSITION = 8, ACCOUNT_DATA_TYPE_CLOSED_POSITION = 12,
+            ACCOUNT_DATA_TYPE_EXERCISE_STATUS = 21, ACCOUNT_DATA_TYPE_GROUP_ACCOUNT = 31, ACCOUNT_DATA_TYPE_BALANCE = 9,
+            ACCOUNT_DATA_TYPE_BALANCE_QUERY = 10, ACCOUNT_DATA_TYPE_SUMMARY = 2, ACCOUNT_DATA_TYPE_POSITION_QUERY = 11,
+            ACCOUNT_DATA_TYPE_REPORT_RESET = 99;
 
         /// <summary>The order app's own failure-message ids.</summary>
         public enum SHOW_MSG_TYPE { QUERY_MARGIN, QUERY_POSITION, CLOSED_POSITION_DATA, CLOSED_POSITION_NOT_SUPPORT }
