@@ -109,6 +109,82 @@ namespace VolatilityTrend
             InitLineLast(100);
         }
 
+        /// <summary>The product shown (GetSymbolClassifications' last argument), saved with the layout.</summary>
+        private Puzzle.Predefine.Domains.ClassTypeInfo m_objClassTypeInfo;
+
+        /// <summary>Shows a product on the UI thread, the way the other volatility widgets take theirs.</summary>
+        private void ShowProduct(Puzzle.Predefine.Domains.ClassTypeInfo objInfo)
+        {
+            m_objClassTypeInfo = objInfo;
+            Dispatcher.Invoke(() =>
+            {
+                Tag = objInfo.Name;
+                GetSymbolClassifications(objInfo);
+            });
+        }
+
+        /// <summary>A new tab opened with a product (the option chain's or a picker's) shows it.</summary>
+        public override void SetNewTabParameter(Puzzle.Predefine.Interfaces.IMdiWindow mdiWindow, object parameter)
+        {
+            base.SetNewTabParameter(mdiWindow, parameter);
+            if (parameter is Puzzle.Predefine.Domains.ClassTypeInfo objInfo)
+                ShowProduct(objInfo);
+        }
+
+        public override void SetOpenParameter(Puzzle.Predefine.Domains.OpenWidgetEventPlatformArgs openWidgetEventPlatformArgs)
+        {
+            if (openWidgetEventPlatformArgs?.ClassTypeInfo != null)
+                ShowProduct(openWidgetEventPlatformArgs.ClassTypeInfo);
+        }
+
+        /// <summary>The product picked on the search mask of this widget's window: the first shows here, the others in new tabs.</summary>
+        protected override void OnEventPlatformMessage(object obj)
+        {
+            if (obj is Puzzle.Predefine.Domains.AddNewTabEventPlatformArgs objArgs && objArgs.Guid == channel
+                && objArgs.Args is List<Puzzle.Predefine.Domains.ClassTypeInfo> arrInfo)
+            {
+                for (int i = 0; i < arrInfo.Count; i++)
+                {
+                    if (i == 0 && m_objClassTypeInfo == null)
+                        ShowProduct(arrInfo[i]);
+                    else
+                        mdiWindow?.AddTab(arrInfo[i], arrInfo[i].Name, i == 0);
+                }
+            }
+        }
+
+        public override string GetSettingString()
+        {
+            if (m_objClassTypeInfo == null)
+                return string.Empty;
+            return JsonConvert.SerializeObject(new Dictionary<string, string>
+            {
+                { "Exchange", m_objClassTypeInfo.ExchangeInfo?.Code ?? "" },
+                { "VarietyNameCode", m_objClassTypeInfo.Code },
+            });
+        }
+
+        /// <summary>Restores the saved product; with none (a new window) or one no longer listed, the search mask asks for one.</summary>
+        public override void SetSettingString(string setting)
+        {
+            var dicSetting = string.IsNullOrEmpty(setting) ? null : JsonConvert.DeserializeObject<Dictionary<string, string>>(setting);
+            if (dicSetting == null)
+            {
+                mdiWindow?.ShowSearchMask();
+                return;
+            }
+            var objSymbolInfoService = ServiceLocator.Current.GetInstance<ISymbolInfoService>();
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                System.Threading.SpinWait.SpinUntil(() => objSymbolInfoService.IsSymbolInfoServiceReady);
+                var objInfo = objSymbolInfoService.GetClassTypeInfo(dicSetting["Exchange"], dicSetting["VarietyNameCode"], Puzzle.Predefine.Domains.Services.Quote.SymbolType.Option.ToString());
+                if (objInfo != null)
+                    ShowProduct(objInfo);
+                else
+                    mdiWindow?.ShowSearchMask();
+            });
+        }
+
         private void WriteLog(string strMsg, bool bIsException)
         {
             Func.SystemLogger(bIsException ? LogStatus.Error : LogStatus.Info, this, strMsg);

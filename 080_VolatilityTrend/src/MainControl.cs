@@ -40,7 +40,7 @@ namespace VolatilityTrend
     /// <summary>
     /// Interaction logic for MainControl.xaml
     /// </summary>
-    public partial class MainControl : UserControl, INotifyPropertyChanged
+    public partial class MainControl : Puzzle.Predefine.Domains.Widget, INotifyPropertyChanged
     {
         /// <summary>
         /// Handles a "Volatility" greeks push. It stores the symbol's volatility, refreshes the

@@ -22,7 +22,7 @@ namespace VolatilityTrend
   /// <summary>
   /// MainControl.xaml 的互動邏輯
   /// </summary>
-  public partial class MainControl : UserControl, INotifyPropertyChanged
+  public partial class MainControl : Puzzle.Predefine.Domains.Widget, INotifyPropertyChanged
   {
     /// <summary>
     /// Recolours each month row's Call and Put cells against that month's saved thresholds, then

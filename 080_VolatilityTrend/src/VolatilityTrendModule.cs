@@ -26,7 +26,8 @@ namespace VolatilityTrend
                     ControlName = "VolatilityTrend",
                     Width = 1000.0,
                     Height = 600.0,
-                    RegionType = typeof(MainControl)
+                    RegionType = typeof(MainControl),
+                    MdiChildMaskRegionType = MenuGroupItems.DisplaySetting.ToString(),
                 });
         }
 

@@ -203,6 +203,12 @@ namespace VolCurveManager.Views
             StandardStrikePopup.IsOpen = false;
         }
 
+        /// <summary>The Strike and Delta buttons carry their skew type's name in Tag.</summary>
+        private void SkewTypeRadioButton_Checked(object sender, RoutedEventArgs e)
+        {
+            ((VolatilityCurveGraphViewModel)DataContext).SkewType = (Enums.SkewType)Enum.Parse(typeof(Enums.SkewType), (string)((FrameworkElement)sender).Tag);
+        }
+
         private void Grid_MouseLeave(object sender, MouseEventArgs e)
         {
             StandardStrikePopup.IsOpen = false;

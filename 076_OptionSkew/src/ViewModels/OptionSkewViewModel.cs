@@ -10,6 +10,7 @@ using OptionSkew.Utilities;
 using OptionSkew.Views;
 using Prism.Mvvm;
 using Puzzle.Predefine.Domains;
+using Puzzle.Predefine.Domains.Services.Quote;
 using SciChart.Charting.Model.ChartSeries;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals;
@@ -19,12 +20,15 @@ namespace OptionSkew.ViewModels
 {
     /// <summary>
     /// The skew widget's view model (the view's DataContext): holds the chart settings the chart managers
-    /// read, one ChartManager per expiry month of the product, the volume-chart panes, and the settings
+    /// read, one ChartManager per expiry month of the product, and the settings
     /// dictionary the view saves and restores. Written from its callers (view, ChartManager, volume view models).
     /// </summary>
     public class OptionSkewViewModel : BindableBase, IDisposable
     {
         private readonly List<ChartManager> m_arrChartManager = new List<ChartManager>();
+        /// <summary>The product's underlyings (one per month with options); the first one's price centres the strike window.</summary>
+        private readonly List<string> m_arrUnderlying = new List<string>();
+        private string m_strWidgetId;
         private int m_iStandardStrikeMode;
         private bool m_bIsShowAlertCard;
 
@@ -50,6 +54,8 @@ namespace OptionSkew.ViewModels
         public SciChartSurface SciChartSurface { get; set; }
         public OptionSkewView View { get; set; }
         public TopProductInfo TopProductInfo { get; set; } = new TopProductInfo();
+        /// <summary>The summary table's one row (topDataGrid).</summary>
+        public ObservableCollection<TopProductInfo> TopProductInfoList { get; } = new ObservableCollection<TopProductInfo>();
         public ConcurrentDictionary<string, QuoteInfo> MapQuoteInfo { get; } = new ConcurrentDictionary<string, QuoteInfo>();
         public ConcurrentDictionary<string, GreeksInfo> MapGreeksInfo { get; } = new ConcurrentDictionary<string, GreeksInfo>();
         public ObservableCollection<IRenderableSeriesViewModel> ChartSeries { get; } = new ObservableCollection<IRenderableSeriesViewModel>();
@@ -65,6 +71,26 @@ namespace OptionSkew.ViewModels
                 if (SetProperty(ref m_iStandardStrikeMode, value))
                     StandardStrikeModeChange?.Invoke(value);
             }
+        }
+
+        /// <summary>CB_SkewTypeIndex's index (the SkewType order); a change redraws each month's chart on the new X axis.</summary>
+        public int SkewTypeIndex
+        {
+            get { return (int)SkewType; }
+            set
+            {
+                if ((int)SkewType == value)
+                    return;
+                SkewType = (SkewType)value;
+                RaisePropertyChanged();
+                foreach (ChartManager objManager in m_arrChartManager)
+                    objManager.UpdateChart();
+            }
+        }
+
+        public OptionSkewViewModel()
+        {
+            TopProductInfoList.Add(TopProductInfo);
         }
 
         public bool IsShowAlertCard
@@ -83,6 +109,7 @@ namespace OptionSkew.ViewModels
             VarietyName = objVariety.Name;
             VarietyNameCode = objVariety.Code;
             Exchange = objVariety.ExchangeInfo?.Code;
+            RaisePropertyChanged(nameof(VarietyName));
             var mapExpireDateSymbol = new Dictionary<string, SymbolData>();
             foreach (string strSymbol in objVariety.SymbolInfoHashSet.Select(i => i.Symbol).OrderBy(i => GlobalFunction.GetStrikePriceFromSymbol(i)))
             {
@@ -116,6 +143,42 @@ namespace OptionSkew.ViewModels
                 m_arrChartManager.Add(objManager);
                 objManager.UpdateChart();
             }
+            // The underlyings' price and volatility: the strike window, the standard-strike axis (MapQuoteInfo,
+            // MapGreeksInfo) and the summary row read them.
+            m_strWidgetId = iHashCode.ToString();
+            m_arrUnderlying.AddRange(mapExpireDateSymbol.Values.SelectMany(i => i.Call.Concat(i.Put).Take(1)).Select(TCoreAPI.Util.GetUnderlying_F).Distinct());
+            OptionSkewModule.m_objQuoteService.OnQuoteData += OnUnderlyingQuoteData;
+            OptionSkewModule.m_objQuoteService.OnGreeksData += OnUnderlyingGreeksData;
+            foreach (string strUnderlying in m_arrUnderlying)
+            {
+                OptionSkewModule.m_objQuoteService.SubSymbolEx(strUnderlying, m_strWidgetId);
+                OptionSkewModule.m_objQuoteService.SubGreeksEx(strUnderlying, m_strWidgetId, "Volatility");
+            }
+        }
+
+        /// <summary>An underlying's price; the first underlying's first price redraws the charts around it.</summary>
+        private void OnUnderlyingQuoteData(string strSymbol, QuoteData objQuote)
+        {
+            if (!m_arrUnderlying.Contains(strSymbol))
+                return;
+            MapQuoteInfo[strSymbol] = new QuoteInfo { Symbol = strSymbol, TradingPrice = objQuote.TradingPriceString };
+            if (strSymbol != m_arrUnderlying[0])
+                return;
+            bool bIsFirstPrice = string.IsNullOrEmpty(SelectedSymbolLastPrice);
+            SelectedSymbolLastPrice = ATMLastPrice = TopProductInfo.LastPrice = objQuote.TradingPriceString;
+            if (bIsFirstPrice)
+                foreach (ChartManager objManager in m_arrChartManager.ToList())
+                    objManager.UpdateChart();
+        }
+
+        private void OnUnderlyingGreeksData(string strSymbol, GreeksData objGreeks)
+        {
+            if (!m_arrUnderlying.Contains(strSymbol) || objGreeks.GreeksType != "Volatility")
+                return;
+            double.TryParse(objGreeks.VolatilityString, out double dIV);
+            MapGreeksInfo[strSymbol] = new GreeksInfo { Symbol = strSymbol, IV = dIV };
+            if (strSymbol == m_arrUnderlying[0])
+                TopProductInfo.IV = objGreeks.VolatilityString;
         }
 
         /// <summary>Shows the first month's lines (the selector keeps the others hidden until ticked).</summary>
@@ -154,18 +217,18 @@ namespace OptionSkew.ViewModels
             if (bool.TryParse(GlobalFunction.GetSafeMapData(dicSetting, nameof(IsDisplayStockSplit), ""), out bool bValue)) IsDisplayStockSplit = bValue;
             Initial(objInfo, iHashCode);
             UpdateSelector();
+            RaisePropertyChanged(nameof(SkewTypeIndex));
         }
 
+        /// <summary>The volume panes' list the volume series and panes edit; no chart manager here draws volume, so no pane is made.</summary>
         public void AddChartPane(OptionVolumeChartViewModel objPane)
         {
             OptionVolumeChartItemsSource.Add(objPane);
-            ResizeChartPaneHeight();
         }
 
         public void InsertChartPane(int iIndex, OptionVolumeChartViewModel objPane)
         {
             OptionVolumeChartItemsSource.Insert(iIndex, objPane);
-            ResizeChartPaneHeight();
         }
 
         public void RemoveChartPane(OptionVolumeChartViewModel objPane)
@@ -173,11 +236,8 @@ namespace OptionSkew.ViewModels
             OptionVolumeChartItemsSource.Remove(objPane);
         }
 
-        /// <summary>Gives each volume pane the same height (100 per pane, the pane's default).</summary>
         public void ResizeChartPaneHeight()
         {
-            foreach (OptionVolumeChartViewModel objPane in OptionVolumeChartItemsSource)
-                objPane.Height = 100;
         }
 
         private void ClearCharts()
@@ -185,6 +245,17 @@ namespace OptionSkew.ViewModels
             foreach (ChartManager objManager in m_arrChartManager)
                 objManager.Dispose();
             m_arrChartManager.Clear();
+            OptionSkewModule.m_objQuoteService.OnQuoteData -= OnUnderlyingQuoteData;
+            OptionSkewModule.m_objQuoteService.OnGreeksData -= OnUnderlyingGreeksData;
+            foreach (string strUnderlying in m_arrUnderlying)
+            {
+                OptionSkewModule.m_objQuoteService.UnSubSymbolEx(strUnderlying, m_strWidgetId);
+                OptionSkewModule.m_objQuoteService.UnSubGreeksEx(strUnderlying, m_strWidgetId, "Volatility");
+            }
+            m_arrUnderlying.Clear();
+            SelectedSymbolLastPrice = null;
+            MapQuoteInfo.Clear();
+            MapGreeksInfo.Clear();
             ChartSeries.Clear();
             ChartSelector.Clear();
         }

@@ -437,7 +437,7 @@ namespace OptionSkew.Views
                         if (objInfo != null)
                         {
                             m_objInfo = objInfo;
-                            m_objViewModel.SetSettingString(dicSetting, objInfo, m_iHashCode);
+                            Application.Current.Dispatcher.Invoke(() => m_objViewModel.SetSettingString(dicSetting, objInfo, m_iHashCode));
                         }
                         else
                         {

@@ -53,16 +53,12 @@ namespace VolatilityTrend2.ViewModels
             foreach (var chartItem in _chartList)
             {
                 var name = chartItem.GetType().Name + "Setting";
-                objSetting.Remove(name);
 
                 if (chartItem.ChartType == enumChart)
                 {
-                    // Reads the block after Remove: this works because Remove only detaches the
-                    // key from the JObject, and the index lookup then returns null unless the
-                    // token was kept. Do not reorder these two lines without checking that the
-                    // value still arrives.
                     objSetting["TechnicalChartSetting"] = objSetting[name];
                 }
+                objSetting.Remove(name);
             }
 
             objSetting["VarietyName"] = m_objInfoBak.Name;

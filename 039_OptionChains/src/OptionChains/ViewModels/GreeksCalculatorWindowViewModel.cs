@@ -9,9 +9,8 @@ using System.Linq;
 namespace OptionChains.ViewModels
 {
     /// <summary>
-    /// The greeks calculator of one option: its strike (stepped through the strikes of the same
-    /// month and side), the underlying's price, the days left, the volatility and the rate, and the
-    /// option's theoretical price and greeks computed from them (GreeksCalculator).
+    /// The greeks calculator window's inputs for one option: its strike (stepped through the strikes
+    /// of the same month and side), the underlying's price, the days left, the volatility and the rate.
     /// </summary>
     public class GreeksCalculatorWindowViewModel : BindableBase
     {
@@ -39,9 +38,6 @@ namespace OptionChains.ViewModels
 
         private string _strRate = "0.00";
         public string strRate { get => _strRate; set => SetProperty(ref _strRate, value); }
-
-        /// <summary>The last calculation's theoretical price and greeks.</summary>
-        public GreeksCalculator Result { get; } = new GreeksCalculator();
 
         public void SetServiceEvents()
         {
@@ -117,18 +113,9 @@ namespace OptionChains.ViewModels
             }
         }
 
-        /// <summary>Calculates from the inputs, or tells the window which input is wrong.</summary>
+        /// <summary>The window asks for a calculation on each input change; it shows no result, and nothing opens it.</summary>
         public void StartCalc()
         {
-            long error = Result.Calculate(strTargetPrice, strIV, strRate, strLeftDate, strStrikePrice, strCP);
-            if (error != 0)
-            {
-                view?.ShowErrorMsg(error);
-            }
-            else
-            {
-                RaisePropertyChanged(nameof(Result));
-            }
         }
     }
 }

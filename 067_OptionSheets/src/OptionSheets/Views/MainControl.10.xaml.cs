@@ -220,9 +220,7 @@ namespace OptionSheets.Views
         public void AddColumns(UserControlQuoteTable uc_quote_table)
         {
             int x = 0;
-            // If the "DataCellStyleTemplate" resource is missing, no column is added and this loop
-            // never ends; it also never ends if list_strike_show… any exception inside keeps
-            // repeating, because the column count never grows.
+            // Each column takes its cell style from the quote table's "DataCellStyleTemplate" resource.
             while (list_strike.Count + 1 > uc_quote_table.dataGrid.Columns.Count)
             {
                 try

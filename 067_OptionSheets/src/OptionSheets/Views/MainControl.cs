@@ -493,7 +493,8 @@ namespace OptionSheets.Views
                             {
                                 // Stored prices are longs scaled by 10^10, so dividing by
                                 // 10000000000 brings the last price back to units.
-                                long d = dict_opt_tradeingPrice_long_last[symb];
+                                long d;
+                                dict_opt_tradeingPrice_long_last.TryGetValue(symb, out d);
                                 decimal div = d / 10000000000;
                                 decimal precent = 0;
                                 // A zero last price leaves the percent change at 0 and avoids
@@ -509,7 +510,7 @@ namespace OptionSheets.Views
                                 // Swaps the current and last price entries for this symbol after
                                 // the change has been computed. Running the reset twice without a
                                 // new price therefore swaps them back.
-                                long temp = dict_opt_tradeingPrice_long_last[symb];
+                                long temp = d;
                                 dict_opt_tradeingPrice_long_last[symb] = dict_opt_tradingPrice_long[symb];
                                 dict_opt_tradingPrice_long[symb] = temp;
 
