@@ -10,11 +10,12 @@ namespace WidgetsContainer.Services
     /// app's resources when it loads (WidgetsContainerControl.SetStyle), and the control templates the widgets ask for.</summary>
     public class StyleManager : IStyleManager
     {
-        private ResourceDictionary skin;
+        /// <summary>The skin once loaded (kept as object, so the workspace's start registers this class where WPF is absent).</summary>
+        private object skin;
 
         public ResourceDictionary GetResourceDictionary()
         {
-            return skin ?? (skin = new ResourceDictionary { Source = new Uri("pack://application:,,,/WidgetsContainer;component/src/Services/WorkspaceSkin.xaml") });
+            return (ResourceDictionary)(skin ?? (skin = new ResourceDictionary { Source = new Uri("pack://application:,,,/WidgetsContainer;component/src/Services/WorkspaceSkin.xaml") }));
         }
 
         public ControlTemplate GetControlTemplate(string key)
