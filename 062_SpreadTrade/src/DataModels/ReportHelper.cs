@@ -106,6 +106,19 @@ namespace SpreadTrade.DataModels
             return GetExecutionReportList(price).Where(r => r.Side == 2).Sum(r => r.OrderQty);
         }
 
+        /// <summary>One account's working quantity per display price on one side (the view's mapBuyQty/mapSellQty).</summary>
+        public Dictionary<string, int> GetQtyByPrice(string account, int side)
+        {
+            Dictionary<string, int> map = new Dictionary<string, int>();
+            foreach (SpreadReport report in reportMap.Values.Where(r => r.Account == account && r.Side == side))
+            {
+                string price = (report.Price / PriceScale).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                map.TryGetValue(price, out int qty);
+                map[price] = qty + report.OrderQty;
+            }
+            return map;
+        }
+
         /// <summary>Totals BidQty and AskQty over every working report.</summary>
         public void UpdateQty()
         {

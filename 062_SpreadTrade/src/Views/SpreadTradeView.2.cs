@@ -174,6 +174,8 @@ namespace SpreadTrade.Views
         {
             reportMap.Clear();
             reportHelper.Clear();
+            mapBuyQty.Clear();
+            mapSellQty.Clear();
             if (isNotReady)
             {
                 UpdateBidAskGrid();
@@ -622,6 +624,8 @@ namespace SpreadTrade.Views
             if (report.Symbol == SubedSymbol)
             {
                 reportHelper.Add(report);
+                mapBuyQty[report.Account + "," + SubedSymbol] = reportHelper.GetQtyByPrice(report.Account, 1);
+                mapSellQty[report.Account + "," + SubedSymbol] = reportHelper.GetQtyByPrice(report.Account, 2);
             }
         }
 

@@ -18,6 +18,7 @@ namespace FrontEnd.Tests.SpreadTrade
             return new SpreadReport
             {
                 ReportID = id,
+                Account = "A",
                 Symbol = "TC.SP.Algo.SpreadQuote.TXF",
                 Side = side,
                 BSType = side == 1 ? BSType.Buy : BSType.Sell,
@@ -44,6 +45,26 @@ namespace FrontEnd.Tests.SpreadTrade
             Assert.Equal(3, helper.BidQty);
             Assert.Equal(3, helper.AskQty);
             Assert.Equal(new[] { "1", "2", "3" }, helper.AllSpreadReport.Select(r => r.ReportID).OrderBy(id => id));
+        }
+
+        [Fact]
+        public void AnAccountsWorkingQuantityIsSummedPerDisplayPriceAndSide()
+        {
+            var helper = new ReportHelper();
+            helper.Add(Report("1", 1, 12.5m, 2));
+            helper.Add(Report("2", 1, 12.5m, 1));
+            helper.Add(Report("3", 1, 12m, 4));
+            helper.Add(Report("4", 2, 13m, 3));
+            SpreadReport other = Report("5", 1, 12.5m, 7);
+            other.Account = "B";
+            helper.Add(other);
+
+            var buy = helper.GetQtyByPrice("A", 1);
+            Assert.Equal(2, buy.Count);
+            Assert.Equal(3, buy["12.5"]);
+            Assert.Equal(4, buy["12"]);
+            Assert.Equal(3, helper.GetQtyByPrice("A", 2)["13"]);
+            Assert.Equal(7, helper.GetQtyByPrice("B", 1)["12.5"]);
         }
 
         [Fact]
