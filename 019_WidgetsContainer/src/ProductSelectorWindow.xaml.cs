@@ -40,6 +40,8 @@ namespace WidgetsContainer
 		public ProductSelectorWindow(IEventPlatform _eventPlatform, ISymbolInfoService _symbolInfoService, Guid _Channel, int _SelectionType = 0, string _ExchangeCode = "", string _ClassTypeCode = "", List<SymbolType> _SymbolTypeList = null, List<string> listSymbol = null, bool enableSelectAll = false)
 		{
 			InitializeComponent();
+			// The picker (022) fills the window; it answers on SymbolPickerReturn_ with this window's hash.
+			SymbolPicker.Content = new global::SymbolPicker.Views.SymbolInfoPickerView(WidgetsContainerModule.EventPlatformFactory);
 
 			m_selectionType = _SelectionType;
 
@@ -173,6 +175,13 @@ namespace WidgetsContainer
 					eventPlatformArgs.SetChannel(EventPlatformChannelEnum.ProductSelectorChannel);
 					eventPlatformArgs.Args = list_SymbolInfoBase;
 					eventPlatform.Publish(eventPlatformArgs);
+					// The asking widgets wait for the pick under their own channel names (029, 036, 050, 046).
+					foreach (EventPlatformChannelEnum replyChannel in new[] { EventPlatformChannelEnum.EventPlatformChannel_Symbol_Selected, EventPlatformChannelEnum.SymbolSelected, EventPlatformChannelEnum.QuoteSearch, EventPlatformChannelEnum.ChartGeneralSettingService })
+					{
+						EventPlatformArgs replyArgs = new EventPlatformArgs(this, Channel) { Args = list_SymbolInfoBase };
+						replyArgs.SetChannel(replyChannel);
+						WidgetsContainerModule.EventPlatformFactory.FetchEventPlatform(replyChannel).Publish(replyArgs);
+					}
 				}
 			}
 

@@ -111,7 +111,7 @@ namespace WidgetsContainer
             container.RegisterInstance(typeof(IEventPlatformFactory), new EventPlatformFactory());
             container.RegisterInstance(typeof(IMenuManagerFactory), new MenuManagerFactory());
             container.RegisterInstance(typeof(ILanguageSupport), new LanguageSupport());
-            container.RegisterInstance(typeof(Puzzle.Predefine.Interfaces.Infrastructure.Style.IStyleManager), new StyleManager());
+            container.RegisterSingleton(typeof(Puzzle.Predefine.Interfaces.Infrastructure.Style.IStyleManager), typeof(StyleManager));
             container.RegisterInstance(typeof(IConfigStore), new ConfigStore(configPath));
             container.RegisterInstance(typeof(IGobalSetting), new GobalSetting());
             container.RegisterInstance(typeof(ICommonLogs), new CommonLogs());
@@ -127,6 +127,7 @@ namespace WidgetsContainer
             container.RegisterInstance(typeof(IOrderService), orderService);
             container.RegisterInstance(typeof(IAccountService), orderService);
             container.RegisterInstance(typeof(IProcessMessageService), orderService);
+            container.RegisterInstance(typeof(Puzzle.Predefine.Interfaces.Services.PositionService.IPositionService), orderService);
             container.RegisterInstance(typeof(IOrderServiceFactory), new OrderServiceFactory(orderService));
             container.RegisterInstance(typeof(IGreeksService), new TCoreGreeksService.GreeksService());
             container.RegisterInstance(typeof(ITradingSessionService), new TradingSessionService());
@@ -138,15 +139,12 @@ namespace WidgetsContainer
             return bootstrapper;
         }
 
-        /// <summary>Bootstraps with the config kept in WorkSpace\Config next to the entry exe, connects the trading services,
-        /// and creates the workspace control.</summary>
+        /// <summary>Bootstraps with the config kept in WorkSpace next to the entry exe and creates the workspace control,
+        /// which connects the trading services once it listens to them.</summary>
         public static WidgetsContainerControl Start()
         {
             string root = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
-            IContainerExtension container = Bootstrap(Path.Combine(root, "WorkSpace", "Config")).Container;
-            // The trading services connect once, the quote service first.
-            container.Resolve<IQuoteService>().Initialize();
-            container.Resolve<IOrderService>().Initialize();
+            Bootstrap(Path.Combine(root, "WorkSpace"));
             return new WidgetsContainerControl();
         }
     }

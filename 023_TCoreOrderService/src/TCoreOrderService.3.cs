@@ -241,6 +241,9 @@ namespace TCoreOrderService
             var qEvent_UpdateCanOpenVolume = EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.UpdateCanOpenVolume);
             eventPlatformDictionary.Add(EventPlatformChannelEnum.UpdateCanOpenVolume, qEvent_UpdateCanOpenVolume);
 
+            // Only published to, from SendPositionTracker (the underlyings' greeks sums for 037 and 055).
+            eventPlatformDictionary.Add(EventPlatformChannelEnum.PositionService, EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.PositionService));
+
             var qEvent = EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.SilentMode);
             eventPlatformDictionary.Add(EventPlatformChannelEnum.SilentMode, qEvent);
             eventPlatformDictionary[EventPlatformChannelEnum.SilentMode].Subscribe(OnSilentMode);

@@ -16,9 +16,10 @@ using TCoreOrderService.Command;
 namespace TCoreOrderService
 {
     /// <summary>
-    /// 交易服務
+    /// 交易服務; also the position service (IPositionService) that 037's view model is handed: it publishes the
+    /// position tracker's greeks (SendPositionTracker).
     /// </summary>
-    public partial class TCoreOrderService : Puzzle.Predefine.Interfaces.Services.Order.IAccountService, IProcessMessageService, IOrderService
+    public partial class TCoreOrderService : Puzzle.Predefine.Interfaces.Services.Order.IAccountService, IProcessMessageService, IOrderService, Puzzle.Predefine.Interfaces.Services.PositionService.IPositionService
     {
         /// <summary>
         /// The input is a '|'-separated list of JSON objects, one per underlying and subkey.
@@ -270,8 +271,8 @@ namespace TCoreOrderService
 
                     var tuple = Tuple.Create(host, otkey, sumPosGreeks);
                     // Each underlying is published as a Tuple of host, otkey and sums on the
-                    // QuoteClient channel; subscribers must match this exact tuple type.
-                    eventPlatformDictionary[EventPlatformChannelEnum.QuoteClient].Publish(tuple);
+                    // PositionService channel (037, 055); subscribers must match this exact tuple type.
+                    eventPlatformDictionary[EventPlatformChannelEnum.PositionService].Publish(tuple);
                 }
             }
             catch (Exception ex)

@@ -18,6 +18,8 @@ namespace TCoreGreeksService
         {
             m_objQuoteAdvAPI = new QuoteAdvAPI();
             m_objQuoteAPIEx = new TCQuoteAPIEx();
+            // Connected as the workspace's own quote connection is (TCoreService.ConnectChecker), so the providers' greeks subscriptions get replies.
+            m_objQuoteAPIEx.Connect(0);
         }
 
         /// <summary>Starts the core's greeks engine, which computes the volatilities, when it is not running.</summary>

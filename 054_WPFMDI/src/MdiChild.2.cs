@@ -836,6 +836,11 @@ namespace WPF.MDI
 				        {
 					        widget.SetMdiWindow(this);
 				        }
+				        // A widget opened without a channel (from the menu or a layout) gets one of its own, so the window's pickers reach it.
+				        if ((v is ITempWidget tempWidget ? tempWidget.RealContent : v) is IChannelObject channelObject && channelObject.GetChannelId() == Guid.Empty)
+				        {
+					        channelObject.SetChannelId(Guid.NewGuid());
+				        }
 			        }
 		        }
 	        }

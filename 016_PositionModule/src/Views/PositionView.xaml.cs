@@ -404,7 +404,7 @@ namespace PositionModule.Views
             if (args != null && args.Guid == channel)
             {
                 var ep = args.EventPlatformChannel;
-                if (ep.Equals(EventPlatformChannelEnum.EPChannel_Position_Account_Filter))
+                if (ep.Equals(EventPlatformChannelEnum.EventPlatformChannel_FilterAccount))
                 {
                     //添加账户过滤Guid
                     FilterAccount(obj);

@@ -5,8 +5,9 @@ using System.IO;
 namespace WidgetsContainer.Services
 {
     /// <summary>
-    /// Settings kept as files under one folder: private ones as text (Private\key.txt), public ones as
-    /// JSON (Public\name.json).
+    /// Settings kept as files under one folder (the workspace's WorkSpace folder): private ones as text
+    /// (Private\key.txt), public ones as JSON in a file of their name, where the workspace looks for its pages
+    /// and workspaces (WorkSpace\page_last, WorkSpace\&lt;name&gt;).
     /// </summary>
     public class ConfigStore : IConfigStore
     {
@@ -31,13 +32,13 @@ namespace WidgetsContainer.Services
         /// <summary>The object saved under name; without a name, the one saved under the type's name.</summary>
         public T GetPublicConfig<T>(string name = null)
         {
-            string path = FilePath("Public", name ?? typeof(T).Name, ".json");
+            string path = FilePath("", name ?? typeof(T).Name, "");
             return File.Exists(path) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(path)) : default(T);
         }
 
         public void SavePublicConfig<T>(T value, string name)
         {
-            File.WriteAllText(FilePath("Public", name ?? typeof(T).Name, ".json"), JsonConvert.SerializeObject(value, Formatting.Indented));
+            File.WriteAllText(FilePath("", name ?? typeof(T).Name, ""), JsonConvert.SerializeObject(value, Formatting.Indented));
         }
 
         private string FilePath(string kind, string name, string extension)

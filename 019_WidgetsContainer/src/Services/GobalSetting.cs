@@ -37,13 +37,15 @@ namespace WidgetsContainer.Services
         public OrderBoxClickTypeEnum OrderBoxClickType { get { return (OrderBoxClickTypeEnum)(orderBoxClickType ?? (orderBoxClickType = (OrderBoxClickTypeEnum)ReadInt("AppManager", "OrderBoxClickType"))); } }
         public int ShortDollarGreeks { get { return (int)(shortDollarGreeks ?? (shortDollarGreeks = ReadInt("Common", "ShortDollarGreeks"))); } }
 
-        /// <summary>The order box the widgets open: the [AppManager] OrderBoxType setting, by name or number.</summary>
+        /// <summary>The order box the widgets open: the [AppManager] OrderBoxType setting the app manager's general
+        /// setting writes (else its permanent data), "0" type one the order ticket, "1" type two the flash order box.</summary>
         public MenuGroupItems OrderBoxType
         {
             get
             {
                 string value = TCoreAPI.Util.ReadString("AppManager", "OrderBoxType", "", UserSettingPath);
-                return Enum.TryParse(value, out MenuGroupItems item) ? item : default(MenuGroupItems);
+                if (string.IsNullOrEmpty(value)) value = Func.GetAppGlobalPermanentData("OrderBoxType", "0");
+                return value == "1" ? MenuGroupItems.FlashOrderBoxView : MenuGroupItems.OrderTicket;
             }
         }
 

@@ -10,12 +10,11 @@ namespace WidgetsContainer.Services
     /// app's resources when it loads (WidgetsContainerControl.SetStyle), and the control templates the widgets ask for.</summary>
     public class StyleManager : IStyleManager
     {
-        /// <summary>The skin once loaded (kept as object, so the workspace's start registers this class where WPF is absent).</summary>
-        private object skin;
+        private ResourceDictionary skin;
 
         public ResourceDictionary GetResourceDictionary()
         {
-            return (ResourceDictionary)(skin ?? (skin = new ResourceDictionary { Source = new Uri("pack://application:,,,/WidgetsContainer;component/src/Services/WorkspaceSkin.xaml") }));
+            return skin ?? (skin = new ResourceDictionary { Source = new Uri("pack://application:,,,/WidgetsContainer;component/src/Services/WorkspaceSkin.xaml") });
         }
 
         public ControlTemplate GetControlTemplate(string key)

@@ -429,8 +429,8 @@ namespace WidgetsContainer.Views
                         mdiChild.Topmost = topmostFlag == "1" ? true : false;
 
                         //隱藏選單Menu 區域
-                        var menu = Prop.MainWindow.FindName("mainGrid") as Grid;
-                        // Collapsing the first row hides the main menu area. If mainGrid is not
+                        var menu = Prop.MainWindow.FindName("main_grid") as Grid;
+                        // Collapsing the first row hides the main menu area. If main_grid is not
                         // found, the exception is caught below after the child has already been
                         // added.
                         menu.RowDefinitions[0].Height = new GridLength(0);

@@ -475,6 +475,7 @@ namespace WidgetsContainer.Views
                     // The arguments must be parsed before the menu setup and layout loading below,
                     // because those depend on isChildWindow, pageName and workSpaceName.
                     GetWorkSpaceName();
+                    bl();
 
                     SetStyle();
 
@@ -487,6 +488,9 @@ namespace WidgetsContainer.Views
                     {
                         _quoteService.OnSetTopic += OnSetTopic;
                         _quoteService.OnInitialized += QuoteService_OnInitialized;
+                        // The trading services connect once the workspace hears them, the quote service first.
+                        _quoteService.Initialize();
+                        CommonServiceLocator.ServiceLocator.Current.GetInstance<Puzzle.Predefine.Interfaces.Services.Order.IOrderService>().Initialize();
                     }
                     _symbolInfoService = CommonServiceLocator.ServiceLocator.Current.GetInstance<ISymbolInfoService>();
                     thisWindow.Closing += ThisWindow_Closing;

@@ -1,5 +1,6 @@
 using I4Framework;
 using Puzzle.Predefine.Domains;
+using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Enum;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces;
@@ -29,7 +30,33 @@ namespace SymbolPicker.Views
 
         public BaseUserControl()
         {
-            Loaded += (s, e) => OnLoaded();
+            Loaded += (s, e) =>
+            {
+                // In a product selector window the window switches the picker to window mode
+                // (SwitchProductSelectorWindowMode_ and the window's hash code).
+                Window window = Window.GetWindow(this);
+                if (window != null)
+                    Func.RegisterMessage(this, "SwitchProductSelectorWindowMode_" + window.GetHashCode(), false);
+                OnLoaded();
+            };
+            Unloaded += (s, e) => Func.UnRegisterAllMessage(this);
+        }
+
+        /// <summary>
+        /// Window mode: the picker answers its window (SymbolPickerReturn_) instead of its channel. The window
+        /// may name the class to pick from and the selection type.
+        /// </summary>
+        public void OnFrameworkMessageEx(object sender, Define.MessageType MsgType, object MsgData, object Group)
+        {
+            if (!Group.ToString().StartsWith("SwitchProductSelectorWindowMode_") || viewModel == null)
+                return;
+            viewModel.ProductSelectorWindowMode = true;
+            if (MsgData is Tuple<ExchangeInfo, ClassTypeInfo, int> tuple)
+            {
+                viewModel.SelectionType = tuple.Item3;
+                if (tuple.Item2 != null && viewModel is SymbolInfoPickerBaseViewModel symbolInfoPickerViewModel)
+                    symbolInfoPickerViewModel.ClassInfo = tuple.Item2;
+            }
         }
 
         protected virtual void OnLoaded()

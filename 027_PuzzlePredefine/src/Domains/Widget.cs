@@ -64,6 +64,7 @@ namespace Puzzle.Predefine.Domains
         public virtual void SetNewTabParameter(IMdiWindow mdiWindow, object parameter)
         {
             this.mdiWindow = mdiWindow;
+            if (parameter is OpenWidgetEventPlatformArgs openWidgetEventPlatformArgs) SetOpenParameter(openWidgetEventPlatformArgs);
         }
 
         public virtual void SetOpenParameter(OpenWidgetEventPlatformArgs openWidgetEventPlatformArgs)
@@ -126,8 +127,8 @@ namespace Puzzle.Predefine.Domains
     }
 
     /// <summary>
-    /// A widget that shows one symbol. Opening it with a symbol looks the symbol up and keeps it in
-    /// symbolInfo; ApplySymbol, which subclasses override and call, makes it the shown symbol.
+    /// A widget that shows one symbol. Opening it with a symbol looks the symbol up and shows it through
+    /// ApplySymbol, which subclasses override and call.
     /// </summary>
     public class SimpleSymbolWidget : Widget
     {
@@ -145,8 +146,15 @@ namespace Puzzle.Predefine.Domains
             if (openWidgetEventPlatformArgs != null && !string.IsNullOrEmpty(openWidgetEventPlatformArgs.Symbol))
             {
                 SymbolInfoBase info = SymbolInfoService.GetSymbolInfo(openWidgetEventPlatformArgs.Symbol);
-                if (info != null) symbolInfo = info;
+                if (info != null) ApplySymbol(info);
             }
+        }
+
+        /// <summary>A new tab given a symbol shows it; other parameters go to the base.</summary>
+        public override void SetNewTabParameter(IMdiWindow mdiWindow, object parameter)
+        {
+            base.SetNewTabParameter(mdiWindow, parameter);
+            if (parameter is SymbolInfoBase symbolInfoBase) ApplySymbol(symbolInfoBase);
         }
 
         protected virtual void ApplySymbol(SymbolInfoBase symbolInfoBase)

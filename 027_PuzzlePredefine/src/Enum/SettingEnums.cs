@@ -26,7 +26,7 @@ namespace Puzzle.Predefine.Enum
         Double = 1,
         DoubleClick = Double,
         OneClickToBuySell = 2,
-        SingleClick = 3,
+        SingleClick = Single,
     }
 }
 

@@ -288,7 +288,7 @@ namespace OrderTicket.Views
                                 }
                             }
                             break;
-                        case EventPlatformChannelEnum.SelectAccount:
+                        case EventPlatformChannelEnum.EventPlatformChannel_MdiChange_Account:
                             if (eventPlatformArgs.Args == null)
                             {
                                 viewModel.ClearAccountData();

@@ -353,7 +353,7 @@ namespace PositionMonitor.Views
                         }
                         break;
 
-                    case EventPlatformChannelEnum.EventPlatformAccountService:
+                    case EventPlatformChannelEnum.EventPlatformChannel_FilterAccount:
                         FilterAccount(obj);
                         break;
                 }

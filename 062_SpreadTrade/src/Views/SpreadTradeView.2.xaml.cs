@@ -91,7 +91,7 @@ namespace SpreadTrade.Views
                     }
                     break;
                 //接受交易账户信息
-                case EventPlatformChannelEnum.EventPlatformChannel_Account:
+                case EventPlatformChannelEnum.EventPlatformChannel_MdiChange_Account:
                     Dispatcher.Invoke(new Action(() => { SelectedAccount.AccountDataClear(); }));
                     // A broker and account recorded earlier take priority over the account in the
                     // message. They are matched against the API's account list and then cleared,

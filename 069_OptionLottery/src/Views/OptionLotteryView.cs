@@ -609,6 +609,18 @@ namespace OptionLottery.Views
                 }
                 AddButton.Visibility = Visibility.Collapsed;
                 MainDockPanel.IsEnabled = false;
+                // The last saved portfolio is opened by the add worker, as the Open button does;
+                // ReadTab enables the panel again.
+                AddQueue.Enqueue(strReadTabName);
+                if (worker_Add == null)
+                {
+                    worker_Add = new Worker_Add(this);
+                    worker_Add.Start();
+                }
+                else
+                {
+                    worker_Add.Resume();
+                }
             }
             catch (System.Exception ex)
             {

@@ -527,6 +527,12 @@ namespace OptionLottery.Views
 
         private void MenuItem_Build_Minimize(object sender, RoutedEventArgs e)
         {
+            // Minimizes the window the program runs in, as "Close system" closes it.
+            Window window = Window.GetWindow(this);
+            if (window != null)
+            {
+                window.WindowState = WindowState.Minimized;
+            }
         }
 
         private void MenuItem_Build_CloseSystem(object sender, RoutedEventArgs e)

@@ -21,7 +21,7 @@ namespace FilledReportModule.Views
     /// <summary>
     /// FilledReportView.xaml 的交互逻辑
     /// </summary>
-    public partial class FilledReportView : UserControl, IMasterWidget, IDisposable
+    public partial class FilledReportView : UserControl, IMasterWidget, IChannelObject, IDisposable
     {
         #region 新增数据集可见订单编号绑定属性
         public static readonly DependencyProperty VisibleOrderIDsProperty =

@@ -493,7 +493,7 @@ namespace StockQuote.Views
                         FilterAccount(obj);
                         break;
 
-                    case EventPlatformChannelEnum.AssignAccount:
+                    case EventPlatformChannelEnum.EventPlatformChannel_MdiChange_Account:
                         if (eventArgs.Args == null)
                         {
                             m_tradingAcc = null;
@@ -505,13 +505,13 @@ namespace StockQuote.Views
                         // Saving happens before SelectAccountByUser is cleared, because that flag
                         // decides whether the save overwrites an existing default.
                         SaveDefaultAccountByProduct();
-                        // The flag is set by UpdateAccountChannel. It is cleared after one
+                        // The flag is set by EventPlatformChannel_SelectAccountByUser. It is cleared after one
                         // assignment, so a later automatic assignment cannot overwrite the saved
                         // default.
                         m_objViewModel.SelectAccountByUser = false;
                         break;
 
-                    case EventPlatformChannelEnum.UpdateLockAccountStatus:
+                    case EventPlatformChannelEnum.EventPlatformChannel_LockAccount:
                         if (eventArgs.Args != null)
                         {
                             object obj2 = eventArgs.Args;
@@ -525,13 +525,13 @@ namespace StockQuote.Views
                                     // window's hash code so that other views in the same window
                                     // pick it up through OnFrameworkMessageEx.
                                     dict_mdiWindow_isLockAccount[this.MdiWindow.GetHashCode()] = isLocked;
-                                    Func.SendMessage(this, Define.MessageType.MsgID, this.MdiWindow.GetHashCode().ToString(), "FuturesMarketGrid_UpdateLockAccount");
+                                    Func.SendMessage(this, Define.MessageType.MsgID, this.MdiWindow.GetHashCode().ToString(), "StockQuote_UpdateLockAccount");
                                 }
                             }
                         }
                         break;
 
-                    case EventPlatformChannelEnum.UpdateAccountChannel:
+                    case EventPlatformChannelEnum.EventPlatformChannel_SelectAccountByUser:
                         m_objViewModel.SelectAccountByUser = true;
                         break;
                 }
@@ -1329,7 +1329,7 @@ namespace StockQuote.Views
 
                     // In single-click mode the clicked column chooses the opening value: position
                     // quantity, bid side, ask side, or last price. Any other column publishes
-                    // OrderBoxOpen with the symbol info.
+                    // the symbol info on ChangeSymbol, which the symbol-synced widgets follow.
                     if (gobalSetting.OrderBoxClickType == OrderBoxClickTypeEnum.SingleClick)
                     {
                         string brokerid = "";
@@ -1359,16 +1359,16 @@ namespace StockQuote.Views
                         {
                             EventPlatformArgs eventArgs = new EventPlatformArgs(this, Guid.Parse("50aa185b-02f9-489f-8365-92a4533dd2e6"));
                             eventArgs.Args = symbolInfo;
-                            m_objEventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.OrderBoxOpen).Publish(eventArgs);
+                            m_objEventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.ChangeSymbol).Publish(eventArgs);
                         }
                     }
                     else
                     {
                         // When the single-click setting is not active, a click only publishes
-                        // OrderBoxOpen with the symbol info.
+                        // the symbol info on ChangeSymbol.
                         EventPlatformArgs eventArgs = new EventPlatformArgs(this, Guid.Parse("50aa185b-02f9-489f-8365-92a4533dd2e6"));
                         eventArgs.Args = symbolInfo;
-                        m_objEventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.OrderBoxOpen).Publish(eventArgs);
+                        m_objEventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.ChangeSymbol).Publish(eventArgs);
                     }
                 }
             }
