@@ -10,10 +10,10 @@ namespace SpreadManager
     {
         public static void ModifySpreadName(SpreadItem item)
         {
-            // The path is resolved once and cached: the Spread.ini that the list and the setting window use.
+            // The path is resolved once and cached: the OrderSpread.ini beside the entry program that the list, the setting window and the spread order window (062) use.
             if (String.IsNullOrEmpty(file))
             {
-                file = Prop.AppRootPath + "Spread.ini";
+                file = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location) + "\\OrderSpread.ini";
             }
                 
             // Only an existing file is updated. Without it the rename is not saved and no file is

@@ -236,7 +236,7 @@ namespace SymbolPicker2.Views
                 }
                 // Only one selected list item is sent, wrapped in a list so receivers handle list
                 // and grid picks alike.
-                FireSymbolSelectedEvent(args_eventPlatFormArgs, EventPlatformChannelEnum.OPT_Symbol_Quote_FirstTick, false);
+                FireSymbolSelectedEvent(args_eventPlatFormArgs, EventPlatformChannelEnum.AddNewTab, false);
                 TCoreAPI.Logger.Debug(this, "[OK_Button_Click] 6");
             }
             else
@@ -280,7 +280,7 @@ namespace SymbolPicker2.Views
                     eventSymbols.Add(spreadSymbol);
                     eventSymbols.Add(sourceCode1);
                     eventSymbols.Add(sourceCode2);
-                    FireSymbolSelectedEvent(eventSymbols, EventPlatformChannelEnum.OPT_Symbol_Quote_FirstTick, false);
+                    FireSymbolSelectedEvent(eventSymbols, EventPlatformChannelEnum.AddNewTab, false);
                 }
                 else
                 {
@@ -288,7 +288,7 @@ namespace SymbolPicker2.Views
                     {
                         return;
                     }
-                    FireSymbolSelectedEvent(args_eventPlatFormArgs, EventPlatformChannelEnum.OPT_Symbol_Quote_FirstTick, false);
+                    FireSymbolSelectedEvent(args_eventPlatFormArgs, EventPlatformChannelEnum.AddNewTab, false);
                 }
             }
             // The window closes only after something was sent; every early return above leaves it

@@ -163,6 +163,12 @@ namespace ExeAgreement.Views
                     diaw.Owner = Window.GetWindow(this);
                     if (type > 0)
                     {
+                        if (type == (int)Puzzle.Predefine.Constants.Warning.EnumWarningCode.OE_StrategyNotExisted)
+                        {
+                            diaw.txtBlock1.Text = I4Framework.Func.GetResource("ExeAgreement.DialogWindow.k06", "Strategy does not exist").ToString();
+                            diaw.btn_ok.Content = I4Framework.Func.GetResource("ExeAgreement.DialogWindow.k01", "确认").ToString();
+                            diaw.btn_no.Visibility = Visibility.Collapsed;
+                        }
                         if (type == 14)
                         {
                             diaw.txtBlock1.Text = I4Framework.Func.GetResource("ExeAgreement.DialogWindow.k02", "Not Supported").ToString();  

@@ -112,6 +112,17 @@ namespace PositionModule.Models
 
             if (isLast)
             {
+                // A reload sets the grid's ItemsSource to null (PositionViewModel.ReloadPosition); the batch hands it back.
+                if (positionview != null)
+                {
+                    OnUiThread(() =>
+                    {
+                        if (positionview.PART_DefaultPositionViewDataGrid.ItemsSource == null)
+                        {
+                            positionview.PART_DefaultPositionViewDataGrid.ItemsSource = ItemsSource;
+                        }
+                    });
+                }
                 UpdateFilter();
             }
         }

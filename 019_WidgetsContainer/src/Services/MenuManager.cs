@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using WidgetsContainer.Views;
 
 namespace WidgetsContainer.Services
 {
@@ -17,6 +18,17 @@ namespace WidgetsContainer.Services
     /// </summary>
     public class MenuManager : IMenuManager
     {
+        /// <summary>
+        /// The widgets whose view opens in one of several modes, its start-up parameter, as the workspace's permission
+        /// keys "QueryHistoryOrderView,1"/",2" and "QueryDeliver,0"/",1" name them: one entry a mode, with its default header.
+        /// </summary>
+        private static readonly Dictionary<string, string[][]> viewModes = new Dictionary<string, string[][]>
+        {
+            ["QueryHistoryOrderView"] = new[] { new[] { "1", "History Orders" }, new[] { "2", "History Fills" } },
+            ["QueryDeliver"] = new[] { new[] { "0", "Statement" }, new[] { "1", "Deposits and Withdrawals" } },
+            ["QueryRiskView"] = new[] { new[] { "0", "Risk History" }, new[] { "1", "Risk" } },
+        };
+
         private readonly SortedDictionary<MenuGroup, SortedDictionary<int, MenuContext>> groups = new SortedDictionary<MenuGroup, SortedDictionary<int, MenuContext>>();
 
         public void UpdateMenuItem(MenuGroup group, int menuGroupItemIndex, MenuContext context)
@@ -62,9 +74,22 @@ namespace WidgetsContainer.Services
                     MenuItem groupItem = new MenuItem { Header = Translate(languageSupport, "WidgetsContainer.Menu." + group.Key, group.Key.ToString()) };
                     foreach (MenuContext context in group.Value.Values)
                     {
-                        MenuItem entry = new MenuItem { Header = Translate(languageSupport, context.ControlName, context.WindowTitle), Tag = context };
-                        entry.AddHandler(MenuItem.ClickEvent, onClick);
-                        groupItem.Items.Add(entry);
+                        if (!viewModes.TryGetValue(context.ControlName ?? "", out string[][] modes))
+                        {
+                            modes = new[] { new[] { null, context.WindowTitle } };
+                        }
+                        foreach (string[] mode in modes)
+                        {
+                            string header = Translate(languageSupport, mode[0] == null ? context.ControlName : context.ControlName + "," + mode[0], mode[1]);
+                            if (mode[0] != null)
+                            {
+                                // The workspace opens an entry with the start-up parameter its header maps to.
+                                WidgetsContainerControl.dict_StartUpParam[header] = mode[0];
+                            }
+                            MenuItem entry = new MenuItem { Header = header, Tag = context };
+                            entry.AddHandler(MenuItem.ClickEvent, onClick);
+                            groupItem.Items.Add(entry);
+                        }
                     }
                     menu.Add(groupItem);
                 }

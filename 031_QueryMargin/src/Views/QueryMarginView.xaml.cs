@@ -19,6 +19,11 @@ namespace QueryMargin.Views
             ViewModel.view = this;
             DataContext = ViewModel;
             dataGrid.ItemsSource = ViewModel.datas;
+        }
+
+        /// <summary>Hooks the service events each time the view is shown, as Unloaded unhooks them when it goes.</summary>
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
             ViewModel.SetServiceEvents();
         }
 

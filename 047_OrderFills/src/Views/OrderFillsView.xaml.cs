@@ -14,7 +14,7 @@ namespace OrderFills.Views
     /// <summary>
     /// OrderFillsView.xaml 的互動邏輯
     /// </summary>
-    public partial class OrderFillsView : UserControl, IMasterWidget
+    public partial class OrderFillsView : UserControl, IMasterWidget, IChannelObject
     {
         public Window ParentFloatingWindow { get; set; }
         private IMdiWindow _mdiWindow = null;
@@ -85,9 +85,9 @@ namespace OrderFills.Views
             }
         }
         /// <summary>
-        /// Forwards the account list to the order report by publishing on that report's own
-        /// channel, not on this view's channel. Arguments that are not a list of strings are
-        /// dropped.
+        /// Forwards the account list to the order report and to the fills report by publishing on
+        /// each report's own channel, under the name each listens for, not on this view's channel.
+        /// Arguments that are not a list of strings are dropped.
         /// </summary>
         private void FilterAccount(object obj)
         {
@@ -107,6 +107,10 @@ namespace OrderFills.Views
                         args.SetChannel(EventPlatformChannelEnum.FilterAccount);
                         eventPlatform.Publish(args);
                     }
+                    Guid fillsGuid = this.fillreportView.GetChannelId();
+                    var fillsArgs = new EventPlatformArgs(this, fillsGuid) { Args = list };
+                    fillsArgs.SetChannel(EventPlatformChannelEnum.EventPlatformChannel_FilterAccount);
+                    OrderFillsModule.EventPlatform.FetchEventPlatform(fillsGuid.ToString())?.Publish(fillsArgs);
                 }
             }
         }

@@ -15,7 +15,7 @@ namespace PositionAnalyzerPortfolio.Views
     /// The portfolio analyzer's main view (its file was missing): the positions filter beside the result table.
     /// The filter's view model is the chart's symbol-parameter provider; the view hands itself to both.
     /// </summary>
-    public partial class PositionAnalyzerPortfolioView : UserControl
+    public partial class PositionAnalyzerPortfolioView : Widget
     {
         private readonly PositionsFilterViewModel _filterViewModel;
 
@@ -36,6 +36,25 @@ namespace PositionAnalyzerPortfolio.Views
         }
 
         public List<ClassTypeInfo> ClassTypeInfoList => _filterViewModel.ClassTypeInfoList;
+
+        /// <summary>Opened for a product (as 050 is): the filter loads it and queries its positions.</summary>
+        public override void SetOpenParameter(OpenWidgetEventPlatformArgs openWidgetEventPlatformArgs)
+        {
+            if (openWidgetEventPlatformArgs?.ClassTypeInfo != null)
+            {
+                _filterViewModel.SetClassTypeInfo(new List<ClassTypeInfo> { openWidgetEventPlatformArgs.ClassTypeInfo });
+            }
+        }
+
+        /// <summary>The products picked for this widget (UpdateTypeInfo on its channel, as 050 hears it) replace the filter's set.</summary>
+        protected override void OnEventPlatformMessage(object obj)
+        {
+            if (obj is EventPlatformArgs evt && evt.Guid == channel && evt.EventPlatformChannel == Puzzle.Predefine.Enum.EventPlatformChannelEnum.UpdateTypeInfo
+                && evt.Args is List<ClassTypeInfo> list && list.Count > 0)
+            {
+                _filterViewModel.SetClassTypeInfo(list);
+            }
+        }
 
         public void OpenOptionMatrix()
         {

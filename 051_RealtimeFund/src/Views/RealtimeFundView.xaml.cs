@@ -25,7 +25,7 @@ namespace RealtimeFund.Views
     /// RealtimeFundView.xaml 的互動邏輯
     /// </summary>
     [System.Diagnostics.CodeAnalysis.SuppressMessage("StyleCop.CSharp.MaintainabilityRules", "SA1401:FieldsMustBePrivate", Justification = "Reviewed.")]
-    public partial class RealtimeFundView : UserControl, IAddNewTabWidget
+    public partial class RealtimeFundView : UserControl, IAddNewTabWidget, IMasterWidget, IWidget
     {
         /// <summary>
         /// Shipped defaults for which figures are shown. The constructor reads this file first, so

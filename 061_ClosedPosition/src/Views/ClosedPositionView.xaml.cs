@@ -38,6 +38,8 @@ namespace ClosedPosition.Views
             viewModel.SetServiceEvents();
             myDataGrid.MouseLeftButtonUp += myDataGrid_MouseLeftButtonUp;
             myDataGrid.PreviewMouseLeftButtonDown += myDataGrid_PreviewMouseLeftButtonDown;
+            // 023 sends this with "BrokerID-Account" once it has cleared and refetched that account's closed positions.
+            Func.RegisterMessage(this, "QueryClosedPositionData_OK", false);
             // A missing setting defaults to "1", so the totals row shows until the user turns it
             // off.
             if (Util.ReadString("ClosedPositionView", "IsShowTotalRow", "1", user_setting_file, "utf-8") == "1")
@@ -91,6 +93,17 @@ namespace ClosedPosition.Views
 
         public override void SetNewTabParameter(IMdiWindow mdiWindow, object parameter)
         {
+        }
+
+        /// <summary>The account's closed positions were refetched: read them again from the order service's store.</summary>
+        public void OnFrameworkMessageEx(object sender, MessageType MsgType, object MsgData, object Group)
+        {
+            string accountMask = MsgData as string;
+            if (Group as string == "QueryClosedPositionData_OK" && accountMask != null && accountMask.IndexOf('-') > 0)
+            {
+                int idx = accountMask.IndexOf('-');
+                ClosedPositionModule.OrderService.QueryClosedPositionData(accountMask.Substring(0, idx), accountMask.Substring(idx + 1), "", false);
+            }
         }
 
         #region Event

@@ -80,6 +80,9 @@ namespace StrategyPositionModule.Views
             OpenCheckbox.DataContext = ViewModel.listCheckbox;
             CloseCheckbox.DataContext = ViewModel.listCheckbox;
             this.collectionView = System.Windows.Data.CollectionViewSource.GetDefaultView(ViewModel.listPositionDataGrid) as ListCollectionView;
+            // The Open/Close boxes show the rows still holding a quantity and the closed (zero) rows; a change applies at once.
+            this.collectionView.Filter = o => o is PositionDataViewModel row && (row.Quantity != 0 ? ViewModel.listCheckbox.IsShowOpen : ViewModel.listCheckbox.IsShowClose);
+            ViewModel.listCheckbox.PropertyChanged += (s, e) => UpdateFilter();
             this.synchronizationContext = SynchronizationContext.Current;
             this.Loaded += StrategyPositionView_Loaded;
 

@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Windows.Threading;
 
 namespace FuturesMarketGrid.ViewModels
 {
@@ -100,6 +101,7 @@ namespace FuturesMarketGrid.ViewModels
         }
 
         private List<ClassTypeInfo> currentList = new List<ClassTypeInfo>();
+        private readonly Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
 
         public FuturesMarketGridViewModel()
             : this(FuturesMarketGridModule.m_objQuoteService,
@@ -163,7 +165,9 @@ namespace FuturesMarketGrid.ViewModels
         }
 
         /// <summary>
-        /// The symbol service's contract lists changed: the shown classes are built again.
+        /// The symbol service's contract lists changed: the shown classes are built again, on the
+        /// thread that made this model (the view's), since the service raises this on a pool thread
+        /// and the rows are a bound collection.
         /// </summary>
         public void SymbolInfoService_SymbolInfoUpdate()
         {
@@ -171,7 +175,15 @@ namespace FuturesMarketGrid.ViewModels
             {
                 return;
             }
-            SetClass(CurrentClass.Item1, CurrentClass.Item2, CurrentClass.Item3);
+            Action rebuild = () => SetClass(CurrentClass.Item1, CurrentClass.Item2, CurrentClass.Item3);
+            if (dispatcher.CheckAccess())
+            {
+                rebuild();
+            }
+            else
+            {
+                dispatcher.BeginInvoke(DispatcherPriority.Normal, rebuild);
+            }
         }
 
         private void BuildRows()
@@ -233,7 +245,8 @@ namespace FuturesMarketGrid.ViewModels
         }
 
         /// <summary>
-        /// Working quantity per account, symbol and side (1 buy, 2 sell); other sides are not kept.
+        /// Working quantity per account, symbol and side (the order service's 0 buy, 1 sell); other
+        /// sides are not kept.
         /// </summary>
         private void OrderService_OnWorgingOrderQty(string acct, string exchange, string symbol, int bsType, int workingQty)
         {
@@ -241,7 +254,7 @@ namespace FuturesMarketGrid.ViewModels
             {
                 return;
             }
-            var map = bsType == (int)BSType.Buy ? dict_workingBuyQty : bsType == (int)BSType.Sell ? dict_workingSellQty : null;
+            var map = bsType == 0 ? dict_workingBuyQty : bsType == 1 ? dict_workingSellQty : null;
             if (map == null)
             {
                 return;

@@ -40,7 +40,7 @@ namespace SpreadManager.Views
         #region Private Var
         private static Random r = new Random();
         private string m_guid = "";
-        private string file = Prop.AppRootPath + "Spread.ini";
+        private string file = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location) + "\\OrderSpread.ini";
         private bool isLoadingSpread = false;
         #endregion
 
@@ -551,7 +551,7 @@ namespace SpreadManager.Views
             }
             Util.WriteString(viewModel.Guid, "Name", viewModel.SpreadName, file);
             // The stored symbol uses the "SpreadTrade." prefix, the same one EditSpread(1) sends.
-            Util.WriteString(viewModel.Guid, "Symbol", viewModel.Symbol.Replace("SpreadManager.", "SpreadTrade."), file);
+            Util.WriteString(viewModel.Guid, "SpreadSymbol", viewModel.Symbol.Replace("SpreadManager.", "SpreadTrade."), file);
             Util.WriteString(viewModel.Guid, "Color", viewModel.LegColor.Color.ToString(), file);
             Util.WriteString(viewModel.Guid, "Formula", viewModel.Formula, file);
             Util.WriteString(viewModel.Guid, "Modified", System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), file);

@@ -33,7 +33,7 @@ namespace SpreadManager.Views
         private IGreeksService greeksService = SpreadManagerModule.GreeksService;
         private ICommonLogs commonLogs = SpreadManagerModule.CommonLogs;
 
-        private string file = Prop.AppRootPath + @"Spread.ini";
+        private string file = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location) + "\\OrderSpread.ini";
         /// <summary>
         /// Reads the spread settings file under the application root; every spread is one section
         /// keyed by its Guid, holding Name, Color, Modified, Symbol, Formula and "Leg X" entries.
@@ -82,7 +82,9 @@ namespace SpreadManager.Views
                         String Name = Util.ReadString(Section, "Name", null, file, "utf-8");
                         String Color = Util.ReadString(Section, "Color", null, file, "utf-8");
                         String Modified = Util.ReadString(Section, "Modified", null, file, "utf-8");
-                        if (!string.IsNullOrEmpty(Guid) && !string.IsNullOrEmpty(Name))
+                        // The file is shared with the spread editor (073), whose sections have no Color: only this
+                        // window's spreads are listed.
+                        if (!string.IsNullOrEmpty(Guid) && !string.IsNullOrEmpty(Name) && !string.IsNullOrEmpty(Color))
                         {
                             SpreadItem item = new SpreadItem(Guid, Name, Color, Modified);
                             viewModel.spreadItems.Add(item);
@@ -123,7 +125,7 @@ namespace SpreadManager.Views
                 {
                     // The symbol must be read before the section is erased, otherwise the pricing
                     // service could not be told which spread to drop.
-                    string symbol = Util.ReadString(spreadItem.Guid, "Symbol", "", file, "utf-8");
+                    string symbol = Util.ReadString(spreadItem.Guid, "SpreadSymbol", "", file, "utf-8");
                     // Writing a null key and value removes the whole section; the row and the
                     // service notice follow only when that write reports success.
                     if (Util.WriteString(spreadItem.Guid, null, null, file, "utf-8"))
@@ -195,7 +197,7 @@ namespace SpreadManager.Views
             String[] Keys = Util.ReadKeys(guid, file);
             if (Keys != null)
             {
-                string Symbol = Util.ReadString(guid, "Symbol", "", file, "utf-8");
+                string Symbol = Util.ReadString(guid, "SpreadSymbol", "", file, "utf-8");
                 string Name = Util.ReadString(guid, "Name", "", file, "utf-8");
                 string Formula = Util.ReadString(guid, "Formula", "", file, "utf-8");
 

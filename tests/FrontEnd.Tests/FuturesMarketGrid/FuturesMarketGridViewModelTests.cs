@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Threading;
 using FrontEnd.Tests.TimeAndSales;
 using FuturesMarketGrid.Interface;
 using FuturesMarketGrid.ViewModels;
@@ -66,11 +68,12 @@ namespace FrontEnd.Tests.FuturesMarketGrid
         {
             var vm = Make();
             vm.SetClass(new List<ClassTypeInfo> { Class("IF", "S1") });
-            orders.Raise("OnWorgingOrderQty", "A1", "", "S1", 1, 2);
-            orders.Raise("OnWorgingOrderQty", "A2", "", "S1", 1, 3);
-            orders.Raise("OnWorgingOrderQty", "A2", "", "S1", 2, 4);
-            orders.Raise("OnWorgingOrderQty", "", "", "S1", 1, 9);
-            orders.Raise("OnWorgingOrderQty", "A1", "", "S1", 3, 9);
+            // The order service's sides: 0 buy, 1 sell (023 TCoreOrderService.28); others are not kept.
+            orders.Raise("OnWorgingOrderQty", "A1", "", "S1", 0, 2);
+            orders.Raise("OnWorgingOrderQty", "A2", "", "S1", 0, 3);
+            orders.Raise("OnWorgingOrderQty", "A2", "", "S1", 1, 4);
+            orders.Raise("OnWorgingOrderQty", "", "", "S1", 0, 9);
+            orders.Raise("OnWorgingOrderQty", "A1", "", "S1", 2, 9);
             orders.Raise("OnPosition", new Position { BrokerID = "B", AccountID = "A1", Symbol = "S1", Quantity = 5 }, "", true);
             orders.Raise("OnPosition", new Position { BrokerID = "B", AccountID = "A2", Symbol = "S1", Quantity = -2 }, "", true);
             var row = vm.updateMap["S1"].Last();
@@ -103,6 +106,24 @@ namespace FrontEnd.Tests.FuturesMarketGrid
             symbols.Raise("SymbolInfoUpdate");
             Assert.Equal(new[] { "S1", "S2" }, vm.updateMap.Keys.OrderBy(k => k));
             Assert.Contains("UnSubSymbol(S1)", quote.Calls);
+        }
+
+        [Fact]
+        public void SymbolUpdateFromAPoolThread_RebuildsOnTheModelsThread()
+        {
+            var known = Class("IF", "S1");
+            symbols.Answers["GetClassTypeInfo"] = a => known;
+            var vm = Make();
+            vm.SetClass(new List<ClassTypeInfo> { known });
+            known.SymbolInfoDictionary["S2"] = new SymbolInfoBase { Symbol = "S2" };
+
+            Task.Run(() => symbols.Raise("SymbolInfoUpdate")).Wait();
+            Assert.Equal(new[] { "S1" }, vm.updateMap.Keys);
+
+            var frame = new DispatcherFrame();
+            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => frame.Continue = false));
+            Dispatcher.PushFrame(frame);
+            Assert.Equal(new[] { "S1", "S2" }, vm.updateMap.Keys.OrderBy(k => k));
         }
 
         [Fact]

@@ -8,6 +8,10 @@ using PositionAnalyzerPortfolio.Model;
 using PositionAnalyzerPortfolio.Utility;
 using PositionAnalyzerPortfolio.ViewModels;
 using Puzzle.Predefine.Domains;
+using Puzzle.Interfaces.Infrastructure;
+using Puzzle.Predefine.Domains.Services.Quote;
+using Puzzle.Predefine.Interfaces;
+using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Xunit;
 
@@ -85,6 +89,40 @@ namespace FrontEnd.Tests.PositionAnalyzerPortfolio
             cancelled.Run("x", 200);
             cancelled.Cancel();
             Assert.False(never.Wait(400));
+        }
+
+        private static ClassTypeInfo OptionClass(string variety, string month)
+        {
+            var info = new ClassTypeInfo { Name = variety, SymbolType = SymbolType.Option, HOT = month, MonthList = new List<string> { month } };
+            info.SymbolInfoHashSet.Add(new OptionSymbolInfo { Symbol = "TC.O.TWF." + variety + "." + month + ".C.100", Adj = "", ClassTypeInfo = info });
+            return info;
+        }
+
+        // The products the widget is opened for (SetClassTypeInfo) start the position query; the finest tick of
+        // them is kept; a product that is not an option ends the load before the query.
+        [Fact]
+        public void PositionFilter_LoadsOptionProductsAndQueriesTheirPositions()
+        {
+            typeof(global::PositionAnalyzerPortfolio.PositionAnalyzerPortfolioModule).GetProperty("CommonLogs").SetValue(null, new FakeService<ICommonLogs>().Service);
+            typeof(global::PositionAnalyzerPortfolio.PositionAnalyzerPortfolioModule).GetProperty("LanguageSupport").SetValue(null, new FakeService<Puzzle.Predefine.Interfaces.Culture.ILanguageSupport>().Service);
+            var orders = new FakeService<IOrderService>();
+            var queried = new ManualResetEventSlim();
+            orders.Answers["QueryPosition"] = a => { queried.Set(); return null; };
+            var symbols = new FakeService<ISymbolInfoService>();
+            symbols.Answers["GetUnderlyingF"] = a => "TC.F.TWF.TXF.202612";
+            symbols.Answers["GetUnderlying"] = a => "TC.F.TWF.TXF.202612";
+            symbols.Answers["GetTickSize"] = a => (string)a[0] == "TC.F.TWF.TXF.202612" ? 0.05m : 1m;
+            var filter = new PositionsFilterViewModel(orders.Service, symbols.Service, new FakeService<ITradingSessionService>().Service);
+
+            filter.SetClassTypeInfo(new List<ClassTypeInfo> { new ClassTypeInfo { SymbolType = SymbolType.Future }, OptionClass("TXO", "202612") });
+            Assert.Empty(filter.ClassTypeInfoList);
+            Assert.False(queried.Wait(300));
+
+            filter.SetClassTypeInfo(new List<ClassTypeInfo> { OptionClass("TXO", "202612") });
+            Assert.Single(filter.ClassTypeInfoList);
+            Assert.Equal(0.05m, filter.TickSize);
+            Assert.Equal(2, filter.TickSizeDecimals);
+            Assert.True(queried.Wait(2000));
         }
     }
 }
