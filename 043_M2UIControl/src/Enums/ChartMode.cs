@@ -19,10 +19,5 @@ namespace M2UIControl.Enums
         /// 量變模式
         /// </summary>
         Changed,
-
-        /// <summary>
-        /// 縮放模式 (046: series annotations show only in it)
-        /// </summary>
-        Zoom,
     }
 }

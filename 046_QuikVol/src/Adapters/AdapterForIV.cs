@@ -184,9 +184,9 @@ namespace QuikVol.Adapters
                     var annos = VM.ChartController.GetSeriesAnnotations(VM.VarietyName, lineName);
                     foreach (var a in annos)
                     {
-                        // All series annotations are visible only in zoom mode and hidden in every
-                        // other mode.
-                        a.IsHidden = mode != ChartMode.Zoom;
+                        // Arrows sit at raw IV values, so they are shown only in the plain (None)
+                        // mode and hidden where the lines are rescaled.
+                        a.IsHidden = mode != ChartMode.None;
                     }
                 }
             }
