@@ -40,8 +40,11 @@ namespace WidgetsContainer
 		public ProductSelectorWindow(IEventPlatform _eventPlatform, ISymbolInfoService _symbolInfoService, Guid _Channel, int _SelectionType = 0, string _ExchangeCode = "", string _ClassTypeCode = "", List<SymbolType> _SymbolTypeList = null, List<string> listSymbol = null, bool enableSelectAll = false)
 		{
 			InitializeComponent();
-			// The picker (022) fills the window; it answers on SymbolPickerReturn_ with this window's hash.
-			SymbolPicker.Content = new global::SymbolPicker.Views.SymbolInfoPickerView(WidgetsContainerModule.EventPlatformFactory);
+			// The picker (022) fills the window; it answers on SymbolPickerReturn_ with this window's hash. Its own channel:
+			// on load it asks for its class there (SymbolInfoPickerBaseView.OnLoaded).
+			var picker = new global::SymbolPicker.Views.SymbolInfoPickerView(WidgetsContainerModule.EventPlatformFactory);
+			picker.SetChannelId(Guid.NewGuid());
+			SymbolPicker.Content = picker;
 
 			m_selectionType = _SelectionType;
 

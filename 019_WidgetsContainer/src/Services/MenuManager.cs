@@ -14,7 +14,8 @@ namespace WidgetsContainer.Services
 {
     /// <summary>
     /// Keeps the MenuContext each module registers under its group and index, and builds the workspace's
-    /// widget menu from them: one item per group, its entries in index order, each entry's Tag its context.
+    /// widget menu from them: one item per group, its entries in index order, each entry's Tag and DataContext its
+    /// context (the favourites' star, save and load read the DataContext).
     /// </summary>
     public class MenuManager : IMenuManager
     {
@@ -86,7 +87,7 @@ namespace WidgetsContainer.Services
                                 // The workspace opens an entry with the start-up parameter its header maps to.
                                 WidgetsContainerControl.dict_StartUpParam[header] = mode[0];
                             }
-                            MenuItem entry = new MenuItem { Header = header, Tag = context };
+                            MenuItem entry = new MenuItem { Header = header, Tag = context, DataContext = context };
                             entry.AddHandler(MenuItem.ClickEvent, onClick);
                             groupItem.Items.Add(entry);
                         }
