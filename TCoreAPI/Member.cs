@@ -1,5 +1,4 @@
 using System.IO;
-using System.Xml;
 using I4Framework;
 
 namespace TCoreAPI
@@ -12,19 +11,7 @@ namespace TCoreAPI
         /// whichever app reads them.</summary>
         public static string MemberID
         {
-            get
-            {
-                string path = Prop.AppRootPath + "Users" + Path.DirectorySeparatorChar + "I4Framework.App.xml";
-                if (File.Exists(path))
-                {
-                    XmlDocument doc = new XmlDocument();
-                    doc.Load(path);
-                    foreach (XmlElement element in doc.GetElementsByTagName("property"))
-                        if (element.GetAttribute("key") == "MemberID")
-                            return element.GetAttribute("value");
-                }
-                return "";
-            }
+            get { return Func.GetAppCommonProperty("MemberID", "", Prop.AppRootPath + "Users" + Path.DirectorySeparatorChar).ToString(); }
         }
     }
 }

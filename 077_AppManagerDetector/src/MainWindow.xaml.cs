@@ -66,7 +66,10 @@ namespace AppManagerDetector
                             // watched, so copies installed elsewhere are ignored.
                             if (item.Path.StartsWith(current_dir))
                             {
-                                if (watchlist.Contains(item.Process.ProcessName))
+                                // Of the I4Framework shells only the app manager's is watched: a hosted app's shell
+                                // is started as "I4Framework.exe <name> <AppId>,..." (two arguments or more).
+                                if (watchlist.Contains(item.Process.ProcessName) && (item.Process.ProcessName != "I4Framework"
+                                    || item.CommandLine.Substring(item.CommandLine.IndexOf(".exe", StringComparison.OrdinalIgnoreCase) + 4).Trim('"').Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Length < 2))
                                 {
                                     Log("AddWatch " + item.Path + " " + item.Process.Id.ToString());
                                     // When several listed clients run, only the first one found is

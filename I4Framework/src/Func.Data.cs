@@ -115,6 +115,13 @@ namespace I4Framework
             return Read(AppCommonPropertyPath, key, null, reload) ?? GetAppCommonDefaultProperty(key, defaultValue);
         }
 
+        /// <summary>A common property of the app whose user folder is usersRootPath (the app manager's: Users\ of the
+        /// install root), read afresh from its file, since that app's process writes it.</summary>
+        public static object GetAppCommonProperty(string key, object defaultValue, string usersRootPath)
+        {
+            return Read(usersRootPath + "I4Framework.App.xml", key, null, true) ?? defaultValue;
+        }
+
         public static void SetAppCommonProperty(string key, string value, bool reload = false, object sender = null)
         {
             Write(AppCommonPropertyPath, key, value, reload);

@@ -148,7 +148,7 @@ namespace ExeAgreement.Views
             }), new object[0]);
         }
         /// <summary>
-        /// Types 14 to 17 pick the notice text. The shown code has no text branch for other
+        /// Type 1 (OE_StrategyNotExisted) and types 14 to 17 pick the notice text. The shown code has no text branch for other
         /// positive types, yet they still open a dialog with its default text, while zero or a
         /// negative type opens nothing. The selected account's broker and id are put in front of
         /// the text.

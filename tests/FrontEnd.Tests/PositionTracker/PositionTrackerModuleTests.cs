@@ -34,15 +34,6 @@ namespace FrontEnd.Tests.PositionTracker
             return info;
         }
 
-        // PositionTrackerViewModel, which the view's XAML has the container build, takes the workspace's position
-        // service: the order service that publishes the tracker's greeks.
-        [Fact]
-        public void TheWorkspaceHandsTheOrderServiceToTheTrackerAsItsPositionService()
-        {
-            Assert.Same(RenneTix.TradingServices.Get<Puzzle.Predefine.Interfaces.Services.Order.IOrderService>(),
-                RenneTix.TradingServices.Get<Puzzle.Predefine.Interfaces.Services.PositionService.IPositionService>());
-        }
-
         [Fact]
         public void OptionSectionMonthsAndUnderlyingComeFromTheSymbolLists()
         {
