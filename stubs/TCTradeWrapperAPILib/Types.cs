@@ -68,13 +68,14 @@ namespace TCTradeWrapperAPILib
     /// <summary>The trade API's OnCommandMsg type and code of a completed login (the refused login is type 0, code -1).</summary>
     public enum CommandMsgType { BASIC = 0 }
     public enum CommandMsgBasic { LOGIN_OK = 1 }
-    /// <summary>Kinds of account data (OnAccountUpdate's type, QueryAccountData's and GeneralQuery's data type). The first commit
-    /// gives no numbers: the stand-in's own, distinct, used alike by its feed and its callers.</summary>
+    /// <summary>Kinds of account data (OnAccountUpdate's type, QueryAccountData's and GeneralQuery's data type), one table with
+    /// I4Framework.Define's: 1, 3, 5 and 13 as 072 logs them (5 also 023's and 083's margin query); the rest have no number in the
+    /// first commit and take ones no caller uses for another kind.</summary>
     public enum ACCOUNT_DATA_TYPE
     {
-        ACCOUNT_DATA_TYPE_ACCOUNT = 1, ACCOUNT_DATA_TYPE_MARGIN = 2, ACCOUNT_DATA_TYPE_MARGIN_LIST = 3, ACCOUNT_DATA_TYPE_BANK = 4,
-        ACCOUNT_DATA_TYPE_BANKTRANSFER = 5, ACCOUNT_DATA_TYPE_TRANSPORTSTATE = 8, ACCOUNT_DATA_TYPE_COMMANDMSG = 9,
-        ACCOUNT_DATA_TYPE_SYSTEMSTATE = 10, ACCOUNT_DATA_TYPE_UI_EVENT = 11
+        ACCOUNT_DATA_TYPE_ACCOUNT = 1, ACCOUNT_DATA_TYPE_MARGIN = 5, ACCOUNT_DATA_TYPE_MARGIN_LIST = 4, ACCOUNT_DATA_TYPE_BANK = 3,
+        ACCOUNT_DATA_TYPE_BANKTRANSFER = 13, ACCOUNT_DATA_TYPE_TRANSPORTSTATE = 16, ACCOUNT_DATA_TYPE_COMMANDMSG = 17,
+        ACCOUNT_DATA_TYPE_SYSTEMSTATE = 18, ACCOUNT_DATA_TYPE_UI_EVENT = 19
     }
     /// <summary>OnCommandMsg's message type and code of the trading environment's state (the refused login is type 0).</summary>
     public enum DATA_SYSTEMSTATE_TYPE { SYSTEM_DATA_STATE_TYPE_INFO = 1 }

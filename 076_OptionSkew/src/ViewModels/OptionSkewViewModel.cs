@@ -224,11 +224,13 @@ namespace OptionSkew.ViewModels
         public void AddChartPane(OptionVolumeChartViewModel objPane)
         {
             OptionVolumeChartItemsSource.Add(objPane);
+            ResizeChartPaneHeight();
         }
 
         public void InsertChartPane(int iIndex, OptionVolumeChartViewModel objPane)
         {
             OptionVolumeChartItemsSource.Insert(iIndex, objPane);
+            ResizeChartPaneHeight();
         }
 
         public void RemoveChartPane(OptionVolumeChartViewModel objPane)
@@ -238,6 +240,8 @@ namespace OptionSkew.ViewModels
 
         public void ResizeChartPaneHeight()
         {
+            foreach (OptionVolumeChartViewModel objPane in OptionVolumeChartItemsSource)
+                objPane.Height = OptionVolumeChartViewModel.DefaultHeight;
         }
 
         private void ClearCharts()

@@ -220,7 +220,7 @@ namespace OptionSheets.Views
         public void AddColumns(UserControlQuoteTable uc_quote_table)
         {
             int x = 0;
-            // Each column takes its cell style from the quote table's "DataCellStyleTemplate" resource.
+            // Each column takes its cell style from the quote table's "DataCellStyleTemplate" resource; without it, or if the body keeps throwing, no column is added and this loop never ends.
             while (list_strike.Count + 1 > uc_quote_table.dataGrid.Columns.Count)
             {
                 try
@@ -233,6 +233,7 @@ namespace OptionSheets.Views
                         column.Width = new System.Windows.Controls.DataGridLength(80);
                         var style = uc_quote_table.Resources["DataCellStyleTemplate"] as System.Windows.Style;
                         column.CellStyle = style;
+                        column.Binding = new System.Windows.Data.Binding(nowCount == 0 ? "Title" : "Data[" + (nowCount - 1) + "]");
                         uc_quote_table.dataGrid.Columns.Add(column);
                         decimal strike = list_strike[x];
                     }
