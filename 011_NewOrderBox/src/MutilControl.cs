@@ -5,17 +5,35 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 
+using I4Framework;
 using TCTradeWrapperAPILib;
 
 namespace NewOrderBox
 {
     /// <summary>
-    /// The state every order ticket shares: the trade API, the account and position maps the host fills, the pending
-    /// orders of the trade-cost check, and the open ticket windows. 083 opens tickets through ShowOrderBox.
+    /// The state every order ticket shares: the trade API, the account maps (the host's, and the two filled here from
+    /// the trade API), the position maps, the pending orders of the trade-cost check, and the open ticket windows. 083
+    /// opens tickets through ShowOrderBox.
     /// </summary>
     public static class MutilControl
     {
-        public static CTCTradeAPIEx TradeAPI;
+        private static CTCTradeAPIEx tradeAPI;
+
+        /// <summary>The shared trade API (the host page sets it); its account updates are heard here once.</summary>
+        public static CTCTradeAPIEx TradeAPI
+        {
+            get { return tradeAPI; }
+            set
+            {
+                if (tradeAPI == value)
+                    return;
+                if (tradeAPI != null)
+                    tradeAPI.OnAccountUpdate -= TradeAPI_OnAccountUpdate;
+                tradeAPI = value;
+                if (tradeAPI != null)
+                    tradeAPI.OnAccountUpdate += TradeAPI_OnAccountUpdate;
+            }
+        }
 
         public static ConcurrentDictionary<string, ADIAccount> accountMap = new ConcurrentDictionary<string, ADIAccount>();
         public static ConcurrentDictionary<string, ADIAccount> accountGroupMap = new ConcurrentDictionary<string, ADIAccount>();
@@ -51,6 +69,33 @@ namespace NewOrderBox
             window.Show();
             window.Activate();
             return window;
+        }
+
+        /// <summary>
+        /// The kinds the ticket switches on (1 accounts, 31 account groups, 7 position P&amp;L): rebuilds the ticket's
+        /// account map (1) or group map (31) from the trade API's rows, keyed "BrokerID-Account", then tells the open
+        /// tickets the kind as text ("NewOrderBox_OnAccountUpdate").
+        /// </summary>
+        private static void TradeAPI_OnAccountUpdate(int dataType, string accMask, int itemCount)
+        {
+            if (dataType != 1 && dataType != 7 && dataType != 31)
+                return;
+            if (dataType != 7)
+            {
+                ConcurrentDictionary<string, ADIAccount> map = new ConcurrentDictionary<string, ADIAccount>();
+                for (int i = 0; i < itemCount; i++)
+                {
+                    ADIAccount account = new ADIAccount();
+                    // An account lacking its id, broker or type is dropped, as the order manager's list does.
+                    if (tradeAPI.GetAccountData(dataType, i, "", account) > 0 && (dataType == 31 || !(string.IsNullOrEmpty(account.Account) || string.IsNullOrEmpty(account.BrokerID) || string.IsNullOrEmpty(account.AccountType))))
+                        map[account.BrokerID + "-" + account.Account] = account;
+                }
+                if (dataType == 1)
+                    dic_BrokerIDAccount2ADIAccount = map;
+                else
+                    dic_BrokerIDAccount2Group = map;
+            }
+            Func.SendMessage(null, Define.MessageType.MESSAGE_TYPE_GENERAL, dataType.ToString(), "NewOrderBox_OnAccountUpdate");
         }
 
         /// <summary>Records whether the ticket's contract is locked (a locked ticket is not reused by ShowOrderBox).</summary>
