@@ -342,6 +342,9 @@ namespace OptionsMatrix.ViewModels
         public List<string> list_all_symbol = new List<string>();
         public List<string> list_all_underlying = new List<string>();
 
+        /// <summary>Made by OptionsMatrixView.xaml's DataContext, with the services the module resolved.</summary>
+        public OptionsMatrixViewModel() : this(OptionsMatrixModule.OrderService, OptionsMatrixModule.QuoteService, OptionsMatrixModule.SymbolInfoService) { }
+
         public OptionsMatrixViewModel(IOrderService orderService, IQuoteService quoteService, ISymbolInfoService symbolInfoService)
         {
             // Captured on the constructing thread, which is normally the UI thread.

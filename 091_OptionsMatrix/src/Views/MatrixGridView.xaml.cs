@@ -456,7 +456,7 @@ namespace OptionsMatrix.Views
         private void titleTextBlock_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             TextBlock tb = sender as TextBlock;
-            if (tb.Tag != null && tb.Tag.ToString() == Func.GetResource("OptionsMatrix.DataStruct.ColumnValueSourceTypeEnum.Model", "虚拟仓").ToString())
+            if (tb.Tag != null && tb.Tag.ToString() == Func.GetResource("OptionsMatrix.DataStruct.ColumnValueSourceTypeEnum.SimPosition", "虚拟仓").ToString())
             {
                 tb.ContextMenu.IsOpen = true;
             }
@@ -469,7 +469,7 @@ namespace OptionsMatrix.Views
         private void titleTextBlock_ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
             TextBlock tb = sender as TextBlock;
-            if (tb.Tag == null || tb.Tag.ToString() != Func.GetResource("OptionsMatrix.DataStruct.ColumnValueSourceTypeEnum.Model", "虚拟仓").ToString())
+            if (tb.Tag == null || tb.Tag.ToString() != Func.GetResource("OptionsMatrix.DataStruct.ColumnValueSourceTypeEnum.SimPosition", "虚拟仓").ToString())
             {
                 tb.ContextMenu.IsOpen = false;
                 e.Handled = true;
