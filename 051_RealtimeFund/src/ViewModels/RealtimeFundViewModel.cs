@@ -514,6 +514,9 @@ namespace RealtimeFund.ViewModels
         #endregion
 
 
+        /// <summary>Made by RealtimeFundView.xaml's DataContext, with the module's order service.</summary>
+        public RealtimeFundViewModel() : this(RealtimeFundModule._orderService) { }
+
         /// <summary>
         /// The injected service is not stored; the services used by this class are taken from
         /// RealtimeFundModule in SetServiceEvents.
