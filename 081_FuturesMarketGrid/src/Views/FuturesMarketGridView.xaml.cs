@@ -351,7 +351,7 @@ namespace FuturesMarketGrid.Views
                     Puzzle.Predefine.Enum.EventPlatformChannelEnum ChannelEnum = _EventPlatformArgs.EventPlatformChannel;
                     switch (ChannelEnum)
                     {
-                        case Puzzle.Predefine.Enum.EventPlatformChannelEnum.SendAccountChanged:
+                        case Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannel_MdiChange_Account:
                             if (_EventPlatformArgs.Args == null)
                             {
                                 m_tradingAcc = null;
@@ -372,7 +372,7 @@ namespace FuturesMarketGrid.Views
                             FilterAccount(obj);
                             break;
 
-                        case Puzzle.Predefine.Enum.EventPlatformChannelEnum.OnLockAccountChanged:
+                        case Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannel_LockAccount:
                             if (_EventPlatformArgs.Args != null)
                             {
                                 bool isLockAccount;
@@ -396,7 +396,7 @@ namespace FuturesMarketGrid.Views
 
                             break;
 
-                        case Puzzle.Predefine.Enum.EventPlatformChannelEnum.OnAutoSelectAccountIsUncheck:
+                        case Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannel_SelectAccountByUser:
                             viewModel.SelectAccountByUser = true;
                             break;
 

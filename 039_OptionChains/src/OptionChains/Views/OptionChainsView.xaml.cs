@@ -1587,7 +1587,7 @@ namespace OptionChains.Views
                         case Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannel_ClassificationUpdate:
                             break;
 
-                        case EventPlatformChannelEnum.EventPlatformChannel_SelectedAccount:
+                        case EventPlatformChannelEnum.EventPlatformChannel_MdiChange_Account:
                             if (epa.Args == null)
                             {
                                 m_tradingAcc=null;
@@ -1596,7 +1596,7 @@ namespace OptionChains.Views
                                 m_tradingAcc = epa.Args as TradingAccount;
                             }
                             // The save runs before SelectAccountByUser is reset. This lets a
-                            // user-driven selection, marked by the SelectedAccountByUser event,
+                            // user-driven selection, marked by the SelectAccountByUser event,
                             // persist once, and later automatic selections do not.
                             SaveDefaultAccountByProduct();
                             viewModel.SelectAccountByUser = false;
@@ -1611,7 +1611,7 @@ namespace OptionChains.Views
                         // message is broadcast to every chain view. Only views whose window hash
                         // matches the message then copy the state, which keeps sibling tabs in one
                         // window in agreement.
-                        case EventPlatformChannelEnum.EventPlatformChannel_LockMdiWindowAccountStatus:
+                        case EventPlatformChannelEnum.EventPlatformChannel_LockAccount:
                         if (epa.Args != null)
                         {
                             if(epa.Args is bool)
@@ -1626,9 +1626,9 @@ namespace OptionChains.Views
                             }
                         }
                         break;
-                        // This only marks the next SelectedAccount event as user-driven. The save
+                        // This only marks the next MdiChange_Account event as user-driven. The save
                         // itself happens when that event arrives.
-                        case EventPlatformChannelEnum.EventPlatformChannel_SelectedAccountByUser:
+                        case EventPlatformChannelEnum.EventPlatformChannel_SelectAccountByUser:
                             {
                                 viewModel.SelectAccountByUser = true;
                                 break;
