@@ -238,22 +238,23 @@ namespace PositionMonitor.ViewModels
                             {
 
                                 // A section starting with "SSE." or "SZSE." uses a different set
-                                // of resource texts for the open-interest columns 13 to 15. The
-                                // column indexes must match the grid layout.
+                                // of resource texts for the open-interest columns 14 to 16 (CallOI,
+                                // PutOI, NetOI: the same index as the property's case in the view's
+                                // setBindValue).
                                 if (_strSection.IndexOf("SSE.") == 0 || _strSection.IndexOf("SZSE.") == 0)
                                 {
-                                    view.RowDataGrid.Columns[13].Header = Func.GetResource("PositionTracker.TGrid22", "Call OI").ToString();
-                                    view.RowDataGrid.Columns[14].Header = Func.GetResource("PositionTracker.TGrid23", "Put OI").ToString();
-                                    view.RowDataGrid.Columns[15].Header = Func.GetResource("PositionTracker.TGrid25", "Net OI").ToString();
+                                    view.RowDataGrid.Columns[14].Header = Func.GetResource("PositionTracker.TGrid22", "Call OI").ToString();
+                                    view.RowDataGrid.Columns[15].Header = Func.GetResource("PositionTracker.TGrid23", "Put OI").ToString();
+                                    view.RowDataGrid.Columns[16].Header = Func.GetResource("PositionTracker.TGrid25", "Net OI").ToString();
                                     view.txtCallOI.Text = Func.GetResource("PositionTracker.TGrid22", "Call OI").ToString();
                                     view.txtPutOI.Text = Func.GetResource("PositionTracker.TGrid23", "Put OI").ToString();
                                     view.txtNetOI.Text = Func.GetResource("PositionTracker.TGrid25", "Net OI").ToString();
                                 }
                                 else
                                 {
-                                    view.RowDataGrid.Columns[13].Header = Func.GetResource("PositionTracker.TGrid18", "Call OI").ToString();
-                                    view.RowDataGrid.Columns[14].Header = Func.GetResource("PositionTracker.TGrid19", "Put OI").ToString();
-                                    view.RowDataGrid.Columns[15].Header = Func.GetResource("PositionTracker.TGrid24", "Net OI").ToString();
+                                    view.RowDataGrid.Columns[14].Header = Func.GetResource("PositionTracker.TGrid18", "Call OI").ToString();
+                                    view.RowDataGrid.Columns[15].Header = Func.GetResource("PositionTracker.TGrid19", "Put OI").ToString();
+                                    view.RowDataGrid.Columns[16].Header = Func.GetResource("PositionTracker.TGrid24", "Net OI").ToString();
                                     view.txtCallOI.Text = Func.GetResource("PositionTracker.TGrid18", "Call OI").ToString();
                                     view.txtPutOI.Text = Func.GetResource("PositionTracker.TGrid19", "Put OI").ToString();
                                     view.txtNetOI.Text = Func.GetResource("PositionTracker.TGrid24", "Net OI").ToString();
@@ -350,9 +351,9 @@ namespace PositionMonitor.ViewModels
             {
                 if (_strSection.IndexOf("SSE.") == 0 || _strSection.IndexOf("SZSE.") == 0)
                 {
-                    view.RowDataGrid.Columns[13].Header = Func.GetResource("PositionTracker.TGrid22", "Call OI").ToString();
-                    view.RowDataGrid.Columns[14].Header = Func.GetResource("PositionTracker.TGrid23", "Put OI").ToString();
-                    view.RowDataGrid.Columns[15].Header = Func.GetResource("PositionTracker.TGrid25", "Net OI").ToString();
+                    view.RowDataGrid.Columns[14].Header = Func.GetResource("PositionTracker.TGrid22", "Call OI").ToString();
+                    view.RowDataGrid.Columns[15].Header = Func.GetResource("PositionTracker.TGrid23", "Put OI").ToString();
+                    view.RowDataGrid.Columns[16].Header = Func.GetResource("PositionTracker.TGrid25", "Net OI").ToString();
                     view.txtCallOI.Text = Func.GetResource("PositionTracker.TGrid22", "Call OI").ToString();
                     view.txtPutOI.Text = Func.GetResource("PositionTracker.TGrid23", "Put OI").ToString();
                     view.txtNetOI.Text = Func.GetResource("PositionTracker.TGrid25", "Net OI").ToString();
@@ -360,9 +361,9 @@ namespace PositionMonitor.ViewModels
                 }
                 else
                 {
-                    view.RowDataGrid.Columns[13].Header = Func.GetResource("PositionTracker.TGrid18", "Call OI").ToString();
-                    view.RowDataGrid.Columns[14].Header = Func.GetResource("PositionTracker.TGrid19", "Put OI").ToString();
-                    view.RowDataGrid.Columns[15].Header = Func.GetResource("PositionTracker.TGrid24", "Net OI").ToString();
+                    view.RowDataGrid.Columns[14].Header = Func.GetResource("PositionTracker.TGrid18", "Call OI").ToString();
+                    view.RowDataGrid.Columns[15].Header = Func.GetResource("PositionTracker.TGrid19", "Put OI").ToString();
+                    view.RowDataGrid.Columns[16].Header = Func.GetResource("PositionTracker.TGrid24", "Net OI").ToString();
                     view.txtCallOI.Text = Func.GetResource("PositionTracker.TGrid18", "Call OI").ToString();
                     view.txtPutOI.Text = Func.GetResource("PositionTracker.TGrid19", "Put OI").ToString();
                     view.txtNetOI.Text = Func.GetResource("PositionTracker.TGrid24", "Net OI").ToString();
