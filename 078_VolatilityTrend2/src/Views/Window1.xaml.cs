@@ -70,7 +70,7 @@ namespace VolatilityTrend2.Views
 
             CreateGroupColors();
             // The first group is selected by default, or null when the file lists no groups.
-            _selectedGroup = Groups.Count > 0 ? Groups[0] : null;
+            SelectedGroup = Groups.Count > 0 ? Groups[0] : null;
             _colorBoxClickCommand = new RelayCommand<ColorItem>(ColorBoxClick);
         }
 
