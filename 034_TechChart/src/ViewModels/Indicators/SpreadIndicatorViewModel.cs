@@ -1,5 +1,6 @@
 using System;
 using Puzzle.Predefine.Command;
+using Puzzle.Predefine.Interfaces;
 using TechChart.Enums;
 using TechChart.Managers;
 using TechChart.Models;
@@ -8,11 +9,15 @@ using TechChart.Utilities;
 namespace TechChart.ViewModels.Indicators
 {
     /// <summary>
-    /// A spread line drawn from the K bars of a spread symbol, in the price's format. Written from
-    /// its callers in TechChartGraphViewModel.
+    /// A spread line drawn from the K bars of a spread symbol, in the price's format: the chart's
+    /// month-option symbol (".U_", see GlobalFunction.GetUSymbol) less its underlying, registered
+    /// with the greeks engine the way 070 and 078 register theirs. Written from its callers in
+    /// TechChartGraphViewModel.
     /// </summary>
     internal class SpreadIndicatorViewModel : FittableIndicatorViewModel
     {
+        private const string SpreadSymbolTitle = "TC.SP.Algo.TechChart.";
+
         public override IndicatorType IndicatorType => IndicatorType.Spread;
 
         public SpreadIndicatorViewModel(PeriodType periodType, string valueFormat)
@@ -21,13 +26,31 @@ namespace TechChart.ViewModels.Indicators
         }
 
         /// <summary>
-        /// The symbol whose K bars the spread line shows. The part holds no spread editor, so the
-        /// chart's own symbol is kept.
+        /// Registers "A.Price-B.Price" of the symbol and its underlying (the symbol without "U_")
+        /// and returns the spread's symbol, whose K bars the line shows.
         /// </summary>
         public string EditSpread(string symbol)
         {
-            WriteLog($"symbol:{symbol}");
-            return symbol;
+            var underlying = symbol.Replace(".U_", ".");
+            var spreadSetting = new SpreadSetting
+            {
+                Symbol = SpreadSymbolTitle + symbol + underlying,
+                SymbolA = symbol,
+                SymbolB = underlying,
+                Formula = "A.Price-B.Price"
+            };
+            spreadSetting.SymbolName = spreadSetting.Symbol;
+            TechChartModule.GreekServices.EditSpread(spreadSetting);
+            WriteLog($"symbol:{symbol}, spread:{spreadSetting.Symbol}");
+            return spreadSetting.Symbol;
+        }
+
+        /// <summary>
+        /// A new chart symbol gets its own spread, as HVIndicatorViewModel gets its own HV symbol.
+        /// </summary>
+        public override void Reload(string symbol)
+        {
+            base.Reload(EditSpread(symbol));
         }
 
         protected override void InitializeSettingManager()
