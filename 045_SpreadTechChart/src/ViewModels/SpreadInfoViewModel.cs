@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Windows;
 using Prism.Mvvm;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
@@ -40,6 +41,9 @@ namespace SpreadTechChart.ViewModels
                     SpreadName = spread.Name,
                     SpreadSymbol = spread.SpreadSymbol,
                     Formula = spread.DisplayFormula,
+                    Contracts = spread.Symbols?.ToArray(),
+                    Accounts = spread.Accounts?.ToArray(),
+                    ChaseTick = spread.ChaseTick,
                     Active = spread.Active
                 };
                 item.UpdateGrapgh += OnUpdateGrapgh;
@@ -81,14 +85,30 @@ namespace SpreadTechChart.ViewModels
             return previous == 0 || value == previous ? ChangedType.Par : value > previous ? ChangedType.Up : ChangedType.Down;
         }
 
-        /// <summary>The list keeps no settings of its own; the rows come from OrderSpread.ini.</summary>
+        /// <summary>
+        /// The list's own setting (the rows come from OrderSpread.ini): which columns the user shows,
+        /// one 1 (shown) or 0 (hidden) per column of the grid in column order, such as "1,1,0,1".
+        /// </summary>
         public string GetSettingString()
         {
-            return string.Empty;
+            return View == null ? string.Empty : string.Join(",", View.spreadInfoDataGrid.Columns.Select(c => c.Visibility == Visibility.Visible ? 1 : 0));
         }
 
+        /// <summary>
+        /// Shows or hides each column the string names and checks its context-menu item (Tag = the
+        /// column index) to match. The view exists here: it is built with the widget, before the host
+        /// restores the layout.
+        /// </summary>
         public void SetSettingString(string setting)
         {
+            var visible = (setting ?? string.Empty).Split(',');
+            for (int i = 0; View != null && i < visible.Length && i < View.spreadInfoDataGrid.Columns.Count; i++)
+            {
+                View.spreadInfoDataGrid.Columns[i].Visibility = visible[i] == "0" ? Visibility.Collapsed : Visibility.Visible;
+                var menuItem = View.DataGridContextMenu.Items.OfType<System.Windows.Controls.MenuItem>().FirstOrDefault(m => m.Tag as string == i.ToString());
+                if (menuItem != null)
+                    menuItem.IsChecked = visible[i] != "0";
+            }
         }
 
         public void Dispose()
