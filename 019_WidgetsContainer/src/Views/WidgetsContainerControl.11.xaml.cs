@@ -209,7 +209,7 @@ namespace WidgetsContainer.Views
             try
             {
                 //取消前面螢幕已經被勾選過的Checkbox
-                foreach (var item in widgets.Items)
+                foreach (var item in list_widget_menu)
                 {
                     MenuItem selMenu = item as MenuItem;
                     if (selMenu != null)
@@ -304,9 +304,9 @@ namespace WidgetsContainer.Views
                             }
                         }
 
-                        // The loop runs over a copy of the items, so items added to widgets.Items
+                        // The loop runs over the widget groups, so items added to widgets.Items
                         // during AddToFavorites do not break the enumeration.
-                        foreach (var item in widgets.Items.Cast<object>().ToList())
+                        foreach (var item in list_widget_menu)
                         {
                             MenuItem menu = item as MenuItem;
 

@@ -722,7 +722,7 @@ public partial class WidgetsContainerControl : UserControl
 
             // The star is also cleared on the matching submenu entry, because the uncheck may come
             // from a different entry than the one that set it.
-            foreach (var item in widgets.Items)
+            foreach (var item in list_widget_menu)
             {
                 MenuItem widgetItem = item as MenuItem;
                 if (widgetItem != null)

@@ -539,7 +539,8 @@ namespace WidgetsContainer.Views
                     MenuItem find_menuItem = null;
                     if (widgets != null)
                     {
-                        foreach (var item in widgets.Items)
+                        // The widget groups, and menuItem_setting that took the Setting group's entries (InitializeMenu).
+                        foreach (var item in list_widget_menu.Append(menuItem_setting))
                         {
                             MenuItem find_submenu = item as MenuItem;
                             if (find_submenu != null)
@@ -569,6 +570,8 @@ namespace WidgetsContainer.Views
                         }
                         if (find_menuItem != null)
                         {
+                            // The widget groups stand in PART_Menu (InitializeMenu): they go as well.
+                            foreach (var group in list_widget_menu) PART_Menu.Items.Remove(group);
                             widgets.Items.Clear();
                             widgets.Items.Add(find_menuItem);
                         }

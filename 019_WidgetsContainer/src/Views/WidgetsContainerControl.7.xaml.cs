@@ -298,8 +298,9 @@ namespace WidgetsContainer.Views {
             // Walks a snapshot of the widget menus in reverse so that each one, inserted at index
             // 1 of PART_Menu, ends up in the original order right after the first top-level item.
             // Each item is removed from widgets first because a MenuItem can have only one logical
-            // parent.
+            // parent. favoritesSeparator stays in widgets: the favourites go above it.
             foreach (var item in widgets.Items.Cast<object>().ToList().AsEnumerable().Reverse()) {
+                if (item == favoritesSeparator) continue;
                 widgets.Items.Remove(item);
                 try {
                     // The Setting group is not shown as a top-level menu. Its children are moved
@@ -372,6 +373,8 @@ namespace WidgetsContainer.Views {
                         }
                     }
             }
+            // The WIDGETS menu (the favourites, then favoritesSeparator) goes right after the first top-level item.
+            PART_Menu.Items.Insert(1, widgets);
             // The AppStore entry and the apps submenu handler are added only when no start region
             // type is set.
             if (String.IsNullOrEmpty(start_regionType))
