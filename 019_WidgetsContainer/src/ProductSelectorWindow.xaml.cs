@@ -99,23 +99,23 @@ namespace WidgetsContainer
 			{
 				ExchangeInfo exchangeInfo = null;
 				ClassTypeInfo classTypeInfo = null;
-				// Needs both codes and at least one entry in symbolTypeList, because [0] is read.
-				// If no exchange matches, exchangeInfo stays null.
+				// Needs both codes. With no symbol type (only OP_ names are mapped; 046, 050 send Option) the exchange is the one
+				// holding the class, and its symbol type is used. If no exchange matches, exchangeInfo stays null.
 				if (!string.IsNullOrEmpty(ExchangeCode) && !string.IsNullOrEmpty(ClassTypeCode))
 				{
 					foreach (ExchangeInfo item in symbolInfoService.GetAllExchangeInfos())
 					{
-						if (((ClassificationsGroupInfo)item).Code == ExchangeCode && item.SymbolType == symbolTypeList[0])
+						if (((ClassificationsGroupInfo)item).Code == ExchangeCode && (symbolTypeList.Count == 0 ? item.ClassTypeInfoHashSet.Any(c => c.Code == ClassTypeCode) : item.SymbolType == symbolTypeList[0]))
 						{
 							exchangeInfo = item;
 							break;
 						}
 					}
 
-					string symbolType = symbolTypeList[0].ToString();
+					string symbolType = symbolTypeList.Count > 0 ? symbolTypeList[0].ToString() : "";
 					if (string.IsNullOrEmpty(symbolType))
 					{
-						symbolType = exchangeInfo.SymbolType.ToString();
+						symbolType = exchangeInfo?.SymbolType.ToString();
 					}
 
 

@@ -6,6 +6,7 @@ using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces;
 using SymbolPicker.ViewModels;
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -32,11 +33,12 @@ namespace SymbolPicker.Views
         {
             Loaded += (s, e) =>
             {
-                // In a product selector window the window switches the picker to window mode
-                // (SwitchProductSelectorWindowMode_ and the window's hash code).
+                // In a product selector window the window switches the picker to window mode, names the symbols
+                // to preselect, filters the exchanges and enables select-all (each group + the window's hash code).
                 Window window = Window.GetWindow(this);
                 if (window != null)
-                    Func.RegisterMessage(this, "SwitchProductSelectorWindowMode_" + window.GetHashCode(), false);
+                    foreach (string group in new[] { "SwitchProductSelectorWindowMode_", "ProductSelectorWindowMode_SelectSymbol_", "ExchangeSearch_FilterSymbolType_", "SymbolPicker_EnableSelectAll_" })
+                        Func.RegisterMessage(this, group + window.GetHashCode(), false);
                 OnLoaded();
             };
             Unloaded += (s, e) => Func.UnRegisterAllMessage(this);
@@ -48,14 +50,26 @@ namespace SymbolPicker.Views
         /// </summary>
         public void OnFrameworkMessageEx(object sender, Define.MessageType MsgType, object MsgData, object Group)
         {
-            if (!Group.ToString().StartsWith("SwitchProductSelectorWindowMode_") || viewModel == null)
+            if (viewModel == null)
+                return;
+            if (MsgData is List<string> symbols && Group.ToString().StartsWith("ProductSelectorWindowMode_SelectSymbol_"))
+                viewModel.DefaultSelectSymbolList = symbols;
+            else if (MsgData is bool enableSelectAll && Group.ToString().StartsWith("SymbolPicker_EnableSelectAll_"))
+                viewModel.SelectAllVisibility = enableSelectAll ? Visibility.Visible : Visibility.Collapsed;
+            else if (MsgData is List<SymbolType> symbolTypes && Group.ToString().StartsWith("ExchangeSearch_FilterSymbolType_") && viewModel is SymbolInfoPickerViewModel pickerViewModel)
+                pickerViewModel.FilterExchangeInfos(symbolTypes);
+            if (!Group.ToString().StartsWith("SwitchProductSelectorWindowMode_"))
                 return;
             viewModel.ProductSelectorWindowMode = true;
             if (MsgData is Tuple<ExchangeInfo, ClassTypeInfo, int> tuple)
             {
                 viewModel.SelectionType = tuple.Item3;
+                // A named class is the one to pick from: the exchange and class choice is hidden.
                 if (tuple.Item2 != null && viewModel is SymbolInfoPickerBaseViewModel symbolInfoPickerViewModel)
+                {
                     symbolInfoPickerViewModel.ClassInfo = tuple.Item2;
+                    viewModel.VisibilityExchange = viewModel.VisibilityClassType = Visibility.Collapsed;
+                }
             }
         }
 
