@@ -222,7 +222,7 @@ namespace WidgetsContainer.Views
                                 if (subMenu != null)
                                 {
                                     subMenu.IsChecked = false;
-                                    CheckBox checkBox_isFavorite = subMenu.Template.FindName("checkBox_isFavorite", subMenu) as CheckBox;
+                                    CheckBox checkBox_isFavorite = subMenu.Template?.FindName("checkBox_isFavorite", subMenu) as CheckBox;
                                     if (checkBox_isFavorite != null)
                                     {
                                         checkBox_isFavorite.IsChecked = false;
@@ -234,7 +234,7 @@ namespace WidgetsContainer.Views
                         else
                         {
                             selMenu.IsChecked = false;
-                            CheckBox checkBox_isFavorite = selMenu.Template.FindName("checkBox_isFavorite", selMenu) as CheckBox;
+                            CheckBox checkBox_isFavorite = selMenu.Template?.FindName("checkBox_isFavorite", selMenu) as CheckBox;
                             if (checkBox_isFavorite != null)
                             {
                                 checkBox_isFavorite.IsChecked = false;
@@ -336,7 +336,7 @@ namespace WidgetsContainer.Views
                                             {
                                                 AddToFavorites(menuContext, key);
                                                 subMenu.IsChecked = true;
-                                                CheckBox checkBox_isFavorite = subMenu.Template.FindName("checkBox_isFavorite", subMenu) as CheckBox;
+                                                CheckBox checkBox_isFavorite = subMenu.Template?.FindName("checkBox_isFavorite", subMenu) as CheckBox;
                                                 if (checkBox_isFavorite != null)
                                                 {
                                                     checkBox_isFavorite.IsChecked = true;

@@ -747,7 +747,7 @@ public partial class WidgetsContainerControl : UserControl
                                     {
                                         subWidgetItem2.IsChecked = false;
 
-                                        CheckBox checkbox = subWidgetItem2.Template.FindName("checkBox_isFavorite", subWidgetItem2) as CheckBox;
+                                        CheckBox checkbox = subWidgetItem2.Template?.FindName("checkBox_isFavorite", subWidgetItem2) as CheckBox;
                                         if (checkbox != null)
                                         {
                                             checkbox.IsChecked = false;
