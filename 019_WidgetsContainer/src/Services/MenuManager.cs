@@ -21,13 +21,14 @@ namespace WidgetsContainer.Services
     {
         /// <summary>
         /// The widgets whose view opens in one of several modes, its start-up parameter, as the workspace's permission
-        /// keys "QueryHistoryOrderView,1"/",2" and "QueryDeliver,0"/",1" name them: one entry a mode, with its default header.
+        /// keys "QueryHistoryOrderView,1"/",2" and "QueryDeliver,0"/",1" name them (037's all-positions mode is its "1"): one entry a mode, with its default header.
         /// </summary>
         private static readonly Dictionary<string, string[][]> viewModes = new Dictionary<string, string[][]>
         {
             ["QueryHistoryOrderView"] = new[] { new[] { "1", "History Orders" }, new[] { "2", "History Fills" } },
             ["QueryDeliver"] = new[] { new[] { "0", "Statement" }, new[] { "1", "Deposits and Withdrawals" } },
             ["QueryRiskView"] = new[] { new[] { "0", "Risk History" }, new[] { "1", "Risk" } },
+            ["PositionTrackerView"] = new[] { new[] { null, "PositionTrackerView" }, new[] { "1", "All Positions" } },
         };
 
         private readonly SortedDictionary<MenuGroup, SortedDictionary<int, MenuContext>> groups = new SortedDictionary<MenuGroup, SortedDictionary<int, MenuContext>>();
