@@ -545,6 +545,10 @@ namespace WPF.MDI
             {
                 try
                 {
+                    // A window that hides its account selector has no account chosen, and its
+                    // widget may share the channel of the window that opened it, so it publishes
+                    // nothing rather than a null account over that window's account.
+                    if (grid_account != null && grid_account.Visibility != Visibility.Visible) return;
                     if (MdiContainer.EventPlatformFactory != null)
                     {
                         eventPlatform = MdiContainer.EventPlatformFactory.FetchEventPlatform(GetCurrentContentChannel().ToString());

@@ -503,13 +503,17 @@ namespace WPF.MDI
                 }
                 else
                 {
-                    // Only option-chain, stock-quote and futures-grid views show the account
-                    // selector; all others detach the account handlers attached earlier in this
-                    // method.
+                    // Only option-chain, stock-quote and futures-grid views and the order widgets
+                    // (order ticket, flash order box and its lite form, spread trade), which take
+                    // their account from it, show the account selector; all others detach the
+                    // account handlers attached earlier in this method.
                     if (hasRegionType
                         && (menuContexts[0].RegionType.ToString().Contains("OptionChains")
                         || menuContexts[0].RegionType.ToString().Contains("StockQuote")
-                        || menuContexts[0].RegionType.ToString().Contains("FuturesMarketGrid")))
+                        || menuContexts[0].RegionType.ToString().Contains("FuturesMarketGrid")
+                        || menuContexts[0].RegionType.ToString().Contains(".OrderTicketView")
+                        || menuContexts[0].RegionType.ToString().Contains(".FlashOrderBox")
+                        || menuContexts[0].RegionType.ToString().Contains("SpreadTrade.Views.SpreadTradeView")))
                     {
                         if (grid_account != null)
                         {

@@ -173,9 +173,33 @@ namespace Puzzle.Predefine.Domains
         /// <summary>The trading account the widget works with, as the account selector or a linked widget hands it on.</summary>
         protected Puzzle.Predefine.Domains.Services.Order.TradingAccount tradingAccount;
 
+        /// <summary>
+        /// Takes the account a widget was opened with (its opener's account) and has the window's account
+        /// selector choose it, so the window publishes that account on the channel and not its own first one.
+        /// </summary>
         protected virtual void ApplyTradingAccount(Puzzle.Predefine.Domains.Services.Order.TradingAccount account)
         {
             tradingAccount = account;
+            SelectTradingAccountInWindow();
+        }
+
+        /// <summary>An account applied before the widget was placed is chosen once the window is known.</summary>
+        public override void SetMdiWindow(IMdiWindow mdiWindow)
+        {
+            base.SetMdiWindow(mdiWindow);
+            SelectTradingAccountInWindow();
+        }
+
+        /// <summary>
+        /// As the quote widgets do it: the window records the account as "BrokerId-AccountId" for this widget,
+        /// and the symbol's product has the selector keep the accounts that trade it and pick the recorded one.
+        /// </summary>
+        private void SelectTradingAccountInWindow()
+        {
+            IMdiWindow window = mdiWindow;
+            if (tradingAccount == null || window == null) return;
+            window.SetProductForDefaultAccount(symbolInfo?.ClassTypeInfo, this);
+            window.SetSelectedAccount(tradingAccount.BrokerId + "-" + tradingAccount.AccountId, false);
         }
     }
 }

@@ -403,7 +403,7 @@ namespace FlashOrderBox.Views {
                                 }
                             }
                             break;
-                        case Puzzle.Predefine.Enum.EventPlatformChannelEnum.TradingAccount:
+                        case Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannel_MdiChange_Account:
                             // Invoke blocks, so the lock status is updated and the old account
                             // data is cleared before the new account is accepted below.
                             this.Dispatcher.Invoke(() => {

@@ -513,7 +513,7 @@ namespace FlashOrderBox.Views
                                 }
                             }
                             break;
-                        case EventPlatformChannelEnum.TradingAccountSelected:
+                        case EventPlatformChannelEnum.EventPlatformChannel_MdiChange_Account:
 
                             // Account-related UI and spread position fields are reset
                             // synchronously on the dispatcher before the new account is accepted.

@@ -290,7 +290,8 @@ namespace OptionChains.Views
             }
         }
 
-        /// <summary>Asks the workspace for the order box (the global setting's kind) on the clicked contract.</summary>
+        /// <summary>Asks the workspace for the order box (the global setting's kind) on the clicked contract, with the
+        /// chain's account, as the underlying's quote does it.</summary>
         private void OpenOrderBox(DataGrid grid)
         {
             OptionData row = grid?.SelectedItem as OptionData;
@@ -303,6 +304,8 @@ namespace OptionChains.Views
                 Symbol = row.Symbol,
                 Args = OptionChainsView.gobalSetting.OrderBoxType,
                 SyncSymbol = viewModel.SyncSymbol,
+                BrokerId = parent.m_tradingAcc?.BrokerId,
+                AccountId = parent.m_tradingAcc?.AccountId,
             };
             args.SetChannel(EventPlatformChannelEnum.MultiWidgetChannel);
             parent.eventPlatformFactory.FetchEventPlatform(args.EventPlatformChannel).Publish(args);
