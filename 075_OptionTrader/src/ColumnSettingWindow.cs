@@ -55,9 +55,10 @@ namespace OptionTrader
 
             DataGrid grid = new DataGrid { AutoGenerateColumns = false, CanUserAddRows = false, ItemsSource = colDatas, MaxHeight = 400 };
             grid.Columns.Add(new DataGridTextColumn { Header = Func.GetResource("OptionTrader.ColumnName", "Column").ToString(), Binding = new Binding("Name"), IsReadOnly = true });
-            grid.Columns.Add(new DataGridCheckBoxColumn { Header = "Call", Binding = new Binding("Call") { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged } });
-            grid.Columns.Add(new DataGridCheckBoxColumn { Header = "Put", Binding = new Binding("Put") { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged } });
-            grid.CurrentCellChanged += delegate { ChangeColumnShowHide(); };
+            grid.Columns.Add(new DataGridCheckBoxColumn { Header = "Call", Binding = new Binding("Call") { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged, NotifyOnSourceUpdated = true } });
+            grid.Columns.Add(new DataGridCheckBoxColumn { Header = "Put", Binding = new Binding("Put") { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged, NotifyOnSourceUpdated = true } });
+            // A ticked box has written its column's value: the board is told at once.
+            grid.SourceUpdated += delegate { ChangeColumnShowHide(); };
 
             checkbox_sync.Click += delegate { ChangeColumnShowHide(); };
             checkbox_symmetry.Click += delegate { ChangeColumnShowHide(); };

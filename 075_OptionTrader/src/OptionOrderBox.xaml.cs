@@ -31,11 +31,6 @@ namespace OptionTrader
         public ObservableCollection<OrderData> orderDatas = new ObservableCollection<OrderData>();
         public Window parent_window = null;
 
-        /// <summary>The page's box (MainPage places it in XAML): it takes the legs sent on OptionTrader_AddOrderData.</summary>
-        public OptionOrderBox() : this(0)
-        {
-        }
-
         public OptionOrderBox(int type = 0)
         {
             InitializeComponent();

@@ -123,12 +123,12 @@ namespace OptionTrader
                 if (!Common.dict_priceDatas.ContainsKey(strike))
                 {
                     int digits = strikeText.Contains(".") ? strikeText.Length - strikeText.IndexOf('.') - 1 : 0;
-                    PriceData row = new PriceData(strike, TQuote.rowhight, digits);
+                    PriceData row = new PriceData(strike, TQuote.fontsize, digits);
                     Common.dict_priceDatas[strike] = row;
                     Common.strike_strikePrice_map[strike] = strikeText;
                     Common.list_price.Add(strike);
                 }
-                OptionData option = new OptionData(symbol, strike) { CallPut = parts[5], SecurityName = Util.GetSymbolName(symbol) };
+                OptionData option = new OptionData(symbol, strike) { CallPut = parts[5], SecurityName = Util.GetSymbolName(symbol), BidAskButtonMaxHeight = TQuote.fontsize };
                 if (parts[5].ToUpper() == "C")
                     Common.dict_optionDatas_call[strike] = option;
                 else

@@ -84,6 +84,8 @@ namespace OptionTrader
 			dataGrid_Price.FontSize = TQuote.fontsize;
 			dataGrid_Call.FontSize = TQuote.fontsize;
 			dataGrid_Put.FontSize = TQuote.fontsize;
+			// The strike rows line up with their calls and puts: the three grids share one row height.
+			dataGrid_Price.RowHeight = dataGrid_Call.RowHeight = dataGrid_Put.RowHeight = TQuote.rowhight;
 			Common.ShowSetPRIADJ = TCoreAPI.Util.ReadString("OptionTrader", "ShowSetPRIADJ", "1", this.user_setting_file, "utf-8", 1024);
 			// "1" sorts strikes ascending and "2" descending; any other value leaves the three
 			// views unsorted.

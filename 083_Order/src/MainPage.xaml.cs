@@ -17,6 +17,10 @@ namespace Order
             NewOrderBox.MutilControl.accountMap = Common.accountMap;
             NewOrderBox.MutilControl.accountGroupMap = Common.accountGroupMap;
             NewOrderBox.MutilControl.accountGroupDetail = Common.accountGroupDetail;
+            // The tickets read the app's quote API from the global data under "QuoteAPI": the page connects one for them.
+            TCQuoteWrapperAPILib.TCQuoteAPIEx quoteAPI = new TCQuoteWrapperAPILib.TCQuoteAPIEx();
+            TCoreAPI.Quote.Connect(quoteAPI, 0);
+            I4Framework.Func.SetGlobalData("QuoteAPI", quoteAPI);
         }
 
         protected override void OnVisualParentChanged(DependencyObject oldParent)

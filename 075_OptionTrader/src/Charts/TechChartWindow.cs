@@ -12,6 +12,8 @@ namespace OptionTrader.Charts
             Title = Func.GetResource("OptionTrader.TechChart", "Tech Chart").ToString();
             Width = 900;
             Height = 600;
+            // The panel keeps this window and shows it again on the next click: closing only hides it.
+            Closing += (sender, e) => { e.Cancel = true; Hide(); };
         }
     }
 
