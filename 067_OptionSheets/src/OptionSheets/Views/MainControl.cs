@@ -565,9 +565,10 @@ namespace OptionSheets.Views
                                         }
                                     }
                                 }
-                                else
+                                // No threshold for the month and side (no AlertSetting.ini section) leaves
+                                // the flag at 0.
+                                else if (dict_alert_break_price_percent.TryGetValue(month + "." + CP, out decimal alert_precent))
                                 {
-                                    decimal alert_precent = dict_alert_break_price_percent[month + "." + CP];
                                     if (precent > 0)
                                     {
                                         if (precent >= alert_precent)
