@@ -30,7 +30,7 @@ namespace StrategyPositionModule.Views
         /// <summary>
         /// 价差下单配置文件
         /// </summary>
-        private string m_strOrderSpreadFile = $@"{Prop.AppRootPath}OrderSpread.ini";
+        private string m_strOrderSpreadFile = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location) + "\\OrderSpread.ini";
         /// <summary>
         /// 策略下单配置文件
         /// </summary>

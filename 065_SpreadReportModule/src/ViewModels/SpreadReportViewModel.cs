@@ -31,7 +31,7 @@ namespace SpreadReportModule.ViewModels
     {
         public SpreadReportView view;
 
-        public static string iniFile = Prop.AppRootPath + "OrderSpread.ini";
+        public static string iniFile = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location) + "\\OrderSpread.ini";
         public static Dictionary<string, long> dict_spread_ticksize = new Dictionary<string, long>();
         private IOrderService _orderService;
         private bool _IsSelectedAll;

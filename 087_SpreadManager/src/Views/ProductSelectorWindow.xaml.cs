@@ -1,6 +1,9 @@
 using I4Framework;
 using static I4Framework.Define;
 using Puzzle.Predefine.Domains;
+using Puzzle.Predefine.Domains.Services.Quote;
+using Puzzle.Interfaces.Infrastructure;
+using Prism.Ioc;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -21,6 +24,10 @@ namespace SpreadManager.Views
         public ProductSelectorWindow()
         {
             InitializeComponent();
+            // 022's picker fills the window, as in the workspace's product selector; it answers on SymbolPickerReturn_ with this window's hash.
+            var picker = new global::SymbolPicker.Views.SymbolInfoPickerView(SpreadManagerModule.ContainerProvider.Resolve<IEventPlatformFactory>());
+            picker.SetChannelId(Guid.NewGuid());
+            SymbolPicker.Content = picker;
             // The group name includes this instance's hash code, so each selector receives only
             // the picks addressed to it. OnFrameworkMessageEx compares against the same string.
             I4Framework.Func.RegisterMessage(this, "SymbolPickerReturn_" + this.GetHashCode(), false);
@@ -37,6 +44,8 @@ namespace SpreadManager.Views
             {
                 Trace.WriteLine("[ProductSelectorWindow] [Window_Loaded] SendMessage SwitchProductSelectorWindowMode_" + this.GetHashCode());
                 I4Framework.Func.SendMessage(this, MessageType.DirectCall, null, "SwitchProductSelectorWindowMode_" + this.GetHashCode());
+                // No type filter: the picker lists every exchange.
+                I4Framework.Func.SendMessage(this, MessageType.DirectCall, new List<SymbolType>(), "ExchangeSearch_FilterSymbolType_" + this.GetHashCode());
             }));
         }
 
