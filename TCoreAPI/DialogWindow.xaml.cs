@@ -80,7 +80,8 @@ namespace TCoreAPI
             m_type = type;
             this.appName = appName ?? "";
             string text = Func.GetResource("TCoreAPI.DialogWindow." + key, "")?.ToString() ?? "";
-            text_1.Text = text.Replace("[appName]", this.appName).Replace("[param1]", param1 ?? "");
+            // The message body: callers fill its other placeholders ([VALUE], [COUNT] ...) in text3 afterwards.
+            text3.Text = text.Replace("[appName]", this.appName).Replace("[param1]", param1 ?? "");
             stackPanel_text.Visibility = Visibility.Visible;
             txtBlock1.Visibility = Visibility.Collapsed;
             checkBox.Visibility = Visibility.Collapsed;

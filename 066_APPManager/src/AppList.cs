@@ -502,11 +502,14 @@ namespace APPManager
             panel.Children.Add(image);
             panel.Children.Add(text_name);
             panel.Children.Add(btn_start);
-            // The installed app's exe (AppListItem.ExeFileName) starts through ExecuteApp, which checks its ServiceKey.
+            // The installed app's exe (AppListItem.ExeFileName) starts through ExecuteApp, which checks its ServiceKey; the newer
+            // lists' items give no exe, so their app starts from its AppInfo.xml (ExecRunAsApp, then the same ExecuteApp).
             btn_start.Click += (s, e) =>
             {
                 if (exeFileName != "")
                     MainContent.self.ExecuteApp(exeFileName, appId, "", "", appName);
+                else if (appId != "")
+                    MainContent.self.ExecRunAsApp(appId);
             };
             Content = panel;
             Loaded += (s, e) => text_name.Text = appName + " " + appVersion + (appNewVersion != "" && appNewVersion != appVersion ? " -> " + appNewVersion : "");

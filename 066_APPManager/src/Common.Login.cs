@@ -1,7 +1,6 @@
 // The member login of the app manager (TCoreLoginWindow5 and the automatic logins of AfterTCoreConnected).
 // The login goes to the trading core's member service through the member-login API (memberAPI); the
-// service answers with OnMemberStatus once the member is logged in. The stand-in of that API refuses
-// every login (no member server can check it), so no login passes without the service.
+// service answers with OnMemberStatus once the member is logged in (MainContent.memberAPI_OnMemberStatus).
 using System;
 using System.Windows;
 using System.Windows.Controls;

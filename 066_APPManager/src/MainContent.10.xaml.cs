@@ -223,7 +223,9 @@ namespace APPManager
                         foreach (string queuedAppId in hash_ranas_app.Keys.Cast<string>().ToList())
                         {
                             hash_ranas_app.Remove(queuedAppId);
-                            ExecRunAsApp(queuedAppId);
+                            // The shortcut's own app is started by DequeueCommandMsgQueue below.
+                            if (!runAppFromShortcut || queuedAppId != appid_shortcut)
+                                ExecRunAsApp(queuedAppId);
                         }
 
                         APPManager.SystemManager.Setting.SetNoSystemSuspend();
@@ -363,6 +365,15 @@ namespace APPManager
                     {
                         Func.SystemLogger(Define.LogStatus.FAIL, this, e.Message + Environment.NewLine + e.StackTrace);
                     }
+                });
+                // Then, in their logged order: the setting pages, the main window in place of the login window ("2,9...7"),
+                // the desktop enabled, and the shortcut's app and the default layout ("[DequeueCommandMsgQueue]").
+                this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (ThreadStart)delegate ()
+                {
+                    ReloadSetting(null);
+                    ReloadWindow();
+                    UnLockDesktop();
+                    DequeueCommandMsgQueue();
                 });
             }
             else

@@ -701,7 +701,7 @@ namespace APPManager
             }
         }
 
-        public void ExecRunAsApp(string appId, string exec_param = "", bool setOwner = true)
+        public void ExecRunAsApp(string appId, string exec_param = "", bool setOwner = true, string layout_name = "")
         {
             try
             {
@@ -750,7 +750,7 @@ namespace APPManager
                 }
 
                 Func.SystemLogger(Define.LogStatus.INFO, this, "[ExecRunAsApp] ExecuteApp " + appId);
-                ExecuteApp(fullExePath, appId, cate, "", name, false, force, true, null, null, "", exec_param, setOwner);
+                ExecuteApp(fullExePath, appId, cate, "", name, false, force, true, null, null, "", exec_param, setOwner, layout_name: layout_name);
 
             }
             catch (Exception ex)

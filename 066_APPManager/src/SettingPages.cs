@@ -71,8 +71,8 @@ namespace APPManager
     {
     }
 
-    /// <summary>The layout page: a layout is the list of app executables that were running
-    /// (AppLayout_&lt;name&gt;.txt in the app root, one path a line, as OpenAppList.txt); loading one starts them again.</summary>
+    /// <summary>The layout page: a layout is the list of the apps that were running
+    /// (AppLayout_&lt;name&gt;.txt in the app root, one app id a line); loading one starts them again.</summary>
     public class LayoutSetting : UserControl
     {
         public static LayoutSetting self;
@@ -87,16 +87,18 @@ namespace APPManager
             return File.Exists(layoutName) ? layoutName : Prop.AppRootPath + "AppLayout_" + layoutName + ".txt";
         }
 
-        /// <summary>Writes the executables of the apps now running from AppFiles into the layout's file.</summary>
+        /// <summary>Writes the app ids of the apps now running from AppFiles\&lt;appid&gt;\ into the layout's file, one a line:
+        /// the "appid,..." lines the layout's readers take (GetDeaultLayoutAppList, LoadDefaultAppLayout).</summary>
         public void SaveLayout(string layoutName = "Default", bool showMessage = true)
         {
             var lines = new List<string>();
+            string appFiles = Prop.AppRootPath + "AppFiles\\";
             foreach (Process proc in Process.GetProcesses())
             {
                 try
                 {
-                    if (proc.MainModule.FileName.StartsWith(Prop.AppRootPath + "AppFiles"))
-                        lines.Add(proc.MainModule.FileName);
+                    if (proc.MainModule.FileName.StartsWith(appFiles, StringComparison.OrdinalIgnoreCase))
+                        lines.Add(proc.MainModule.FileName.Substring(appFiles.Length).Split('\\')[0]);
                 }
                 catch (Exception)
                 {
@@ -112,7 +114,8 @@ namespace APPManager
             RunLayout(layoutName, appid);
         }
 
-        /// <summary>Starts each app of a saved layout (only appid's line when one is given).</summary>
+        /// <summary>Starts the app of each line of a saved layout (only appid's line when one is given) from its AppInfo.xml,
+        /// as a shortcut's app starts (ExecRunAsApp, ExecuteApp with its ServiceKey check).</summary>
         public static void RunLayout(string layoutName, string appid)
         {
             string file = LayoutFile(layoutName);
@@ -120,11 +123,10 @@ namespace APPManager
                 return;
             foreach (string line in File.ReadAllLines(file))
             {
-                if (line.Trim() == "")
+                string id = line.Split(',')[0].Trim();
+                if (id == "" || (!string.IsNullOrEmpty(appid) && id != appid))
                     continue;
-                if (!string.IsNullOrEmpty(appid) && line.IndexOf("\\AppFiles\\" + appid + "\\", StringComparison.OrdinalIgnoreCase) < 0)
-                    continue;
-                MainContent.self.ExecuteApp(line, "", "", "", "", true, "0", layout_name: layoutName);
+                MainContent.self.ExecRunAsApp(id, layout_name: layoutName);
             }
         }
     }

@@ -13,7 +13,7 @@ namespace I4Framework
     public static class Prop
     {
         private static string appRootPath, appGlobalRootPath, appManagerPath, appUsersRootPath, appUsersPath,
-            appCulturePath, appDictionariesAPath, appDictionariesRPath, commonComPath, appConfituresPath, appID, appCulture;
+            appCulturePath, appDictionariesAPath, appDictionariesRPath, commonComPath, appConfituresPath, appID, appCulture, appServiceKey;
         private static string[] commandLineArguments;
         // Typed object so that reading a path never loads PresentationFramework.
         private static object mainWindow, mainPage;
@@ -28,9 +28,11 @@ namespace I4Framework
             return path.EndsWith("\\") || path.EndsWith("/") ? path : path + Path.DirectorySeparatorChar;
         }
 
+        /// <summary>The fields of the app's argument "appId,svr,culture,...". The app manager's relaunch "run id1,id2,..."
+        /// (ReStartAppManager) lists the apps of its layout, no app's argument: that shell hosts the app manager.</summary>
         private static string[] AppArguments
         {
-            get { return CommandLineArguments.Length > 1 ? CommandLineArguments[1].Split(',') : new string[0]; }
+            get { return CommandLineArguments.Length > 1 && CommandLineArguments[0] != "run" ? CommandLineArguments[1].Split(',') : new string[0]; }
         }
 
         public static string[] CommandLineArguments
@@ -83,10 +85,17 @@ namespace I4Framework
             set { appID = value; }
         }
 
-        public static string AppServiceKey { get; set; }
+        /// <summary>The app's service key: the second field of the app's argument, which the app manager fills with the key
+        /// its ServiceKey check read from the app's AppInfo.xml; "" when the app was not started with one.</summary>
+        public static string AppServiceKey
+        {
+            get { return appServiceKey ?? (AppArguments.Length > 1 ? AppArguments[1] : ""); }
+            set { appServiceKey = value; }
+        }
 
-        /// <summary>The app's culture id, en-US, zh-CHT or zh-CHS: the third field of the app's argument, else the UI culture
-        /// mapped onto those ids (Traditional Chinese: zh-TW, zh-HK, zh-MO, zh-Hant; any other Chinese: zh-CHS).</summary>
+        /// <summary>The app's culture id, en-US, zh-CHT or zh-CHS: the third field of the app's argument, else the language
+        /// chosen in the settings (AppCulture in the global permanent data), else the UI culture mapped onto those ids
+        /// (Traditional Chinese: zh-TW, zh-HK, zh-MO, zh-Hant; any other Chinese: zh-CHS).</summary>
         public static string AppCulture
         {
             get
@@ -95,6 +104,9 @@ namespace I4Framework
                     return appCulture;
                 if (AppArguments.Length > 2 && AppArguments[2] != "")
                     return AppArguments[2];
+                string chosen = Func.GetAppGlobalPermanentData("AppCulture", "");
+                if (chosen != "")
+                    return chosen;
                 string name = CultureInfo.CurrentUICulture.Name;
                 return !name.StartsWith("zh") ? "en-US" : new[] { "zh-TW", "zh-HK", "zh-MO", "zh-Hant", "zh-CHT" }.Any(name.StartsWith) ? "zh-CHT" : "zh-CHS";
             }

@@ -13,8 +13,6 @@ namespace TCMemberLoginAPILib
         public void DoSomething(object a0, object a1, object a2, object a3) { Store.Call(this, "DoSomething", a0, a1, a2, a3); }
         public string GetGeneralService(object a0) { return Store.Get<string>(this, "GetGeneralService", a0); }
         public string GetPermissionExpire(object a0) { return Store.Get<string>(this, "GetPermissionExpire", a0); }
-        public string IceDecode(object a0) { return Store.Get<string>(this, "IceDecode", a0); }
-        public dynamic IceEncode(object a0) { return Store.Get<dynamic>(this, "IceEncode", a0); }
         public void RemoveTradeAccount(object a0, object a1) { Store.Call(this, "RemoveTradeAccount", a0, a1); }
     }
 }
