@@ -1,10 +1,12 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Controls;
 using CommonServiceLocator;
 using PositionAnalyzerPortfolio.Model;
 using PositionAnalyzerPortfolio.ViewModels;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
+using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Quote;
@@ -18,6 +20,7 @@ namespace PositionAnalyzerPortfolio.Views
     public partial class PositionAnalyzerPortfolioView : Widget
     {
         private readonly PositionsFilterViewModel _filterViewModel;
+        private readonly IEventPlatform _productSelectorPlatform;
 
         public PositionAnalyzerPortfolioView()
         {
@@ -33,6 +36,8 @@ namespace PositionAnalyzerPortfolio.Views
                 new LineStatus());
             viewModel.View = this;
             DataContext = viewModel;
+            _productSelectorPlatform = EventPlatformFactory.FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.ProductSelectorChannel);
+            _productSelectorPlatform.Subscribe(OnProductSelected);
         }
 
         public List<ClassTypeInfo> ClassTypeInfoList => _filterViewModel.ClassTypeInfoList;
@@ -54,6 +59,32 @@ namespace PositionAnalyzerPortfolio.Views
             {
                 _filterViewModel.SetClassTypeInfo(list);
             }
+        }
+
+        /// <summary>The filter's Product button: the workspace's product selector, at the product shown (as 050 asks for it).</summary>
+        public void ShowProductSelector()
+        {
+            ClassTypeInfo current = ClassTypeInfoList.FirstOrDefault();
+            MdiWindow?.ShowProductSelector(SymbolType.Option.ToString(), current?.ExchangeInfo?.Code ?? "", current?.Code ?? "");
+        }
+
+        /// <summary>The selector's pick for this widget: the products of the picked symbols replace the filter's set.</summary>
+        private void OnProductSelected(object obj)
+        {
+            if (obj is EventPlatformArgs evt && evt.Guid == channel && evt.Args is List<SymbolInfoBase> list)
+            {
+                List<ClassTypeInfo> classTypeInfos = list.Select(s => s.ClassTypeInfo).Where(c => c != null).Distinct().ToList();
+                if (classTypeInfos.Count > 0)
+                {
+                    _filterViewModel.SetClassTypeInfo(classTypeInfos);
+                }
+            }
+        }
+
+        public override void Dispose()
+        {
+            _productSelectorPlatform.Unsubscribe(OnProductSelected);
+            base.Dispose();
         }
 
         public void OpenOptionMatrix()

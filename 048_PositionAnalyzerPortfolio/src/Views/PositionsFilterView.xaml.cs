@@ -42,6 +42,11 @@ namespace PositionAnalyzerPortfolio.Views
 			}
 		}
 
+		private void Open_ProductSelector(object sender, RoutedEventArgs e)
+		{
+			_parentView?.ShowProductSelector();
+		}
+
 		private void Open_OptionsMatrix2(object sender, RoutedEventArgs e)
 		{
 			_parentView?.OpenOptionMatrix();

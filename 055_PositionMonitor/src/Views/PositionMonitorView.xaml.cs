@@ -34,7 +34,7 @@ namespace PositionMonitor.Views
     /// <summary>
     /// PositionMonitorView.xaml 的互動邏輯
     /// </summary>
-    public partial class PositionMonitorView : UserControl, IMasterWidget, IChannelObject, IAddNewTabWidget
+    public partial class PositionMonitorView : UserControl, IMasterWidget, IChannelObject, IAddNewTabWidget, IWidget
     {
         /// <summary>
         /// MDI 模式的視窗物件。

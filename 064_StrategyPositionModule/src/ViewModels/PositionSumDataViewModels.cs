@@ -26,6 +26,13 @@ namespace StrategyPositionModule.ViewModels
         /// </summary>
         private ConcurrentQueue<string> PositionSumQueue = new ConcurrentQueue<string>();
 
+        /// <summary>The worker that sums the rows starts with the total row.</summary>
+        public PositionSumDataViewModel()
+        {
+            sum_Position = new Sum_Position(this);
+            sum_Position.Start();
+        }
+
         #region 开放属性
 
         public int Quantity
@@ -228,11 +235,17 @@ namespace StrategyPositionModule.ViewModels
         #region 汇总接口
 
         /// <summary>
-        /// Clear, Add, Remove and the PropertyChanged handler have empty bodies, so calling them
-        /// changes no state.
+        /// Clear, Add, Remove and a change of a kept row ask the worker for a new sum; a request
+        /// already waiting in the queue covers later ones, so the totals follow at most once a second.
         /// </summary>
         public void Clear()
         {
+            foreach (var item in m_dicPositionKey_PositionData.Values)
+            {
+                item.PropertyChanged -= PositionData_PropertyChanged;
+            }
+            m_dicPositionKey_PositionData.Clear();
+            RequestSum("");
         }
 
         /// <summary>
@@ -241,6 +254,15 @@ namespace StrategyPositionModule.ViewModels
         /// <param name="positiondata"></param>
         public void Add(PositionDataViewModel positiondata)
         {
+            // A risk group's total row repeats its members, so only position rows are summed.
+            if (positiondata.bIsTotal)
+            {
+                return;
+            }
+            m_dicPositionKey_PositionData[positiondata.Key] = positiondata;
+            positiondata.PropertyChanged -= PositionData_PropertyChanged;
+            positiondata.PropertyChanged += PositionData_PropertyChanged;
+            RequestSum(positiondata.Key);
         }
 
         /// <summary>
@@ -249,11 +271,23 @@ namespace StrategyPositionModule.ViewModels
         /// <param name="positiondata"></param>
         public void Remove(PositionDataViewModel positiondata)
         {
+            positiondata.PropertyChanged -= PositionData_PropertyChanged;
+            m_dicPositionKey_PositionData.TryRemove(positiondata.Key, out _);
+            RequestSum(positiondata.Key);
         }
 
         private void PositionData_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            
+            RequestSum(((PositionDataViewModel)sender).Key);
+        }
+
+        private void RequestSum(string strKey)
+        {
+            if (PositionSumQueue.IsEmpty)
+            {
+                PositionSumQueue.Enqueue(strKey);
+            }
+            sum_Position.Resume();
         }
 
         /// <summary>
@@ -421,7 +455,8 @@ namespace StrategyPositionModule.ViewModels
         /// </summary>
         public void Start()
         {
-            _thread = new Thread(Job);
+            // A background thread, so a total row whose widget is never disposed does not keep the program running.
+            _thread = new Thread(Job) { IsBackground = true };
             _thread.Start();
         }
 

@@ -3,6 +3,7 @@ using StrategyPositionModule.Views;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Threading;
 using System.Windows.Data;
@@ -25,6 +26,11 @@ namespace StrategyPositionModule.ViewModels
 
         public ICollectionView m_GroupView;
 
+        /// <summary>The total row (DataGrid_PositionSum): the sums of the rows in listPositionDataGrid.</summary>
+        public PositionSumDataViewModel PositionSum { get; } = new PositionSumDataViewModel();
+
+        public List<PositionSumDataViewModel> listPositionSumDataGrid { get; }
+
         /// <summary>Risk group id to its name ("Other" for the ungrouped positions).</summary>
         public Dictionary<string, string> m_dicAccountIDAccountName = new Dictionary<string, string>();
 
@@ -38,6 +44,23 @@ namespace StrategyPositionModule.ViewModels
         {
             m_GroupView = CollectionViewSource.GetDefaultView(listPositionDataGrid);
             m_GroupView.GroupDescriptions.Add(new PropertyGroupDescription("ShowAccountName"));
+            listPositionSumDataGrid = new List<PositionSumDataViewModel> { PositionSum };
+            // Rows added, removed (moved to a risk group) or cleared (reload) change the totals.
+            listPositionDataGrid.CollectionChanged += (s, e) =>
+            {
+                if (e.Action == NotifyCollectionChangedAction.Reset)
+                {
+                    PositionSum.Clear();
+                }
+                foreach (PositionDataViewModel row in e.OldItems ?? new List<PositionDataViewModel>())
+                {
+                    PositionSum.Remove(row);
+                }
+                foreach (PositionDataViewModel row in e.NewItems ?? new List<PositionDataViewModel>())
+                {
+                    PositionSum.Add(row);
+                }
+            };
         }
 
         public void SetServiceEvents()
@@ -109,6 +132,8 @@ namespace StrategyPositionModule.ViewModels
                         members.Add(member);
                     }
                 }
+                // The risk groups' headers show their total rows' sums.
+                parent?.RefreshSum();
             }
             catch (Exception ex)
             {

@@ -152,6 +152,7 @@ namespace StrategyPositionModule.Views
             {
                 ViewModel.UnSetServiceEvents();
                 Func.UnRegisterAllMessage(this);
+                ViewModel.PositionSum.Dispose();
             }
             catch (Exception ex)
             {
@@ -2008,6 +2009,7 @@ namespace StrategyPositionModule.Views
 
         public void RefreshSum()
         {
+            FindTextBlock(DataGrid_Position);
         }
 
         public void FindTextBlock(DependencyObject reference)

@@ -579,7 +579,7 @@ namespace PositionTrans.ViewModels
                             {
                                 if (SelectTradingAccount.BrokerId == account.BrokerId && SelectTradingAccount.AccountId == account.AccountId)
                                 {
-                                    TradingAccountIndex = TradingAccountList.IndexOf(mi);
+                                    TradingAccountIndex = TradingAccountList.Count - 1;
                                 }
                             }
                             if (NewSelectTradingAccount == null)
