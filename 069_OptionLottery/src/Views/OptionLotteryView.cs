@@ -595,7 +595,8 @@ namespace OptionLottery.Views
                 string strReadTabName = null;
                 foreach (string section in sections)
                 {
-                    if (section.StartsWith("OptionLottery") && !m_listSpeSection.Contains(section))
+                    // Open tabs are skipped, as Open does: the last saved portfolio not yet open.
+                    if (section.StartsWith("OptionLottery") && !m_listSpeSection.Contains(section) && !ViewModel.m_listTabNameExist.Contains(section.Split('_')[1]))
                     {
                         strReadTabName = section.Split('_')[1];
                     }

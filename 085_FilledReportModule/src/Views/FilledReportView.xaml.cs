@@ -66,6 +66,10 @@ namespace FilledReportModule.Views
             _viewModel = this.DataContext as FilledReportViewModel;
             _detailViewModel = fillreportDetail.DataContext as FilledReportDetailViewModel;
             _detailViewModel.view = fillreportDetail;
+            // The summary is joined before the detail queries, as the detail hands it the same
+            // snapshot (FilledReportDetailViewModel.OnQueryCompleted).
+            _summaryViewModel = new FilledReportSummaryViewModel { view = fillreportSummary };
+            _summaryViewModel.SetService();
             _detailViewModel.SetService();
 
             // channel is still Guid.Empty here, so the view always subscribes once during
@@ -115,6 +119,7 @@ namespace FilledReportModule.Views
             if (this.eventPlatform != null) this.eventPlatform.Unsubscribe(OnEventPlatformMessage);
             _viewModel.Dispose();
             _detailViewModel.Dispose();
+            _summaryViewModel.Dispose();
         }
 
         public string GetSettingString()

@@ -1,4 +1,8 @@
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
+using System.Text.RegularExpressions;
 using Puzzle.Predefine.Enum.Services.Order;
 using ReportModule;
 using Xunit;
@@ -60,5 +64,22 @@ namespace FrontEnd.Tests.ReportModule
             Assert.False(odd.ChangeBtnEnable || odd.MarketBtnEnable);
             Assert.True(Row(6, 200, symbol: "TC.S.TWSE.2330").ChangeBtnEnable);
         }
+
+        /// <summary>
+        /// Export (the grid's menu, ReportView.xaml.cs ExportToExcel) writes each text column's value as
+        /// rowItem.GetType().GetProperty(bindingPath).GetValue(rowItem): a path ReportData lacks throws, and no file
+        /// is written. So every text column of the grid binds a property the row holds, the contract among them.
+        /// </summary>
+        [Fact]
+        public void ExportFindsTheRowValueOfEveryTextColumn()
+        {
+            string xaml = File.ReadAllText(Path.Combine(TestsFolder(), "..", "..", "038_ReportModule", "src", "Views", "ReportView.xaml"));
+            var paths = Regex.Matches(xaml, "<DataGridTextColumn [^>]*Binding=\"\\{Binding (\\w+)\\}\"").Cast<Match>().Select(m => m.Groups[1].Value).ToList();
+
+            Assert.Contains("ProductName", paths);
+            Assert.All(paths, path => Assert.NotNull(typeof(ReportData).GetProperty(path)));
+        }
+
+        private static string TestsFolder([CallerFilePath] string thisFile = "") => Path.GetDirectoryName(Path.GetDirectoryName(thisFile));
     }
 }
