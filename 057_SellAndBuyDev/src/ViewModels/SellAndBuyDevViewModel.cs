@@ -49,6 +49,9 @@ namespace SellAndBuyDev.ViewModels
         //------
         public int UniKey { set; get; }
 
+        /// <summary>The view's symbol, whose trading days and holidays the chart's time picker looks up.</summary>
+        public string Symbol { set; get; }
+
         //------
         public List<string> LineNamesList { set; get; } 
 
@@ -246,6 +249,10 @@ namespace SellAndBuyDev.ViewModels
                 _chartController.IsShowEditLineButton   = false;
                 _chartController.IsShowDeleteChartButton = false;
                 _chartController.IsShowTitle             = false;
+                // No pane here handles the switch button.
+                _chartController.IsShowSwitchButton      = false;
+                _chartController.InjectQuoteService(quoteService);
+                _chartController.SetSymbol(Symbol);
 
                 _chartController.IsYAxisZeroCenter = true; 
 

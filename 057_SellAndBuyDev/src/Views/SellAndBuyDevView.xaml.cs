@@ -47,6 +47,7 @@ namespace SellAndBuyDev.Views
             vm = this.DataContext as SellAndBuyDevViewModel;
             chartSettingViewModel = new ChartSettingViewModel();
             symbol = "TC.F.TWF.TXF";
+            vm.Symbol = symbol;
             Initial();
         }
         #endregion Constructor    

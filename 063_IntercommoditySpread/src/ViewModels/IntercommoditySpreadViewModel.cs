@@ -596,6 +596,8 @@ namespace IntercommoditySpread.ViewModels
                 _chartController.IsShowDeleteLineButton = false;
                 _chartController.IsShowEditLineButton = true;
                 _chartController.IsShowDeleteChartButton = false;
+                // No pane here handles the switch button.
+                _chartController.IsShowSwitchButton = false;
                 _chartController.IsShowTitle = false;
             });
         }
