@@ -41,6 +41,8 @@ namespace WidgetsContainer.Views
             childGuidHashSet = new HashSet<string>();
             list_process_exist_section = new List<string>();
             list_popup = new List<Popup>();
+            list_menu_apps = new List<MenuItem>();
+            list_menu_apps2 = new List<MenuItem>();
             list_menu_apps_mc = new List<MenuItem>();
             list_menu_apps_mc2 = new List<MenuItem>();
             dict_mc_exe_name = new Dictionary<string, string>();
@@ -59,6 +61,11 @@ namespace WidgetsContainer.Views
             // The workspace's files sit in the WorkSpace folder next to the entry exe, as its layouts and pages do.
             string workSpaceDir = new FileInfo(Assembly.GetEntryAssembly().Location).Directory.FullName + "\\WorkSpace\\";
             UserSettingINI = workSpaceDir + "UserSetting.ini";
+            // The workspace saved at close and loaded at start: Layout.ini's "last" section, whose main page is the
+            // page SavePage(true) names "last" (LayoutSettingWindow and the recent lists leave this section out).
+            workSpaceName_last = "last";
+            // No layout is loading yet, so a page may be saved (DoSavePage); LoadLayout clears this while its widgets resolve.
+            isLayoutLoadedOK = true;
             win_position_file = workSpaceDir + "TempData.ini";
             ReportMonitorAlertHistoryFile = workSpaceDir + "ReportMonitorAlertHistory.txt";
             Master2_MenuStyle = I4Framework.Func.GetAppGlobalPermanentData("Master2_MenuStyle", "0");
