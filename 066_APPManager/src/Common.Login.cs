@@ -102,6 +102,8 @@ namespace APPManager
         private static void MemberLogin()
         {
             loginData.LoginEnable = false;
+            // A new attempt drops the message of the last one (the window shows it again after a logout).
+            loginData.ShowErrMsg = false;
             int ret = MainContent.memberAPI.Login(loginData.Id, pwd_ice);
             Func.SystemLogger(Define.LogStatus.SYSTEM, "Common", new string[] { "[MemberLogin] id=" + loginData.Id + " return=" + ret });
             if (ret < 0)
