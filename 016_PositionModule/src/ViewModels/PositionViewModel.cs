@@ -278,8 +278,8 @@ namespace PositionModule.ViewModels
                 defaultPositionView.AddFilter(x =>
                 {
                     // Filters combine with AND; an empty set means no filter for that column. The
-                    // account match uses "Broker-Account" while the Account dialog lists
-                    // ShowAccount values, so the two must have the same form for rows to match.
+                    // window's account filter sends "Broker-Account", the Account column's dialog
+                    // lists ShowAccount values; a row matches either.
                     if (FilterContact.Count > 0)
                     {
                         if (!FilterContact.Contains(x.Product))
@@ -288,7 +288,7 @@ namespace PositionModule.ViewModels
 
                     if (FilterAccount.Count > 0)
                     {
-                        if (!FilterAccount.Contains(x.BrokerID + "-" + x.AccountID))
+                        if (!FilterAccount.Contains(x.BrokerID + "-" + x.AccountID) && !FilterAccount.Contains(x.ShowAccount))
                             return false;
                     }
 
