@@ -27,6 +27,12 @@ namespace SymbolSearch
             // the menu region must use that exact name.
             containerProvider.Resolve<IRegionManager>()
                 .RegisterViewWithRegion(MenuGroupItems.SymbolSearch.ToString(), typeof(SymbolSearchControl));
+            // The masks of the single-symbol widgets take the same search: 004 (also its title region),
+            // 005 and 007, 030's ladders (also their title region), 034.
+            containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion(MenuGroupItems.miSubViewName.ToString(), typeof(SymbolSearchControl));
+            containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion(MenuGroupItems.WidgetDragMdiMaskBar.ToString(), typeof(SymbolSearchControl));
+            containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion(MenuGroupItems.Empty.ToString(), typeof(SymbolSearchControl));
+            containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion(MenuGroupItems.ContentRegion_MdiChildMask.ToString(), typeof(SymbolSearchControl));
         }
 
         public void RegisterTypes(IContainerRegistry containerRegistry)

@@ -1,7 +1,10 @@
 using CommonServiceLocator;
 using Prism.Ioc;
 using Prism.Modularity;
+using Prism.Regions;
+using Puzzle.Predefine.Enum.Menu;
 using Puzzle.Predefine.Interfaces.Services.Quote;
+using SymbolPicker.Views;
 using System.Collections.Generic;
 
 namespace SymbolPicker
@@ -9,7 +12,8 @@ namespace SymbolPicker
     /// <summary>
     /// The pickers' module: the quote service they share, and the exchanges the user has expanded in
     /// the option, futures and stock class trees (kept while the workspace runs, so a picker opens
-    /// with the same exchanges expanded).
+    /// with the same exchanges expanded). The class pickers fill the search masks named by the widgets'
+    /// MenuContext (MdiChildMaskRegionType), one picker a name.
     /// </summary>
     public class SymbolPickerModule : IModule
     {
@@ -22,6 +26,18 @@ namespace SymbolPicker
         {
             if (QuoteService == null)
                 QuoteService = ServiceLocator.Current.GetInstance<IQuoteServiceFactory>().FetchQuoteService();
+
+            // Options: 028 (NONE), 039, 046, 050, 059, 063's IV view (QuoteDepthRegion), 067, 070/076/078/080
+            // (DisplaySetting), 071, 091, and "Other", shared by 037 and 055 (055 looks its class up as an option).
+            IRegionManager regionManager = containerProvider.Resolve<IRegionManager>();
+            foreach (MenuGroupItems mask in new[] { MenuGroupItems.NONE, MenuGroupItems.Menu_90006, MenuGroupItems.Widget_SyntheticOrder,
+                MenuGroupItems.MGPQU_WIDGETMENU_INSTRUMENTCONTAINER, MenuGroupItems.Other, MenuGroupItems.SpreadQuote, MenuGroupItems.QuoteDepthRegion,
+                MenuGroupItems.AccountMaskDefine, MenuGroupItems.DisplaySetting, MenuGroupItems.MENUMODULE_CUSTOMIZE_BEGIN, MenuGroupItems.ActiveChildMask })
+                regionManager.RegisterViewWithRegion(mask.ToString(), typeof(OptionsClassTypeInfoPickerView));
+            // Futures: 081 (SeniorOption) and 090 (Window); options and futures: 063 (MdiChildMaskRegion).
+            regionManager.RegisterViewWithRegion(MenuGroupItems.SeniorOption.ToString(), typeof(FuturesClassTypeInfoPickerView));
+            regionManager.RegisterViewWithRegion(MenuGroupItems.Window.ToString(), typeof(FuturesClassTypeInfoPickerView));
+            regionManager.RegisterViewWithRegion(MenuGroupItems.MdiChildMaskRegion.ToString(), typeof(FutOptClassTypeInfoPickerView));
         }
 
         public void RegisterTypes(IContainerRegistry containerRegistry)

@@ -583,6 +583,8 @@ namespace WPF.MDI {
           TitleContent = newMdiChildAppendContent;
         } else if (key == "MaskContent") {          
           MaskContent = newMdiChildAppendContent;
+          // A mask first shown by "+" loads its content only now, after the add button looked for it.
+          newMdiChildAppendContent.IsAddNewTab = is_from_btn_add;
           if (!IsPrepare) {
             // Focus is deferred until the application is idle, after the mask has been laid out.
             this.Dispatcher.BeginInvoke(new Action(() => {

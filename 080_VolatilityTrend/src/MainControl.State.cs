@@ -141,6 +141,7 @@ namespace VolatilityTrend
         protected override void OnEventPlatformMessage(object obj)
         {
             if (obj is Puzzle.Predefine.Domains.AddNewTabEventPlatformArgs objArgs && objArgs.Guid == channel
+                && objArgs.EventPlatformChannel == Puzzle.Predefine.Enum.EventPlatformChannelEnum.AddNewTab
                 && objArgs.Args is List<Puzzle.Predefine.Domains.ClassTypeInfo> arrInfo)
             {
                 for (int i = 0; i < arrInfo.Count; i++)

@@ -178,7 +178,7 @@ namespace TimeAndSales.Views
             if (obj is EventPlatformArgs e)
             {
                 // Only messages on this widget's own channel are handled.
-                if (e.Guid == channel && e.EventPlatformChannel == EventPlatformChannelEnum.epcSendNewSymbolInfoBaseList)
+                if (e.Guid == channel && e.EventPlatformChannel == EventPlatformChannelEnum.AddNewTab)
                 {
                     if (e is AddNewTabEventPlatformArgs args)
                     {

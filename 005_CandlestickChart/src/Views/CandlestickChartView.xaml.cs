@@ -131,7 +131,7 @@ namespace CandlestickChart.Views
             });
         }
         /// <summary>
-        /// Handles only messages addressed to this widget's channel. The CandleStick channel opens
+        /// Handles only messages addressed to this widget's channel. The AddNewTab channel opens
         /// symbols, and SyncSaymbol toggles following symbol changes from other widgets.
         /// </summary>
         protected override void OnEventPlatformMessage(object obj)
@@ -141,7 +141,7 @@ namespace CandlestickChart.Views
             {
                 switch (e.EventPlatformChannel)
                 {
-                    case EventPlatformChannelEnum.CandleStick:  
+                    case EventPlatformChannelEnum.AddNewTab:  
                         if (e is AddNewTabEventPlatformArgs contextMenuSelectEventPlatformArgs)
                         {
                             switch (contextMenuSelectEventPlatformArgs.AddType)

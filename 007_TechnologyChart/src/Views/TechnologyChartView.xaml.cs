@@ -187,7 +187,7 @@ namespace TechnologyChart.Views
             // event platform.
             if (obj is EventPlatformArgs args && args.Guid == this.channel)
             {
-                if (args.EventPlatformChannel == EventPlatformChannelEnum.Chart)
+                if (args.EventPlatformChannel == EventPlatformChannelEnum.AddNewTab)
                 {
                     //收到合约修改消息
                     if (args is AddNewTabEventPlatformArgs tabArgs && tabArgs.IsAddNewTab && !string.IsNullOrEmpty(viewModel.ChartViewModel.Symbol))

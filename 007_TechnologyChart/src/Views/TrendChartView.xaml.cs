@@ -177,7 +177,7 @@ namespace TechnologyChart.Views
             // from the open parameters in SetOpenParameter.
             if (arg != null)
             {
-                if (arg.Guid == channel && arg.EventPlatformChannel == EventPlatformChannelEnum.EVENTPLATFORM_REFRESH_CHART)
+                if (arg.Guid == channel && arg.EventPlatformChannel == EventPlatformChannelEnum.AddNewTab)
                 {
                     AddNewTabEventPlatformArgs args = obj as AddNewTabEventPlatformArgs;
                     var newArg = args;

@@ -29,6 +29,7 @@ namespace WidgetsContainer.Services
             ["QueryDeliver"] = new[] { new[] { "0", "Statement" }, new[] { "1", "Deposits and Withdrawals" } },
             ["QueryRiskView"] = new[] { new[] { "0", "Risk History" }, new[] { "1", "Risk" } },
             ["PositionTrackerView"] = new[] { new[] { null, "PositionTrackerView" }, new[] { "1", "All Positions" } },
+            ["QuikVol"] = new[] { new[] { "3", "Straddle Premium by Month" }, new[] { "4", "ATM IV Trend" }, new[] { "5", "Straddle Time Value Trend" }, new[] { "6", "Underlying Trend" } },
         };
 
         private readonly SortedDictionary<MenuGroup, SortedDictionary<int, MenuContext>> groups = new SortedDictionary<MenuGroup, SortedDictionary<int, MenuContext>>();

@@ -7,6 +7,11 @@ namespace SymbolPicker.ViewModels
     class FutOptClassTypeInfoPickerViewModel : ClassTypePickerBaseViewModel
     {
         /// <summary>
+        /// Unknown: the picker spans the types of SymbolTypeList.
+        /// </summary>
+        public override SymbolType SymbolType { get; } = SymbolType.Unknown;
+
+        /// <summary>
         /// Picks both options and futures, in that order.
         /// </summary>
         public override List<SymbolType> SymbolTypeList

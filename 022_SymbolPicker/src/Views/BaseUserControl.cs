@@ -39,6 +39,7 @@ namespace SymbolPicker.Views
                 if (window != null)
                     foreach (string group in new[] { "SwitchProductSelectorWindowMode_", "ProductSelectorWindowMode_SelectSymbol_", "ExchangeSearch_FilterSymbolType_", "SymbolPicker_EnableSelectAll_" })
                         Func.RegisterMessage(this, group + window.GetHashCode(), false);
+                RegisterPickerFlags();
                 OnLoaded();
             };
             Unloaded += (s, e) => Func.UnRegisterAllMessage(this);
@@ -46,7 +47,7 @@ namespace SymbolPicker.Views
 
         /// <summary>
         /// Window mode: the picker answers its window (SymbolPickerReturn_) instead of its channel. The window
-        /// may name the class to pick from and the selection type.
+        /// may name the class to pick from and the selection type. In a mask, the MDI window's picker flags.
         /// </summary>
         public void OnFrameworkMessageEx(object sender, Define.MessageType MsgType, object MsgData, object Group)
         {
@@ -58,6 +59,19 @@ namespace SymbolPicker.Views
                 viewModel.SelectAllVisibility = enableSelectAll ? Visibility.Visible : Visibility.Collapsed;
             else if (MsgData is List<SymbolType> symbolTypes && Group.ToString().StartsWith("ExchangeSearch_FilterSymbolType_") && viewModel is SymbolInfoPickerViewModel pickerViewModel)
                 pickerViewModel.FilterExchangeInfos(symbolTypes);
+            else if (MsgData is bool showMonth && Group.ToString().StartsWith("EnableSymbolPickerShowMonth_"))
+            {
+                viewModel.ShowMonth = showMonth;
+                viewModel.ShowMonthItem();
+            }
+            else if (MsgData is bool enableMerge && Group.ToString().StartsWith("EnableSymbolPickerMerge_"))
+                viewModel.VisibilityMerge = enableMerge ? Visibility.Visible : Visibility.Collapsed;
+            else if (MsgData is bool mergePortfolio && Group.ToString().StartsWith("SymbolPickerMergePortfolio_"))
+                viewModel.MergeUseProtfolio = mergePortfolio;
+            else if (MsgData is bool isMerge && Group.ToString().StartsWith("CheckSymbolPickerMerge_"))
+                viewModel.IsMerge = isMerge;
+            else if (MsgData is bool filterByTradableTime && Group.ToString().StartsWith("SymbolPickerFilterByTradableTime_"))
+                viewModel.FilterByTradableTime = filterByTradableTime;
             if (!Group.ToString().StartsWith("SwitchProductSelectorWindowMode_"))
                 return;
             viewModel.ProductSelectorWindowMode = true;
@@ -98,6 +112,19 @@ namespace SymbolPicker.Views
         public void SetMdiWindow(IMdiWindow mdiWindow)
         {
             this.mdiWindow = mdiWindow;
+            RegisterPickerFlags();
+        }
+
+        /// <summary>
+        /// The window sends its MenuContext's picker flags right after SetMdiWindow (and 037 its tab's merge state
+        /// when it loads), each group + the window's hash code: months shown, merge shown, from the portfolio and
+        /// checked, trading-time filter.
+        /// </summary>
+        private void RegisterPickerFlags()
+        {
+            if (mdiWindow != null)
+                foreach (string group in new[] { "EnableSymbolPickerShowMonth_", "EnableSymbolPickerMerge_", "SymbolPickerMergePortfolio_", "CheckSymbolPickerMerge_", "SymbolPickerFilterByTradableTime_" })
+                    Func.RegisterMessage(this, group + mdiWindow.GetHashCode(), false);
         }
 
         public virtual void ResetState()

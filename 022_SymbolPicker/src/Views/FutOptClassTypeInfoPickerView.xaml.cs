@@ -60,7 +60,7 @@ namespace SymbolPicker.Views
                     object obj = viewModel.GetSelected();
                     if (obj != null)
                     {
-                        this.FireSymbolSelectedEvent(obj, EventPlatformChannelEnum.ProductSelector_SymbolSelected, _viewModel.IsMerge);
+                        this.FireSymbolSelectedEvent(obj, EventPlatformChannelEnum.AddNewTab, _viewModel.IsMerge);
                     }
 
                     this.MdiChildClose(false);
@@ -150,7 +150,7 @@ namespace SymbolPicker.Views
             object obj = viewModel.GetSelected();
             if (obj != null)
             {
-                this.FireSymbolSelectedEvent(obj, EventPlatformChannelEnum.ProductSelector_SymbolSelected, _viewModel.IsMerge);
+                this.FireSymbolSelectedEvent(obj, EventPlatformChannelEnum.AddNewTab, _viewModel.IsMerge);
             }
         }
 

@@ -58,7 +58,7 @@ namespace SymbolPicker.Views
                 object obj = viewModel.GetSelected();
                 if (obj != null)
                 {
-                    this.FireSymbolSelectedEvent(obj, EventPlatformChannelEnum.ProductSelector_SymbolSelected, _viewModel.IsMerge);
+                    this.FireSymbolSelectedEvent(obj, EventPlatformChannelEnum.AddNewTab, _viewModel.IsMerge);
                 }
 
                 this.MdiChildClose(false);
@@ -88,7 +88,7 @@ namespace SymbolPicker.Views
             object obj = viewModel.GetSelected();
             if (obj != null)
             {
-                this.FireSymbolSelectedEvent(obj, EventPlatformChannelEnum.ProductSelector_SymbolSelected, _viewModel.IsMerge);
+                this.FireSymbolSelectedEvent(obj, EventPlatformChannelEnum.AddNewTab, _viewModel.IsMerge);
             }
         }
 

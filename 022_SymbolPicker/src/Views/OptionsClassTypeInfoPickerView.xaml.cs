@@ -61,7 +61,7 @@ namespace SymbolPicker.Views
 
                 if (selectedSymbolInfos != null)
                 {
-                    FireSymbolSelectedEvent(selectedSymbolInfos, EventPlatformChannelEnum.OptionsPicker, _viewModel.IsMerge);
+                    FireSymbolSelectedEvent(selectedSymbolInfos, EventPlatformChannelEnum.AddNewTab, _viewModel.IsMerge);
                 }
 
                 this.MdiChildClose();
@@ -100,7 +100,7 @@ namespace SymbolPicker.Views
 
             if (selectedSymbolInfos != null)
             {
-                FireSymbolSelectedEvent(selectedSymbolInfos, EventPlatformChannelEnum.OptionsPicker, _viewModel.IsMerge);
+                FireSymbolSelectedEvent(selectedSymbolInfos, EventPlatformChannelEnum.AddNewTab, _viewModel.IsMerge);
             }
         }
 

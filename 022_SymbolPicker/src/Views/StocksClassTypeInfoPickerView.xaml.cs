@@ -42,7 +42,7 @@ namespace SymbolPicker.Views
                 object obj = viewModel.GetSelected();
                 if (obj != null)
                 {
-                    this.FireSymbolSelectedEvent(obj, EventPlatformChannelEnum.ProductSelector_SymbolSelected, _viewModel.IsMerge);
+                    this.FireSymbolSelectedEvent(obj, EventPlatformChannelEnum.AddNewTab, _viewModel.IsMerge);
                 }
 
                 this.MdiChildClose(false);
@@ -75,7 +75,7 @@ namespace SymbolPicker.Views
             object obj = viewModel.GetSelected();
             if (obj != null)
             {
-                this.FireSymbolSelectedEvent(obj, EventPlatformChannelEnum.ProductSelector_SymbolSelected, _viewModel.IsMerge);
+                this.FireSymbolSelectedEvent(obj, EventPlatformChannelEnum.AddNewTab, _viewModel.IsMerge);
             }
         }
     }

@@ -852,7 +852,7 @@ namespace TQuoteOrderBox.Views
                 {
                     if (eventPlatformArgs.Guid == this.channel)
                     {
-                        if (eventPlatformArgs.EventPlatformChannel == EventPlatformChannelEnum.QuoteOrderBoxSearch)
+                        if (eventPlatformArgs.EventPlatformChannel == EventPlatformChannelEnum.AddNewTab)
                         {
                             if (eventPlatformArgs is AddNewTabEventPlatformArgs addNewTabEventPlatformArgs && addNewTabEventPlatformArgs.IsAddNewTab)
                             {

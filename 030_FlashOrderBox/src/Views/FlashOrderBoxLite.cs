@@ -265,7 +265,7 @@ namespace FlashOrderBox.Views {
                 Puzzle.Predefine.Domains.EventPlatformArgs arg = obj as Puzzle.Predefine.Domains.EventPlatformArgs;
                 if (arg != default(object) && arg.Guid == this.channel) {
                     switch (arg.EventPlatformChannel) {
-                        case Puzzle.Predefine.Enum.EventPlatformChannelEnum.SubscriptionSymbol:
+                        case Puzzle.Predefine.Enum.EventPlatformChannelEnum.AddNewTab:
                             if (arg != default(object)) {
                                 Puzzle.Predefine.Domains.AddNewTabEventPlatformArgs addNewTabEvent = arg as Puzzle.Predefine.Domains.AddNewTabEventPlatformArgs;
                                 if (addNewTabEvent != default(object)) {

@@ -359,7 +359,7 @@ namespace FlashOrderBox.Views
 
                     switch (args.EventPlatformChannel)
                     {
-                        case EventPlatformChannelEnum.TradeQtyEvent:
+                        case EventPlatformChannelEnum.AddNewTab:
                             // Opening tabs or changing the symbol through this channel is ignored
                             // while the widget shows a spread.
                             if (IsSpread)

@@ -197,7 +197,7 @@ namespace TechChart.Views
             {
                 switch (args.EventPlatformChannel)
                 {
-                    case EventPlatformChannelEnum.AddNewTabToWidget:
+                    case EventPlatformChannelEnum.AddNewTab:
                         if (args is AddNewTabEventPlatformArgs arg)
                         {
                             switch (arg.AddType)
@@ -210,7 +210,7 @@ namespace TechChart.Views
                                     {
                                         if (arg.IsAddNewTab)
                                         {
-                                            mdiWindow.AddTab(symbolInfo, symbolInfo.Name);
+                                            mdiWindow.AddTab(symbolInfo, symbolInfo.Name, true);
                                         }
                                         else if (string.IsNullOrEmpty(graphViewModel.Symbol) || symbolInfo.Symbol != graphViewModel.Symbol)
                                         {

@@ -54,14 +54,14 @@ namespace PositionTracker.Views
                     case EventPlatformChannelEnum.EventPlatformChannel_FilterAccount:
                         FilterAccount(obj);
                         break;
-                    case EventPlatformChannelEnum.ClassTypeInfoSelected:
+                    case EventPlatformChannelEnum.AddNewTab:
                         PositionTrackerModule.WriteLog("[ClassTypeInfoSelected] [" + this.GetHashCode() + "] ", 0);
                         // The add-new-tab and merge flags exist only on
                         // AddNewTabEventPlatformArgs; a plain EventPlatformArgs yields false for
                         // both, so the selection is loaded into this panel rather than opening
                         // tabs.
                         bool bAddNewTab = (obj is AddNewTabEventPlatformArgs) ? ((AddNewTabEventPlatformArgs)obj).IsAddNewTab : false;
-                        // isMergeTab is overwritten on every ClassTypeInfoSelected message, before
+                        // isMergeTab is overwritten on every AddNewTab message, before
                         // any branching, so everything below sees the value carried by the current
                         // message.
                         isMergeTab = (obj is AddNewTabEventPlatformArgs) ? ((AddNewTabEventPlatformArgs)obj).IsMergeTab : false;

@@ -1007,17 +1007,17 @@ namespace QuikVol.Views
         }
 
         /// <summary>
-        /// Only ApplyClass messages on this widget's channel count. An empty start-up parameter
-        /// means there is no mode, so nothing is opened.
+        /// Only AddNewTab messages on this widget's channel count. The mode is the message's start-up
+        /// parameter, else the window's; an empty one means there is no mode, so nothing is opened.
         /// </summary>
         protected override void OnEventPlatformMessage(object obj)
         {
-            if (obj is EventPlatformArgs args && args.Guid == GetChannelId() && args.EventPlatformChannel == EventPlatformChannelEnum.ApplyClass)
+            if (obj is EventPlatformArgs args && args.Guid == GetChannelId() && args.EventPlatformChannel == EventPlatformChannelEnum.AddNewTab)
             {
                 // A message of another args type makes this null, and the next line throws.
                 AddNewTabEventPlatformArgs addNewTabEventPlatformArgs = obj as AddNewTabEventPlatformArgs;
-                string startUpParam = addNewTabEventPlatformArgs.StartUpParam;
-                if (startUpParam == string.Empty)
+                string startUpParam = addNewTabEventPlatformArgs.StartUpParam ?? this.mdiWindow?.StartUpParam;
+                if (string.IsNullOrEmpty(startUpParam))
                 {
                     return;
                 }

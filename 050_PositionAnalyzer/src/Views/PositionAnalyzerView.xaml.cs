@@ -482,7 +482,7 @@ namespace PositionAnalyzer.Views
                 {
                     bool bIsAddNewTab = addNewTabEventPlatformArgs.IsAddNewTab;
 
-                    if (evt.EventPlatformChannel == EventPlatformChannelEnum.UpdateTypeInfo)
+                    if (evt.EventPlatformChannel == EventPlatformChannelEnum.AddNewTab)
                     {
                         var arrClassTypeInfo = evt.Args as List<ClassTypeInfo>;
 

@@ -277,7 +277,7 @@ namespace PositionMonitor.Views
             {
                 switch (args.EventPlatformChannel)
                 {
-                    case EventPlatformChannelEnum.Monitor:
+                    case EventPlatformChannelEnum.AddNewTab:
                         {
                             AddNewTabEventPlatformArgs new_tab_args = args as AddNewTabEventPlatformArgs;
                             //多筆執行方式及，右鍵執行方式

@@ -336,7 +336,7 @@ namespace SpreadQuote.Views
             {
                 EventPlatformArgs args = obj as EventPlatformArgs;
                 // Only group-selection messages on this panel's own channel are handled.
-                if (args != null && args.Guid == channel && args.EventPlatformChannel == EventPlatformChannelEnum.IN_ClassTypeGroupSelected)
+                if (args != null && args.Guid == channel && args.EventPlatformChannel == EventPlatformChannelEnum.AddNewTab)
                 {
                     //切換連動商品
                     if (args is AddNewTabEventPlatformArgs addNewTabEventPlatformArgs && addNewTabEventPlatformArgs.IsAddNewTab)

@@ -798,9 +798,9 @@ namespace IntercommoditySpread.Views
         /// </summary>
         protected override void OnEventPlatformMessage(object obj)
         {
-            // Only Select_Symbol messages addressed to this widget's channel are handled. When the
+            // Only AddNewTab messages addressed to this widget's channel are handled. When the
             // payload is a class list, the message is assumed to be AddNewTabEventPlatformArgs.
-            if (obj is EventPlatformArgs args && args.Guid == GetChannelId() && args.EventPlatformChannel == EventPlatformChannelEnum.Select_Symbol)
+            if (obj is EventPlatformArgs args && args.Guid == GetChannelId() && args.EventPlatformChannel == EventPlatformChannelEnum.AddNewTab)
             {
                 var addNewTabEventArgs = obj as AddNewTabEventPlatformArgs;
                 if (args.Args is List<ClassTypeInfo> list)

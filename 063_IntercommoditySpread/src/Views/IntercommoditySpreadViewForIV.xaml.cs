@@ -28,6 +28,13 @@ public partial class IntercommoditySpreadViewForIV : SimpleSymbolWidget
         view?.SetMdiWindow(mdiWindow);
     }
 
+    public override void SetChannelId(System.Guid guid)
+    {
+        base.SetChannelId(guid);
+        // The window's picks come on this widget's channel; the inner view hears them there.
+        view?.SetChannelId(guid);
+    }
+
     public override string GetSettingString()
     {
         // Never returns null: an empty string stands in when the view has no setting.

@@ -318,7 +318,7 @@ public partial class VolCurveManagerView : IMasterOpenWidget
             if (eventPlatformArgs.Guid == GetChannelId())
                 switch (eventPlatformArgs.EventPlatformChannel)
                 {
-                    case EventPlatformChannelEnum.EventPlatformChannel_Securities2GuideToMainView:
+                    case EventPlatformChannelEnum.AddNewTab:
                     {
                         var obj1 = obj as AddNewTabEventPlatformArgs;
                         if (eventPlatformArgs.Args is List<ClassTypeInfo> arrVariety) ApplyClass(arrVariety, obj1.IsAddNewTab);

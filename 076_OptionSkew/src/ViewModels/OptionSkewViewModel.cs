@@ -35,7 +35,7 @@ namespace OptionSkew.ViewModels
         /// <summary>Raised with the new mode when StandardStrikeMode changes.</summary>
         public event Action<int> StandardStrikeModeChange;
 
-        public string VarietyName { get; set; }
+        public string VarietyName { get; set; } = "";
         public string VarietyNameCode { get; set; }
         public string Exchange { get; set; }
         public string ATMLastPrice { get; set; }

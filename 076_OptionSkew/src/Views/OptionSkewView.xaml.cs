@@ -353,7 +353,7 @@ namespace OptionSkew.Views
             Puzzle.Predefine.Domains.EventPlatformArgs? arg = obj as Puzzle.Predefine.Domains.EventPlatformArgs;
             
             // Only new-tab messages addressed to this widget's channel are handled.
-            if (arg != null && arg.Guid == this.channel && arg.EventPlatformChannel == Puzzle.Predefine.Enum.EventPlatformChannelEnum.NewTabChannel)
+            if (arg != null && arg.Guid == this.channel && arg.EventPlatformChannel == Puzzle.Predefine.Enum.EventPlatformChannelEnum.AddNewTab)
             {
                 Puzzle.Predefine.Domains.AddNewTabEventPlatformArgs? tabInfo = obj as Puzzle.Predefine.Domains.AddNewTabEventPlatformArgs;
                 

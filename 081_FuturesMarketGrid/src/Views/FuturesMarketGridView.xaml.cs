@@ -401,7 +401,7 @@ namespace FuturesMarketGrid.Views
                             break;
 
 
-                        case Puzzle.Predefine.Enum.EventPlatformChannelEnum.SymbolClassificationUpdated:
+                        case Puzzle.Predefine.Enum.EventPlatformChannelEnum.AddNewTab:
                             {
                                 bool isAddNewTab = false;
                                 var v1 = _EventPlatformArgs as AddNewTabEventPlatformArgs;

@@ -477,7 +477,7 @@ namespace StockQuote.Views
             {
                 switch (eventArgs.EventPlatformChannel)
                 {
-                    case EventPlatformChannelEnum.MdiTabSelectedChangedChannel://频道切换
+                    case EventPlatformChannelEnum.AddNewTab:
                         AddNewTabEventPlatformArgs addArgs = obj as AddNewTabEventPlatformArgs;
                         // ApplyClass is called only when the payload is a class list. Its grouping
                         // keeps future classes only.

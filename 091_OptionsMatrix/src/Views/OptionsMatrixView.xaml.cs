@@ -296,7 +296,7 @@ namespace OptionsMatrix.Views
 
                     switch (args.EventPlatformChannel)
                     {
-                        case EventPlatformChannelEnum.WidgetOpenParameter:
+                        case EventPlatformChannelEnum.AddNewTab:
                             IList<ClassTypeInfo> classTypeInfoList_t;
                             classTypeInfoList_t = args.Args as IList<ClassTypeInfo>;
                             if (classTypeInfoList_t != null && classTypeInfoList_t.Count > 0)

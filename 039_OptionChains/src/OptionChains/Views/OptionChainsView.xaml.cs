@@ -1638,7 +1638,7 @@ namespace OptionChains.Views
                         // has no product and no months yet. Every other product, and the first one
                         // when this view is already in use, opens in a new tab. Only the first new
                         // tab gets true for AddTab.
-                        case Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannel_Broker_Subscription:
+                        case Puzzle.Predefine.Enum.EventPlatformChannelEnum.AddNewTab:
 
                             AddNewTabEventPlatformArgs addNewTabEventPlatformArgs = epa as AddNewTabEventPlatformArgs;
                             if (addNewTabEventPlatformArgs != null && addNewTabEventPlatformArgs.IsAddNewTab)

@@ -69,13 +69,13 @@ namespace OptionSheets.Views
         }
 
         /// <summary>
-        /// Only messages on this widget's own channel with the LayoutClassification type are
+        /// Only messages on this widget's own channel with the AddNewTab type are
         /// handled here.
         /// </summary>
         protected override void OnEventPlatformMessage(dynamic obj)
         {
             EventPlatformArgs args = obj as EventPlatformArgs;
-            if (args != null && args.Guid == channel && args.EventPlatformChannel == EventPlatformChannelEnum.LayoutClassification)
+            if (args != null && args.Guid == channel && args.EventPlatformChannel == EventPlatformChannelEnum.AddNewTab)
             {
                 bool isAddNewTab;
 
