@@ -41,7 +41,8 @@ namespace CopyFileM2
             {
                 ChangePremanentData();
             }
-            else
+
+            if (bError)
             {
                 System.Windows.MessageBox.Show("Patch Failed :(");
             }
@@ -68,8 +69,8 @@ namespace CopyFileM2
                     for (int i = 0; i < propertys.Count; i++)
                     {
                         // This reads the key attribute without a null check. A property element
-                        // without key or value throws, ends the whole update and sets bError, but
-                        // nothing reports it because the message box has already been decided.
+                        // without key or value throws, ends the whole update and sets bError, which
+                        // is then reported as a failed patch.
                         if (propertys[i].Attributes["key"].Value == "Master2_BrowserMode")
                         {
                             bRet = true;
