@@ -121,7 +121,19 @@ namespace M2_VolatilityTermStructure.Views
             // 这是 WebView2 存储在注册表中的路径
             string keyPath = @"SOFTWARE\WOW6432Node\Microsoft\EdgeUpdate\Clients";
 
-            // Checks only this one key under HKLM; a missing key or missing client GUID counts as
+            // Asks the WebView2 loader first, which finds per-user and per-machine installs.
+            try
+            {
+                if (!string.IsNullOrEmpty(CoreWebView2Environment.GetAvailableBrowserVersionString()))
+                {
+                    return true;
+                }
+            }
+            catch (WebView2RuntimeNotFoundException)
+            {
+            }
+
+            // Otherwise checks this one key under HKLM; a missing key or missing client GUID counts as
             // not installed.
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(keyPath))
             {
