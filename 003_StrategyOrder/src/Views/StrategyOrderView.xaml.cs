@@ -356,7 +356,7 @@ namespace StrategyOrder.Views
 
         void IMasterOpenWidget.SetOpenParameter(OpenWidgetEventPlatformArgs openWidgetEventPlatformArgs)
         {
-            channel = openWidgetEventPlatformArgs.Guid;
+            SetChannelId(openWidgetEventPlatformArgs.Guid);
             if (!string.IsNullOrEmpty(openWidgetEventPlatformArgs.Param))
             {
                 object openType = JsonConvert.DeserializeObject(openWidgetEventPlatformArgs.Param);
@@ -628,9 +628,12 @@ namespace StrategyOrder.Views
             viewModel.dict_SymbolItem.Clear();
             viewModel.SelectAll  = false;
             // With no strategy selected, the method clears the rows and shows the loading overlay,
-            // then returns early. Nothing here collapses the overlay again.
+            // then returns early. The overlay is collapsed again before returning.
             if (string.IsNullOrEmpty(StrategyGuid))
+            {
+                this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(() => border_loading.Visibility = Visibility.Collapsed));
                 return;
+            }
 
 
             //(Guid, Name, Symbol, Qty, PriceType, Sliced)
@@ -664,7 +667,10 @@ namespace StrategyOrder.Views
             // If neither file has both a name and a symbol list, no rows are built. StrategyName
             // may still hold the value from the failed read.
             if (string.IsNullOrEmpty(StrategyName) || string.IsNullOrEmpty(str_symbol))
+            {
+                this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(() => border_loading.Visibility = Visibility.Collapsed));
                 return;
+            }
             int price_type_int = 0;
             int.TryParse(price_type, out price_type_int);
             // SetQty multiplies every leg's base quantity. A missing or unparsable value counts as
