@@ -1019,7 +1019,9 @@ namespace CandlestickChart.ViewModels
                                             };
                                             //localTime 格式為YYYY 年月日時分
                                             if (_AllDatas.Count > 0 &&
-                                                CheckIntervalIndex(_TradingInterval, _AllDatas.Last().DataDateTime) > intervalIndex)
+                                                (CheckIntervalIndex(_TradingInterval, _AllDatas.Last().DataDateTime) > intervalIndex ||
+                                                 (CheckIntervalIndex(_TradingInterval, _AllDatas.Last().DataDateTime) == intervalIndex &&
+                                                  (localTime - _AllDatas.Last().DataDateTime).TotalSeconds > GetTheDiffSeconds(_TradingInterval, intervalIndex, false, true, _AllDatas.Last().DataDateTime))))
                                             {
                                                 //收盤時間前的最後一筆交易量
                                                 _LastTotalVolume = long.MinValue;
@@ -1239,7 +1241,8 @@ namespace CandlestickChart.ViewModels
                 var oldLastTradingIntervalIndex = CheckIntervalIndex(tradingInterval, oldLastData.DataDateTime);
                 if (isSingleData)
                 {
-                    if (oldLastTradingIntervalIndex == headTradingIntervalIndex)
+                    if (oldLastTradingIntervalIndex == headTradingIntervalIndex &&
+                        (headData.DataDateTime - oldLastData.DataDateTime).TotalSeconds <= GetTheDiffSeconds(tradingInterval, oldLastTradingIntervalIndex, false, true, oldLastData.DataDateTime))
                     {
                         if (headData.DataDateTime == oldLastData.DataDateTime)
                         {
@@ -1288,7 +1291,7 @@ namespace CandlestickChart.ViewModels
                     }
                     else
                     {
-                        // The new tick falls in a different trading interval from the last bar.
+                        // The new tick falls in a different trading interval or session from the last bar.
                         // The old interval is first padded with flat bars up to its close time.
                         var specialDiffSec = GetTheDiffSeconds(tradingInterval, oldLastTradingIntervalIndex, false, true, oldLastData.DataDateTime);
                         int diffCount = specialDiffSec / pm - 1;
@@ -1569,10 +1572,11 @@ namespace CandlestickChart.ViewModels
                         {
                             //判斷是否為時間去判斷的交易開市初始
                             int x = CheckIntervalIndex(_TradingInterval, _TempDatas[i].DataDateTime);
-                            // A drop in the interval index marks a new trading day, because
-                            // indices grow through a day and wrap back. The bar at that point is
-                            // recorded as the day's first index.
-                            if (lastTimeIntervalIndex > x)
+                            // A drop in the interval index, or a jump past the previous bar's
+                            // interval close within the same index, marks a new trading day. The
+                            // bar at that point is recorded as the day's first index.
+                            if (lastTimeIntervalIndex > x ||
+                                (lastTimeIntervalIndex == x && (_TempDatas[i].DataDateTime - _TempDatas[i - 1].DataDateTime).TotalSeconds > GetTheDiffSeconds(_TradingInterval, x, false, true, _TempDatas[i - 1].DataDateTime)))
                             {
                                 _DayIndexList.Add(i);
                             }
@@ -1646,8 +1650,11 @@ namespace CandlestickChart.ViewModels
 
                                     // Same day-boundary rule, applied incrementally: when a live
                                     // bar moves to a lower interval index than the series' last
-                                    // bar, its position becomes a new day start.
-                                    if (oldIntervalIndex > currentIntervalIndex)
+                                    // bar, or past that bar's interval close within the same
+                                    // index, its position becomes a new day start.
+                                    var oldLastTime = seriesX.XValues[seriesX.XValues.Count - 2];
+                                    if (oldIntervalIndex > currentIntervalIndex ||
+                                        (oldIntervalIndex == currentIntervalIndex && (tempData.DataDateTime - oldLastTime).TotalSeconds > GetTheDiffSeconds(_TradingInterval, oldIntervalIndex, false, true, oldLastTime)))
                                     {
                                         _DayIndexList.Add(seriesX.XValues.Count - 1);
                                     }
@@ -2121,10 +2128,11 @@ namespace CandlestickChart.ViewModels
                 for (int i = 0; i < dataList.Count; i++)
                 {
                     currentIntervalIndex = CheckIntervalIndex(tradingIntervals, dataList[i].DataDateTime);
-                    // openTime is recomputed only when the interval index changes. Consecutive
-                    // bars in the same interval but on different dates with the same index would
-                    // therefore keep the earlier day's open.
-                    if (currentIntervalIndex != lastTradingIntervalIndex)
+                    // openTime is recomputed when the interval index changes, or when a bar lies
+                    // past the close of the session that openTime belongs to, as when a new day
+                    // starts in the same interval.
+                    if (currentIntervalIndex != lastTradingIntervalIndex ||
+                        dataList[i].DataDateTime > openTime.AddSeconds(tradingIntervals[currentIntervalIndex].DiffInSec))
                     {
                         tempStr = tradingIntervals[currentIntervalIndex].OpenTime;
                         // The open is built from the bar's own date. For a cross-day interval this
