@@ -232,6 +232,8 @@ namespace CandlestickChart.ViewModels
             anno.IsSelected = true;
           }
           IsAnnotationCreationEnable = false;
+          IsBaseAnnotationCreationEnable = false;
+          IsZoomPanModifierEnable = true;
           IsAnnotationDrawn = false;
           // IsAnnotationDrawn is a plain auto property, so the change is announced by hand.
           RaisePropertyChanged("IsAnnotationDrawn");
