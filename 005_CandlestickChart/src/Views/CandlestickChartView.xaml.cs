@@ -48,8 +48,8 @@ namespace CandlestickChart.Views
             _CandlestickChartViewModel = DataContext as CandlestickChartViewModel;
             _CandlestickChartViewModel.MainSciChartGroup = MainSciChartGroup;
 
-            // Disposal is tied to the main window closing, not to this view unloading. The handler
-            // stays attached for the life of the application window.
+            // The view model is disposed when the workspace disposes this widget (Dispose), or
+            // when the main window closes while the widget is still open.
             System.Windows.Application.Current.MainWindow.Closing += MainWindow_Closing;
         }
 
@@ -396,6 +396,13 @@ namespace CandlestickChart.Views
         {
             _CandlestickChartViewModel.Dispose();
             WriteLog("Dispose(): Completed ");
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            System.Windows.Application.Current.MainWindow.Closing -= MainWindow_Closing;
+            MainWindow_Closing(this, null);
         }
 
         private void WriteLog(string strMsg, bool bIsException = false)
