@@ -63,6 +63,7 @@ namespace SymbolPicker2.Views
         private Dictionary<string, string> dict_dispayStrike = new Dictionary<string, string>();
         private Dictionary<string, string> dict_symbol_call = new Dictionary<string, string>();
         private Dictionary<string, string> dict_symbol_put = new Dictionary<string, string>();
+        private readonly object gridLoadLock = new object();
         public static ConcurrentDictionary<string, string> dict_iv_name = new ConcurrentDictionary<string, string>();
         public SymbolPickerView(IEventPlatformFactory eventPlatformFactory)
         {
@@ -936,7 +937,7 @@ namespace SymbolPicker2.Views
                 // dictionaries are touched here, and every change to the bound collections is
                 // posted back through the Dispatcher, because the ObservableCollections behind the
                 // ItemsControls belong to the UI thread.
-                new Thread(() =>
+                new Thread(() => { lock (gridLoadLock)
                 {
                     list_month.Clear();
                     list_strike.Clear();
@@ -1134,7 +1135,7 @@ namespace SymbolPicker2.Views
                     // ContextIdle lets the loading text render before the grid is filled; all
                     // reads of the worker's results happen inside this callback, after the thread
                     // has finished writing them.
-                    this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(() =>
+                    this.Dispatcher.Invoke(DispatcherPriority.ContextIdle, new ThreadStart(() =>
                     {
                         this.viewModel.CallItemsSource.Clear();
                         this.viewModel.PutItemsSource.Clear();
@@ -1187,10 +1188,9 @@ namespace SymbolPicker2.Views
                                     }
                                     SymbolInfo2DArrayViewItemModel item3 = new SymbolInfo2DArrayViewItemModel(optionSymbolInfo) { Strike = price };
                                     item.ItemsSource.Add(item3);
-                                    // This indexes the put dictionary directly, so a month that
-                                    // has calls but no put entry at all throws here; only the call
-                                    // side is guarded by ContainsKey.
-                                    if (!dict_month_strke_symbolInfo_p[month].TryGetValue(strike, out optionSymbolInfo))
+                                    // A month that has calls but no put entry at all gets empty
+                                    // put cells.
+                                    if (!dict_month_strke_symbolInfo_p.ContainsKey(month) || !dict_month_strke_symbolInfo_p[month].TryGetValue(strike, out optionSymbolInfo))
                                     {
                                         optionSymbolInfo = null;
                                     }
@@ -1246,7 +1246,7 @@ namespace SymbolPicker2.Views
                         }
                         viewModel.IsLoading = false;
                     }));
-                }).Start();
+                } }).Start();
             }
             // The grid is hidden for list-style results and for this exchange; otherwise it is
             // shown while the worker fills it.
