@@ -111,7 +111,7 @@ namespace TechnologyChart.Annotations
                 sb.Append(min);
                 sb.Append(Environment.NewLine);
                 sb.Append("收：");
-                sb.Append(kdStart.Close.ToString());
+                sb.Append(ds.GetKDate(x2).Close.ToString());
                 sb.Append(Environment.NewLine);
                 sb.Append("成交量：");
                 sb.Append(volume_sum);
