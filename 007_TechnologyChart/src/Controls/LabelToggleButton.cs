@@ -20,9 +20,34 @@ namespace TechnologyChart.Controls
         public LabelToggleButton()
         {
             this.MouseDown += new MouseButtonEventHandler(MouseDownEventHandler);
-            // Every instance subscribes to the static OnSomeOneCheck event, so it stays referenced
-            // by it until Dispose unsubscribes.
+            // Each instance subscribes to the static OnSomeOneCheck event while loaded, so it is
+            // referenced by it only until it is unloaded or disposed.
             OnSomeOneCheck += LabelToggleButton_OnSomeOneCheck;
+            this.Loaded += LabelToggleButton_Loaded;
+            this.Unloaded += LabelToggleButton_Unloaded;
+        }
+
+        private void LabelToggleButton_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (disposed)
+            {
+                return;
+            }
+            OnSomeOneCheck -= LabelToggleButton_OnSomeOneCheck;
+            OnSomeOneCheck += LabelToggleButton_OnSomeOneCheck;
+            if (CheckGroup != String.Empty)
+            {
+                AddToDictionnary();
+            }
+        }
+
+        private void LabelToggleButton_Unloaded(object sender, RoutedEventArgs e)
+        {
+            OnSomeOneCheck -= LabelToggleButton_OnSomeOneCheck;
+            RemoveFromDictionnary();
+            // The button can now be collected; its finalizer would read CheckGroup off the UI
+            // thread, which throws.
+            System.GC.SuppressFinalize(this);
         }
 
         /// <summary>
