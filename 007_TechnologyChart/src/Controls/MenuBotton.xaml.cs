@@ -138,7 +138,7 @@ namespace TechnologyChart.Controls
                     // Only the first item whose Tag equals the new value is used. Clicking its
                     // menu button updates the face, SelectedIndex and SelectedItem as if the user
                     // had picked it.
-                    if (item.Tag.Equals(e.NewValue))
+                    if (item.Tag != null && item.Tag.Equals(e.NewValue))
                     {
                         // Entries are added only in Control_Initialized, so an item that has not
                         // been initialised yet has no button here.
@@ -202,7 +202,7 @@ namespace TechnologyChart.Controls
 
             set
             {
-                if ((int)GetValue(SelectedIndexProperty) == value)
+                if ((int)GetValue(SelectedIndexProperty) == value || Items.Count == 0)
                 {
                     return;
                 }
@@ -243,6 +243,10 @@ namespace TechnologyChart.Controls
                     return;
                 }
                 SetValue(FixContentProperty, value);
+                if (SelectedIndex < 0)
+                {
+                    return;
+                }
 
                 // Re-clicks the current item so the face follows the new FixContent setting. This
                 // needs a valid SelectedIndex.
@@ -422,7 +426,7 @@ namespace TechnologyChart.Controls
         private bool IsOutOfFrameworkElement(MouseDevice mouseDevice, FrameworkElement frameworkElement)
         {
             Point pos = mouseDevice.GetPosition(frameworkElement);
-            return pos.X < 0 || pos.X >= frameworkElement.ActualWidth || pos.Y < 0 || pos.Y >= frameworkElement.Height;
+            return pos.X < 0 || pos.X >= frameworkElement.ActualWidth || pos.Y < 0 || pos.Y >= frameworkElement.ActualHeight;
         }
         #endregion
     }
