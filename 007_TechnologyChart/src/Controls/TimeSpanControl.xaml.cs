@@ -10,9 +10,10 @@ namespace TechnologyChart.Controls
     /// </summary>
     public partial class TimeSpanControl : StackPanel
     {
+        private bool _applyingPreset;
         /// <summary>
         /// Setting TimeSpanType checks its button and applies that preset's KType and Interval. Any
-        /// real change to KType or Interval checks the None button instead.
+        /// other real change to KType or Interval checks the None button instead.
         /// </summary>
         public static DependencyProperty TimeSpanTypeProperty = DependencyProperty.Register("TimeSpanType", typeof(TimeSpanTypeEnum), typeof(TimeSpanControl), new PropertyMetadata(TimeSpanTypeEnum.None, TimeSpanTypeValueChanged));
         public static DependencyProperty KTypeProperty = DependencyProperty.Register("KType", typeof(KTypeEnum), typeof(TimeSpanControl), new PropertyMetadata(KTypeEnum.Minutes, DependencyPropertyValueChanged));
@@ -50,7 +51,7 @@ namespace TechnologyChart.Controls
         {
             // The values arrive boxed, so Equals compares them by value, where == would compare
             // references.
-            if (!e.OldValue.Equals(e.NewValue))
+            if (!e.OldValue.Equals(e.NewValue) && !((TimeSpanControl)d)._applyingPreset)
             {
                 var control = d as TimeSpanControl;
                 control.SetTimeSpanTypeEnumChanged(TimeSpanTypeEnum.None, true);
@@ -94,6 +95,7 @@ namespace TechnologyChart.Controls
         /// </summary>
         private void SetTimeSpanTypeEnumChanged(TimeSpanTypeEnum timeSpanType, bool isChecked)
         {
+            _applyingPreset = true;
             switch (timeSpanType)
             {
                 case TimeSpanTypeEnum.None:
@@ -144,6 +146,7 @@ namespace TechnologyChart.Controls
                 default:
                     break;
             }
+            _applyingPreset = false;
         }
 
         public TimeSpanControl()
