@@ -229,7 +229,7 @@ namespace TechnologyChart.Model {
                 var indexRange = this.xAxis.VisibleRange as IndexRange;
                 // A negative visible start is clamped to zero; zero closes are skipped as missing
                 // prices.
-                for (var i = indexRange.Min < 0 ? 0 : indexRange.Min; i <= indexRange.Max; i++) {
+                for (var i = indexRange.Min < 0 ? 0 : indexRange.Min; i <= indexRange.Max && i < this.noBoxingDataSeries.Count; i++) {
                     var value = this.noBoxingDataSeries.YValues[i];
 
                     if (value == 0) {
