@@ -15,8 +15,7 @@ namespace TechnologyChart.Model
     public class DoUndoManager : BindableBase, IDoUndoManager
     {
         /// <summary>
-        /// Pushing a new action does not clear the redo stack, so a Redo after fresh edits can
-        /// replay an older undone action on top of them.
+        /// Undone actions stay on the redo stack until a new action is recorded through Do.
         /// </summary>
         ConcurrentStack<IDoUndoItem> _doStack = new ConcurrentStack<IDoUndoItem>();
         ConcurrentStack<IDoUndoItem> _redoStack = new ConcurrentStack<IDoUndoItem>();
@@ -46,6 +45,8 @@ namespace TechnologyChart.Model
         /// <param name="isDone">是否已经进行完动作</param>
         public void Do(IDoUndoItem doUnDoStruct, bool isDone)
         {
+            _redoStack.Clear();
+            this.RaisePropertyChanged(nameof(CanRedo));
             DoAction(doUnDoStruct, isDone);
         }
 

@@ -109,6 +109,12 @@ namespace FrontEnd.Tests.TechnologyChart
             Assert.Equal("do a", log.Last());
             Assert.True(manager.CanUndo);
             Assert.True(manager.CanRedo);
+
+            // A new action drops what was undone: Redo then has nothing to replay.
+            manager.Do(new Step("c", log), false);
+            Assert.False(manager.CanRedo);
+            manager.Redo();
+            Assert.Equal("do c", log.Last());
         }
 
         private class Step : IDoUndoItem
