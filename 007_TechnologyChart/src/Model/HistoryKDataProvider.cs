@@ -146,9 +146,9 @@ namespace TechnologyChart.Model {
         /// <summary>请求数据，加载一段时间数据，加载QueryStartDateTime往前的数据</summary>
         /// <param name="timeSpan">时间长度，值会使用负数</param>
         public void OrderHistoryDataAsync(TimeSpan timeSpan) {
-            // Loads the span that ends where the previous query started; the first query starts
-            // from the default DateTime value.
-            var endDate = QueryStartDateTime;
+            // Loads the span that ends where the previous query started; the first query ends
+            // at the current time.
+            var endDate = QueryStartDateTime == default(DateTime) ? DateTime.Now : QueryStartDateTime;
             var startDate = endDate - timeSpan;
             this.OrderHistoryDataAsync(startDate, endDate);
         }
