@@ -522,7 +522,10 @@ namespace TechnologyChart.Model
             this.ClearResultKDataList();
             // Rebuilds every result bar from the raw source, for example after the interval has
             // changed.
-            this.InsertToResult(this.sourceItems.ToList());
+            this.sourceItemsReaderWriterLockSlim.EnterReadLock();
+            var items = this.sourceItems.ToList();
+            this.sourceItemsReaderWriterLockSlim.ExitReadLock();
+            this.InsertToResult(items);
         }
 
         private void ClearResultKDataList()
@@ -649,12 +652,12 @@ namespace TechnologyChart.Model
         }
 
         /// <summary>
-        /// This is async void and runs under the write lock taken in AppendToResult. The await can
-        /// end after the lock is released, and errors are not seen by the caller.
+        /// This runs to completion under the write lock taken in AppendToResult, and errors reach
+        /// the caller.
         /// </summary>
-        private async void ResolveKData(KData last, KData newOne)
+        private void ResolveKData(KData last, KData newOne)
         {
-            newOne.DataDateTime = await this.intervalProvider.GetIntervalKDataTime(newOne.DataDateTime);
+            newOne.DataDateTime = Task.Run(() => this.intervalProvider.GetIntervalKDataTime(newOne.DataDateTime)).GetAwaiter().GetResult();
             var kDatas = this.CheckSameKData(last, newOne);
             if (kDatas.Length == 1)
             {
