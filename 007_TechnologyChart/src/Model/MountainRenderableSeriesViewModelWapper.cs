@@ -33,6 +33,7 @@ namespace TechnologyChart.Model
             renderableSeriesViewModel.DataSeries = noBoxingDataSeries;
             noBoxingViewModel = renderableSeriesViewModel as MountainRenderableSeriesViewModel;
             RestoreDefaultStyleExecute();
+            ModifyFillBrush();
         }
 
         public Color TopColor
