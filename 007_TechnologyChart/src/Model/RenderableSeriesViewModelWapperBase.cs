@@ -129,7 +129,15 @@ namespace TechnologyChart.Model {
             // Example: with two axes already present the new axis and this wrapper get
             // "DefaultAxisId2"; the id is set before adding so lookups by YAxisId find it.
             if (yaxisViewModels.Count != 0) {
-                var id = "DefaultAxisId" + yaxisViewModels.Count.ToString();
+                var number = yaxisViewModels.Count;
+                var id = "DefaultAxisId" + number.ToString();
+                for (var i = 0; i < yaxisViewModels.Count; i++) {
+                    if (yaxisViewModels[i].Id == id) {
+                        number++;
+                        id = "DefaultAxisId" + number.ToString();
+                        i = -1;
+                    }
+                }
                 YAxisId = id;
                 yaxisViewModel.Id = id;
             }
