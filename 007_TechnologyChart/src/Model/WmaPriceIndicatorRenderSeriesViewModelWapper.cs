@@ -15,8 +15,8 @@ namespace TechnologyChart.Model
         }
 
         /// <summary>
-        /// Weighted sum over the bar chain, divided by s. The current close counts once, and
-        /// earlier closes take weights interval, interval-1 and so on. The result is NaN unless the
+        /// Weighted sum over the bar chain, divided by s. The current close takes weight interval, and
+        /// earlier closes take weights interval-1, interval-2 and so on. The result is NaN unless the
         /// bar has at least interval earlier bars.
         /// </summary>
         private double WMA(KData kData)
@@ -26,8 +26,8 @@ namespace TechnologyChart.Model
             // This is the triangular number of the interval. Interval 10 gives s = 11*10/2 = 55.
             int s = (1 + interval) * interval / 2;
             int count = 0;
-            int multiplier = interval;
-            total = kData.Close;
+            int multiplier = interval - 1;
+            total = kData.Close * interval;
             while(kData.Previous != null && ++count < interval)
             {
                 total += kData.Previous.Close * multiplier;
