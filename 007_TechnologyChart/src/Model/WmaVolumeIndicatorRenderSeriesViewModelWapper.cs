@@ -15,8 +15,8 @@ namespace TechnologyChart.Model
         }
 
         /// <summary>
-        /// Weighted sum of volumes, divided by s. The current volume counts once, and earlier
-        /// volumes take weights interval, interval-1 and so on. The result is NaN unless the bar
+        /// Weighted sum of volumes, divided by s. The current volume takes weight interval, and earlier
+        /// volumes take weights interval-1, interval-2 and so on. The result is NaN unless the bar
         /// has at least interval earlier bars.
         /// </summary>
         private double WMA(KData kData)
@@ -27,12 +27,12 @@ namespace TechnologyChart.Model
             int s = (1 + interval) * interval / 2;
             int count = 0;
             int multiplier = interval;
-            total = kData.Volume;
+            total = kData.Volume * multiplier;
             while (kData.Previous != null && ++count < interval)
             {
+                multiplier--;
                 total += kData.Previous.Volume * multiplier;
                 kData = kData.Previous;
-                multiplier--;
             }
             if (count < interval)
             {
