@@ -91,7 +91,7 @@ namespace TechnologyChart.Views
         public override void Dispose()
         {
             base.Dispose();
-            foreach (var window in this.windows)
+            foreach (var window in new List<Window>(this.windows))
             {
                 window.Close();
             }
