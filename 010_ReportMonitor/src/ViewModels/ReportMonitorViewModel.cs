@@ -1049,14 +1049,14 @@ namespace ReportMonitor.ViewModels
                     string exchange = parent.m_dicTotalReportData[totalReportKey].Exchange;
 
                     // With no information count OTR shows "-". With information but no cumulative
-                    // quantity, the value shown depends only on the exchange text: "1" for SHFE or
+                    // or no deal quantity, the value shown depends only on the exchange text: "1" for SHFE or
                     // INE, "2" for CZCE, "0" otherwise. Contains is used, so an exchange such as
                     // "SHFE(O) ..." also matches.
                     if (informationQty == 0)
                     {
                         parent.m_dicTotalReportData[totalReportKey].ShowOTR = "-";
                     }
-                    else if(cumQty == 0)
+                    else if(cumQty == 0 || dealQty == 0)
                     {
                         if (exchange.Contains("SHFE") || exchange.Contains("INE"))
                         {
@@ -1075,9 +1075,7 @@ namespace ReportMonitor.ViewModels
                     {
                         // OTR = information / deal - 1, rounded half away from zero to two places;
                         // e.g. information 15, deal 4 gives 15/4 - 1 = 2.75. This branch is
-                        // reached only when cumQty is non-zero, and the divisor is dealQty, not
-                        // cumQty, so a zero DealQty here throws DivideByZeroException, which the
-                        // catch below logs and the rest of the sum is skipped.
+                        // reached only when cumQty and dealQty are both non-zero.
                         decimal OTR = Math.Round((decimal)informationQty / (decimal)dealQty - 1, 2, MidpointRounding.AwayFromZero);
                         parent.m_dicTotalReportData[totalReportKey].ShowOTR = OTR.ToString("F2");
                     }
