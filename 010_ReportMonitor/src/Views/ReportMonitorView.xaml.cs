@@ -634,7 +634,7 @@ namespace ReportMonitor.Views
                     // continue after the saved ones.
                     if (listShow.Count < this.DataGrid_TotalReport.Columns.Count)
                     {
-                        for (int i = 1; i < this.DataGrid_TotalReport.Columns.Count; i++)
+                        for (int i = vShow.Length; i < this.DataGrid_TotalReport.Columns.Count; i++)
                         {
                             if (this.DataGrid_TotalReport.Columns[i].Header != null)
                             {
@@ -644,7 +644,7 @@ namespace ReportMonitor.Views
                             {
                                 listShow.Add("0");
                             }
-                            strOrder = strOrder + "," + (vShow.Length - 1 + i).ToString();
+                            strOrder = strOrder + "," + i.ToString();
                         }
                     }
 
@@ -851,7 +851,7 @@ namespace ReportMonitor.Views
                     List<string> listShow = new List<string>(vShow);
                     if (listShow.Count < this.DataGrid_ReportByAccount.Columns.Count)
                     {
-                        for (int i = 1; i < this.DataGrid_ReportByAccount.Columns.Count; i++)
+                        for (int i = vShow.Length; i < this.DataGrid_ReportByAccount.Columns.Count; i++)
                         {
                             if (this.DataGrid_ReportByAccount.Columns[i].Header != null)
                             {
@@ -861,7 +861,7 @@ namespace ReportMonitor.Views
                             {
                                 listShow.Add("0");
                             }
-                            strOrder = strOrder + "," + (vShow.Length - 1 + i).ToString();
+                            strOrder = strOrder + "," + i.ToString();
                         }
                     }
 
@@ -1029,7 +1029,7 @@ namespace ReportMonitor.Views
                     List<string> listShow = new List<string>(vShow);
                     if (listShow.Count < this.DataGrid_HistoryReport.Columns.Count)
                     {
-                        for (int i = 1; i < this.DataGrid_HistoryReport.Columns.Count; i++)
+                        for (int i = vShow.Length; i < this.DataGrid_HistoryReport.Columns.Count; i++)
                         {
                             if (this.DataGrid_HistoryReport.Columns[i].Header != null)
                             {
@@ -1039,7 +1039,7 @@ namespace ReportMonitor.Views
                             {
                                 listShow.Add("0");
                             }
-                            strOrder = strOrder + "," + (vShow.Length - 1 + i).ToString();
+                            strOrder = strOrder + "," + i.ToString();
                         }
                     }
 
