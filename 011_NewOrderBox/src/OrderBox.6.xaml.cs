@@ -991,6 +991,7 @@ namespace NewOrderBox
             }
             catch (Exception ex)
             {
+                auto_close_order_window = false;
                 Func.SystemLogger(LogLevelShortcut.H.ModuleOrderBox, this, $"{ex.Message}" + Environment.NewLine + $"{ex.StackTrace}");
             }
         }
