@@ -143,13 +143,13 @@ namespace NewOrderBox
 
         private void hideDeltaPopup()
         {
-            // Same rule: grid_msg is collapsed only once stackPanel_msg2 is collapsed, so a
-            // visible second message keeps the grid open.
-            if (this.stackPanel_msg2.Visibility == Visibility.Collapsed)
+            // Same rule: grid_msg is collapsed only once stackPanel_msg1 is collapsed, so a
+            // visible first message keeps the grid open.
+            if (this.stackPanel_msg1.Visibility == Visibility.Collapsed)
             {
                 this.grid_msg.Visibility = Visibility.Collapsed;
             }
-            this.stackPanel_msg1.Visibility = Visibility.Collapsed;
+            this.stackPanel_msg2.Visibility = Visibility.Collapsed;
         }
     }
 }
