@@ -513,8 +513,8 @@ namespace NewOrderBox
                                                             textBox_limitPrice.Text = orderData.TradingPrice;
                                                         }
 
-                                                        if (textBox_price.Text == "0" || textBox_price.Text == "-" || textBox_price.Text == "")
-                                                            textBox_price.Text = orderData.ReferencePrice;
+                                                        if (textBox_limitPrice.Text == "0" || textBox_limitPrice.Text == "-" || textBox_limitPrice.Text == "")
+                                                            textBox_limitPrice.Text = orderData.ReferencePrice;
 
                                                         if (textBox_stopPrice.Text == "0" || textBox_stopPrice.Text == "-" || textBox_stopPrice.Text == "")
                                                             textBox_stopPrice.Text = orderData.ReferencePrice;
@@ -818,8 +818,8 @@ namespace NewOrderBox
                                                             textBox_limitPrice.Text = orderData.TradingPrice;
                                                         }
 
-                                                        if (textBox_price.Text == "0" || textBox_price.Text == "-" || textBox_price.Text == "")
-                                                            textBox_price.Text = orderData.ReferencePrice;
+                                                        if (textBox_limitPrice.Text == "0" || textBox_limitPrice.Text == "-" || textBox_limitPrice.Text == "")
+                                                            textBox_limitPrice.Text = orderData.ReferencePrice;
 
                                                         if (textBox_stopPrice.Text == "0" || textBox_stopPrice.Text == "-" || textBox_stopPrice.Text == "")
                                                             textBox_stopPrice.Text = orderData.ReferencePrice;
@@ -1164,8 +1164,8 @@ namespace NewOrderBox
                                                         textBox_limitPrice.Text = orderData.TradingPrice;
                                                     }
 
-                                                    if (textBox_price.Text == "0" || textBox_price.Text == "-" || textBox_price.Text == "")
-                                                        textBox_price.Text = orderData.ReferencePrice;
+                                                    if (textBox_limitPrice.Text == "0" || textBox_limitPrice.Text == "-" || textBox_limitPrice.Text == "")
+                                                        textBox_limitPrice.Text = orderData.ReferencePrice;
 
                                                     if (textBox_stopPrice.Text == "0" || textBox_stopPrice.Text == "-" || textBox_stopPrice.Text == "")
                                                         textBox_stopPrice.Text = orderData.ReferencePrice;

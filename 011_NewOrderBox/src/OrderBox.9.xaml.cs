@@ -325,7 +325,7 @@ namespace NewOrderBox
                 
                 // Keys are copied with ToList so the loop works on a snapshot of the account map.
                 // An existing combo item is matched by its Tag, which is always BrokerID + "-" +
-                // Account, and only its Content is refreshed; unmatched accounts get a new item.
+                // Account, its Content is refreshed and it is made visible; unmatched accounts get a new item.
                 foreach (var _strAccount in MutilControl.dic_BrokerIDAccount2ADIAccount.Keys.ToList())
                 {
                     var blExist = false;
@@ -373,6 +373,7 @@ namespace NewOrderBox
                                     cbItem.Content = adiAccount.Account.Substring(adiAccount.Account.IndexOf("-") + 1) + " (" + adiAccount.AccountName + ") (" + _strAccountType + ")";
                                 }
                                 
+                                cbItem.Visibility = Visibility.Visible;
                                 blExist = true;
                             }
                             catch (Exception e)
@@ -689,11 +690,11 @@ namespace NewOrderBox
                         textBox_stopPrice.Text = orderData.TradingPrice;
                         textBox_limitPrice.Text = orderData.TradingPrice;
                     }
-                    // For STPLMT this check reads textBox_price, while the branch above wrote the
-                    // stop and limit boxes.
-                    if (textBox_price.Text == "0" || textBox_price.Text == "-" || textBox_price.Text == "")
+                    // For STPLMT this check reads the limit box, which the branch above wrote
+                    // together with the stop box.
+                    if (textBox_limitPrice.Text == "0" || textBox_limitPrice.Text == "-" || textBox_limitPrice.Text == "")
                     {
-                        textBox_price.Text = orderData.ReferencePrice;
+                        textBox_limitPrice.Text = orderData.ReferencePrice;
                     }
                     if (textBox_stopPrice.Text == "0" || textBox_stopPrice.Text == "-" || textBox_stopPrice.Text == "")
                     {
@@ -774,9 +775,9 @@ namespace NewOrderBox
                         textBox_stopPrice.Text = orderData.TradingPrice;
                         textBox_limitPrice.Text = orderData.TradingPrice;
                     }
-                    if (textBox_price.Text == "0" || textBox_price.Text == "-" || textBox_price.Text == "")
+                    if (textBox_limitPrice.Text == "0" || textBox_limitPrice.Text == "-" || textBox_limitPrice.Text == "")
                     {
-                        textBox_price.Text = orderData.ReferencePrice;
+                        textBox_limitPrice.Text = orderData.ReferencePrice;
                     }
                     if (textBox_stopPrice.Text == "0" || textBox_stopPrice.Text == "-" || textBox_stopPrice.Text == "")
                     {
