@@ -825,8 +825,7 @@ namespace NewOrderBox
                                     {
                                         TASPriceLimit[symbol] = new List<decimal>();
                                     }
-                                    TASPriceLimit[symbol].Add(t1);
-                                    TASPriceLimit[symbol].Add(t2);
+                                    TASPriceLimit[symbol] = new List<decimal> { t1, t2 };
                                 }
                             }
                             catch (Exception)
