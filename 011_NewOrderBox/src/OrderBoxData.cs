@@ -318,8 +318,8 @@ namespace NewOrderBox
                 // stores 1 again.
                 if (_Qty <= 0)
                     _Qty = 1;
-                // Only "QtyString" is raised. A binding to Qty itself gets no change notification.
-                Notify("QtyString");
+                // "Qty" is raised so bindings to the quantity refresh.
+                Notify("Qty");
             }
             get
             {
