@@ -808,7 +808,7 @@ namespace StrategySetting.ViewModels
 
             var MarginIsInteger = Func.GetAppGlobalPermanentData("MarginIsInteger", "0", false);
 
-            foreach (var item in strategyItems)
+            foreach (var item in strategyItems.ToList())
             {
                 decimal strategyBid = 0;
                 decimal strategyAsk = 0;
@@ -821,6 +821,8 @@ namespace StrategySetting.ViewModels
                 {
                     var tempParam1 = item.dict_SymbolQty[key];
 
+                    try
+                    {
                     if (!dict_symbol_bid.ContainsKey(key))
                     {
                         // A leg without any cached book stops this loop. list_data then ends up
@@ -938,6 +940,14 @@ namespace StrategySetting.ViewModels
                     {
                         list_data.Add(temp);
 
+                    }
+                    }
+                    catch (Exception ex)
+                    {
+                        // A book that changes while it is being read leaves this leg out, so the
+                        // strategy is marked unavailable below until the next pass.
+                        commonLogs.Error(this, ex);
+                        break;
                     }
 
 
