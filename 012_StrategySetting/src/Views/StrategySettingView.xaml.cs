@@ -1332,8 +1332,8 @@ namespace StrategySetting.Views
                 if (droptarget != null)
                 {
                     StrategyItem target = (StrategyItem)droptarget.Item;
-                    int removedIdx = dataGrid.Items.IndexOf(DraggedItem);
-                    int targetIdx = dataGrid.Items.IndexOf(target);
+                    int removedIdx = viewModel.strategyItems.IndexOf(DraggedItem);
+                    int targetIdx = viewModel.strategyItems.IndexOf(target);
                     if (removedIdx >= 0 && targetIdx >= 0)
                     {
                         // A drag sets a manual order, so the column sort is dropped and the column
@@ -1347,10 +1347,8 @@ namespace StrategySetting.Views
                                 column.SortDirection = null;
                             }
                         }
-                        // Both indexes come from dataGrid.Items, which is the view's order, but
-                        // Move works on the source collection. They match only because any sort
-                        // was cleared just above. If the sort were left in place, the wrong rows
-                        // would move.
+                        // Both indexes come from the source collection, which is what Move works
+                        // on, so the view's earlier sort order does not change which rows move.
                         viewModel.strategyItems.Move(removedIdx, targetIdx);
 
                         // The saved order is read from the grid after the move. It is a
