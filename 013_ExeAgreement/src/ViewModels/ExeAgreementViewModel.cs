@@ -552,6 +552,9 @@ namespace ExeAgreement.ViewModels
                 // account changed. The subscription and its cached price are dropped.
                 if (!bIsUpdate)
                 {
+                    readerWriterLockSlim.EnterWriteLock();
+                    m_subSymbolList.Remove(quoteData.Symbol);
+                    readerWriterLockSlim.ExitWriteLock();
                     ExeAgreementModule.QuoteService.UnSubSymbol(quoteData.Symbol);
                     dictFutureQuote.Remove(quoteData.Symbol);
                 }
@@ -771,6 +774,18 @@ namespace ExeAgreement.ViewModels
                             break;
                         case 26:
                             idvalue = item.Col26;
+                            break;
+                        case 27:
+                            idvalue = item.Col27;
+                            break;
+                        case 28:
+                            idvalue = item.Col28;
+                            break;
+                        case 29:
+                            idvalue = item.Col29;
+                            break;
+                        case 30:
+                            idvalue = item.Col30;
                             break;
                         case 31:
                             idvalue = item.Col31;
