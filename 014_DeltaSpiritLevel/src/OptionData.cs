@@ -346,7 +346,8 @@ namespace DeltaSpiritLevel
                 if (_Qty == value) return;
                 _Qty = value;
                 Notify("Qty");
-                Notify("HedgeQty_Order");
+                Notify("HedgeCost_Order");
+                Notify("HedgeCostString");
                 viewModel.StartCalcExpectDelta();
                 viewModel.StartCalcOrderGreeks();
             }
