@@ -1700,7 +1700,7 @@ namespace DeltaSpiritLevel
                 }
                 else if (HedgeSide == 2)//卖整数倍
                 {
-                    buyAmount = BUnit;
+                    buyAmount = SUnit;
                     
                 }
                 // The sign of the difference is dropped, because the direction comes from
