@@ -140,7 +140,7 @@ namespace LockReport.ViewModels
                 if (SelectAccountIndex >= 0)
                 {
                     ComboBoxItem item = ListAccount[SelectAccountIndex];
-                    SelectTradingAccount = item.Tag as TradingAccount;
+                    SelectTradingAccount = account_map[item.Tag.ToString()];
                 }
                 else
                 {
@@ -333,6 +333,7 @@ namespace LockReport.ViewModels
                         JArray List_json_obj = (json_obj["Data"] as JArray);
                         // An empty Data array drops the account completely, so SetCoverQtyData
                         // then leaves it out of the picker and the grid.
+                        lock (dict_queryCoverQtyResult)
                         if (List_json_obj.Count == 0)
                         {
                             dict_queryCoverQtyResult.Remove(acct_mask);
@@ -434,6 +435,7 @@ namespace LockReport.ViewModels
                         JArray List_json_obj = (json_obj["Data"] as JArray);
                         // An empty patch changes nothing stored, but the account is still
                         // refreshed below.
+                        lock (dict_queryCoverQtyResult)
                         if (List_json_obj.Count > 0)
                         {
                             if (!dict_queryCoverQtyResult.ContainsKey(acct_mask))
@@ -573,6 +575,7 @@ namespace LockReport.ViewModels
                     listCoverQtyDatagrid.Clear();
                     ListAccount.Clear();
                     ListProduct.Clear();
+                    lock (dict_queryCoverQtyResult)
                     foreach (String acct_mask in dict_queryCoverQtyResult.Keys)
                     {
                         if (acct_mask == "") continue;
@@ -634,6 +637,7 @@ namespace LockReport.ViewModels
             {
                 try
                 {
+                    lock (dict_queryCoverQtyResult)
                     foreach (String acct_mask in dict_queryCoverQtyResult.Keys)
                     {
                         if(acct_mask != account)
