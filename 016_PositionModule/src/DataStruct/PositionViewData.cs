@@ -287,7 +287,7 @@ namespace PositionModule.DataStruct
                     // too.
                     if (dict_chinses_symbol_name.TryGetValue(position.Symbol, out string contractName))
                     {
-                        ChineseContractName = contractName;
+                        ChineseContractName = string.IsNullOrEmpty(contractName) ? ProductShowName : contractName;
                     }
                     else
                     {
@@ -319,7 +319,7 @@ namespace PositionModule.DataStruct
                 this.YesterdayLongQtyString = position.YdLongQty.ToString();
                 this.YesterdayShortQtyString = position.YdShortQty.ToString();
                 this.CoveredString = position.Covered.ToString();
-                ydOrgQtyString = position.YdOrgQty.ToString();
+                this.YdOrgQtyString = position.YdOrgQty.ToString();
                 this.LongAvailableString = position.LongAvailable.ToString();
                 this.ShortAvailableString = position.ShortAvailable.ToString();
                 // int.MinValue marks a volume the server did not supply. It is shown as "-" rather
@@ -3284,6 +3284,7 @@ namespace PositionModule.DataStruct
                         ExerciseVisibility3 = Visibility.Collapsed;
                         ExerciseVisibility4 = Visibility.Visible;
                     }
+                    RaisePropertyChanged(nameof(ExerciseStatus));
                     return;
                 }
                 // A call is in the money only when the underlying is strictly above the strike.
