@@ -203,8 +203,8 @@ namespace PositionModule.ViewModels
 
                 this.positionViewData = value;
 
-                // Positions that are null or have zero quantity are never subscribed, so their
-                // later changes do not refresh the description.
+                // Any non-null position is subscribed, so later quantity changes refresh the
+                // description and enabled state.
                 if (this.positionViewData == null || this.positionViewData.Quantity == 0)
                 {
                     this.IsEnabled = false;
@@ -212,6 +212,10 @@ namespace PositionModule.ViewModels
                 else
                 {
                     this.IsEnabled = this.positionViewData.SumLongQty + this.positionViewData.SumShortQty > 0;
+                }
+
+                if (this.positionViewData != null)
+                {
                     this.positionViewData.PropertyChanged += this.PositionViewData_PropertyChanged;
                 }
 
