@@ -77,6 +77,9 @@ namespace PositionModule.ViewModels
         /// </summary>
         private PositionAssembleSettingData m_objModel = new PositionAssembleSettingData();
 
+        // Serialises account loads so only one thread fills the parent collections at a time.
+        private readonly object m_objAccountLock = new object();
+
         // 訂閱Service事件
         public void SetServiceEvents()
         {
@@ -129,6 +132,8 @@ namespace PositionModule.ViewModels
             // is bound to the view and must be changed on the UI thread.
             new Thread(() =>
             {
+                lock (m_objAccountLock)
+                {
                 try
                 {
                     // The list is filled once: if parent.m_listAccount already holds accounts,
@@ -260,6 +265,7 @@ namespace PositionModule.ViewModels
                 catch (Exception ex)
                 {
                     WriteLog(string.Format("{0}", ex), true);
+                }
                 }
             }).Start();
         }
