@@ -910,9 +910,10 @@ namespace PositionModule.ViewModels
                                 positionViewData.UpdateExerciseVisibility();
                             }
 
-                            // The first time an underlying is seen, only the current symbol is
-                            // recorded for it. Other option symbols sharing that underlying are
-                            // never added, since this branch runs only when the key is missing.
+                            // Each option symbol sharing an underlying is added to its list; the
+                            // subscription below runs only the first time the underlying is seen.
+                            if (m_listSubFutures.ContainsKey(positionViewData.Future) && !m_listSubFutures[positionViewData.Future].Contains(symbol))
+                                m_listSubFutures[positionViewData.Future].Add(symbol);
                             if (!m_listSubFutures.ContainsKey(positionViewData.Future))
                             {
                                 m_listSubFutures[positionViewData.Future] = new List<string>();
@@ -1061,10 +1062,9 @@ namespace PositionModule.ViewModels
                         try
                         {
                             bool isLast = i == searchPositionList.Count - 1;
-                            // Only accounts in the current default-group set are shown. This is a
-                            // substring test on the comma-joined key, so "B1-7" also matches
-                            // inside "B1-77".
-                            if (this.all_tradingAcc_key.Contains(searchPositionList[i].BrokerID + "-" + searchPositionList[i].AccountID))
+                            // Only accounts in the current default-group set are shown. The
+                            // comma-joined key is split so each account is matched whole.
+                            if (this.all_tradingAcc_key.Split(',').Contains(searchPositionList[i].BrokerID + "-" + searchPositionList[i].AccountID))
                             {
                                 DefaultPositionView.Feed(searchPositionList[i], isLast);
                             }
@@ -1170,8 +1170,7 @@ namespace PositionModule.ViewModels
         private void CloseAllPosition(object obj)
         {
             // Runs on a worker thread because CloseAllPosition can block, for example while asking
-            // for confirmation. The loop reads grid Items from this thread, which WPF does not
-            // allow from a non-UI thread.
+            // for confirmation. The grid Items are copied on the UI thread before the loop.
             new System.Threading.Thread(() =>
             {
                 try
@@ -1181,7 +1180,8 @@ namespace PositionModule.ViewModels
 
 
                     bool first = true;
-                    foreach (var data in parent.PART_DefaultPositionViewDataGrid.Items)
+                    var gridItems = parent.Dispatcher.Invoke(() => parent.PART_DefaultPositionViewDataGrid.Items.Cast<object>().ToList());
+                    foreach (var data in gridItems)
                     {
                         // Only symbols starting with "TC." are closed; other rows are skipped and
                         // do not affect `first`.
