@@ -129,6 +129,7 @@ namespace PositionModule.Views
             if (this.eventPlatform != null)
             {
                 this.eventPlatform.Unsubscribe(OnEventPlatformMessage);
+                this.eventPlatform = null;
             }
             this.viewModel.Dispose();
         }
