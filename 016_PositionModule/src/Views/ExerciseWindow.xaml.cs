@@ -838,11 +838,12 @@ namespace PositionModule.Views
                 }
 
                 int CanExerQty = m_position.CanExerciseQty;
-                // For CZCE no Maximum is set on the box. Typed values are instead capped at
+                // For CZCE the box's Maximum is left unbounded. Typed values are instead capped at
                 // CanExerciseQty in the KeyUp handler, while the spinner itself is not bounded
                 // above here.
                 if (m_position.Symbol.Contains(".CZCE."))
                 {
+                    intUpDown_Qty.Maximum = int.MaxValue;
                     TextBlock_MaxQty1.Text = CanExerQty.ToString();
                     intUpDown_Qty.Value = CanExerQty;
                 }
