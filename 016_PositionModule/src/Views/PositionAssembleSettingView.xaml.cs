@@ -238,7 +238,7 @@ namespace PositionModule.Views
 
                 // The strategy index matches the position in m_listStrategyComboBoxItem. 6 and 7
                 // are the single-leg coverage conversions.
-                int index = ViewModel.StrategyComboBoxIndex;
+                int index = ViewModel.StrategyComboBoxItem == null ? -1 : int.Parse(ViewModel.StrategyComboBoxItem.Tag);
                 if (index == 6 || index == 7)
                 {
                     // Grid rows 5 and 6 are the spacer and the leg-B row. Setting their height to
@@ -330,7 +330,7 @@ namespace PositionModule.Views
                     ViewModel.LongShortAForeground = PositionModule.Foreground_Down;
                 }
                 //StrikePrice
-                switch (ViewModel.StrategyComboBoxIndex)
+                switch (ViewModel.StrategyComboBoxItem == null ? -1 : int.Parse(ViewModel.StrategyComboBoxItem.Tag))
                 {
                     case 0:
                         // On symbols containing ".DCE" or ".GFEX", strategies 0 and 2 accept both
@@ -496,7 +496,7 @@ namespace PositionModule.Views
                     ViewModel.LongShortBForeground = PositionModule.Foreground_Down;
                 }
                 //StrikePrice
-                switch (ViewModel.StrategyComboBoxIndex)
+                switch (ViewModel.StrategyComboBoxItem == null ? -1 : int.Parse(ViewModel.StrategyComboBoxItem.Tag))
                 {
                     case 0:
                         if (dataB0.Symbol.Contains(".DCE") || dataB0.Symbol.Contains(".GFEX"))
@@ -1799,7 +1799,7 @@ namespace PositionModule.Views
             {
                 int QtyA = 0;
                 int QtyB = 0;
-                int strategyType = ViewModel.StrategyComboBoxIndex;
+                int strategyType = ViewModel.StrategyComboBoxItem == null ? -1 : int.Parse(ViewModel.StrategyComboBoxItem.Tag);
                 ComboBoxDataViewModel comboA = ViewModel.SymbolAComboBoxItem == null ? null : ViewModel.SymbolAComboBoxItem;
                 ComboBoxDataViewModel comboB = ViewModel.SymbolBComboBoxItem == null ? null : ViewModel.SymbolBComboBoxItem;
                 // Strategies 6 and 7 need only leg A. All others need both legs before any limits
