@@ -66,10 +66,10 @@ namespace PositionModule.Views
                 var itemX = x as PositionViewData;
                 var itemY = y as PositionViewData;
                 // 检查IsTopMost属性
-                if (itemX.IsTopMost) return -1;
+                if (itemX.IsTopMost) return itemY.IsTopMost ? 0 : -1;
                 if (itemY.IsTopMost) return 1;
                 // 检查列值是否为空
-                if (itemX[_colName] == null) return -1;
+                if (itemX[_colName] == null) return itemY[_colName] == null ? 0 : -1;
                 if (itemY[_colName] == null) return 1;
                 // 尝试按decimal排序
                 var _xValueStr = itemX[_colName].ToString();
@@ -1933,9 +1933,10 @@ namespace PositionModule.Views
                 {
                     // Each entry equal to "1" shows the column at that collection index; any other
                     // entry, or a missing one, hides it. An empty default list shows every column.
-                    if (!string.IsNullOrEmpty(indexDefault))
+                    string visibleDefault = I4Framework.Func.GetAppCommonDefaultProperty("PositionModule_ColumnVisible", "").ToString();
+                    if (!string.IsNullOrEmpty(visibleDefault))
                     {
-                        var visArrList = indexDefault.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                        var visArrList = visibleDefault.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                         if (visArrList.Count < PART_DefaultPositionViewDataGrid.Columns.Count)
                         {
                             for (int j = visArrList.Count; j < PART_DefaultPositionViewDataGrid.Columns.Count; j++)
