@@ -50,6 +50,7 @@ namespace SymbolSearch.Views
         private string m_month = "";
         private string m_cp = "";
         private readonly object otherSubscribeLockObject = new object();
+        private readonly object symbolListLockObject = new object();
         public bool isFocus = false;
         System.Threading.Timer timer_leave = null;
         private SymbolInfoBase m_symbolInfo;
@@ -159,8 +160,7 @@ namespace SymbolSearch.Views
                     this.SetMdiWindow(response.MdiWindow);
                 }
                 // Registrations are redone here because the window, and so its hash-based group
-                // names, may have just changed. SelectMode is not re-registered on this path, only
-                // in the constructor.
+                // names, may have just changed. SelectMode is re-registered on this path as well.
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate
                 {
                     if (mdiWindow != null)
@@ -181,6 +181,11 @@ namespace SymbolSearch.Views
                         I4Framework.Func.SystemLogger(LogStatus.MessageTrace, this, "[SymbolSearchControl] register " + final);
 
                         final = "ShowHistorySymbol";
+                        I4Framework.Func.UnRegisterMessage(this, final);
+                        I4Framework.Func.RegisterMessage(this, final);
+                        I4Framework.Func.SystemLogger(LogStatus.MessageTrace, this, "[SymbolSearchControl] register " + final);
+
+                        final = "SelectMode_" + mdiWindow.GetHashCode().ToString();
                         I4Framework.Func.UnRegisterMessage(this, final);
                         I4Framework.Func.RegisterMessage(this, final);
                         I4Framework.Func.SystemLogger(LogStatus.MessageTrace, this, "[SymbolSearchControl] register " + final);
@@ -606,6 +611,8 @@ namespace SymbolSearch.Views
             {
                 try
                 {
+                    lock (symbolListLockObject)
+                    {
                     this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate
                     {
                         // SelectionChanged is detached during the rebuild so setting SelectedItem
@@ -767,7 +774,7 @@ namespace SymbolSearch.Views
                             {
                                 // Other futures get each month's symbol by replacing "." + month
                                 // in the symbol; months with no symbol info are skipped.
-                                string new_symbol = real_symbol.Replace("." + month, "." + _month);
+                                string new_symbol = real_symbol.Replace("." + real_symbol.Split('.')[4], "." + _month);
                                 SymbolInfoBase symbolInfo = viewModel.symbolInfoService.GetSymbolInfo(new_symbol);
                                 if (symbolInfo != null)
                                 {
@@ -810,6 +817,7 @@ namespace SymbolSearch.Views
                         }
                         listBox.SelectionChanged += ListBox_SelectionChanged;
                     }));
+                    }
                 }
                 catch (Exception ex)
                 {
