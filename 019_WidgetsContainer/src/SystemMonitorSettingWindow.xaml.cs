@@ -120,8 +120,12 @@ namespace WidgetsContainer
         {
             if (m_type == 0)
             {
-                // Reads the nullable value directly, so the box must hold a number. Minimum="0"
+                // Reads the nullable value, and an empty box saves nothing. Minimum="0"
                 // keeps it at or above zero.
+                if (!decimalUpDown_type0_value.Value.HasValue)
+                {
+                    return;
+                }
                 decimal myValue = decimalUpDown_type0_value.Value.Value;
                 if (string.IsNullOrEmpty(m_addTime))
                 {
