@@ -486,12 +486,11 @@ namespace WidgetsContainer.Views
                                                 for (int count = 0; count < layoutSetting.MenuContextList.Count; count++)
                                                 {
                                                     // Reads SettingStringCollection at the same index as
-                                                    // MenuContextList. This assumes the two lists are
-                                                    // the same length. Unlike the build pass, there is
-                                                    // no length check here.
-                                                    TabItemSetting setting = layoutSetting.SettingStringCollection[count];
-                                                    string SettingString = setting.SettingString;
-                                                    string customHeader = setting.CustomHeader;
+                                                    // MenuContextList. As in the build pass, a missing
+                                                    // entry counts as a tab with no settings.
+                                                    TabItemSetting setting = layoutSetting.SettingStringCollection.Count > count ? layoutSetting.SettingStringCollection[count] : null;
+                                                    string SettingString = setting != null ? setting.SettingString : "";
+                                                    string customHeader = setting != null ? setting.CustomHeader : "";
 
                                                     // A tab whose settings are just {"Tag":null} and
                                                     // that has no custom header is treated as empty. It
@@ -545,8 +544,8 @@ namespace WidgetsContainer.Views
 
                                         foreach (MdiChildSetting layoutSetting in settings.LayoutSettingCollection)
                                         {
-                                            if (layoutSetting.MenuContextList != null &&
-                                                !layoutSetting.MenuContextList[0].IsToolWindow && !ToolWindowRegionTypes.Contains(layoutSetting.MenuContextList[0].RegionType.ToString()))
+                                            if (layoutSetting.MenuContextList == null ||
+                                                (!layoutSetting.MenuContextList[0].IsToolWindow && !ToolWindowRegionTypes.Contains(layoutSetting.MenuContextList[0].RegionType.ToString())))
                                             {
                                                 // Waits 200 ms between panels after the first, so a
                                                 // layout with many panels does not put all of them
@@ -795,10 +794,8 @@ namespace WidgetsContainer.Views
                                                         mdiChild.AutoHideTitle = layoutSetting.AutoHideTitle;
                                                         mdiChild.Closing += MdiChild_Closing;
                                                         // A group container entry has no tab list, so this
-                                                        // loop throws for it. That exception is caught by
-                                                        // the outer handler, and then the code after the
-                                                        // loop does not run for this entry.
-                                                        for (int count = 0; count < layoutSetting.MenuContextList.Count; count++)
+                                                        // loop does not run for it.
+                                                        for (int count = 0; layoutSetting.MenuContextList != null && count < layoutSetting.MenuContextList.Count; count++)
                                                         {
                                                             try
                                                             {
