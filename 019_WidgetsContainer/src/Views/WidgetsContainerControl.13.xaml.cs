@@ -173,9 +173,9 @@ namespace WidgetsContainer.Views
                     //子視窗送出指令通知其它視窗一起存版面配置
                     if (isChildWindow == false)
                     {
-                        // The SaveLayout_ prefix carries the name. Receivers take the text after
-                        // the first underscore, so a name that contains '_' reaches them cut
-                        // short.
+                        // The SaveLayout_ prefix carries the name. Receivers take all the text
+                        // after the first underscore, so a name that contains '_' reaches them
+                        // whole.
                         TopicPublish("SaveLayout_" + outString);
                     }
                 }
@@ -665,7 +665,7 @@ namespace WidgetsContainer.Views
 
                     // The layout name is the text after the first underscore. A message with no
                     // underscore throws, and the outer handler catches it.
-                    var name = str_message.Split('_')[1];
+                    var name = str_message.Split(new[] { '_' }, 2)[1];
                     // The page is saved before the layout so the layout refers to pages that
                     // exist.
                     SavePage(true);
@@ -691,7 +691,7 @@ namespace WidgetsContainer.Views
                         return;
                     }
 
-                    var name = str_message.Split('_')[1];
+                    var name = str_message.Split(new[] { '_' }, 2)[1];
                     CommonLogs.Debug(this, "call SaveLayout2...........4");
                     SaveLayout2(name);
                 }
