@@ -86,7 +86,7 @@ namespace WidgetsContainer.Views
                 {
                     // Minimized children keep their empty selection. Only visible ones get their
                     // tabs back.
-                    if (item.WindowState != WindowState.Minimized)
+                    if (item.WindowState != WindowState.Minimized && item.PART_TabControl != null)
                     {
                         if (dict_MdiChild_SelectedIndex.ContainsKey(item))
                         {
@@ -613,8 +613,8 @@ namespace WidgetsContainer.Views
                             }
 
                             // These two symbol lists are copied from the app's Release folder when
-                            // they exist. Their target folder is the app folder created above only
-                            // when logs were found, so it is not created here.
+                            // they exist. Their target folder is the app folder, which is created
+                            // here when no logs created it above.
                             List<string> lstFiles = new List<string>() { "QuoteSymbols.txt", "GreeksSymbols.txt" };
                             foreach (string txtfile in lstFiles)
                             {
@@ -622,6 +622,10 @@ namespace WidgetsContainer.Views
                                 if (File.Exists(appFile))
                                 {
                                     string appPackFolder = $"{logPack}\\App\\{appSortName}";
+                                    if (!Directory.Exists(appPackFolder))
+                                    {
+                                        Directory.CreateDirectory(appPackFolder);
+                                    }
                                     FileInfo fileInfo = new FileInfo(appFile);
                                     CommonLogs.Debug(this, "[PackLog] FullName=" + fileInfo.FullName + " Length=" + (fileInfo.Length / 1024).ToString() + " KB");
                                     //日志文件太大了，File.Copy 会卡死
