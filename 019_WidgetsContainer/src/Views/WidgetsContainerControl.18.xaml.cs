@@ -264,7 +264,7 @@ namespace WidgetsContainer.Views
                                         int name = int.Parse(jprop.Name);
                                         if (int.Parse(name.ToString()) == hashCode)
                                         {
-                                            JProperty oldJson = (JProperty)jobject.Property(name.ToString()).First;
+                                            JProperty oldJson = jobject.Property(name.ToString());
                                             found = true;
                                         }
                                     }
@@ -324,7 +324,7 @@ namespace WidgetsContainer.Views
                                 foreach (JProperty jprop in jobject.Properties())
                                 {
                                     int hashCode = int.Parse(jprop.Name);
-                                    JProperty oldJson = (JProperty)jobject.Property(hashCode.ToString()).First;
+                                    JProperty oldJson = jobject.Property(hashCode.ToString());
                                     // Item2 must parse as an int or the job fails; it is matched
                                     // against the hash-code names written above.
                                     if (hashCode == int.Parse(queueData.Item2))
