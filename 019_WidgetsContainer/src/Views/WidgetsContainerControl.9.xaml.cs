@@ -33,9 +33,8 @@ namespace WidgetsContainer.Views
     {
         /// <summary>
         /// Chooses the page name and saves the layout under it. Returns false when silent mode is
-        /// on, when the user cancels the dialog, or when no name results. Returns true after a
-        /// save, after forwarding the request to a child, and also when an exception is caught and
-        /// logged.
+        /// on, when the user cancels the dialog, when no name results, or when an exception is
+        /// caught and logged. Returns true after a save or after forwarding the request to a child.
         /// </summary>
         private bool SavePage(bool use_last = false, string child_pid = "")
         {
@@ -82,7 +81,7 @@ namespace WidgetsContainer.Views
                     {
                         Label lab_title = I4Framework.Prop.MainWindow.FindName("I4F_MainWindowTitle") as Label;
                         // This assumes the title label exists and has content. Otherwise it
-                        // throws, and the catch at the end still returns true.
+                        // throws, and the catch at the end returns false.
                         child_window_name = lab_title.Content.ToString().Replace("_last", "");
                     }
                     CommonLogs.Debug(this, "SavePage child_window_name=" + child_window_name);
@@ -220,6 +219,7 @@ namespace WidgetsContainer.Views
             catch (Exception ex)
             {
                 CommonLogs.Error(this, ex);
+                return false;
             }
             return true;
         }
