@@ -819,7 +819,7 @@ namespace WidgetsContainer.Views
                         // the result false.
                         if (int.TryParse(str, out processId) && Process.GetProcessById(processId) != null)
                         {
-                            flag = flag && SavePage(false, str);
+                            flag = SavePage(false, str) && flag;
                         }
                     }
                     catch (Exception exception)
