@@ -56,8 +56,8 @@ namespace VolatilityTrend2Lite.Utilities
         // 데이터 가장 긴 일시 가져오기
         private List<DateTime> GetMaxTime(Dictionary<string, SortedDictionary<DateTime, double>> arrSource)
         {
-            // Only the longest series supplies the time rows. Times that appear only in shorter
-            // series get no row and are dropped.
+            // The longest series is found first; the time rows are then every time that appears
+            // in any series, in ascending order.
             List<DateTime> arrMaxTime = null;
             List<KeyValuePair<string, SortedDictionary<DateTime, double>>> arrSourceTag = arrSource.ToList();
 
@@ -74,6 +74,11 @@ namespace VolatilityTrend2Lite.Utilities
                 }
 
                 arrMaxTime = arrSourceTag[nIndex].Value.Keys.ToList();
+            }
+
+            if (arrMaxTime != null)
+            {
+                arrMaxTime = arrSource.Values.SelectMany(v => v.Keys).Distinct().OrderBy(t => t).ToList();
             }
 
             return arrMaxTime;

@@ -14,7 +14,7 @@ namespace FrontEnd.Tests.VolatilityTrend2Lite
     public class VolatilityTrend2LiteTests
     {
         [Fact]
-        public void Export_WritesOneColumnPerLineOnTheLongestLinesTimes()
+        public void Export_WritesOneColumnPerLineOnEveryLinesTimes()
         {
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
             var t0 = new DateTime(2025, 4, 22, 9, 0, 0);
@@ -33,7 +33,7 @@ namespace FrontEnd.Tests.VolatilityTrend2Lite
                     Assert.Equal("2506 IV", sheet.GetRow(0).GetCell(2).ToString());
                     Assert.Equal("1.5", sheet.GetRow(2).GetCell(1).ToString());
                     Assert.Equal("21", sheet.GetRow(3).GetCell(2).ToString());
-                    Assert.Null(sheet.GetRow(4));   // 09:09 is not on the longest line's times
+                    Assert.Equal("9.9", sheet.GetRow(4).GetCell(1).ToString());   // 09:09 is only on the shorter line
                 }
             }
             finally
