@@ -374,6 +374,7 @@ namespace VolatilityTrend2Lite.ViewModels
 
         private bool m_bIsMouseDown;
         private bool m_bIsMouseScrolling;
+        private volatile bool m_bIsDisposed;
         private int m_iUniKey;
         private List<String> m_arrMonthBak;
         private Dictionary<String, String> _aliasByMonth = new Dictionary<String, String>();
@@ -500,6 +501,7 @@ namespace VolatilityTrend2Lite.ViewModels
 
         public void Dispose()
         {
+            m_bIsDisposed = true;
             try
             {
                 // Unsubscribes every quote event that Initial subscribed, so a closed widget no
@@ -1972,15 +1974,18 @@ namespace VolatilityTrend2Lite.ViewModels
         private void ProcessQuote()
         {
             DateTime dtTemp = default;
-            try
+            while (true)
             {
-                while (true)
+                try
                 {
                     // Each consumer polls its queue with SpinWait and no timeout, on a dedicated
-                    // long-running task that is never stopped. The catch sits outside the loop, so
-                    // a single bad item, such as an unparsable number, ends that consumer for
-                    // good.
-                    SpinWait.SpinUntil(() => m_quQuoteData.Count != 0);
+                    // long-running task that ends when the view model is disposed. A bad item is
+                    // logged and skipped, and the consumer goes on with the next one.
+                    SpinWait.SpinUntil(() => m_quQuoteData.Count != 0 || m_bIsDisposed);
+                    if (m_bIsDisposed)
+                    {
+                        break;
+                    }
 
                     var objTempData = (QuoteData)null;
                     var strTempSymbol = "";
@@ -2042,18 +2047,22 @@ namespace VolatilityTrend2Lite.ViewModels
                         }
                     }
                 }
+                catch (Exception ex) { WriteLog($"{ex}", true); }
             }
-            catch (Exception ex) { WriteLog($"{ex}", true); }
         }
 
         private void ProcessSpreadQuote()
         {
             DateTime dtTemp = default;
-            try
+            while (true)
             {
-                while (true)
+                try
                 {
-                    SpinWait.SpinUntil(() => m_quSpreadQuoteData.Count != 0);
+                    SpinWait.SpinUntil(() => m_quSpreadQuoteData.Count != 0 || m_bIsDisposed);
+                    if (m_bIsDisposed)
+                    {
+                        break;
+                    }
 
                     var objTempData = (QuoteData)null;
                     var strTempSymbol = "";
@@ -2109,8 +2118,8 @@ namespace VolatilityTrend2Lite.ViewModels
                         }
                     }
                 }
+                catch (Exception ex) { WriteLog($"{ex}", true); }
             }
-            catch (Exception ex) { WriteLog($"{ex}", true); }
         }
 
         private void AutoMoveVisibleRange(Int32 iMaxSeriesCount, Int32 iMaxSeriesCountBak)
@@ -2622,11 +2631,15 @@ namespace VolatilityTrend2Lite.ViewModels
         private void ProcessGreeksData()
         {
             DateTime dtTemp = default;
-            try
+            while (true)
             {
-                while (true)
+                try
                 {
-                    SpinWait.SpinUntil(() => m_quGreeksData.Count != 0);
+                    SpinWait.SpinUntil(() => m_quGreeksData.Count != 0 || m_bIsDisposed);
+                    if (m_bIsDisposed)
+                    {
+                        break;
+                    }
 
                     GreeksData objTempData = null;
                     String strTempSymbol = "";
@@ -2782,8 +2795,8 @@ namespace VolatilityTrend2Lite.ViewModels
                         }
                     }
                 }
+                catch (Exception ex) { WriteLog($"{ex}", true); }
             }
-            catch (Exception ex) { WriteLog($"{ex}", true); }
         }
 
         private void UpdateChartInterval()
@@ -2976,7 +2989,7 @@ namespace VolatilityTrend2Lite.ViewModels
                             break;
                     }
                     IsExporting = true;
-                    // Waiting happens off the UI thread. IsExporting stays true if the export
+                    // Waiting happens off the UI thread. IsExporting is cleared even if the export
                     // throws.
                     Task.Run(() =>
                     {
@@ -3005,7 +3018,7 @@ namespace VolatilityTrend2Lite.ViewModels
                             objExcel.Export(objDialog.FileName, strName, TechnicalChart.GetSourceData(IntervalType));
                             IsExporting = false;
                         }
-                        catch (Exception ex) { WriteLog($"{ex}", true); }
+                        catch (Exception ex) { WriteLog($"{ex}", true); IsExporting = false; }
                     });
                 }
             }
