@@ -842,7 +842,7 @@ namespace TVChart.Views
                 else if (symbol.StartsWith("I.F."))
                 {
                     s2ssymbol = symbol.Replace("I.F.", "TC.F2.");
-                    string[] symbolArr = symbol.Split('.');
+                    string[] symbolArr = s2ssymbol.Split('.');
                     // This path reads seven segments. A shorter code throws, is logged, and the
                     // input is returned unchanged.
                     s2ssymbol = symbolArr[0] + "." + symbolArr[1] + "." + symbolArr[2] + "." + symbolArr[3] + "." + symbolArr[4] + "^" + symbolArr[5] + "." + symbolArr[6];
