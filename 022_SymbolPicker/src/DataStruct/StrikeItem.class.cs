@@ -71,11 +71,11 @@ namespace SymbolPicker.DataStruct
         }
 
         /// <summary>
-        /// Orders by raw text, not by value, so "100" sorts before "95".
+        /// Orders by parsed value, so "95" sorts before "100".
         /// </summary>
         public int Compare(StrikeItem x, StrikeItem y)
         {
-            return x.StrikeString.CompareTo(y.StrikeString);
+            return x.Strike.CompareTo(y.Strike);
         }
 
         public override string ToString()

@@ -14,14 +14,14 @@ namespace FrontEnd.Tests.SymbolPicker
     public class SymbolPickerTests
     {
         [Fact]
-        public void OptionGrid_StrikesParseWithTheirAdjustmentMarkAndSortAsText()
+        public void OptionGrid_StrikesParseWithTheirAdjustmentMarkAndSortByValue()
         {
             Assert.Equal(12.5m, new StrikeItem("12.5A").Strike);
             Assert.Equal(2800m, new StrikeItem("2800").Strike);
             Assert.Equal(0m, new StrikeItem("X").Strike);
             var items = new List<StrikeItem> { new StrikeItem("95"), new StrikeItem("100") };
             items.Sort(new StrikeItem("0"));
-            Assert.Equal("100", items[0].StrikeString);
+            Assert.Equal("95", items[0].StrikeString);
         }
 
         [Fact]
