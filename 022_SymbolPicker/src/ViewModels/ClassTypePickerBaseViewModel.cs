@@ -165,6 +165,8 @@ namespace SymbolPicker.ViewModels
                                 foreach (var item in tokenize)
                                 {
                                     var spk = item.Split(',');
+                                    if (spk.Length < 2)
+                                        continue;
                                     var custom = Tuple.Create(spk[0], spk[1]);
                                     list_custom.Add(custom);
                                 }
@@ -228,9 +230,12 @@ namespace SymbolPicker.ViewModels
 
                     // Goes through the property setter, so it unchecks the current roots before
                     // they are replaced.
-                    SelectAll = false;
-                    ItemsSource.Clear();
-                    ItemsSource.AddRange(list);
+                    lock (uiThreadLockObject)
+                    {
+                        SelectAll = false;
+                        ItemsSource.Clear();
+                        ItemsSource.AddRange(list);
+                    }
                     IsLoading = false;
                     IsReady = true;
                 }
@@ -461,10 +466,11 @@ namespace SymbolPicker.ViewModels
                                 if (!string.IsNullOrEmpty(key))
                                 {
                                     // The key is extended one level at a time until it matches the
-                                    // pattern. If a level returns nothing, the key never changes
-                                    // and the loop does not end.
+                                    // pattern. If a level returns nothing, the key does not change
+                                    // and the loop stops.
                                     while (!symbolCodeRegex.IsMatch(key))
                                     {
+                                        string prevKey = key;
                                         foreach (var item4 in symbolInfoService.GetClassifications(group, item.Item1, item2.Item1, item3.Item1, key))
                                         {
                                             if (string.IsNullOrEmpty(key))
@@ -484,6 +490,10 @@ namespace SymbolPicker.ViewModels
                                             }
 
                                             classTypeInfo = symbolInfoService.GetClassTypeInfoBySymbol(item4.Item1);                                            
+                                            break;
+                                        }
+                                        if (key == prevKey)
+                                        {
                                             break;
                                         }
                                     }
@@ -578,6 +588,10 @@ namespace SymbolPicker.ViewModels
                                 if (!cti.IsVirtual && !cti.IsIndex && classTypeInfo.Code == cti.Code)
                                 {
                                     SymbolInfoTreeViewItemModel item = new SymbolInfoTreeViewItemModel(cti.GetDisplayClassType(), NodeTypeEnum.Class, cti);
+                                    if (isExists && root.Items.Count == 0)
+                                    {
+                                        root.Items.Add(new SymbolInfoTreeViewItemModel(cti.SymbolType.ToString(), NodeTypeEnum.Class, cti.SymbolType));
+                                    }
                                     foreach (var sit in root.Items)
                                     {
                                         // Casts each child's Info to SymbolType. This matches the
