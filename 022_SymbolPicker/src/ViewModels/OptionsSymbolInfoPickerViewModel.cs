@@ -548,15 +548,16 @@ namespace SymbolPicker.ViewModels
         }
 
         /// <summary>
-        /// Dropping the whole cache forces the next load to rebuild. However, InitializeItemsSource
-        /// returns early when the exchange and class match the last loaded ones, so the current
-        /// class is not reloaded by this call.
+        /// Dropping the whole cache forces the next load to rebuild. The last loaded class is
+        /// forgotten first, so InitializeItemsSource does not return early and the current
+        /// class is reloaded by this call.
         /// </summary>
         protected override void OnSymbolInfoUpdate()
         {
             readerWriterLockSlim.EnterWriteLock();
             WeakReferenceDictionary.Clear();
             readerWriterLockSlim.ExitWriteLock();
+            this.m_ClassInfo = null;
             this.InitializeItemsSource();
         }
 
