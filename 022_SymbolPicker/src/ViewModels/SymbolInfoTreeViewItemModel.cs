@@ -470,33 +470,28 @@ namespace SymbolPicker.ViewModels
 
                             // Example: 3 children, 2 checked and 1 mixed, counts 3. That is
                             // lowered to 2, so the exchange shows mixed rather than checked.
-                            if (this.Items.Count == tmpChildSelectCount && hasNull == true)
+                            if (this.Items.Count == tmpChildSelectCount && hasNull == true && this.Items.Count > 1)
                             {
                                 tmpChildSelectCount -= 1;
                             }
 
                             this.childSelectCount = tmpChildSelectCount;
 
+                            // A single child cannot be expressed as mixed by the count, so mirror it.
+                            if (this.Items.Count == 1 && !this._isDoCheck)
+                            {
+                                this._updateType = 1;
+                                IsChecked = changeModel.IsChecked;
+                                this._updateType = 0;
+                            }
+
                             // do nothing
                             return;
                         }
 
-                        // Each event moves the count by one, based only on the new value: true and
-                        // null add one, false subtracts one. A child going true, then null, then
-                        // false nets +1.
-                        if (changeModel.IsChecked == null)
-                        {
-                            this.childSelectCount += 1;
-                        }
-                        else if (changeModel.IsChecked == true)
-                        {
-                            this.childSelectCount += 1;
-                        }
-                        else
-                        {
-                            //IsChecked == false
-                            this.childSelectCount -= 1;
-                        }
+                        // Each event recounts the children: true and null count as selected,
+                        // false does not.
+                        this.childSelectCount = this.Items.Count(item => item.IsChecked != false);
                     }
                 }
             }
