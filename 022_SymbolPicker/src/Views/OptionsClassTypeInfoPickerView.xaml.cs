@@ -128,11 +128,12 @@ namespace SymbolPicker.Views
                             if (classInfo.TradableTime != null)
                             {
                                 // Classes are looked for from the second to the fourth tree level.
-                                // Top-level nodes are never compared themselves. Instead, every
-                                // class below a top-level node rewrites its IsEnabled, so the last
-                                // class visited decides it.
+                                // Top-level nodes are never compared themselves. Instead, a top-level
+                                // node is enabled if any class below it matches, and disabled if only
+                                // non-matching classes are found below it.
                                 foreach (var treeItem in _viewModel.ItemsSource)
                                 {
+                                    bool groupMatched = false;
                                     foreach (var treeItem2 in treeItem.Items)
                                     {
                                         if (treeItem2.Info != null && treeItem2.Info is ClassTypeInfo)
@@ -144,11 +145,12 @@ namespace SymbolPicker.Views
                                                 {
                                                     treeItem2.IsEnabled = true;
                                                     treeItem.IsEnabled = true;
+                                                    groupMatched = true;
                                                 }
                                                 else
                                                 {
                                                     treeItem2.IsEnabled = false;
-                                                    treeItem.IsEnabled = false;
+                                                    treeItem.IsEnabled = groupMatched;
                                                     // A disabled class is also unchecked, so no class
                                                     // with different trading hours stays selected.
                                                     treeItem2.IsChecked = false;
@@ -168,11 +170,12 @@ namespace SymbolPicker.Views
                                                         {
                                                             treeItem3.IsEnabled = true;
                                                             treeItem.IsEnabled = true;
+                                                            groupMatched = true;
                                                         }
                                                         else
                                                         {
                                                             treeItem3.IsEnabled = false;
-                                                            treeItem.IsEnabled = false;
+                                                            treeItem.IsEnabled = groupMatched;
                                                             treeItem3.IsChecked = false;
                                                         }
                                                     }
@@ -190,11 +193,12 @@ namespace SymbolPicker.Views
                                                                 {
                                                                     treeItem4.IsEnabled = true;
                                                                     treeItem.IsEnabled = true;
+                                                                    groupMatched = true;
                                                                 }
                                                                 else
                                                                 {
                                                                     treeItem4.IsEnabled = false;
-                                                                    treeItem.IsEnabled = false;
+                                                                    treeItem.IsEnabled = groupMatched;
                                                                     treeItem4.IsChecked = false;
                                                                 }
                                                             }
@@ -211,8 +215,8 @@ namespace SymbolPicker.Views
                     }
                     else
                     {
-                        // With the filter on and nothing selected, only second-level classes that
-                        // have trading hours are re-enabled. Deeper levels are left as they are.
+                        // With the filter on and nothing selected, classes from the second to the
+                        // fourth level that have trading hours are re-enabled, with their groups.
                         foreach (var treeItem in _viewModel.ItemsSource)
                         {
                             foreach (var treeItem2 in treeItem.Items)
@@ -223,6 +227,31 @@ namespace SymbolPicker.Views
                                     {
                                         treeItem2.IsEnabled = true;
                                         treeItem.IsEnabled = true;
+                                    }
+                                }
+                                if (!(treeItem2.Info is ClassTypeInfo))
+                                {
+                                    foreach (var treeItem3 in treeItem2.Items)
+                                    {
+                                        if (treeItem3.Info is ClassTypeInfo itemInfo3)
+                                        {
+                                            if (itemInfo3.TradableTime != null)
+                                            {
+                                                treeItem3.IsEnabled = true;
+                                                treeItem.IsEnabled = true;
+                                            }
+                                        }
+                                        else
+                                        {
+                                            foreach (var treeItem4 in treeItem3.Items)
+                                            {
+                                                if (treeItem4.Info is ClassTypeInfo itemInfo4 && itemInfo4.TradableTime != null)
+                                                {
+                                                    treeItem4.IsEnabled = true;
+                                                    treeItem.IsEnabled = true;
+                                                }
+                                            }
+                                        }
                                     }
                                 }
                             }
