@@ -623,7 +623,7 @@ namespace TCoreOrderService
                             Value = new AddAccountPositionCommand
                             {
                                 Position = pos,
-                                isLast = (i == (count - 1))
+                                isLast = (i == (_dgPosition.Count - 1))
                             }
                         });
                         //(有時候傳太多次會無法動)
@@ -752,7 +752,7 @@ namespace TCoreOrderService
                             Value = new AddAccountPositionCommand
                             {
                                 Position = pos,
-                                isLast = (i == (count - 1))
+                                isLast = (i == (_dgPosition.Count - 1))
                             }
                         });
 
