@@ -101,9 +101,9 @@ namespace TCoreOrderService
                     int iSide = -1;
                     if (String.IsNullOrEmpty(strMemo) == false)
                     {
-                        // If strMemo is neither JSON nor a comma list, DeserializeObject throws
-                        // here, and this method has no catch.
-                        if (JsonConvert.DeserializeObject(strMemo) is JObject objMemo)
+                        // Only a value starting with '{' is parsed as JSON. If it is not valid
+                        // JSON, DeserializeObject throws here, and this method has no catch.
+                        if (strMemo.TrimStart().StartsWith("{") && JsonConvert.DeserializeObject(strMemo) is JObject objMemo)
                         {
                             if (objMemo["OrderType"] != null)
                             {

@@ -91,10 +91,10 @@ namespace TCoreOrderService
                                             OpenCloseType openclose = OpenCloseType._UNDEFINE;
                                             if (!string.IsNullOrEmpty(ordersetting))
                                             {
-                                                // The cast yields null when the text parses to
-                                                // something other than a JSON object. That case
-                                                // falls through to the comma-separated form.
-                                                Newtonsoft.Json.Linq.JObject jo = Newtonsoft.Json.JsonConvert.DeserializeObject(ordersetting) as Newtonsoft.Json.Linq.JObject;
+                                                // Only text starting with '{' is parsed as JSON.
+                                                // Other text, or JSON that is not an object, falls
+                                                // through to the comma-separated form.
+                                                Newtonsoft.Json.Linq.JObject jo = ordersetting.TrimStart().StartsWith("{") ? Newtonsoft.Json.JsonConvert.DeserializeObject(ordersetting) as Newtonsoft.Json.Linq.JObject : null;
                                                 if (jo != null)
                                                 {
                                                     if (jo["OrderType"] != null)

@@ -469,8 +469,8 @@ namespace StrategyMonitor.Views
                     int side = 1;
                     // An order setting is either a JSON object or a legacy comma list. In the
                     // legacy list, field 1 is open/close, field 2 is time in force and field 4 is
-                    // side.
-                    if (JsonConvert.DeserializeObject(orderJson) is JObject jObj)
+                    // side. Only text starting with '{' is parsed as JSON.
+                    if (orderJson.TrimStart().StartsWith("{") && JsonConvert.DeserializeObject(orderJson) is JObject jObj)
                     {
                         switch (jObj["OrderType"]?.ToString())
                         {
@@ -1381,7 +1381,7 @@ namespace StrategyMonitor.Views
                                 string sendtime = "";
                                 if (!string.IsNullOrEmpty(orderJson))
                                 {
-                                    if (JsonConvert.DeserializeObject(orderJson) is JObject jObj)
+                                    if (orderJson.TrimStart().StartsWith("{") && JsonConvert.DeserializeObject(orderJson) is JObject jObj)
                                     {
                                         switch (jObj["OrderType"]?.ToString())
                                         {
