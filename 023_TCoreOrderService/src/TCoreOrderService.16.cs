@@ -392,7 +392,8 @@ namespace TCoreOrderService
                             // anew.
                             if (!string.IsNullOrEmpty(AlertID))
                             {
-                                _delete_reportMonitorAlert_list.Remove(AlertID);
+                                lock (_delete_reportMonitorAlert_list)
+                                    _delete_reportMonitorAlert_list.Remove(AlertID);
                             }
                             if (result != null)
                             {
@@ -569,8 +570,11 @@ namespace TCoreOrderService
                             {
                                 // Remembered ids let a later type 41 with the same id revive the
                                 // alert, since that path removes it from this list.
-                                if (!_delete_reportMonitorAlert_list.Contains(AlertID))
-                                    _delete_reportMonitorAlert_list.Add(AlertID);
+                                lock (_delete_reportMonitorAlert_list)
+                                {
+                                    if (!_delete_reportMonitorAlert_list.Contains(AlertID))
+                                        _delete_reportMonitorAlert_list.Add(AlertID);
+                                }
                                 DeleteReportMonitorAlert(BrokerID + "-" + Account, AlertID);
 
                                 // The deleted alert is fed only after its removal from the store,
