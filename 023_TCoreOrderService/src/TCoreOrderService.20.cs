@@ -364,6 +364,35 @@ namespace TCoreOrderService
 
                                 if (tradingAccount.AccountGroupType == AccountGroupType.Group)
                                 {
+                                    // The group order type is set before the sub-accounts are
+                                    // built, so each SubAccount holds this value. Codes 10, 11,
+                                    // 21, 22, 23 and 24 map to the listed types. Any other code,
+                                    // including a missing one, becomes FullQty.
+                                    string grpType = item.GetStringItem("GrpAcctOrdType");
+                                    switch (grpType)
+                                    {
+                                        case "10":
+                                            tradingAccount.GrpAcctOrdType = GrpAcctOrdTypeType.NewOrder;
+                                            break;
+                                        case "11":
+                                            tradingAccount.GrpAcctOrdType = GrpAcctOrdTypeType.FullQty;
+                                            break;
+                                        case "21":
+                                            tradingAccount.GrpAcctOrdType = GrpAcctOrdTypeType.ProportionQty;
+                                            break;
+                                        case "22":
+                                            tradingAccount.GrpAcctOrdType = GrpAcctOrdTypeType.Sign;
+                                            break;
+                                        case "23":
+                                            tradingAccount.GrpAcctOrdType = GrpAcctOrdTypeType.Signedfigures;
+                                            break;
+                                        case "24":
+                                            tradingAccount.GrpAcctOrdType = GrpAcctOrdTypeType.Accuracy;
+                                            break;
+                                        default:
+                                            tradingAccount.GrpAcctOrdType = GrpAcctOrdTypeType.FullQty;
+                                            break;
+                                    }
                                     //子帳號群組下單
                                     int subAccountCount = item.GetSubAccountCount();
                                     for (int i = 0; i < subAccountCount; i++)
@@ -383,7 +412,7 @@ namespace TCoreOrderService
                                         }
                                         int accuracy = 0;
                                         // Accuracy is read from the fifth field only when
-                                        // GrpAcctOrdType is FullQty at this point and the field is
+                                        // GrpAcctOrdType is FullQty and the field is
                                         // present. Otherwise accuracy stays 0.
                                         if (tradingAccount.GrpAcctOrdType == GrpAcctOrdTypeType.FullQty && subAccount.Length > 4)
                                         {
@@ -411,36 +440,6 @@ namespace TCoreOrderService
                                         // MultiplierType of its last sub-account. With no
                                         // sub-accounts it keeps its initial value.
                                         tradingAccount.MultiplierType = multiplierType;
-                                    }
-                                    // The group order type is set after the sub-accounts are
-                                    // built, so each SubAccount holds the value from before this
-                                    // switch. Codes 10, 11, 21, 22, 23 and 24 map to the listed
-                                    // types. Any other code, including a missing one, becomes
-                                    // FullQty.
-                                    string grpType = item.GetStringItem("GrpAcctOrdType");
-                                    switch (grpType)
-                                    {
-                                        case "10":
-                                            tradingAccount.GrpAcctOrdType = GrpAcctOrdTypeType.NewOrder;
-                                            break;
-                                        case "11":
-                                            tradingAccount.GrpAcctOrdType = GrpAcctOrdTypeType.FullQty;
-                                            break;
-                                        case "21":
-                                            tradingAccount.GrpAcctOrdType = GrpAcctOrdTypeType.ProportionQty;
-                                            break;
-                                        case "22":
-                                            tradingAccount.GrpAcctOrdType = GrpAcctOrdTypeType.Sign;
-                                            break;
-                                        case "23":
-                                            tradingAccount.GrpAcctOrdType = GrpAcctOrdTypeType.Signedfigures;
-                                            break;
-                                        case "24":
-                                            tradingAccount.GrpAcctOrdType = GrpAcctOrdTypeType.Accuracy;
-                                            break;
-                                        default:
-                                            tradingAccount.GrpAcctOrdType = GrpAcctOrdTypeType.FullQty;
-                                            break;
                                     }
                                 }
                                 tradingAccount.DisplayAccountType = GetAccountDisplayType(item);
@@ -502,7 +501,7 @@ namespace TCoreOrderService
                         {
                             if (dict_position_count.TryGetValue(key, out var count) && count == 0)
                             {
-                                OnPositionCount?.Invoke(brokerId + "-" + accountId, 0);
+                                OnPositionCount?.Invoke(key, 0);
                             }
                         }
                     }
@@ -554,7 +553,7 @@ namespace TCoreOrderService
                 {
                     if (dict_position_count.TryGetValue(key, out var count) && count == 0)
                     {
-                        OnPositionCount?.Invoke(brokerId + "-" + accountId, 0);
+                        OnPositionCount?.Invoke(key, 0);
                     }
                 }
             }
@@ -599,7 +598,7 @@ namespace TCoreOrderService
                         {
                             if (dict_combPosition_count.TryGetValue(key, out var cnt) && cnt == 0)
                             {
-                                OnCombPositionCount?.Invoke(brokerId + "-" + accountId, 0);
+                                OnCombPositionCount?.Invoke(key, 0);
                             }
                         }
                     }
@@ -657,7 +656,7 @@ namespace TCoreOrderService
                 {
                     if (dict_combPosition_count.TryGetValue(key, out var cnt) && cnt == 0)
                     {
-                        OnCombPositionCount?.Invoke(brokerId + "-" + accountId, 0);
+                        OnCombPositionCount?.Invoke(key, 0);
                     }
                 }
             }
