@@ -521,7 +521,7 @@ namespace TCoreOrderService
                                 buffDisplay = ((decimal)lng / (decimal)10000000000).ToString("F" + digit);
                                 // In TW mode the average price drops trailing zeros and a dangling
                                 // point, so "12.3400" becomes "12.34" and "12.000" becomes "12".
-                                if (VersionType == "TW" && digitReserve==-2)//TW最小顯示模式均價
+                                if (VersionType == "TW" && digitReserve==-2 && buffDisplay.Contains("."))//TW最小顯示模式均價
                                 {
                                     buffDisplay = buffDisplay.TrimEnd('0').TrimEnd('.');
                                 }
