@@ -445,10 +445,12 @@ namespace TCoreOrderService {
                                 if (GetNoMktTransByOrderMatrix(orderData))
                                     if (pos.Quantity != 0) {
                                         orderData.SymbolType = pos.SymbolType;
-                                        // Unlike `CloseNetPosition`, this method sends
-                                        // CancelCloseWorking=3 for every symbol, "TC.S." ones
-                                        // included.
-                                        orderData.ExtCommands = "CancelCloseWorking=3";
+                                        // As in `CloseNetPosition`, symbols starting with "TC.S."
+                                        // send CancelCloseWorking=2, all other symbols send 3.
+                                        if (pos.Symbol.StartsWith("TC.S."))
+                                            orderData.ExtCommands = "CancelCloseWorking=2";
+                                        else
+                                            orderData.ExtCommands = "CancelCloseWorking=3";
                                         // The quantity is recalculated from the position held for
                                         // the order's own broker and account. Passing null makes
                                         // that method look the position up again instead of

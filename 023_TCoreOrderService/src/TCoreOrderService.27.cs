@@ -185,7 +185,12 @@ namespace TCoreOrderService
                                 if (this.GetNoMktTransByOrderMatrix(ord) && item.Quantity!=0)
                                 {
                                     ord.SymbolType = item.SymbolType;
-                                    ord.ExtCommands = "CancelCloseWorking=3";
+                                    // As in `CloseNetPosition`, symbols starting with "TC.S."
+                                    // send CancelCloseWorking=2, all other symbols send 3.
+                                    if (item.Symbol.StartsWith("TC.S."))
+                                        ord.ExtCommands = "CancelCloseWorking=2";
+                                    else
+                                        ord.ExtCommands = "CancelCloseWorking=3";
                                     // The quantity comes from the caller, not from the position. A
                                     // qty of zero or less sends nothing for this position, and the
                                     // loop moves on.
