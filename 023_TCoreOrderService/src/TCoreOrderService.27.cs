@@ -36,6 +36,7 @@ namespace TCoreOrderService
             , OrderType orderType = OrderType.None, TimeInForce timeInForce = TimeInForce.None, object objParam = null, List<string> list_sub_broker_acc = null, bool showCancelCloseWorkingMsg = true)
         {
             _logManager.Info(string.Format("[{0}] TCoreOrderService _tradeApi.CloseNetPositionByQty Start {1},{2},{3},{4}", _shortID, brokerID, account, symbol, qty));
+            var sent = false;
 
             try
             {
@@ -258,10 +259,16 @@ namespace TCoreOrderService
 
                                         if (bCheck == true)
                                         {
-                                            // Returns after the first qualifying position, so at
-                                            // most one closing order is sent per call.
+                                            // With a single account key this returns after the
+                                            // first qualifying position. With several keys the
+                                            // loop goes on to the next sub-account.
                                             NewOrder(ord);
-                                            return 1;
+                                            sent = true;
+                                            if (bas.Count == 1)
+                                            {
+                                                return 1;
+                                            }
+                                            continue;
                                         }
 
                                         return 0;
@@ -278,7 +285,7 @@ namespace TCoreOrderService
             }
 
             _logManager.Error(string.Format("[{0}] TCoreOrderService _tradeApi.CloseNetPositionByQty End", _shortID));
-            return -1;
+            return sent ? 1 : -1;
         }
 
         /// <summary>
@@ -289,6 +296,7 @@ namespace TCoreOrderService
             , OrderType orderType = OrderType.None, TimeInForce timeInForce = TimeInForce.None, object objParam = null, List<string> list_sub_broker_acc = null, bool showCancelCloseWorkingMsg = true)
         {
             _logManager.Info(string.Format("[{0}] TCoreOrderService _tradeApi.ReverseNetPosition Start {1},{2},{3}", _shortID, brokerID, account, symbol));
+            var sent = false;
 
             try
             {
@@ -475,6 +483,7 @@ namespace TCoreOrderService
                                         if (bCheck == true)
                                         {
                                             NewOrder(ord);
+                                            sent = true;
                                             // With a single account key this returns 1. With
                                             // several keys the loop goes on to the next
                                             // sub-account.
@@ -501,7 +510,7 @@ namespace TCoreOrderService
 
             _logManager.Debug(string.Format("[{0}] TCoreOrderService _tradeApi.ReverseNetPosition End", _shortID));
 
-            return -1;
+            return sent ? 1 : -1;
         }
 
         /// <summary>
