@@ -424,7 +424,6 @@ namespace TCoreOrderService
                         // Leaves quantity counts only from reports still live. Rejected, cancelled
                         // and the other listed terminal types hold no working quantity.
                         if (OrderReport.ExecType != (int)PcapAPIWrapperLib.ExecType.Dole &&
-                            OrderReport.ExecType != (int)PcapAPIWrapperLib.ExecType.ReplaceRejected &&
                             OrderReport.ExecType != (int)PcapAPIWrapperLib.ExecType.Rejected &&
                             OrderReport.ExecType != (int)PcapAPIWrapperLib.ExecType.Canceled)
                         {
