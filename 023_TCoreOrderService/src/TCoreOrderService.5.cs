@@ -330,8 +330,8 @@ namespace TCoreOrderService
             }
         }
         /// <summary>
-        /// Removes every alert in the AccMask bucket whose AlertID contains the given text as a
-        /// substring, not only exact matches. For example, "12" also removes "112" and "120".
+        /// Removes every alert in the AccMask bucket whose comma-separated AlertID list holds the
+        /// given ID. For example, "12" removes "12" and "12,13" but leaves "112" and "120".
         /// </summary>
         private void DeleteReportMonitorAlert(string AccMask,string AlertID)
         {
@@ -345,7 +345,7 @@ namespace TCoreOrderService
                     // while enumerating that same list would throw.
                     foreach (var data in _reportMonitorAlerts[ak].ToList())
                     {
-                        if(data.AlertID.Contains(AlertID))
+                        if(data.AlertID.Split(',').Contains(AlertID))
                         {
                             _reportMonitorAlerts[ak].Remove(data);
                         }                        
