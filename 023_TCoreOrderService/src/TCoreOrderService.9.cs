@@ -243,9 +243,11 @@ namespace TCoreOrderService
                     }
                     else
                     {
-                        // Only keys not already in the list are added to the map; accounts that
-                        // are only updated keep their current map entries.
+                        // New keys are added to the list; every account, new or updated, is
+                        // entered in the map below.
                         accountsCopy.Add(Key, account);
+                        bReturnValue = true;
+                    }
 
                         if (!_brokerid_accountid_orderexchange_symboltype_map.ContainsKey(account.BrokerId))
                         {
@@ -268,12 +270,10 @@ namespace TCoreOrderService
                             // the first one added stays in the map.
                             if(!_brokerid_accountid_orderexchange_symboltype_map[account.BrokerId][account.AccountId][account.OrderExchange].ContainsKey(symboltype))
                             {
-                                _brokerid_accountid_orderexchange_symboltype_map[account.BrokerId][account.AccountId][account.OrderExchange].Add(symboltype, account);
+                                _brokerid_accountid_orderexchange_symboltype_map[account.BrokerId][account.AccountId][account.OrderExchange].Add(symboltype, accountsCopy[Key]);
                             }
                         }
 
-                        bReturnValue = true;
-                    }
                 }
 
                 // 還沒被移除 代表該筆交易帳戶已經不存在了 -- 拿出來要回傳
