@@ -116,9 +116,9 @@ namespace SpreadOrderTicket.Views
                 this.text_copy.Text = this.parent.viewModel.OrderCopy.ToString();
                 this.text_multiple.Text = this.parent.viewModel.OrderMultiple.ToString();
                 this.text_price.Text = this.Price;
-                // Symbol, Qty, OnlyCalc and TimeInForce are parallel comma lists indexed by leg,
-                // so the last three need at least as many entries as Symbol or indexing throws.
-                // For example, Symbol "A,B" with OnlyCalc "0" fails on the second leg.
+                // Symbol, Qty, OnlyCalc and TimeInForce are parallel comma lists indexed by leg.
+                // A leg with no entry in a shorter list is treated as sent, with quantity 0 and
+                // an empty time-in-force cell.
                 string[] symbolarray = symbols.Split(',');
                 string[] qtyarray = Qty.Split(',');
                 string[] OnlyCalcarray = OnlyCalc.Split(',');
@@ -127,13 +127,13 @@ namespace SpreadOrderTicket.Views
                 {
                     // Legs with OnlyCalc "1" take part only in the calculation and are not sent,
                     // so they get no row.
-                    if (OnlyCalcarray[i] != "1")//如果該腳非僅計算
+                    if (i >= OnlyCalcarray.Length || OnlyCalcarray[i] != "1")//如果該腳非僅計算
                     {
                         string symbol = symbolarray[i];
                         string showname = Util.GetProductShowName(symbol);
                         string symbolname = Util.GetSymbolName(symbol);
                         int qty = 0;//數量
-                        int.TryParse(qtyarray[i], out qty);
+                        int.TryParse(i < qtyarray.Length ? qtyarray[i] : "", out qty);
                         // The quantity's sign carries the side: positive buys, zero or negative
                         // sells. Math.Abs shows only the size, so "-3" shows as a sell of 3. Text
                         // that does not parse becomes 0, shown as a sell of 0.
@@ -147,15 +147,16 @@ namespace SpreadOrderTicket.Views
                         // Codes 1, 2 and 3 map to ROD, IOC and FOK; any other code shows an empty
                         // cell.
                         string timeinfoce = "";
-                        if (TimeInforcearray[i] == "1")
+                        string tifCode = i < TimeInforcearray.Length ? TimeInforcearray[i] : "";
+                        if (tifCode == "1")
                         {
                             timeinfoce = "ROD";
                         }
-                        else if (TimeInforcearray[i] == "2")
+                        else if (tifCode == "2")
                         {
                             timeinfoce = "IOC";
                         }
-                        else if (TimeInforcearray[i] == "3")
+                        else if (tifCode == "3")
                         {
                             timeinfoce = "FOK";
                         }
