@@ -455,7 +455,7 @@ namespace QueryHistoryOrder.ViewModels
                                             return; // 退出方法
                                     }
 
-                                    using (StreamReader sr = new StreamReader(file))
+                                    using (StreamReader sr = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                                     {
                                         string sLine = null;
 
@@ -1433,8 +1433,8 @@ namespace QueryHistoryOrder.ViewModels
         }
 
         /// <summary>
-        /// Checks that the result file can be opened before ShowDataFromFile reads it again with a
-        /// plain StreamReader. It makes up to 10 attempts and waits 500 ms only when the file is
+        /// Checks that the result file can be opened before ShowDataFromFile reads it again with the
+        /// same share mode. It makes up to 10 attempts and waits 500 ms only when the file is
         /// locked by another process, so the longest wait is about 10 × 500 ms = 5 s. Any other
         /// error also uses up an attempt but retries at once. The caller runs on the dispatcher, so
         /// the UI thread is blocked while this waits.
