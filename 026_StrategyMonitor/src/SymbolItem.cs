@@ -184,7 +184,7 @@ namespace StrategyMonitor
 
                 foreach (ComboBoxItem cbi in this.ListTimeInForce)
                 {
-                    if (cbi.Tag.ToString() == tif.ToString())
+                    if (cbi.Tag?.ToString() == tif.ToString())
                     {
                         this.TimeInForceIndex = this.ListTimeInForce.IndexOf(cbi);
                         break;
@@ -1607,7 +1607,7 @@ namespace StrategyMonitor
                     {
                         foreach (ComboBoxItem cbi in ListTimeInForce)
                         {
-                            if (cbi.Tag.ToString() == Order_TimeInForce.ToString())
+                            if (cbi.Tag?.ToString() == Order_TimeInForce.ToString())
                             {
                                 TimeInForceIndex = ListTimeInForce.IndexOf(cbi);
                                 break;
