@@ -305,7 +305,7 @@ namespace StrategyMonitor.Views
                 {
                     // Rows are kept only when their "<strategy>_<order>" is still in list_guid, so
                     // callers must update list_guid through SelectItem before asking for Delete.
-                    if (this.dataGrid.ItemsSource != null && !this.Dispatcher.CheckAccess())
+                    if (!this.Dispatcher.CheckAccess())
                     {
                         this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(delegate
                         {
@@ -357,7 +357,7 @@ namespace StrategyMonitor.Views
                             viewModel.dict_guid_symbol_acck_item.TryGetValue(key, out _symbolItem);
                             // IsHas only re-shows rows that an earlier load already cached in the
                             // dictionary. It never reads the history file.
-                            HasItem(_symbolItem);
+                            this.Dispatcher.Invoke(new Action(() => HasItem(_symbolItem)));
                         }
                     }
                     return;
@@ -676,10 +676,9 @@ namespace StrategyMonitor.Views
                     // prevents duplicates when the same send is loaded twice.
                     if (this.viewModel.symbolItems.IndexOf(this.viewModel.symbolItems.FirstOrDefault(x => x.Symbol == item.Symbol && x.Order_BrokerID == item.Order_BrokerID && x.Order_Account == item.Order_Account && x.OriSendOrderTime == item.OriSendOrderTime && x.OrderGuid == item.OrderGuid && x.StrategyGuid == item.StrategyGuid)) < 0)
                     {
-                        // On the UI thread, or before the grid has a source, the row is added
-                        // directly. Otherwise the call waits for the dispatcher, so rows stay in
-                        // key order.
-                        if (dataGrid.ItemsSource == null || this.Dispatcher.CheckAccess())
+                        // On the UI thread the row is added directly. Otherwise the call waits
+                        // for the dispatcher, so rows stay in key order.
+                        if (this.Dispatcher.CheckAccess())
                         {
                             if (action == LoadAction.Add)
                             {
@@ -882,13 +881,13 @@ namespace StrategyMonitor.Views
                                         if (!Common.dict_strategy_color.ContainsKey(strategyguid))
                                         {
                                             // Colors are given out in order of first appearance,
-                                            // wrapping once past the end of list_color. For
+                                            // wrapping around past the end of list_color. For
                                             // example, with 5 colors the 7th strategy gets index 6
-                                            // - 5 = 1.
+                                            // % 5 = 1.
                                             int index = Common.dict_strategy_color.Keys.Count;
                                             if (Common.list_color.Count < index + 1)
                                             {
-                                                index = index - Common.list_color.Count;
+                                                index = index % Common.list_color.Count;
                                             }
                                             if (index < 0)
                                             {
@@ -1718,7 +1717,7 @@ namespace StrategyMonitor.Views
 
                 // Each visible entry is checked and each hidden one unchecked. list_guid then ends
                 // up as exactly the visible sends that still have a strategy.
-                foreach (HistoryReportItem item in listBox.Items)
+                foreach (HistoryReportItem item in listBox.Items.Cast<HistoryReportItem>().ToList())
                 {
                     if (item.Visibility == Visibility.Visible)
                     {
@@ -1924,7 +1923,7 @@ namespace StrategyMonitor.Views
 
                 if (checkBox_all.IsChecked == true)
                 {
-                    foreach (HistoryReportItem item in listBox.Items)
+                    foreach (HistoryReportItem item in listBox.Items.Cast<HistoryReportItem>().ToList())
                     {
                         if (item.Visibility == Visibility.Visible)
                         {
@@ -1932,8 +1931,8 @@ namespace StrategyMonitor.Views
                             SelectItem(item);
                         }
                     }
-                    // Only checking all rebuilds the collection. Unchecking leaves the existing
-                    // rows and relies on list_guid being empty to clear them.
+                    // Both checking and unchecking all rebuild the collection, and the loads
+                    // below refill it from list_guid.
                     dataGrid.ItemsSource = null;
                     viewModel.symbolItems.Clear();
                     commonLogs.Debug(this, "[viewModel.symbolItems][Clear][2245]");
@@ -1941,7 +1940,7 @@ namespace StrategyMonitor.Views
                 }
                 else if (checkBox_all.IsChecked == false)
                 {
-                    foreach (HistoryReportItem item in listBox.Items)
+                    foreach (HistoryReportItem item in listBox.Items.Cast<HistoryReportItem>().ToList())
                     {
                         if (item.Visibility == Visibility.Visible)
                         {
@@ -1949,6 +1948,9 @@ namespace StrategyMonitor.Views
                             SelectItem(item);                   // 依勾選狀態更新 list_guid
                         }
                     }
+                    dataGrid.ItemsSource = null;
+                    viewModel.symbolItems.Clear();
+                    viewModel.symbolItems = new ObservableCollection<SymbolItem>();
                 }
 
                 // The overlay is shown only when there is something to load.
