@@ -262,6 +262,8 @@ namespace Puzzle.Predefine.Domains.Services.Order
             {
                 Key = Key,
                 AccountID = AccountID,
+                DisplayOrderAccount = DisplayOrderAccount,
+                DisplayMonitorAccount = DisplayMonitorAccount,
                 BrokerID = BrokerID,
                 ConditionDelta = ConditionDelta,
                 DataType = DataType,
@@ -298,6 +300,8 @@ namespace Puzzle.Predefine.Domains.Services.Order
                 // Key has an empty setter, so this line is a no-op; the key follows from ReportID.
                 Key = target.Key;
                 AccountID = target.AccountID;
+                DisplayOrderAccount = target.DisplayOrderAccount;
+                DisplayMonitorAccount = target.DisplayMonitorAccount;
                 BrokerID = target.BrokerID;
                 ConditionDelta = target.ConditionDelta;
                 DataType = target.DataType;
