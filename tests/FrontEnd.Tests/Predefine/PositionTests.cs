@@ -49,6 +49,17 @@ namespace FrontEnd.Tests.Predefine
         }
 
         [Fact]
+        public void An_update_from_the_stored_position_itself_keeps_its_detail_rows()
+        {
+            var stored = Pushed((int)PositionUpdateType.Fill, true);
+            stored.DetailData.Add(Pushed((int)PositionUpdateType.Fill, true));
+
+            stored.update(stored);
+
+            Assert.Single(stored.DetailData);
+        }
+
+        [Fact]
         public void Six_part_position_key_names_side_and_open_close()
         {
             var p = Pushed(0, true);

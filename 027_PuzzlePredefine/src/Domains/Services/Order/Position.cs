@@ -1193,12 +1193,14 @@ namespace Puzzle.Predefine.Domains.Services.Order
                 // references to the same Position rows. Clear and Add raise CollectionChanged, and
                 // a collection bound to a WPF view must be changed on that view's dispatcher
                 // thread.
-                DetailData.Clear();
-                // If p is this very instance, its DetailData is the collection just cleared, so no
-                // rows are added back.
-                foreach (var data in p.DetailData)
+                // If p shares this instance's DetailData collection, the rows are left as they are.
+                if (!ReferenceEquals(DetailData, p.DetailData))
                 {
-                    DetailData.Add(data);
+                    DetailData.Clear();
+                    foreach (var data in p.DetailData)
+                    {
+                        DetailData.Add(data);
+                    }
                 }
             }
         }
@@ -1448,6 +1450,8 @@ namespace Puzzle.Predefine.Domains.Services.Order
                 YdShortTheoPnL=YdShortTheoPnL,
                 TheoMktVal=TheoMktVal,
                 lTheoMktVal=lTheoMktVal,
+                EndTheoMktVal=EndTheoMktVal,
+                EndTheoMktValString=EndTheoMktValString,
                 PosDeltaString=PosDeltaString,
                 TdPosDeltaString=TdPosDeltaString,
                 YdPosDeltaString=YdPosDeltaString,
