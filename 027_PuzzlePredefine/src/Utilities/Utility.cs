@@ -414,7 +414,12 @@ namespace Puzzle.Predefine.Utilities
                 ms.Position = 0;
                 using (var zipStream = new GZipStream(ms, System.IO.Compression.CompressionMode.Decompress))
                 {
-                    zipStream.Read(buffer, 0, buffer.Length);
+                    int offset = 0;
+                    int read;
+                    while (offset < buffer.Length && (read = zipStream.Read(buffer, offset, buffer.Length - offset)) > 0)
+                    {
+                        offset += read;
+                    }
                 }
 
                 var unZipText = Encoding.Unicode.GetString(buffer, 0, buffer.Length);
