@@ -162,13 +162,16 @@ namespace TQuoteOrderBox.ViewModels
                     view.orderSettingView.viewModel.DoNotify("DVegaString");
                     view.orderSettingView.viewModel.DoNotify("DThetaString");
                     view.orderSettingView.viewModel.DoNotify("OrderCostString");
-                    foreach (OrderListData orderListData in view.orderListView.viewModel.orderListDatas)
+                    view.sync.Post(new SendOrPostCallback((_) =>
                     {
-                        orderListData.DoNotify("DDeltaString");
-                        orderListData.DoNotify("PctDGammaString");
-                        orderListData.DoNotify("DVegaString");
-                        orderListData.DoNotify("DThetaString");
-                    }
+                        foreach (OrderListData orderListData in view.orderListView.viewModel.orderListDatas)
+                        {
+                            orderListData.DoNotify("DDeltaString");
+                            orderListData.DoNotify("PctDGammaString");
+                            orderListData.DoNotify("DVegaString");
+                            orderListData.DoNotify("DThetaString");
+                        }
+                    }), null);
                 }
                 ).Start();
             }
@@ -291,7 +294,10 @@ namespace TQuoteOrderBox.ViewModels
             {
                 dict_acc_position[key] = new Dictionary<string, int>();
             }
-            dict_acc_position[key][position.Symbol] = position.Quantity;
+            lock (dict_acc_position[key])
+            {
+                dict_acc_position[key][position.Symbol] = position.Quantity;
+            }
             //借倉多
             if (!dict_acc_position_long.ContainsKey(key))
             {
@@ -382,9 +388,12 @@ namespace TQuoteOrderBox.ViewModels
                         // An empty account filter means every account is summed.
                         if (list_filter_account.Count == 0 || list_filter_account.Contains(key))
                         {
-                            if (dict_acc_position[key].ContainsKey(Symbol))
+                            lock (dict_acc_position[key])
                             {
-                                qty += dict_acc_position[key][Symbol];
+                                if (dict_acc_position[key].ContainsKey(Symbol))
+                                {
+                                    qty += dict_acc_position[key][Symbol];
+                                }
                             }
                         }
                     }
@@ -409,18 +418,25 @@ namespace TQuoteOrderBox.ViewModels
                     {
                         dict_symbol_data[symbol].PositionQty = 0;
                     }
+                    foreach (var c in view.orderListView.viewModel.orderListDatas)
+                    {
+                        c.PositionQty = 0;
+                    }
                     Dictionary<string, int> dict = new Dictionary<string, int>();
                     foreach (string key in dict_acc_position.Keys.ToList())
                     {
                         if (list_filter_account.Count == 0 || list_filter_account.Contains(key))
                         {
-                            foreach (var symbol in dict_acc_position[key].Keys.ToList())
+                            lock (dict_acc_position[key])
                             {
-                                if (!dict.ContainsKey(symbol))
+                                foreach (var symbol in dict_acc_position[key].Keys.ToList())
                                 {
-                                    dict[symbol] = 0;
+                                    if (!dict.ContainsKey(symbol))
+                                    {
+                                        dict[symbol] = 0;
+                                    }
+                                    dict[symbol] += dict_acc_position[key][symbol];
                                 }
-                                dict[symbol] += dict_acc_position[key][symbol];
                             }
                         }
                     }
@@ -1008,6 +1024,8 @@ namespace TQuoteOrderBox.ViewModels
                             // exist when the first quotes arrive.
                             this.StartChangeShowStrike();
 
+                            lock (this.list_sub_symbol)
+                            {
                             foreach (var symbol in this.list_symbol)
                             {
                                 // list_sub_symbol prevents subscribing twice to the same symbol.
@@ -1049,6 +1067,7 @@ namespace TQuoteOrderBox.ViewModels
                                         }
                                     }
                                 }
+                            }
                             }
 
                             // The empty argument makes UpdatePositionQty rebuild every symbol from
@@ -1165,16 +1184,25 @@ namespace TQuoteOrderBox.ViewModels
         /// </summary>
         private void UnSubAll()
         {
+            List<string> list_unsub;
+            lock (this.list_sub_symbol)
+            {
+                list_unsub = this.list_sub_symbol.ToList();
+                this.list_sub_symbol.Clear();
+            }
             new Thread(() =>
             {
                 try
                 {
-                    foreach (var x in this.list_sub_symbol)
+                    lock (this.list_sub_symbol)
                     {
-                        this.QuoteService.UnSubSymbolEx(x, this.view.GetHashCode().ToString());
-                        this.QuoteService.UnSubGreeksEx(x, this.view.GetHashCode().ToString(), "");
+                        foreach (var x in list_unsub)
+                        {
+                            if (this.list_sub_symbol.Contains(x)) continue;
+                            this.QuoteService.UnSubSymbolEx(x, this.view.GetHashCode().ToString());
+                            this.QuoteService.UnSubGreeksEx(x, this.view.GetHashCode().ToString(), "");
+                        }
                     }
-                    this.list_sub_symbol.Clear();
                 }
                 catch (Exception ex)
                 {
