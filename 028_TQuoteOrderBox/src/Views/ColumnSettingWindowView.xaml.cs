@@ -20,10 +20,10 @@ namespace TQuoteOrderBox.Views
     public partial class ColumnSettingWindowView : Window, INotifyPropertyChanged
     {
         /// <summary>
-        /// Static, so every instance of this window shares one collection and one DataGrid source.
+        /// One collection per window instance, used as its DataGrid source.
         /// Each ReloadColumns or SetColumnSetting clears it and refills it for its own grid.
         /// </summary>
-        public static ObservableCollection<ColumnData> colDatas = new ObservableCollection<ColumnData>();
+        public ObservableCollection<ColumnData> colDatas = new ObservableCollection<ColumnData>();
         public event PropertyChangedEventHandler PropertyChanged;
 
         protected void Notify(string propName)

@@ -197,13 +197,13 @@ namespace TQuoteOrderBox.Views
             {
                 if (Group.ToString() == $"TQuoteOrderBox_ChangeColumnShowHide_Order{this.GetHashCode().ToString()}")
                 {
-                    this.ModifyColumnSetting(this.orderListView.dataGrid);
+                    this.ModifyColumnSetting(this.orderListView.dataGrid, (ColumnSettingWindowView)sender);
                     return;
                 }
                 else if (Group.ToString() == $"TQuoteOrderBox_ChangeColumnShowHide_Call{this.GetHashCode().ToString()}")
                 {
-                    this.ModifyColumnSetting(this.tQuoteView.dataGrid_Call);
-                    this.ModifyColumnSetting(this.tQuoteView.dataGrid_Put);
+                    this.ModifyColumnSetting(this.tQuoteView.dataGrid_Call, (ColumnSettingWindowView)sender);
+                    this.ModifyColumnSetting(this.tQuoteView.dataGrid_Put, (ColumnSettingWindowView)sender);
                     Func.SendMessage(this, MessageType.Broadcast, null, System.Windows.Threading.DispatcherPriority.ContextIdle, "TQuoteOrderBox_RestoreColumnSetting");
                     this.tQuoteView.SetScrollBarVisibility();
                     return;
@@ -260,7 +260,7 @@ namespace TQuoteOrderBox.Views
         /// <summary>
         /// 修改欄位顯示設定
         /// </summary>
-        public void ModifyColumnSetting(DataGrid datagrid)
+        public void ModifyColumnSetting(DataGrid datagrid, ColumnSettingWindowView win)
         {
             try
             {
@@ -268,7 +268,7 @@ namespace TQuoteOrderBox.Views
                 {
                     if (col is DataGridTextColumn item && item.Header != null)
                     {
-                        foreach (ColumnData cd in ColumnSettingWindowView.colDatas)
+                        foreach (ColumnData cd in win.colDatas)
                         {
                             if (item.Header.ToString() == cd.Name)
                             {
@@ -279,7 +279,7 @@ namespace TQuoteOrderBox.Views
                     }
                     else if (col is DataGridTemplateColumn itemt && itemt.Header != null)
                     {
-                        foreach (ColumnData cd in ColumnSettingWindowView.colDatas)
+                        foreach (ColumnData cd in win.colDatas)
                         {
                             if (itemt.Header.ToString() == cd.Name)
                             {
