@@ -686,18 +686,22 @@ namespace TQuoteOrderBox.Views
         private void UserControl_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             //視窗長度變化
-            if (timer_resize == null)
+            lock (timer_resize_lock)
             {
-                timer_resize = new System.Threading.Timer(new TimerCallback(DoSizeChanged), null, 500, 0);
-            }
-            else
-            {
-                timer_resize.Change(500, 0);
+                if (timer_resize == null)
+                {
+                    timer_resize = new System.Threading.Timer(new TimerCallback(DoSizeChanged), null, 500, 0);
+                }
+                else
+                {
+                    timer_resize.Change(500, 0);
+                }
             }
         }
 
         private double width_old = 0;
         System.Threading.Timer timer_resize;
+        private readonly object timer_resize_lock = new object();
 
         /// <summary>
         /// Runs on a thread-pool thread, so the UI work is posted through parent.sync. The first
@@ -708,10 +712,13 @@ namespace TQuoteOrderBox.Views
         {
             try
             {
-                if (timer_resize != null)
+                lock (timer_resize_lock)
                 {
-                    timer_resize.Dispose();
-                    timer_resize = null;
+                    if (timer_resize != null)
+                    {
+                        timer_resize.Dispose();
+                        timer_resize = null;
+                    }
                 }
 
                 parent.sync.Post(_ =>
