@@ -411,18 +411,19 @@ namespace CondOrderList.Views
             {
                 // 取得委託帳號
                 var accountList = OrderService.GetTradingAccount();
+                bool bFound = false;
                 foreach (TradingAccount item in accountList)
                 {
                     if (item.BrokerId == brokerID && item.AccountId == accountID)
                     {
                         // TradingAccount is set directly here, not through the combo box. If no
-                        // account matches, a previously set TradingAccount stays and the null
-                        // check passes.
+                        // account matches, nothing is saved or sent.
                         viewModel.TradingAccount = item;
+                        bFound = true;
                         break;
                     }
                 }
-                if (viewModel.TradingAccount == null)
+                if (!bFound || viewModel.TradingAccount == null)
                 {
                     return;
                 }
@@ -433,7 +434,10 @@ namespace CondOrderList.Views
                 {
                     return;
                 }
-                ApplyTemplate(template, false);
+                if (!ApplyTemplate(template, false))
+                {
+                    return;
+                }
                 // Saving is deferred to ContextIdle so bindings and the view model updates from
                 // ApplyTemplate settle first. SaveOrder returns the new order's guid, and only the
                 // order with that guid is sent.
