@@ -438,6 +438,8 @@ namespace CondOrderList.Views
                             else if (AutoChase == "0")
                                 chaseStrategyString += I4Framework.Func.GetResource("CondOrderList.NoChase", "").ToString();
 
+                            int orderQty;
+                            Int32.TryParse(OrderQty, out orderQty);
                             OrderData orderData = new OrderData()
                             {
                                 Guid = section,
@@ -453,7 +455,7 @@ namespace CondOrderList.Views
                                 QtyCondString = qtyCondString,
                                 OrderStrategyString = orderStrategyString,
                                 ChaseStrategyString = chaseStrategyString,
-                                OrderQty = Int32.Parse(OrderQty),
+                                OrderQty = orderQty,
                                 BuySell = BuySell,
                                 ColorSide = ColorSide,
                             };
