@@ -581,6 +581,11 @@ namespace FlashOrderBox.DataModels
 
                 this._lReference = value;
                 Notify();
+                Notify(nameof(ColorUnderlyingLast));
+                Notify(nameof(ColorLast));
+                Notify(nameof(ColorOpen));
+                Notify(nameof(ColorHigh));
+                Notify(nameof(ColorLow));
             }
         }
 
