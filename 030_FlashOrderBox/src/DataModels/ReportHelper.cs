@@ -42,7 +42,7 @@ namespace FlashOrderBox.DataModels
         private readonly ConcurrentDictionary<string, string> orderIDMap = new ConcurrentDictionary<string, string>();
 
         /// <summary>
-        /// Per-key price as last reported. RemoveByKey uses it to find the order's bucket in
+        /// Per-key price as first reported. RemoveByKey uses it to find the order's bucket in
         /// priceMap.
         /// </summary>
         public readonly ConcurrentDictionary<string, decimal> actualPriceMap = new ConcurrentDictionary<string, decimal>();
@@ -380,8 +380,8 @@ namespace FlashOrderBox.DataModels
             nonActualPriceMap.TryRemove(key, out _);
             triggerPriceMap.TryRemove(key, out _);
 
-            // RemoveOCOByKey looks up ocoPriceMap with the key itself, not an OCO reference. It
-            // also saves settings when its default flag is true.
+            // RemoveOCOByKey finds the OCO reference whose set holds the key. It also saves
+            // settings when its default flag is true.
             RemoveOCOByKey(key);
 
             keyset.Remove(key);
@@ -424,13 +424,14 @@ namespace FlashOrderBox.DataModels
 
         public void RemoveOCOByKey(string oco, bool UpdateSettingJson = true)
         {
-            if (ocoPriceMap.TryGetValue(oco, out var symbol_data))
+            string? ocoRef = ocoPriceMap.FirstOrDefault(p => p.Value.Contains(oco)).Key;
+            if (ocoRef != null && ocoPriceMap.TryGetValue(ocoRef, out var symbol_data))
             {
                 symbol_data.Remove(oco);
 
                 if (symbol_data.Count == 0)
                 {
-                    ocoPriceMap.TryRemove(oco, out _);
+                    ocoPriceMap.TryRemove(ocoRef, out _);
                 }
             }
             if (UpdateSettingJson)
@@ -514,6 +515,7 @@ namespace FlashOrderBox.DataModels
                                 stopPriceMap[nonActualPrice] = new HashSet<string>();
                             }
                             stopPriceMap[nonActualPrice].Add(key);
+                            nonActualPriceMap[key] = nonActualPrice;
                         }
 
                         if (Util.IsActual(stopTriggerPrice))
@@ -567,6 +569,7 @@ namespace FlashOrderBox.DataModels
                                     stopPriceMap[nonActualPrice] = new HashSet<string>();
                                 }
                                 stopPriceMap[nonActualPrice].Add(key);
+                                nonActualPriceMap[key] = nonActualPrice;
                             }
                         }
 
@@ -586,8 +589,8 @@ namespace FlashOrderBox.DataModels
                 }
             }
 
-            // Written on every call, new key or not.
-            actualPriceMap[key] = price;
+            // Kept from the first report, so removal finds the bucket the key was indexed under.
+            actualPriceMap.TryAdd(key, price);
 
             // A fresh report wipes out any pending quantity change for this key.
             changeQtyMap[key] = 0;
