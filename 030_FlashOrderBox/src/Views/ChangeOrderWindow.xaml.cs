@@ -372,17 +372,17 @@ namespace FlashOrderBox.Views
                             }
                         }
                         commonLogs.Debug("[New Order] 增量 qty=" + qty + " side=" + side + " OrderType=" + orderType + "PositionEffect=" + positionEffect + " TimeInForce=" + tif + " price=" + strPrice + "synthetic" + synthetic);
-                        // This path sends the full entered qty, not the difference. The -1 values
-                        // are passed as they stand.
+                        // This path sends the difference, as the single-order path does. The -1
+                        // values are passed as they stand.
                         if (qty > 0 && index < this.list_report.Count)
                         {
                             if (this.parent != null)
                             {
-                                this.parent.NewOrderStockFutureOption(qty, side, positionEffect, orderType, tif, strPrice, synthetic, -1, -1, -1);
+                                this.parent.NewOrderStockFutureOption(newOrderQty, side, positionEffect, orderType, tif, strPrice, synthetic, -1, -1, -1);
                             }
                             else if (this.parentLite != null)
                             {
-                                this.parentLite.NewOrderStockFutureOption(qty, side, positionEffect, orderType, tif, strPrice, synthetic, -1, -1, -1);
+                                this.parentLite.NewOrderStockFutureOption(newOrderQty, side, positionEffect, orderType, tif, strPrice, synthetic, -1, -1, -1);
                             }
                         }
                     }

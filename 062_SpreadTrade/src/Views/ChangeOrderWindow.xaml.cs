@@ -280,9 +280,9 @@ namespace SpreadTrade.Views
                             + "synthetic" + synthetic.ToString(), 270);
                         if (qty > 0 && targetIndex < list_report.Count())
                         {
-                            // The full entered quantity is passed, not delta, and the order terms
-                            // read from the matching order are only logged.
-                            parent.NewSpreadOrder(qty, side, parent.strRpWinPrice);
+                            // The difference is passed, as the single-order path does; the order
+                            // terms read from the matching order are only logged.
+                            parent.NewSpreadOrder(delta, side, parent.strRpWinPrice);
                         }
 
 
