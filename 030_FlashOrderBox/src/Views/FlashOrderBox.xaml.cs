@@ -212,7 +212,7 @@ namespace FlashOrderBox.Views
                                 decimal.TryParse(price, out dPrice);
                                 // This reads .Value.Value, so the spinner must hold a value here
                                 // or the call throws and is logged without sending.
-                                int tick = intUpDown_stl_tick.Value.Value;
+                                int tick = Dispatcher.Invoke(() => intUpDown_stl_tick.Value.Value);
                                 if (order.BSType == BSType.Buy)
                                 {
                                     dPrice = Util.GetPriceByTick(this.Symbol, dPrice, -tick);
@@ -302,7 +302,7 @@ namespace FlashOrderBox.Views
                                 order.StopPrice = price;
                                 decimal dPrice2 = 0;
                                 decimal.TryParse(price, out dPrice2);
-                                int tick2 = intUpDown_stl_tick.Value.Value;
+                                int tick2 = Dispatcher.Invoke(() => intUpDown_stl_tick.Value.Value);
                                 if (order.BSType == BSType.Buy)
                                 {
                                     dPrice2 = Util.GetPriceByTick(this.Symbol, dPrice2, -tick2);
@@ -691,6 +691,7 @@ namespace FlashOrderBox.Views
                         catch (Exception e3)
                         {
                             commonLogs.Error($"{e3.Message}{Environment.NewLine}{e3.StackTrace}");
+                            return;
                         }
                         // Defaults to allowing the send, so orders that skip the cost check go
                         // through.
