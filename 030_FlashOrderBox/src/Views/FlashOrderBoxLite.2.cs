@@ -76,10 +76,10 @@ namespace FlashOrderBox.Views
                         spInfos.Add(m_tradingAccount.BrokerId + "-" + m_tradingAccount.AccountId);
                     }
 
-                    // A report from an account outside the selected set ends the whole batch, not
-                    // just this report, so the grid refresh below is skipped as well.
+                    // A report from an account outside the selected set is skipped; the rest of
+                    // the batch is still handled.
                     if (spInfos.Contains(report.BrokerID + "-" + report.Account) == false)
-                        return;
+                        continue;
 
                     // A report matches when its symbol is either the widget symbol or its
                     // HOT-converted form.
