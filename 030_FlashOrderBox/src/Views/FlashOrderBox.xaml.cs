@@ -34,6 +34,7 @@ namespace FlashOrderBox.Views
     /// </summary>
     public partial class FlashOrderBoxView : Puzzle.Predefine.Domains.SimpleSymbolWidget
     {
+        private readonly object tradeCostLock = new object();
         /// <summary>
         /// Builds one order from a price-ladder action and sends it on a new worker thread, then
         /// sends any follow-up strategy orders chosen by ATM_Strategy. Every exit path, including
@@ -694,7 +695,11 @@ namespace FlashOrderBox.Views
                             return;
                         }
                         // Defaults to allowing the send, so orders that skip the cost check go
-                        // through.
+                        // through. The field is shared, so orders on separate threads take the
+                        // check one at a time under a lock.
+                        bool tradeCostOk;
+                        lock (tradeCostLock)
+                        {
                         checkTradeCostResult = true;
                         // The cost check runs only for sells when CheckTradeCost is "1". An empty
                         // UserOrderID skips the wait and the order is sent.
@@ -721,7 +726,9 @@ namespace FlashOrderBox.Views
                                 Done.WaitOne();
                             }
                         }
-                        if (!checkTradeCostResult)
+                        tradeCostOk = checkTradeCostResult;
+                        }
+                        if (!tradeCostOk)
                         {
                             ClearATMStrategyUID();
                             return;

@@ -17,6 +17,7 @@ namespace FlashOrderBox.Views
     public partial class FlashOrderBoxLite
     {
         #region 下單邏輯
+        private readonly object tradeCostLock = new object();
         /// <summary>
         /// 群組下單 GrpAcctOrdType 群組下單類型 SyncOrdQty 持倉數量
         /// </summary>
@@ -499,12 +500,16 @@ namespace FlashOrderBox.Views
                         catch (Exception exception)
                         {
                             commonLogs.Error(exception.Message + Environment.NewLine + exception.StackTrace);
+                            return;
                         }
                         #endregion
 
                         // This defaults to true so orders that skip the trade-cost check are sent.
-                        // It is a shared field, so two orders running at once on separate threads
-                        // can overwrite each other's result.
+                        // It is a shared field, so orders on separate threads take the check one
+                        // at a time under a lock.
+                        bool tradeCostOk;
+                        lock (tradeCostLock)
+                        {
                         this.checkTradeCostResult = true;//TC黑名单检查结果
                         #region 后端交易风险检查结果对话框
                         // The trade-cost check runs only when the setting is "1" and only for sell
@@ -543,7 +548,9 @@ namespace FlashOrderBox.Views
                             }
                         }
                         #endregion
-                        if (!this.checkTradeCostResult)
+                        tradeCostOk = this.checkTradeCostResult;
+                        }
+                        if (!tradeCostOk)
                         {
                             return;
                         }
