@@ -352,8 +352,10 @@ namespace FlashOrderBox.Views
                 // digits after the point, for example 0.05 gives 2 and 1 gives 0.
                 digit_len = -1;
                 ticksize = 0.01M;
-                if (decimal.TryParse(strQuotePrice, out ticksize))
+                decimal parsedTick;
+                if (decimal.TryParse(strQuotePrice, out parsedTick))
                 {
+                    ticksize = parsedTick;
                     string tempTxt = ticksize.ToString();
                     if (tempTxt.IndexOf('.') > 0)
                     {
