@@ -24,7 +24,7 @@ namespace FlashOrderBox.Views
             SelectedAccount.LongAvgPrice = position.LongAvgPrice;
             SelectedAccount.LongAvgPriceString = position.LongAvgPriceString;
 
-            SelectedAccount.OpenPrice = position.LongAvgPrice;
+            SelectedAccount.OpenPrice = position.OpenPrice;
             SelectedAccount.OpenPriceString = position.OpenPriceString;
             SelectedAccount.ShortQty = position.SumShortQty;
             SelectedAccount.LongQty = position.SumLongQty;

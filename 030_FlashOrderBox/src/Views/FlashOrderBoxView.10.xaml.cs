@@ -37,9 +37,7 @@ namespace FlashOrderBox.Views
             SelectedAccount.ShortAvgPriceString = position.ShortAvgPriceString;
             SelectedAccount.LongAvgPrice = position.LongAvgPrice;
             SelectedAccount.LongAvgPriceString = position.LongAvgPriceString;
-            // OpenPrice takes the long average price, while OpenPriceString comes from the
-            // position's own open price.
-            SelectedAccount.OpenPrice = position.LongAvgPrice;
+            SelectedAccount.OpenPrice = position.OpenPrice;
             SelectedAccount.OpenPriceString = position.OpenPriceString;
             SelectedAccount.ShortQty = position.SumShortQty;
             SelectedAccount.LongQty = position.SumLongQty;
