@@ -857,7 +857,10 @@ namespace FlashOrderBox.Views
                             end = DateTime.Parse(string.Format("{0:yyyy/MM/dd} {1}:00", now, end.ToString("HH:mm")));
                             if (end < start)
                             {
-                                end = end.AddDays(1);
+                                if (now <= end)
+                                    start = start.AddDays(-1);
+                                else
+                                    end = end.AddDays(1);
                             }
 
                             if (now >= start && now <= end)
