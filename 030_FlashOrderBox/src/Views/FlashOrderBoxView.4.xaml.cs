@@ -549,15 +549,15 @@ namespace FlashOrderBox.Views
                             // A pending broker/account pair, stored earlier in m_broker and
                             // m_account, takes priority over the selected account when it can
                             // trade the current symbol. The pair is used once and then cleared,
-                            // whether or not it matched. This branch reads symbolInfo without a
-                            // null check.
+                            // whether or not it matched. While symbolInfo is unresolved, no
+                            // pending account matches.
                             if (!string.IsNullOrEmpty(m_broker) && !string.IsNullOrEmpty(m_account))
                             {
                                 commonLogs.Debug(this, "[OnEventPlatformMessage] m_broker=" + m_broker + " m_account=" + m_account);
 
                                 foreach (var item in TradeAPI.GetTradingAccount())
                                 {
-                                    if (item.BrokerId == m_broker && item.AccountId == m_account)
+                                    if (symbolInfo != null && item.BrokerId == m_broker && item.AccountId == m_account)
                                     {
                                         if (item.OrderExchange == symbolInfo.ExchangeInfo.Code ||
                                     item.OrderExchange.Split(new char[1] { ':' }).Contains(symbolInfo.ExchangeInfo.Code))
