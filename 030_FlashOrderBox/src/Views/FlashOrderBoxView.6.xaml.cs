@@ -109,7 +109,7 @@ namespace FlashOrderBox.Views
                     {
                         // The raw difference is scaled down by 10^10 for display. For example, a
                         // raw difference of 50000000000 shows as 5.
-                        QuoteSummary.Spread = ((decimal)(quote.Bid - quote.Ask) / 10000000000m).ToString();
+                        QuoteSummary.Spread = ((decimal)(quote.Ask - quote.Bid) / 10000000000m).ToString();
                     }
                     else
                     {
@@ -371,6 +371,7 @@ namespace FlashOrderBox.Views
                         // fills it from trade prices, depending on isFirstSetPrice.
                         if (isFirstQuote)
                         {
+                            isFirstQuote = false;
                             if (isFirstSetPrice)
                             {
                                 UpdateListPriceUnit(nCenterPrice, quote.Symbol);
