@@ -163,9 +163,9 @@ namespace FlashOrderBox.Views
                         {
                             //修改价格
                             List<ExecutionReport> list = new List<ExecutionReport>();
-                            if (dict_bid_merge_price.ContainsKey(ChangeOrderPrice))
+                            if (dict_ask_merge_price.ContainsKey(ChangeOrderPrice))
                             {
-                                foreach (decimal k in dict_bid_merge_price[ChangeOrderPrice])
+                                foreach (decimal k in dict_ask_merge_price[ChangeOrderPrice])
                                 {
                                     list.AddRange(reportHelper.GetExecutionReportList(Convert.ToDecimal(k)).Where(r => r.Side == 2));
                                 }

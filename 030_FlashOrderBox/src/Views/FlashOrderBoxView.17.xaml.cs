@@ -114,9 +114,9 @@ namespace FlashOrderBox.Views
                         {
                             List<ExecutionReport> list = new List<ExecutionReport>();
 
-                            if (dict_bid_merge_price.ContainsKey(ChangeOrderPrice))
+                            if (dict_ask_merge_price.ContainsKey(ChangeOrderPrice))
                             {
-                                foreach (decimal p in dict_bid_merge_price[ChangeOrderPrice])
+                                foreach (decimal p in dict_ask_merge_price[ChangeOrderPrice])
                                 {
                                     foreach (ExecutionReport er in reportHelper.GetExecutionReportList(p))
                                     {

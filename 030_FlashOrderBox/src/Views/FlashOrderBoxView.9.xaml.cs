@@ -289,9 +289,9 @@ public partial class FlashOrderBoxView : SimpleSymbolWidget
 				{
 					List<ExecutionReport> list_report = new List<ExecutionReport>();
 					//从两个价格相同的集合合并取出列表
-					if (dict_bid_merge_price.ContainsKey(ChangeOrderPrice))
+					if (dict_ask_merge_price.ContainsKey(ChangeOrderPrice))
 					{
-						foreach (decimal p in dict_bid_merge_price[ChangeOrderPrice])
+						foreach (decimal p in dict_ask_merge_price[ChangeOrderPrice])
 						{
 							foreach (ExecutionReport r in reportHelper.GetExecutionReportList(p))
 							{
@@ -813,9 +813,9 @@ public partial class FlashOrderBoxView : SimpleSymbolWidget
 				}
 				if (!l_account.Contains(report.BrokerID + "-" + report.Account))
 				{
-					// One report from another account stops the whole set, so later reports are
-					// not handled and the grid is not refreshed.
-					return;
+					// A report from another account is skipped; later reports are still handled
+					// and the grid is refreshed.
+					continue;
 				}
 				string alterSymbol = ConvertFromHOT(this.Symbol);
 				if (report.Symbol == Symbol || report.Symbol == alterSymbol)
