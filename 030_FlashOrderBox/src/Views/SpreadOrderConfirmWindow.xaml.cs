@@ -121,12 +121,15 @@ namespace FlashOrderBox.Views
                 text_multiple.Text = parent.viewModel.OrderMultiple.ToString();
                 text_price.Text = Price;
                 // Symbol, Qty, OnlyCalc and TimeInForce are parallel comma lists indexed by leg.
-                // The loop is driven by the symbol count, so a shorter list throws
-                // IndexOutOfRangeException at the missing index.
+                // The loop is driven by the symbol count, and a shorter list is padded with null
+                // entries, which act as missing values.
                 string[] sym = list_sym.Split(',');
                 string[] qty = list_qty.Split(',');
                 string[] onlyCalc = onlycalc.Split(',');
                 string[] tif = timeInForce.Split(',');
+                Array.Resize(ref qty, Math.Max(qty.Length, sym.Length));
+                Array.Resize(ref onlyCalc, Math.Max(onlyCalc.Length, sym.Length));
+                Array.Resize(ref tif, Math.Max(tif.Length, sym.Length));
                 for (int index = 0; index < sym.Length; index++)
                 {
                     // Legs marked "1" in OnlyCalc are left out of the dialog.
