@@ -42,6 +42,10 @@ namespace AutoHedge
 				{
 					HedgePoolList.Remove(_hedgePoolDict[dictkey]);
 				}
+				else
+				{
+					_hedgePoolListTemp.Remove(_hedgePoolDict[dictkey]);
+				}
 				_hedgePoolDict.Remove(dictkey);
 			}
 
@@ -61,6 +65,10 @@ namespace AutoHedge
 				// A known key updates the stored row in place, so the bound row keeps its
 				// identity.
 				_hedgePoolDict[dictkey].update(hp);
+				if (isLast && HedgePoolList == null)
+				{
+					HedgePoolList = _hedgePoolListTemp;
+				}
 			}
 			else
 			{
