@@ -42,6 +42,10 @@ namespace AutoHedge
 				{
 					PositionList.Remove(_positionDict[dictkey]);
 				}
+				else
+				{
+					_positionListTemp.Remove(_positionDict[dictkey]);
+				}
 				_positionDict.Remove(dictkey);
 			}
 
@@ -61,6 +65,10 @@ namespace AutoHedge
 				// A known key updates the stored row in place, so the bound row keeps its identity
 				// and the incoming report object is dropped.
 				_positionDict[dictkey].update(report);
+				if (isLast && PositionList == null)
+				{
+					PositionList = _positionListTemp;
+				}
 			}
 			else
 			{

@@ -137,6 +137,23 @@ namespace FrontEnd.Tests.AutoHedgeModule
         }
 
         [Fact]
+        public void BatchLists_ARowRemovedBeforeTheLastReportStaysOut_ALastReportOfAKnownKeyPublishes()
+        {
+            var pools = new HedgePoolLists<HedgePool>();
+            pools.Feed(Pool("R1"), "R1", false);
+            pools.Feed(Pool("R2"), "R2", false);
+            pools.Remove(Pool("R1"), "R1", false);
+            pools.Feed(Pool("R2"), "R2", true);
+            Assert.Equal(new[] { "R2" }, pools.HedgePoolList.Select(p => p.ReportID));
+
+            var positions = new PositionLists<Position>();
+            positions.Feed(new Position { Key = "K1" }, "", false);
+            positions.Remove(new Position { Key = "K1" }, "", false);
+            positions.Feed(new Position { Key = "K1", Quantity = 1 }, "", true);
+            Assert.Single(positions.PositionList);
+        }
+
+        [Fact]
         public void PositionLists_KeepOneRowPerPositionKey()
         {
             var lists = new PositionLists<Position>();
