@@ -88,6 +88,18 @@ namespace FrontEnd.Tests.AutoHedgeModule
         }
 
         [Fact]
+        public void NewHedgeOrder_IsPlacedWithTheOrderAccountsBrokerAndLogin()
+        {
+            var vm = Create();
+            vm.SelectedMonitorAccount = vm.Accounts[0];
+            vm.SelectedOrderAccount = new TradingAccount { BrokerId = "B2", LoginId = "L2", AccountId = "O2" };
+            vm.MonitorSecurity = new ClassTypeInfo { Code = "510050", ExchangeInfo = new Puzzle.Predefine.Domains.Services.Quote.ExchangeInfo { Code = "SSE" } };
+            vm.SymbolInfo = new SymbolInfoBase { Symbol = "TC.S.SSE.510050" };
+            vm.AcceptCommand.Execute(null);
+            Assert.Equal(new[] { "B1", "L1", "B2", "L2", "O2" }, new[] { sent.BrokerID, sent.LoginID, sent.OrderBrokerID, sent.OrderLoginID, sent.OrderAccount });
+        }
+
+        [Fact]
         public void ManageHedgeOrders_RowCommandsAndTheSelectedRowsGoToTheOrderService()
         {
             var vm = Create();

@@ -205,6 +205,8 @@ namespace AutoHedgeModule.ViewModels
             if(SelectedPool.MonitorAccount == pos.AccountID)
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(() =>
                 {
+                    if (Positions == null)
+                        return;
                     // A position whose quantity, long and short totals are all zero is treated as
                     // closed and removed.
                     if (pos.Quantity == 0 & pos.SumLongQty == 0 & pos.SumShortQty==0)
@@ -225,6 +227,8 @@ namespace AutoHedgeModule.ViewModels
         {
             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(() =>
             {
+                if (HedgePools == null)
+                    return;
                 // Status 0 removes the rule row. Any other status adds or updates it.
                 if (hpool.Status == 0)
                 {
@@ -334,8 +338,8 @@ namespace AutoHedgeModule.ViewModels
             order.DataType = 2;
             order.BrokerID = SelectedMonitorAccount.BrokerId;
             order.LoginID = SelectedMonitorAccount.LoginId;
-            order.OrderLoginID = SelectedMonitorAccount.LoginId;
-            order.OrderBrokerID = SelectedMonitorAccount.BrokerId;
+            order.OrderLoginID = SelectedOrderAccount.LoginId;
+            order.OrderBrokerID = SelectedOrderAccount.BrokerId;
 
             order.MonitorAccount = SelectedMonitorAccount.AccountId;
             order.MonitorSecurity = GetSecurityCode(MonitorSecurity);
