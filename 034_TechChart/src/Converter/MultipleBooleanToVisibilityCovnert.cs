@@ -6,8 +6,8 @@ using System.Windows.Data;
 namespace TechChart.Converter
 {
     /// <summary>
-    /// Collapses the bound element unless at least one bound value is true; every value must be a
-    /// boxed bool or the cast throws.
+    /// Collapses the bound element unless at least one bound value is true; values that are not a
+    /// boxed bool count as false.
     /// </summary>
     public class MultipleBooleanToVisibilityCovnert : IMultiValueConverter
     {
@@ -21,9 +21,8 @@ namespace TechChart.Converter
             {
                 for (int i = 0; i < values.Length; i++)
                 {
-                    // OR-accumulates instead of returning early, so every value is still cast and
-                    // a non-bool anywhere throws.
-                    isAnyTrue |= (bool)values[i];
+                    // OR-accumulates instead of returning early; a non-bool value counts as false.
+                    isAnyTrue |= values[i] is bool && (bool)values[i];
                 }
 
                 if (isAnyTrue)
