@@ -269,11 +269,13 @@ namespace SpreadTechChart.Utilities
             }
             for (int index = 0; index < plusDM.Count; index++)
             {
-                if (!(plusDM[index] > minusDM[index]) || !(plusDM[index] > 0d))
+                double plus = plusDM[index];
+                double minus = minusDM[index];
+                if (!(plus > minus) || !(plus > 0d))
                 {
                     plusDM[index] = 0d;
                 }
-                if (!(plusDM[index] < minusDM[index]) || !(minusDM[index] > 0d))
+                if (!(plus < minus) || !(minus > 0d))
                 {
                     minusDM[index] = 0d;
                 }
