@@ -387,7 +387,7 @@ namespace TechChart.ViewModels.ChartPanes
 
         private void OnAnnotationSelected(object sender, EventArgs e)
         {
-            ParentViewModel.SelectedAnnotation = null;
+            ParentViewModel.SelectedAnnotation = sender as IAnnotationViewModel;
             ParentViewModel.IsEditPanelVisible = ParentViewModel.SelectedAnnotation != null;
         }
 
