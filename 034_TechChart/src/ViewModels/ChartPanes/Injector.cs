@@ -47,7 +47,7 @@ namespace TechChart.ViewModels.ChartPanes
 
         public static void SetPassSurfaceToViewModel(DependencyObject element, ISuspendable value)
         {
-            element.SetValue(PassSurfaceToViewModelProperty, value);
+            element.SetValue(PassSurfaceToViewModelProperty, value != null);
         }
 
         public static bool GetPassSurfaceToViewModel(DependencyObject element)
