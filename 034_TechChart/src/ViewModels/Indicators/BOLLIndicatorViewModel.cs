@@ -557,6 +557,7 @@ namespace TechChart.ViewModels.Indicators
                 // Period and SubTitle are set last, after the styles are applied.
                 Period = period;
                 SubTitle = Period.ToString();
+                UpdateData();
             }
             catch (Exception ex)
             {

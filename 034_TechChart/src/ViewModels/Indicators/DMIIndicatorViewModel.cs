@@ -519,10 +519,10 @@ namespace TechChart.ViewModels.Indicators
                 (SeriesNameToAnnotationDict[_minusDIString] as HorizontalLineAnnotationViewModel).Foreground = new SolidColorBrush(GlobalFunction.CalculateForegroundColor(minusDIColor));
                 (SeriesNameToAnnotationDict[_adxString] as HorizontalLineAnnotationViewModel).Foreground = new SolidColorBrush(GlobalFunction.CalculateForegroundColor(adxColor));
 
-                // This method does not call UpdateData. The series keep the values computed with
-                // the previous period until something recalculates them.
+                // The series are recomputed for the restored period.
                 Period = period;
                 SubTitle = Period.ToString();
+                UpdateData();
             }
             catch (Exception ex)
             {

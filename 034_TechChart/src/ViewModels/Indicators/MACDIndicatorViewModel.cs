@@ -565,8 +565,8 @@ namespace TechChart.ViewModels.Indicators
                 {
                     signalSetting.Value = signalPeriod;
                 }
-                // Unlike OnEditSetting, this does not call UpdateData after changing the periods,
-                // so the data already plotted keeps the old periods until the next update.
+                // Like OnEditSetting, this calls UpdateData after changing the periods, so the
+                // restored periods take effect at once.
                 OnVisibleChanged();
                 _MACDLineRenderableSeriesViewModel.Stroke = macdLineColor;
                 _MACDLineRenderableSeriesViewModel.StrokeThickness = thickness;
@@ -587,7 +587,7 @@ namespace TechChart.ViewModels.Indicators
                 SlowPeriod = slowPeriod;
                 SignalPeriod = signalPeriod;
                 SubTitle = string.Format("{0}  {1}  {2}", FastPeriod, SlowPeriod, SignalPeriod);
-
+                UpdateData();
             }
             catch (Exception ex)
             {
