@@ -309,7 +309,7 @@ namespace TechChart.ViewModels.Indicators
                         }
                         else if (i == 1)
                         {
-                            fromParent.AddYAxis(axisId, Title, true, AxisAlignment.Left, new YAxisLabelProviderRaw(fromParent.Indicators[i].ValueFormat, fromParent.Indicators[i] is VolumnIndicatorViewModel));
+                            fromParent.AddYAxis(axisId, fromParent.Indicators[i].Title, true, AxisAlignment.Left, new YAxisLabelProviderRaw(fromParent.Indicators[i].ValueFormat, fromParent.Indicators[i] is VolumnIndicatorViewModel));
                             foreach (var series in fromParent.Indicators[i].RenderableSeriesViewModels)
                             {
                                 series.YAxisId = axisId;
