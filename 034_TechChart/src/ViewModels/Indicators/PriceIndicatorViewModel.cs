@@ -535,6 +535,7 @@ namespace TechChart.ViewModels.Indicators
                             if (sourceKDataModelDict.Count > 0)
                             {
                                 // 資料序列開始批次更新
+                                lock (seriesObject)
                                 using (dataSeries.SuspendUpdates())
                                 {
                                     // 序列移除空白假資料
@@ -799,6 +800,7 @@ namespace TechChart.ViewModels.Indicators
                 SortedDictionary<DateTime, KDataModel> sortedDict = new SortedDictionary<DateTime, KDataModel>(concurDict);
 
                 // 原始資料
+                lock (seriesObject)
                 using (dataSeries.SuspendUpdates())
                 {
                     // 清除原始K棒資料
