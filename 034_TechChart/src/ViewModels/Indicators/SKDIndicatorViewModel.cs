@@ -385,8 +385,8 @@ namespace TechChart.ViewModels.Indicators
                 if (percentKModel != null) { percentKModel.Value = percentK; }
                 if (percentDModel != null) { percentDModel.Value = percentD; }
 
-                // Unlike OnEditSetting, this does not call UpdateData. The new Period, %K and %D
-                // take effect on the next data update.
+                // Like OnEditSetting, this calls UpdateData, so the new Period, %K and %D
+                // take effect at once.
                 OnVisibleChanged();
                 _skLineRenderableSeriesViewModel.Stroke = skLineColor;
                 _skLineRenderableSeriesViewModel.StrokeThickness = thickness;
@@ -402,6 +402,7 @@ namespace TechChart.ViewModels.Indicators
                 PercentK = percentK;
                 PercentD = percentD;
                 SubTitle = $"{Period}  {PercentK}  {PercentD}";
+                UpdateData();
             }
             catch (Exception ex)
             {
