@@ -2732,7 +2732,10 @@ namespace TechChart.ViewModels
                     // the switch. Either the HV replacement or RV with its new parameters is
                     // subscribed again below.
                     TechChartModule.QuoteService.UnSubUserDefine(e.SubInfo.Symbol, e.SubInfo.Param);
-                    _realTimeSubInfos.Remove(e.SubInfo);
+                    lock (_realTimeSubInfosLock)
+                    {
+                        _realTimeSubInfos.Remove(e.SubInfo);
+                    }
 
                     var pane = e.ParentChartPane;
 
@@ -2970,9 +2973,8 @@ namespace TechChart.ViewModels
                 Tuple<DateTime, DateTime> dateTimeTuple;
                 if (subInfo.SubDataType == SubDataType.RV)
                 {
-                    // RV steps by twice NextSubDays and passes a start that is after StartTime
-                    // rather than before it.
-                    dateTimeTuple = GlobalFunction.GetSymbolSubTimes(subInfo.Symbol, subInfo.StartTime.AddDays(subInfo.NextSubDays * 2), subInfo.NextSubDays * 2);
+                    // RV steps by twice NextSubDays, anchored on the day before StartTime.
+                    dateTimeTuple = GlobalFunction.GetSymbolSubTimes(subInfo.Symbol, subInfo.StartTime.AddDays(-1), subInfo.NextSubDays * 2);
                 }
                 else
                 {
@@ -3974,6 +3976,7 @@ namespace TechChart.ViewModels
                             // The field is written directly so the saved history type is restored
                             // without the setter's reload and adjustment request.
                             _historyDataTypeIndex = int.Parse(dictionary["HistoryDataTypeIndex"]);
+                            _historyDataType = (HistoryDataType)_historyDataTypeIndex;
                             IsShowOverview = bool.Parse(dictionary["IsShowOverview"]);
                             IsZoomModeEnable = bool.Parse(dictionary["IsZoomModeEnable"]);
                             IsPanModeEnable = bool.Parse(dictionary["IsPanModeEnable"]);
