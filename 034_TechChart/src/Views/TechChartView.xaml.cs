@@ -79,7 +79,7 @@ namespace TechChart.Views
         {
             // The match is a substring test, so a cleared symbol contained in the current symbol
             // also starts the reload timer.
-            if (graphViewModel.Symbol.Contains(symbol))
+            if (!string.IsNullOrEmpty(graphViewModel.Symbol) && graphViewModel.Symbol.Contains(symbol))
             {
                 WriteLog($"symbol:{symbol}");
                 subSecurityClearTimer.Start();
@@ -364,19 +364,29 @@ namespace TechChart.Views
                     // isInit is true, the spin normally returns at once.
                     SpinWait.SpinUntil(() => isInit);
                     isInit = false;
-                    var symbol = symbolInfoBase.Symbol;
-                    var name = symbolInfoBase.Name;
-                    // ApplySymbol has to run on the UI thread and finish before
-                    // graphViewModel.Initialize runs on this background task.
-                    Application.Current.Dispatcher.Invoke(new Action(() =>
+                    try
                     {
-                        ApplySymbol(symbolInfoBase);
-                    }));
-                    graphViewModel.Initialize(symbol, name);
-                    isInit = true;
-                    // Clearing initTask last reopens Initialize. If an exception is thrown before
-                    // this point, both flags stay stuck and no later Initialize runs.
-                    initTask = null;
+                        var symbol = symbolInfoBase.Symbol;
+                        var name = symbolInfoBase.Name;
+                        // ApplySymbol has to run on the UI thread and finish before
+                        // graphViewModel.Initialize runs on this background task.
+                        Application.Current.Dispatcher.Invoke(new Action(() =>
+                        {
+                            ApplySymbol(symbolInfoBase);
+                        }));
+                        graphViewModel.Initialize(symbol, name);
+                    }
+                    catch (Exception ex)
+                    {
+                        WriteLog($"{ex}", true);
+                    }
+                    finally
+                    {
+                        isInit = true;
+                        // Clearing initTask last reopens Initialize, also when an exception
+                        // was thrown above.
+                        initTask = null;
+                    }
                 });
                 initTask.Start();
             }
@@ -390,6 +400,11 @@ namespace TechChart.Views
         public override void Dispose()
         {
             // The view model is disposed before the base class, and it is not used after this.
+            TechChartModule.QuoteService.OnSubSecurityClear -= OnSubSecurityClear;
+            changeSymbolPlatform?.Unsubscribe(OnChangeSymbol);
+            subSecurityClearTimer.Stop();
+            subSecurityClearTimer.Elapsed -= SubSecurityClearTimer_Elapsed;
+            subSecurityClearTimer.Dispose();
             graphViewModel.Dispose();
             base.Dispose();
         }

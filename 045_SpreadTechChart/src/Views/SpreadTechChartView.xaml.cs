@@ -53,8 +53,7 @@ namespace SpreadTechChart.Views
             spreadInfoView.SetParentView(this);
             spreadTradePanelView.SetParentView(this);
 
-            // Registered in the constructor and never removed in Dispose, so the quote service
-            // keeps a reference to this view for as long as it lives.
+            // Registered in the constructor and removed in Dispose.
             SpreadTechChartModule.QuoteService.OnSubSecurityClear += OnSubSecurityClear;
             changeSymbolPlatform = SpreadTechChartModule.EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.ChangeSymbol);
 
@@ -176,7 +175,7 @@ namespace SpreadTechChart.Views
         {
             // Contains is a substring test when Symbol is a string, so a cleared symbol that is
             // part of the chart's symbol text also triggers a reload.
-            if (SpreadTechChartGraphViewModel.Symbol.Contains(symbol))
+            if (!string.IsNullOrEmpty(SpreadTechChartGraphViewModel.Symbol) && SpreadTechChartGraphViewModel.Symbol.Contains(symbol))
             {
                 WriteLog($"symbol:{symbol}", callerName: "OnSubSecurityClear");
                 ReloadChart(symbol);
@@ -522,6 +521,8 @@ namespace SpreadTechChart.Views
         {
             Func.UnRegisterMessage(this, "SpreadSetting_UpdateOrderSpread");
             Func.UnRegisterMessage(this, "SpreadTechChart_ChangeShowOrderConfirmWindow");
+            SpreadTechChartModule.QuoteService.OnSubSecurityClear -= OnSubSecurityClear;
+            changeSymbolPlatform?.Unsubscribe(OnChangeSymbol);
             SpreadTechChartGraphViewModel.Dispose();
             SpreadInfoViewModel.Dispose();
             SpreadTradePanelViewModel.Dispose();
