@@ -73,6 +73,8 @@ namespace PaperTradeDataSetting.Views {
                 PaperTradeDataSetting.PaperTradeDataSettingModule.QuoteService.UnSubSymbol(item);
             }
             viewModel.UnSetService();
+            if (this.eventPlatform != null) this.eventPlatform.Unsubscribe(OnEventPlatformMessage);
+            if (this.eventPlatformSymbolSelected != null) this.eventPlatformSymbolSelected.Unsubscribe(OnSymbolSelected);
         }
 
         public System.Guid GetChannelId() {
@@ -87,6 +89,7 @@ namespace PaperTradeDataSetting.Views {
             this.eventPlatform = this.eventPlatformFactory.FetchEventPlatform(this.channel.ToString());
             this.eventPlatform.Subscribe(OnEventPlatformMessage);
 
+            if (this.eventPlatformSymbolSelected != null) this.eventPlatformSymbolSelected.Unsubscribe(OnSymbolSelected);
             this.eventPlatformSymbolSelected = this.eventPlatformFactory.FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.SymbolSelected);
             this.eventPlatformSymbolSelected.Subscribe(OnSymbolSelected); 
         }
