@@ -265,7 +265,7 @@ namespace PositionTracker
 						// empty cell.
 						if (column is DataGridTemplateColumn dataGridTemplateColumn && dataGridTemplateColumn.Visibility == Visibility.Visible && dataGridTemplateColumn.DisplayIndex == j)
 						{
-							if (j > 0)
+							if (flag)
 							{
 								text += ",";
 							}
@@ -273,13 +273,18 @@ namespace PositionTracker
 							int num = dataGrid.Columns.IndexOf(dataGridTemplateColumn);
 							for (int l = 0; l < dataGrid.Items.Count; l++)
 							{
+								if (!(dataGrid.Items[l] is PositionData pd) || !pd.IsVisibility)
+								{
+									continue;
+								}
 								string text2 = list[l];
-								if (j > 0)
+								if (flag)
 								{
 									text2 += ",";
 								}
 								list[l] = text2;
 							}
+							flag = true;
 							break;
 						}
 					}
@@ -289,7 +294,10 @@ namespace PositionTracker
 				saveFileDialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 				saveFileDialog.Title = Func.GetResource("TradeReport.k62", "Export CSV").ToString();
 				saveFileDialog.FileName = name + ".csv";
-				saveFileDialog.ShowDialog();
+				if (saveFileDialog.ShowDialog() != true)
+				{
+					return;
+				}
 				string text3 = "";
 				if (saveFileDialog.FileName != "")
 				{
@@ -336,7 +344,7 @@ namespace PositionTracker
 				System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
 				foreach (DataGridColumn column in dataGrid.Columns)
 				{
-					if (column.Visibility == Visibility.Visible)
+					if (column.Visibility == Visibility.Visible && dataGrid.Columns.IndexOf(column) > 0)
 					{
 						if (stringBuilder.Length == 0)
 						{
@@ -352,7 +360,8 @@ namespace PositionTracker
 				foreach (PositionTracker.DataModels.PositionSummary item in dataGrid.Items)
 				{
 					// Row cells come from columns 1 onward; column 0 is never read for data,
-					// although its header is included when visible.
+					// and its header is left out as well.
+					bool first = true;
 					for (int i = 0; i < dataGrid.Columns.Count - 1; i++)
 					{
 						int num = i + 1;
@@ -387,9 +396,10 @@ namespace PositionTracker
 								text = value.ToString().Replace(",", "");
 							}
 						}
-						if (i == 0)
+						if (first)
 						{
 							stringBuilder.Append(text);
+							first = false;
 						}
 						else
 						{
@@ -405,8 +415,7 @@ namespace PositionTracker
 					Title = Func.GetResource("TradeReport.k62", "Export CSV").ToString(),
 					FileName = name + ".csv"
 				};
-				saveFileDialog.ShowDialog();
-				if (saveFileDialog.FileName != "")
+				if (saveFileDialog.ShowDialog() == true && saveFileDialog.FileName != "")
 				{
 					File.WriteAllText(saveFileDialog.FileName, stringBuilder.ToString(), System.Text.Encoding.UTF8);
 				}
