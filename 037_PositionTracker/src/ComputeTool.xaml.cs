@@ -189,6 +189,7 @@ namespace PositionTracker
             decimal dc = 0;
             foreach (var item in Common.CalList)
             {
+                dc = 0;
                 DataGridCellInfo cellInfo = new DataGridCellInfo(item.Cell);
                 DataGridBoundColumn column = cellInfo.Column as DataGridBoundColumn;
 
@@ -199,7 +200,7 @@ namespace PositionTracker
                     // when the text is not a number.
                     FrameworkElement element = new FrameworkElement { DataContext = cellInfo.Item };
                     BindingOperations.SetBinding(element, FrameworkElement.TagProperty, column.Binding);
-                    decimal.TryParse(element.Tag.ToString(), out dc);
+                    decimal.TryParse(Convert.ToString(element.Tag), out dc);
                     
                 }
                 item.Dec = dc;
