@@ -37,9 +37,10 @@ namespace PositionTracker.Converter
                     if (value[0] == null)
                         return "-";
                     // decimal.MinValue is the "not parsed" sentinel; TryParse sets zero on
-                    // failure, so a failed parse reaches the model as 0 rather than "-".
+                    // failure, so the sentinel is restored when the parse fails.
                     var temp = decimal.MinValue;
-                    decimal.TryParse(value[0].ToString(), out temp);
+                    if (!decimal.TryParse(value[0].ToString(), out temp))
+                        temp = decimal.MinValue;
                     if (temp == decimal.MinValue)
                         return "-";
                     input = temp.ToString();
