@@ -3582,14 +3582,14 @@ namespace PositionTracker
             }
         }
         /// <summary>
-        /// Shows "-" when _Delta is zero. In whole-number mode the value is first rounded half away
+        /// Shows "-" when _DDelta is zero. In whole-number mode the value is first rounded half away
         /// from zero, so -2.5 gives "-3". Otherwise it shows two decimals.
         /// </summary>
         public string QtyDDelta
         {
             get
             {
-                if (System.Convert.ToDecimal(_Delta) == 0)
+                if (System.Convert.ToDecimal(_DDelta) == 0)
                 {
                     return "-";
                 }
