@@ -309,9 +309,8 @@ namespace PositionTracker
                                 if (symbol != null)
                                 {
                                     // The first matched symbol sets the futures key. Each later
-                                    // key is derived by replacing the earlier month text,
-                                    // monthList[nRc], with the current month, so nRc always trails
-                                    // the loop by one.
+                                    // key is derived by replacing the month last matched,
+                                    // monthList[nRc] without spaces, with the current month.
                                     if (first)
                                     {
                                         symbol_tmp = Util.GetInstrumentInfo(symbol).Underlying_F;
@@ -319,9 +318,9 @@ namespace PositionTracker
                                     }
                                     else
                                     {
-                                        symbol_tmp = symbol_tmp.Replace(monthList[nRc], month);
-                                        nRc++;
+                                        symbol_tmp = symbol_tmp.Replace(monthList[nRc].Replace(" ", ""), month);
                                     }
+                                    nRc = monthList.IndexOf(tmp);
 
                                     // Only new futures keys record an expiry and month symbol, so
                                     // a key already mapped from another product keeps its first
@@ -354,8 +353,8 @@ namespace PositionTracker
                 if (arr[1] == "TWF" && arr[0] == "Options")
                 {
                     string mix = arr[2].Substring(arr[2].Length - 1);
-                    // int.Parse throws if the code does not end in a digit.
-                    if (int.Parse(mix) > 0)
+                    // A code that does not end in a digit yields no months here.
+                    if (int.TryParse(mix, out int nMix) && nMix > 0)
                     {
                         ctf = SymbolInfoService.GetClassTypeInfo(arr[1], "TXO", arr[0]);
                         if (ctf != null)
@@ -380,7 +379,7 @@ namespace PositionTracker
                 else if (arr[1] == "TWF" && arr[0] == "Futures")
                 {
                     string mix = arr[2].Substring(arr[2].Length - 1);
-                    if (int.Parse(mix) > 0)
+                    if (int.TryParse(mix, out int nMix) && nMix > 0)
                     {
                         ctf = SymbolInfoService.GetClassTypeInfo(arr[1], "MXF", arr[0]);
                         if (ctf != null)
@@ -445,6 +444,7 @@ namespace PositionTracker
                     classTypeInfo.Code;
                 if (dict_first_symbol.TryGetValue(key, out symbol))
                     return symbol;
+                symbol = "";
 
                 foreach (var sym in classTypeInfo.SymbolInfoHashSet)
                 {

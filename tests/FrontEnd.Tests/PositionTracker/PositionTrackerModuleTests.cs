@@ -47,6 +47,8 @@ namespace FrontEnd.Tests.PositionTracker
             // An unknown section has no months and leaves the underlying map alone.
             Assert.Empty(PositionTrackerModule.getSymbolMonthList("Option.SSE.999999"));
             Assert.False(PositionTrackerModule._mapUnderlying.ContainsKey("Option.SSE.999999"));
+            // Nor has a TAIFEX options key whose code ends in a letter.
+            Assert.Empty(PositionTrackerModule.getSymbolMonthList("Options.TWF.TXW"));
         }
 
         // An index product's first month is dropped; TAIFEX weeklies join the list only when merged.
@@ -76,6 +78,17 @@ namespace FrontEnd.Tests.PositionTracker
 
             info.SymbolInfoHashSet.Clear();
             Assert.Equal("TC.O.CFFEX.IO.202612.C.4000", PositionTrackerModule.GetFirstSymbol(info));
+        }
+
+        // With every contract price-adjusted outside SSE and SZSE there is no first symbol; the months still load.
+        [Fact]
+        public void MonthsLoadWhenEveryContractIsPriceAdjustedOutsideShanghaiAndShenzhen()
+        {
+            ClassTypeInfo info = OptionClass("CFFEX", "HO", false, new List<string> { "202612" }, "TC.O.CFFEX.HO.202612.C.2500A");
+            UseSymbols(info, "CFFEX", "HO", "Option");
+            TCQuoteAPIEx.FeedReferenceData("GetInstrumentInfo", "1", "SetPRIADJ", "TC.O.CFFEX.HO.202612.C.2500A");
+
+            Assert.Equal(new[] { "202612" }, PositionTrackerModule.getSymbolMonthList("Option.CFFEX.HO"));
         }
 
         // Left days use the expiry date, asked of the symbol service once per symbol.
