@@ -36,6 +36,8 @@ namespace PositionTracker.ViewModels
     {
         #region attr
 
+        private readonly object _expandTitleLock = new object();
+
         public void setSubTitle()
         {
             try
@@ -187,7 +189,7 @@ namespace PositionTracker.ViewModels
             // The work runs on a separate thread so the caller is not blocked. Every change to
             // PositionSummariesByContract is marshalled to the UI dispatcher with Invoke, because
             // a bound ObservableCollection must be changed on the thread that owns it.
-            new Thread(() => {
+            new Thread(() => { lock (_expandTitleLock) {
                 try
                 {
                     PositionSummary contractRow = null;
@@ -271,7 +273,7 @@ namespace PositionTracker.ViewModels
                 {
                     PositionTrackerModule.logManager.Error(this, exception);
                 }
-            }).Start();
+            } }).Start();
         }
         public void setSymbolCollect(string key, ClassTypeInfo value, string sName)
         {
@@ -499,9 +501,7 @@ namespace PositionTracker.ViewModels
                 if (this._positionList == value)
                     return;
 
-                _positionList = value;
-                // The field is already assigned on the line above, so SetProperty may see no
-                // change and raise no notification.
+                // SetProperty assigns the field and raises the change notification.
                 this.SetProperty(ref _positionList, value);
             }
         }
