@@ -374,7 +374,7 @@ namespace PositionTracker.ViewModels
                 // GroupName is expected to have at least three dot-separated parts, and the third
                 // part is made to equal Product. For example, "Futures.TWF.MX" with Product "MXF"
                 // becomes "Futures.TWF.MXF".
-                if (item.GroupName.Split('.')[2] != item.Product)
+                if (!string.IsNullOrEmpty(item.GroupName) && item.GroupName.Split('.').Length >= 3 && item.GroupName.Split('.')[2] != item.Product)
                 {
                     item.GroupName = item.GroupName.Split('.')[0] + "." + item.GroupName.Split('.')[1] + "." + item.Product;
                 }
