@@ -102,10 +102,10 @@ namespace PositionTracker.Views
 
                     if (dependencyObject is DataGridCell cell)
                     {
-                        // An entry is keyed by column header plus row symbol. A second click on
-                        // the same column of the same symbol finds the existing entry instead of
-                        // adding a duplicate.
-                        CalMember calmember = Common.CalList.FirstOrDefault(x => x.ColumHeader == header && x.SymbolName == symbolname);
+                        // An entry is keyed by column header plus row symbol and account. A second
+                        // click on the same column of the same row finds the existing entry instead
+                        // of adding a duplicate.
+                        CalMember calmember = Common.CalList.FirstOrDefault(x => x.ColumHeader == header && x.SymbolName == symbolname && Equals((x.Cell?.DataContext as PositionData)?.AccountID, (DetailGrid.SelectedItem as PositionData)?.AccountID));
                         if (calmember != null)
                         {
                             // Second click: the entry stays in the list but flips to subtraction,
