@@ -234,18 +234,21 @@ namespace PositionTracker.Views
                     // indexes[display] = column. For example, "2,0,1" gives indexes = {1,2,0}, so
                     // column 1 goes first, column 2 second and column 0 third.
                     string[] columnIndexer = sIndex.Split(',');
-                    int[] indexes = new int[columnIndexer.Length];
+                    int[] indexes = Enumerable.Repeat(-1, columnIndexer.Length).ToArray();
                     for (int i = 0; i < columnIndexer.Length; i++)
                     {
-                        // A token that does not parse, or that falls outside the array, throws
-                        // here. Control then goes to the catch block below, which skips the rest
-                        // of the restore, including the handler attach.
-                        indexes[int.Parse(columnIndexer[i])] = i;
+                        // A token that falls outside the array is skipped. One that does not parse
+                        // throws here, and the catch block below skips the rest of the restore.
+                        int tos = int.Parse(columnIndexer[i]);
+                        if (tos >= 0 && tos < indexes.Length)
+                        {
+                            indexes[tos] = i;
+                        }
                     }
                     for (int i = 0; i < indexes.Length; i++)
                     {
                         // Saved positions that point past the current column count are ignored.
-                        if (MonthGrid.Columns.Count > indexes[i])
+                        if (indexes[i] >= 0 && i < MonthGrid.Columns.Count && MonthGrid.Columns.Count > indexes[i])
                         {
                             MonthGrid.Columns[indexes[i]].DisplayIndex = i;
                         }
