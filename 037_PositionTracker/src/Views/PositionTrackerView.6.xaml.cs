@@ -29,12 +29,14 @@ namespace PositionTracker.Views
     /// </summary>
     public partial class PositionTrackerView : UserControl, IMasterWidget, IDisposable, IChannelObject
     {
+        private readonly object m_symbolListLock = new object();
         private void GetSymbolList(string month, string cp)
         {
             // The list is rebuilt on a worker thread because the symbol lookups can be slow. Every
             // change to the UI goes back through the Dispatcher.
             var work = new Thread(() =>
             {
+                lock (m_symbolListLock)
                 try
                 {
                     // The selection handler is detached before the list is cleared and refilled.
@@ -552,7 +554,8 @@ namespace PositionTracker.Views
                         //用sum的數字除hedge的delta (if huadge is underlying不用除)
                         int buysell = 0;
                         // A net long delta is hedged by selling (2), and anything else by buying
-                        // (1). A zero sum therefore counts as a buy with quantity 0.
+                        // (1), unless an option hedge has a negative delta, which reverses the
+                        // side. A zero sum therefore counts as a buy with quantity 0.
                         if (sumPositionDelta > 0)
                         {
                             buysell = 2;
@@ -614,6 +617,10 @@ namespace PositionTracker.Views
                                     // Math.Round here uses banker's rounding, so 2.5 becomes 2 and
                                     // 3.5 becomes 4.
                                     hedgeQty = (int)Math.Round(sumPositionDelta / HedgeSymbolDelta);
+                                    if (HedgeSymbolDelta < 0)
+                                    {
+                                        buysell = buysell == 1 ? 2 : 1;
+                                    }
                                 }
                             }
 
@@ -797,12 +804,12 @@ namespace PositionTracker.Views
                     }
 
                     // A Future hedge is written as two legs: the chosen symbol and its ".P."
-                    // counterpart, both with the same signed quantity.
+                    // counterpart, the put leg with the opposite signed quantity.
                     if (item.HedgeSymbolType == "Future")
                     {
                         symbolAll += item.HedgeSymbol + "," + item.HedgeSymbol.Replace(".C.", ".P.");
 
-                        qtyAll += item.HedgeQty.ToString() + "," + item.HedgeQty.ToString();
+                        qtyAll += item.HedgeQty.ToString() + "," + (-item.HedgeQty).ToString();
                     }
                     else
                     {
