@@ -52,10 +52,10 @@ namespace PositionTracker.Views
         {
             InitializeComponent();
 
-            // DataContext is read straight after InitializeComponent; if the XAML sets none,
-            // viewModel stays null and the click handler's catch swallows the failure.
+            // DataContext is read straight after InitializeComponent and again whenever it changes;
+            // while none is set, viewModel stays null and the click handler's catch swallows the failure.
             viewModel = base.DataContext as CallPutViewModel;
-            base.DataContext = viewModel;
+            DataContextChanged += (s, args) => viewModel = args.NewValue as CallPutViewModel;
         }
 
         private void Button_PART_BtnSelected_Click(object sender, RoutedEventArgs e)
