@@ -20,6 +20,10 @@ namespace PositionTracker
 				// The event auto-resets on wake, so each pass after the first needs its own Resume
 				// call.
 				_pauseEvent.WaitOne(-1);
+				if (_shutdownEvent.WaitOne(0))
+				{
+					break;
+				}
 				_action();
 				// Passes are at least 800 ms apart.
 				Thread.Sleep(800);
@@ -42,9 +46,9 @@ namespace PositionTracker
 		public void Stop()
 		{
 			_shutdownEvent.Set();
-			// Wakes a thread blocked on the pause event.
+			// Wakes a thread blocked on the pause event. The thread ends after the pass it is running,
+			// without being waited for: a pass may be waiting on the UI thread that calls Stop.
 			_pauseEvent.Set();
-			_thread.Abort();
 		}
 	}
 }
