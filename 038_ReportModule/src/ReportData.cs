@@ -759,6 +759,7 @@ namespace ReportModule
                 {
                     _TouchPriceString = value;
                     Notify("TouchPriceString");
+                    Notify("StopPriceString2");
                 }
             }
         }
