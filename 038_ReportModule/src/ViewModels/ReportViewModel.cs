@@ -1357,7 +1357,7 @@ namespace ReportModule.ViewModels
 
 						// Query results are appended in arrival order. Live reports are inserted
 						// at the front instead (see HandleExecutionReport).
-						this.list_all_report.Add(rd);
+						lock (lockObject) this.list_all_report.Add(rd);
 						view.sync.Post(_ =>
 						{
 							if (!reportDatas.Contains(rd))
@@ -1400,6 +1400,14 @@ namespace ReportModule.ViewModels
 						if (report.SubIds.Count > 0 && rd.bIsExpanded)
 						{
 							ShowSubReport(true, rd, null);
+						}
+					}
+					else
+					{
+						ReportData rd;
+						if (this.dict_all_report_temp.TryGetValue(report.ReportID, out rd))
+						{
+							lock (lockObject) this.list_all_report.Add(rd);
 						}
 					}
 				}
@@ -2177,7 +2185,7 @@ namespace ReportModule.ViewModels
 									if (r.ReportID == item)
 									{
 										li.Add(item);
-										this.list_all_report.Remove(this.dict_all_report[item]);
+										lock (lockObject) this.list_all_report.Remove(this.dict_all_report[item]);
 
 										break;
 									}
@@ -2202,7 +2210,7 @@ namespace ReportModule.ViewModels
 							// and sent through the queue.
 							if (!isFromQuery)
                             {
-								this.list_all_report.Insert(0, rd);
+								lock (lockObject) this.list_all_report.Insert(0, rd);
 							}
 							this.dict_all_report[rd.ReportID] = rd;
 
@@ -2334,7 +2342,7 @@ namespace ReportModule.ViewModels
 							dict_all_report_temp.TryRemove(key, out r);
 							if (dict_all_report.TryRemove(key, out r))
                             {
-								this.list_all_report.Remove(r);
+								lock (lockObject) this.list_all_report.Remove(r);
 							}
 						}
 					}
@@ -2679,7 +2687,9 @@ namespace ReportModule.ViewModels
 				bIsExpandedAll = true;
 
 				bool bReachShowCount = false;
-				foreach (var rd in list_all_report)
+				List<ReportData> snapshot;
+				lock (lockObject) snapshot = list_all_report.ToList();
+				foreach (var rd in snapshot)
 				{
 					rd.bIsExpanded = true;
 
@@ -2708,10 +2718,10 @@ namespace ReportModule.ViewModels
 								break;
 						}
 
-						// Sub rows are laid out without the dispatcher, right after their parent
-						// is queued. They rely on the parent already being in reportDatas when
-						// their insertion index is looked up.
-						ShowSubReport(false, rd);
+						// Sub rows are laid out on the UI thread, posted right after their parent
+						// is queued, so the parent is already in reportDatas when their insertion
+						// index is looked up.
+						view.sync.Post(_ => ShowSubReport(false, rd), null);
 					}
 				}
 
