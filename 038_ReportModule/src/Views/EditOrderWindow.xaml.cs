@@ -913,8 +913,8 @@ namespace ReportModule.Views
             {
                 QuoteService.UnSubSymbol(SubbedSymbol);
                 SubbedSymbol = "";
-                decimal.TryParse(quote.UpperLimitPriceString, out dUpper);
-                decimal.TryParse(quote.LowerLimitPriceString, out dLower);
+                if (!decimal.TryParse(quote.UpperLimitPriceString, out dUpper)) dUpper = long.MinValue;
+                if (!decimal.TryParse(quote.LowerLimitPriceString, out dLower)) dLower = long.MinValue;
             }
         }
 
