@@ -152,9 +152,8 @@ namespace ReportModule.Views
                              && column.DisplayIndex == cou)
                             {
                                 // A visible template column adds its header and an empty field to
-                                // every row. Its separator depends on the position being above 0,
-                                // not on bIsFirst.
-                                if (cou > 0)
+                                // every row. Its separator depends on bIsFirst, like a text column.
+                                if (bIsFirst)
                                 {
                                     header += ',';
                                 }
@@ -162,12 +161,13 @@ namespace ReportModule.Views
                                 for (int i = 0; i < datagrid.Items.Count; i++)
                                 {
                                     string rowStr = contextList[i];
-                                    if (cou > 0)
+                                    if (bIsFirst)
                                     {
                                         rowStr += ',';
                                     }
                                     contextList[i] = rowStr;
                                 }
+                                bIsFirst = true;
 
                                 break;
                             }
