@@ -175,7 +175,7 @@ namespace OptionChains
                 }
                 else
                 {
-                    return string.Format("{0:F" + digit_len.ToString() + "}", this.Price);
+                    return digit_len == -1 ? this.Price.ToString() : string.Format("{0:F" + digit_len.ToString() + "}", this.Price);
                 }
             }
             set { }
