@@ -2669,6 +2669,9 @@ namespace OptionChains.ViewModels
                     commonLogs.Debug(this, $"[SetOptionData] dict_target_tick_underlying not contains month={month}");
                 }
 
+                // Decimal places of the tick, kept for rounding adjusted strikes after digit_len
+                // is switched to -1 for display.
+                int round_digit_len = digit_len;
                 decimal pointValue = 0;
                 decimal pointValue_2 = 0;
 
@@ -2780,7 +2783,7 @@ namespace OptionChains.ViewModels
                                 // 2.9208 → 2.92 → 2.92×10100/10000 = 2.9492.
                                 if (pointValue > 0 && pointValue_2 > 0)
                                 {
-                                    price_fixed = Math.Round(price * pointValue_2 / pointValue, digit_len, MidpointRounding.AwayFromZero) * pointValue / pointValue_2;
+                                    price_fixed = Math.Round(price * pointValue_2 / pointValue, round_digit_len, MidpointRounding.AwayFromZero) * pointValue / pointValue_2;
                                 }
                                 else
                                 {
@@ -4617,6 +4620,18 @@ namespace OptionChains.ViewModels
                                             OptionData optionDataP = list_optionDataP[a];
                                             if (!priceDatas.Contains(priceData))
                                             {
+                                                // The title is the last row, so the new row is appended.
+                                                if (_month_index + 1 >= priceDatas.Count)
+                                                {
+                                                    priceDatas.Add(priceData);
+                                                    optionDatasCall.Add(optionData);
+                                                    optionDatasPut.Add(optionDataP);
+                                                    if (!dict_showPriceList[month].Contains(priceData.Price))
+                                                    {
+                                                        dict_showPriceList[month].Add(priceData.Price);
+                                                    }
+                                                    continue;
+                                                }
                                                 for (int ii = _month_index + 1; ii < priceDatas.Count; ii++)
                                                 {
                                                     if (priceDatas[ii].Month == priceData.Month)
