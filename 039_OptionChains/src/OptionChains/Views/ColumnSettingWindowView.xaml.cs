@@ -93,6 +93,14 @@ namespace OptionChains.Views
                 string excludeColumn = Func.GetAppCommonProperty("OptionChains_ExcludeColumn", "-1").ToString();
                 List<int> excludeIndex = new List<int>();
                 string[] exColumns = excludeColumn.Split(',');
+                foreach (string exColumn in exColumns)
+                {
+                    int exIndex;
+                    if (int.TryParse(exColumn.Trim(), out exIndex))
+                    {
+                        excludeIndex.Add(exIndex);
+                    }
+                }
 
                 if (parent != null)
                 {
