@@ -3043,7 +3043,7 @@ namespace OptionChains.Views
                 //清空過往風險指標
                 foreach (PLData plData in targetQuoteView.dict_plData.Values)
                 {
-                    if (!targetQuoteView.dict_plData.ContainsKey(plData.Type))
+                    if (!dct_totalDelta.ContainsKey("Total"))
                     {
                         plData.PL = "";
                         plData.TheoryPL = "";
@@ -3506,6 +3506,11 @@ namespace OptionChains.Views
                                         // The types 1 to 5 each check their own menu item. Any
                                         // other value, including an empty string or "0" written by
                                         // ClearEvaVol, clears and disables every item.
+                                        menuItem_evaVol1.IsChecked = false;
+                                        menuItem_evaVol2.IsChecked = false;
+                                        menuItem_evaVol3.IsChecked = false;
+                                        menuItem_evaVol4.IsChecked = false;
+                                        menuItem_evaVol5.IsChecked = false;
                                         if(m_EvaVolType == "1")
                                         {
                                             menuItem_evaVol1.IsChecked = true;
