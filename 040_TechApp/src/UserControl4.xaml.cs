@@ -273,9 +273,10 @@ namespace TechApp
                     DataObject dataObject = MsgData as DataObject;
                     if (dataObject != null && !String.IsNullOrEmpty(dataObject.Symbol))
                     {
-                        // m_symbol is never assigned, so this compares only against its initial
-                        // value.
+                        // A repeat of the current symbol returns before the combo boxes are
+                        // rebuilt, so the user's indicator choice is kept.
                         if (m_symbol == dataObject.Symbol) return;
+                        m_symbol = dataObject.Symbol;
                         if (this.Parent is Window)
                         {
                             string windowTitle = ((Window)this.Parent).Title;

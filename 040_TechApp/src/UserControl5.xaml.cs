@@ -239,6 +239,7 @@ namespace TechApp
                         // rebuilt, so the user's indicator choice is kept.
                         if (m_symbol == dataObj.Symbol)
                             return;
+                        m_symbol = dataObj.Symbol;
                         if (Parent is Window)
                         {
                             string title = (Parent as Window).Title;
