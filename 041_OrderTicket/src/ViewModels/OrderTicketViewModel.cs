@@ -2133,6 +2133,8 @@ namespace OrderTicket.ViewModels
             TradeAPI.OnPosition -= new Action<Position, string, bool>(OnPosition);
             TradeAPI.OnGrpAcctPosition -= new Action<Position, string, bool>(OnGrpAcctPosition);
             TradeAPI.OnGeneralQueryReturn -= new Action<int, string, object>(TradeAPI_OnGeneralQueryReturn );
+
+            SymbolInfoService.SymbolInfoUpdate -= new Action(SymbolInfoService_SymbolInfoUpdate);
         }
 
         protected void OnInitialized()
@@ -3425,9 +3427,9 @@ namespace OrderTicket.ViewModels
                     // limit checks below simply do not match.
                     if (new int[] { 7, 8 }.Contains(ordTypeTag))
                     {
-                        // For MIT (tag 7) the touch price is PriceString, but this check reads
-                        // PriceString2.
-                        long iPrice2 = TCoreAPI.Util.ConvertToTrade(Symbol, PriceString2);
+                        // For MIT (tag 7) the touch price is PriceString, and for LIT (tag 8)
+                        // it is PriceString2.
+                        long iPrice2 = TCoreAPI.Util.ConvertToTrade(Symbol, ordTypeTag == 7 ? PriceString : PriceString2);
                         if (Side == 1)
                         {
                             if (iPrice2 > Ask)
