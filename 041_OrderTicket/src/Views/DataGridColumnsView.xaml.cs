@@ -135,10 +135,6 @@ namespace OrderTicket.Views
                             }
                         }
                     }
-                    else
-                    {
-                        m_arrColumnData.Add(new ColumnData(this.m_arrColumnOrder[i], this.m_arrColumn[i]));
-                    }
                 }
             }
             catch (Exception ex)
