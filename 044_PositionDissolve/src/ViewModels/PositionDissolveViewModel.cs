@@ -845,7 +845,7 @@ namespace PositionDissolve.ViewModels
                         }
                         var d = list[i];
                         string symbol2 = d.Symbol;
-                        string setPRIADJ = Util.GetSingleInstrumentInfo("SetPRIASJ", symbol2);
+                        string setPRIADJ = Util.GetSingleInstrumentInfo("SetPRIADJ", symbol2);
                         if (preSettlePrice <= decimal.Zero || nomalPrice <= decimal.Zero)
                         {
                             if (setPRIADJ == "")
