@@ -15,7 +15,7 @@ namespace SpreadTechChart.Controls
 
         /// <summary>
         /// A metadata default is one instance shared by every control. It renders nothing until
-        /// IsChecked first changes and assigns OnPath or OffPath.
+        /// the OnPath or OffPath matching IsChecked is assigned.
         /// </summary>
         public static readonly DependencyProperty PathTemplateProperty =
             DependencyProperty.Register("PathTemplate", typeof(DataTemplate), typeof(ExpandToggleButton),
@@ -30,12 +30,31 @@ namespace SpreadTechChart.Controls
         public static readonly DependencyProperty IsCheckedProperty =
             DependencyProperty.Register("IsChecked", typeof(bool), typeof(ExpandToggleButton), new PropertyMetadata(false, OnIsCheckedUpdate));
 
+        private DataTemplate onPath;
+        private DataTemplate offPath;
+
         /// <summary>
-        /// These are plain properties. Assigning them does not refresh PathTemplate until IsChecked
-        /// next changes value.
+        /// These are plain properties. Assigning the one matching the current IsChecked value
+        /// also refreshes PathTemplate.
         /// </summary>
-        public DataTemplate OnPath { get; set; }
-        public DataTemplate OffPath { get; set; }
+        public DataTemplate OnPath
+        {
+            get => onPath;
+            set
+            {
+                onPath = value;
+                if (IsChecked) PathTemplate = value;
+            }
+        }
+        public DataTemplate OffPath
+        {
+            get => offPath;
+            set
+            {
+                offPath = value;
+                if (!IsChecked) PathTemplate = value;
+            }
+        }
 
         public bool IsExpanded
         {
