@@ -313,7 +313,7 @@ namespace SpreadTechChart.ViewModels.ChartPanes
 
         private void OnAnnotationSelected(object sender, EventArgs e)
         {
-            ParentViewModel.SelectedAnnotation = null;
+            ParentViewModel.SelectedAnnotation = sender as IAnnotationViewModel;
             ParentViewModel.IsEditPanelVisible = ParentViewModel.SelectedAnnotation != null;
         }
 
