@@ -544,9 +544,10 @@ namespace SpreadTechChart.ViewModels.Indicators
 
                 // 通知修改的週期
                 Period = period;
-                // Period and SubTitle are set here but the band data is not recomputed, so the
-                // series keep their current values until UpdateData runs again.
+                // Period and SubTitle are set here and the band data is recomputed for the
+                // applied period.
                 SubTitle = Period.ToString();
+                UpdateData(PeriodType == PeriodType.OneDay ? 0 : _bindingIndicator.FakeDataCount);  // 假資料建立完在做, 要不然LastVisibleRange會是錯的
             }
             catch (Exception ex)
             {

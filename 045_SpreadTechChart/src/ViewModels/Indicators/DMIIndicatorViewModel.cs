@@ -481,11 +481,11 @@ namespace SpreadTechChart.ViewModels.Indicators
                     (this.SeriesNameToAnnotationDict[this._adxString] as HorizontalLineAnnotationViewModel).Foreground = new SolidColorBrush(GlobalFunction.CalculateForegroundColor(adxColor));
                 });
 
-                // Only the period and subtitle are stored here. The series is not recomputed in
-                // this method.
+                // The series are recomputed for the restored period.
                 this.Period = period;
 
                 this.SubTitle = $"{this.Period}";
+                this.UpdateData(this.PeriodType == PeriodType.OneDay ? 0 : this._bindingIndicator.FakeDataCount);
             }
             catch (Exception ex)
             {

@@ -574,12 +574,12 @@ namespace SpreadTechChart.ViewModels.Indicators
                     (SeriesNameToAnnotationDict[_signalLineString] as HorizontalLineAnnotationViewModel).Foreground = new SolidColorBrush(GlobalFunction.CalculateForegroundColor(signalLineColor));
                 });
 
-                // The periods are assigned without calling UpdateData, so restored periods affect
-                // the plotted data only on the next recalculation.
+                // The plotted data is recomputed for the restored periods.
                 FastPeriod = fastPeriod;
                 SlowPeriod = slowPeriod;
                 SignalPeriod = signalPeriod;
                 SubTitle = $"{FastPeriod}  {SlowPeriod}  {SignalPeriod}";
+                UpdateData(PeriodType == PeriodType.OneDay ? 0 : _bindingIndicator.FakeDataCount);
             }
             catch (Exception ex)
             {

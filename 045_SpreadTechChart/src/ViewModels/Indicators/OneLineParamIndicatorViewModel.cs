@@ -258,10 +258,10 @@ namespace SpreadTechChart.ViewModels.Indicators
                 // lineRenderableSeries
                 _lineRenderableSeriesViewModel.Stroke = settingColor;
                 _lineRenderableSeriesViewModel.StrokeThickness = thickness;
-                // The restored period does not trigger UpdateData. The line keeps its old values
-                // until the next data update.
+                // The line is recomputed for the restored period.
                 Period = period;
                 SubTitle = Period.ToString();
+                UpdateData(FakeDataCount);
             }
             catch (Exception e)
             {

@@ -378,9 +378,8 @@ namespace SpreadTechChart.ViewModels.Indicators
 
         /// <summary>
         /// Restores settings from the text produced by GetSettingString. A missing key throws and
-        /// is caught below, leaving the earlier settings in place. The new period values are stored
-        /// but UpdateData is not called here, so the plotted data only changes on a later
-        /// recalculation.
+        /// is caught below, leaving the earlier settings in place. The plotted data is recomputed
+        /// for the restored period values.
         /// </summary>
         public override void SetSettingString(string setting)
         {
@@ -438,6 +437,7 @@ namespace SpreadTechChart.ViewModels.Indicators
                 PercentK = percentK;
                 PercentD = percentD;
                 SubTitle = $"{Period}  {PercentK}  {PercentD}";
+                UpdateData(PeriodType == PeriodType.OneDay ? 0 : _bindingIndicator.FakeDataCount);
             }
             catch (Exception e)
             {
