@@ -60,8 +60,9 @@ namespace SpreadTechChart.ViewModels.Indicators
                         {
                             // Rounds the minute up to the next period boundary, treating the
                             // PeriodType value as minutes. With 5: 09:03 has mod 3 and becomes
-                            // 09:05, while 09:05 stays. Seconds are kept, so 09:03:30 becomes
-                            // 09:05:30.
+                            // 09:05, while 09:05 stays. Seconds are dropped, so 09:03:30 becomes
+                            // 09:05.
+                            xValue = xValue.AddTicks(-(xValue.Ticks % TimeSpan.TicksPerMinute));
                             var mod = xValue.Minute % (int)PeriodType;
                             if (mod != 0)
                             {
@@ -136,6 +137,8 @@ namespace SpreadTechChart.ViewModels.Indicators
                         // The sorted dictionary merges existing points with the inputs in time
                         // order; an input overwrites an existing point with the same key.
                         SortedDictionary<DateTime, DataModel> valueDict = new SortedDictionary<DateTime, DataModel>();
+                        lock (SourceDictLockObject)
+                        {
                         for (int i = 0; i < srcDataSeries.Count; i++)
                         {
                             valueDict[srcDataSeries.XValues[i]] = new DataModel { TradingTime = srcDataSeries.XValues[i], Value = srcDataSeries.YValues[i] };
@@ -174,6 +177,7 @@ namespace SpreadTechChart.ViewModels.Indicators
                         // place.
                         srcDataSeries.Clear();
                         srcDataSeries.Append(valueDict.Keys, valueDict.Values.Select(i => i.Value));
+                        }
                         
                         // The horizontal line's value is set only when it is still unset, so a
                         // live value from AddData is not overwritten.
