@@ -795,10 +795,13 @@ namespace SpreadTechChart.ViewModels.Indicators
         /// </summary>
         public List<DateTime> GetDataTimes()
         {
-            if (PeriodType != PeriodType.OneDay)
-                return SourceDataDict.Keys.Where(i => i.Minute % (int)PeriodType == 0).ToList();
-            else
-                return SourceDataDict.Keys.ToList();
+            lock (SourceDictLockObject)
+            {
+                if (PeriodType != PeriodType.OneDay)
+                    return SourceDataDict.Keys.Where(i => i.Minute % (int)PeriodType == 0).ToList();
+                else
+                    return SourceDataDict.Keys.ToList();
+            }
         }
 
         public void ChangeSeriesType(PriceSeriesType seriesType)
