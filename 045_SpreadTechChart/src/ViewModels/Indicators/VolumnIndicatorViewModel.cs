@@ -319,6 +319,17 @@ namespace SpreadTechChart.ViewModels.Indicators
                 var upFillColor = GlobalFunction.GetStringColor(dict["upfill"]);
                 var downWickColor = GlobalFunction.GetStringColor(dict["downwick"]);
                 var upWickColor = GlobalFunction.GetStringColor(dict["upwick"]);
+                StyleSettingManager.GetSettingModel<ColorSettingModel>("fill", "downfill").SettingColor = downFillColor;
+                StyleSettingManager.GetSettingModel<ColorSettingModel>("fill", "upfill").SettingColor = upFillColor;
+                StyleSettingManager.GetSettingModel<ColorSettingModel>("wick", "downwick").SettingColor = downWickColor;
+                StyleSettingManager.GetSettingModel<ColorSettingModel>("wick", "upwick").SettingColor = upWickColor;
+                SetPaletteProvider(new VolumePaletteProvider(
+                    ((_bindingIndicator.RenderableSeriesViewModel.DataSeries as OhlcDataSeries<DateTime, double>)!),
+                    upWickColor,
+                    downWickColor,
+                    new SolidColorBrush(upFillColor),
+                    new SolidColorBrush(downFillColor)
+                ));
             }
             catch (Exception ex)
             {
