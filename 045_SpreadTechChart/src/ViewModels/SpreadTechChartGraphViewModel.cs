@@ -45,12 +45,13 @@ namespace SpreadTechChart.ViewModels
         private List<TradingTimeModel> _tradingTimes = new List<TradingTimeModel>();
         private bool _isScrolling;
         private bool _isMouseHover;
-        private readonly HistoryDataType _historyDataType;
+        private HistoryDataType _historyDataType;
         private ModifierType _modifierType;
         private PriceIndicatorViewModel _priceIndicator;
         private ReserveOrderInfoModel _reserveOrderInfo;
         private readonly ConcurrentQueue<QuoteData> _quoteDataQueue = new ConcurrentQueue<QuoteData>();
         private readonly ConcurrentQueue<GreeksData> _greeksDataQueue = new ConcurrentQueue<GreeksData>();
+        private readonly CancellationTokenSource _workerCts = new CancellationTokenSource();
 
         #endregion
 
@@ -181,6 +182,7 @@ namespace SpreadTechChart.ViewModels
                 }
                 if (SetProperty(ref _historyDataTypeIndex, value))
                 {
+                    _historyDataType = (HistoryDataType)value;
                     var frames = new StackTrace().GetFrames();
                     // Reload only when the user changes this value. When the setter is called from
                     // UpdateHistoryDataTypeCB, the caller's method name is checked on the stack
@@ -1101,26 +1103,29 @@ namespace SpreadTechChart.ViewModels
         private void UpdateValueFormat(string tickSizeString)
         {
             string valueFormat = GlobalFunction.GetValueFormatByTickSize(tickSizeString);
-            if (_priceIndicator != null)
+            Application.Current.Dispatcher.Invoke(delegate
             {
-                if (_priceIndicator.ValueFormat != valueFormat)
+                if (_priceIndicator != null)
                 {
-                    _priceIndicator.ValueFormat = valueFormat;
-                    foreach (var annotation in _priceIndicator.ParentChartPane.Annotations)
+                    if (_priceIndicator.ValueFormat != valueFormat)
                     {
-                        ((MyHorizontalLineAnnotation)annotation).LabelTextFormatting = valueFormat;
-                    }
-                    foreach (var yAxis in _priceIndicator.ParentChartPane.YAxes)
-                    {
-                        // The volume axis keeps its own format. Every other Y axis and every
-                        // horizontal line label takes the price format.
-                        if (yAxis.Id != "VolumeYAxis")
+                        _priceIndicator.ValueFormat = valueFormat;
+                        foreach (var annotation in _priceIndicator.ParentChartPane.Annotations.OfType<MyHorizontalLineAnnotation>())
                         {
-                            ((YAxisLabelProviderRaw)yAxis.LabelProvider).SetValueFormat(valueFormat);
-                        }                       
+                            annotation.LabelTextFormatting = valueFormat;
+                        }
+                        foreach (var yAxis in _priceIndicator.ParentChartPane.YAxes)
+                        {
+                            // The volume axis keeps its own format. Every other Y axis and every
+                            // horizontal line label takes the price format.
+                            if (yAxis.Id != "VolumeYAxis")
+                            {
+                                ((YAxisLabelProviderRaw)yAxis.LabelProvider).SetValueFormat(valueFormat);
+                            }                       
+                        }
                     }
                 }
-            }
+            });
         }
 
         private void Reload(string symbol)
@@ -1961,11 +1966,11 @@ namespace SpreadTechChart.ViewModels
             // only enqueues. SpinUntil busy-waits between items.
             Task.Factory.StartNew(() =>
             {
-                while (true)
+                while (!_workerCts.IsCancellationRequested)
                 {
                     try
                     {
-                        SpinWait.SpinUntil(() => _quoteDataQueue.Count != 0);
+                        SpinWait.SpinUntil(() => _quoteDataQueue.Count != 0 || _workerCts.IsCancellationRequested);
                         bool isSucess = _quoteDataQueue.TryDequeue(out var data);
                         if (_priceIndicator == null || data == null)
                         {
@@ -2014,11 +2019,11 @@ namespace SpreadTechChart.ViewModels
             // indicator present.
             Task.Factory.StartNew(() =>
             {
-                while (true)
+                while (!_workerCts.IsCancellationRequested)
                 {
                     try
                     {
-                        SpinWait.SpinUntil(() => _greeksDataQueue.Count != 0);
+                        SpinWait.SpinUntil(() => _greeksDataQueue.Count != 0 || _workerCts.IsCancellationRequested);
                         bool isSucess = _greeksDataQueue.TryDequeue(out var data);
                         if (data == null)
                         {
@@ -2351,6 +2356,7 @@ namespace SpreadTechChart.ViewModels
             // not processed.
             DeregisterAll();
             UnSubAll();
+            _workerCts.Cancel();
         }
     }
 }
