@@ -409,7 +409,7 @@ namespace SpreadTechChart.ViewModels
 
                 // Split only when a split size is set and qty exceeds it. Example: qty 7, split 3
                 // sends 3, 3, then a remainder of 1; qty 3, split 3 sends one order of 3.
-                if (splitOrderCount == 0 || qty <= splitOrderCount)
+                if (splitOrderCount <= 0 || qty <= splitOrderCount)
                 {
                     PlaceOrder(symbol, spreadGuid, price, qty, bsType, chaseTimes, takeProfit, stopLoss, loopTimes, groupID, groupType, list_broker, list_account, list_positioneffect);
                 }
@@ -599,14 +599,19 @@ namespace SpreadTechChart.ViewModels
                         //Build combo box account info
                         foreach (var item in View.comboBox_spreadAccount.Items)
                         {
-                            // Legs without a trading account are skipped, so later legs move up in
-                            // the broker and account lists.
+                            // Legs without a trading account add empty entries, so the broker and
+                            // account lists stay in step with the leg order.
                             if (item is SymbolItemView symbolItemView)
                             {
                                 if (symbolItemView.viewModel.TradingAccount != null)
                                 {
                                     list_broker.Add(symbolItemView.viewModel.TradingAccount.BrokerId);
                                     list_account.Add(symbolItemView.viewModel.TradingAccount.AccountId);
+                                }
+                                else
+                                {
+                                    list_broker.Add("");
+                                    list_account.Add("");
                                 }
                             }
                         }
