@@ -347,9 +347,10 @@ namespace SpreadTechChart.Views
                     var item = o as SymbolItemView;
                     if (item != null && item.viewModel.PositionEffectIndex >= 0)
                     {
-                        // Assumes every leg item at a valid index has a non-null Tag; a null Tag
-                        // throws and is only logged by the catch.
+                        // Legs whose chosen item has no Tag are left out of the comparison.
                         var comboboxItem = (item.comboBox_positionEffect.Items[item.viewModel.PositionEffectIndex] as ComboBoxItem);
+                        if (comboboxItem?.Tag == null)
+                            continue;
                         var temp = comboboxItem.Tag.ToString();
                         if (target == "")
                         {
@@ -387,13 +388,15 @@ namespace SpreadTechChart.Views
                     this.comboBoxItem_spreadPositionEffect.Content = ((ComboBoxItem)comboBox_allSpreadPositionEffect.SelectedItem).Content;
                 }
 
-                comboBox_allSpreadPositionEffect.SelectionChanged += comboBox_allSpreadPositionEffect_SelectionChanged;
-
             }
             catch (Exception ex)
             {
 
                 CommonLogs.Error(this, ex);
+            }
+            finally
+            {
+                comboBox_allSpreadPositionEffect.SelectionChanged += comboBox_allSpreadPositionEffect_SelectionChanged;
             }
         }
 
