@@ -188,10 +188,13 @@ namespace QuikVol.Utilities
         _colorsByGroup.Add(group, []);
         // StandardMonth,...
         var strColorMonths = TCoreAPI.Util.ReadString(group, "Names", "", _seriesColorPath, "utf-8", 1024);
-        // This returns from the whole method, not just this group. Later groups and the selection
-        // fallback below are not reached.
+        // A group without Names is dropped and skipped. Later groups and the selection fallback
+        // below are still reached.
         if (string.IsNullOrEmpty(strColorMonths))
-          return;
+        {
+          _colorsByGroup.Remove(group);
+          continue;
+        }
 
         foreach (var month in strColorMonths.Split(','))
         {

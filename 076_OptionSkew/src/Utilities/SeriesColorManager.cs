@@ -120,8 +120,13 @@ namespace OptionSkew.Utilities
                 // A group name listed twice throws here, because Add rejects duplicate keys.
                 _colorsByGroup.Add(group, new List<Color>());
                 string strAllKeyName = Util.ReadString(group, "Names", "", _seriesColorPath, "utf-8", 1024);
+                // A group without Names is dropped and skipped. Later groups and the selection
+                // fallback below are still reached.
                 if (string.IsNullOrEmpty(strAllKeyName))
-                    return;
+                {
+                    _colorsByGroup.Remove(group);
+                    continue;
+                }
                 var arrKeyName = strAllKeyName.Split(',');
                 foreach (string keyName in arrKeyName)
                 {
