@@ -177,9 +177,9 @@ namespace QuikVol.ViewModels
                     var time = $"{sessionName},{isEnabled},{startHour:00}:{startMinute:00}:{startSecond:00}~{endHour:00}:{endMinute:00}:{endSecond:00}";
                     timeString += time + ";";
                 }
-                // Drops the trailing ';'. A template with no sessions leaves an empty string, and
-                // Remove(-1) then throws.
-                m_objTemplateByName[name] = timeString.Remove(timeString.Length - 1);
+                // Drops the trailing ';'. A template with no sessions leaves an empty string, which
+                // is stored as it is.
+                m_objTemplateByName[name] = timeString.Length > 0 ? timeString.Remove(timeString.Length - 1) : timeString;
                 result.Add(name);
             }
             return result;

@@ -352,8 +352,7 @@ namespace IntercommoditySpread.ViewModels
             var value = "";
             if (type == TemplateItemType.Chart)
             {
-                // An unknown chart template name reads back as "". That splits into one empty
-                // entry, and info[1] then throws.
+                // An unknown chart template name reads back as "", which gives no sessions.
                 value = GetTemplate(name);
             }
             else if (type == TemplateItemType.Global)
@@ -365,7 +364,8 @@ namespace IntercommoditySpread.ViewModels
             }
 
             TradingTimes.Clear();
-            var valueArray = value.Split(';');
+            // A template without sessions is stored as "", so empty entries are skipped.
+            var valueArray = value.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var item in valueArray)
             {
                 // A malformed entry makes bool.Parse, int.Parse or the array indexing throw after
