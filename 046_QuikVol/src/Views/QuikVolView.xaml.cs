@@ -307,7 +307,7 @@ namespace QuikVol.Views
             this.quoteService.OnSetTopic += OnSetTopic;
             // Subscribing to this topic lets OnSetTopic receive greeks-setting changes made
             // elsewhere in the application.
-            this.quoteService.TopicSub("App_UpdateGreeksSetting");
+            this.quoteService.TopicSub("App_UpdateGreeksSetting2");
         }
 
         /// <summary>
@@ -807,7 +807,7 @@ namespace QuikVol.Views
         }
 
         /// <summary>
-        /// RequestSwitch is attached in InitializeTimeLineChart but is not detached here.
+        /// Detaches every handler that InitializeTimeLineChart attaches, then disposes the chart.
         /// </summary>
         private void DisposeTimeLineChart()
         {
@@ -817,6 +817,7 @@ namespace QuikVol.Views
             this.TimeLineChart.RequestAddNewLine -= OnAddNewLine;
             this.TimeLineChart.RequestDeleteLine -= OnDeleteLine;
             this.TimeLineChart.LoadingBarChanged -= OnLoadingBarChanged;
+            this.TimeLineChart.RequestSwitch -= TimeLineChart_RequestSwitch;
             this.TimeLineChart.Dispose();
         }
         
