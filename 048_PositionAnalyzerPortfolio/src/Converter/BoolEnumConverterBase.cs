@@ -54,6 +54,8 @@ internal class BoolEnumConverterBase<T> : IValueConverter
     {
         if (value is bool boolValue)
         {
+            if (!boolValue)
+                return Binding.DoNothing;
             if (parameter != null)
             {
                 string strEnumValue = parameter.ToString();
