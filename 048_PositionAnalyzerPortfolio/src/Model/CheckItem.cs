@@ -168,20 +168,16 @@ namespace PositionAnalyzerPortfolio.Model
             {
                 if (sender is CheckItem item)
                 {
-                    // Any change away from true, including to null, counts as one fewer checked
-                    // child.
-                    if (item.IsChecked != null && item.IsChecked.Value)
+                    // Checked children are recounted, since a notification may not be a change;
+                    // partial children count as unchecked.
+                    _readerWriterLockSlim.EnterWriteLock();
+                    _childCheckedCount = 0;
+                    foreach (var child in Children)
                     {
-                        _readerWriterLockSlim.EnterWriteLock();
-                        _childCheckedCount++;
-                        _readerWriterLockSlim.ExitWriteLock();
+                        if (child.IsChecked == true)
+                            _childCheckedCount++;
                     }
-                    else
-                    {
-                        _readerWriterLockSlim.EnterWriteLock();
-                        _childCheckedCount--;
-                        _readerWriterLockSlim.ExitWriteLock();
-                    }
+                    _readerWriterLockSlim.ExitWriteLock();
                     UpdateCheckState();
                 }
             }
