@@ -169,6 +169,8 @@ namespace PositionAnalyzerPortfolio.ViewModels
 				_percent = _percent,
 				_gapPercent = _gapPercent,
 				_date = _date,
+				_skewType = _skewType,
+				_simPage = _simPage,
 				TickSize = TickSize
 			};
 		}

@@ -37,8 +37,11 @@ namespace FrontEnd.Tests.PositionAnalyzerPortfolio
             Assert.Equal(2m, parameters.GapPercent);
 
             parameters.TickSize = 0;
+            parameters.SkewType = SkewTypeEnum.Vol;
+            parameters.SimPage = 3;
             Assert.Equal(CheckTypeEnum.MM, parameters.CheckTypeEnum);
-            Assert.Equal(10, ((ChartParameters)parameters.Clone()).Percent);
+            var copy = (ChartParameters)parameters.Clone();   // the query reads its skew type from this copy
+            Assert.Equal((10, SkewTypeEnum.Vol, 3), (copy.Percent, copy.SkewType, copy.SimPage));
         }
 
         [Fact]
