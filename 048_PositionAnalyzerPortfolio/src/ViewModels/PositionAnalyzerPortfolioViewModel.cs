@@ -655,6 +655,7 @@ namespace PositionAnalyzerPortfolio.ViewModels
             {
                 _querySemaphore.Release();
                 IsLoading = false;
+                CheckAutoRefreshTimer(IsAutoRefresh, AutoRefreshSecond);
             }
         }
 
@@ -893,7 +894,7 @@ namespace PositionAnalyzerPortfolio.ViewModels
                 ViewportManager.ZoomExtents();
             });
 
-            // Restarts auto-refresh here because Query stopped the timer before it began.
+            // Restarts auto-refresh when no query is running; Query restarts it itself when it ends.
             CheckAutoRefreshTimer(IsAutoRefresh, AutoRefreshSecond);
         }
 
