@@ -357,8 +357,8 @@ namespace PositionAnalyzerPortfolio.ViewModels
         }
 
         /// <summary>
-        /// Replaces the product set and starts a fresh position query. IsInSession starts true, so
-        /// CheckInSession is only consulted after it has become false, which this loop never does.
+        /// Replaces the product set and starts a fresh position query. IsInSession starts false, so
+        /// CheckInSession is consulted until some product is found in session.
         /// </summary>
         public void SetClassTypeInfo(List<ClassTypeInfo> list_classTypeInfo)
         {
@@ -366,13 +366,13 @@ namespace PositionAnalyzerPortfolio.ViewModels
 
             _classTypeInfoList.Clear();
             _underlyingSymbolSet.Clear();
-            IsInSession = true;
+            IsInSession = false;
 
             foreach (var classTypeInfo in list_classTypeInfo)
             {
-                // The first non-option entry ends the whole method. Later classes are not added
-                // and QueryPositions is not called, so the previous positions stay in place.
-                if (classTypeInfo.SymbolType != SymbolType.Option) { return; }
+                // Non-option entries are skipped. Later classes are still added and
+                // QueryPositions is still called.
+                if (classTypeInfo.SymbolType != SymbolType.Option) { continue; }
                 AddClassTypeInfo(classTypeInfo);
 
                 if (!IsInSession) { IsInSession |= CheckInSession(classTypeInfo); }
@@ -682,6 +682,8 @@ namespace PositionAnalyzerPortfolio.ViewModels
         {
             lock (_itemsSourceLock)
             {
+                foreach (var item in _itemsSourceMap.Values) { item.Dispose(); }
+                _topCheckItem.Children.Clear();
                 _itemsSourceMap.Clear();
                 _itemsSourcePositionMap.Clear();
                 RunInUIThread(() => ItemsSource.Clear());

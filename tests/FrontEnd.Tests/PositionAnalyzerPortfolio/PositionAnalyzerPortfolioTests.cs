@@ -102,7 +102,7 @@ namespace FrontEnd.Tests.PositionAnalyzerPortfolio
         }
 
         // The products the widget is opened for (SetClassTypeInfo) start the position query; the finest tick of
-        // them is kept; a product that is not an option ends the load before the query.
+        // them is kept; a product that is not an option is skipped; with no trading hours known it is out of session.
         [Fact]
         public void PositionFilter_LoadsOptionProductsAndQueriesTheirPositions()
         {
@@ -115,11 +115,13 @@ namespace FrontEnd.Tests.PositionAnalyzerPortfolio
             symbols.Answers["GetUnderlyingF"] = a => "TC.F.TWF.TXF.202612";
             symbols.Answers["GetUnderlying"] = a => "TC.F.TWF.TXF.202612";
             symbols.Answers["GetTickSize"] = a => (string)a[0] == "TC.F.TWF.TXF.202612" ? 0.05m : 1m;
-            var filter = new PositionsFilterViewModel(orders.Service, symbols.Service, new FakeService<ITradingSessionService>().Service);
+            var filter = new PositionsFilterViewModel(orders.Service, symbols.Service, new WidgetsContainer.Services.TradingSessionService());
 
             filter.SetClassTypeInfo(new List<ClassTypeInfo> { new ClassTypeInfo { SymbolType = SymbolType.Future }, OptionClass("TXO", "202612") });
-            Assert.Empty(filter.ClassTypeInfoList);
-            Assert.False(queried.Wait(300));
+            Assert.Single(filter.ClassTypeInfoList);
+            Assert.False(filter.IsInSession);
+            Assert.True(queried.Wait(2000));
+            queried.Reset();
 
             filter.SetClassTypeInfo(new List<ClassTypeInfo> { OptionClass("TXO", "202612") });
             Assert.Single(filter.ClassTypeInfoList);
