@@ -143,7 +143,6 @@ namespace IVRankList.Views
         }
         public override string GetSettingString()
         {
-            webView.Dispose();
             return null;
         }
         public override void SetNewTabParameter(IMdiWindow mdiWindow, Object parameter)
