@@ -66,10 +66,11 @@ namespace PositionAnalyzer.Enums
                 return enumValues;
 
             // For a nullable type the array gets one extra leading slot. Copying from index 1
-            // leaves slot 0 at the enum's default value, not null. With 3 values the result has
+            // leaves slot 0 as null. With 3 values the result has
             // length 4.
-            Array tempArray = Array.CreateInstance(actualEnumType, enumValues.Length + 1);
-            enumValues.CopyTo(tempArray, 1);
+            Array tempArray = Array.CreateInstance(this._enumType, enumValues.Length + 1);
+            for (int i = 0; i < enumValues.Length; i++)
+                tempArray.SetValue(enumValues.GetValue(i), i + 1);
             return tempArray;
         }
     }
