@@ -22,16 +22,16 @@ namespace PositionAnalyzer.Utilities
 
         public void Run(object obj1, object obj2, int delay)
         {
+            CancellationToken ct;
             lock (_lock)
             {
-                // The cancel and dispose of the previous source are locked, but the replacement
-                // source is created outside the lock.
+                // The cancel and dispose of the previous source and the creation of the replacement
+                // source are all done under the lock.
                 _cts.Cancel();
                 _cts.Dispose();
+                _cts = new CancellationTokenSource();
+                ct = _cts.Token;
             }
-
-            _cts = new CancellationTokenSource();
-            var ct = _cts.Token;
 
             // The continuation runs even when the delay is cancelled, so the token is checked
             // again before invoking the action.
