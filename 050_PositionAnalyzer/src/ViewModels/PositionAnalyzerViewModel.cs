@@ -847,7 +847,8 @@ namespace PositionAnalyzer.ViewModels
                             {
                                 // The top-bar choice is kept across rebuilds when its symbol is
                                 // still listed. Otherwise it falls back to the checked month.
-                                TopBarSelectedSymbolInfo = TopBarSymbolList.FirstOrDefault(i => i.Symbol == m_strTopBarSelectedSymbol);
+                                TopBarSelectedSymbolInfo = TopBarSymbolList.FirstOrDefault(i => i.Symbol == m_strTopBarSelectedSymbol)
+                                    ?? TopBarSymbolList.First(i => i.IsChecked);
                             }
                             if (TopBarSelectedSymbolInfo is null)
                             {
@@ -1828,9 +1829,9 @@ namespace PositionAnalyzer.ViewModels
                 WriteLog($"IsEnable:{objChartParameters.WhatIfSetting.IsEnable}, index:{objChartParameters.WhatIfSetting.LinesSelectedIndex}, IsRecalculate:{bIsRecalculate}");
                 if (objChartParameters.WhatIfSetting.IsEnable)
                 {
-                    // The what-if cache survives only when GetNewDataFromServer is true. Otherwise
-                    // it is emptied and every line is requested again.
-                    if (!bIsRecalculate)
+                    // The what-if cache is emptied when GetNewDataFromServer is true, and every
+                    // line is requested again. Otherwise it survives.
+                    if (bIsRecalculate)
                     {
                         m_mapQryWhatIfResultBak.Clear();
                     }
