@@ -2177,9 +2177,9 @@ namespace PositionAnalyzer.ViewModels
                 WriteLog(strAccount ?? "");
                 foreach (KeyValuePair<string, PositionItemViewModel> keyValue in m_mapPositionItem)
                 {
-                    // This is a substring match on "account:symbol" keys. Matched rows are rebuilt
-                    // with zero quantities, which deletes them.
-                    if (!keyValue.Key.Contains(strAccount))
+                    // This is an exact account match on the prefix of "account:symbol" keys. Matched
+                    // rows are rebuilt with zero quantities, which deletes them.
+                    if (!keyValue.Key.StartsWith(strAccount + ":", StringComparison.Ordinal))
                     {
                         continue;
                     }
