@@ -174,16 +174,16 @@ namespace PositionAnalyzer.ViewModels
         }
 
         /// <summary>
-        /// Writes the backing fields directly, so no change notifications are raised and bound
-        /// views keep showing the old collections until something else refreshes them.
+        /// Writes the scalar backing fields directly, so no change notifications are raised for
+        /// them; the line collections are replaced through their properties so bound views follow.
         /// </summary>
         public void InitialSetting()
         {
             m_iLinesSelectedIndex = 0;
             m_iDays = 0;
             m_dShift = 0;
-            m_arrTimeChangeSetting = new ObservableCollection<TimeChangeSettingViewModel>();
-            m_arrVolatilityShiftSetting = new ObservableCollection<VolatilityShiftSettingViewModel>();
+            TimeChangeSetting = new ObservableCollection<TimeChangeSettingViewModel>();
+            VolatilityShiftSetting = new ObservableCollection<VolatilityShiftSettingViewModel>();
 
             // Seeds four default lines into each list; because the collections were just replaced
             // and are empty, each loop always adds exactly four.
