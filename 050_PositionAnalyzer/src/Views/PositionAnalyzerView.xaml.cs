@@ -224,11 +224,11 @@ namespace PositionAnalyzer.Views
             var setting = new LayoutSetting();
             var table = viewModel.ChartParameters!.WhatIfSetting!.SettingTable;
             setting.ChartParameters = viewModel.ChartParameters;
-            // This throws if no class type has been applied yet, because the layout needs the
-            // exchange, the code and the type to restore it.
-            setting.ExchangeCode = m_objClassTypeInfo!.ExchangeInfo.Code;
-            setting.ClassTypeCode = m_objClassTypeInfo.Code;
-            setting.SymbolType = m_objClassTypeInfo.SymbolType.ToString();
+            // If no class type has been applied yet, the exchange, the code and the type are saved
+            // empty, and the layout needs them to restore it.
+            setting.ExchangeCode = m_objClassTypeInfo?.ExchangeInfo.Code ?? string.Empty;
+            setting.ClassTypeCode = m_objClassTypeInfo?.Code ?? string.Empty;
+            setting.SymbolType = m_objClassTypeInfo?.SymbolType.ToString() ?? string.Empty;
             setting.IsAutoRefresh = viewModel.IsAutoRefresh;
             setting.AutoRefreshSecond = viewModel.AutoRefreshSecond;
             setting.LineStyleManager = viewModel.LineStyleManager;
@@ -1145,6 +1145,8 @@ namespace PositionAnalyzer.Views
                 }
                 catch (Exception ex)
                 {
+                    objDataGrid.ColumnReordered -= DataGrid_ColumnReordered;
+                    objDataGrid.ColumnReordered += DataGrid_ColumnReordered;
                     WriteLog($"{ex}", true);
                 }
             }));
