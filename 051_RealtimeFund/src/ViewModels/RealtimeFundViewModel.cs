@@ -97,6 +97,7 @@ namespace RealtimeFund.ViewModels
 
                 // The currency is cleared first so that an account with no saved setting does not
                 // inherit the previous account's currency.
+                SelectCurrencyToClientIndex = -1;
                 SelectCurrencyToClient = null;
                 if (SelectTradingAccount != null)
                 {
@@ -106,6 +107,9 @@ namespace RealtimeFund.ViewModels
                     // reselect this account after the list is rebuilt.
                     view.m_accMask = SelectTradingAccount.BrokerId + "-" + SelectTradingAccount.AccountId;
                 }
+                //如果未知的，默认设置为本货币
+                if (string.IsNullOrEmpty(SelectCurrencyToClient) && ListCurrencyToClient.Count > 0 && ListCurrencyToClient[0].Tag.ToString() == "BaseCurrency")
+                    SelectCurrencyToClientIndex = 0;
             }
         }
 
