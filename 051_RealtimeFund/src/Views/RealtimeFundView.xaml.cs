@@ -271,12 +271,14 @@ namespace RealtimeFund.Views
         }
 
         /// <summary>
-        /// Only unsubscribes the view model's service events. The handlers this view attached to
-        /// the order and quote services stay attached.
+        /// Unsubscribes the view model's service events and detaches the handlers this view
+        /// attached to the order and quote services.
         /// </summary>
         public void Dispose()
         {
             this.viewModel.UnSetServiceEvents();
+            this._orderService.OnAccountUpdate -= OnAccountUpdate;
+            this._quoteService.OnSetTopic -= OnSetTopic;
         }
 
         public void SetChannelId(System.Guid guid)
@@ -1107,7 +1109,7 @@ namespace RealtimeFund.Views
                     }
                     if (File.Exists(user_setting_file_appm))
                     {
-                        fundSettingString = TCoreAPI.Util.ReadString(user_setting_section, "AutoRefreshTime", def_time.ToString(), user_setting_file_appm, "utf-8");
+                        fundSettingString = TCoreAPI.Util.ReadString(user_setting_section, "AutoRefreshTime", fundSettingString, user_setting_file_appm, "utf-8");
                     }
 
                     int autotimeTimer = def_time;
@@ -1224,7 +1226,7 @@ namespace RealtimeFund.Views
             }
             if (File.Exists(user_setting_file_appm))
             {
-                fundSettingString = TCoreAPI.Util.ReadString(user_setting_section, "AutoRefreshTime", def_time.ToString(), user_setting_file_appm, "utf-8");
+                fundSettingString = TCoreAPI.Util.ReadString(user_setting_section, "AutoRefreshTime", fundSettingString, user_setting_file_appm, "utf-8");
             }
 
             int autotimeTimer = def_time;
