@@ -202,12 +202,27 @@ namespace OIList.Views
         }
 
         /// <summary>
+        /// The browser is released when the widget closes, not when its settings are saved.
+        /// </summary>
+        public override void Dispose()
+        {
+            try
+            {
+                this.cefBrowser.Dispose();
+            }
+            catch (Exception ex)
+            {
+                OIListModule.m_objCommonLogs.Error(this, ex);
+            }
+            base.Dispose();
+        }
+
+        /// <summary>
         /// Saves only the symbol, as {"Symbol":"..."} without whitespace, and returns null when no
         /// symbol is set.
         /// </summary>
         public override string GetSettingString()
         {
-            this.cefBrowser.Dispose();
             JObject objJObject = new JObject();
             if (!String.IsNullOrEmpty(m_strSymbol))
             {
