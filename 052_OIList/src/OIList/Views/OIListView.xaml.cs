@@ -247,13 +247,26 @@ namespace OIList.Views
 			}
 		}
 		/// <summary>
+		/// The web view is released when the widget closes, not when its settings are saved.
+		/// </summary>
+		public override void Dispose()
+		{
+			try
+			{
+				this.webView.Dispose();
+			}
+			catch (Exception ex)
+			{
+				OIListModule.m_objCommonLogs.Error(this, ex);
+			}
+			base.Dispose();
+		}
+		/// <summary>
 		/// 取得設置
 		/// </summary>
 		/// <returns>Settings.</returns>
 		public override string GetSettingString()
 		{
-			this.webView.Dispose();
-
 			if (!String.IsNullOrEmpty(m_strSymbol))
 			{
 				// Written as compact {"Symbol":"..."}, the shape SetSettingString reads back. With
