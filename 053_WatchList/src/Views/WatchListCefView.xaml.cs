@@ -265,7 +265,6 @@ namespace WatchList.Views
         }
         public override string GetSettingString()
         {
-            cefBrowser.Dispose();
             return null;
         }
         #region 設定視窗列表中的設定內容與方式
@@ -524,10 +523,10 @@ namespace WatchList.Views
                 else if (symbol.StartsWith("I.F.")) // I.F.WCE.CN.USD.202102^202103.MONTH
                 {
                     strSymbol = symbol.Replace("I.F.", "TC.F2.");
-                    var strList = symbol.Split('.');
-                    // Requires at least seven dotted parts; fewer throws, and the input is
+                    var strList = strSymbol.Split('.');
+                    // Requires at least eight dotted parts; fewer throws, and the input is
                     // returned.
-                    strSymbol = strList[0] + "." + strList[1] + "." + strList[2] + "." + strList[3] + "." + strList[4] + "^" + strList[5] + "." + strList[6];
+                    strSymbol = strList[0] + "." + strList[1] + "." + strList[2] + "." + strList[3] + "." + strList[4] + "." + strList[5] + "^" + strList[6] + "." + strList[7];
                 }
                 else if (symbol.StartsWith("I.S.")) // I.S.2371
                 {
