@@ -251,6 +251,12 @@ namespace WatchList.Views
         {
             try
             {
+                var worker = this.SetCefSource_Worker;
+                if (worker != null)
+                {
+                    // Stop joins the thread, whose last pass invokes on the UI thread, so it runs off the UI thread.
+                    ThreadPool.QueueUserWorkItem(_ => worker.Stop());
+                }
                 cefBrowser.Dispose();
                 I4Framework.Func.UnRegisterMessage(this, "WatchList_Change");
             }

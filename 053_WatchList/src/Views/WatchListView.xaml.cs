@@ -267,6 +267,12 @@ namespace WatchList.Views
         {
             try
             {
+                var worker = webViewSource_Worker;
+                if (worker != null)
+                {
+                    // Stop joins the thread, whose last pass invokes on the UI thread, so it runs off the UI thread.
+                    ThreadPool.QueueUserWorkItem(_ => worker.Stop());
+                }
                 webView.Dispose();
                 Func.UnRegisterMessage(this, "WatchList_Change");
             }
@@ -282,8 +288,6 @@ namespace WatchList.Views
 
         public override string GetSettingString()
         {
-            webView.Dispose();
-
             return null;
         }
 
