@@ -807,9 +807,9 @@ namespace WPF.MDI
                             double minDiff = newHeight - Height;
                             foreach (var item in childWindow)
                             {
-                                if (item.Height + (newHeight - item.Height) < item.MinHeight)
+                                if (item.Height + (newHeight - Height) < item.MinHeight)
                                 {
-                                    minDiff = Math.Min(minDiff, item.Height - item.MinHeight);
+                                    minDiff = Math.Max(minDiff, item.MinHeight - item.Height);
                                 }
                             }
                             foreach (var item in childWindow)
@@ -884,9 +884,9 @@ namespace WPF.MDI
                         double minDiff = newWidth - Width;
                         foreach (var item in childWindow)
                         {
-                            if (item.Height + (newWidth - Width) < item.MinHeight)
+                            if (item.Width + (newWidth - Width) < item.MinWidth)
                             {
-                                minDiff = Math.Min(minDiff, item.Width - item.MinWidth);
+                                minDiff = Math.Max(minDiff, item.MinWidth - item.Width);
                             }
                         }
                         foreach (var item in childWindow)
