@@ -23,6 +23,10 @@ namespace WPF.MDI {
   /// </summary>
   public partial class MdiChild: Control, IMdiWindow {
 
+    private int minimizedSelectedIndex = -1;
+    private double minimizedMinWidth;
+    private double minimizedMinHeight;
+
     public void AddContent(FrameworkElement frameworkElement, MenuContext menuContext) {
       if (!String.IsNullOrEmpty(menuContext.RegionTypeGroup)) {
         RegionTypeGroup = menuContext.RegionTypeGroup;
@@ -213,16 +217,16 @@ namespace WPF.MDI {
         case WindowState.Normal:
         mdiChild.ClearPreviewBox();
         int mdiChild_PART_TabControl_selectedINdex = mdiChild.PART_TabControl.SelectedIndex;
-        // Minimizing deselects the tab and saves its index in the shared static ori_selectedInedx.
+        // Minimizing deselects the tab and saves its index in this window's minimizedSelectedIndex.
         // That index is reapplied here only when nothing is selected now.
-        if (mdiChild.PART_TabControl.SelectedIndex < 0 && ori_selectedInedx >= 0) {
-          mdiChild.PART_TabControl.SelectedIndex = ori_selectedInedx;
+        if (mdiChild.PART_TabControl.SelectedIndex < 0 && mdiChild.minimizedSelectedIndex >= 0) {
+          mdiChild.PART_TabControl.SelectedIndex = mdiChild.minimizedSelectedIndex;
         }
         // The window restores to the rectangle captured when it last left Normal. A zero width or
         // height keeps NaN, so the current size is left unchanged.
         newPosition = new Point(mdiChild.originalDimension.X, mdiChild.originalDimension.Y);
-        if (ori_MinWidth > 0) {
-          mdiChild.MinWidth = ori_MinWidth;
+        if (mdiChild.minimizedMinWidth > 0) {
+          mdiChild.MinWidth = mdiChild.minimizedMinWidth;
         } else if (mdiChild.Tag != null) {
           List<MenuContext> menuContexts = mdiChild.Tag as List<MenuContext>;
           if (menuContexts != null) {
@@ -231,8 +235,8 @@ namespace WPF.MDI {
             }            
           }
         }
-        if(ori_MinHeight > 0) {
-          mdiChild.MinHeight = ori_MinHeight;
+        if(mdiChild.minimizedMinHeight > 0) {
+          mdiChild.MinHeight = mdiChild.minimizedMinHeight;
         } else if (mdiChild.Tag != null) {
           List<MenuContext> menuContexts = mdiChild.Tag as List<MenuContext>;
           if (menuContexts != null) {
@@ -263,6 +267,7 @@ namespace WPF.MDI {
           // The selected tab is cleared while minimized, and its index is saved so that Normal or
           // Maximized can reselect it.
           ori_selectedInedx = mdiChild.PART_TabControl.SelectedIndex;
+          mdiChild.minimizedSelectedIndex = mdiChild.PART_TabControl.SelectedIndex;
           mdiChild.PART_TabControl.SelectedIndex = -1;
         }
         if (oldState == WindowState.Normal) {
@@ -272,10 +277,12 @@ namespace WPF.MDI {
             mdiChild.originalDimension = new Rect(mdiChild.Position.X, mdiChild.Position.Y, mdiChild.ActualWidth, mdiChild.ActualHeight);
           }
         }
-        // The current minimum sizes are saved in statics and then lowered, so that the 180 by 29
+        // The current minimum sizes are saved for this window and then lowered, so that the 180 by 29
         // header strip fits.
         ori_MinWidth = mdiChild.MinWidth;
         ori_MinHeight = mdiChild.MinHeight;
+        mdiChild.minimizedMinWidth = mdiChild.MinWidth;
+        mdiChild.minimizedMinHeight = mdiChild.MinHeight;
         mdiChild.MinWidth = 180;
         mdiChild.MinHeight = 29;
         double y = 0;
@@ -295,8 +302,8 @@ namespace WPF.MDI {
         break;
         case WindowState.Maximized:
         mdiChild.ClearPreviewBox();
-        if (mdiChild.PART_TabControl != null && mdiChild.PART_TabControl.SelectedIndex < 0 && ori_selectedInedx >= 0) {
-          mdiChild.PART_TabControl.SelectedIndex = ori_selectedInedx;
+        if (mdiChild.PART_TabControl != null && mdiChild.PART_TabControl.SelectedIndex < 0 && mdiChild.minimizedSelectedIndex >= 0) {
+          mdiChild.PART_TabControl.SelectedIndex = mdiChild.minimizedSelectedIndex;
         }
         if (oldState == WindowState.Normal) {
           if (mdiChild.ActualWidth > 0 && mdiChild.ActualHeight > 0) {
