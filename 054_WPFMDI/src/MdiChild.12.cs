@@ -211,9 +211,9 @@ namespace WPF.MDI
                     var item = obj as FrameworkElement;
                     if (item != null && ItemsSource.Contains(item))
                     {
-                        // The index used is the selected tab's, not obj's own position. This only
-                        // matches when obj is the selected content, as it is in CloseCurrentTab.
-                        var tabIndex = PART_TabControl.SelectedIndex;
+                        // The index used is obj's own position in ItemsSource, which lines up with
+                        // Tag and RegionTypeList.
+                        var tabIndex = ItemsSource.IndexOf(item);
                         // If removing this tab would leave fewer tabs than the tab's MinTabCount,
                         // the whole window closes instead. For example, with 2 tabs and a
                         // MinTabCount of 2, the remaining count of 1 is below 2.
@@ -256,6 +256,7 @@ namespace WPF.MDI
                 // written back so the size becomes fixed again.
                 Width = double.NaN;
                 Height = double.NaN;
+                UpdateLayout();
 
                 Width = ActualWidth;
                 Height = ActualHeight;
