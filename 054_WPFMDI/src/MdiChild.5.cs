@@ -575,7 +575,7 @@ namespace WPF.MDI
                             do
                             {
                                 doWhile = false;
-                                foreach (DetachWindow v in mdiContainer.list_detach_window)
+                                foreach (DetachWindow v in container.list_detach_window)
                                 {
                                     if (v != win && v.Left == x && v.Top == y)
                                     {
