@@ -543,12 +543,11 @@ namespace WPF.MDI
                         TextBlock Header_selectedTitle = (TextBlock)Template.FindName("Header_selectedTitle", this);
                         if (Header_selectedTitle != null)
                         {
-                            // This value-changed handler is added on each template application
-                            // with no removal, so repeated application adds further callbacks on
-                            // the same text block.
-                            DependencyPropertyDescriptor.FromProperty
-                                (TextBlock.TextProperty, typeof(TextBlock))
-                                .AddValueChanged(Header_selectedTitle, (sender, args) =>
+                            // This value-changed handler is tied to the text block's loaded
+                            // lifetime: removed when it unloads and added again when it loads.
+                            DependencyPropertyDescriptor textDescriptor = DependencyPropertyDescriptor.FromProperty
+                                (TextBlock.TextProperty, typeof(TextBlock));
+                            EventHandler onSelectedTitleChanged = (sender, args) =>
                                 {
                                     if (TitleContent == null && titleContentControl == null)
                                     {
@@ -587,7 +586,14 @@ namespace WPF.MDI
                                             }
                                         }
                                     }
-                                });
+                                };
+                            textDescriptor.AddValueChanged(Header_selectedTitle, onSelectedTitleChanged);
+                            Header_selectedTitle.Unloaded += (s, a) => textDescriptor.RemoveValueChanged(Header_selectedTitle, onSelectedTitleChanged);
+                            Header_selectedTitle.Loaded += (s, a) =>
+                            {
+                                textDescriptor.RemoveValueChanged(Header_selectedTitle, onSelectedTitleChanged);
+                                textDescriptor.AddValueChanged(Header_selectedTitle, onSelectedTitleChanged);
+                            };
                         }
                     }
                 }
