@@ -723,10 +723,17 @@ namespace WPF.MDI
                     png.Frames.Add(BitmapFrame.Create(rtb2));
                 }
                 MemoryStream stream = new MemoryStream();
-                png.Save(stream);
+                BitmapEncoder encoder = png;
+                if (png.Frames.Count > 1)
+                {
+                    encoder = new TiffBitmapEncoder();
+                    foreach (BitmapFrame frame in png.Frames) encoder.Frames.Add(frame);
+                }
+                encoder.Save(stream);
 
-                // Each supplied control becomes its own PNG frame. A null control, or one that is
-                // not an MdiChild, adds no frame, and failures return null.
+                // Each supplied control becomes its own frame; a single frame is saved as PNG and
+                // two frames as TIFF. A null control, or one that is not an MdiChild, adds no
+                // frame, and failures return null.
                 retImg = System.Drawing.Image.FromStream(stream);
             }
             catch(Exception ex)
