@@ -388,7 +388,7 @@ namespace WPF.MDI
           if (item.Width + delta < item.MinWidth)
           {
             //這個條件成立了，用最少的那個
-            min = Math.Max(min, item.Width - item.MinWidth);
+            min = Math.Max(min, item.MinWidth - item.Width);
           }
         }
         foreach (var item in resizeableList)
@@ -488,7 +488,7 @@ namespace WPF.MDI
           if (item.Height + delta < item.MinHeight)
           {
             //這個條件成立了，用最少的那個
-            min = Math.Max(min, item.Height - item.MinHeight);
+            min = Math.Max(min, item.MinHeight - item.Height);
           }
         }
         foreach (var item in resizeableList)
