@@ -43,6 +43,7 @@ namespace WPF.MDI
 
 
         private readonly Object subscribedHashSetLockObject = new Object();
+        private readonly Object filterAccountLockObject = new Object();
 
         public int GroupID = -1;
 
@@ -460,6 +461,7 @@ namespace WPF.MDI
                                 String truest_key = dict_show_acc[key][0].BrokerId + "-" + dict_show_acc[key][0].AccountId;
                                 // An item is re-ticked if its name was ticked before the update or
                                 // its key is already in the active filter.
+                                lock (filterAccountLockObject)
                                 if (list_checked_item.Contains(key) || list_filter_broker_acc.Contains(truest_key))
                                 {
                                     item.IsChecked = true;
@@ -469,6 +471,7 @@ namespace WPF.MDI
                                 // An account that had dropped out earlier is back: its key moves
                                 // from the offline list back to the active filter, and the filter
                                 // is sent again after the loop.
+                                lock (filterAccountLockObject)
                                 if (list_filter_broker_acc_offline.Contains(truest_key))
                                 {
                                     bUpdateAccountFilter = true;
@@ -689,6 +692,7 @@ namespace WPF.MDI
                     bool update_account_filter = false;
                     // Iterates over a copy because entries are removed from the list inside the
                     // loop.
+                    lock (filterAccountLockObject)
                     foreach (var account_selected in list_filter_broker_acc.ToList())
                     {
                         if (!all_tradeaccount.Contains(account_selected))
