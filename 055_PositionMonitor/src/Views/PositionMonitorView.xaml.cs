@@ -114,11 +114,11 @@ namespace PositionMonitor.Views
         private List<int> colAlignSetting = new List<int>() { };
 
         /// <summary>
-        /// Static, so updates from the position service for all instances go into one queue. Each
-        /// instance's worker drains it, and DequeuePositionTracker keeps only the entries whose
+        /// Per instance, so each view queues every update from the position service for itself.
+        /// This instance's worker drains it, and DequeuePositionTracker keeps only the entries whose
         /// SubCode matches that view's Section.
         /// </summary>
-        private static ConcurrentQueue<object> queue_positionTracker = new ConcurrentQueue<object>();
+        private ConcurrentQueue<object> queue_positionTracker = new ConcurrentQueue<object>();
         private List<string> m_list_month = new List<string>();
         private List<MenuItem> list_menuItem = new List<MenuItem>();
         /// <summary>
