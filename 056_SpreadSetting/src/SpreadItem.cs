@@ -202,14 +202,14 @@ namespace SpreadSetting
             {
                 if (_Qty == value) return;
                 _Qty = value;
-                Notify("Qty");
-                Common.SaveSpread(this);
 
                 // Values above 9999999 are held at 9999999 in the field.
                 if(_Qty>9999999)
                 {
                     _Qty = 9999999;
                 }
+                Notify("Qty");
+                Common.SaveSpread(this);
             }
         }
         public long TradingPrice
@@ -483,7 +483,7 @@ namespace SpreadSetting
             {
                 if (_spreadDetailItem == value) return;
                 _spreadDetailItem = value;
-                Notify("strategyDetailItem");
+                Notify("spreadDetailItem");
             }
         }
         private System.Windows.Visibility _DetailVisibility = System.Windows.Visibility.Collapsed;
