@@ -2080,7 +2080,14 @@ namespace SpreadSetting.Views
                         // 21:00~02:30 ends at 02:30 the next day.
                         if (end_time < start_time)
                         {
-                            end_time = end_time.AddDays(1);
+                            if (dTimeNow <= end_time)
+                            {
+                                start_time = start_time.AddDays(-1);
+                            }
+                            else
+                            {
+                                end_time = end_time.AddDays(1);
+                            }
                         }
                         if (dTimeNow >= start_time && dTimeNow <= end_time)
                         {
