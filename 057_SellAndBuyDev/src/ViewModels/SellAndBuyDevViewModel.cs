@@ -35,6 +35,7 @@ namespace SellAndBuyDev.ViewModels
 
         //------
         private bool isReadyToAddData;
+        private System.Threading.CancellationTokenSource workersStop = new System.Threading.CancellationTokenSource();
         private Queue<SubChartLineInfo> needToSubChartLineInfoQueue;
         private Queue<QuoteData> quoteDatasQueue;
 
@@ -150,8 +151,13 @@ namespace SellAndBuyDev.ViewModels
 
             quoteDatasQueue = new Queue<QuoteData>();
 
-            Task.Factory.StartNew(ProcessOnQuoteData, TaskCreationOptions.LongRunning);
-            Task.Factory.StartNew(ProcessOnNeedMoreData, TaskCreationOptions.LongRunning);
+            StartWorkers();
+        }
+        private void StartWorkers()
+        {
+            var stop = workersStop.Token;
+            Task.Factory.StartNew(() => ProcessOnQuoteData(stop), TaskCreationOptions.LongRunning);
+            Task.Factory.StartNew(() => ProcessOnNeedMoreData(stop), TaskCreationOptions.LongRunning);
         }
         #endregion
 
@@ -160,6 +166,14 @@ namespace SellAndBuyDev.ViewModels
         {
             try
             {
+                // A rebuild after Dispose (OnSubSecurityClear) starts new workers; the stopped
+                // ones end on their own token.
+                if (workersStop.IsCancellationRequested)
+                {
+                    workersStop = new System.Threading.CancellationTokenSource();
+                    StartWorkers();
+                }
+
                 //-----
                 UniKey = GetHashCode();
 
@@ -221,9 +235,9 @@ namespace SellAndBuyDev.ViewModels
 
             _chartController.SetDisplayInterval(
                  settingJson["Interval"].Value<int>(),
-                 settingJson["IntervalType"].Value<IntervalType>());
+                 (IntervalType)Enum.Parse(typeof(IntervalType), settingJson["IntervalType"].ToString()));
             _chartController.SetMode(
-                settingJson["Mode"].Value<ChartMode>());
+                (ChartMode)Enum.Parse(typeof(ChartMode), settingJson["Mode"].ToString()));
             _chartController.SetTimeAmount(
                 settingJson["TimeAmount"].Value<int>());
             _chartController.SetFixedDays(
@@ -462,16 +476,18 @@ namespace SellAndBuyDev.ViewModels
             });
             return isVisible;
         }
-        private void ProcessOnQuoteData()
+        private void ProcessOnQuoteData(System.Threading.CancellationToken stop)
         {
-            while (true)
+            while (!stop.IsCancellationRequested)
             {
                 try
                 {
                     // Spins until a quote is queued; the count is read outside the lock, so the
                     // dequeue below runs under the lock that OnQuoteData also takes.
                     System.Threading.SpinWait.SpinUntil(
-                        () => quoteDatasQueue.Count != 0);
+                        () => quoteDatasQueue.Count != 0 || stop.IsCancellationRequested);
+                    if (stop.IsCancellationRequested)
+                        break;
 
                     lock (quoteDatasQueue)
                     {
@@ -508,8 +524,8 @@ namespace SellAndBuyDev.ViewModels
                             var diff = double.NaN;
                             // Live ticks are bucketed to the start of their minute so they pair
                             // with the other series, e.g. 09:31:42 becomes 09:31:00; sub-second
-                            // parts are left in place.
-                            DateTime minuteTime = dateTime.AddSeconds(-dateTime.Second);
+                            // parts are dropped as well.
+                            DateTime minuteTime = dateTime.AddTicks(-(dateTime.Ticks % TimeSpan.TicksPerMinute));
 
                             if (lineName == uvLineName)
                             {
@@ -552,11 +568,11 @@ namespace SellAndBuyDev.ViewModels
                 }
             }
         }
-        private void ProcessOnNeedMoreData()
+        private void ProcessOnNeedMoreData(System.Threading.CancellationToken stop)
         {
             string chartName = "";
             string lineName = "";
-            while (true)
+            while (!stop.IsCancellationRequested)
             {
                 try
                 {
@@ -564,15 +580,21 @@ namespace SellAndBuyDev.ViewModels
                     // a query is never sent for a symbol whose history info is about to be
                     // replaced.
                     System.Threading.SpinWait.SpinUntil(
-                        () => isReadyToAddData);
+                        () => isReadyToAddData || stop.IsCancellationRequested);
 
                     System.Threading.SpinWait.SpinUntil(() =>
                     {
-                        if (needToSubChartLineInfoQueue.Count == 0)
-                            return false;
+                        if (stop.IsCancellationRequested)
+                            return true;
 
-                        chartName = needToSubChartLineInfoQueue.Peek().ChartName;
-                        lineName = needToSubChartLineInfoQueue.Peek().LineName;
+                        lock (needToSubChartLineInfoQueue)
+                        {
+                            if (needToSubChartLineInfoQueue.Count == 0)
+                                return false;
+
+                            chartName = needToSubChartLineInfoQueue.Peek().ChartName;
+                            lineName = needToSubChartLineInfoQueue.Peek().LineName;
+                        }
 
                         // A request for a line that has no symbol mapping stays at the head and
                         // blocks every request behind it until the mapping appears.
@@ -585,9 +607,16 @@ namespace SellAndBuyDev.ViewModels
                         return !SymbolToHistoryInfoDict[LineNameToSymbolDict[lineName]].IsQuerying;
                     });
 
-                    // Dequeue happens outside the queue lock, while AddNewHistoryQuery enqueues
-                    // under it.
-                    var subInfo = needToSubChartLineInfoQueue.Dequeue();
+                    if (stop.IsCancellationRequested)
+                        break;
+
+                    // Dequeue happens under the same queue lock that AddNewHistoryQuery enqueues
+                    // under.
+                    SubChartLineInfo subInfo;
+                    lock (needToSubChartLineInfoQueue)
+                    {
+                        subInfo = needToSubChartLineInfoQueue.Dequeue();
+                    }
 
                     SubHistoryData(
                         LineNameToSymbolDict[subInfo.LineName],
@@ -715,6 +744,7 @@ namespace SellAndBuyDev.ViewModels
         }
         public void Dispose()
         {
+            workersStop.Cancel();
             DeregisterCallBack();
 
             // unsub all symbol real-time
