@@ -954,6 +954,9 @@ namespace SellAndBuyDev.ViewModels
 
         private void RegisterCallBack()
         {
+            // Initial runs again on a layout restore, so the handlers are detached first.
+            quoteService.OnMinKData -= OnMinKData;
+            quoteService.OnQuoteData -= OnQuoteData;
             quoteService.OnMinKData += OnMinKData;
             quoteService.OnQuoteData += OnQuoteData;
             WriteLog($"");

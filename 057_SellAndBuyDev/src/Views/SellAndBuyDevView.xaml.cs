@@ -78,11 +78,10 @@ namespace SellAndBuyDev.Views
                 }
 
                 // Also covers custom windows that are all disabled or lie wholly outside trading
-                // hours. The fallback would throw on a null list from GetRealTradingTime, and the
-                // catch would leave the chart uninitialised.
+                // hours. A null list from GetRealTradingTime adds nothing here.
                 if (technicalCharSetting.TradingTimeInfo.Count == 0)
                 {
-                    foreach (TradingTimeInfo timeInfo in GetRealTradingTime())
+                    foreach (TradingTimeInfo timeInfo in GetRealTradingTime() ?? new List<TradingTimeInfo>())
                     {
                         TradingTimeInfo tTInfo = new TradingTimeInfo();
                         tTInfo.OpenTime = timeInfo.OpenTime;
@@ -267,9 +266,8 @@ namespace SellAndBuyDev.Views
         {
             List<TradingTimeInfo> list = new List<TradingTimeInfo>();
             List<TradingTimeInfo> list2 = new List<TradingTimeInfo>();
-            var realTradingTimes = GetRealTradingTime();
-            // Throws when GetRealTradingTime returns null; the caller's catch then leaves the
-            // chart uninitialised.
+            // A null list from GetRealTradingTime leaves nothing to clip to.
+            var realTradingTimes = GetRealTradingTime() ?? new List<TradingTimeInfo>();
             foreach (TradingTimeInfo realTradingTime in realTradingTimes)
             {
                 DateTime start = ConvertTimeToDateTime(realTradingTime.OpenTime);
@@ -366,7 +364,9 @@ namespace SellAndBuyDev.Views
         {
             try
             {
+                quoteService.OnSubSecurityClear -= OnSubSecurityClear;
                 quoteService.OnSubSecurityClear += OnSubSecurityClear;
+                DisposeTimeLineChart();
                 InitializeTimeLineChart();
                 Task.Run(() =>
                 {
