@@ -162,6 +162,7 @@ namespace SpreadQuote.ViewModels
                 lock (SpreadQuoteModule.m_objQuoteService)
                 {
                     SpreadQuoteModule.m_objQuoteService.OnInitialized -= OnInitialized;
+                    SpreadQuoteModule.m_objQuoteService.OnQuoteData -= OnQuoteData;
                 }
 
                 //關閉商品的服務事件
@@ -245,10 +246,10 @@ namespace SpreadQuote.ViewModels
                     // A value that fails to parse leaves 0.
                     decimal.TryParse(QuoteData.Bid.ToString(), out Bid);
                     decimal.TryParse(QuoteData.Ask.ToString(), out Ask);
-                    // When the shown symbol contains "A" or "B", its last character is dropped
-                    // before the m_dicPRIADJ suffix is appended again below. This block runs on
-                    // every quote.
-                    if (listDataGrid[index].Symbol.Contains("A") || listDataGrid[index].Symbol.Contains("B"))
+                    // When the shown symbol contains "A" or "B" and the symbol has a non-empty
+                    // m_dicPRIADJ suffix, its last character is dropped before the suffix is
+                    // appended again below. This block runs on every quote.
+                    if ((listDataGrid[index].Symbol.Contains("A") || listDataGrid[index].Symbol.Contains("B")) && m_dicPRIADJ[Symbol] != "")
                     {
                         listDataGrid[index].Symbol = listDataGrid[index].Symbol.Substring(0, listDataGrid[index].Symbol.Length - 1);
                     }
@@ -267,7 +268,7 @@ namespace SpreadQuote.ViewModels
                     // An empty change text shows "-", and null shows empty text.
                     listDataGrid[index].Change = (QuoteData.ChangeString == "") ? "-" : QuoteData.ChangeString ?? "";
                     listDataGrid[index].ChangePercent = (QuoteData.ChangePercentString == "") ? "-" : QuoteData.ChangePercentString ?? "";
-                    listDataGrid[index].ChangeColorType = (QuoteData.ChangeString.Contains("▼") || QuoteData.ChangeString == "") ? 1 : 0;
+                    listDataGrid[index].ChangeColorType = ((QuoteData.ChangeString ?? "").Contains("▼") || QuoteData.ChangeString == "") ? 1 : 0;
 
                     #endregion
 
@@ -452,11 +453,10 @@ namespace SpreadQuote.ViewModels
                             catch (Exception) { }
                         }
                         // 產生Dictionary EX: m_dicSubSymbol[TC.SP.CME.F.HO.201510] = TC.SP.CME.F.HO.HO_201510、TC.SP.CME.F.HO.HO_201511
-                        m_dicSubSymbol.Add(key, listSub);
-                        // Add throws on a key that is already present. The outer catch then ends
-                        // the loop, and later months never reach listComboBox.
-                        m_dicSubSymbolA.Add(key, listSubA);
-                        m_dicSubSymbolB.Add(key, listSubB);
+                        m_dicSubSymbol[key] = listSub;
+                        // A key that is already present is replaced with the new lists.
+                        m_dicSubSymbolA[key] = listSubA;
+                        m_dicSubSymbolB[key] = listSubB;
                         #endregion
 
                         Application.Current.Dispatcher.Invoke(() =>
@@ -712,8 +712,8 @@ namespace SpreadQuote.ViewModels
                     }
                 })).Start();
 
-                // Both lists hold 0 for every symbol, in subscription order, which matches the row
-                // indexes OnQuoteData writes to.
+                // The bid list holds 0 and the ask list 10000000 for every symbol, in subscription
+                // order, which matches the row indexes OnQuoteData writes to.
                 List<decimal> listInit0 = new List<decimal>();
                 List<decimal> listInit10000 = new List<decimal>();
                 // 依照現在選取到的Spread開啟行情服務
@@ -721,8 +721,8 @@ namespace SpreadQuote.ViewModels
                 {
                     string strSymbol = listSymbol[i];
                     listInit0.Add(0);
-                    listInit10000.Add(0);
-                    // 記錄月報價差Symbol的Bid和Ask值，初始都為0
+                    listInit10000.Add(10000000);
+                    // 記錄月報價差Symbol的Bid和Ask值，Bid初始為0，Ask初始為10000000
                     SpreadQuoteModule.m_objQuoteService.SubSymbol(strSymbol);
                     list_subbedSymbol.Add(strSymbol);
                 }
