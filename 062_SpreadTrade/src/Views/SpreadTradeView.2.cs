@@ -700,9 +700,11 @@ namespace SpreadTrade.Views
             if (SelectedAccount.SumQty > 0)
             {
                 SelectedAccount.LongQty = SelectedAccount.SumQty;
+                SelectedAccount.ShortQty = 0;
             }
             else
             {
+                SelectedAccount.LongQty = 0;
                 SelectedAccount.ShortQty = Math.Abs(SelectedAccount.SumQty);
             }
         }
