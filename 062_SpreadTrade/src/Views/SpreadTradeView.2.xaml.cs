@@ -336,7 +336,7 @@ namespace SpreadTrade.Views
 
                 if (QuoteDataGridItemsSource != null)
                 {
-                    for (int i = 0; i < QuoteDataGridItemsSource.Count - 1; i++)
+                    for (int i = 0; i < QuoteDataGridItemsSource.Count; i++)
                     {
                         QuoteDataGridItemsSource[i].PriceF = "";
                         QuoteDataGridItemsSource[i].Price = "";
