@@ -181,8 +181,8 @@ namespace IntercommoditySpread.ViewModels
                 }
 
                 // Each session string ends with ";", and the last one is trimmed here. A template
-                // with an empty "sessions" array leaves value empty, and Remove(-1) then throws.
-                m_objTemplateByName[name] = value.Remove(value.Length - 1);
+                // with an empty "sessions" array leaves value empty, and it is stored as is.
+                m_objTemplateByName[name] = value.Length > 0 ? value.Remove(value.Length - 1) : value;
                 list.Add(name);
             }
 
