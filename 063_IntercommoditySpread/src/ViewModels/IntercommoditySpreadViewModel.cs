@@ -110,6 +110,8 @@ namespace IntercommoditySpread.ViewModels
         /// </summary>
         private CancellationTokenSource _greeksCancellationTokenSource;
 
+        private CancellationTokenSource _needMoreDataCancellationTokenSource = new CancellationTokenSource();
+
         private TimelineChartController _chartController;
 
         /// <summary>
@@ -370,6 +372,11 @@ namespace IntercommoditySpread.ViewModels
                 SymbolTypes = string.Join(",", classTypeInfoList.Select(i => i.SymbolType));
 
                 StartDataTask();
+                if (_needMoreDataCancellationTokenSource.IsCancellationRequested)
+                {
+                    _needMoreDataCancellationTokenSource = new CancellationTokenSource();
+                    Task.Factory.StartNew(ProcessOnNeedMoreData, TaskCreationOptions.LongRunning);
+                }
 
                 RegisterCallBack();
 
@@ -452,6 +459,11 @@ namespace IntercommoditySpread.ViewModels
                     {
                         // 商品已過期時改用該類型的預設線
                         var classTypeInfo = GetClassTypeInfoOfSymbol(symbol, classTypeInfoList);
+                        if (classTypeInfo == null)
+                        {
+                            continue;
+                        }
+
                         // A saved first-pane line whose contract month is no longer listed is
                         // replaced by the class's default line and made visible. If the class has
                         // no contracts at all, the line is left out.
@@ -1260,6 +1272,7 @@ namespace IntercommoditySpread.ViewModels
                     // 停止線程
                     _quoteCancellationTokenSource.Cancel();
                     _greeksCancellationTokenSource.Cancel();
+                    _needMoreDataCancellationTokenSource.Cancel();
 
                     // 完成添加和處理
                     _quoteQueue.CompleteAdding();
@@ -2271,16 +2284,21 @@ namespace IntercommoditySpread.ViewModels
         /// </summary>
         private void ProcessOnNeedMoreData()
         {
-            while (true)
+            var token = _needMoreDataCancellationTokenSource.Token;
+            while (!token.IsCancellationRequested)
             {
                 try
                 {
-                    // This loop runs on a long-running task for the life of the view model and
-                    // never exits. It blocks in a spin-wait until lines are no longer being built
+                    // This loop runs on a long-running task until the view model is disposed.
+                    // It blocks in a spin-wait until lines are no longer being built
                     // (isReadyToAddData) and at least one history request is queued. Both
                     // conditions are needed: while lines are being rebuilt, their subscription
                     // info may be missing, so queued requests wait instead of being dropped.
-                    SpinWait.SpinUntil(() => isReadyToAddData && needToSubChartLineInfoQueue.Count != 0);
+                    SpinWait.SpinUntil(() => token.IsCancellationRequested || (isReadyToAddData && needToSubChartLineInfoQueue.Count != 0));
+                    if (token.IsCancellationRequested)
+                    {
+                        break;
+                    }
                     // A request is consumed only when its chart still exists, the line still has a
                     // subscription, and no history query is already running for that line. A
                     // request that fails any of these checks is dropped, not put back in the
@@ -2628,6 +2646,7 @@ namespace IntercommoditySpread.ViewModels
                             SetLineVisible(SelectedChartPaneName, spreadName, true);
                             if (chartNameToManagerDict.TryGetValue(SelectedChartPaneName, out var chartManager))
                             {
+                                chartManager.CalculateAfterPercentage = CalculateAfterPercentage;
                                 chartManager.SetFormula(spreadName, spreadSetting.Formula);
                             }
                         }
