@@ -569,6 +569,7 @@ namespace IntercommoditySpread.Views
             vm.Dispose();
             DisposeTimeLineChart();
             quoteService.OnSubSecurityClear -= OnSubSecurityClear;
+            symbolList.Clear();
         }
 
         /// <summary>
@@ -626,12 +627,10 @@ namespace IntercommoditySpread.Views
                 };
 
                 JArray jArray = new JArray();
-                // The times are copied and the live collection is cleared, because
-                // SetSettingString adds them back through AddTradingTime. Without clearing, every
-                // rebuild would duplicate the sessions. This also means calling this method on its
-                // own empties the current times.
+                // The times are copied into the saved setting. SetSettingString clears the live
+                // collection before adding them back through AddTradingTime, so a rebuild does not
+                // duplicate the sessions.
                 var customTradintTimeList = _chartSettingViewModel.TradingTimes.ToList();
-                _chartSettingViewModel.TradingTimes.Clear();
                 foreach (var tradingTime in customTradintTimeList)
                 {
                     var jObject = new JObject();
@@ -728,6 +727,10 @@ namespace IntercommoditySpread.Views
                     if (!string.IsNullOrEmpty(tradingTimeText))
                     {
                         JArray jArray = JArray.Parse(tradingTimeText);
+                        System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                        {
+                            _chartSettingViewModel.TradingTimes.Clear();
+                        });
                         foreach (var tradingTimeJToken in jArray)
                         {
                             CustomTradingTime tradingTimeClone = new CustomTradingTime
@@ -836,6 +839,7 @@ namespace IntercommoditySpread.Views
             }
             else
             {
+                System.Windows.Application.Current.Dispatcher.Invoke(() => Dispose());
                 Task.Run(() => Initial(classTypeInfoList));
             }
         }
