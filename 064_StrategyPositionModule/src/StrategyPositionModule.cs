@@ -133,9 +133,9 @@ namespace StrategyPositionModule
                 m_objRTDService = m_objContainerProvider.Resolve<IRTDService>();  //RTD对象
             }
             #endregion
-            //注册ContentRegionSpreadQuote区
+            //注册ContentRegionStrategyPositionModule区
             var regionManager = objContainerProvider.Resolve<IRegionManager>();
-            regionManager.RegisterViewWithRegion("ContentRegionSpreadQuote", typeof(StrategyPositionView));
+            regionManager.RegisterViewWithRegion("ContentRegionStrategyPositionModule", typeof(StrategyPositionView));
 
             //主菜单添加菜单项
             var objMenuManagerFactory = objContainerProvider.Resolve<IMenuManagerFactory>();
