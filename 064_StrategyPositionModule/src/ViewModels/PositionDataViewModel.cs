@@ -742,13 +742,13 @@ namespace StrategyPositionModule.ViewModels
                 this.AccountID = position.AccountID;
                 
                 //修改成使用英文好解决显示问题
-                if (position.AccountName.Equals("Other"))
+                if ("Other".Equals(position.AccountName))
                 {
                     this.ShowAccountName = Func.GetResource("StrategyPositionModule.Group.UnGroup", "未分类").ToString();
                     this.bIsTotal = false;
                     this.RowHeight = 25;
                 }
-                else if (position.AccountName.Equals("Total"))
+                else if ("Total".Equals(position.AccountName))
                 {
                     // A total row displays its account ID as the label.
                     this.ShowAccountName = position.AccountID;
