@@ -211,6 +211,11 @@ namespace StrategyPositionModule.Views
                             this.Close();
                             return;
                         }
+                        if (parent.ViewModel.m_dicTopicPublish.ContainsKey(m_dicNameAndID[m_strSelectName] ?? ""))
+                        {
+                            this.Close();
+                            return;
+                        }
                         // The same header and section id go into both the move menu and the delete
                         // menu, so the two stay paired.
                         MenuItem item1ToMoveMenu = new MenuItem();
