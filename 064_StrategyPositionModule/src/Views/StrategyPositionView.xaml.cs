@@ -512,7 +512,7 @@ namespace StrategyPositionModule.Views
                             foreach (TextBlock tb in sp_ob.Children.Cast<TextBlock>().ToList())
                             {
                                 sp_ob.Children.Remove(tb);
-                                sp_ob.Children.Insert(m_dicSortMemberPath_index[tb.Name], test);
+                                sp_ob.Children.Insert(m_dicSortMemberPath_index[tb.Name], tb);
                             }
                         }
                     }
@@ -767,16 +767,9 @@ namespace StrategyPositionModule.Views
         {
             try
             {
-                // A new window is created when none exists or when the previous one is still
-                // loaded; otherwise the unloaded one is reused with its parent reset.
-                if (RiskGroupCreatWindow == null || RiskGroupCreatWindow.IsLoaded == true)
-                {
-                    RiskGroupCreatWindow = new RiskGroupView(this,RiskGroupingTypeEnum.Create);
-                }
-                else
-                {
-                    RiskGroupCreatWindow.parent = this;
-                }
+                // A new window each time: a closed one can't be shown again, and a hidden one
+                // keeps the group list it was built with.
+                RiskGroupCreatWindow = new RiskGroupView(this,RiskGroupingTypeEnum.Create);
 
                 var searchWindow = Window.GetWindow(this);
                 RiskGroupCreatWindow.Owner = searchWindow;
@@ -1217,7 +1210,7 @@ namespace StrategyPositionModule.Views
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     List<PositionDataViewModel> listPosition = new List<PositionDataViewModel>();
-                    string strID = "";
+                    string strID = menuItem.Tag.ToString();
                     foreach (PositionDataViewModel PDVM in ViewModel.listPositionDataGrid)
                     {
                         if (PDVM.AccountID == menuItem.Tag.ToString())
@@ -1232,8 +1225,8 @@ namespace StrategyPositionModule.Views
                         strID = PDVM.AccountID ?? "";
                     }
 
-                    // strID is the AccountID of the last removed row. When the group had no rows
-                    // it stays "", and the publish lookup below uses that key.
+                    // strID is the deleted group's id, taken from the menu item's Tag, and the
+                    // publish lookup below uses that key.
                     ViewModel.m_dicTopicPublish.Remove(strID);
                     StrategyPositionModule.m_objQuoteService.TopicPublish("STRATEGYPOSITION_UPDATE", 1, strID + "|" + ViewModel.m_dicAccountIDAccountName[strID] + "|");
 
@@ -1366,6 +1359,7 @@ namespace StrategyPositionModule.Views
                     }
                     if (row != null)
                     {
+                        bool bIsFirstColumn = true;
                         for (int j = 0; j < DataGrid_Position.Columns.Count; j++)
                         {
                             if (DataGrid_Position.Columns[j].Visibility == Visibility.Visible)
@@ -1407,12 +1401,12 @@ namespace StrategyPositionModule.Views
                                     }
                                 }
 
-                                // The separator depends on the column position j, not on whether a
-                                // visible column has been written yet. If column 0 is hidden, each
-                                // data line starts with ", ".
-                                if (j == 0)
+                                // The separator depends on whether a visible column has been
+                                // written yet on this line.
+                                if (bIsFirstColumn)
                                 {
                                     //第一欄不需要逗號
+                                    bIsFirstColumn = false;
                                     outputText.Append(strContent);
                                 }
                                 else
