@@ -1983,7 +1983,7 @@ namespace SpreadReportModule
 
 		public void UpdateData(Puzzle.Predefine.Domains.Services.Order.FilledReport report)
 		{
-			this.OrderQty = report.MatchQty;
+			this.MatchQty = report.MatchQty;
 			this.MatchPriceString = report.MatchPriceString;
 			this.Date = report.TransactDate;
 			this.Time = report.TransactTime;
