@@ -397,6 +397,8 @@ namespace SpreadReportModule.ViewModels
             {
                 return;
             }
+            // A query answer records the leaves quantity only if no live report has recorded it.
+            dict_report_leavesQty.TryAdd(report.ReportID, report.LeavesQty);
 
             if (dict_reportid_executionReport.TryGetValue(report.ReportID, out var reportData))    //如果之前已經收過
             {
@@ -412,9 +414,9 @@ namespace SpreadReportModule.ViewModels
 
         private void _orderService_OnExecutionReport(ExecutionReport report, string accMask, bool isLast)
         {
-            // The leaves quantity is recorded only from live execution reports, not query answers.
-            // CancelReport sends a child-order cancel only for IDs recorded here with a quantity
-            // above zero.
+            // A live execution report always records the leaves quantity. Query answers record it
+            // only for IDs not yet seen. CancelReport sends a child-order cancel only for IDs
+            // recorded here or by the query handler with a quantity above zero.
             dict_report_leavesQty[report.ReportID] = report.LeavesQty;
 
             if (dict_reportid_executionReport.TryGetValue(report.ReportID, out var reportData))    //如果之前已經收過
@@ -905,18 +907,27 @@ namespace SpreadReportModule.ViewModels
         }
 
         Timer timer_setButtonEanble = null;
+        private readonly object timerLock = new object();
 
         /// <summary>
-        /// This runs on a timer thread but reads the data grids and sets bound properties. The
-        /// one-shot timer is disposed first, so the next SetButtonEnableTimer call creates a new
-        /// one.
+        /// The timer thread disposes the one-shot timer first, so the next SetButtonEnableTimer
+        /// call creates a new one, and then passes the work to the UI thread, which reads the
+        /// data grids and sets bound properties.
         /// </summary>
         private void SetCancelAllButtonEnable(object state)
         {
-            if(timer_setButtonEanble!= null)
+            if (!view.Dispatcher.CheckAccess())
             {
-                timer_setButtonEanble?.Dispose();
-                timer_setButtonEanble = null;
+                lock (timerLock)
+                {
+                    if(timer_setButtonEanble!= null)
+                    {
+                        timer_setButtonEanble?.Dispose();
+                        timer_setButtonEanble = null;
+                    }
+                }
+                view.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action<object>(SetCancelAllButtonEnable), state);
+                return;
             }
             
             List<ReportData> list_view = new List<ReportData>();
@@ -1042,16 +1053,19 @@ namespace SpreadReportModule.ViewModels
         /// </summary>
         public void SetButtonEnableTimer(int dueTime = 500)
         {
-            if(timer_setButtonEanble != null)
+            lock (timerLock)
             {
-                //resume
-                timer_setButtonEanble.Change(dueTime, 0);
+                if(timer_setButtonEanble != null)
+                {
+                    //resume
+                    timer_setButtonEanble.Change(dueTime, 0);
+                }
+                else
+                {
+                    //new timer
+                    timer_setButtonEanble = new Timer(SetCancelAllButtonEnable, null, dueTime, 0);
+                }
             }
-            else
-            {
-                //new timer
-                timer_setButtonEanble = new Timer(SetCancelAllButtonEnable, null, dueTime, 0);
-            }            
         }
 
         #region CommandAndFilterMethod教學
