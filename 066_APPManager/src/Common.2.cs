@@ -213,24 +213,31 @@ namespace APPManager
                             {
                                 string continueUrl = checkPwdContinueUrl + "?idno=" + id + "&channel=d&ip=" + MyIP;
                                 I4Framework.Func.SystemLogger(LogStatus.DEBUG, MainContent.loginWin, new string[] { "[Check90_for_ML] continueUrl=" + continueUrl });
-                                HttpWebRequest req2 = (HttpWebRequest)WebRequest.Create(continueUrl);
-                                req2.Method = "GET";
-                                req2.KeepAlive = false;
-                                req2.ServicePoint.Expect100Continue = false;
-                                req2.ContentType = "text/plain";
-                                using (var stream2 = ((HttpWebResponse)req2.GetResponse()).GetResponseStream())
+                                try
                                 {
-                                    if (stream2 == null)
+                                    HttpWebRequest req2 = (HttpWebRequest)WebRequest.Create(continueUrl);
+                                    req2.Method = "GET";
+                                    req2.KeepAlive = false;
+                                    req2.ServicePoint.Expect100Continue = false;
+                                    req2.ContentType = "text/plain";
+                                    using (var stream2 = ((HttpWebResponse)req2.GetResponse()).GetResponseStream())
                                     {
-                                        stream2.Close();
+                                        if (stream2 == null)
+                                        {
+                                            stream2.Close();
+                                        }
+                                        else
+                                        {
+                                            StreamReader read2 = new StreamReader(stream2, _encoding_big5);
+                                            string strResult2 = read2.ReadToEnd();
+                                            read2.Close();
+                                            stream2.Close();
+                                        }
                                     }
-                                    else
-                                    {
-                                        StreamReader read2 = new StreamReader(stream2, _encoding_big5);
-                                        string strResult2 = read2.ReadToEnd();
-                                        read2.Close();
-                                        stream2.Close();
-                                    }
+                                }
+                                catch (Exception ex2)
+                                {
+                                    I4Framework.Func.SystemLogger(LogStatus.ERROR, null, new string[] { ex2.Message + System.Environment.NewLine + ex2.StackTrace });
                                 }
                             }
                             win.Close();
