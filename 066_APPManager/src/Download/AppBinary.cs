@@ -386,6 +386,8 @@ namespace APPManager.Download {
                             }
                             finally
                             {
+                                fs.Close();
+                                try { File.Delete(file2Read); } catch (Exception) { }
 
                                 if (request != null)
                                 {
@@ -829,7 +831,7 @@ namespace APPManager.Download {
 
                     // now save the image 
                     string pngFile = path + "AppImg.png";
-                    appImage.Save(pngFile, System.Drawing.Imaging.ImageFormat.Png);
+                    if (appImage != null) appImage.Save(pngFile, System.Drawing.Imaging.ImageFormat.Png);
 
                     // If it didn't supply one, use this image we just saved for that purpose
                     if (!article.ContainsKey("APPICO") && appImage != null)
