@@ -308,10 +308,10 @@ namespace APPManager
                         }
 
                         // Tray items tagged "unlock" are hidden after login, and every other
-                        // tagged item is shown. Items with no tag are left alone.
-                        if (m_notifyIcon != null && m_notifyIcon.ContextMenu != null)
+                        // tagged item is shown. Separators and items with no tag are left alone.
+                        if (m_notifyIcon != null && m_notifyIcon.ContextMenuStrip != null)
                         {
-                            foreach (System.Windows.Forms.ToolStripMenuItem item in m_notifyIcon.ContextMenuStrip.Items)
+                            foreach (System.Windows.Forms.ToolStripMenuItem item in m_notifyIcon.ContextMenuStrip.Items.OfType<System.Windows.Forms.ToolStripMenuItem>())
                             {
                                 if (item.Tag != null)
                                 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -102,9 +103,9 @@ namespace APPManager
                 }
 
                 //將鎖定的功能取消
-                if (m_notifyIcon != null && m_notifyIcon.ContextMenu != null)
+                if (m_notifyIcon != null && m_notifyIcon.ContextMenuStrip != null)
                 {
-                    foreach (ToolStripMenuItem item in m_notifyIcon.ContextMenuStrip.Items)
+                    foreach (ToolStripMenuItem item in m_notifyIcon.ContextMenuStrip.Items.OfType<ToolStripMenuItem>())
                     {
                         if (item.Tag != null)
                         {
@@ -154,9 +155,9 @@ namespace APPManager
                 }
 
                 //將鎖定的功能解開
-                if (m_notifyIcon != null && m_notifyIcon.ContextMenu != null)
+                if (m_notifyIcon != null && m_notifyIcon.ContextMenuStrip != null)
                 {
-                    foreach (ToolStripMenuItem item in m_notifyIcon.ContextMenuStrip.Items)
+                    foreach (ToolStripMenuItem item in m_notifyIcon.ContextMenuStrip.Items.OfType<ToolStripMenuItem>())
                     {
                         if (item.Tag != null)
                         {
