@@ -26,7 +26,7 @@ namespace APPManager {
                 {
                     var mi = m as MenuItem;
                     // Entries that are not a MenuItem are skipped.
-                    if (mi != null && mi.Tag.ToString() == appid)
+                    if (mi != null && mi.Tag != null && mi.Tag.ToString() == appid)
                     {
                         menu_apps.Items.Remove(mi);
                         return;
@@ -40,7 +40,7 @@ namespace APPManager {
                     foreach (var m in menu_apps2.Items.Cast<object>().ToArray())
                     {
                         var mi = m as MenuItem;
-                        if (mi != null && mi.Tag.ToString() == appid)
+                        if (mi != null && mi.Tag != null && mi.Tag.ToString() == appid)
                         {
                             menu_apps2.Items.Remove(mi);
                             return;
@@ -62,7 +62,7 @@ namespace APPManager {
                 foreach (var m in menu_apps.Items.Cast<object>().ToArray())
                 {
                     var mi = m as MenuItem;
-                    if (mi != null && mi.Tag.ToString() == appid)
+                    if (mi != null && mi.Tag != null && mi.Tag.ToString() == appid)
                     {
                         return;
                     }
@@ -70,7 +70,7 @@ namespace APPManager {
                 foreach (var m in menu_apps2.Items.Cast<object>().ToArray())
                 {
                     var mi = m as MenuItem;
-                    if (mi != null && mi.Tag.ToString() == appid)
+                    if (mi != null && mi.Tag != null && mi.Tag.ToString() == appid)
                     {
                         return;
                     }
