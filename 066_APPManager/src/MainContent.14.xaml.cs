@@ -571,8 +571,8 @@ namespace APPManager
 
         private void AddSystemSetting()
         {
-            // This runs on the UI thread because it creates tab items. It only adds tabs and never
-            // removes existing ones. An empty AppCulture value adds no tab at all.
+            // This runs on the UI thread because it creates tab items. Tabs already shown for a
+            // controller are replaced by the ones built here. An empty AppCulture value adds no tab at all.
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (ThreadStart)(() =>
             {
                 try
@@ -592,6 +592,15 @@ namespace APPManager
                                 var appInfo = Download.AppInfo.GetAppInfoMap(fi.FullName + @"\" + appCulturePostfix + @"\info.xml", this);
                                 if (appInfo != null && appInfo.ContainsKey("NAME") && appInfo.ContainsKey("COMPONENT"))
                                 {
+                                    List<TabItem> arr_oldTabItem = new List<TabItem>();
+                                    foreach (TabItem oldTabItem in page8.tabControl.Items)
+                                    {
+                                        Hashtable oldHashItem = oldTabItem.Tag as Hashtable;
+                                        if (oldHashItem != null && fi.Name.Equals(oldHashItem["APPID"]))
+                                            arr_oldTabItem.Add(oldTabItem);
+                                    }
+                                    foreach (TabItem oldTabItem in arr_oldTabItem)
+                                        page8.tabControl.Items.Remove(oldTabItem);
                                     // NAME and COMPONENT are comma lists paired by index, and each
                                     // pair becomes one tab. With NAME "A,B" and COMPONENT "X", tab
                                     // A is added and B throws. The per-folder catch skips the rest
