@@ -90,8 +90,8 @@ namespace APPManager
 					}
 
 					// The writer lock is held across the decrypt, edit and re-encrypt so no other
-					// reader sees update.xml half rewritten. It is released only after the save;
-					// an exception before that point leaves it held.
+					// reader sees update.xml half rewritten. It is released after the save, or by
+					// the outer catch if an exception occurs before that point.
 					Common._readerWriterLock_updateXml.AcquireWriterLock(-1);
 					XmlDocument xmlDoc = new XmlDocument();
 					// A plain-text file is recognised by "<root>" on its first line; anything else
@@ -331,6 +331,8 @@ namespace APPManager
 				}
 				catch (Exception e)
 				{
+					if (Common._readerWriterLock_updateXml.IsWriterLockHeld)
+						Common._readerWriterLock_updateXml.ReleaseWriterLock();
 					Func.SystemLogger(LogStatus.ERROR, Application.Current, e.Message + Environment.NewLine + e.StackTrace);
 				}
 			}).Start();
