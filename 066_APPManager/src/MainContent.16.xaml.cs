@@ -434,8 +434,8 @@ namespace APPManager
 
                     TCoreAPI.Logger.Debug("MainContent", "call KillProcess 41");
                     // The && short-circuits, so TCore is stopped only if stopping the apps
-                    // returned true. If either call returns false, the process stays alive with
-                    // isClosingSystem already true and the closing notice possibly still shown.
+                    // returned true. If either call returns false, the process stays alive,
+                    // isClosingSystem is cleared and the closing notice is closed.
                     if (KillProcess("Apps", false, killMCApp, false) && KillProcess("TCore", useCoreQuit))
                     {
                         if (m_notifyIcon != null)
@@ -470,6 +470,25 @@ namespace APPManager
                         // paths. The mouse hook, the detector and the tray icon are therefore
                         // released explicitly before this line.
                         System.Diagnostics.Process.GetCurrentProcess().Kill();
+                    }
+                    else
+                    {
+                        Func.SystemLogger(Define.LogStatus.ERROR, this, "CloseSystem KillProcess failed");
+                        isClosingSystem = false;
+                        this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
+                        {
+                            try
+                            {
+                                if (closing_dialog != null)
+                                    closing_dialog.Close();
+                                if (loginWin != null)
+                                    loginWin.IsEnabled = true;
+                            }
+                            catch (Exception ex)
+                            {
+                                Func.SystemLogger(Define.LogStatus.ERROR, this, ex.Message + Environment.NewLine + ex.StackTrace);
+                            }
+                        }));
                     }
                 }
                 catch (Exception ex)
