@@ -467,6 +467,10 @@ namespace APPManager
                                     catch (Exception by)
                                     {
                                         Func.SystemLogger(Define.LogStatus.ERROR, Application.Current, new string[] { by.Message + Environment.NewLine + by.StackTrace });
+                                        if (!p.HasExited)
+                                        {
+                                            throw;
+                                        }
                                     }
                                     // Blocks until the process is gone, whether it closed itself
                                     // or was killed, so the caller can rely on the files being
