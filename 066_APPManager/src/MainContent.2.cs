@@ -1364,6 +1364,8 @@ namespace APPManager
                                         dict_pid_loadingWin[eprocess.Id] = loadingDialog;
                                         try
                                         {
+                                            this.Dispatcher.Invoke(new Action(() =>
+                                            {
                                             if ((loadingWin == null || !loadingWin.IsLoaded) && restoreOpenApp)//如果restoreOpenApp=true就不會有loadingDialog
                                             {
                                                 loadingDialog = new DialogWindow(Define.DialogType.APP_LOADING, false, appName, "", setOwner)
@@ -1394,6 +1396,7 @@ namespace APPManager
                                                 loadingDialog.Activate();
                                                 dict_pid_loadingWin[eprocess.Id] = loadingDialog;
                                             }
+                                            }));
                                         }
                                         catch (Exception ex)
                                         {
