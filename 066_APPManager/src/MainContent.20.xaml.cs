@@ -533,6 +533,7 @@ namespace APPManager
                         process7z.ErrorDataReceived += process7z_ErrorDataReceived;
                         process7z.Start();
                         process7z.BeginErrorReadLine();
+                        process7z.BeginOutputReadLine();
                         process7z.WaitForExit();
                     }
                     else
