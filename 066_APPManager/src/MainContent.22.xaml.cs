@@ -758,9 +758,9 @@ namespace APPManager
         {
             try
             {
-                // A message that already carries "|OK" is an answer echoed back on the same topic,
-                // so it is ignored. This keeps the handler from answering its own reply.
-                if (strParam.Contains("|OK"))
+                // A message that already carries "|OK" or "|FAIL" is an answer echoed back on the
+                // same topic, so it is ignored. This keeps the handler from answering its own reply.
+                if (strParam.Contains("|OK") || strParam.Contains("|FAIL"))
                     return;
                 string message = strParam;
 
