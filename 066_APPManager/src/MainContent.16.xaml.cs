@@ -68,17 +68,19 @@ namespace APPManager
                     {
                         //hide all windows (except the mainwindow)
                         //block close event, but not really close window
+                        System.Collections.Generic.List<Window> hiddenWindows = new System.Collections.Generic.List<Window>();
                         this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
                         {
                             try
                             {
-                                // Other windows are hidden rather than closed so that a cancel can
-                                // return to the main window.
+                                // Other visible windows are hidden rather than closed so that a
+                                // cancel can show them again.
                                 foreach (Window window in Application.Current.Windows)
                                 {
-                                    if (window != Application.Current.MainWindow)
+                                    if (window != Application.Current.MainWindow && window.IsVisible)
                                     {
                                         window.Hide();
+                                        hiddenWindows.Add(window);
                                     }
                                 }
                             }
@@ -202,6 +204,13 @@ namespace APPManager
                         if (cancelCloseSystem)
                         {
                             //back to main window
+                            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
+                            {
+                                foreach (Window window in hiddenWindows)
+                                {
+                                    try { window.Show(); } catch (Exception) { }
+                                }
+                            })).Wait();
                             return;
                         }
                     }

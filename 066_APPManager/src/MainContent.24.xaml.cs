@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Management;
@@ -25,6 +26,7 @@ namespace APPManager
                 {
                     if (islogined)
                     {
+                        List<Window> hiddenWindows = new List<Window>();
                         // BeginInvoke followed by Wait blocks this worker until the UI delegate
                         // finishes. That is the only way the worker can see values set inside the
                         // delegate, such as cancel_closeSystem. Calling this from the UI thread
@@ -39,8 +41,11 @@ namespace APPManager
                                 // continues.
                                 foreach (Window win in Application.Current.Windows)
                                 {
-                                    if (win != Application.Current.MainWindow)
+                                    if (win != Application.Current.MainWindow && win.IsVisible)
+                                    {
                                         win.Hide();
+                                        hiddenWindows.Add(win);
+                                    }
                                 }
                             }
                             catch (Exception)
@@ -147,6 +152,19 @@ namespace APPManager
 
                         if (cancel_closeSystem)
                         {
+                            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate
+                            {
+                                foreach (Window win in hiddenWindows)
+                                {
+                                    try
+                                    {
+                                        win.Show();
+                                    }
+                                    catch (Exception)
+                                    {
+                                    }
+                                }
+                            })).Wait();
                             return;
                         }
                     }
