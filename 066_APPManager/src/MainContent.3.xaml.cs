@@ -1076,16 +1076,15 @@ namespace APPManager
 							break;
 						case "TCore_Msg":
 							{
-								// Each ';' segment is parsed on its own. msgProcessID and msgCount
-								// reset for every segment, and only a segment whose Count is above
-								// 0 adds an entry.
+								// Each ';' segment is one key=value pair. msgProcessID keeps the
+								// last ProcessID seen, and a Count above 0 adds an entry for it.
 								String[] sa_msg = strParam.Split(';');
 								Dictionary<int, int> dict_pid_count = new Dictionary<int, int>();
 
+								int msgProcessID = 0;
+								int msgCount = 0;
 								foreach (String msg in sa_msg)
 								{
-									int msgProcessID = 0;
-									int msgCount = 0;
 									String[] sa_kv = msg.Split('=');
 									if (sa_kv.Length > 1)
 									{
@@ -1102,6 +1101,7 @@ namespace APPManager
 									if (msgCount > 0)
 									{
 										dict_pid_count[msgProcessID] = msgCount;
+										msgCount = 0;
 									}
 								}
 
