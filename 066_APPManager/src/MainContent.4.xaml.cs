@@ -206,13 +206,13 @@ namespace APPManager
                         String controllerName = containFileName[0];
                         String controllerVersion = containFileName[1];
                         //若已有 controller 資料夾,則先刪除資料夾
-                        if (Directory.Exists(controllerFolderPath + controllerName))
                         {
-                            // This is reached only when the controller folder already exists, so a
-                            // zip with no matching folder is left in place. The old folder is
-                            // removed first so no stale files survive extraction. controllerPath
-                            // must end with a separator, because the name is appended directly.
-                            Common.DeleteDirectory(controllerFolderPath + controllerName, this);
+                            // Every zip is extracted, whether or not the controller folder exists.
+                            // An existing folder is removed first so no stale files survive
+                            // extraction. controllerPath must end with a separator, because the
+                            // name is appended directly.
+                            if (Directory.Exists(controllerFolderPath + controllerName))
+                                Common.DeleteDirectory(controllerFolderPath + controllerName, this);
                             Encoding encode = System.Text.Encoding.GetEncoding(Func.GetAppProperty("AppBinaryEncoding", "UTF-8").ToString());
                             UnZip(fileInfo.FullName, controllerFolderPath + controllerName, encode);
                             // The zip is deleted after extraction so it is not extracted again on
@@ -588,7 +588,7 @@ namespace APPManager
                 Border ucLocalLoginNone = Prop.MainWindow.FindName("LockWindowBorder") as Border;
                 if (ucLocalLoginNone != null && ucLocalLoginNone.Visibility == Visibility.Visible)
                 {
-                    if (m_notifyIcon.ContextMenu != null)
+                    if (m_notifyIcon.ContextMenuStrip != null)
                     {
                         foreach (var item in m_notifyIcon.ContextMenuStrip.Items)
                         {
