@@ -769,12 +769,11 @@ else
                         {
                             AppListCategoryItem newItem1 = new AppListCategoryItem();
                             AppListCategoryItem newItem2 = new AppListCategoryItem();
-                            // Int32.Parse throws on any entry that is not an integer, including
-                            // the blank left by a trailing comma. The outer catch then logs it and
-                            // skips everything after this loop, including the reread of
-                            // MainWindowPostfix and its title-bar hooks. Entries of zero or below
+                            // Entries that are not integers, including the blank left by a
+                            // trailing comma, add nothing. Entries of zero or below
                             // add nothing, so "3,0,5" adds category items for 3 and 5 only.
-                            if (Int32.Parse(categoryOrderArray[i]) > 0)
+                            int cateNum;
+                            if (Int32.TryParse(categoryOrderArray[i], out cateNum) && cateNum > 0)
                             {
                                 newItem1.cate = categoryOrderArray[i];
                                 newItem2.cate = categoryOrderArray[i];
