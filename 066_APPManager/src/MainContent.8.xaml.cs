@@ -703,7 +703,7 @@ namespace APPManager
                                 {
                                     var tickSizeString = tickSizeDecimal.ToString();
                                     //小數點的位置 + 1 跳過小數點
-                                    tickSizeLength = tickSizeString.Length - tickSizeString.IndexOf('.') - 1;
+                                    tickSizeLength = tickSizeString.IndexOf('.') < 0 ? 0 : tickSizeString.Length - tickSizeString.IndexOf('.') - 1;
                                     AvgPriceDis = IntPrice == long.MinValue ? "" : Util.ConvertToDisplay2(Symbol, IntPrice, true, tickSizeLength + 1);
                                 }
                                 else
