@@ -226,7 +226,7 @@ namespace APPManager
                                     }
                                 }
                             }
-                            else
+                            else if (AppList3.self != null)
                             {
                                 foreach (AppListItemBig2 a in AppList3.self.wrapPanel.Children)
                                 {
