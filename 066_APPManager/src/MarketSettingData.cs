@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
 
 namespace APPManager
@@ -70,7 +71,7 @@ namespace APPManager
                 if (MarketConvertSetting.dict_acc_setting_default["ALL"].ContainsKey(Symbol))
                 {
                     string setting = MarketConvertSetting.dict_acc_setting_default["ALL"][Symbol];
-                    string[] settingarry = setting.Split(',');
+                    string[] settingarry = Regex.Split(setting, @",(?![^\[]*\])");
                     int i_OrderType = -1;
                     int i_TimeInForce = -1;
                     int i_EnableTick = 0;
