@@ -267,13 +267,13 @@ namespace APPManager
                             foreach (QuoteAlertData oldqa in quoteAlertDatas)
                             {
                                 // Keeps one row per AlertID. A repeat overwrites Time (with the
-                                // raw TouchTimeData), Condition and Quote in place. TouchDate,
+                                // converted TouchTime), Condition and Quote in place. TouchDate,
                                 // TouchTime and Symbol keep their first values, so the clear key
                                 // stays the one from the first insert.
                                 if (oldqa.AlertID == AlertID)
                                 {
                                     exist = true;
-                                    oldqa.Time = TouchTimeData;
+                                    oldqa.Time = TouchTime;
                                     oldqa.Condition = condition;
                                     oldqa.Quote = quote;
                                     break;
