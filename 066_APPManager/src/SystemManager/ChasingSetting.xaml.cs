@@ -510,6 +510,7 @@ namespace APPManager.SystemManager
 
 		private void ChasingSetting_Loaded(object sender, RoutedEventArgs e)
 		{
+			UnSetEvents();
 			SetEvents();
 			Reload();
 		}
