@@ -390,8 +390,8 @@ namespace APPManager.SystemManager
                 else
                 {
                     checkBox_TradeConfirmMsg.IsChecked = false;
-                    // The row is set to Auto here, but the TW/TC4 block further down sets every
-                    // row except 3 to zero height, which overrides this.
+                    // The row is set to Auto here; the TW/TC4 block further down sets every row
+                    // except 3 to zero height and then reopens this one.
                     if (Common.IsTW || Common.IsTC4)
                     {
                         this.row_TradeConfirmMsg.Height = GridLength.Auto;
@@ -469,7 +469,7 @@ namespace APPManager.SystemManager
                 }
 
                 //即時損益試算-中間價
-                String strPamar = MainContent.TradeAdvAPI.GetTradeCustom("ALL", "ALL", "");
+                String strPamar = MainContent.TradeAdvAPI != null ? MainContent.TradeAdvAPI.GetTradeCustom("ALL", "ALL", "") : null;
                 JObject jsonData = null;
                 try
                 {
@@ -751,6 +751,11 @@ namespace APPManager.SystemManager
                             {
                                 this.grid.RowDefinitions[row_idx].Height = GridLength.Auto; //顯示此設定列
                             }
+                        }
+
+                        if (sDoNotShowCancelCloseWorkingMsg != "0")
+                        {
+                            this.row_TradeConfirmMsg.Height = GridLength.Auto;
                         }
                     }
                     catch (Exception)
@@ -1091,8 +1096,8 @@ namespace APPManager.SystemManager
         }
 
         /// <summary>
-        /// The flag is written to global data, to the user file and to TradeAdvAPI. With no
-        /// try/catch here, a null TradeAdvAPI propagates out of the click handler.
+        /// The flag is written to global data, to the user file and to TradeAdvAPI. When
+        /// TradeAdvAPI is null, only global data and the user file are updated.
         /// </summary>
         private void checkBox_SelfTradePrevention_Click(object sender, RoutedEventArgs e)
         {
@@ -1100,14 +1105,16 @@ namespace APPManager.SystemManager
             {
                 Func.SetAppGlobalPermanentData("SelfTradePrevention", "1");
                 Util.WriteString("AppManager", "SelfTradePrevention", "1", user_setting);
-                MainContent.TradeAdvAPI.SetTradeCustom("SelfTradePrevention", "", "1");
+                if (MainContent.TradeAdvAPI != null)
+                    MainContent.TradeAdvAPI.SetTradeCustom("SelfTradePrevention", "", "1");
                 Func.SystemLogger(Define.LogStatus.DEBUG, this, new string[] { "[checkBox_SelfTradePrevention_Click] SetTradeCustom SelfTradePrevention 1" });
             }
             else
             {
                 Func.SetAppGlobalPermanentData("SelfTradePrevention", "0");
                 Util.WriteString("AppManager", "SelfTradePrevention", "0", user_setting);
-                MainContent.TradeAdvAPI.SetTradeCustom("SelfTradePrevention", "", "0");
+                if (MainContent.TradeAdvAPI != null)
+                    MainContent.TradeAdvAPI.SetTradeCustom("SelfTradePrevention", "", "0");
                 Func.SystemLogger(Define.LogStatus.DEBUG, this, new string[] { "[checkBox_SelfTradePrevention_Click] SetTradeCustom SelfTradePrevention 0" });
             }
             Logger.Debug(this, "[checkBox_SelfTradePrevention_Click] SelfTradePrevention=" + Util.ReadString("AppManager", "SelfTradePrevention", "", user_setting));
