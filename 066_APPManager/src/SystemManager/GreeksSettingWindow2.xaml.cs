@@ -480,7 +480,10 @@ namespace APPManager.SystemManager
             {
                 if (param1 == "")
                 {
-                    list_all_product.Clear();
+                    lock (list_all_product)
+                    {
+                        list_all_product.Clear();
+                    }
                 }
 
                 if (param1 == "")
@@ -565,14 +568,17 @@ namespace APPManager.SystemManager
                                 }
                                 // Each leaf contributes at most its first new product. Once a
                                 // product is already known, the loop stops scanning that leaf.
-                                if (!list_all_product.Contains(product))
+                                lock (list_all_product)
                                 {
-                                    list_all_product.Add(product);
-                                    return;
-                                }
-                                else
-                                {
-                                    break;
+                                    if (!list_all_product.Contains(product))
+                                    {
+                                        list_all_product.Add(product);
+                                        return;
+                                    }
+                                    else
+                                    {
+                                        break;
+                                    }
                                 }
                             }
                         }
@@ -903,8 +909,8 @@ namespace APPManager.SystemManager
                             {
                                 settingDatas.Add(d);
                                 // Controls disabled at the start of GetGreeksSetting are
-                                // re-enabled only when the last month row arrives. If no months
-                                // exist, this never runs and the tree stays disabled.
+                                // re-enabled when the last month row arrives. If no months
+                                // exist, the final callback below re-enables them.
                                 if (settingDatas.Count == dict_month_product.Keys.Count)
                                 {
                                     treeView.IsEnabled = true;
@@ -939,6 +945,12 @@ namespace APPManager.SystemManager
                     {
                         try
                         {
+                            if (dict_month_product.Count == 0)
+                            {
+                                treeView.IsEnabled = true;
+                                stackPanel.IsEnabled = true;
+                                listBox.IsHitTestVisible = true;
+                            }
                             if (bModel_Add_5_6_7 == false)
                             {
                                 if (needChangeModel)
@@ -1272,14 +1284,15 @@ namespace APPManager.SystemManager
                 GreeksSettingData d = cb.Tag as GreeksSettingData;
                 var greeksParam = dict_product_greeksParam[d.Product];
 
-                if ((decimal)greeksParam.InterestRate != cb.Value)
+                decimal d2 = (decimal)cb.Value;
+                d2 = decimal.Truncate(d2 * 10000);
+                d2 = d2 / 10000;
+                // The fraction is truncated to four decimals (two decimals of percent), then
+                // multiplied by 10^10 without the /100 used in the dialog handlers.
+                long v = (long)(d2 * 10000000000);
+                if (greeksParam.InterestRate != v)
                 {
-                    decimal d2 = (decimal)cb.Value;
-                    d2 = decimal.Truncate(d2 * 100);
-                    d2 = d2 / 100;
-                    // The value is truncated to two decimals, then multiplied by 10^10 without the
-                    // /100 used in the dialog handlers.
-                    greeksParam.InterestRate = (long)(d2 * 10000000000);
+                    greeksParam.InterestRate = v;
                     btn_apply.IsEnabled = true;
                     btn_restore.IsEnabled = true;
                 }
@@ -1422,6 +1435,11 @@ namespace APPManager.SystemManager
                 Logger.Debug(this, "[btn_modelSetting_Click] Product=" + d.Product + " ExtCommands=" + temp_greeksParam.ExtCommands);
 
                 List<string> arr_extCommands = temp_greeksParam.ExtCommands.Replace("||", "|").Split('|').ToList();
+                string[] extDefaults = { "0", "1", "1", "0", "0", "25", "0.1,0.3,0,0" };
+                while (arr_extCommands.Count < extDefaults.Length)
+                {
+                    arr_extCommands.Add(extDefaults[arr_extCommands.Count]);
+                }
                 // An unparsable day type shows index 1.
                 int dayType2 = 0;
                 if (int.TryParse(arr_extCommands[DateType], out dayType2))
@@ -2536,9 +2554,9 @@ namespace APPManager.SystemManager
                 decimal d2 = (decimal)InterestRate2;
                 d2 = decimal.Truncate(d2 * 100);
                 d2 = d2 / 100;
-                // The template rate is truncated to two decimals, then scaled by 10^10 as read. A
-                // rate that failed to parse is -1 here and is scaled the same way.
-                greeksParam.InterestRate = (long)(d2 * 10000000000);
+                // The template rate is already scaled by 10^10 and is used as read. A rate that
+                // failed to parse is -1 here and is sent as -1.
+                greeksParam.InterestRate = (long)d2;
 
                 greeksParam.ExtCommands = ExtCommands;
 
