@@ -587,6 +587,8 @@ namespace APPManager.SystemManager
                         if (item1 != item)
                             item1.IsDefault = 0;
                     }
+
+                    e.Handled = true;
                 }
             }
             catch (Exception ex)
