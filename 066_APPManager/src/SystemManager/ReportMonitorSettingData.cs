@@ -535,6 +535,7 @@ namespace APPManager.SystemManager
                 _ProductIndex = value;
                 Notify("ProductIndex");
                 Notify("ProductWatermark");
+                string oldSymbol = Symbol;
                 UpdateSymbolByProduct();
 
                 //检查是否重复的索引
@@ -546,6 +547,10 @@ namespace APPManager.SystemManager
                         Notify("ProductIndex");
                         Notify("ProductWatermark");
                         UpdateSymbolByProduct();
+                        if (!IsInit)
+                        {
+                            Symbol = oldSymbol;
+                        }
                     }, null);
                 }
             }
