@@ -703,6 +703,8 @@ namespace APPManager.SystemManager
                                 foreach (string classification in classifications)
                                 {
                                     string[] classification_tag_desc = classification.Split(',');
+                                    if (classification_tag_desc.Length < 2)
+                                        continue;
                                     dict_product[param2_ + "," + classification_tag_desc[0]] = classification_tag_desc[1];
                                 }
                             }
@@ -738,6 +740,8 @@ namespace APPManager.SystemManager
                                 foreach (string classification in classifications)
                                 {
                                     string[] classification_tag_desc = classification.Split(',');
+                                    if (classification_tag_desc.Length < 2)
+                                        continue;
                                     dict_product[param2_ + "," + classification_tag_desc[0]] = classification_tag_desc[1];
                                 }
                             }
@@ -776,6 +780,8 @@ namespace APPManager.SystemManager
                                 foreach (string classification in classifications)
                                 {
                                     string[] classification_tag_desc = classification.Split(',');
+                                    if (classification_tag_desc.Length < 2)
+                                        continue;
                                     dict_product[param2_ + "," + classification_tag_desc[0]] = classification_tag_desc[1];
                                 }
                             }
