@@ -379,8 +379,8 @@ namespace APPManager.SystemManager
             mThread.Start();
         }
         /// <summary>
-        /// Replaces both the default map and the merged map with the defaults. A default reply
-        /// therefore drops earlier user values until the next ReadUserConfig merges them again.
+        /// Replaces both the default map and the merged map with the defaults. User values that
+        /// were already received are then merged over them again by ReadUserConfig.
         /// Empty data leaves both maps empty.
         /// </summary>
         void ReadDefaultConfig(string data)
@@ -442,7 +442,10 @@ namespace APPManager.SystemManager
             // This runs after both success and a caught exception, so a bad payload still counts
             // as received.
             getDefaultSetting = true;
-            CheckDefaultAndUserSetting(true);
+            if (getUserSetting && !string.IsNullOrEmpty(userSettingData))
+                ReadUserConfig(userSettingData);
+            else
+                CheckDefaultAndUserSetting(true);
         }
         /// <summary>
         /// Merges user settings over the defaults already held in dict_account_setting. For
