@@ -155,9 +155,8 @@ namespace APPManager.SystemManager
                                 if ((Common.version_type == Common.VersionType.TW ||
                                      Common.version_type == Common.VersionType.JALRELOR) &&
                                     ShowSetting_TradeAlertTradesAlert != "1") {
-                                    // break leaves the switch with item still non-null, so an item
-                                    // is still added, but its trade count, condition type and
-                                    // status are left unset.
+                                    // item is cleared so that no alert is registered for this key.
+                                    item = null;
                                     break;
                                 }
 
@@ -177,6 +176,7 @@ namespace APPManager.SystemManager
                                 if ((Common.version_type == Common.VersionType.TW ||
                                      Common.version_type == Common.VersionType.JALRELOR) &&
                                     ShowSetting_TradeAlertTradesBlock != "1") {
+                                    item = null;
                                     break;
                                 }
 
@@ -193,6 +193,7 @@ namespace APPManager.SystemManager
                                 // MaxQty is gated only on TW. JALRELOR always registers it.
                                 if (Common.version_type == Common.VersionType.TW &&
                                     ShowSetting_TradeAlertMaxQty != "1") {
+                                    item = null;
                                     break;
                                 }
 
@@ -213,6 +214,7 @@ namespace APPManager.SystemManager
                                 // On TW and JALRELOR builds, OCInterval is skipped.
                                 if (Common.version_type == Common.VersionType.TW ||
                                     Common.version_type == Common.VersionType.JALRELOR) {
+                                    item = null;
                                     break;
                                 }
 
@@ -230,6 +232,7 @@ namespace APPManager.SystemManager
                             {
                                 if (Common.version_type == Common.VersionType.TW ||
                                     Common.version_type == Common.VersionType.JALRELOR) {
+                                    item = null;
                                     break;
                                 }
 
@@ -262,6 +265,7 @@ namespace APPManager.SystemManager
                             {
                                 if (Common.version_type == Common.VersionType.TW ||
                                     Common.version_type == Common.VersionType.JALRELOR) {
+                                    item = null;
                                     break;
                                 }
 
@@ -323,6 +327,7 @@ namespace APPManager.SystemManager
                         case "TradeAlert_OpenLimit": {
                                 if (Common.version_type == Common.VersionType.TW &&
                                     ShowSetting_TradeAlertOpenLimit != "1") {
+                                    item2 = null;
                                     break;
                                 }
 
@@ -337,6 +342,7 @@ namespace APPManager.SystemManager
                                 // OcDelayTime is skipped only on TW. JALRELOR builds still
                                 // register it.
                                 if (Common.version_type == Common.VersionType.TW) {
+                                    item2 = null;
                                     break;
                                 }
 
@@ -378,6 +384,10 @@ namespace APPManager.SystemManager
                 Func.SystemLogger(
                     Define.LogStatus.FATAL, this,
                     ex.Message + Environment.NewLine + ex.StackTrace);
+                if (setToTCoreTimer != null) {
+                    setToTCoreTimer.Dispose();
+                    setToTCoreTimer = null;
+                }
             }
         }
 
