@@ -155,7 +155,7 @@ namespace APPManager.SystemManager
                             int enable = checkBox_frequency.IsChecked == true ? 1 : 0;
                             TradeAccount.self.ModifyTradeAlertItem(select_broker_acc, n_tmp, s_tmp, enable, "TradeAlert_Frequency", select_symbol);
 
-                            joTemp["TradeAlert_Frequency"] = n_tmp.ToString();
+                            joTemp["TradeAlert_Frequency"] = s_tmp;
                             joTemp["TradeAlert_Frequency_Enable"] = enable.ToString();
                         }
                         break;
