@@ -475,6 +475,7 @@ namespace APPManager.SystemManager
                             Func.SystemLogger(I4Framework.Define.LogStatus.DEBUG, this, "[DeleteSymbol] DeleteOrderSecurity AlertID=" + item.AlertID);
 
                             TradeAccount.self.DeleteOrderSecurity(item);
+                            list.Add(item);
                         }
                     }
                     foreach (var obj in list)
