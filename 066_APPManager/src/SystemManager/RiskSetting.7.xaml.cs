@@ -54,10 +54,9 @@ namespace APPManager.SystemManager
             try
             {
                 Func.SystemLogger(Define.LogStatus.INFO, this, "[SetTCoreSavedSettingToApConfig] start");
-                // Only accounts with trade-alert items are visited. Order-security items of
-                // accounts missing from dict_tradeAlertItem are not merged. The key list is copied
-                // before the loop begins.
-                foreach (string key  in TradeAccount.dict_tradeAlertItem.Keys.ToList())
+                // Accounts with trade-alert items or order-security items are visited. The key
+                // list is copied before the loop begins.
+                foreach (string key  in TradeAccount.dict_tradeAlertItem.Keys.Union(Setting.dict_orderSecurityItem.Keys).ToList())
                 {
                     if (!dict_account_setting.ContainsKey(key))
                     {
