@@ -721,6 +721,9 @@ namespace APPManager.SystemManager
                         {
                             Func.SystemLogger(I4Framework.Define.LogStatus.Info, this, "[CopyFolderContents] copy_count=" + copy_count.ToString() + " copy_total=" + copy_total.ToString());
 
+                            // 停止計時器
+                            progressTimer.Stop();
+
                             // 檔案複製完畢
                             MainContent.SystemTrayMessageYesOrNo(Func.GetResource("APPM.k370", this), Func.GetResource("APPM.set.k910", this), "Yes", delegate()
                             {
@@ -753,6 +756,11 @@ namespace APPManager.SystemManager
                         string[] files = System.IO.Directory.GetFiles(sourceFolder, "*", System.IO.SearchOption.AllDirectories);
                         foreach (string file in files)
                         {
+                            if (flag_abort_db_move)
+                            {
+                                break;
+                            }
+
                             DateTime dtStart = DateTime.UtcNow;
 
                             try
