@@ -53,14 +53,14 @@ namespace APPManager.SystemManager
                         MainContent.TradeAccountAPI.RemoveGroupAccount(groupName);
                         Func.SystemLogger(Define.LogStatus.DEBUG, this, "TradeAccountAPI.RemoveGroupAccount GroupName=" + groupName);
 
-                        // Only when the group is not in hash_trade_group is the row removed here;
-                        // otherwise the row stays on screen.
+                        // The row is removed here whether or not the group is in hash_trade_group.
                         if (TradeAccount.hash_trade_group.ContainsKey(groupName))
                         {
                             TradeAccount.hash_trade_group.Remove(groupName);
                             TradeAccount.hash_GrpAcctOrdType.Remove(groupName);
                             TradeAccount.hash_IsOrderByMargin.Remove(groupName);
                             TradeAccount.hash_GroupAccountType.Remove(groupName);
+                            TradeAccountGroup.self.DeleteGroupItem(this);
                         }
                         else
                         {
