@@ -134,23 +134,6 @@ namespace APPManager.SystemManager
             try
             {
                 string psGroupName = textBox_name.Text;
-                // The duplicate check compares the name as typed with every other group. It skips
-                // this group itself, so saving without a rename passes. It runs before the type
-                // prefix is added.
-                foreach (TradeAccountGroupItem t in TradeAccountGroup.self.stackPanel.Children)
-                {
-                    if (t != groupItem && t.groupName == psGroupName)
-                    {
-                        new TCoreAPI.DialogWindow(false) { txtBlock1 = { Text = ((string)Func.GetResource("APPM.k99088", "群组名称重复")).ToString() }, Owner = Window.GetWindow(this) }.ShowDialog();
-                        return;
-                    }
-                }
-
-                // The group is removed under its old name before it is added under the new one. A
-                // rename therefore does not leave the old entry behind. If the code after this
-                // throws, the group stays removed until a later save succeeds.
-                MainContent.TradeAccountAPI.RemoveGroupAccount(groupItem.groupName);
-                Func.SystemLogger(I4Framework.Define.LogStatus.Success, this, new string[] { "[SaveSetting] TradeAccountAPI.RemoveGroupAccount GroupName=" + groupItem.groupName });
 
                 //群組名稱加上前缀
                 if (!String.IsNullOrEmpty(groupItem.m_account_type))
@@ -181,6 +164,24 @@ namespace APPManager.SystemManager
                         }
                     }
                 }
+
+                // The duplicate check compares the name with every other group. It skips
+                // this group itself, so saving without a rename passes. It runs after the type
+                // prefix is added.
+                foreach (TradeAccountGroupItem t in TradeAccountGroup.self.stackPanel.Children)
+                {
+                    if (t != groupItem && t.groupName == psGroupName)
+                    {
+                        new TCoreAPI.DialogWindow(false) { txtBlock1 = { Text = ((string)Func.GetResource("APPM.k99088", "群组名称重复")).ToString() }, Owner = Window.GetWindow(this) }.ShowDialog();
+                        return;
+                    }
+                }
+
+                // The group is removed under its old name before it is added under the new one. A
+                // rename therefore does not leave the old entry behind. If the code after this
+                // throws, the group stays removed until a later save succeeds.
+                MainContent.TradeAccountAPI.RemoveGroupAccount(groupItem.groupName);
+                Func.SystemLogger(I4Framework.Define.LogStatus.Success, this, new string[] { "[SaveSetting] TradeAccountAPI.RemoveGroupAccount GroupName=" + groupItem.groupName });
 
                 if (groupItem != null)
                 {
@@ -400,7 +401,7 @@ namespace APPManager.SystemManager
 
                  
 
-                    if (GrpAcctOrdType == "24")//依下单参数
+                    if (TradeAccount.hash_GrpAcctOrdType.ContainsKey(groupItem.groupName) && (int)TradeAccount.hash_GrpAcctOrdType[groupItem.groupName] == 24)//依下单参数
                     {
                         // A group with no stored flag falls back to "0", which selects manual
                         // ordering.
