@@ -433,6 +433,10 @@ namespace APPManager.SystemManager
 
                 // IsEnabled = true starts the timer immediately; a new timer is made on each
                 // submit and the field points at the latest.
+                if (showCancelTimer != null)
+                {
+                    showCancelTimer.Stop();
+                }
                 showCancelTimer = new DispatcherTimer
                 {
                     Interval = TimeSpan.FromMilliseconds(nTimeToShowCancelLogin),
