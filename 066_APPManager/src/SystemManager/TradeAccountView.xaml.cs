@@ -119,6 +119,9 @@ dict_brokerGroupAcc_status[BrokerGroup + "-" + InventorID] = Status;
 }
 
 if (Status != 2) {
+if (dict_mainBrokerAcc_status.ContainsKey(BrokerID + "-" + InventorID)) {
+dict_mainBrokerAcc_status.Remove(BrokerID + "-" + InventorID);
+}
 string[] bs = BrokerID.Split(',');
 for (int i = 0; i < bs.Length; i++) {
 string item = bs[i];
