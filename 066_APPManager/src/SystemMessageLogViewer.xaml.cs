@@ -197,9 +197,7 @@ namespace APPManager
 
                                 // The message is the last field and may hold ']' itself, so the
                                 // leftover pieces are joined back together with ']'. AddMoreItem
-                                // takes only one piece at this point. A message that contains ']'
-                                // therefore shows in full on the first page but is cut short on
-                                // later pages.
+                                // joins them the same way.
                                 for (int t = 6; t < s_strs.Length; t++)
                                 {
                                     if (msg.Length > 0)
@@ -387,11 +385,11 @@ namespace APPManager
                             appid = s_strs[3];
                             title = s_strs[4];
                             url = s_strs[5];
-                            // Unlike ReadMessageLog, only the single piece after the url is taken,
-                            // so any ']' inside the message cuts it off here. This method has to
-                            // parse lines the same way as the loop in ReadMessageLog, or paged
-                            // entries will look different from the first ten.
-                            msg = s_strs[6];
+                            // As in ReadMessageLog, the leftover pieces are joined back with ']'.
+                            // This method has to parse lines the same way as the loop in
+                            // ReadMessageLog, or paged entries will look different from the first
+                            // ten.
+                            msg = string.Join("]", s_strs, 6, s_strs.Length - 6);
                         }
                         else if (s_strs.Length > 5)
                         {
@@ -401,7 +399,7 @@ namespace APPManager
                             s_code = s_strs[2];
                             appid = s_strs[3];
                             title = s_strs[4];
-                            msg = s_strs[5];
+                            msg = string.Join("]", s_strs, 5, s_strs.Length - 5);
                         }
                         else if (s_strs.Length > 4)
                         {
@@ -410,7 +408,7 @@ namespace APPManager
                             s_type = s_strs[1];
                             appid = s_strs[2];
                             title = s_strs[3];
-                            msg = s_strs[4];
+                            msg = string.Join("]", s_strs, 4, s_strs.Length - 4);
                         }
                         else if (s_strs.Length > 3)
                         {
@@ -418,7 +416,7 @@ namespace APPManager
                             s_time2 = s_strs[0];
                             appid = s_strs[1];
                             title = s_strs[2];
-                            msg = s_strs[3];
+                            msg = string.Join("]", s_strs, 3, s_strs.Length - 3);
                         }
                         else
                         {
