@@ -21,10 +21,10 @@ namespace OptionSheets.Converter
                                 object parameter, CultureInfo culture)
         {
             int intAlertType = -1;
-            if (values[1] != null)
+            if (values[1] is int)
             {
-                // A non-int in values[1], such as DependencyProperty.UnsetValue, throws on this
-                // cast.
+                // values[1] is used only when it is a boxed int; any other value, such as
+                // DependencyProperty.UnsetValue, gives transparent.
                 intAlertType = (int)values[1];
             }
 

@@ -19,10 +19,10 @@ namespace OptionSheets.Converter
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             int _quote = -1;
-            if (values[1] != null)
+            if (values[1] is int)
             {
-                // values[1] must be a boxed int here, while the background converter parses its
-                // text instead.
+                // values[1] is used only when it is a boxed int here, any other value gives the par
+                // colour, while the background converter parses its text instead.
                 _quote = (int)values[1];
             }
             // Turns the 1-based position into a 0-based index; a null position becomes -2 and is
