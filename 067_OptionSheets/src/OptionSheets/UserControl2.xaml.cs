@@ -160,14 +160,15 @@ namespace OptionSheets
 
             if (border_loading2 != null)
             {
-                // The overlay is shown before the deferred load. It is collapsed only inside the
-                // deferred callback, which is the only place that hides it.
+                // The overlay is shown before the deferred load. It is collapsed inside the
+                // deferred callback, or on the early return below when there is nothing to load.
                 border_loading2.Visibility = Visibility.Visible;
             }
-            // The early return leaves border_loading2 in whatever state was set just above.
+            // The early return collapses border_loading2, since no deferred load will hide it.
             if (tabItem == null || tabItem.Tag == null || tabItem.Content != null)
             {
                 Logger.Debug(this, "[tabControl_SelectionChanged] tabItem is null or tabItem.Tag is null or tabItem.Content not null");
+                if (border_loading2 != null) border_loading2.Visibility = Visibility.Collapsed;
                 return;
             }
 
