@@ -140,9 +140,13 @@ namespace OptionSheets.Views
                     if (column.DisplayIndex != 0)
                     {
                         int index = column.DisplayIndex - 1;
-                        // The strike is read before the index >= 0 check, so a column with a
-                        // display index past the end of list_strike throws here; the catch below
-                        // logs it and the remaining columns are skipped.
+                        // A column with a display index past the end of list_strike has no
+                        // strike, so it is hidden.
+                        if (index >= list_strike.Count)
+                        {
+                            column.Visibility = System.Windows.Visibility.Hidden;
+                            continue;
+                        }
                         decimal strike = list_strike[index];
                         if (index >= 0)
                         {
