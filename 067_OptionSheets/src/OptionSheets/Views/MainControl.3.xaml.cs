@@ -23,6 +23,7 @@ namespace OptionSheets.Views
 {
     public partial class MainControl : SimpleSymbolWidget
     {
+        private readonly object m_classBuildLock = new object();
         public void GetSymbolClassifications(ClassTypeInfo classTypeInfo)
         {
             try
@@ -85,19 +86,22 @@ namespace OptionSheets.Views
 
                 string symbolList2 = exchange + "," + m_classTypeInfo.Code;
                 m_query_key = symbolList2;
-                // Each data key gets a fresh row collection before the background build fills it.
-                foreach (string key in arr_data_key)
-                {
-                    dict_quoteTableDatas[key] = new ObservableCollection<QuoteTableData>();
-                }
 
                 // The heavy classification work runs on a background thread; every UI-bound change
                 // from it goes through Dispatcher.BeginInvoke, so keep new UI touches inside such
                 // calls.
                 Thread th = new Thread(() =>
                 {
+                    lock (m_classBuildLock)
+                    {
                     try
                     {
+                        // Each data key gets a fresh row collection before the background build fills it.
+                        foreach (string key in arr_data_key)
+                        {
+                            dict_quoteTableDatas[key] = new ObservableCollection<QuoteTableData>();
+                        }
+
                         ReadAlertSetting(exchange, product);
 
                         // Existing subscriptions are dropped before the lists are cleared, since
@@ -694,6 +698,7 @@ namespace OptionSheets.Views
                     catch (Exception ex)
                     {
                         logger.Error(this, ex);
+                    }
                     }
                 });
 
