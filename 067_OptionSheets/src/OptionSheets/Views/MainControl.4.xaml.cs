@@ -786,6 +786,7 @@ namespace OptionSheets.Views
             {
                 dict_acc_position_today_buy.Remove(pos_key);
                 dict_acc_position_today_sell.Remove(pos_key);
+                dict_acc_position_today_net.Remove(pos_key);
                 updatePosition = true;
             }
             if (updatePosition == true)
