@@ -747,11 +747,15 @@ namespace OptionSheets.Views
                                     }
                                     decimal _temp_n;
                                     _temp_n = 0;
-                                    // A failed parse leaves _temp_n at 0, and the whole tick-based
-                                    // price is then built from zero. The mid string is used as-is
+                                    // A failed parse means there is no mid price yet, so this leg
+                                    // is not sent. The mid string is used as-is
                                     // in _temp only until this point, and _temp is overwritten at
                                     // the end of the branch.
-                                    decimal.TryParse(_temp, out _temp_n);
+                                    if (!decimal.TryParse(_temp, out _temp_n))
+                                    {
+                                        logger.Debug(this, "[NewOrder] no mid price ●[Symbol]" + symbol);
+                                        continue;
+                                    }
 
                                     decimal symbol_ask_n;
                                     symbol_ask_n = 0;
@@ -903,7 +907,11 @@ namespace OptionSheets.Views
                                     }
                                     decimal _temp_n;
                                     _temp_n = 0;
-                                    decimal.TryParse(_temp, out _temp_n);
+                                    if (!decimal.TryParse(_temp, out _temp_n))
+                                    {
+                                        logger.Debug(this, "[NewOrder] no mid price ●[Symbol]" + symbol);
+                                        continue;
+                                    }
 
                                     decimal symbol_ask_n;
                                     symbol_ask_n = 0;
