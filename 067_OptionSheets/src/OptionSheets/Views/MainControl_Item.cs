@@ -718,7 +718,7 @@ namespace OptionSheets.Views
             {
                 int index = this.list_strike.IndexOf(item);
                 int lowIndex = 0;
-                int highIndex = 0;
+                int highIndex = index;
                 // This is the same window rule as in AddATMStrike. When adjusted contracts are
                 // hidden, m_count counts only unadjusted strikes on each side. When they are
                 // shown, the window is a plain ±m_count by index.
@@ -920,6 +920,7 @@ namespace OptionSheets.Views
                                 }
                             }
                             count_3 = 0;
+                            highIndex = index;
                             for (int i = index + 1; i < this.list_strike.Count; i++)
                             {
                                 highIndex = i;
