@@ -48,7 +48,7 @@ namespace QueryDeliver.ViewModels
         public QueryDeliverView parent
         {
             get { return parentdivsion; }
-            set { SetValue(ref parentdivsion, value); }
+            set { SetValue(ref parentdivsion, value); this.BindTradingAccounts(); }
         }
         public QueryDeliverViewModel()
         {
@@ -83,6 +83,18 @@ namespace QueryDeliver.ViewModels
         {
 
             this.lstTradingAccount = m_QueryDeliverData.GetTradingAccounts();
+            this.BindTradingAccounts();
+        }
+
+        /// <summary>
+        /// Fills the account combo box once the view has been assigned.
+        /// </summary>
+        private void BindTradingAccounts()
+        {
+            if (this.parent == null)
+            {
+                return;
+            }
             this.parent.comboBox_account.ItemsSource = this.lstTradingAccount;
             if (this.lstTradingAccount.Count > 0)
             {
