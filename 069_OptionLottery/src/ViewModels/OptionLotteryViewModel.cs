@@ -246,7 +246,7 @@ namespace OptionLottery.ViewModels
         }
 
         /// <summary>
-        /// Unlike RemoveTabItem, this path does not call UnSetServiceEvents on the tab's view model
+        /// Like RemoveTabItem, this path calls UnSetServiceEvents on the tab's view model
         /// before removing it.
         /// </summary>
         public void RemoveAndDeleteTabItem()
@@ -259,6 +259,7 @@ namespace OptionLottery.ViewModels
                     // settings file, keyed "OptionLottery_" plus the header.
                     TCoreAPI.Util.WriteString("OptionLottery_" + SelectTabItem.Header, null, null, parent.m_strFile, "utf-8");
                     m_listTabNameExist.Remove(SelectTabItem.Header);
+                    (SelectTabItem.userControl as OpenLotteryView).ViewModel.UnSetServiceEvents();
                     listTabItem.Remove(SelectTabItem);
                 }
             }
