@@ -445,8 +445,8 @@ namespace OptionLottery.ViewModels
                     else  if (orderkind.Contains("L"))
                     {
                         // A minus sign is checked before a plus sign, so a code holding both is
-                        // split on the minus. An "L" code with neither sign never assigns
-                        // OrderPrice, and the previous value stays.
+                        // split on the minus. An "L" code with neither sign shows the bare
+                        // limit label.
                         if (orderkind.Contains("-"))
                         {
                             string[] minus = orderkind.Split('-');
@@ -475,6 +475,10 @@ namespace OptionLottery.ViewModels
                             {
                                 OrderPrice = string.Format("{0}", Func.GetResource("OptionLottery.ReportDataGrid.Position.OrderPrice.L", "限價"));
                             }
+                        }
+                        else
+                        {
+                            OrderPrice = string.Format("{0}", Func.GetResource("OptionLottery.ReportDataGrid.Position.OrderPrice.L", "限價"));
                         }
                     }
                     else
