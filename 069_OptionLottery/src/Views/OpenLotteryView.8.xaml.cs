@@ -36,10 +36,10 @@ namespace OptionLottery.Views
             StrategyDataViewModel left = x as StrategyDataViewModel;
             StrategyDataViewModel right = y as StrategyDataViewModel;
 
-            // A null cell on the left sorts first in both directions. This is checked before the
-            // right cell, so two nulls also return -1.
+            // A null cell on the left sorts first in both directions. Two null cells compare as
+            // equal.
             if (left[_colName] == null)
-                return -1;
+                return right[_colName] == null ? 0 : -1;
             if (right[_colName] == null)
                 return 1;
 
@@ -80,7 +80,7 @@ namespace OptionLottery.Views
             ReportDataViewModel right = y as ReportDataViewModel;
 
             if (left[_colName] == null)
-                return -1;
+                return right[_colName] == null ? 0 : -1;
             if (right[_colName] == null)
                 return 1;
 
@@ -115,7 +115,7 @@ namespace OptionLottery.Views
             OrderDataViewModel right = y as OrderDataViewModel;
 
             if (left[_colName] == null)
-                return -1;
+                return right[_colName] == null ? 0 : -1;
             if (right[_colName] == null)
                 return 1;
 
@@ -150,7 +150,7 @@ namespace OptionLottery.Views
             ScannerDataViewModel right = y as ScannerDataViewModel;
 
             if (left[_colName] == null)
-                return -1;
+                return right[_colName] == null ? 0 : -1;
             if (right[_colName] == null)
                 return 1;
 

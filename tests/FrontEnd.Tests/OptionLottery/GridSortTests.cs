@@ -39,6 +39,7 @@ namespace FrontEnd.Tests.OptionLottery
             Assert.True(sorter.Compare(Row("1", "TC.O.TWF.TXO.A"), Row("1", "TC.O.TWF.TXO.B")) > 0);
             Assert.Equal(-1, sorter.Compare(Row("1", null), Row("1", "TC.O.TWF.TXO.B")));
             Assert.Equal(1, sorter.Compare(Row("1", "TC.O.TWF.TXO.B"), Row("1", null)));
+            Assert.Equal(0, sorter.Compare(Row("1", null), Row("1", null)));
         }
     }
 
