@@ -107,15 +107,18 @@ namespace OptionLottery.Views
                     }
                     else
                     {
-                        Window MainWindow = Window.GetWindow(this);
-                        DialogWindow dialog = new DialogWindow(false)
+                        Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
-                            Owner = MainWindow,
-                            txtBlock1 = { Text = $"{GetResource("OptionLottery.ErrorDialog.TabNameIsExist", "投資組合已存在")}" },
-                            btn_no = { Visibility = Visibility.Collapsed },
-                            Width = 350
-                        };
-                        dialog.ShowDialog();
+                            Window MainWindow = Window.GetWindow(this);
+                            DialogWindow dialog = new DialogWindow(false)
+                            {
+                                Owner = MainWindow,
+                                txtBlock1 = { Text = $"{GetResource("OptionLottery.ErrorDialog.TabNameIsExist", "投資組合已存在")}" },
+                                btn_no = { Visibility = Visibility.Collapsed },
+                                Width = 350
+                            };
+                            dialog.ShowDialog();
+                        }));
                     }
 
                     // The overlay is hidden only once the queue is empty, so several queued
@@ -132,8 +135,18 @@ namespace OptionLottery.Views
             }
             catch (Exception ex)
             {
-                // An exception stops the loop, so names still queued stay in AddQueue.
+                // An exception stops the loop; the panel is restored and the names still
+                // queued in AddQueue are read by a new pass.
                 WriteLog($"{ex}", true);
+                Application.Current.Dispatcher.Invoke(new Action(() =>
+                {
+                    ReadBorder.Visibility = Visibility.Collapsed;
+                    MainDockPanel.IsEnabled = true;
+                }));
+                if (!AddQueue.IsEmpty)
+                {
+                    ReadTab(state);
+                }
             }
         }
     }
