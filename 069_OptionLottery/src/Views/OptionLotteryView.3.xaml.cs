@@ -76,9 +76,12 @@ namespace OptionLottery.Views
                 targetView.ViewModel.StopTime = dt;
 
                 //是否關閉設定
-                if (dynamicJSON["StopSettingCheckBox"]["Enable"] == "1") targetView.ViewModel.CheckBoxStopIsChecked = true;
-                if (dynamicJSON["StopSettingCheckBox"]["Cancel"] == "1") targetView.ViewModel.CheckBoxCancelOrderIsChecked = true;
-                if (dynamicJSON["StopSettingCheckBox"]["Closepos"] == "1") targetView.ViewModel.CheckBoxDealIsChecked = true;
+                if (IsExistTitleInDynamic(dynamicJSON, "StopSettingCheckBox"))
+                {
+                    if (dynamicJSON["StopSettingCheckBox"]["Enable"] == "1") targetView.ViewModel.CheckBoxStopIsChecked = true;
+                    if (dynamicJSON["StopSettingCheckBox"]["Cancel"] == "1") targetView.ViewModel.CheckBoxCancelOrderIsChecked = true;
+                    if (dynamicJSON["StopSettingCheckBox"]["Closepos"] == "1") targetView.ViewModel.CheckBoxDealIsChecked = true;
+                }
 
                 string strJSon = null;
                 string strValue = null;
