@@ -77,9 +77,13 @@ namespace OptionLottery.Views
             }
             catch (Exception ex)
             {
-                // On any failure the panel is never re-enabled, because the re-enable step comes
-                // after the writes inside the try.
+                // On any failure the panel is re-enabled here, because the re-enable step inside
+                // the try comes after the writes.
                 WriteLog(string.Format("PositionUpdate:{0}", ex), true, "doSave");
+                Application.Current.Dispatcher.Invoke(new Action(() =>
+                {
+                    MainDockPanel.IsEnabled = true;
+                }));
             }
         }
 
@@ -159,6 +163,12 @@ namespace OptionLottery.Views
             catch (Exception ex)
             {
                 WriteLog(string.Format("PositionUpdate:{0}", ex), true, "doSaveAndDelete");
+                Application.Current.Dispatcher.Invoke(new Action(() =>
+                {
+                    MainDockPanel.IsEnabled = true;
+                }));
+                // The failed tab is already dequeued; continue with the remaining queued tabs.
+                doSaveAndDelete(status);
             }
         }
 
@@ -365,8 +375,8 @@ namespace OptionLottery.Views
                         List<string> listStrategyID = new List<string>();
                         string SaveName = "OptionLottery_" + TabName;
                         // Only keys already in the file are compared. A strategy removed since the
-                        // last save leaves its key behind, and that key alone does not mark the
-                        // portfolio unsaved.
+                        // last save leaves its key behind, and the count check below marks the
+                        // portfolio unsaved in that case.
                         string[] keys = Util.ReadKeys(SaveName, m_strFile);
                         foreach (string key in keys)
                         {
@@ -434,6 +444,10 @@ namespace OptionLottery.Views
                                         break;
                                     }
                                     continue;
+                                }
+                                if (listStrategyID.Count != controlView.m_dicStrategyData.Count)
+                                {
+                                    bIsCloseSave = false;
                                 }
                             }
                         }
