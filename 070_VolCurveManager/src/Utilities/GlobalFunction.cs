@@ -87,7 +87,7 @@ namespace VolCurveManager.Utilities
             }
 
             // Appends the price-adjustment suffix to the month, except for SSE and SZSE. This
-            // indexes arrSymbol[4] directly, so a non-empty adjustment needs at least five parts.
+            // suffix is applied only when the month part is present.
             var adjstring = TCoreAPI.Util.GetSingleInstrumentInfo("SetPRIADJ", strSymbol);
             if (!string.IsNullOrEmpty(adjstring))
             {
@@ -97,7 +97,7 @@ namespace VolCurveManager.Utilities
                 {
                     endchar = symbolsplite[2];
                 }
-                if (endchar != "SSE" && endchar != "SZSE")
+                if (endchar != "SSE" && endchar != "SZSE" && arrSymbol.Length > 4)
                 {
                     objSymbolInfo.Month = arrSymbol[4] + adjstring;
                 }

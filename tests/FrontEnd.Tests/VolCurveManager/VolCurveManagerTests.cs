@@ -41,6 +41,8 @@ namespace FrontEnd.Tests.VolCurveManager
             Assert.Equal("202505", GlobalFunction.ParseTCoreSymbol("TC.O.SSE.510050.202505.C.2.5").Month);
             Assert.True(GlobalFunction.IsStockSplit("TC.O.SSE.510050.202505.C.2.5"));
             Assert.False(GlobalFunction.IsStockSplit("TC.O.HKEX.HHI.202505.P.8000"));   // adjusted, but not SSE/SZSE
+            TCQuoteAPIEx.FeedReferenceData("GetInstrumentInfo", "A", "SetPRIADJ", "TC.S.HKEX.00700");
+            Assert.Equal("00700", GlobalFunction.ParseTCoreSymbol("TC.S.HKEX.00700").Variety);   // adjusted, without a month
 
             Assert.Equal("TC.F.U_TWF.TXF.202505", GlobalFunction.GetUSymbol("TC.F.TWF.TXF.202505", "TC.F.TWF.TXF.202505"));
             Assert.Equal("TC.S.SSE.510050", GlobalFunction.GetUSymbol("TC.S.SSE.510050", "TC.S.SSE.510050"));
