@@ -1039,8 +1039,8 @@ namespace VolCurveManager.ViewModels
                     SubHistoryTick(m_mapMix[strMonth]);
                     SubMatchList(m_mapMix[strMonth]);
 
-                    SubMatchList(m_strCustomSymbolTitle + GlobalFunction.GetUSymbol(m_mapMix[strMonth], m_mapUnderlying[strMonth]) + m_mapUnderlying[strMonth]);
-                    SubMatchList(m_strCustomSymbolPercentTitle + GlobalFunction.GetUSymbol(m_mapMix[strMonth], m_mapUnderlying[strMonth]) + m_mapUnderlying[strMonth]);
+                    SubMatchList(m_strCustomSymbolTitle + GlobalFunction.GetUSymbol(m_mapUnderlyingF[strMonth], m_mapUnderlying[strMonth]) + m_mapUnderlying[strMonth]);
+                    SubMatchList(m_strCustomSymbolPercentTitle + GlobalFunction.GetUSymbol(m_mapUnderlyingF[strMonth], m_mapUnderlying[strMonth]) + m_mapUnderlying[strMonth]);
                 }
                 else
                 {
