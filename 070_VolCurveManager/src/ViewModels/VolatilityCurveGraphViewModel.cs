@@ -1497,7 +1497,7 @@ namespace VolCurveManager.ViewModels
                                 // All four standard-strike modes start from moneyness K/F against
                                 // the month's trading price. For example, strike 110 against a
                                 // price of 100 gives 1.1. Mode 1 takes ln(1.1) ≈ 0.0953. Mode 2
-                                // divides that by Math.Sqrt of the countdown value. Mode 3 also
+                                // divides that by the countdown value. Mode 3 also
                                 // divides by the month's ATM IV. Without a price or an ATM IV for
                                 // the month, dXAxis stays NaN.
                                 double dK_ATM = (double)((decimal)dStrike / dTradingPrice);
@@ -1510,10 +1510,10 @@ namespace VolCurveManager.ViewModels
                                         dXAxis = Math.Log(dK_ATM);
                                         break;
                                     case 2:
-                                        dXAxis = Math.Log(dK_ATM) / Math.Sqrt(dCountdownDays);
+                                        dXAxis = Math.Log(dK_ATM) / dCountdownDays;
                                         break;
                                     case 3:
-                                        dXAxis = Math.Log(dK_ATM) / (dATMIV * Math.Sqrt(dCountdownDays));
+                                        dXAxis = Math.Log(dK_ATM) / (dATMIV * dCountdownDays);
                                         break;
                                 }
                             }
@@ -1597,10 +1597,10 @@ namespace VolCurveManager.ViewModels
                                         dXAxis = Math.Log(dK_ATM);
                                         break;
                                     case 2:
-                                        dXAxis = Math.Log(dK_ATM) / Math.Sqrt(dCountdownDays);
+                                        dXAxis = Math.Log(dK_ATM) / dCountdownDays;
                                         break;
                                     case 3:
-                                        dXAxis = Math.Log(dK_ATM) / (dATMIV * Math.Sqrt(dCountdownDays));
+                                        dXAxis = Math.Log(dK_ATM) / (dATMIV * dCountdownDays);
                                         break;
                                 }
                             }
