@@ -50,7 +50,7 @@ public partial class VolCurveManagerView : IMasterOpenWidget
         m_objQuoteService.OnSubSecurityClear += OnSubSecurityClear;
         m_objQuoteService.OnSetTopic += OnSetTopic;
 
-        m_objQuoteService.TopicSub("App_UpdateGreeksSetting");
+        m_objQuoteService.TopicSub("App_UpdateGreeksSetting2");
     }
 
     #endregion
@@ -400,6 +400,10 @@ public partial class VolCurveManagerView : IMasterOpenWidget
     public override void Dispose()
     {
         WriteLog();
+
+        m_objSymbolInfoService.ServiceReady -= M_objSymbolInfoService_ServiceReady;
+        m_objQuoteService.OnSubSecurityClear -= OnSubSecurityClear;
+        m_objQuoteService.OnSetTopic -= OnSetTopic;
 
         // Passing true tells the children that the widget is closing rather than reloading.
         ClearData(true);
