@@ -129,7 +129,7 @@ namespace OptionBreakdown.ViewModels
             else if (type == 1)
             {
                 // Only this branch resets to "-" and equal widths when a side is zero. The change
-                // values here are signed decimals, so a negative t can reach GridLength.
+                // values here are signed decimals, so t can be negative; the bar width uses its size.
                 if (CallVolChg != decimal.Zero && PutVolChg != decimal.Zero)
                 {
                     double t = ((double)PutVolChg) / ((double)CallVolChg);
@@ -143,7 +143,7 @@ namespace OptionBreakdown.ViewModels
                     }
 
                     CallVolChgWidth = new GridLength(1d, GridUnitType.Star);
-                    PutVolChgWidth = new GridLength(t, GridUnitType.Star);
+                    PutVolChgWidth = new GridLength(Math.Abs(t), GridUnitType.Star);
                 }
                 else
                 {
