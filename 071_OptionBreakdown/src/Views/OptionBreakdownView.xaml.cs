@@ -286,6 +286,10 @@ namespace OptionBreakdown.Views
             // subscribed symbol list, and only then are message and service handlers detached.
             this.UnSubAll();
             I4Framework.Func.UnRegisterAllMessage(this);
+            if (this.eventPlatform != null)
+            {
+                this.eventPlatform.Unsubscribe(this.OnEventPlatformMessage);
+            }
             this.viewModel.UnSetServiceEvents();
         }
         #endregion
