@@ -120,6 +120,7 @@ namespace SpreadEditor.Views
                 SymbolInfoBase v = list as SymbolInfoBase;
                 if (v != null)
                 {
+                    bool duplicate = false;
                     this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate ()
                     {
                         foreach (SymbolItemView symbolItem in stackPanel.Children)
@@ -127,10 +128,12 @@ namespace SpreadEditor.Views
                             if (symbolItem.viewModel.Symbol == v.Symbol)
                             {
                                 viewModel.Msg = Func.GetResource("SpreadEditor.Msg6", "合约重复").ToString();
+                                duplicate = true;
                                 return;
                             }
                         }
                     })).Wait();
+                    if (duplicate) return;
                     sync.Post(_ =>
                     {
                         if(temp_SymbolItemView != null)
@@ -150,6 +153,7 @@ namespace SpreadEditor.Views
                             arrSymbol.Add(item.Symbol);
                         }
                         {
+                            bool duplicate = false;
                             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate ()
                             {
                                 foreach (SymbolItemView symbolItem in stackPanel.Children)
@@ -157,10 +161,12 @@ namespace SpreadEditor.Views
                                     if (symbolItem.viewModel.Symbol == arrSymbol[0])
                                     {
                                         viewModel.Msg = Func.GetResource("SpreadEditor.Msg6", "合约重复").ToString();
+                                        duplicate = true;
                                         return;
                                     }
                                 }
                             })).Wait();
+                            if (duplicate) return;
                             sync.Post(_ =>
                             {
                                 if (temp_SymbolItemView != null)
@@ -448,7 +454,8 @@ namespace SpreadEditor.Views
         }
 
         /// <summary>
-        /// Derives each leg's Side from the sign in front of its first appearance in the formula.
+        /// Derives each leg's Side from the sign in front of its first appearance in the formula,
+        /// taken together with any '-' in front of an enclosing group.
         /// The formula is first stripped of spaces, digits, '*' and '/'. For example, "A-2*B"
         /// becomes "A-B", which gives A=1 and B=2, and "-A+B" gives A=2 and B=1. Only the first
         /// occurrence of a letter counts, because each flag is set only while it is still 0.
@@ -466,9 +473,23 @@ namespace SpreadEditor.Views
                 // the same side as "A-B".
                 string formula = viewModel.Formula.Replace(" ", "").Replace("1", "").Replace("2", "").Replace("3", "").Replace("4", "").Replace("5", "").Replace("6", "").Replace("7", "").Replace("8", "").Replace("9", "").Replace("0", "").Replace("*", "").Replace("/", "");
                 char[] chars = formula.ToCharArray();
+                // Each '(' records whether its group is negated by a '-' in front of it, so
+                // "A-(B+C)" gives B=2 and C=2.
+                Stack<bool> negated = new Stack<bool>();
+                negated.Push(false);
                 for (int i = 0; i < chars.Length; i++)
                 {
                     char c = chars[i];
+                    if (c == '(')
+                    {
+                        negated.Push(negated.Peek() != (i > 0 && chars[i - 1] == '-'));
+                        continue;
+                    }
+                    if (c == ')' && negated.Count > 1)
+                    {
+                        negated.Pop();
+                        continue;
+                    }
                     if (i == 0)
                     {
                         if (c == 'A' && A == 0)
@@ -495,7 +516,7 @@ namespace SpreadEditor.Views
                     else
                     {
                         char c2 = chars[i - 1];
-                        if (c2 == '-' || c2 == '/')
+                        if ((c2 == '-' || c2 == '/') != negated.Peek())
                         {
                             if (c == 'A' && A == 0)
                             {
@@ -791,7 +812,8 @@ namespace SpreadEditor.Views
             // also passes.
             if (viewModel.EnableFirstContractMustBeN)
             {
-                if (list_qty[0] % viewModel.FirstContractN != 0)
+                int priorityIndex = viewModel.ExecuteOrderIndex > 0 ? viewModel.ExecuteOrderIndex - 1 : 0;
+                if (viewModel.FirstContractN == 0 || list_qty[priorityIndex] % viewModel.FirstContractN != 0)
                 {
                     viewModel.Msg = Func.GetResource("SpreadEditor.Msg3", "优先合约必须是 [n] 的倍数").ToString().Replace("[n]", viewModel.FirstContractN.ToString());
                     return;
