@@ -189,12 +189,21 @@ namespace CombPositionModule.ViewModels
 
             if (count == 0)
             {
+                foreach (var item in m_dicPositionData.Keys.ToList())
+                {
+                    if (item.StartsWith(accMask + ","))
+                    {
+                        Puzzle.Predefine.Domains.Services.Order.Position oldPosition;
+                        m_dicPositionData.TryRemove(item, out oldPosition);
+                    }
+                }
+
                 var dataoldKeys = m_dicSymbol_DataViewModel.Keys.ToList();
                 foreach (var item in dataoldKeys)
                 {
-                    // This is a prefix match on "broker-account", so a mask that is a prefix of a
-                    // longer account id matches that account too.
-                    if (item.StartsWith(accMask))
+                    // This matches keys that begin with "broker-account," so only that account's
+                    // entries match.
+                    if (item.StartsWith(accMask + ","))
                     {
                         Dictionary<string, PositionDataViewModel> value;
                         bool success = m_dicSymbol_DataViewModel.TryRemove(item, out value);
@@ -241,7 +250,7 @@ namespace CombPositionModule.ViewModels
                     // new batch disappears from the snapshot.
                     foreach (var item in m_dicPositionData.Keys.ToList())
                     {
-                        if (item.StartsWith(acckey))
+                        if (item.StartsWith(acckey + ","))
                         {
                             Puzzle.Predefine.Domains.Services.Order.Position value;
                             bool success = m_dicPositionData.TryRemove(item, out value);
@@ -266,18 +275,18 @@ namespace CombPositionModule.ViewModels
 
                         try
                         {
-                            // Drops row caches whose symbol no longer appears in this account's
-                            // batch. The symbol is the second comma field of the key.
+                            // Drops row caches whose four-part key no longer appears in this
+                            // account's batch. The symbol is the second comma field of the key.
                             var viewkeys = m_dicSymbol_DataViewModel.Keys.ToList();
                             foreach (var item in viewkeys)
                             {
-                                if (item.StartsWith(poskey))
+                                if (item.StartsWith(poskey + ","))
                                 {
                                     string symbol = item.Split(',')[1];
                                     bool check = false;
                                     foreach (var dd in dict_acc_position[poskey])
                                     {
-                                        if (dd.Symbol == symbol)
+                                        if (dd.BrokerID + "-" + dd.AccountID + "," + dd.Symbol + "," + dd.OptCombID + "," + dd.BSType.ToString() == item)
                                         {
                                             check = true;
                                             break;
@@ -318,12 +327,11 @@ namespace CombPositionModule.ViewModels
                         }
                     }
 
-                    // Every pass removes only acckey, the account of the message flagged IsLast,
-                    // whatever poskey is.
+                    // Every pass removes the buffered list of poskey.
                     foreach (var poskey in dict_acc_position.Keys.ToList())
                     {
                         List<Puzzle.Predefine.Domains.Services.Order.Position> value;
-                        bool success = dict_acc_position.TryRemove(acckey, out value);
+                        bool success = dict_acc_position.TryRemove(poskey, out value);
                     }
 
                     // Only a marker is queued. The worker drains the whole queue, so a burst of
@@ -363,7 +371,7 @@ namespace CombPositionModule.ViewModels
                 {
                     while (PositionQueue.TryDequeue(out string item)) { }
 
-                    List<Puzzle.Predefine.Domains.Services.Order.Position> data = null;
+                    List<Puzzle.Predefine.Domains.Services.Order.Position> data = new List<Puzzle.Predefine.Domains.Services.Order.Position>();
                     // Values are copied under a lock so Feed iterates a stable list while the
                     // dictionary keeps changing.
                     lock (m_dicPositionData)
