@@ -290,6 +290,7 @@ namespace CombPositionModule.Views
                     }
                     if (row1 != null)
                     {
+                        bool bIsFirstField = true;
                         for (int i = 0; i < DataGrid_Position.Columns.Count; i++)
                         {
                             if (DataGrid_Position.Columns[i].Visibility == Visibility.Visible)
@@ -336,11 +337,11 @@ namespace CombPositionModule.Views
                                         }
                                     }
                                 }
-                                // The separator depends on the collection index and not on whether
-                                // an earlier column is visible. If column 0 is hidden, every row
-                                // begins with ", ".
-                                if (i == 0)
+                                // The separator is left out before the first visible field of
+                                // each row.
+                                if (bIsFirstField)
                                 {
+                                    bIsFirstField = false;
                                     builder.Append(strCellText);
                                 }
                                 else
@@ -360,11 +361,11 @@ namespace CombPositionModule.Views
                     FileName = (Func.GetResource("CombPositionModule.Title", "組合持仓")).ToString() + ".csv"
                 };
 
-                // The file is written whatever the dialog returns. On cancel, FileName keeps the
-                // default name, which is a relative path.
-                dlgFile.ShowDialog();
-
-                File.WriteAllText(dlgFile.FileName, builder.ToString(), Encoding.UTF8);
+                // The file is written only when the user confirms the dialog.
+                if (dlgFile.ShowDialog() == true)
+                {
+                    File.WriteAllText(dlgFile.FileName, builder.ToString(), Encoding.UTF8);
+                }
             }
             catch (Exception ex)
             {
@@ -419,9 +420,9 @@ namespace CombPositionModule.Views
         {
             try
             {
-                // A new window is created when none exists or when the current one is still
-                // loaded. The reuse check is the opposite of the one in SetColumnSetting.
-                if (SettingWindow == null || SettingWindow.IsLoaded)
+                // A new window is created when none exists or when the current one is not
+                // loaded. The reuse check matches the one in SetColumnSetting.
+                if (SettingWindow == null || !SettingWindow.IsLoaded)
                 {
                     SettingWindow = new ColumnSettingView(this);
                 }
