@@ -41,15 +41,15 @@ namespace CombPositionModule.Views
             PositionDataViewModel rowY = y as PositionDataViewModel;
 
             // A top-most row always sorts before the other one, whatever the direction. If both
-            // are top-most, x wins, so the result is not symmetric.
-            if (rowX.IsTopMost) { return -1; }
+            // are top-most, they compare as equal.
+            if (rowX.IsTopMost) { return rowY.IsTopMost ? 0 : -1; }
             if (rowY.IsTopMost) { return 1; }
 
             // A null cell sorts first in both directions; the check on x runs before the check on
             // y.
             if (rowX[_colName] == null)
             {
-                return -1;
+                return rowY[_colName] == null ? 0 : -1;
             }
             if (rowY[_colName] == null)
             {
