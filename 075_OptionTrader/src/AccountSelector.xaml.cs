@@ -2955,14 +2955,11 @@ namespace OptionTrader
                                     // other.
                                     if (itemCount > 1)
                                     {
-                                        if (Common.dict_accountMargin.ContainsKey(margin.BrokerID + "-" + margin.Account + "-" + margin.CurrencyToClient))
-                                        {
-                                            obj = Common.dict_accountMargin[margin.BrokerID + "-" + margin.Account + "-" + margin.CurrencyToClient];
-                                        }
+                                        Common.dict_accountMargin.TryGetValue(margin.BrokerID + "-" + margin.Account + "-" + margin.CurrencyToClient, out obj);
                                     }
-                                    else if (Common.dict_accountMargin.ContainsKey(margin.BrokerID + "-" + margin.Account))
+                                    else
                                     {
-                                        obj = Common.dict_accountMargin[margin.BrokerID + "-" + margin.Account];
+                                        Common.dict_accountMargin.TryGetValue(margin.BrokerID + "-" + margin.Account, out obj);
                                     }
 
                                     // An existing ADIMarginData is updated in place, so readers
@@ -2991,10 +2988,12 @@ namespace OptionTrader
                                 // its sub-accounts (accMask equal to a list1 entry) triggers a
                                 // refresh. Otherwise only a change for the selected account itself
                                 // does.
-                                if (Common.m_trade_account != null && (accountGroupDetail.ContainsKey(Common.m_trade_account.BrokerID + "-" + Common.m_trade_account.Account)))
+                                ADIAccount tradeAccount = Common.m_trade_account;
+                                List<string> groupList = null;
+                                if (tradeAccount != null && accountGroupDetail.TryGetValue(tradeAccount.BrokerID + "-" + tradeAccount.Account, out groupList))
                                 {
                                     //modify for DD20170506007
-                                    foreach (string str in AccountSelector.accountGroupDetail[Common.m_trade_account.BrokerID + "-" + Common.m_trade_account.Account])
+                                    foreach (string str in groupList)
                                     {
                                         if (accMask == str)
                                         {
@@ -3003,7 +3002,7 @@ namespace OptionTrader
                                         }
                                     }
                                 }
-                                else if (Common.m_trade_account != null && accMask == Common.m_trade_account.BrokerID + "-" + Common.m_trade_account.Account)
+                                else if (tradeAccount != null && accMask == tradeAccount.BrokerID + "-" + tradeAccount.Account)
                                 {
                                     Func.SendMessage(this, MessageType.I3, Common.m_trade_account, "OptionTrader_UpdateMarginData");
                                 }
