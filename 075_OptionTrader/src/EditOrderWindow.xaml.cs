@@ -199,7 +199,18 @@ namespace OptionTrader
                 ReplaceOrder.Price = price;
             }
 
-            int rc = TradeAPI.ReplaceOrder(ReplaceOrder);
+            if (TradeAPI == null)
+            {
+                try
+                {
+                    TradeAPI = TCoreAPI.Trade.GetTradeAPI();
+                }
+                catch (Exception ex)
+                {
+                    Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+                }
+            }
+            int rc = (TradeAPI != null) ? TradeAPI.ReplaceOrder(ReplaceOrder) : 0;
             Func.SystemLogger(LogStatus.Info, this, "[ChangeOrderPriceVolume] ReportID=" + ReplaceOrder.ReportID +
                  " ReplaceExecType=" + ReplaceOrder.ReplaceExecType + " OrderQty=" + ReplaceOrder.OrderQty +
                  " Price=" + ReplaceOrder.Price);
