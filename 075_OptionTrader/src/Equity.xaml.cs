@@ -111,6 +111,19 @@ namespace OptionTrader
             }
         }
 
+        private int CountMarginKeys(string szPrefix)
+        {
+            int iCount = 0;
+            foreach (string szKey in Common.dict_accountMargin.Keys.ToList())
+            {
+                if (szKey == szPrefix || szKey.StartsWith(szPrefix + "-"))
+                {
+                    iCount++;
+                }
+            }
+            return iCount;
+        }
+
         private void StartUpdateMarginTimer()
         {
             // Bursts of update messages fold into one recalculation 500 ms after the first. Later
@@ -145,11 +158,12 @@ namespace OptionTrader
                 {
                     // 檢查帳號，是否與目前的帳號相符
                     int iCount = 0;
-                    // Counts keys that start with the broker-account prefix. More than one means
-                    // several currency entries exist, and the base-currency key is then used.
+                    // Counts keys that equal the broker-account prefix or start with it plus "-".
+                    // More than one means several currency entries exist, and the base-currency
+                    // key is then used.
                     foreach (string szKey in Common.dict_accountMargin.Keys.ToList())
                     {
-                        if (szKey.StartsWith(Common.m_trade_account.BrokerID + "-" + Common.m_trade_account.Account))
+                        if (szKey == Common.m_trade_account.BrokerID + "-" + Common.m_trade_account.Account || szKey.StartsWith(Common.m_trade_account.BrokerID + "-" + Common.m_trade_account.Account + "-"))
                         {
                             iCount++;
                         }
@@ -165,7 +179,7 @@ namespace OptionTrader
                             string szBrokerIDAccountCurrency = szAccount;
                             // Uses the same key choice as the single-account branch, applied to
                             // each grouped account.
-                            if (iCount > 1)
+                            if (CountMarginKeys(szAccount) > 1)
                             {
                                 szBrokerIDAccountCurrency = szBrokerIDAccountCurrency + "-" + Common.base_currency;
                             }
