@@ -339,13 +339,15 @@ namespace OptionTrader
                             if (order.CallPut == "") //期貨
                             {
                                 // A future contributes its signed quantity as delta. Its position
-                                // is not added here, unlike in CalcGreeksData.
+                                // is added too, as in CalcGreeksData.
                                 int sign = 0;   //正負值
                                 if (order.Side == Define.SIDE.BUY)
                                     sign = 1;
                                 else
                                     sign = -1;
                                 int q = order.Qty * sign;
+                                if (order.Position != 0)
+                                    q += int.Parse(order.PositionString);
                                 delta += q;
 
                             }
@@ -410,11 +412,8 @@ namespace OptionTrader
                                     // small positive value so that it never reaches zero or goes
                                     // negative.
                                     theta += ((PLCommon.BSAmericanApproxOption2002(cp, s, strike, Math.Max(1.902587519025875E-06, t - (1.0 / 525600.0)), rate, PLCommon.b, sigma) - call_last) * 1440) * q;
-                                    // This vega uses the running gamma total, which already
-                                    // includes every earlier order, and q is not applied. The
-                                    // formula therefore depends on the order in which the orders
-                                    // are visited.
-                                    vega += (gamma * t * (Math.Pow(s, 2)) * sigma);
+                                    // This vega uses this order's own gamma, scaled by q.
+                                    vega += ((call_price_p_j - 2 * call_last + call_price_m_j) / Math.Pow(h, 2) * t * (Math.Pow(s, 2)) * sigma) * q;
                                 }
                             }
                         }
@@ -484,6 +483,8 @@ namespace OptionTrader
                                 else
                                     sign = -1;
                                 int q = order.Qty * sign;
+                                if (order.Position != 0)
+                                    q += int.Parse(order.PositionString);
                                 delta += q;
 
                             }
@@ -532,7 +533,7 @@ namespace OptionTrader
                                         delta += (call_price_p_j - call_price_m_j) / (h * 2) * q / (double)(Common.target_point_value / Common.point_value);
                                     gamma += (call_price_p_j - 2 * call_last + call_price_m_j) / Math.Pow(h, 2) * q;
                                     theta += ((PLCommon.BSAmericanApproxOption2002(cp, s, strike, Math.Max(1.902587519025875E-06, t - (1.0 / 525600.0)), rate, PLCommon.b, sigma) - call_last) * 1440) * q;
-                                    vega += (gamma * t * (Math.Pow(s, 2)) * sigma);
+                                    vega += ((call_price_p_j - 2 * call_last + call_price_m_j) / Math.Pow(h, 2) * t * (Math.Pow(s, 2)) * sigma) * q;
                                 }
                             }
                         }
@@ -541,7 +542,9 @@ namespace OptionTrader
 
                     // In date scenarios, an expiry time near zero can make the approximation
                     // return NaN. Casting NaN to decimal throws, so gamma, theta and vega are
-                    // shown as zero instead. Delta gets no such guard.
+                    // shown as zero instead. Delta is treated the same way.
+                    if (double.IsNaN(delta))
+                        delta = 0d;
                     if (k == 0)
                     {
                         greeksData.Delta1 = (decimal)delta;
