@@ -798,8 +798,7 @@ namespace OptionTrader
 
                 // dict_total is never cleared here, so repeated calls keep adding onto earlier
                 // totals. The first dictionary seeds the keys, and later ones add into those same
-                // keys. A key missing from a later dictionary is logged as a warning before it is
-                // read.
+                // keys. A key missing from a later dictionary is logged as a warning and skipped.
                 foreach (Dictionary<decimal, decimal> dict in list_dict)
                 {
                     if (this.dict_total.Count == 0)
@@ -816,6 +815,7 @@ namespace OptionTrader
                             if (!dict.ContainsKey(key))
                             {
                                 Func.SystemLogger(Define.LogStatus.WARN, this, key.ToString());
+                                continue;
                             }
 
                             PL = dict_total[key] + dict[key];
