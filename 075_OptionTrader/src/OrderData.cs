@@ -781,7 +781,7 @@ namespace OptionTrader
                             }
                         }
 
-                        string value2 = AccountSelector.TradeAPI.GetOrderTypeMatrix(Common.m_trade_account.BrokerID, Common.m_trade_account.Account, this.Symbol, 0).ToUpper();
+                        string value2 = AccountSelector.TradeAPI.GetOrderTypeMatrix(Common.m_trade_account.BrokerID, Common.m_trade_account.Account, this.Symbol, 1).ToUpper();
                         I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Debug, this, new string[] { "[GetOrderTypeMatrixSynthetic] 2 BrokerID=" + Common.m_trade_account.BrokerID + " Account=" + Common.m_trade_account.Account + " Symbol=" + this.Symbol + " return=" + value2 });
 
                         foreach (string tmp in value2.Split(';'))
@@ -1694,9 +1694,9 @@ namespace OptionTrader
                         this._CanUseIceberg = true;
                     }
 
-                    // This runs before _Qty is assigned further down, so DiscloseQtyMax receives
-                    // the quantity held before this change.
-                    this.DiscloseQtyMax = this.Qty;
+                    // DiscloseQtyMax receives the new quantity before _Qty is assigned further
+                    // down.
+                    this.DiscloseQtyMax = value;
 
                     // Linked quantity scaling only applies in the classic ticket (newOrderType 0)
                     // under scenario type 1, and only when this row is one of the shared
@@ -3819,12 +3819,12 @@ namespace OptionTrader
                     else
                     {
                         // A combined row with a group copies its flag to every detail row in
-                        // Common.orderDatas, not only to those in its own group.
+                        // Common.orderDatas that belongs to its own group.
                         if (Group > 0)
                         {
                             foreach (OrderData data in Common.orderDatas)
                             {
-                                if (data.IsDetail)
+                                if (data.IsDetail && data.Group == this.Group)
                                 {
                                     data.IsAnalysis = _IsAnalysis;
                                 }
