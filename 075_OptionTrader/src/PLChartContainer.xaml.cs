@@ -86,13 +86,14 @@ namespace OptionTrader
         }
 
         /// <summary>
-        /// Changing the interval restarts the timer even when auto refresh is unchecked.
+        /// Changing the interval restarts the timer only while auto refresh is checked.
         /// </summary>
         private void combobox_sec_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             try
             {
-                StartTimer();
+                if (check_refresh.IsChecked.GetValueOrDefault())
+                    StartTimer();
             }
             catch (Exception ex)
             {
@@ -285,15 +286,14 @@ namespace OptionTrader
                         if (od.IsAnalysis && od.IsDetail)
                         {
                             // An empty CallPut marks a futures line. Its delta is the signed
-                            // position plus the raw order Qty, and Qty is not signed by Side here,
-                            // unlike the option branch.
+                            // position plus the order Qty signed by Side, as in the option branch.
                             if (od.CallPut == "")
                             {
                                 if (od.Position != 0)
                                     dBuffer = int.Parse(od.PositionString);
 
                                 if (od.Qty != 0)
-                                    dBuffer2 = od.Qty;
+                                    dBuffer2 = (od.Side == 1) ? od.Qty : -od.Qty;
                             }
                             else
                             {
@@ -593,7 +593,7 @@ namespace OptionTrader
                     }
                     if (Greeks.self != null)
                     {
-                        Greeks.greeksData.Delta = (decimal)dTotalDelta;
+                        Greeks.greeksData.Delta = (decimal)(double.IsNaN(dTotalDelta) ? 0 : dTotalDelta);
                         Greeks.greeksData.Gamma = (decimal)dTotalGamma;
                         Greeks.greeksData.Theta = (decimal)dTotalTheta;
                         Greeks.greeksData.Vega = (decimal)dTotalVega;
@@ -1642,8 +1642,8 @@ namespace OptionTrader
                             sumStrikePrice += strikePrice;
                             addCount++;
                             // The first futures price seeds min and max, substituting the target
-                            // price when it is 0. Later orders use decimal.Parse, which throws on
-                            // an empty TradingPrice.
+                            // price when it is 0. Later orders use the parsed price with the same
+                            // substitution.
                             if (minStrikePrice == 0 && maxStrikePrice == 0)
                             {
                                 decimal strikePrice2 = strikePrice;
@@ -1655,10 +1655,12 @@ namespace OptionTrader
                             }
                             else
                             {
-                                if (decimal.Parse(od.TradingPrice) < minStrikePrice)
-                                    minStrikePrice = decimal.Parse(od.TradingPrice);
-                                if (decimal.Parse(od.TradingPrice) > maxStrikePrice)
-                                    maxStrikePrice = decimal.Parse(od.TradingPrice);
+                                if (strikePrice == 0)
+                                    strikePrice = target_price;
+                                if (strikePrice < minStrikePrice)
+                                    minStrikePrice = strikePrice;
+                                if (strikePrice > maxStrikePrice)
+                                    maxStrikePrice = strikePrice;
                             }
                             PLCommon.total_qty += od.Qty;
                         }
