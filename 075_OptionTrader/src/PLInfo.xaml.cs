@@ -39,18 +39,17 @@ namespace OptionTrader
 
         public event PropertyChangedEventHandler PropertyChanged;
         /// <summary>
-        /// Writes the fields directly and raises no PropertyChanged, so bound text keeps its old
-        /// values until each property is set again.
+        /// Resets each value through its property, so bound text is notified of the change.
         /// </summary>
         public void ClearData()
         {
-            _Price = 0.0M;
-            _VolShock = 0.0M;
-            _PLNow = 0.0M;
-            _PLDate = 0.0M;
+            Price = 0.0M;
+            VolShock = 0.0M;
+            PLNow = 0.0M;
+            PLDate = 0.0M;
 
-            _PLVolPlus = 0.0M;
-            _PLVolMinus = 0.0M;
+            PLVolPlus = 0.0M;
+            PLVolMinus = 0.0M;
         }
         protected void Notify(string propName)
         {
