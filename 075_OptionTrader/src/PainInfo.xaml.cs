@@ -86,9 +86,8 @@ namespace OptionTrader
         private decimal _Put;
 
         /// <summary>
-        /// Only the fields are reset here and no notification is raised, so bound text keeps
-        /// showing the old values. It refreshes only when each setter later runs with a different
-        /// value.
+        /// The fields are reset here and one notification for all properties is raised, so bound
+        /// text shows the cleared values.
         /// </summary>
         public void ClearData()
         {
@@ -103,6 +102,7 @@ namespace OptionTrader
             _PutOI = 0;
             _PutVolume = 0;
             _Put = 0;
+            Notify(String.Empty);
         }
 
         public decimal StrikePrice
