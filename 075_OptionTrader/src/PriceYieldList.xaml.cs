@@ -906,9 +906,9 @@ namespace OptionTrader
                     CalcGreeksList(27, 551, 552, 554, 553);
                     CalcGreeksList(8, 541, 542, 544, 543);
                     CalcGreeksList(28, 561, 562, 564, 563);
-                    CalcGreeksList(30, 731, 732, 734, 733);
+                    CalcGreeksList(29, 731, 732, 734, 733);
                     CalcGreeksList(9, 721, 722, 724, 723);
-                    CalcGreeksList(29, 741, 742, 744, 743);
+                    CalcGreeksList(30, 741, 742, 744, 743);
                     CalcGreeksList(31, 911, 912, 914, 913);
                     CalcGreeksList(10, 901, 902, 904, 903);
                     CalcGreeksList(32, 921, 922, 924, 923);
@@ -1598,7 +1598,8 @@ namespace OptionTrader
                         jObject["GreeksType"] = greeksType;
 
                         decimal iv = 0;
-                        decimal.TryParse(od.IV, out iv);
+                        if (od.IV != null)
+                            decimal.TryParse(od.IV.Replace("%", ""), out iv);
 
                         jObject["IV"] = iv;
                         
