@@ -152,7 +152,7 @@ namespace OptionTrader
                             // match a leg with a nonzero Position add their DayPL.
                             foreach (Order.PositionData posData in Order.Common.positionDatas.ToList())
                             {
-                                if (posData.IsShow && posData.IsAnalysis && posData.Symbol == od.Symbol && posData.BrokerID == Common.m_trade_account.BrokerID && posData.Account == Common.m_trade_account.Account && od.Position != 0)
+                                if (posData.IsShow && posData.IsAnalysis && posData.Symbol == od.Symbol && Common.m_trade_account != null && posData.BrokerID == Common.m_trade_account.BrokerID && posData.Account == Common.m_trade_account.Account && od.Position != 0)
                                 {
                                     StrategyAnalysis.analysisData.PositionPL += (decimal)posData.DayPL;
                                 }
@@ -227,10 +227,15 @@ namespace OptionTrader
                                 bool isExec = false;
                                 // A reply applies to the leg when no account was attached to the
                                 // request ("EMPTY"), when no trade account is selected, or when
-                                // the reply's broker-account pair matches the selected account.
+                                // the reply's broker-account pair matches the selected account
+                                // or a member account of the selected account group.
                                 if (dataKey == "EMPTY" || Common.m_trade_account == null)
                                     isExec = true;
                                 else if (Common.m_trade_account != null && (Common.m_trade_account.BrokerID + "-" + Common.m_trade_account.Account) == dataKey)
+                                    isExec = true;
+                                else if (AccountSelector.accountGroupMap.ContainsKey(Common.m_trade_account.BrokerID + "-" + Common.m_trade_account.Account)
+                                    && AccountSelector.accountGroupDetail.ContainsKey(Common.m_trade_account.BrokerID + "-" + Common.m_trade_account.Account)
+                                    && AccountSelector.accountGroupDetail[Common.m_trade_account.BrokerID + "-" + Common.m_trade_account.Account].Any(s => AccountSelector.accountMap.ContainsKey(s) && (AccountSelector.accountMap[s].BrokerID + "-" + AccountSelector.accountMap[s].Account) == dataKey))
                                     isExec = true;
 
                                 if (isExec)
@@ -395,6 +400,7 @@ namespace OptionTrader
                             string GreeksType = Common.dict_symbol_greeksType_subbed[key2];
                             para.GreeksType = GreeksType;
                             QuoteAPI.UnsubQuote((int)TC.QuoteQueryType.Tick, para);
+                            Common.dict_symbol_greeksType_subbed.TryRemove(key2, out GreeksType);
 
                             Func.SystemLogger(Define.LogStatus.INFO, this, new String[] { "[UnSubCustomGreeks] 1 symbol=" + symbol + " GreeksType=" + GreeksType });
                         }
@@ -412,6 +418,7 @@ namespace OptionTrader
                         string GreeksType = Common.dict_symbol_greeksType_subbed[key];
                         para.GreeksType = GreeksType;
                         QuoteAPI.UnsubQuote((int)TC.QuoteQueryType.Tick, para);
+                        Common.dict_symbol_greeksType_subbed.TryRemove(key, out GreeksType);
 
                         Func.SystemLogger(Define.LogStatus.INFO, this, new String[] { "[UnSubCustomGreeks] 2 symbol=" + symbol + " GreeksType=" + GreeksType });
                     }
