@@ -207,11 +207,12 @@ namespace OptionTrader
                     // the point-value ratio. Example: delta 0.5 with a ratio of 4 becomes 0.125. A
                     // delta that does not parse becomes 0.
                     string delta2 = "";
+                    string gamma2 = "";
                     if (Common.TCSystemName == "GALAXY")
                     {
                         delta2 = pd.Delta;
-                        // gamma2 is local to this branch. The rows below are built from pd.Gamma.
-                        string gamma2 = pd.Gamma;
+                        // The rows below are built from gamma2.
+                        gamma2 = pd.Gamma;
                     }
                     else
                     {
@@ -223,7 +224,7 @@ namespace OptionTrader
                         gamma_temp /= (double)(Common.target_point_value / Common.point_value);
 
                         delta2 = delta_temp.ToString();
-                        string gamma2 = gamma_temp.ToString();
+                        gamma2 = gamma_temp.ToString();
                     }
 
                     if (pd.SumLongQty > 0)
@@ -232,7 +233,7 @@ namespace OptionTrader
                         Common.strike_strikePrice_map.TryGetValue(strike_price, out strFormatSymbol);
                         OrderData od = new OrderData(pd.Symbol, TCoreAPI.Util.GetProductShowNameWithSetPRIADJ(pd.Symbol, pd.SetPRIADJ), "", 1,
                                                         pd.TradingPrice, pd.LongAvgPriceString, strike_price, strFormatSymbol, "", pd.EndDate,
-                                                        pd.IV, pd.BIV, pd.SIV, delta2, pd.Gamma, pd.Theta, pd.Vega, pd.Bid, pd.Ask, pd.TradingPrice, pd.BidVolume, pd.AskVolume, pd.SumLongQty, pd.ReferencePrice, true, "", "－", "－", 0);
+                                                        pd.IV, pd.BIV, pd.SIV, delta2, gamma2, pd.Theta, pd.Vega, pd.Bid, pd.Ask, pd.TradingPrice, pd.BidVolume, pd.AskVolume, pd.SumLongQty, pd.ReferencePrice, true, "", "－", "－", 0);
                         od.dataobj = od;
                         od.ChangeOrderTypeByOrderType2();
                         od.TimeInForce = 1;
@@ -274,7 +275,7 @@ namespace OptionTrader
                         Common.strike_strikePrice_map.TryGetValue(strike_price, out strFormatSymbol);
                         OrderData od = new OrderData(pd.Symbol, TCoreAPI.Util.GetProductShowNameWithSetPRIADJ(pd.Symbol, pd.SetPRIADJ), "", 2,
                                                         pd.TradingPrice, pd.ShortAvgPriceString, strike_price, strFormatSymbol, "", pd.EndDate,
-                                                        pd.IV, pd.BIV, pd.SIV, delta2, pd.Gamma, pd.Theta, pd.Vega, pd.Bid, pd.Ask, pd.TradingPrice, pd.BidVolume, pd.AskVolume, -pd.SumShortQty, pd.ReferencePrice, true, "", "－", "－", 0);
+                                                        pd.IV, pd.BIV, pd.SIV, delta2, gamma2, pd.Theta, pd.Vega, pd.Bid, pd.Ask, pd.TradingPrice, pd.BidVolume, pd.AskVolume, -pd.SumShortQty, pd.ReferencePrice, true, "", "－", "－", 0);
                         od.dataobj = od;
                         od.ChangeOrderTypeByOrderType2();
                         od.TimeInForce = 1;
@@ -825,9 +826,9 @@ namespace OptionTrader
                             List<OrderData> temp = Common.orderDatas.Cast<OrderData>().ToList();
                             foreach (OrderData tempod in temp)
                             {
-                            // The strike is taken from every row scanned, not only the group's
-                            // rows, so the last positive strike in the list wins.
-                            if(tempod.GetStrikePrice()>0)
+                            // The strike is taken from the group's rows only, so the last
+                            // positive strike in the group wins.
+                            if(tempod.Group == od.Group && tempod.GetStrikePrice()>0)
                                 {
                                     strikeprice = tempod.GetStrikePrice();
                                 }
