@@ -1845,11 +1845,11 @@ namespace OptionTrader
                                     }
 
                                     // Runs SetATM on the dispatcher without the try/catch used in
-                                    // the stock branch. A null TQuote.self throws on the UI thread
-                                    // there.
+                                    // the stock branch. It is skipped while no TQuote panel exists.
                                     this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(() =>
                                     {
-                                        TQuote.self.SetATM();
+                                        if (TQuote.self != null)
+                                            TQuote.self.SetATM();
                                     }
                                     ));
 
