@@ -41,6 +41,8 @@ namespace OptionTrader
         private TCQuoteWrapperAPILib.TCQuoteAPIEx QuoteAPI;
         private List<string> list_ud_quote_sub_key = new List<string>();
         private bool tcoreIsConnected = false;
+        private string pendingUnderlying = null;
+        private string pendingHot = null;
         /// <summary>
         /// Each queued item is a (symbol, count) pair. Dequeue sums the counts and subscribes
         /// symbols whose total is positive.
@@ -2350,11 +2352,12 @@ namespace OptionTrader
         {
             try
             {
-                if (Common.target_symbol_underlying != symbol)
+                if (Common.target_symbol_underlying != symbol || symbol == pendingUnderlying)
                 {
                     // The symbol is stored before the connection check. The CONNECTED handler then
                     // subscribes it even when this call returned early.
                     Common.target_symbol_underlying = symbol;
+                    pendingUnderlying = tcoreIsConnected ? null : symbol;
                     // 應擷取資料
                     if (!tcoreIsConnected)
                     {
@@ -2462,7 +2465,7 @@ namespace OptionTrader
         {
             try
             {
-                if (Common.target_symbol_hot != symbol)
+                if (Common.target_symbol_hot != symbol || symbol == pendingHot)
                 {
                     Common.target_symbol_hot = symbol;
 
@@ -2484,6 +2487,7 @@ namespace OptionTrader
                     }
 
                     Common.target.Name = Util.GetProductShowName(Common.target_symbol_hot);
+                    pendingHot = tcoreIsConnected ? null : symbol;
 
                     // 應擷取資料
                     if (!tcoreIsConnected)

@@ -20,6 +20,8 @@ namespace OptionTrader
         public static bool showTechChartButton = true;
         TCQuoteWrapperAPILib.TCQuoteAPIEx QuoteAPI;
         private bool tcoreIsConnected = false;
+        private string pendingUnderlying = null;
+        private string pendingHot = null;
         public decimal m_high = 0;
         public decimal m_low = 0;
         private static List<string> list_sub_quote = new List<string>();
@@ -1192,6 +1194,7 @@ namespace OptionTrader
                             // month already on a multiple of three also moves on, so 202403
                             // becomes 202406.
                             m = ((m / 3) + 1) * 3;
+                            if (m > 12) { m -= 12; y++; }
 
                             // The symbol is rebuilt from its first four dot-separated parts plus
                             // the shifted year and month. Anything after the fifth part is
@@ -1316,11 +1319,12 @@ namespace OptionTrader
         {
             try
             {
-                if (Common.target_symbol_underlying != symbol)
+                if (Common.target_symbol_underlying != symbol || symbol == pendingUnderlying)
                 {
                     // The underlying symbol is recorded before the connection check. On CONNECTED,
                     // QuoteAPI_OnCommandMsg subscribes whatever symbol is stored here.
                     Common.target_symbol_underlying = symbol;
+                    pendingUnderlying = tcoreIsConnected ? null : symbol;
                     if (!tcoreIsConnected) return;
                     //訂閱報價
                     if (!list_sub_quote.Contains(Common.target_symbol_underlying))
@@ -1409,7 +1413,7 @@ namespace OptionTrader
         {
             try
             {
-                if (Common.target_symbol_hot != symbol)
+                if (Common.target_symbol_hot != symbol || symbol == pendingHot)
                 {
                     // The quote and greek subscriptions below are sent even while disconnected.
                     // Only the expiry and the chart notifications wait for a connection.
@@ -1433,6 +1437,7 @@ namespace OptionTrader
                     //標的名稱
                     Common.target.Name = TCoreAPI.Util.GetProductShowName(Common.target_symbol_hot);
 
+                    pendingHot = tcoreIsConnected ? null : symbol;
                     if (!tcoreIsConnected) return;
 
                     // The expiry here comes from QuoteAPI directly rather than from TCoreAPI.Util
