@@ -773,11 +773,10 @@ namespace OptionSkew.Utilities
                             {
                                 double dTradingPrice =
                                     double.Parse(m_objViewModel.MapQuoteInfo[strUnderlying].TradingPrice);
-                                // dCountdownDays is already the square root of TDTime, so this
-                                // divides by the fourth root of TDTime. TDTime 0 gives a zero
-                                // divisor here and in mode 4.
+                                // dCountdownDays is already the square root of TDTime. TDTime 0
+                                // gives a zero divisor here and in mode 4.
                                 xVal = Math.Log(GlobalFunction.GetStrikePriceFromSymbol(strSymbol) / dTradingPrice) /
-                                         Math.Sqrt(dCountdownDays);
+                                         dCountdownDays;
                             }
                             else if (m_objViewModel.StandardStrikeMode == 4 && m_objViewModel.MapGreeksInfo.ContainsKey(strUnderlying))
                             {
@@ -785,7 +784,7 @@ namespace OptionSkew.Utilities
                                     double.Parse(m_objViewModel.MapQuoteInfo[strUnderlying].TradingPrice);
                                 double iv = (double)m_objViewModel.MapGreeksInfo[strUnderlying].IV;
                                 xVal = Math.Log(GlobalFunction.GetStrikePriceFromSymbol(strSymbol) / dTradingPrice) /
-                                         (iv * Math.Sqrt(dCountdownDays));
+                                         (iv * dCountdownDays);
                             }
                         }
                         break;
@@ -1125,7 +1124,7 @@ namespace OptionSkew.Utilities
                 }
                 for (int iIndex = 0; iIndex < m_arrSubQuote.Count; ++iIndex)
                 {
-                    m_objQuoteService.UnSubGreeksEx(m_arrSubQuote[iIndex], m_iUniKey.ToString(), "");
+                    m_objQuoteService.UnSubSymbolEx(m_arrSubQuote[iIndex], m_iUniKey.ToString());
                     WriteLog("symbol:" + m_arrSubQuote[iIndex]);
                 }
             }
