@@ -90,7 +90,7 @@ namespace OptionSkew.Utilities
             {
                 //將bmp的set property call放在這, 畫面才會刷新
                 bmp.BeginInit();
-                bmp.UriSource = new Uri(strImagePath, UriKind.Relative);
+                bmp.UriSource = new Uri(strImagePath, UriKind.RelativeOrAbsolute);
                 bmp.EndInit();
             }
             catch (Exception ex)

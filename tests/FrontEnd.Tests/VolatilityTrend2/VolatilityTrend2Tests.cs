@@ -85,6 +85,15 @@ namespace FrontEnd.Tests.VolatilityTrend2
         }
 
         [Fact]
+        public void Sessions_ATimeInTheBreakMapsToTheEarlierClose()
+        {
+            var day = new TradingTimeInfo { OpenTime = new DateTime(2025, 4, 22, 8, 45, 0), CloseTime = new DateTime(2025, 4, 22, 13, 45, 0) };
+            var night = new TradingTimeInfo { OpenTime = new DateTime(2025, 4, 22, 15, 0, 0), CloseTime = new DateTime(2025, 4, 23, 5, 0, 0) };
+            Assert.True(GlobalFunction.TryFormatToCloseTime("TC.F.TWF.TXF.202505", new List<TradingTimeInfo> { day, night }, new DateTime(2025, 4, 22, 14, 0, 0), out var close));
+            Assert.Equal(day.CloseTime, close);
+        }
+
+        [Fact]
         public void QuoteTimes_AreReadAsUtcDateAndTime()
         {
             Assert.True(GlobalFunction.GetLocalTime(20250422, 84500, out var time));
