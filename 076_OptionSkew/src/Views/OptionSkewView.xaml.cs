@@ -54,10 +54,7 @@ namespace OptionSkew.Views
             // Every open widget subscribes here, so a column change saved in one widget is re-read
             // from the user setting file by all of them, including the sender.
             m_objUpdateTopColumnPlatform = OptionSkewModule.m_objEventPlatformFactory.FetchEventPlatform($"OptionSkewModule.UpdateTopColumn");
-            m_objUpdateTopColumnPlatform.Subscribe((object obj) =>
-            {
-                UpdateTopColumnVisibility();
-            });
+            m_objUpdateTopColumnPlatform.Subscribe(OnUpdateTopColumn);
             m_objViewModel.StandardStrikeModeChange += OnStandardStrikeModeChanged;
             m_objViewModel.SciChartSurface = this.sciChart;
             this.Loaded += OptionSkewView_Loaded;
@@ -186,6 +183,10 @@ namespace OptionSkew.Views
                     WriteLog($"{e}", true, "SymbolInfoUpdate");
                 }
             });
+        }
+        private void OnUpdateTopColumn(object obj)
+        {
+            UpdateTopColumnVisibility();
         }
         private void MenuItem_Click(object sender, RoutedEventArgs e)
         {
@@ -455,7 +456,7 @@ namespace OptionSkew.Views
 
         /// <summary>
         /// Detaches from the long-lived services and event platforms so they stop calling into a
-        /// closed widget; the shared top-column subscription is not removed here.
+        /// closed widget, including the shared top-column subscription.
         /// </summary>
         public override void Dispose()
         {
@@ -467,6 +468,7 @@ namespace OptionSkew.Views
                     menuItem.Click -= MenuItem_Click;
                 }
                 m_objZoomExtentEventPlatform?.Unsubscribe(OnZoomExtent);
+                m_objUpdateTopColumnPlatform?.Unsubscribe(OnUpdateTopColumn);
                 m_objSymbolInfoService.ServiceReady -= OnServiceReady;
                 m_objSymbolInfoService.SymbolInfoUpdate -= SymbolInfoUpdate;
                 m_objQuoteService.OnSubSecurityClear -= OnSubSecurityClear;
