@@ -154,6 +154,12 @@ namespace AppManagerDetector
             info_appm.CreateNoWindow = true;
             info_appm.Arguments = "Respawn";
             Process p = Process.Start(info_appm);
+            if (p != null)
+            {
+                appm = p;
+                appm.EnableRaisingEvents = true;
+                appm.Exited += Appm_Exited;
+            }
         }
     }
 }
