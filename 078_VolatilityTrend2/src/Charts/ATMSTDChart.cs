@@ -47,9 +47,8 @@ namespace VolatilityTrend2.Charts
         /// </summary>
         public void AddHistoryData(string strSymbol, IntervalType enumType, List<LineData> arrData, bool bIsComplete)
         {
-            // This indexer runs before the ContainsKey check below, so a completed batch for an
-            // unmapped symbol throws KeyNotFoundException.
-            if (bIsComplete)
+            // A completed batch marks the line drawable only when the symbol has a mapped line.
+            if (bIsComplete && m_mapConvertToDisplayName.ContainsKey(strSymbol))
             {
                 SetLineCanDrawData(m_mapConvertToDisplayName[strSymbol]);
             }

@@ -36,9 +36,7 @@ namespace VolatilityTrend2.Charts
 
         public void AddHistoryData(string strSymbol, IntervalType enumType, List<LineData> arrData, bool bIsComplete)
         {
-            // When the symbol is not mapped, the indexer here throws before the ContainsKey check
-            // below is reached.
-            if (bIsComplete)
+            if (bIsComplete && m_mapConvertToDisplayName.ContainsKey(strSymbol))
             {
                 SetLineCanDrawData(m_mapConvertToDisplayName[strSymbol]);
             }

@@ -61,9 +61,7 @@ namespace VolatilityTrend2.Charts
         /// </summary>
         public void AddHistoryData(string strSymbol, IntervalType enumType, List<LineData> arrCTailData, List<LineData> arrPTailData, bool bIsComplete)
         {
-            // strSymbol must already have been passed to CreateLine; this lookup has no
-            // ContainsKey guard.
-            if (bIsComplete)
+            if (bIsComplete && m_mapConvertToDisplayName.ContainsKey(strSymbol))
             {
                 SetLineCanDrawData($"{m_mapConvertToDisplayName[strSymbol]} D25CSTD");
                 SetLineCanDrawData($"{m_mapConvertToDisplayName[strSymbol]} D25PSTD");

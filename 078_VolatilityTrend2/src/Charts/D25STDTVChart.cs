@@ -61,9 +61,7 @@ namespace VolatilityTrend2.Charts
         /// </summary>
         public void AddHistoryData(string strSymbol, IntervalType enumType, List<LineData> arrCTailData, List<LineData> arrPTailData, bool bIsComplete)
         {
-            // Requires a prior CreateLine for strSymbol, since this indexer runs before the
-            // ContainsKey check.
-            if (bIsComplete)
+            if (bIsComplete && m_mapConvertToDisplayName.ContainsKey(strSymbol))
             {
                 SetLineCanDrawData($"{m_mapConvertToDisplayName[strSymbol]} D25CSTDTV");
                 SetLineCanDrawData($"{m_mapConvertToDisplayName[strSymbol]} D25PSTDTV");

@@ -46,10 +46,8 @@ namespace VolatilityTrend2.Charts
         /// </summary>
         public void AddHistoryData(string strSymbol, IntervalType enumType, List<LineData> arrData, bool bIsComplete)
         {
-            if (bIsComplete)
+            if (bIsComplete && m_mapConvertToDisplayName.ContainsKey(strSymbol))
             {
-                // strSymbol must have gone through CreateLine first; this indexer is reached
-                // before the ContainsKey guard.
                 SetLineCanDrawData(m_mapConvertToDisplayName[strSymbol]);
             }
 
