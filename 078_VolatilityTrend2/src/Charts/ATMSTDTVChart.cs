@@ -47,9 +47,8 @@ namespace VolatilityTrend2.Charts
         /// </summary>
         public void AddHistoryData(string strSymbol, IntervalType enumType, List<LineData> arrData, bool bIsComplete)
         {
-            // The indexer precedes the ContainsKey guard, so a complete batch for an unknown
-            // symbol throws.
-            if (bIsComplete)
+            // A complete batch marks the line drawable only when the symbol has a line.
+            if (bIsComplete && m_mapConvertToDisplayName.ContainsKey(strSymbol))
             {
                 SetLineCanDrawData(m_mapConvertToDisplayName[strSymbol]);
             }
