@@ -45,9 +45,8 @@ namespace VolatilityTrend2.Charts
 
         public void AddHistoryData(string strSymbol, IntervalType enumType, List<LineData> arrCIV25Data, List<LineData> arrPIV25Data, bool bIsComplete)
         {
-            // When the symbol is not mapped, the indexer here throws before the ContainsKey check
-            // below is reached.
-            if (bIsComplete)
+            // The completion flag is applied only when the symbol is mapped to a line.
+            if (bIsComplete && m_mapConvertToDisplayName.ContainsKey(strSymbol))
             {
                 SetLineCanDrawData(m_mapConvertToDisplayName[strSymbol] + " CIV25");
                 SetLineCanDrawData(m_mapConvertToDisplayName[strSymbol] + " PIV25");
