@@ -44,9 +44,8 @@ namespace VolatilityTrend2.Charts
 
         public void AddHistoryData(string strSymbol, IntervalType enumType, List<LineData> arrCSkewData, List<LineData> arrPSkewData, bool bIsComplete)
         {
-            // When the symbol is not mapped, the indexer here throws before the ContainsKey check
-            // below is reached.
-            if (bIsComplete)
+            // Lines are marked drawable only when the symbol is mapped.
+            if (bIsComplete && m_mapConvertToDisplayName.ContainsKey(strSymbol))
             {
                 SetLineCanDrawData(m_mapConvertToDisplayName[strSymbol] + " CSkew");
                 SetLineCanDrawData(m_mapConvertToDisplayName[strSymbol] + " PSkew");
