@@ -54,10 +54,13 @@ namespace VolatilityTrend2.Charts
 
         public override void DeleteLine(string strMonth)
         {
-            // Only the month's mapping is removed. The symbol line is deleted when no other month
-            // still points at that symbol. The month's own line is never passed to
-            // base.DeleteLine.
+            // The month's own line is removed unless it is the symbol line, which is deleted only
+            // when no other month still points at that symbol.
             m_mapMonthToSymbol.TryRemove(strMonth, out var strSymbol);
+            if (!string.IsNullOrEmpty(strSymbol) && strMonth != GetDisplayName(strSymbol))
+            {
+                base.DeleteLine(strMonth);
+            }
             if (!string.IsNullOrEmpty(strSymbol) && !m_mapMonthToSymbol.Values.Contains(strSymbol))
             {
                 base.DeleteLine(GetDisplayName(strSymbol));
