@@ -277,6 +277,7 @@ namespace VolatilityTrend2.Charts
                             {
                                 Annotations.Remove(annotation);
                             }
+                            lineData.Annotations.Clear();
                         }
                     }
                 }
@@ -631,10 +632,9 @@ namespace VolatilityTrend2.Charts
             List<KeyValuePair<DateTime, double>> objSourceData;
             ConcurrentBag<LineData> arrData = new ConcurrentBag<LineData>();
             string strSourceKey = string.Format("{0}-{1}", strName, enumType);
-            // The parameters come from the current display interval type, while the source key
-            // uses enumType.
-            int CalSmoothingPoints = NameToNoiseClearingMap[strName].GetCalSmoothingPoints(m_enumIntervalType);
-            int CalEMAPeriod = NameToNoiseClearingMap[strName].GetCalEMAPeriod(m_enumIntervalType);
+            // The parameters and the source key both come from enumType.
+            int CalSmoothingPoints = NameToNoiseClearingMap[strName].GetCalSmoothingPoints(enumType);
+            int CalEMAPeriod = NameToNoiseClearingMap[strName].GetCalEMAPeriod(enumType);
             try
             {
                 lock (m_objLockSourceData)
