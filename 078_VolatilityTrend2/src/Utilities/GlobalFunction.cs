@@ -270,12 +270,12 @@ namespace VolatilityTrend2.Utilities
             out DateTime formatCloseTime)
         {
             // Check if this time is in break time
-            for (int i = 0; i < arrTradingTimeInfo.Count - 2; i++)
+            for (int i = 0; i < arrTradingTimeInfo.Count - 1; i++)
             {
                 // A time between one session's close and the next session's open maps to that
                 // close on daTime's date. When the next open falls on another day (night session),
-                // the result moves back to the previous trading day. The loop stops at Count - 2,
-                // so the gap before the last session is not checked.
+                // the result moves back to the previous trading day. Every gap between sessions,
+                // including the one before the last session, is checked.
                 DateTime previousOpentime = arrTradingTimeInfo[i + 1].OpenTime;
                 DateTime previousCloseTime = arrTradingTimeInfo[i].CloseTime;
                 if (previousOpentime >= daTime && daTime >= previousCloseTime)
