@@ -37,7 +37,7 @@ namespace VolatilityTrend2.Utilities
             }
 
             // When the new data overlaps the series, the existing tail from the matching or
-            // nearest earlier X is removed first, so the series stays sorted after the append.
+            // first later X is removed first, so the series stays sorted after the append.
             if ((DateTime)dataSeries.XMax >= x.First())
             {
                 int index = dataSeries.FindIndex(x.First());
@@ -45,11 +45,12 @@ namespace VolatilityTrend2.Utilities
                 // 裡面沒有數值的話，反向找較小的數值
                 if (index == -1)
                 {
+                    index = 0;
                     for (int i = dataSeries.Count - 1; i >= 0; i--)
                     {
                         if (dataSeries.XValues[i] < x.First())
                         {
-                            index = i;
+                            index = i + 1;
                             break;
                         }
                     }

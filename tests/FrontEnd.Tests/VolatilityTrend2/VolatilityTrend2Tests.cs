@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json.Linq;
 using NPOI.XSSF.UserModel;
+using SciChart.Charting.Model.DataSeries;
 using VolatilityTrend2.Enums;
 using VolatilityTrend2.Models;
 using VolatilityTrend2.Utilities;
@@ -91,6 +92,18 @@ namespace FrontEnd.Tests.VolatilityTrend2
             var night = new TradingTimeInfo { OpenTime = new DateTime(2025, 4, 22, 15, 0, 0), CloseTime = new DateTime(2025, 4, 23, 5, 0, 0) };
             Assert.True(GlobalFunction.TryFormatToCloseTime("TC.F.TWF.TXF.202505", new List<TradingTimeInfo> { day, night }, new DateTime(2025, 4, 22, 14, 0, 0), out var close));
             Assert.Equal(day.CloseTime, close);
+        }
+
+        [Fact]
+        public void History_OverlappingTheSeriesReplacesOnlyTheCoveredTail()
+        {
+            var series = new XyDataSeries<DateTime, double>();
+            series.Append(new[] { new DateTime(2025, 4, 22, 9, 0, 0), new DateTime(2025, 4, 22, 9, 2, 0) }, new[] { 1.0, 2.0 });
+            series.AppendSafety(new[] { new DateTime(2025, 4, 22, 9, 1, 0), new DateTime(2025, 4, 22, 9, 3, 0) }, new[] { 3.0, 4.0 });
+            Assert.Equal(new[] { 1.0, 3.0, 4.0 }, series.YValues);
+
+            series.AppendSafety(new[] { new DateTime(2025, 4, 22, 8, 59, 0) }, new[] { 5.0 });   // earlier than every point
+            Assert.Equal(new[] { 5.0 }, series.YValues);
         }
 
         [Fact]
