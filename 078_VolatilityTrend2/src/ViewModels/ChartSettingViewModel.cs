@@ -175,9 +175,9 @@ namespace VolatilityTrend2.ViewModels
 
                     val = $"{val}{fromStr};";
                 }
-                // This drops the trailing ';' from the built string. It throws if a template has
-                // an empty "sessions" array, because val is then "" and Remove(-1) is invalid.
-                m_objTemplateByName[templateName] = val.Remove(val.Length - 1);
+                // This drops the trailing ';' from the built string. A template with an empty
+                // "sessions" array keeps an empty string.
+                m_objTemplateByName[templateName] = val.Length > 0 ? val.Remove(val.Length - 1) : val;
                 names.Add(templateName);
             }
             return names;
