@@ -766,14 +766,18 @@ namespace VolatilityTrend2.ViewModels
 
                     //取消訂閱
                     string strSymbol = this.m_mapDisplayNameToSymbol[strName];
-                    this.UnSubQuote(strSymbol);
+                    bool bIsShared = this.m_mapDisplayNameToSymbol.Any(i => i.Key != strName && i.Value == strSymbol && this.m_mapDataSeries.ContainsKey(i.Key));
+                    if (!bIsShared)
+                    {
+                        this.UnSubQuote(strSymbol);
 
-                    //移除歷史訂閱資訊
-                    string strKey = $"{strSymbol}-{IntervalType.Second}";
-                    this.m_mapSubHistoryInfo.Remove(strKey);
+                        //移除歷史訂閱資訊
+                        string strKey = $"{strSymbol}-{IntervalType.Second}";
+                        this.m_mapSubHistoryInfo.Remove(strKey);
 
-                    strKey = $"{strSymbol}-{IntervalType.Minute}";
-                    this.m_mapSubHistoryInfo.Remove(strKey);
+                        strKey = $"{strSymbol}-{IntervalType.Minute}";
+                        this.m_mapSubHistoryInfo.Remove(strKey);
+                    }
 
                     // First throws if no series has this name. The ContainsKey guard above relies
                     // on the two collections staying in step.
@@ -801,8 +805,11 @@ namespace VolatilityTrend2.ViewModels
 
                     // A symbol is dropped from the history lists without an unsubscribe call,
                     // which only changes what CheckAcceptHistory and UpdateLoadingBar see.
-                    m_arrSubSecHistoryQuote.Remove(strSymbol);
-                    m_arrSubMinHistoryQuote.Remove(strSymbol);
+                    if (!bIsShared)
+                    {
+                        m_arrSubSecHistoryQuote.Remove(strSymbol);
+                        m_arrSubMinHistoryQuote.Remove(strSymbol);
+                    }
                 }
 
                 lock (m_objLockSourceData)
@@ -865,9 +872,12 @@ namespace VolatilityTrend2.ViewModels
                 }
 
                 //此處一定會進去
-                if (this.m_mapSourceData.ContainsKey(strKey))
+                lock (this.m_objLockSourceData)
                 {
-                    this.m_mapSourceData[strKey][daTime] = dValue;
+                    if (this.m_mapSourceData.ContainsKey(strKey))
+                    {
+                        this.m_mapSourceData[strKey][daTime] = dValue;
+                    }
                 }
             }
             catch (Exception ex)
@@ -999,7 +1009,10 @@ namespace VolatilityTrend2.ViewModels
 
                             // OnBarClose only buffers. DelayDrawCallBack writes these points once
                             // the current display period has elapsed.
-                            this.m_mapDelayDrawData[strName].Add(new LineData() { TradeingTime = daTime, Value = dValue });
+                            lock (this.m_mapDelayDrawData[strName])
+                            {
+                                this.m_mapDelayDrawData[strName].Add(new LineData() { TradeingTime = daTime, Value = dValue });
+                            }
 
                             break;
                         default:
@@ -1022,8 +1035,8 @@ namespace VolatilityTrend2.ViewModels
         {
             try
             {
-                // The outer map is concurrent, but each List<LineData> is also appended to by the
-                // tick path without a lock. Flushing and appending to the same list can overlap.
+                // The outer map is concurrent, and each List<LineData> is locked while the tick
+                // path appends to it or a flush reads and clears it.
                 foreach (var pair in this.m_mapDelayDrawData)
                 {
                     string strKey = pair.Key;
@@ -1031,17 +1044,20 @@ namespace VolatilityTrend2.ViewModels
                     //最後更新資料是否超過指定週期
                     bool bCheck = false;
                     // A line with no checkpoint yet is flushed at the first tick of the timer.
-                    if (this.m_mapDelayCheckPoint.ContainsKey(strKey))
+                    lock (this.m_mapDelayCheckPoint)
                     {
-                        //計算檢查週期最後更新時間
-                        int period = (this.m_enumIntervalType == IntervalType.Second) ? this.m_iInterval : this.m_iInterval * 60; //週期秒數計算
+                        if (this.m_mapDelayCheckPoint.ContainsKey(strKey))
+                        {
+                            //計算檢查週期最後更新時間
+                            int period = (this.m_enumIntervalType == IntervalType.Second) ? this.m_iInterval : this.m_iInterval * 60; //週期秒數計算
 
-                        DateTime daDelayCheckPoint = this.m_mapDelayCheckPoint[strKey].AddSeconds(period);
-                        bCheck = DateTime.Now >= daDelayCheckPoint;
-                    }
-                    else
-                    {
-                        bCheck = true;
+                            DateTime daDelayCheckPoint = this.m_mapDelayCheckPoint[strKey].AddSeconds(period);
+                            bCheck = DateTime.Now >= daDelayCheckPoint;
+                        }
+                        else
+                        {
+                            bCheck = true;
+                        }
                     }
 
                     #region flush延遲資料
@@ -1050,7 +1066,10 @@ namespace VolatilityTrend2.ViewModels
                     {
                         // The checkpoint is set before the flush. FlushDelayData sets it again
                         // only when it actually had data to write.
-                        this.m_mapDelayCheckPoint[pair.Key] = DateTime.Now;
+                        lock (this.m_mapDelayCheckPoint)
+                        {
+                            this.m_mapDelayCheckPoint[pair.Key] = DateTime.Now;
+                        }
 
                         this.FlushDelayData(strKey, pair.Value);
                     }
@@ -1084,11 +1103,18 @@ namespace VolatilityTrend2.ViewModels
                 // Example: ticks at 10:00:05 and 10:00:40 on a 1-minute chart become one point
                 // holding the 10:00:40 value.
                 SortedDictionary<DateTime, double> mapData = new SortedDictionary<DateTime, double>();
-                foreach (var lineData in arrData)
+                lock (arrData)
                 {
-                    DateTime daTime = GlobalFunction.AdjustPeriodTime(lineData.TradeingTime, this.m_enumIntervalType, this.m_iInterval);
-                    //為了取前面的資料，由小排序
-                    mapData[daTime] = lineData.Value;
+                    foreach (var lineData in arrData)
+                    {
+                        DateTime daTime = GlobalFunction.AdjustPeriodTime(lineData.TradeingTime, this.m_enumIntervalType, this.m_iInterval);
+                        //為了取前面的資料，由小排序
+                        mapData[daTime] = lineData.Value;
+                    }
+
+                    // The list is cleared in place because the same instance stays in
+                    // m_mapDelayDrawData for later appends.
+                    arrData.Clear();
                 }
 
                 foreach (var pair in mapData)
@@ -1097,11 +1123,10 @@ namespace VolatilityTrend2.ViewModels
                 }
 
                 //更新最後寫入時間
-                this.m_mapDelayCheckPoint[strName] = DateTime.Now;
-
-                // The list is cleared in place because the same instance stays in
-                // m_mapDelayDrawData for later appends.
-                arrData.Clear();
+                lock (this.m_mapDelayCheckPoint)
+                {
+                    this.m_mapDelayCheckPoint[strName] = DateTime.Now;
+                }
             }
             catch (Exception ex)
             {
@@ -2116,9 +2141,9 @@ namespace VolatilityTrend2.ViewModels
         public Dictionary<string, SortedDictionary<DateTime, double>> GetSourceData(IntervalType enumType)
         {
             var mapData = new Dictionary<string, SortedDictionary<DateTime, double>>();
-            lock (this.m_objLockSourceData)
+            lock (this.m_objLockDataSeries)
             {
-                lock (this.m_objLockDataSeries)
+                lock (this.m_objLockSourceData)
                 {
                     foreach (var pair in this.m_mapDataSeries)
                     {
@@ -2136,7 +2161,7 @@ namespace VolatilityTrend2.ViewModels
                             }
                             else
                             {
-                                mapData[pair.Key] = this.m_mapSourceData[strKey];
+                                mapData[pair.Key] = new SortedDictionary<DateTime, double>(this.m_mapSourceData[strKey]);
                             }
                         }
                     }
@@ -3398,12 +3423,12 @@ namespace VolatilityTrend2.ViewModels
 
                 lock (this.m_objLockDataSeries)
                 {
-                    // The names are copied under the series lock so GetValueByIndex, which takes
-                    // the same lock, can be called inside the source-data lock without holding
-                    // both in the other order.
                     arrDisplayName = this.m_mapDataSeries.Keys.ToList(); //get clone
                 }
 
+                // The series lock is taken before the source-data lock, in the same order as
+                // elsewhere, because GetValueByIndex takes it inside.
+                lock (this.m_objLockDataSeries)
                 lock (this.m_objLockSourceData)
                 {
                     foreach (string displayName in arrDisplayName)
