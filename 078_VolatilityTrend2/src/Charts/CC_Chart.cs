@@ -103,7 +103,7 @@ namespace VolatilityTrend2.Charts
                 param = new CC_ChartParamModel(intervalType, interval, PeriodParamList[0]);
                 NameToParamMap.TryAdd(strMonth, param);
             }
-            else if (param.PeriodItem.Value == "chart")
+            else if (param.PeriodItem?.Value == "chart")
             {
                 param.IntervalType = intervalType;
                 param.Interval = interval;

@@ -447,7 +447,7 @@ namespace VolatilityTrend2.ViewModels
                     objData["Name"] = cc_paramInfo.Key;
                     objData["Interval"] = cc_paramInfo.Value.Interval;
                     objData["IntervalType"] = cc_paramInfo.Value.IntervalType.ToString();
-                    objData["PeriodItemValue"] = cc_paramInfo.Value.PeriodItem.Value;
+                    objData["PeriodItemValue"] = cc_paramInfo.Value.PeriodItem?.Value;
                     arrCCPeriodParam.Add(objData);
                 }
 
