@@ -302,6 +302,8 @@ namespace VolatilityTrend2.Views
                 catch (Exception ex)
                 {
                     WriteLog($@"{ex}", true);
+                    dataGrid.ColumnReordered -= DataGrid_ColumnReordered;
+                    dataGrid.ColumnReordered += DataGrid_ColumnReordered;
                 }
             }));
         }
