@@ -101,7 +101,7 @@ namespace VolatilityTrend2.Views
                 var colorGroup = new ColorGroupItem(group);
 
                 var names = Util.ReadString(group, "Names", "", _seriesColorPath);
-                if (string.IsNullOrEmpty(names)) return;
+                if (string.IsNullOrEmpty(names)) continue;
 
                 foreach (var name in names.Split(','))
                 {
