@@ -334,8 +334,7 @@ namespace PositionTrans.ViewModels
         }
 
         /// <summary>
-        /// The quote handler added here is not removed in UnSetService, so quotes keep arriving
-        /// after it is called.
+        /// The handlers added here are removed again in UnSetService.
         /// </summary>
         public void SetService()
         {
@@ -353,6 +352,8 @@ namespace PositionTrans.ViewModels
             orderService.OnAccountUpdate -= OrderService_OnAccountUpdate;
             orderService.OnPosition -= this.OrderService_OnPosition;
             orderService.OnPositionRemove -= OrderService_OnPositionRemove;
+
+            quoteService.OnQuoteData -= QuoteService_OnQuoteData;
         }
 
         private void OrderService_OnPositionRemove(string arg1, string arg2, string arg3, List<string> arg4)
@@ -1043,20 +1044,8 @@ namespace PositionTrans.ViewModels
                     if (QtyType == 1)
                     {
                         formula = "B.Price-A.Price";
-                        // This checks AskA and BidB but computes BidB - AskA, the same pair just
+                        // This checks BidA and AskB but computes AskB - BidA, the same pair just
                         // in the other order.
-                        if (AskA > 0 && BidB > 0)
-                        {
-                            Price = BidB - AskA;
-                        }
-                        if (AskVolumeA > 0 && BidVolumeB > 0)
-                        {
-                            Volume = BidVolumeB - AskVolumeA;
-                        }
-                    }
-                    else
-                    {
-                        formula = "B.Price-A.Price";
                         if (BidA > 0 && AskB > 0)
                         {
                             Price = AskB - BidA;
@@ -1064,6 +1053,18 @@ namespace PositionTrans.ViewModels
                         if (BidVolumeA > 0 && AskVolumeB > 0)
                         {
                             Volume = AskVolumeB - BidVolumeA;
+                        }
+                    }
+                    else
+                    {
+                        formula = "B.Price-A.Price";
+                        if (AskA > 0 && BidB > 0)
+                        {
+                            Price = BidB - AskA;
+                        }
+                        if (AskVolumeA > 0 && BidVolumeB > 0)
+                        {
+                            Volume = BidVolumeB - AskVolumeA;
                         }
                     }
                 }
