@@ -227,8 +227,7 @@ namespace VolatilityTrend
 
                                 // The put colours do not check for a zero or missing IV first. In
                                 // that case db2 is still 0 here. The branches below overwrite it
-                                // with the neutral colours, except when PutD is present and the IV
-                                // is missing.
+                                // with the neutral colours.
                                 if (dic_Month2MonthSettingData.ContainsKey(strMonth))
                                 {
                                     double dbInput1;
@@ -256,7 +255,7 @@ namespace VolatilityTrend
                                     }
                                 }
 
-                                if (quote.PutD != long.MinValue)
+                                if (quote.PutD != long.MinValue && nVolatility != long.MinValue)
                                 {
                                     if (nVolatility != 0 && quote.PutD != long.MinValue)
                                     {
@@ -348,14 +347,6 @@ namespace VolatilityTrend
 
                                     if (underLyingIV.bUnderLyingIV)
                                     {
-                                        // The shared timestamp is moved here, before the IV block
-                                        // below. That makes the IsSameTime check that follows
-                                        // compare localTime2 with itself. Call and put fill gaps
-                                        // against the timestamp left by the previous quote.
-                                        underLyingIV.UnderLyingIVdateTime = localTime2;
-                                    }
-                                    if (underLyingIV.bUnderLyingIV)
-                                    {
                                         if (!IsSameTime(localTime2, underLyingIV.UnderLyingIVdateTime))
                                         {
                                             this.IsReplenishTime(localTime2, underLyingIV.UnderLyingIVdateTime, "MonthIV", 0, underLyingIV.dbUnderLyingIV);
@@ -373,6 +364,13 @@ namespace VolatilityTrend
                                         dt.DatetimeValue = localTime2;
                                         dt.DoubleValue = db1;
                                         this.list_UnderLyingIV.Add(dt);
+                                    }
+                                    if (underLyingIV.bUnderLyingIV)
+                                    {
+                                        // The shared timestamp is moved here, after the IV block
+                                        // above. Call, put and IV fill gaps against the timestamp
+                                        // left by the previous quote.
+                                        underLyingIV.UnderLyingIVdateTime = localTime2;
                                     }
 
                                 }
@@ -457,8 +455,8 @@ namespace VolatilityTrend
                                     double.TryParse(dic_Month2CrossMonthSettingData[strMonth].strIVDown, out down);
 
                                     // Spread IV above the upper bound is red and below the lower
-                                    // bound is green, the reverse of the skew cells. Both branches
-                                    // build the same buy-back-month, sell-front-month text.
+                                    // bound is green, the reverse of the skew cells. The branches
+                                    // build opposite buy and sell texts.
                                     if (nIV > up)
                                     {
                                         collection2[j].SGBIVBackGround = BackRedsolidColorBrush;
@@ -466,7 +464,7 @@ namespace VolatilityTrend
 
                                         collection2[j].SGBStrategyBackGround = BackRedsolidColorBrush;
                                         collection2[j].SGBStrategyForeGround = ForeWhitesolidColorBrush;
-                                        collection2[j].strStrategy = strBuy + collection2[j].strBehindMonth + "，" + strSell + collection2[j].strForntMonth;
+                                        collection2[j].strStrategy = strBuy + collection2[j].strForntMonth + "，" + strSell + collection2[j].strBehindMonth;
                                     }
                                     else if (nIV < down)
                                     {
