@@ -94,7 +94,7 @@ namespace QueryRisk.Views
             // Expects a JSON object. A missing Type key keeps the current mode, and a non-numeric
             // value makes TryParse store 0.
             var jsonObj = JsonConvert.DeserializeObject(setting) as JObject;
-            if (jsonObj["Type"] != null)
+            if (jsonObj != null && jsonObj["Type"] != null)
             {
                 int.TryParse(jsonObj["Type"].ToString(), out ViewModel.m_type);
             }
