@@ -33,6 +33,7 @@ namespace Order
         static Dictionary<string, List<string>> dict_orderTypeMatrix = new Dictionary<string, List<string>>();
         public static Dictionary<string, TCTradeWrapperAPILib.NOPFutOpt> dict_futopt = new Dictionary<string, TCTradeWrapperAPILib.NOPFutOpt>();
         public static Dictionary<string, Timer> dict_timer = new Dictionary<string, Timer>();
+        private string checkTradeCostId;
 
         /// <summary>
         /// The window shows bid and ask for one position. It subscribes to quotes for the symbol
@@ -524,7 +525,7 @@ namespace Order
                                 decimal.TryParse(info.TickSize, out tickSize);
                                 Int64 tickSize2 = (long)(tickSize * 10000000000m);
                                 //追價格式：商品最小跳動價差|追跳次數|追跳時間(秒)|追跳條件((bid+)M, (ask+)F, (last+)L)
-                                string chasePrice = tickSize2.ToString() + "|" + tick.ToString() + "|1" + "|" + "M";
+                                string chasePrice = tickSize2.ToString() + "|" + tick.ToString() + "|1" + "|" + "F";
                                 newOrder.ChasePrice = chasePrice;
                             }
                         }
@@ -729,7 +730,7 @@ namespace Order
                                 decimal.TryParse(info.TickSize, out tickSize);
                                 Int64 tickSize2 = (long)(tickSize * 10000000000m);
                                 //追價格式：商品最小跳動價差|追跳次數|追跳時間(秒)|追跳條件((bid+)M, (ask+)F, (last+)L)
-                                string chasePrice = tickSize2.ToString() + "|" + tick.ToString() + "|1" + "|" + "M";
+                                string chasePrice = tickSize2.ToString() + "|" + tick.ToString() + "|1" + "|" + "F";
                                 newOrder.ChasePrice = chasePrice;
                             }
                         }
@@ -866,6 +867,7 @@ namespace Order
                             // sent later by ContinueSendOrder, either from the result message or
                             // after the timeout prompt.
                             dict_futopt[costResult] = newOrder;
+                            checkTradeCostId = costResult;
                             // This is a one-shot 5000 ms timer, since the period is 0. If no
                             // result arrives within 5 seconds, CheckTradeCostTimeout asks the user
                             // whether to send anyway.
@@ -882,10 +884,10 @@ namespace Order
                     if (idx_dayTrade > 0)
                     {
                         newOrder.PositionEffect = (int)NOP50OrderPositionEffect.DAYTRADE_CLOSE;
-                        // The second order takes what the first could not. With qty 8 and a normal
-                        // part of 7, it is for 1 lot. If qty is at most the normal part, the
-                        // result is at most 0 and nothing is sent.
-                        newOrder.OrderQty = qty - idx_long;
+                        // The second order takes what the first could not, up to the covered
+                        // amount. With qty 8 and a normal part of 7, it is for 1 lot. If qty is at
+                        // most the normal part, the result is at most 0 and nothing is sent.
+                        newOrder.OrderQty = System.Math.Min(qty - idx_long, idx_dayTrade);
                         Prefix = Prefix + " Qty=" + newOrder.OrderQty;
                         obj = new JObject();
                         obj["MSG"] = Prefix;
@@ -1427,6 +1429,8 @@ namespace Order
                     string[] array_data = MsgData.ToString().Split(',');
                     string orderId = array_data[0];
                     string isContinue = array_data[1];
+                    if (orderId != checkTradeCostId)
+                        return;
                     Timer timer;
                     if (dict_timer.TryGetValue(orderId, out timer))
                     {
