@@ -842,7 +842,7 @@ namespace Order
                             //輸入訂單的委託價格若低於商品A下限 - 商品B上限
                             if (SymbolALower != long.MinValue && SymbolBLower != long.MinValue)
                             {
-                                decimal lowerprice = SymbolALower - SymbolBUpper;
+                                decimal lowerprice = (SymbolALower - SymbolBUpper) / 10000000000M;
 
                                 if ((newprice != long.MinValue && lowerprice > newprice) ||
                                     (newStopPrice != long.MinValue && lowerprice > newStopPrice && buttonSpinner_stopPrice.Visibility == Visibility.Visible))
@@ -864,7 +864,7 @@ namespace Order
                                 // The upper band is leg A's upper limit minus leg B's lower limit,
                                 // e.g. 110 - 90 gives 20. newprice is compared here whether or not
                                 // the price spinner is visible.
-                                decimal upperprice = SymbolAUpper - SymbolBLower;
+                                decimal upperprice = (SymbolAUpper - SymbolBLower) / 10000000000M;
 
                                 if ((newprice != long.MinValue && upperprice < newprice) ||
                                     (newStopPrice != long.MinValue && upperprice < newStopPrice && buttonSpinner_stopPrice.Visibility == Visibility.Visible))
