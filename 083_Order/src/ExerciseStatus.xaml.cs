@@ -30,6 +30,7 @@ namespace Order
         private int listType = 0;
         private bool isFirstLoad = true;
         private int frozenColumnIndex = -1;
+        private List<string> targetSymbols;
 
         public static ExerciseStatus self;
         public ExerciseStatus()
@@ -278,7 +279,7 @@ namespace Order
                     if (btn.IsChecked == true)
                     {
                         this.listType = int.Parse(btn.Tag.ToString());
-                        SetFilter();
+                        SetFilter(this.targetSymbols);
                     }
                 }
             }
@@ -372,7 +373,7 @@ namespace Order
                     #endregion
                 }
 
-                SetFilter();
+                SetFilter(this.targetSymbols);
             }
             catch (Exception ex)
             {
@@ -574,11 +575,11 @@ namespace Order
             {
                 if (Group.ToString() == "OrderManager_RefreshData")
                 {
-                    SetFilter();
+                    SetFilter(this.targetSymbols);
                 }
                 else if (Group.ToString() == "OrderManager_RefreshExerciseData")
                 {
-                    SetFilter();
+                    SetFilter(this.targetSymbols);
                 }
                 else if (Group.ToString() == "TCoreAPI_OnSymbolLookupUpdate")
                 {
@@ -661,6 +662,7 @@ namespace Order
         /// </summary>
         private void SetFilter(List<string> list_symbol = null)
         {
+            this.targetSymbols = list_symbol;
             if (this.view != null)
             {
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate
