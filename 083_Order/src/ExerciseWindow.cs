@@ -276,10 +276,11 @@ namespace Order
                     stackPanel_closeflag.Visibility = System.Windows.Visibility.Collapsed;
                 }
                 int canExerVol = data.CanExerciseQty;
-                // For CZCE, Maximum is not set here. The upper bound is enforced only by the KeyUp
-                // handler, which clamps to CanExerciseQty.
+                // For CZCE, Maximum is set to CanExerciseQty, and the KeyUp handler also clamps
+                // typed values to it.
                 if (data.Symbol.Contains(".CZCE."))  //郑州期货，最大行权数等于可行权数
                 {
+                    intUpDown_qty.Maximum = canExerVol;
                     text_maxQty1.Text = canExerVol.ToString();
                     intUpDown_qty.Value = canExerVol;
                 }
