@@ -34,7 +34,7 @@ namespace Order
             try
             {
                 parent = (CollectionViewGroup)
-                    group.Items.GetType().GetProperty("Parent", BindingFlags.GetProperty).GetValue(group, null);
+                    group.GetType().GetProperty("Parent", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(group, null);
             }
             catch (Exception)
             {

@@ -34,7 +34,7 @@ namespace StrategyMonitor.Views
 			// Any failure in the reflection lookup yields null instead of an exception.
 			try
 			{
-				c = (CollectionViewGroup)group.Items.GetType().GetProperty("Parent", System.Reflection.BindingFlags.GetProperty).GetValue(group, null);
+				c = (CollectionViewGroup)group.GetType().GetProperty("Parent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(group, null);
 			}
 			catch (Exception)
 			{
