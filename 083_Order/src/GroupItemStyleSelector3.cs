@@ -35,7 +35,7 @@ namespace Order
             try
             {
                 // Any failure of the reflection lookup is caught, and null is returned.
-                cvg = (CollectionViewGroup)group.Items.GetType().GetProperty("Parent", BindingFlags.GetProperty).GetValue(group, null);
+                cvg = (CollectionViewGroup)group.GetType().GetProperty("Parent", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(group, null);
             }
             catch (Exception)
             {
