@@ -1448,9 +1448,9 @@ namespace Order
                                 }
 
                                 // Column visibility follows the width of the last data row. If
-                                // there are no data rows, ColumnsCount stays 0 and every column is
-                                // collapsed.
-                                if (!PageMode || PageIndex == 0)
+                                // there are no data rows, ColumnsCount stays 0 and column
+                                // visibility is left as it is.
+                                if ((!PageMode || PageIndex == 0) && ColumnsCount > 0)
                                 {
                                     for (int ii = 0; ii < this.myDataGrid.Columns.Count; ii++)
                                     {
