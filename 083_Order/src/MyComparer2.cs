@@ -18,9 +18,7 @@ namespace Order
             // A null position hashes to zero.
             if (report == null) return 0;
 
-            int hcname = report.BrokerID.GetHashCode();
-            int hcacc = report.Account.GetHashCode();
-            return hcname ^ hcacc;
+            return (object)report.Symbol == null ? 0 : report.Symbol.GetHashCode();
         }
     }
 }
