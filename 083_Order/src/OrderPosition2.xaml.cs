@@ -36,8 +36,8 @@ namespace Order
             {
                 Func.SystemLogger(LogStatus.Info, this,
                     $"[CloseAllPosition] brokerid={pdata.BrokerID} account={pdata.Account} symbol={pdata.Symbol} GetOrderTypeMatrix start...");
-                var msg = ToggleButtons.TradeAPI.GetOrderTypeMatrix(pdata.BrokerID, pdata.Account, pdata.Symbol)
-                    .ToUpper();
+                var msg = ToggleButtons.TradeAPI?.GetOrderTypeMatrix(pdata.BrokerID, pdata.Account, pdata.Symbol)
+                    ?.ToUpper() ?? "";
                 Func.SystemLogger(LogStatus.Info, this,
                     $"[CloseAllPosition] brokerid={pdata.BrokerID} account={pdata.Account} symbol={pdata.Symbol} GetOrderTypeMatrix={msg}");
 
@@ -167,8 +167,8 @@ namespace Order
                         stock.OrderType = 1;
                         Func.SystemLogger(LogStatus.Info, this,
                             $"[CloseStockPositionAllQty] brokerid={broker} account={account} symbol={stock.Symbol} GetOrderTypeMatrix start...");
-                        var msg = ToggleButtons.TradeAPI.GetOrderTypeMatrix(broker, account, stock.Symbol)
-                            .ToUpper();
+                        var msg = ToggleButtons.TradeAPI?.GetOrderTypeMatrix(broker, account, stock.Symbol)
+                            ?.ToUpper() ?? "";
                         Func.SystemLogger(LogStatus.Info, this,
                             $"[CloseStockPositionAllQty] brokerid={broker} account={account} symbol={stock.Symbol} GetOrderTypeMatrix={msg}");
                         // The matrix reply is split into ';'-separated entries of the form
