@@ -812,7 +812,7 @@ namespace Order
                         // A position's own ExchangeRate wins. Otherwise the rate is looked up by
                         // the "client/system" currency pair.
                         decimal resultF = 1;
-                        if (data.ExchangeRate != long.MinValue)
+                        if (data.ExchangeRate != long.MinValue && data.ExchangeRate != decimal.Zero)
                         {
                             resultF = data.ExchangeRate;
                         }
@@ -881,7 +881,7 @@ namespace Order
                     if (this.BrokerID + "-" + this.Account == data.BrokerID + "-" + data.Account)
                     {
                         decimal resultF = 1;
-                        if (data.ExchangeRate != long.MinValue)
+                        if (data.ExchangeRate != long.MinValue && data.ExchangeRate != decimal.Zero)
                         {
                             resultF = data.ExchangeRate;
                         }

@@ -7274,7 +7274,7 @@ namespace Order
                         // An ExchangeRate that was set takes precedence. Otherwise the rate is
                         // looked up; if that string fails to parse, ex becomes 0 and the ratio
                         // becomes 0.
-                        if (ExchangeRate != Int64.MinValue)
+                        if (ExchangeRate != Int64.MinValue && ExchangeRate != decimal.Zero)
                         {
                             ex = ExchangeRate;
                         }
