@@ -269,12 +269,12 @@ namespace Order
                         string group_ = "";
                         if (MsgData != null)
                         {
-                            // MsgData is either "group,accounts" or just "accounts". Only the
-                            // first two comma fields are read, so with "G,B1-A1,B2-A2" only
-                            // "B1-A1" becomes broker_acc.
+                            // MsgData is either "group,accounts" or just "accounts". The first
+                            // comma field is the group, and the rest stays whole, so with
+                            // "G,B1-A1,B2-A2" broker_acc becomes "B1-A1,B2-A2".
                             if (MsgData.ToString().IndexOf(",") >= 0)
                             {
-                                string[] arydata = MsgData.ToString().Split(',');
+                                string[] arydata = MsgData.ToString().Split(new char[] { ',' }, 2);
                                 group_ = arydata[0];
                                 broker_acc = arydata[1];
                             }
