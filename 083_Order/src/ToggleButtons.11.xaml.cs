@@ -255,15 +255,12 @@ namespace Order
              
                 foreach (string key_closedPositionSummary in Common.dic_closedPositionSummary.Keys.ToList())
                 {
-                    foreach (string brokerAcc in Common.accountMap.Keys.ToList())
+                    // A closed-position key that contains no current account key is removed
+                    // here; keys of current accounts stay. The match is a substring test, so one
+                    // account key inside another also matches.
+                    if (!Common.accountMap.Keys.ToList().Any(brokerAcc => key_closedPositionSummary.Contains(brokerAcc)))
                     {
-                        // A closed-position key that contains a current account key is removed
-                        // here; keys of accounts no longer present stay. The match is a substring
-                        // test, so one account key inside another also matches.
-                        if (key_closedPositionSummary.Contains(brokerAcc))
-                        {
-                            Common.dic_closedPositionSummary.Remove(key_closedPositionSummary);
-                        }
+                        Common.dic_closedPositionSummary.Remove(key_closedPositionSummary);
                     }
                 }
 
@@ -726,9 +723,9 @@ namespace Order
                         }
                     }
 
-                    // The parsed list is not handed to setCombToReportView, which receives null;
-                    // only the logging above uses list_data.
-                    self.sync.Post(self.setCombToReportView, null);
+                    // The parsed list is handed to setCombToReportView on the synchronization
+                    // context.
+                    self.sync.Post(self.setCombToReportView, list_data);
                 }
                 catch (Exception ex)
                 {

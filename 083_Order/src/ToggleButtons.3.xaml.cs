@@ -488,12 +488,9 @@ namespace Order
                                         }
                                         foreach (var dic_key in Common.dic_closedPositionSummary.Keys.ToList())
                                         {
-                                            foreach (var acc in Common.accountMap.Keys.ToList())
+                                            if (!Common.accountMap.Keys.ToList().Any(acc => dic_key.Contains(acc)))
                                             {
-                                                if (dic_key.Contains(acc))
-                                                {
-                                                    Common.dic_closedPositionSummary.Remove(dic_key);
-                                                }
+                                                Common.dic_closedPositionSummary.Remove(dic_key);
                                             }
                                         }
 
