@@ -16,6 +16,9 @@ namespace Order
     /// </summary>
     public partial class ToggleButtons
     {
+        [ThreadStatic]
+        private static bool m_isRetryingPosition;
+
         /// <summary>
         /// Runs as a worker callback and drains realTimePositionQueue until it is empty. Each entry
         /// is an account key in the form BrokerID + "-" + Account, which is the same form the
@@ -881,9 +884,9 @@ namespace Order
                                     if (e.Message.Contains("COM") && e.Message.Contains("CLSID") ||
                                         e.Message.Contains("D5F1627F-0150-45C4-86EB-6FAAC952775C"))
                                     {
-                                        // The account is queued again once only, so repeated
-                                        // failures do not fill the queue with duplicates.
-                                        if (!realTimePositionQueue.Contains(AccMask))
+                                        // The account is queued again once only, and not by the
+                                        // retry itself, so repeated failures end.
+                                        if (!m_isRetryingPosition && !realTimePositionQueue.Contains(AccMask))
                                         {
                                             realTimePositionQueue.Enqueue(AccMask);
                                         }
@@ -896,10 +899,21 @@ namespace Order
                                         Common.RegisterTCoreDLL(64);
                                         Thread.Sleep(100);
 
-                                        // The nested call drains the whole queue, including this
-                                        // account, before returning. The outer loop then carries
-                                        // on with the remaining indexes of this account.
-                                        DequeuePosition(state);
+                                        // Only one nested call runs at a time. It drains the whole
+                                        // queue, including this account, before returning. The outer
+                                        // loop then carries on with the remaining indexes of this account.
+                                        if (!m_isRetryingPosition)
+                                        {
+                                            m_isRetryingPosition = true;
+                                            try
+                                            {
+                                                DequeuePosition(state);
+                                            }
+                                            finally
+                                            {
+                                                m_isRetryingPosition = false;
+                                            }
+                                        }
 
                                     }
                                     else
