@@ -29,8 +29,7 @@ namespace Order
 
         /// <summary>
         /// Replaces every lock-report row for AccMask with the current contents of
-        /// Common.onLockReport_queue. The queue is copied, not drained, so the same entries stay
-        /// queued for later calls.
+        /// Common.onLockReport_queue. The copied entries are then taken off the queue.
         /// </summary>
         public void DequeueLockReportData(string AccMask)
         {
@@ -39,6 +38,10 @@ namespace Order
                 if (Common.onLockReport_queue.Any())
                 {
                     List<LockReportData> list_data = Common.onLockReport_queue.ToList();
+                    for (int i = 0; i < list_data.Count; i++)
+                    {
+                        Common.onLockReport_queue.TryDequeue(out _);
+                    }
 
                     new Action(() =>
                     {
@@ -92,7 +95,7 @@ namespace Order
 
         /// <summary>
         /// Works the same way as DequeueLockReportData, but for combination reports. Rows for
-        /// AccMask are cleared, then the queue snapshot is re-sent without draining the queue.
+        /// AccMask are cleared, then the queue snapshot is taken off the queue and sent.
         /// </summary>
         public void DequeueCombReportData(string AccMask)
         {
@@ -101,6 +104,10 @@ namespace Order
                 if (Common.onCombReport_queue.Any())
                 {
                     List<CombReportData> list_data = Common.onCombReport_queue.ToList();
+                    for (int i = 0; i < list_data.Count; i++)
+                    {
+                        Common.onCombReport_queue.TryDequeue(out _);
+                    }
 
                     new Action(() =>
                     {
@@ -385,8 +392,8 @@ namespace Order
         {
         }
         /// <summary>
-        /// Runs the same loop, driving DequeueOnAccountUpdate. Each pass handles at most one queued
-        /// account update, so one Resume is needed per update.
+        /// Runs the same loop, driving DequeueOnAccountUpdate. Each pass drains the whole queue, so
+        /// updates queued before one Resume are all handled.
         /// </summary>
         public void Job()
         {
