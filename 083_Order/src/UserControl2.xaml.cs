@@ -113,10 +113,11 @@ namespace Order
 
         #region 商品/AC過濾相關物件
         /// <summary>
-        /// Guards SetFilter against running twice at once. A call that arrives while a pass is
-        /// running does no filtering and only restarts the button refresh timer.
+        /// Set while a SetFilter pass runs. Passes are serialized on filterLock, so a call that
+        /// arrives while a pass is running waits for it and then runs.
         /// </summary>
         private bool isfilter = false;
+        private readonly object filterLock = new object();
 
         /// <summary>
         /// Holds "spreadType,symbol" keys. An empty list means no product filter, so every product
@@ -1116,7 +1117,7 @@ namespace Order
         {
             try
             {
-                if (!isfilter)
+                lock (filterLock)
                 {
                     isfilter = true;
                     ReportData _rptmp = _reporData;
@@ -1193,8 +1194,7 @@ namespace Order
 
                         if (!match_btnEnable)
                         {
-                            // The guard must be released before this early return, or every later
-                            // filter pass would be skipped.
+                            // The flag is cleared before this early return.
                             isfilter = false;
                             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ParameterizedThreadStart(RemoveItem), _rptmp);
                             StartActiveParkRefreshTimer(500);
@@ -1845,8 +1845,8 @@ namespace Order
 
 
                 }
-                // The timer runs after every call, including skipped and single-report calls, so
-                // the bulk button visibility follows the rows.
+                // The timer runs after every call, including single-report calls, so the bulk
+                // button visibility follows the rows.
                 StartActiveParkRefreshTimer(500);
             }
             catch (Exception ex)
@@ -2374,7 +2374,7 @@ namespace Order
 
                         // For a spread, the two legs are prefixed SPA_ and SPB_ and carry a ":"
                         // suffix. For example, "SPA_123:1" gives "123". Only the first leg found
-                        // for a base ID is cancelled. The duplicate check is a substring match
+                        // for a base ID is cancelled. The duplicate check compares base IDs
                         // against IDs already taken.
                         if (report.ReportID.StartsWith("SPA_") || report.ReportID.StartsWith("SPB_"))
                         {
@@ -2382,7 +2382,7 @@ namespace Order
                             bool isdup = false;
                             foreach (string rid in rlt)
                             {
-                                if (rid.Contains(sreportid))
+                                if (rid.Replace("SPA_", "").Replace("SPB_", "").Split(':')[0] == sreportid)
                                 {
                                     isdup = true;
                                     break;
