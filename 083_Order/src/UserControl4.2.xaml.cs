@@ -62,7 +62,7 @@ namespace Order
                 decimal theta = _data.Theta == long.MinValue ? 0m : Math.Round(_data.Theta / 10000000000.0m, Common.frac_Theta);
                 decimal vega = _data.Vega == long.MinValue ? 0m : Math.Round(_data.Vega / 10000000000.0m, Common.frac_Vega);
 
-                if (Theory != "")
+                if (Theory != "" && Theory != "-")
                 {
                     var instrumentInfo = Util.GetInstrumentInfo(_data.Symbol);
                     double _TickSize = 0;
@@ -849,40 +849,40 @@ namespace Order
                                         if (_ChangeType == "0")
                                         {
                                             ColorSettlementPrice = Common.getColorType(1, SettlementPrice, PriceRef, UpperLimitPrice, LowerLimitPrice);
-                                            _PriceChange = SettlementPrice - PriceRef;
+                                            _PriceChange = PriceRef == Int64.MinValue ? Int64.MinValue : SettlementPrice - PriceRef;
                                             if (_PriceChange == 0)
                                             {
                                                 _SettlementPriceChange = "-";
                                             }
                                             else if (_PriceChange != Int64.MinValue)
                                             {
-                                                _SettlementPriceChange = Change < 0 ? string.Format("▼{0}", Util.ConvertToDisplay(Symbol, Math.Abs(_PriceChange))) : Change > 0 ? string.Format("▲{0}", Util.ConvertToDisplay(Symbol, _PriceChange)) : "";
+                                                _SettlementPriceChange = _PriceChange < 0 ? string.Format("▼{0}", Util.ConvertToDisplay(Symbol, Math.Abs(_PriceChange))) : _PriceChange > 0 ? string.Format("▲{0}", Util.ConvertToDisplay(Symbol, _PriceChange)) : "";
                                             }
                                         }
                                         else if (_ChangeType == "1")
                                         {
                                             ColorSettlementPrice = Common.getColorType(1, SettlementPrice, ChangeRef, UpperLimitPrice, LowerLimitPrice);
-                                            _PriceChange = SettlementPrice - ChangeRef;
+                                            _PriceChange = ChangeRef == Int64.MinValue ? Int64.MinValue : SettlementPrice - ChangeRef;
                                             if (_PriceChange == 0)
                                             {
                                                 _SettlementPriceChange = "-";
                                             }
                                             else if (_PriceChange != Int64.MinValue)
                                             {
-                                                _SettlementPriceChange = Change < 0 ? string.Format("▼{0}", Util.ConvertToDisplay(Symbol, Math.Abs(_PriceChange))) : Change > 0 ? string.Format("▲{0}", Util.ConvertToDisplay(Symbol, _PriceChange)) : "";
+                                                _SettlementPriceChange = _PriceChange < 0 ? string.Format("▼{0}", Util.ConvertToDisplay(Symbol, Math.Abs(_PriceChange))) : _PriceChange > 0 ? string.Format("▲{0}", Util.ConvertToDisplay(Symbol, _PriceChange)) : "";
                                             }
                                         }
                                         else if (_ChangeType == "2")
                                         {
                                             ColorSettlementPrice = Common.getColorType(1, SettlementPrice, Opened, UpperLimitPrice, LowerLimitPrice);
-                                            _PriceChange = SettlementPrice - Opened;
+                                            _PriceChange = Opened == Int64.MinValue ? Int64.MinValue : SettlementPrice - Opened;
                                             if (_PriceChange == 0)
                                             {
                                                 _SettlementPriceChange = "-";
                                             }
                                             else if (_PriceChange != Int64.MinValue)
                                             {
-                                                _SettlementPriceChange = Change < 0 ? string.Format("▼{0}", Util.ConvertToDisplay(Symbol, Math.Abs(_PriceChange))) : Change > 0 ? string.Format("▲{0}", Util.ConvertToDisplay(Symbol, _PriceChange)) : "";
+                                                _SettlementPriceChange = _PriceChange < 0 ? string.Format("▼{0}", Util.ConvertToDisplay(Symbol, Math.Abs(_PriceChange))) : _PriceChange > 0 ? string.Format("▲{0}", Util.ConvertToDisplay(Symbol, _PriceChange)) : "";
                                             }
                                         }
 
@@ -894,7 +894,7 @@ namespace Order
                                         {
                                             _SettlementPriceChangePercent = "－";
                                         }
-                                        else
+                                        else if (_PriceChange != Int64.MinValue)
                                         {
                                             _SettlementPriceChangePercent = string.Format("{0:0.00}%", (double)_PriceChange / (double)ReferencePrice * 100);
                                         }
