@@ -3576,7 +3576,7 @@ namespace Order
                     if (filter_type == "product")
                     {
                         list_filter_symbol.Sort();
-                        list_filter_symbol_temp.Clear();
+                        List<string> list_symbol_candidate = new List<string>();
                         //筐起來
                         foreach (string spreadType_symbol in list_filter_symbol)
                         {
@@ -3648,9 +3648,9 @@ namespace Order
                             if (!list_filter_symbol.Contains(rd.SpreadType + "," + rd.Symbol) && Common.dict_groupID_showAcc.ContainsKey(ToggleButtons.groupID) && Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(rd.BrokerID + "-" + rd.Account))
                             {
 
-                                if (!list_filter_symbol_temp.Contains(rd.SpreadType + "," + rd.Symbol))
+                                if (!list_symbol_candidate.Contains(rd.SpreadType + "," + rd.Symbol))
                                 {
-                                    list_filter_symbol_temp.Add(rd.SpreadType + "," + rd.Symbol);
+                                    list_symbol_candidate.Add(rd.SpreadType + "," + rd.Symbol);
                                     dict_symbolA[rd.Symbol] = rd.SymbolA;
                                     dict_symbolB[rd.Symbol] = rd.SymbolB;
                                 }
@@ -3672,15 +3672,15 @@ namespace Order
                             I4Framework.Func.SystemLogger(LogStatus.INFORMATION, this, "list_filter_symbol.........." + xx);
                         }
 
-                        list_filter_symbol_temp.Sort();
-                        I4Framework.Func.SystemLogger(LogStatus.INFORMATION, this, "list_filter_symbol.Count.........." + list_filter_symbol_temp.Count);
-                        foreach (string xx in list_filter_symbol_temp)
+                        list_symbol_candidate.Sort();
+                        I4Framework.Func.SystemLogger(LogStatus.INFORMATION, this, "list_filter_symbol.Count.........." + list_symbol_candidate.Count);
+                        foreach (string xx in list_symbol_candidate)
                         {
                             I4Framework.Func.SystemLogger(LogStatus.INFORMATION, this, "list_filter_symbol_temp.........." + xx);
                         }
 
                         //將新的AC下到清單中，且預設不核取
-                        foreach (string spreadType_symbol in list_filter_symbol_temp)
+                        foreach (string spreadType_symbol in list_symbol_candidate)
                         {
                             StackPanel sp = new StackPanel();
                             sp.Orientation = Orientation.Horizontal;
@@ -3754,7 +3754,7 @@ namespace Order
                     else if (filter_type == "account")
                     {
                         list_filter_brokerAcc.Sort();
-                        list_filter_brokerAcc_temp.Clear();
+                        List<string> list_brokerAcc_candidate = new List<string>();
 
                         foreach (string brokeracc in list_filter_brokerAcc)
                         {
@@ -3810,16 +3810,16 @@ namespace Order
                         {
                             string brokeracc = rd.BrokerID + "-" + rd.Account;
                             if (!this.list_filter_brokerAcc.Contains(brokeracc) && Common.dict_groupID_showAcc.ContainsKey(ToggleButtons.groupID)
-                                && Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(brokeracc) && !list_filter_brokerAcc_temp.Contains(brokeracc))
+                                && Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(brokeracc) && !list_brokerAcc_candidate.Contains(brokeracc))
                             {
-                                list_filter_brokerAcc_temp.Add(brokeracc);
+                                list_brokerAcc_candidate.Add(brokeracc);
                             }
 
                         }
 
-                        list_filter_brokerAcc_temp.Sort();
+                        list_brokerAcc_candidate.Sort();
 
-                        foreach (string brokeracc in list_filter_brokerAcc_temp)
+                        foreach (string brokeracc in list_brokerAcc_candidate)
                         {
                             StackPanel sp = new StackPanel();
                             sp.Orientation = Orientation.Horizontal;

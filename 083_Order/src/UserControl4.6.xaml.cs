@@ -162,7 +162,7 @@ namespace Order
                         #region 產品名稱篩選
 
                         this.list_filter_symbol.Sort();
-                        this.list_filter_symbol_temp.Clear();
+                        List<string> list_symbol_candidate = new List<string>();
 
                         //先顯示出已經被選擇過的產品名稱，為了讓使用者能夠取消選擇
                         foreach (string m_symbol in this.list_filter_symbol) 
@@ -210,17 +210,17 @@ namespace Order
                                 if (!this.list_filter_symbol.Contains(pd.Symbol) && //篩選清單中無此產品
                                    Common.dict_groupID_showAcc.ContainsKey(ToggleButtons.groupID) &&
                                    Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(pd.BrokerID + "-" + pd.Account) && //目前帳戶
-                                   !this.list_filter_symbol_temp.Contains(pd.Symbol))
+                                   !list_symbol_candidate.Contains(pd.Symbol))
                                 { //目前畫面在顯示的持倉產品沒出現過
-                                    this.list_filter_symbol_temp.Add(pd.Symbol);
+                                    list_symbol_candidate.Add(pd.Symbol);
                                 }
                             }
                         }
 
-                        this.list_filter_symbol_temp.Sort();
+                        list_symbol_candidate.Sort();
 
                         //顯示目前在畫面中顯示的持倉產品名稱
-                        foreach (string m_symbol in this.list_filter_symbol_temp) 
+                        foreach (string m_symbol in list_symbol_candidate) 
                         {
                             StackPanel sp = new StackPanel();
                             sp.Orientation = Orientation.Horizontal;
@@ -252,8 +252,8 @@ namespace Order
 
                         // The snapshot of the committed selection is taken only when the popup
                         // goes from closed to open, and Cancel restores the committed list from
-                        // it. While the popup stays open, this temp list keeps the unselected
-                        // candidates gathered above instead of a snapshot.
+                        // it. While the popup stays open, this temp list keeps the snapshot taken
+                        // when it opened.
                         if (!this.floatingFilter.IsOpen)
                         {
                             this.floatingFilter.IsOpen = true;
@@ -274,7 +274,7 @@ namespace Order
                         #region 帳戶名稱篩選
 
                         this.list_filter_brokerAcc.Sort();
-                        this.list_filter_brokerAcc_temp.Clear();
+                        List<string> list_brokerAcc_candidate = new List<string>();
 
                         //先顯示出已經被選擇過的帳戶名稱，為了讓使用者能夠取消選擇
                         foreach (string m_broken in this.list_filter_brokerAcc)
@@ -328,17 +328,17 @@ namespace Order
 
                             if (pd.IsShow)//目前畫面在顯示的持倉
                             {
-                                if (!this.list_filter_brokerAcc.Contains(m_broken) && Common.dict_groupID_showAcc.ContainsKey(ToggleButtons.groupID) && Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(m_broken) && !this.list_filter_brokerAcc_temp.Contains(m_broken))
+                                if (!this.list_filter_brokerAcc.Contains(m_broken) && Common.dict_groupID_showAcc.ContainsKey(ToggleButtons.groupID) && Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(m_broken) && !list_brokerAcc_candidate.Contains(m_broken))
                                 { //目前畫面在顯示的持倉帳戶名稱沒出現過
-                                    this.list_filter_brokerAcc_temp.Add(m_broken);
+                                    list_brokerAcc_candidate.Add(m_broken);
                                 }
                             }
                         }
 
-                        this.list_filter_brokerAcc_temp.Sort();
+                        list_brokerAcc_candidate.Sort();
 
                         //顯示目前在畫面中顯示的持倉帳戶名稱
-                        foreach (string m_broken in this.list_filter_brokerAcc_temp)
+                        foreach (string m_broken in list_brokerAcc_candidate)
                         {
                             StackPanel sp = new StackPanel();
                             sp.Orientation = Orientation.Horizontal;
@@ -400,7 +400,7 @@ namespace Order
                         #region 貨幣幣值
 
                         this.list_filter_currency.Sort();
-                        this.list_filter_currency_temp.Clear();
+                        List<string> list_currency_candidate = new List<string>();
 
                         //先顯示出已經被選擇過的貨幣幣值，為了讓使用者能夠取消選擇
                         foreach (string m_currency in this.list_filter_currency)
@@ -434,17 +434,17 @@ namespace Order
                                 // Account membership is checked by broker-account, but uniqueness
                                 // is by currency, so a currency held by several accounts appears
                                 // once.
-                                if (!this.list_filter_currency.Contains(m_currency) && Common.dict_groupID_showAcc.ContainsKey(ToggleButtons.groupID) && Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(pd.BrokerID + "-" + pd.Account) && !this.list_filter_currency_temp.Contains(m_currency))
+                                if (!this.list_filter_currency.Contains(m_currency) && Common.dict_groupID_showAcc.ContainsKey(ToggleButtons.groupID) && Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(pd.BrokerID + "-" + pd.Account) && !list_currency_candidate.Contains(m_currency))
                                 { //目前畫面在顯示的貨幣幣值沒出現過
-                                    this.list_filter_currency_temp.Add(m_currency);
+                                    list_currency_candidate.Add(m_currency);
                                 }
                             }
                         }
 
-                        this.list_filter_currency_temp.Sort();
+                        list_currency_candidate.Sort();
 
                         //顯示目前在畫面中顯示的貨幣幣值
-                        foreach (string m_currency in this.list_filter_currency_temp)
+                        foreach (string m_currency in list_currency_candidate)
                         {
                             StackPanel sp = new StackPanel();
                             sp.Orientation = Orientation.Horizontal;

@@ -2047,10 +2047,9 @@ namespace Order
                     {
                         // Filter lists are sorted so the popup order is stable.
                         list_filter_brokerAcc.Sort();
-                        // The temp list first collects the unselected candidates. When the popup
-                        // opens, it is overwritten with a snapshot of the current selection for
-                        // Cancel.
-                        list_filter_brokerAcc_temp.Clear();
+                        // Unselected candidates go to a local list; the temp list keeps the
+                        // snapshot of the selection taken when the popup opened, for Cancel.
+                        List<string> list_brokerAcc_candidate = new List<string>();
                         foreach (string symbol in list_filter_brokerAcc)
                         {
                             StackPanel stackPanel = new StackPanel();
@@ -2096,12 +2095,12 @@ namespace Order
                             string BrokerAcc = md.BrokerID + "-" + md.Account;
                             if (!list_filter_brokerAcc.Contains(BrokerAcc))
                             {
-                                if (Common.dict_groupID_showAcc.ContainsKey(ToggleButtons.groupID) && Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(BrokerAcc) && !list_filter_brokerAcc_temp.Contains(BrokerAcc))
-                                    list_filter_brokerAcc_temp.Add(BrokerAcc);
+                                if (Common.dict_groupID_showAcc.ContainsKey(ToggleButtons.groupID) && Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(BrokerAcc) && !list_brokerAcc_candidate.Contains(BrokerAcc))
+                                    list_brokerAcc_candidate.Add(BrokerAcc);
                             }
                         }
-                        list_filter_brokerAcc_temp.Sort();
-                        foreach (string symbol in list_filter_brokerAcc_temp)
+                        list_brokerAcc_candidate.Sort();
+                        foreach (string symbol in list_brokerAcc_candidate)
                         {
                             StackPanel stackPanel = new StackPanel();
                             stackPanel.Orientation = Orientation.Horizontal;
@@ -2149,7 +2148,7 @@ namespace Order
                     else if (filter_type == "currency")
                     {
                         list_filter_currency.Sort();
-                        list_filter_currency_temp.Clear();
+                        List<string> list_currency_candidate = new List<string>();
                         foreach (string symbol in list_filter_currency)
                         {
                             StackPanel stackPanel = new StackPanel();
@@ -2171,12 +2170,12 @@ namespace Order
                             string currency = md.CurrencyToClient;
                             if (!list_filter_currency.Contains(currency))
                             {
-                                if (Common.dict_groupID_showAcc.ContainsKey(ToggleButtons.groupID) && Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(md.BrokerID + "-" + md.Account) && !list_filter_currency_temp.Contains(currency))
-                                    list_filter_currency_temp.Add(currency);
+                                if (Common.dict_groupID_showAcc.ContainsKey(ToggleButtons.groupID) && Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(md.BrokerID + "-" + md.Account) && !list_currency_candidate.Contains(currency))
+                                    list_currency_candidate.Add(currency);
                             }
                         }
-                        list_filter_currency_temp.Sort();
-                        foreach (string symbol in list_filter_currency_temp)
+                        list_currency_candidate.Sort();
+                        foreach (string symbol in list_currency_candidate)
                         {
                             StackPanel stackPanel = new StackPanel();
                             stackPanel.Orientation = Orientation.Horizontal;

@@ -2274,7 +2274,7 @@ namespace Order
                     if (filter_type == "product")
                     {
                         list_filter_symbol.Sort();
-                        list_filter_symbol_temp.Clear();
+                        List<string> list_symbol_candidate = new List<string>();
                         
                         foreach (string filter_item in list_filter_symbol)
                         {
@@ -2300,13 +2300,13 @@ namespace Order
                         }
                         foreach (PositionData data in Common.list_all_position2.ToList())
                         {
-                            if (data.IsShow && !list_filter_symbol.Contains(data.Symbol) && Common.dict_groupID_showAcc.ContainsKey(ToggleButtons.groupID) && Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(data.BrokerID + "-" + data.Account) && !list_filter_symbol_temp.Contains(data.Symbol))
+                            if (data.IsShow && !list_filter_symbol.Contains(data.Symbol) && Common.dict_groupID_showAcc.ContainsKey(ToggleButtons.groupID) && Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(data.BrokerID + "-" + data.Account) && !list_symbol_candidate.Contains(data.Symbol))
                             {
-                                list_filter_symbol_temp.Add(data.Symbol);
+                                list_symbol_candidate.Add(data.Symbol);
                             }
                         }
-                        list_filter_symbol_temp.Sort();
-                        foreach (string filter_item in list_filter_symbol_temp)
+                        list_symbol_candidate.Sort();
+                        foreach (string filter_item in list_symbol_candidate)
                         {
                             StackPanel sp = new StackPanel();
                             sp.Orientation = Orientation.Horizontal;
@@ -2345,7 +2345,7 @@ namespace Order
                     else if (filter_type == "account")
                     {
                         list_filter_brokerAcc.Sort();
-                        list_filter_brokerAcc_temp.Clear();
+                        List<string> list_brokerAcc_candidate = new List<string>();
                         foreach (string filter_item in list_filter_brokerAcc)
                         {
                             StackPanel sp = new StackPanel();
@@ -2387,13 +2387,13 @@ namespace Order
                         foreach (PositionData data in Common.list_all_position2.ToList())
                         {
                             string broker_account = data.BrokerID + "-" + data.Account;
-                            if (data.IsShow && !list_filter_brokerAcc.Contains(broker_account) && Common.dict_groupID_showAcc.ContainsKey(ToggleButtons.groupID) && Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(broker_account) && !list_filter_brokerAcc_temp.Contains(broker_account))
+                            if (data.IsShow && !list_filter_brokerAcc.Contains(broker_account) && Common.dict_groupID_showAcc.ContainsKey(ToggleButtons.groupID) && Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(broker_account) && !list_brokerAcc_candidate.Contains(broker_account))
                             {
-                                list_filter_brokerAcc_temp.Add(broker_account);
+                                list_brokerAcc_candidate.Add(broker_account);
                             }
                         }
-                        list_filter_brokerAcc_temp.Sort();
-                        foreach (string filter_item in list_filter_brokerAcc_temp)
+                        list_brokerAcc_candidate.Sort();
+                        foreach (string filter_item in list_brokerAcc_candidate)
                         {
                             StackPanel sp = new StackPanel();
                             sp.Orientation = Orientation.Horizontal;
@@ -2442,7 +2442,7 @@ namespace Order
                     else if (filter_type == "currency")
                     {
                         list_filter_currency.Sort();
-                        list_filter_currency_temp.Clear();
+                        List<string> list_currency_candidate = new List<string>();
                         foreach (string filter_item in list_filter_currency)
                         {
                             StackPanel sp = new StackPanel();
@@ -2463,13 +2463,13 @@ namespace Order
                         foreach (PositionData data in Common.list_all_position2.ToList())
                         {
                             string filter_item = data.CurrencyToClient;
-                            if (data.IsShow && !list_filter_currency.Contains(filter_item) && Common.dict_groupID_showAcc.ContainsKey(ToggleButtons.groupID) && Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(data.BrokerID + "-" + data.Account) && !list_filter_currency_temp.Contains(filter_item))
+                            if (data.IsShow && !list_filter_currency.Contains(filter_item) && Common.dict_groupID_showAcc.ContainsKey(ToggleButtons.groupID) && Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(data.BrokerID + "-" + data.Account) && !list_currency_candidate.Contains(filter_item))
                             {
-                                list_filter_currency_temp.Add(filter_item);
+                                list_currency_candidate.Add(filter_item);
                             }
                         }
-                        list_filter_currency_temp.Sort();
-                        foreach (string filter_item in list_filter_currency_temp)
+                        list_currency_candidate.Sort();
+                        foreach (string filter_item in list_currency_candidate)
                         {
                             StackPanel sp = new StackPanel();
                             sp.Orientation = Orientation.Horizontal;
