@@ -44,10 +44,10 @@ namespace Order
                 var varY = y as PositionData;
                 // Pinned rows are checked before the direction, so they stay on top in both
                 // directions.
-                if (varX.IsTopMost == true) { return -1; }
+                if (varX.IsTopMost == true) { return varY.IsTopMost == true ? 0 : -1; }
                 if (varY.IsTopMost == true) { return 1; }
                 // A null cell sorts ahead of any value, whatever the direction.
-                if (varX[_colName] == null) { return -1; }
+                if (varX[_colName] == null) { return varY[_colName] == null ? 0 : -1; }
                 if (varY[_colName] == null) { return 1; }
                 string xpName = varX[_colName].ToString();
                 string ypName = varY[_colName].ToString();
@@ -140,7 +140,7 @@ namespace Order
             // Any exception from the reflective lookup returns null.
             try
             {
-                parent = (CollectionViewGroup)group.Items.GetType().GetProperty("Parent", BindingFlags.GetProperty).GetValue(group, null);
+                parent = (CollectionViewGroup)group.GetType().GetProperty("Parent", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(group, null);
             }
             catch (Exception)
             {

@@ -1862,9 +1862,8 @@ namespace StrategyPositionModule.Views
             {
                 PositionDataViewModel item1 = x as PositionDataViewModel;
                 PositionDataViewModel item2 = y as PositionDataViewModel;
-                // A null value sorts first whichever the direction; when both values are null it
-                // returns -1, so the result is not symmetric.
-                if (item1[this._colName] == null) return -1;
+                // A null value sorts first whichever the direction; two nulls are equal.
+                if (item1[this._colName] == null) return item2[this._colName] == null ? 0 : -1;
                 if (item2[this._colName] == null) return 1;
 
                 string ix = item1[this._colName].ToString();
