@@ -373,7 +373,7 @@ namespace Order
                 col47.Binding = binding;
             }
 
-            // This runs last, so its result replaces the earlier NULLCOL collapse of btn_allclose.
+            // This runs last, but a NULLCOL btn_allclose stays collapsed.
             // Hidden keeps the button's layout space, unlike Collapsed.
             SetAllCloseVisibility();
         }
@@ -383,7 +383,11 @@ namespace Order
             // The setting is read from UserSetting.ini under the application root, and the default
             // "1" shows the button.
             string EnableShowAllButton = TCoreAPI.Util.ReadString("OrderManager", "ShowAllButton", "1", user_setting);
-            if (EnableShowAllButton == "1")
+            if (btn_allclose.Content.ToString() == "NULLCOL")
+            {
+                btn_allclose.Visibility = Visibility.Collapsed;
+            }
+            else if (EnableShowAllButton == "1")
             {
                 btn_allclose.Visibility = Visibility.Visible;
             }
