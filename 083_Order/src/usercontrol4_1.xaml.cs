@@ -1889,7 +1889,10 @@ namespace Order
                     }
 
                 }
-                SetFilter();
+                else
+                {
+                    SetFilter();
+                }
             }
             catch (Exception ex)
             {
