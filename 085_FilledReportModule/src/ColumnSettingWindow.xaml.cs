@@ -217,9 +217,9 @@ namespace FilledReportModule
                 {
                     values = value.Split(',');
                 }
-                // An empty value, or fewer entries than the grid has columns, falls back to the
+                // An empty value, or fewer entries than the list has columns, falls back to the
                 // grid's current order and visibility.
-                if (string.IsNullOrEmpty(value) || values.Count() < this.list_column_order.Count)
+                if (string.IsNullOrEmpty(value) || values.Count() < this.list_column_order.Count(x => !string.IsNullOrEmpty(x) && !(EnableMatchAmount == "0" && x == Func.GetResource("FilledReportModule.MatchAmount", "成交金额").ToString())))
                 {
                     colDatas.Clear();
                     for (int i = 0; i < this.list_column_order.Count; i++)
