@@ -129,6 +129,7 @@ namespace FilledReportModule.ViewModels
                 this.dict_reportid_report.Clear();
 
                 this.FilterExchange.Clear();
+                this.FilterAccount.Clear();
                 this.FilterContact.Clear();
                 this.FilterProduct.Clear();
                 this.FilterCallPut.Clear();
@@ -206,6 +207,10 @@ namespace FilledReportModule.ViewModels
                         if (_accList.Where(acc => (acc.BrokerId == data.BrokerID && acc.AccountId == data.Account)).FirstOrDefault() == null)
                         {
                             dict_reportid_report.TryRemove(key, out ReportData data1);
+                            lock (this.list_all_report)
+                            {
+                                this.list_all_report.Remove(data);
+                            }
                             continue;
                         }
                     }
@@ -368,6 +373,7 @@ namespace FilledReportModule.ViewModels
             set
             {
                 SetProperty(ref _filterAccount, value);
+                FilterUpdate();
             }
         }
         public List<String> FilterExchange
@@ -571,8 +577,8 @@ namespace FilledReportModule.ViewModels
                             {
                                 if (returned.Confirmed)
                                 {
-                                    // The FilterAccount setter does not call FilterUpdate, so the
-                                    // rows are not refiltered here until another rebuild runs.
+                                    // Setting the property runs FilterUpdate, so the grid is
+                                    // rebuilt before the header style is changed.
                                     this.FilterAccount = returned.SelectedItems.Select(p => p.Text).ToList();
                                     tb.IsChecked = returned.SelectedItems.Count() > 0;
 
@@ -979,8 +985,8 @@ namespace FilledReportModule.ViewModels
         }
         void DoFilterUpdate(object obj)
         {
-            // The lock on list_all_report only stops two rebuilds from running at once. Posted
-            // adds in DequeueReport do not take this lock.
+            // The lock on list_all_report stops two rebuilds from running at once, and posted
+            // adds in DequeueReport take the same lock.
             lock (this.list_all_report)
             {
                 List<ReportData> filterdata = new List<ReportData>();
@@ -1253,30 +1259,33 @@ namespace FilledReportModule.ViewModels
                         {
                             // The first report seen with a given ReportID is kept. A later report
                             // with the same ID does not replace it in the dictionary or the master
-                            // list, but the later object is still tested against the filter below.
+                            // list, and the kept object is the one tested against the filter below.
                             if (!dict_reportid_report.ContainsKey(rd.ReportID))
                             {
                                 dict_reportid_report[rd.ReportID] = rd;
-                                list_all_report.Add(rd);
+                                lock (list_all_report)
+                                {
+                                    list_all_report.Add(rd);
+                                }
                             }
+                            ReportData row = dict_reportid_report.TryGetValue(rd.ReportID, out ReportData kept) ? kept : rd;
                             // Each report is re-checked against the current column filters, so
                             // reportDatas holds only the reports that pass. New matches go to the
                             // top, which keeps the newest fill first.
-                            if (ReportFilter(rd))
+                            if (ReportFilter(row))
                             {
-                                // Contains and Remove compare by reference here, because the
-                                // reports are new ReportData instances. A fresh object that has
-                                // the same ReportID as a displayed row is not treated as that row.
-                                if (!reportDatas.Contains(rd))
+                                // Contains and Remove use the object kept for this ReportID, so a
+                                // fresh object with the same ReportID maps to the displayed row.
+                                if (!reportDatas.Contains(row))
                                 {
-                                    reportDatas.Insert(0, rd);
+                                    reportDatas.Insert(0, row);
                                 }
                             }
                             else
                             {
-                                if (reportDatas.Contains(rd))
+                                if (reportDatas.Contains(row))
                                 {
-                                    reportDatas.Remove(rd);
+                                    reportDatas.Remove(row);
                                 }
                             }
                         }
