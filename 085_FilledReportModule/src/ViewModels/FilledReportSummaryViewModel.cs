@@ -127,7 +127,7 @@ namespace FilledReportModule.ViewModels
                 // cached and show up at the next full rebuild.
                 if (isLast)
                 {
-                    InsertSummary(fr);
+                    lock (_summaryLock) { InsertSummary(fr); }
                 }
             }));
         }
@@ -138,16 +138,20 @@ namespace FilledReportModule.ViewModels
         /// </summary>
         public void OnQueryCompleted(List<FilledReport> fillreports)
         {
-            BuildSummary(fillreports);
+            BuildSummary(fillreports.GroupBy(f => f.ReportID).Select(g => g.First()).ToList());
 
-            _cacheFilledReports.Clear();
-            foreach (FilledReport f in fillreports)
+            // The cache is refilled on the UI thread, where live fills are added to it.
+            view.Dispatcher.Invoke(new Action(() =>
             {
-                if (!_cacheFilledReports.ContainsKey(f.ReportID))
+                _cacheFilledReports.Clear();
+                foreach (FilledReport f in fillreports)
                 {
-                    _cacheFilledReports.Add(f.ReportID, f);
+                    if (!_cacheFilledReports.ContainsKey(f.ReportID))
+                    {
+                        _cacheFilledReports.Add(f.ReportID, f);
+                    }
                 }
-            }
+            }));
         }
 
 
@@ -166,6 +170,8 @@ namespace FilledReportModule.ViewModels
 
         public ObservableCollection<SumReportData> reportDatas = new ObservableCollection<SumReportData>();
 
+        private readonly object _summaryLock = new object();
+
         private void BuildSummary(List<FilledReport> filledReports)
         {
             // Blocks until the grid is detached and the old rows are cleared. The new tree is then
@@ -181,6 +187,8 @@ namespace FilledReportModule.ViewModels
 
             })).Wait();
 
+            lock (_summaryLock)
+            {
             reportDatas = new ObservableCollection<SumReportData>();
 
             List<FilledReport> currents = new List<FilledReport>();
@@ -394,6 +402,7 @@ namespace FilledReportModule.ViewModels
 
                 reportDatas.Insert(reportDatas.IndexOf(pm) + 1, c);
             }
+            }
 
             // Not waited on, so the new collection reaches the grid only after this method
             // returns.
@@ -460,7 +469,7 @@ namespace FilledReportModule.ViewModels
                 sumReportDataFirst.SumTheNewReport(sm);
             }
 
-            pm = reportDatas.Where(p => p.Security == sm.Security && p.Symbol == sm.Symbol && p.Side == sm.Side && p.MatchPrice == sm.MatchPrice).FirstOrDefault();
+            pm = reportDatas.Where(p => p.Security == sm.Security && p.Symbol == sm.Symbol && p.Side == sm.Side && p.MatchPrice == sm.MatchPrice && p.SummaryType == SummaryEnum.PriceBsType).FirstOrDefault();
             if (pm != null)
             {
                 int idx = reportDatas.IndexOf(pm);
@@ -655,7 +664,9 @@ namespace FilledReportModule.ViewModels
             // thread-pool thread, and BuildSummary's UI work goes through the dispatcher.
             visibleChangeTimer.Dispose();
             visibleChangeTimer = null;
-            BuildSummary(_cacheFilledReports.Values.ToList());
+            List<FilledReport> reports = null;
+            view.Dispatcher.Invoke(new Action(() => reports = _cacheFilledReports.Values.ToList()));
+            BuildSummary(reports);
 
         }
     }
