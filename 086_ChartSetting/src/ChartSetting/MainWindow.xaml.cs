@@ -330,6 +330,7 @@ namespace ChartSetting
 
                                     TimeItem item = new TimeItem(this);
                                     item.data.Name = name;
+                                    item.data.IsChecked = ck;
                                     item.data.Hour1 = hour1;
                                     item.data.Min1 = min1;
                                     item.data.Sec1 = sec1;
@@ -372,6 +373,7 @@ namespace ChartSetting
 
                                     TimeItem item = new TimeItem(this);
                                     item.data.Name = name;
+                                    item.data.IsChecked = ck;
                                     item.data.Hour1 = hour1;
                                     item.data.Min1 = min1;
                                     item.data.Sec1 = sec1;
@@ -462,6 +464,7 @@ namespace ChartSetting
             {
                 // An empty name does nothing and leaves the overlay open.
                 if (string.IsNullOrEmpty(windowData.TemplateName)) return;
+                if (list_template_default.Contains(windowData.TemplateName)) return;
 
                 //頁面上有相同模版名稱，選擇是否覆蓋                
                 if (windowData.TemplateList.Contains(windowData.TemplateName))
@@ -551,8 +554,8 @@ namespace ChartSetting
                     jSessions.Add(session);
 
                     session["name"] = item.data.Name;
-                    // The checked flag is stored here, but when loading, only the times and name
-                    // are put on the item.
+                    // The checked flag is stored here, and when loading it is put back on the
+                    // item together with the times and name.
                     session["checked"] = item.data.IsChecked;
 
                     //time1
