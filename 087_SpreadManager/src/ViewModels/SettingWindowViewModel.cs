@@ -84,23 +84,7 @@ namespace SpreadManager.ViewModels
 		{
 			// The shared account list is rebuilt from scratch, and an account that repeats the
 			// same broker and account ID is added only once.
-			Common.list_tradingAccount.Clear();
-			foreach (var item in orderService.GetTradingAccount().ToList())
-			{
-				bool isExist = false;
-				foreach (var target in Common.list_tradingAccount)
-				{
-					if (target.BrokerId == item.BrokerId && target.AccountId == item.AccountId)
-					{
-						isExist = true;
-						break;
-					}
-				}
-				if (!isExist)
-				{
-					Common.list_tradingAccount.Add(item);
-				}
-			}
+			var accounts = orderService.GetTradingAccount().ToList();
 
 			// Combo boxes belong to the UI thread, so each leg's choices are rebuilt there. Each
 			// leg keeps its previous account if it is still listed, otherwise it falls back to the
@@ -109,6 +93,24 @@ namespace SpreadManager.ViewModels
 				DispatcherPriority.ContextIdle,
 				new ThreadStart(delegate
 				{
+					Common.list_tradingAccount.Clear();
+					foreach (var item in accounts)
+					{
+						bool isExist = false;
+						foreach (var target in Common.list_tradingAccount)
+						{
+							if (target.BrokerId == item.BrokerId && target.AccountId == item.AccountId)
+							{
+								isExist = true;
+								break;
+							}
+						}
+						if (!isExist)
+						{
+							Common.list_tradingAccount.Add(item);
+						}
+					}
+
 					foreach (var item in view.list_leg)
 					{
 						item.viewModel.ListTradingAccount.Clear();
@@ -165,7 +167,7 @@ namespace SpreadManager.ViewModels
 				TradingPrice = quote.TradingPrice;
 				SetPrice(quote.TradingPrice);
 			}
-			if (auto_to_last_price_margin >= 0)
+			if (auto_to_last_price_margin >= 0 && QuoteDataGridItemsSource.Count >= rows)
 			{
 				// Re-centres when the last price reaches or passes the row at this margin from
 				// either edge. Rows run from high price at index 0 down to low, so with rows 18
@@ -178,7 +180,7 @@ namespace SpreadManager.ViewModels
 			}
 			// Highlighting needs the newest trade even when the ladder did not move.
 			TradingPrice = quote.TradingPrice;
-			for (int i = 0; i < rows; i++)
+			for (int i = 0; i < rows && i < QuoteDataGridItemsSource.Count; i++)
 			{
 				if (QuoteDataGridItemsSource[i].PriceLong == TradingPrice)
 				{
