@@ -521,6 +521,10 @@ namespace SpreadManager.Views
         /// </summary>
         private bool SaveSpraed()
         {
+            foreach (LegItem leg in list_leg)
+            {
+                if (string.IsNullOrEmpty(leg.viewModel.Symbol) || leg.viewModel.TradingAccount == null) return false;
+            }
             // With a null key this clears the guid's section under the usual INI-writing
             // convention, so keys of deleted legs don't carry over.
             Util.WriteString(viewModel.Guid, null, null, file);
