@@ -116,6 +116,7 @@ namespace RenneTix
                 else
                 {
                     quoteData.Change = quote.Change;
+                    strCompareRefPx = "1";
                 }
 
                 quoteData.CloseTime = quote.CloseTime;

@@ -90,11 +90,11 @@ namespace RenneTix
                 }
 
                 // Symbols containing ".SP." always take the feed's Change, whatever the basis
-                // setting. The percent below still uses the setting, so the two can be based on
-                // different prices.
+                // setting, and so does the percent below.
                 if (quote.Symbol.Contains(".SP.")) //產品
                 {
                     p.Change = quote.Change;
+                    newVal = "1";
                 }
                 else if (!string.IsNullOrEmpty(GetUnderlyingO(quote.Symbol)))//權證 or 牛熊證
                 {
@@ -126,6 +126,7 @@ namespace RenneTix
                 else
                 {
                     p.Change = quote.Change;
+                    newVal = "1";
                 }
                 p.CloseTime = quote.CloseTime;
                 p.Exchange = quote.Exchange;
