@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.Runtime.InteropServices.ComTypes;
 using TCQuoteWrapperAPILib;
 using Newtonsoft.Json;
@@ -232,9 +233,9 @@ namespace RenneTix
             else
             {
 
-                long lTmpVal = 0;
-                // long.TryParse fails on text with a decimal point, so such input also returns "".
-                if (long.TryParse(val, out lTmpVal))
+                decimal lTmpVal = 0;
+                // The text is parsed as a decimal, so values written with a decimal point are accepted.
+                if (decimal.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out lTmpVal))
                 {
                     if (lTmpVal == long.MinValue)
                     {
