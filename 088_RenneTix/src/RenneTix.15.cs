@@ -188,9 +188,9 @@ namespace RenneTix
                     queue.Symbol = Symbol;
                     queue.StartTime = StartTime;
                     queue.EndTime = EndTime;
-                    // This string has no trailing ";", unlike the matching SubMinGreeks call. With
+                    // This string matches the one sent by SubMinGreeks. With
                     // a PiecewiseKey it is replaced anyway, the same way SubMinGreeks does.
-                    queue.ExtParam = "ExtendGreeks=0";
+                    queue.ExtParam = "ExtendGreeks=0;";
                     if (!Puzzle.Predefine.Utilities.Utility.IsNullOrEmpty(PiecewiseKey))
                     {
                         queue.ExtParam = "PiecewiseKey=" + PiecewiseKey;
