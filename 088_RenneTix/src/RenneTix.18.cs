@@ -504,8 +504,8 @@ namespace RenneTix
                         // decimal.MinValue.
                         if (dIV != 0)
                         {
-                            dCallD = (calld == long.MinValue ? decimal.MinValue : calld / iv);
-                            dPutD = (putd == long.MinValue ? decimal.MinValue : putd / iv);
+                            dCallD = (calld == long.MinValue ? decimal.MinValue : (decimal)calld / iv);
+                            dPutD = (putd == long.MinValue ? decimal.MinValue : (decimal)putd / iv);
                         }
                         dOutIV = (ivOut == long.MinValue ? 0 : ((decimal)ivOut / 10000000000));
                         if (_gobalSetting.IVDisplayType == 0)
