@@ -104,8 +104,8 @@ namespace RenneTix
                         // keeps the division by iv from dividing by zero; otherwise both stay 0.
                         if(dec_iv != 0)
                         {
-                            call_d = (call_le == long.MinValue) ? decimal.MinValue : (decimal)(call_le / iv);
-                            put_d = (put_le == long.MinValue) ? decimal.MinValue : (decimal)(put_le / iv);
+                            call_d = (call_le == long.MinValue) ? decimal.MinValue : (decimal)call_le / iv;
+                            put_d = (put_le == long.MinValue) ? decimal.MinValue : (decimal)put_le / iv;
                         }
 
                         decimal output_iv = 0;
