@@ -595,8 +595,8 @@ namespace RenneTix
                         retItem.ATVString = strATV;
                         // Dollar values are the unscaled level times StraddleWeight. For example,
                         // a level of 50000000000 (5.0) with a weight of 50 gives 250.
-                        retItem.StraddleDollarString = (stdlvl == long.MinValue ? "-" : GreeksConvertToDisplay(7, 0, 0, ((decimal)stdlvl / 10000000000) * straddleweight));
-                        retItem.ATVDollarString = (atv == long.MinValue ? "-" : GreeksConvertToDisplay(7, 0, 0, ((decimal)atv / 10000000000) * straddleweight));
+                        retItem.StraddleDollarString = (stdlvl == long.MinValue || straddleweight == long.MinValue ? "-" : GreeksConvertToDisplay(7, 0, 0, ((decimal)stdlvl / 10000000000) * straddleweight));
+                        retItem.ATVDollarString = (atv == long.MinValue || straddleweight == long.MinValue ? "-" : GreeksConvertToDisplay(7, 0, 0, ((decimal)atv / 10000000000) * straddleweight));
                         long skew;
                         string strSkew;
                         // Skew is derived from each side's value relative to the base IV. The out

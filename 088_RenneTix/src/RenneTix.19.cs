@@ -303,10 +303,10 @@ namespace RenneTix
 
                         // The dollar value is the unscaled straddle times the weight. Example:
                         // Straddle 1500000000 (0.15) with weight 200 gives 30. A missing straddle
-                        // shows as "-".
-                        volData.StraddleDollarString = (Straddle == long.MinValue)? "-" : GreeksConvertToDisplay((int)CurrencyType.Dollar, 0, 0, (decimal)Straddle / 10000000000 * Straddle_weight);
+                        // or weight shows as "-".
+                        volData.StraddleDollarString = (Straddle == long.MinValue || Straddle_weight == long.MinValue)? "-" : GreeksConvertToDisplay((int)CurrencyType.Dollar, 0, 0, (decimal)Straddle / 10000000000 * Straddle_weight);
                         // ATV uses the same weight as the straddle.
-                        volData.ATVDollarString = (ATV == long.MinValue) ? "-" : GreeksConvertToDisplay((int)CurrencyType.Dollar, 0, 0, (decimal)ATV / 10000000000 * Straddle_weight);
+                        volData.ATVDollarString = (ATV == long.MinValue || Straddle_weight == long.MinValue) ? "-" : GreeksConvertToDisplay((int)CurrencyType.Dollar, 0, 0, (decimal)ATV / 10000000000 * Straddle_weight);
 
                         // CPIVToCPSkew fills both outputs, and the same two variables are reused
                         // for the put side below. Each result must be copied into volData before

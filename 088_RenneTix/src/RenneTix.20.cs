@@ -239,11 +239,11 @@ namespace RenneTix
                         // The dollar string is the straddle scaled down by 10000000000 and then
                         // multiplied by the raw StraddleWeight, which is not scaled down. A
                         // straddle of 30000000000 with a weight of 50 gives 150. A sentinel in the
-                        // weight field is not checked.
-                        data.StraddleDollarString = v39 == long.MinValue ? "-" : GreeksConvertToDisplay(7, 0, 0, (decimal)v39 / 10000000000 * (decimal)v43);
+                        // weight field also shows "-".
+                        data.StraddleDollarString = (v39 == long.MinValue || v43 == long.MinValue) ? "-" : GreeksConvertToDisplay(7, 0, 0, (decimal)v39 / 10000000000 * (decimal)v43);
                         // ATV is scaled the same way and multiplied by the same unscaled weight,
                         // v43.
-                        data.ATVDollarString = v41 == long.MinValue ? "-" : GreeksConvertToDisplay(7, 0, 0, (decimal)v41 / 10000000000 * (decimal)v43);
+                        data.ATVDollarString = (v41 == long.MinValue || v43 == long.MinValue) ? "-" : GreeksConvertToDisplay(7, 0, 0, (decimal)v41 / 10000000000 * (decimal)v43);
 
                         string skewString;
                         long skew;
