@@ -565,14 +565,14 @@ namespace RenneTix
                     _dctConvertToDsp.Clear();
                     dict_longToPriceAllDigit.Clear();
                     // Acquired with -1, which means the call waits without a timeout. If
-                    // acquisition throws, the finally block still calls ReleaseReaderLock.
-                    _coverterLock_.AcquireReaderLock(-1);
+                    // acquisition throws, the finally block still calls ReleaseWriterLock.
+                    _coverterLock_.AcquireWriterLock(-1);
                     _convertDict_.Clear();
                     _logManager.Debug(this, "[ClearPriceMap] end");
                 }
                 finally
                 {
-                    _coverterLock_.ReleaseReaderLock();
+                    _coverterLock_.ReleaseWriterLock();
                 }
             }
         }
