@@ -96,12 +96,9 @@ namespace RenneTix
                                     // from stopping the rest.
                                     if (pStrArray.Length > 1 && decimal.TryParse(pStrArray[0], out dTestFloat) && decimal.TryParse(pStrArray[1], out dRefFloat))
                                     {
-                                        if (!_gobalSetting.TASPriceLimit.ContainsKey(key))
-                                        {
-                                            _gobalSetting.TASPriceLimit[key] = new List<decimal>();
-                                        }
-                                        // Pairs are appended, not replaced, so a key that arrives
-                                        // again grows its list by two more items.
+                                        // Each reply replaces the key's list with the newly
+                                        // received pair.
+                                        _gobalSetting.TASPriceLimit[key] = new List<decimal>();
                                         _gobalSetting.TASPriceLimit[key].Add(dTestFloat);
                                         _gobalSetting.TASPriceLimit[key].Add(dRefFloat);
                                     }
@@ -190,6 +187,8 @@ namespace RenneTix
                 // A writer lock is needed because the per-underlying map and its strike lists may
                 // be created here.
                 this._QryPrtByRefLock.AcquireWriterLock(System.Threading.Timeout.Infinite);
+                try
+                {
                 if (!this._dctSubQuotePrtRef.ContainsKey(uSymbol))
                 {
                     dctSubQuotePrtRefByStrikeList = new Dictionary<string, List<decimal>>();
@@ -228,9 +227,13 @@ namespace RenneTix
                     }
                     dctSubQuotePrtRefByStrikeList[queryKey] = symLst;
                 }
-                // The lock is released before subscribing, so the subscribe call runs outside the
-                // lock.
-                this._QryPrtByRefLock.ReleaseWriterLock();
+                }
+                finally
+                {
+                    // The lock is released before subscribing, so the subscribe call runs outside the
+                    // lock.
+                    this._QryPrtByRefLock.ReleaseWriterLock();
+                }
                 // The underlying is subscribed on every call that misses the parity cache, even
                 // when its strike list already existed.
                 this.SubSymbol(uSymbol);
