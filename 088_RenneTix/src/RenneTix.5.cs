@@ -301,7 +301,10 @@ namespace RenneTix
                     // connected and resume the worker again.
                     _isConnected = false;
                 }
-                else if (msgCode == (int)TCoreQuoteDLLEventCode.CMD_SERIES_RESTORE)
+            }
+            else if (msgType == (int)TCoreQuoteDLLEventType.EVT_DATASERVICE)
+            {
+                if (msgCode == (int)TCoreQuoteDLLEventCode.CMD_SERIES_RESTORE)
                 {
                     // Local quote, greeks and price-list state is cleared before subscribers are
                     // told, so they see the cleared state.
@@ -744,8 +747,8 @@ namespace RenneTix
                             {
                                 // A key already pending is not queued again. If it was a
                                 // subscription request it is moved to the front of the queue, then
-                                // the method returns without touching grkUptToObj or resuming the
-                                // worker.
+                                // the latest data is stored in grkUptToObj and the method returns
+                                // without resuming the worker.
                                 if (_GreeksUpdateDicct_.ContainsKey(s))
                                 {
                                     //刷新排序
@@ -760,6 +763,7 @@ namespace RenneTix
                                         }
                                     }
 
+                                    grkUptToObj[s] = quoteData;
                                     return;
                                 }
                                 else

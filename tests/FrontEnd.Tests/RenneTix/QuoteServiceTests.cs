@@ -32,5 +32,16 @@ namespace FrontEnd.Tests.RenneTix
             Assert.Equal(new[] { "TC.F.CME.ES.202603", "TC.F.CME.NQ.202603" }, found.SymbolList.ConvertAll(s => s.Symbol));
             Assert.Equal("Nasdaq", found.SymbolList[1].Name);
         }
+
+        [Fact]
+        public void ASeriesRestoreTellsTheWidgetsWhichSeriesToReload()
+        {
+            var quotes = ConnectedQuotes();
+            string cleared = null;
+            quotes.OnSubSecurityClear += symbol => cleared = symbol;
+            TCQuoteAPIEx.FeedCommandMsg((int)TCoreQuoteDLLEventType.EVT_DATASERVICE, (int)TCoreQuoteDLLEventCode.CMD_SERIES_RESTORE, "TC.F.CME.ES.202603");
+
+            Assert.Equal("TC.F.CME.ES.202603", cleared);
+        }
     }
 }
