@@ -119,14 +119,14 @@ namespace RenneTix
                             // 100 before it is formatted, while the stored ImpVol stays unscaled.
                             // Any other setting formats the raw stored value.
                             if (_gobalSetting.IVDisplayType == 0)
-                                result.ImpVolString = GreeksConvertToDisplay(3, result.ImpVol*100, frac_IV, 0);
+                                result.ImpVolString = GreeksConvertToDisplay(3, result.ImpVol == long.MinValue ? long.MinValue : result.ImpVol*100, frac_IV, 0);
                             else
                                 result.ImpVolString = GreeksConvertToDisplay(3, result.ImpVol, frac_IV, 0);
                             break;
                         case "MIV":
                             result.MIV = dMIV == long.MinValue ? long.MinValue : (long)(dMIV * 10000000000L);
                             if(_gobalSetting.IVDisplayType == 0)
-                                result.MIVString = GreeksConvertToDisplay(3, result.MIV*100, frac_IV, 0);
+                                result.MIVString = GreeksConvertToDisplay(3, result.MIV == long.MinValue ? long.MinValue : result.MIV*100, frac_IV, 0);
                             else
                                  result.MIVString = GreeksConvertToDisplay(3, result.MIV, frac_IV, 0);
                             // MarginString is built from the MIV value through display type 5. No
@@ -272,11 +272,10 @@ namespace RenneTix
                                     if (decimal.TryParse(TCoreAPI.Util.GetInstrumentInfo(result.Symbol).PointValue, out dest))
                                     {
                                         // dSpeed is the raw decimal taken from the record, not the
-                                        // scaled result.Speed. Dividing it by 1e10 and then
-                                        // multiplying by the point value shrinks it by a factor of
-                                        // 1e10; for example, a raw 2 with a point value of 10
-                                        // gives 2e-9.
-                                        result.DSpeed = dSpeed / 10000000000L * dest;
+                                        // scaled result.Speed, so it is multiplied by the point
+                                        // value directly; for example, a raw 2 with a point value
+                                        // of 10 gives 20.
+                                        result.DSpeed = dSpeed * dest;
                                         result.DSpeedString = ConvertToDollarGreeksString(result.DSpeed);
 
                                     }
