@@ -166,7 +166,10 @@ namespace RenneTix
                     if (RenneTix._convertDict_.ContainsKey(product))
                     {
                         str = Normalize((decimal)lng / RenneTix._convertDict_[product]).ToString("f" + digit.ToString());
-                        tmp[lng] = str;
+                        lock (tmp)
+                        {
+                            tmp[lng] = str;
+                        }
                         return str;
                     }
                 }
@@ -386,7 +389,10 @@ namespace RenneTix
                     if (RenneTix._convertDict_.ContainsKey(symbolkey))
                     {
                         str = Normalize((decimal)lng / RenneTix._convertDict_[symbolkey]).ToString("f" + digit.ToString());
-                        tmp[lng] = str;
+                        lock (tmp)
+                        {
+                            tmp[lng] = str;
+                        }
                         return str;
                     }
                 }
