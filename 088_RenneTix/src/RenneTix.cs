@@ -241,6 +241,11 @@ namespace RenneTix
                 {
                     try
                     {
+                        if (task.IsFaulted)
+                        {
+                            _logManager.Error(this, task.Exception);
+                            return;
+                        }
                         // The platform event is published before the SymbolInfoUpdate event. If
                         // Publish throws, SymbolInfoUpdate is skipped, because both sit in the
                         // same try.
@@ -477,9 +482,8 @@ namespace RenneTix
                         orgCode = orgCode + "(Spread)";
                         orgName = orgName + "(Spread)";
                     }
-                    // Declared once per exchange, not per class type. A spread code found under
-                    // one class type stays in place for every later class type of the same
-                    // exchange and overrides their keys below.
+                    // Declared once per exchange and reset for each class type. A spread code
+                    // found under one class type overrides only that class type's key below.
                     string subClassTypeCode = "";
                     ExchangeInfo exchangeInfo = new ExchangeInfo()
                     {
@@ -506,6 +510,7 @@ namespace RenneTix
                         };
                         exchangeInfo.ClassTypeInfoHashSet.Add(classTypeInfo);
                         exchangeInfo.ClassTypeDictionary[type.Item1] = classTypeInfo;
+                        subClassTypeCode = "";
                         CheckVirtualAndIndex(classTypeInfo, type.Item1);
                         var service3 = _quoteApi.GetSymbolClassifications(loadName, exchange.Item1, type.Item1, string.Empty, string.Empty);
                         if (VersionType != "TW")

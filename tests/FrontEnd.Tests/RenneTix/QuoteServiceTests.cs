@@ -43,5 +43,19 @@ namespace FrontEnd.Tests.RenneTix
 
             Assert.Equal("TC.F.CME.ES.202603", cleared);
         }
+
+        [Fact]
+        public void AClassTypeListedAfterASpreadClassTypeKeepsItsOwnKey()
+        {
+            var info = (ISymbolInfoService)ConnectedQuotes();
+            TCQuoteAPIEx.FeedSymbolClassifications("FUT", "CBOT", "ZS", "", "", "TC.F.CBOT.ZS.202603^202605,ZS Mar/May");
+            TCQuoteAPIEx.FeedSymbolClassifications("FUT", "CBOT", "ZC", "", "", "TC.F.CBOT.ZC.202603,ZC Mar");
+            TCQuoteAPIEx.FeedSymbolClassifications("FUT", "CBOT", "", "", "", "ZS,Soybeans|ZC,Corn");
+            TCQuoteAPIEx.FeedSymbolClassifications("FUT", "", "", "", "", "CBOT,CBOT");
+            Stopwatch wait = Stopwatch.StartNew();
+            while (info.GetClassTypeInfo("CBOT", "ZC", SymbolType.Future.ToString()) == null && wait.ElapsedMilliseconds < 5000) Thread.Sleep(20);
+
+            Assert.Equal("Corn", info.GetClassTypeInfo("CBOT", "ZC", SymbolType.Future.ToString())?.Name);
+        }
     }
 }
