@@ -23,7 +23,7 @@ namespace TechLine.Container
         public bool showCloseButton = true;
         /// <summary>
         /// A single popup is shared by every label strip because it is static. Each instance adds
-        /// its own Closed handler to it, and TC_Clear never removes that handler.
+        /// its own Closed handler to it, and TC_Clear removes that handler.
         /// </summary>
         static myPopup m_Popup = new myPopup();
 
@@ -76,6 +76,7 @@ namespace TechLine.Container
             this.MouseLeave -= new MouseEventHandler(TechLineLabel_MouseLeave);
             btn_close.Click -= new RoutedEventHandler(btn_close_Click);
             this.MouseLeftButtonUp -= new MouseButtonEventHandler(Setting_Click);
+            m_Popup.Closed -= new EventHandler(m_Popup_Closed);
 
             container = null;
             m_techline = null;
