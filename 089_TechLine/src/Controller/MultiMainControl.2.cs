@@ -389,6 +389,7 @@ namespace TechLine.Controller
                             if (m_volume > 0 && nData.todayVolume > m_volume)
                             {
                                 nData.utcTime = iclos;
+                                localDT = UtcToLocal(nData.utcDate, nData.utcTime);
                             }
                             else
                             {
