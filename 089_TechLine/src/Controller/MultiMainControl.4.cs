@@ -179,13 +179,13 @@ namespace TechLine.Controller
                         else
                         {
                             bool isFindList = false;
-                            // This search compares only Time, not Date, so an earlier bar from
-                            // another day with the same clock time can be overwritten. When
+                            // This search compares both Date and Time, so only a bar from the
+                            // same day with the same clock time is overwritten. When
                             // nothing matches, the tick is dropped and both bars are logged.
                             for (int i = index1 - 1; i >= 0 && i < KDataList.Count; i--)
                             {
                                 int dt = Int32.Parse(KDataList[i].Time.Replace(":", ""));
-                                if (newTime == dt)
+                                if (newTime == dt && KDataList[i].Date == kd.Date)
                                 {
                                     isFindList = true;
                                     KDataList[i] = kd;

@@ -107,6 +107,24 @@ namespace FrontEnd.Tests.TechLine
             });
         }
 
+        [Fact]
+        public void ShownBars_ALateTickReplacesTheBarOfItsOwnDayOnly()
+        {
+            ChartDomain.Run(() =>
+            {
+                var chart = (MultiMainControl)Chart();
+                chart.IsKDataReady = true;
+                var shown = (List<KData>)typeof(MultiMainControl).GetField("KDataList", Any).GetValue(chart);
+                shown.Add(new KData { Date = 20240115, Time = "09:03", Close = 1 });
+                shown.Add(new KData { Date = 20240116, Time = "09:00", Close = 2 });
+                shown.Add(new KData { Date = 20240116, Time = "09:05", Close = 3 });
+
+                Call(chart, "UpdateMuiltiData", new KData { Date = 20240116, Time = "09:03", Close = 9 });
+                Call(chart, "UpdateMuiltiData", new KData { Date = 20240116, Time = "09:00", Close = 8 });
+                Assert.Equal((3, 1L, 8L, 3L), (shown.Count, shown[0].Close, shown[1].Close, shown[2].Close));
+            });
+        }
+
         private static object Tech(Type type, int row, double viewMax, double viewMin)
         {
             var tech = (BaseControl)FormatterServices.GetUninitializedObject(type);
