@@ -144,7 +144,10 @@ namespace TechLine.Controller
               // Volume is added only when the cumulative daily volume has grown, so a repeated
               // tick is not counted twice.
               if (pMK.todayVolume > pQuantum.todayVolume)
+              {
                 pQuantum.Volume += pMK.Volume;
+                pQuantum.todayVolume = pMK.todayVolume;
+              }
               if (pQuantum.Volume > this.TC_VolumeMax_All)
                 this.TC_VolumeMax_All = pQuantum.Volume;
               pQuantum.UnchVolume = pMK.UnchVolume;
@@ -685,11 +688,13 @@ namespace TechLine.Controller
                         pLastQuantum.Low = _data.Close;
                       pLastQuantum.Close = _data.Close;
                       // TAVOL here stores the day's cumulative volume already folded into the bar.
-                      // That amount is subtracted and replaced with the new total, so repeated
-                      // ticks in one day are not added twice.
-                      pLastQuantum.Volume -= pLastQuantum.TAVOL;
+                      // On the same trading date that amount is subtracted and replaced with the
+                      // new total, so repeated ticks in one day are not added twice.
+                      if (pLastQuantum.TRADINGDATE == _data.TRADINGDATE)
+                        pLastQuantum.Volume -= pLastQuantum.TAVOL;
                       pLastQuantum.Volume += _data.todayVolume;
                       pLastQuantum.TAVOL = _data.todayVolume;
+                      pLastQuantum.TRADINGDATE = _data.TRADINGDATE;
                       if (realData.ImpVol > 0L)
                       {
                         pLastQuantum.ImpVol = realData.ImpVol;

@@ -108,6 +108,21 @@ namespace FrontEnd.Tests.TechLine
         }
 
         [Fact]
+        public void WeekBars_EachTradingDayAddsItsVolumeOnce()
+        {
+            ChartDomain.Run(() =>
+            {
+                var chart = (MultiMainControl)Chart();
+                Set(chart, "m_type", (int)TypePeriod.Week);
+                var bars = new List<KData> { new KData { TRADINGDATE = 20240115, Date = 20240115, Close = 5, Volume = 100 } };
+                bool added = false, redraw = false;
+                foreach (var (date, volume) in new[] { (20240116, 30L), (20240116, 50L), (20240117, 20L) })
+                    chart.setNowData("TC.F.CME.ES", new KData { TRADINGDATE = date, Date = date, utcDate = date, Close = 5, todayVolume = volume }, new List<KData>(), bars, new List<KData>(), ref added, ref redraw);
+                Assert.Equal((1, 170L), (bars.Count, bars[0].Volume));
+            });
+        }
+
+        [Fact]
         public void ShownBars_ALateTickReplacesTheBarOfItsOwnDayOnly()
         {
             ChartDomain.Run(() =>
