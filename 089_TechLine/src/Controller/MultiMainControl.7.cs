@@ -37,6 +37,7 @@ namespace TechLine.Controller
                 globalSetting.DefaultView.AllowEdit = false;
                 globalSetting.DefaultView.AllowNew = false;
                 globalSetting.DefaultView.ApplyDefaultSort = false;
+                globalSetting.Rows.Add(globalSetting.NewRow());
                 GlobalSetting_db.Add(m_GlogbalBindingName, globalSetting);
             }
 
@@ -682,6 +683,7 @@ namespace TechLine.Controller
             {
                 foreach (System.Windows.Shapes.Path tmppath in remotepathlist)
                 {
+                    int lineIdx = lineList.IndexOf(tmppath);
                     for (int i = 0; i < lineList.Count; i++)
                     {
                         if (lineList[i].Equals(tmppath))
@@ -700,9 +702,9 @@ namespace TechLine.Controller
                     {
                         if (drawList[i].Tech_Canvas.Children.Contains(tmppath) && mapDrawLine.ContainsKey(drawList[i]))
                         {
-                            mapDrawLine[drawList[i]].RemoveAt(mapDrawLine[drawList[i]].Count - 1);
                             drawList[i].Tech_Canvas.Children.Remove(tmppath);
-                            drawList.RemoveAt(i);
+                            RemoveDrawIndex(lineIdx >= 0 ? lineIdx : i);
+                            drawList.RemoveAt(lineIdx >= 0 ? lineIdx : i);
                         }
                     }
                 }
@@ -714,6 +716,7 @@ namespace TechLine.Controller
             // 單選
             if (remotepath != null)
             {
+                int lineIdx = lineList.IndexOf(remotepath);
                 for (int i = 0; i < lineList.Count; i++)
                 {
                     if (lineList[i].Equals(remotepath))
@@ -732,13 +735,28 @@ namespace TechLine.Controller
                 {
                     if (drawList[i].Tech_Canvas.Children.Contains(remotepath) && mapDrawLine.ContainsKey(drawList[i]))
                     {
-                        mapDrawLine[drawList[i]].RemoveAt(mapDrawLine[drawList[i]].Count - 1);
                         drawList[i].Tech_Canvas.Children.Remove(remotepath);
-                        drawList.RemoveAt(i);
+                        RemoveDrawIndex(lineIdx >= 0 ? lineIdx : i);
+                        drawList.RemoveAt(lineIdx >= 0 ? lineIdx : i);
                     }
                 }
             }
             remotepath = null;
+        }
+
+        private void RemoveDrawIndex(int idx)
+        {
+            foreach (List<int> keys in mapDrawLine.Values)
+            {
+                keys.Remove(idx);
+                for (int k = 0; k < keys.Count; k++)
+                {
+                    if (keys[k] > idx)
+                    {
+                        keys[k]--;
+                    }
+                }
+            }
         }
 
         /// <summary>
