@@ -249,11 +249,10 @@ namespace TechLine.Controller
                     {
                         Func.SendMessage(this, Define.MessageType.SymbolCodeChange_S1, M_StartQueryKData, M_GroupName); 
 
-                        // The request is remembered so DoTimerOrderDataAgain can repeat it. Note
-                        // that _start_time takes start_date_k, while RegistQuote receives
-                        // start_time.
+                        // The request is remembered so DoTimerOrderDataAgain can repeat it.
+                        // _start_time takes the same start_time that RegistQuote receives.
                         _symbol = m_symbol;
-                        _start_time = tmpsymbol.start_date_k;
+                        _start_time = tmpsymbol.start_time;
                         _end_time = tmpsymbol.end_time;
                         _type = tmpsymbol.type;
 
@@ -418,11 +417,11 @@ namespace TechLine.Controller
                 return;
             }
 
-            m_bQuoteAPIJobRunning = true;
             if (m_bQuoteAPIJobRunning && !bForce)
             {
                 m_bQuoteAPIJobRunning = false;
             }
+            m_bQuoteAPIJobRunning = true;
             if (m_bQuoteAPIRecovering && !bForce)
             {
                 SystemLogger(LogStatus.TRACE, this, m_Name + "[DoQuoteAPIJob] m_bQuoteAPIRecovering=false 2");
