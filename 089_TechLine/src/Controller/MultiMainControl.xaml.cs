@@ -968,10 +968,12 @@ namespace TechLine.Controller
                 if (TC_OwnerWindow == null)
                 {
                     I4Framework.Prop.MainWindow.Closing -= MainWindow_Closing;
+                    I4Framework.Prop.MainWindow.KeyDown -= MainWindow_KeyDown;
                 }
                 else
                 {
                     TC_OwnerWindow.Closing -= MainWindow_Closing;
+                    TC_OwnerWindow.KeyDown -= MainWindow_KeyDown;
                     TC_OwnerWindow = null;
                 }
 
