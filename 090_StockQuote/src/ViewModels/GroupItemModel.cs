@@ -57,6 +57,7 @@ namespace StockQuote.ViewModels
 
         private ObservableCollection<BindableBase> m_arrItemsSource;
         private List<QuoteItemModel> m_arrQuoteItem = new List<QuoteItemModel>();
+        private int m_iShownCount;
 
         /// <summary>
         /// 建構式
@@ -123,6 +124,7 @@ namespace StockQuote.ViewModels
             // Every item is inserted at the same slot right after the header, walking backwards so
             // the final order matches m_arrQuoteItem. Example: items A,B,C with the header at 2
             // give inserts of C, B, A at 3, ending as A,B,C at 3..5.
+            m_iShownCount = m_arrQuoteItem.Count;
             for (int iIndex = m_arrQuoteItem.Count - 1; iIndex >= 0; iIndex--)
             {
                 m_arrItemsSource.Insert(iGroupIndex + 1, m_arrQuoteItem[iIndex]);
@@ -134,11 +136,11 @@ namespace StockQuote.ViewModels
         /// <param name="iGroupIndex"></param>
         private void ProcessHidden(int iGroupIndex)
         {
-            // Assumes the header is followed by exactly m_arrQuoteItem.Count of its rows. Removing
+            // Assumes the header is followed by exactly the rows inserted at the last expand. Removing
             // from the last one backwards keeps the lower indices valid. Example: header at 2 with
             // 3 items removes 5, 4, 3.
-            int iEndIndex = iGroupIndex + m_arrQuoteItem.Count;
-            for (int iIndex = 0; iIndex < m_arrQuoteItem.Count; iIndex++)
+            int iEndIndex = iGroupIndex + m_iShownCount;
+            for (int iIndex = 0; iIndex < m_iShownCount; iIndex++)
             {
                 m_arrItemsSource.RemoveAt(iEndIndex--);
             }
