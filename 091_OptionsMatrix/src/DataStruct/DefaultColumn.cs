@@ -73,6 +73,7 @@ namespace OptionsMatrix.DataStruct
         public DefaultColumn(ColumnValueSourceTypeEnum columnValueSourceType)
         {
             ChangeColumnValueSourceType(columnValueSourceType);
+            Header = GetHeader(this.columnValueSourceType);
         }
 
         private static string GetHeader(ColumnValueSourceTypeEnum columnValueSourceType)
