@@ -26,6 +26,8 @@ namespace OptionsMatrix.DataStruct
         Position position;
         GreeksData greeksData;
         QuoteData quoteData;
+        private readonly object updateLock = new object();
+        private Task updateTask = Task.FromResult(0);
         public event Action<object> Removed;
         public event Action<object, string, string> ValueChanged;
         public IColumn Column { get; private set; }
@@ -151,8 +153,10 @@ namespace OptionsMatrix.DataStruct
             }
 
             // Processing runs on a thread-pool task, so property changes are raised off the UI
-            // thread and updates may finish out of order.
-            Task.Run(() =>
+            // thread; tasks are chained so updates finish in call order.
+            lock (updateLock)
+            {
+            updateTask = updateTask.ContinueWith(_ =>
             {
                 if (obj is QuoteData)
                 {
@@ -170,7 +174,8 @@ namespace OptionsMatrix.DataStruct
                 {
                     DoUpdate(obj as Position);
                 }
-            });
+            }, TaskScheduler.Default);
+            }
         }
 
         public virtual void Dispose()
@@ -301,15 +306,15 @@ namespace OptionsMatrix.DataStruct
                 Value = GetDefaultValue(columnValueSourceType);
                 return;
             }
-            // Data is stored before the symbol check, so a later Update() may redraw from data
-            // that belongs to another symbol.
-            this.greeksData = greeksData;
             // Underlying future data is also accepted so that volatility and STD can be shown in
             // underlying rows.
             if (Symbol != greeksData.Symbol && UnderlyingF != greeksData.Symbol)
             {
                 return;
             }
+            // Data is stored after the symbol check, so a later Update() redraws only from data
+            // that belongs to this cell.
+            this.greeksData = greeksData;
             switch (ColumnValueSourceType)
             {
                 case ColumnValueSourceTypeEnum.Impliedvolatility:
@@ -401,11 +406,11 @@ namespace OptionsMatrix.DataStruct
                 Value = GetDefaultValue(columnValueSourceType);
                 return;
             }
-            this.quoteData = quoteData;
             if (Symbol != quoteData.Symbol && Underlying != quoteData.Symbol)
             {
                 return;
             }
+            this.quoteData = quoteData;
             switch (ColumnValueSourceType)
             {
                 case ColumnValueSourceTypeEnum.MidPrice:
@@ -496,8 +501,8 @@ namespace OptionsMatrix.DataStruct
         }
 
         /// <summary>
-        /// Redraws from the stored data in a fixed order; each call starts its own task, so the
-        /// final text depends on which task finishes last.
+        /// Redraws from the stored data in a fixed order; each call queues a task, and the tasks
+        /// run in call order.
         /// </summary>
         public void Update()
         {
