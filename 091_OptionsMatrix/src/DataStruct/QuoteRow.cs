@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -44,7 +45,9 @@ namespace OptionsMatrix.DataStruct
             // The old symbols are captured before the fields are overwritten so the background
             // task can unsubscribe the previous ones.
             var strOldFutureSymbol = m_strFutureSymbol;
+            var strOldUnderlyingSymbol = m_strUnderlyingSymbol;
             string  oldSymbol = symbolInfo == null ? string.Empty:symbolInfo.Symbol;
+            string strNewSymbol = objSymbolInfo == null ? string.Empty : objSymbolInfo.Symbol;
            var oldSymbolType= symbolInfo == null ? default(SymbolType) : symbolInfo.SymbolType;
             symbolInfo = objSymbolInfo;
             m_strFutureSymbol = strFutureSymbol;
@@ -54,7 +57,7 @@ namespace OptionsMatrix.DataStruct
 
                 if (!string.IsNullOrEmpty(oldSymbol))
                 {
-                    service.QuoteService.UnSubSymbol(oldSymbol);
+                    service.QuoteService.UnSubSymbol(RowIndex == 0 ? strOldUnderlyingSymbol : oldSymbol);
                     // Greeks are only unsubscribed for stock and option types, matching the
                     // subscribe below.
                     switch (oldSymbolType)
@@ -71,11 +74,11 @@ namespace OptionsMatrix.DataStruct
                     // empty key.
                     service.QuoteService.UnSubGreeks(strOldFutureSymbol, "Volatility");
                 }
-                if (!string.IsNullOrEmpty(m_strFutureSymbol))
+                if (!string.IsNullOrEmpty(strFutureSymbol))
                 {
-                    service.QuoteService.SubGreeks(m_strFutureSymbol, "Volatility");
+                    service.QuoteService.SubGreeks(strFutureSymbol, "Volatility");
                 }
-                if(!string.IsNullOrEmpty(Symbol))
+                if(!string.IsNullOrEmpty(strNewSymbol))
                 {
                     foreach (var QuoteCell in Cells)
                     {
@@ -83,37 +86,37 @@ namespace OptionsMatrix.DataStruct
                         // row's own symbol.
                         if (RowIndex==0)
                         {
-                            QuoteCell.UnderlyingF = m_strFutureSymbol;
-                            QuoteCell.Underlying = m_strUnderlyingSymbol;
+                            QuoteCell.UnderlyingF = strFutureSymbol;
+                            QuoteCell.Underlying = strUnderlyingSymbol;
                         }
                         else
                         {
-                            QuoteCell.Symbol = this.Symbol;
+                            QuoteCell.Symbol = strNewSymbol;
                         }                            
                     }
                     // Row 0 takes quotes from the underlying rather than from its own symbol.
                     if(RowIndex == 0)
                     {
-                        service.QuoteService.SubSymbol(m_strUnderlyingSymbol);
+                        service.QuoteService.SubSymbol(strUnderlyingSymbol);
                     }
                     else
                     {
-                        service.QuoteService.SubSymbol(Symbol);
+                        service.QuoteService.SubSymbol(strNewSymbol);
                     }
 
                     // Limits the position query to this row's symbol and leaves the other filters
                     // empty.
                     HashSet<string> specifyPosition = new HashSet<string>();
-                    specifyPosition.Add(Symbol);
+                    specifyPosition.Add(strNewSymbol);
                     service.OrderService.QueryPosition(string.Empty, string.Empty, string.Empty, specifyPosition, string.Empty);
                     // Row 0 gets no greeks for its own symbol, only the future's volatility.
                     if (RowIndex > 0)
                     {
-                        switch (symbolInfo.SymbolType)
+                        switch (objSymbolInfo.SymbolType)
                         {
                             case SymbolType.Stock:
                             case SymbolType.Option:
-                                service.QuoteService.SubGreeks(symbolInfo.Symbol, "");
+                                service.QuoteService.SubGreeks(objSymbolInfo.Symbol, "");
                                 break;
                         }
                     }
@@ -249,7 +252,7 @@ namespace OptionsMatrix.DataStruct
         {
             foreach (var simPosition in list)
             {
-                if (Symbol != simPosition.Symbol)
+                if (SimPositionPage + Symbol != simPosition.Symbol)
                 {
                     continue;
                 }
@@ -355,9 +358,9 @@ namespace OptionsMatrix.DataStruct
         private void ColumnDefines_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             var oldColumnDefines = e.OldItems;
-            if (e.NewItems is IEnumerable<IColumn> newColumnDefines)
+            if (e.NewItems != null)
             {
-                AddCells(newColumnDefines);
+                AddCells(e.NewItems.OfType<IColumn>());
             }
         }
         /// <summary>
