@@ -4,6 +4,7 @@ using OptionsMatrix.Views;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Quote;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -17,8 +18,9 @@ namespace OptionsMatrix.ViewModels
     /// </summary>
     public class OptionsMatrixQuoteViewModel : SharedSizeGroupModel, IDisposable
     {
-        public static Dictionary<string, int> dict_month_CalendarDays = new Dictionary<string, int>();
-        public static Dictionary<string, int> dict_month_TDate = new Dictionary<string, int>();
+        public static ConcurrentDictionary<string, int> dict_month_CalendarDays = new ConcurrentDictionary<string, int>();
+        public static ConcurrentDictionary<string, int> dict_month_TDate = new ConcurrentDictionary<string, int>();
+        private static readonly object dictLock = new object();
         public const string GREEKS_TYPE_VOLATILITY = "Volatility";
         private readonly SynchronizationContext synchronizationContext;
         private int m_iUniKey = 0;
@@ -120,6 +122,7 @@ namespace OptionsMatrix.ViewModels
 
             if (strTopic == "App_UpdateGreeksSetting2" && strParam == "LeftDayType")
             {
+                lock (dictLock)
                 foreach (var month in dict_month_TDate.Keys)
                 {
                     calc_left_day_queue.Enqueue(month);
@@ -205,6 +208,11 @@ namespace OptionsMatrix.ViewModels
 
             this.service.QuoteService.OnGreeksData -= QuoteService_OnGreeksData;
             this.service.QuoteService.OnSetTopic -= QuoteService_OnSetTopic;
+            if (worker != null)
+            {
+                worker.Stop();
+                worker = null;
+            }
             futuresSymbol = string.Empty;
         }
 
@@ -233,6 +241,7 @@ namespace OptionsMatrix.ViewModels
                 // A negative CalendarDays skips both dictionaries, and TDate is stored as int. A
                 // month whose trading and calendar counts both change is queued twice, which only
                 // repeats the same update.
+                lock (dictLock)
                 if (greeksData.CalendarDays >= 0)
                 {
                     if (!dict_month_TDate.ContainsKey(month) || dict_month_TDate[month] != greeksData.TDate)
@@ -280,14 +289,20 @@ namespace OptionsMatrix.ViewModels
         {
             try
             {
-                while (calc_left_day_queue.Count > 0)
+                while (true)
                 {
-                    var month = calc_left_day_queue.Dequeue();
+                    string month;
                     var leftday = 0;
-                    if (OptionsMatrixView.gobalSetting.LeftDayType == 0)
-                        leftday = dict_month_TDate[month];
-                    else
-                        leftday = dict_month_CalendarDays[month];
+                    lock (dictLock)
+                    {
+                        if (calc_left_day_queue.Count == 0)
+                            break;
+                        month = calc_left_day_queue.Dequeue();
+                        if (OptionsMatrixView.gobalSetting.LeftDayType == 0)
+                            leftday = dict_month_TDate[month];
+                        else
+                            leftday = dict_month_CalendarDays[month];
+                    }
                     this.CalcLeftDay(month, leftday);
                 }
             }
@@ -358,7 +373,7 @@ namespace OptionsMatrix.ViewModels
             {
                 _pauseEvent.WaitOne(Timeout.Infinite);
                 this.viewModel.GetQueue(null);
-                System.Threading.Thread.Sleep(1 * 1000);
+                _shutdownEvent.WaitOne(1 * 1000);
             } while (!_shutdownEvent.WaitOne(0));
         }
 
@@ -373,9 +388,8 @@ namespace OptionsMatrix.ViewModels
             _pauseEvent.Set();
         }
         /// <summary>
-        /// Setting the pause signal as well wakes a waiting Job. Job then completes one more pass
-        /// and its one-second sleep before it sees shutdown and returns, and Join blocks until
-        /// then.
+        /// Setting the pause signal as well wakes a waiting Job. Job then completes one more pass,
+        /// the shutdown signal cuts its one-second wait short, and Join blocks until it returns.
         /// </summary>
         public void Stop()
         {
