@@ -133,8 +133,12 @@ namespace OptionsMatrix.ViewModels
         /// </summary>
         private void PreviousMonthCommandExcute()
         {
-            // The UI collections are rearranged here, on the calling thread. Only the month
-            // bookkeeping and the data refill run in the background.
+            if (!CanPreviousMonthCommandExcute())
+            {
+                return;
+            }
+            // The UI collections and the month bookkeeping are updated here, on the calling
+            // thread. Only the data refill runs in the background.
             var item = QuoteItemsSource[(QuoteItemsSource.Count - 1)];
             QuoteItemsSource.RemoveAt((QuoteItemsSource.Count - 1));
             QuoteItemsSource.Insert(0, item);
@@ -149,13 +153,13 @@ namespace OptionsMatrix.ViewModels
 
             // The stack bookkeeping and PushData must run in this order. The month popped here is
             // the one loaded into the panel that has just moved to the front.
+            string lastMonth = currentMonths[(currentMonths.Count - 1)];
+            currentMonths.RemoveAt((currentMonths.Count - 1));
+            nextMonthStack.Push(lastMonth);
+            string month = previousMonthStack.Pop();
+            currentMonths.Insert(0, month);
             Task.Run(() =>
             {
-                string lastMonth = currentMonths[(currentMonths.Count - 1)];
-                currentMonths.RemoveAt((currentMonths.Count - 1));
-                nextMonthStack.Push(lastMonth);
-                string month = previousMonthStack.Pop();
-                currentMonths.Insert(0, month);
                 PushData(item, month);
             }).ContinueWith((task) =>
             {
@@ -178,6 +182,10 @@ namespace OptionsMatrix.ViewModels
         /// </summary>
         private void NextMonthCommandExcute()
         {
+            if (!CanNextMonthCommandExcute())
+            {
+                return;
+            }
             var item = QuoteItemsSource[0];
             QuoteItemsSource.RemoveAt(0);
             QuoteItemsSource.Add(item);
@@ -190,13 +198,13 @@ namespace OptionsMatrix.ViewModels
             CallItemsSource.Add(item.CallItemsSource);
             PutItemsSource.Add(item.PutItemsSource);
 
+            string firstMonth = currentMonths[0];
+            currentMonths.RemoveAt(0);
+            previousMonthStack.Push(firstMonth);
+            string month = nextMonthStack.Pop();
+            currentMonths.Add(month);
             Task.Run(() =>
             {
-                string firstMonth = currentMonths[0];
-                currentMonths.RemoveAt(0);
-                previousMonthStack.Push(firstMonth);
-                string month = nextMonthStack.Pop();
-                currentMonths.Add(month);
                 PushData(item, month);
                 // Refreshes every row of the reused panel so that it redraws with the new month's
                 // data.
@@ -516,10 +524,10 @@ namespace OptionsMatrix.ViewModels
 
                        if (list_filter_month != null && list_filter_month.Count > 0)
                        {
-                           // New panels are added only when the filter selects more months than
-                           // there are panels. Each month not in the old list gets a panel at that
+                           // New panels are added only when the filter selects a month that is
+                           // not in the old list. Each such month gets a panel at that
                            // month's position in the new filter.
-                           if (list_filter_month.Count > QuoteItemsSource.Count)
+                           if (list_filter_month.Any(m => !list_filter_month_old.Contains(m)))
                            {
                                foreach (var month in list_filter_month)
                                {
@@ -607,8 +615,9 @@ namespace OptionsMatrix.ViewModels
 
                // The strike column uses plain string order, not the numeric order used for
                // list_all_strike. PushData walks strikes in this order, so this sets the row order
-               // in every panel.
-               tempList = classTypeInfo.StrikeList.ToList();
+               // in every panel. A strike filter limits it to the filtered strikes, so the refill
+               // below does not bring the removed rows back.
+               tempList = (list_filter_strike != null && list_filter_strike.Count > 0 ? list_filter_strike : classTypeInfo.StrikeList).ToList();
                tempList.Sort();
                var strikeItems = tempList.ConvertAll((Converter<string, Cell>)delegate (string x)
                {
@@ -632,9 +641,9 @@ namespace OptionsMatrix.ViewModels
                            foreach (OptionsMatrix.Interface.IRow row in item.Rows.Cast<OptionsMatrix.Interface.IRow>().ToList())
                            {
                                bool found = false;
-                               foreach (var item_strike in tempList)
+                               foreach (var item_strike in list_filter_strike)
                                {
-                                   // A row stays when its symbol ends with any strike in tempList.
+                                   // A row stays when its symbol ends with any strike in list_filter_strike.
                                    if (row.Symbol.EndsWith(item_strike))
                                    {
                                        found = true;
@@ -644,6 +653,7 @@ namespace OptionsMatrix.ViewModels
                                if (found == false)
                                {
                                    item.Rows.Remove(row);
+                                   row.Dispose();
                                }
 
                            }
@@ -653,7 +663,7 @@ namespace OptionsMatrix.ViewModels
                            foreach (OptionsMatrix.Interface.IRow row in item.Rows.Cast<OptionsMatrix.Interface.IRow>().ToList())
                            {
                                bool found = false;
-                               foreach (var item_strike in tempList)
+                               foreach (var item_strike in list_filter_strike)
                                {
                                    if (row.Symbol.EndsWith(item_strike))
                                    {
@@ -664,6 +674,7 @@ namespace OptionsMatrix.ViewModels
                                if (found == false)
                                {
                                    item.Rows.Remove(row);
+                                   row.Dispose();
                                }
 
                            }
@@ -722,7 +733,7 @@ namespace OptionsMatrix.ViewModels
                        {
                        }
 
-                   });
+                   }).Wait();
                }
 
                this.view.Dispatcher.BeginInvoke((ThreadStart)delegate
@@ -810,6 +821,9 @@ namespace OptionsMatrix.ViewModels
         /// </summary>
         private void PushData(OptionsMatrixQuoteViewModel optionsMatrixQuoteViewModel, string month)
         {
+            this.cacheReaderWriterLockSlim.EnterReadLock();
+            try
+            {
             if (!this.cacheItemsSource.ContainsKey(month))
             {
                 return;
@@ -897,6 +911,11 @@ namespace OptionsMatrix.ViewModels
                 {
                     list_all_symbol.Add(item.Symbol);
                 }
+            }
+            }
+            finally
+            {
+                this.cacheReaderWriterLockSlim.ExitReadLock();
             }
         }
 
