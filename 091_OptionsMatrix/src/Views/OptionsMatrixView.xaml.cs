@@ -278,6 +278,11 @@ namespace OptionsMatrix.Views
             viewModel.Dispose();
 
             m_objOpenOrderBoxEventPlatform.Unsubscribe(OpenOrderBox);
+
+            if (changeMonthPlatform != null)
+            {
+                changeMonthPlatform.Unsubscribe(OnChangeMonth);
+            }
         }
 
         protected override void OnEventPlatformMessage(object obj)
@@ -462,6 +467,7 @@ namespace OptionsMatrix.Views
             {
                 // Reads the second item of the call list, and only when its view and scroll viewer
                 // exist; the work is posted at ContextIdle so the items have been generated.
+                if (this.itemsControl_call.Items.Count < 2) return;
                 MatrixGridViewModel viewmodel = this.itemsControl_call.Items[1] as MatrixGridViewModel;
 
                 if (viewmodel == null) return;
@@ -481,6 +487,7 @@ namespace OptionsMatrix.Views
                 // SimPositionPageIndex picks a page prefix from SimPositionPageList; keys in the
                 // table are that prefix followed by the symbol.
                 string page = SimPositionPageList[this.viewModel.SimPositionPageIndex];
+                List<string> list_cleared = new List<string>();
                 foreach (string psk in OptionsMatrixViewModel.dict_acc_sim_position.Keys)
                 {
                     if (psk.StartsWith(page))
@@ -496,13 +503,16 @@ namespace OptionsMatrix.Views
                             {
                                 OptionsMatrixModule.OrderService.SetSimPosition(psk, 0, null);
                                 OptionsMatrixModule.Logger.Debug(this, "[menuItem_clearSimQty_Click] SetSimPosition symbol=" + psk + " qty=0");
+                                list_cleared.Add(psk);
                             }
                         }
                     }
                 }
-                // The whole table is cleared, including entries for other pages and symbols that
-                // were not sent to the order service.
-                OptionsMatrixViewModel.dict_acc_sim_position.Clear();
+                // Only the entries that were reset in the order service are removed from the table.
+                foreach (string psk in list_cleared)
+                {
+                    OptionsMatrixViewModel.dict_acc_sim_position.Remove(psk);
+                }
             }
         }
 
