@@ -19,8 +19,7 @@ namespace QuikVol.Utilities
 
     public string SelectedColorGroup => _selectedColorGroup;
     /// <summary>
-    /// Null when no group was read. DistributeColor and GetColor use this list, so at least one
-    /// group must be configured.
+    /// Null when no group was read; the series then take the target colour or red.
     /// </summary>
     public List<Color> CurrentGroupColors => _colorsByGroup.ContainsKey(_selectedColorGroup) ? _colorsByGroup[_selectedColorGroup] : null;
     /// <summary>
@@ -40,7 +39,7 @@ namespace QuikVol.Utilities
     /// </summary>
     private readonly Dictionary<string, Color> _targetColorByGroup = new();
     private readonly object _lock = new();
-    private string _selectedColorGroup;
+    private string _selectedColorGroup = string.Empty;
     private List<string> _months;
     private readonly AdapterBase _adapter;
     public SeriesColorManager(AdapterBase adapter, List<string> months)
@@ -81,7 +80,7 @@ namespace QuikVol.Utilities
     /// </summary>
     public Color GetColor(string symbol, string seriesName)
     {
-      if (_adapter is AdapterForIV)
+      if (_adapter is AdapterForIV && CurrentGroupColors != null)
       {
         var ivType = GlobalFunctions.GetIVTypeByLineName(seriesName);
         switch (ivType)
@@ -219,6 +218,11 @@ namespace QuikVol.Utilities
       // from 0, and "-Put" keys count down from the last colour. Example: 5 colours and months A,
       // B give A 0, B 1, A-Call 0, B-Call 1, A-Put 4, B-Put 3.
       _colorByMonth.Clear();
+      if (CurrentGroupColors == null || CurrentGroupColors.Count == 0)
+      {
+        _colorByMonth.Add("Target", CurrentTargetColor);
+        return;
+      }
       int colorStepIndex = 0;
       foreach (var month in months)
       {

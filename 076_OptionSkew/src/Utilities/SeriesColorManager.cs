@@ -21,7 +21,7 @@ namespace OptionSkew.Utilities
         private readonly object _lock = new object();
         List<string> _months;
         readonly string _seriesColorPath;
-        string _selectedColorGroup;
+        string _selectedColorGroup = string.Empty;
 
         public string SelectedColorGroup { get { return _selectedColorGroup; } }
         public List<Color> CurrentGroupColors
@@ -93,7 +93,7 @@ namespace OptionSkew.Utilities
                 {
                     return _colorByMonth["20" + seriesName];
                 }
-                if (CurrentGroupColors.Count > 0 && index >= 0)
+                if (CurrentGroupColors != null && CurrentGroupColors.Count > 0 && index >= 0)
                 {
                     int nowIndex = index % CurrentGroupColors.Count;
                     return CurrentGroupColors[nowIndex];
@@ -157,6 +157,11 @@ namespace OptionSkew.Utilities
         private void DistributeColor(IEnumerable<string> months)
         {
             _colorByMonth.Clear();
+            if (CurrentGroupColors == null || CurrentGroupColors.Count == 0)
+            {
+                _colorByMonth.Add("Target", CurrentTargetColor);
+                return;
+            }
             // 生成序列鍵並分配顏色，為Call從亮到暗，為Puts從暗到亮
             int cnt = 0;
             foreach (var date in months)
