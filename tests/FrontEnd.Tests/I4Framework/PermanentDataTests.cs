@@ -38,7 +38,7 @@ namespace FrontEnd.Tests.I4FrameworkTests
         [Fact]
         public void GlobalDataIsReadFromTheFileTheToolsWriteAndSetValuesSurviveAReload()
         {
-            // The file as 001_CopyFileM2 and the installer leave it: property elements under any root.
+            // The file as CopyFileM2 and the installer leave it: property elements under any root.
             string file = root + "I4Framework.PermanentData.xml";
             File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"utf-8\"?><I4Framework><property key=\"TCSystemName\" value=\"tc4\" /><property key=\"Master2_BrowserMode\" value=\"1\" /></I4Framework>");
 

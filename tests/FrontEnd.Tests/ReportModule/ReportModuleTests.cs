@@ -73,7 +73,7 @@ namespace FrontEnd.Tests.ReportModule
         [Fact]
         public void ExportFindsTheRowValueOfEveryTextColumn()
         {
-            string xaml = File.ReadAllText(Path.Combine(TestsFolder(), "..", "..", "038_ReportModule", "src", "Views", "ReportView.xaml"));
+            string xaml = File.ReadAllText(Path.Combine(TestsFolder(), "..", "..", "ReportModule", "src", "Views", "ReportView.xaml"));
             var paths = Regex.Matches(xaml, "<DataGridTextColumn [^>]*Binding=\"\\{Binding (\\w+)\\}\"").Cast<Match>().Select(m => m.Groups[1].Value).ToList();
 
             Assert.Contains("ProductName", paths);

@@ -1,9 +1,0 @@
-namespace Puzzle.Predefine.Domains
-{
-    /// <summary>
-    /// A stock's symbol info; 073_SpreadEditor's symbol lookup lists stocks by their symbol in the month list.
-    /// </summary>
-    public class StockSymbolInfo : SymbolInfoBase
-    {
-    }
-}
