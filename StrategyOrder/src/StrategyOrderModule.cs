@@ -8,7 +8,7 @@ namespace StrategyOrder
     /// <summary>
     /// Prism module of the strategy order widget. It caches the shared services in the static
     /// properties the view model and the legs read, and registers the view under
-    /// MenuGroupItems.Group_OrderSubmit, the item 012's submit button asks the workspace to open
+    /// MenuGroupItems.Group_OrderSubmit, the item StrategySetting's submit button asks the workspace to open
     /// (with the strategy guid as the open parameter).
     /// </summary>
     public class StrategyOrderModule : IModule
