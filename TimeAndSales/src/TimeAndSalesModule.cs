@@ -33,7 +33,7 @@ namespace TimeAndSales
             Puzzle.Predefine.Enum.Menu.MenuGroup rootParent = Puzzle.Predefine.Enum.Menu.MenuGroup.mgRootName;
             Puzzle.Predefine.Enum.Menu.MenuGroupItems wt = Puzzle.Predefine.Enum.Menu.MenuGroupItems.TimeAndSales;
             // The widget type is used both as the menu item key and as MenuGroupItemIndex, so they
-            // always agree; 067 and 081 open the widget by this type. The size numbers set the
+            // always agree; OptionQuoteSheets and FuturesMarketGrid open the widget by this type. The size numbers set the
             // window's opening size (370 by 600) and the smallest size it can be shrunk to (320 by 320).
             mm.UpdateMenuItem(rootParent, (int)wt,
                               new MenuContext
