@@ -7,7 +7,7 @@ namespace FrontEnd.Tests.StrategySetting
 {
     /// <summary>
     /// Persisting a renamed strategy: its name in OrderStrategy.ini is carried into every history
-    /// section of that strategy ("guid_orderGuid"), the sections 003 and 026 list sent orders under.
+    /// section of that strategy ("guid_orderGuid"), the sections StrategyOrder and StrategyMonitor list sent orders under.
     /// </summary>
     public class StrategySettingCommonTests : IDisposable
     {
