@@ -1,6 +1,6 @@
 namespace StrategyMonitor
 {
-    // Codes of a strategy leg as the monitor stores and reads them (written from their callers).
+    // Codes of a strategy leg as the monitor stores and reads them.
 
     /// <summary>A leg's price type (the PriceType key of OrderStrategy.ini; the order of the
     /// StrategySetting.PriceType.* labels: Hit, Join, Five, UpperLowerLimit, Market, MID).</summary>
@@ -58,7 +58,7 @@ namespace StrategyMonitor
 
     public static class OrderPage
     {
-        /// <summary>The TYPE of a sliced-order setting (TCoreAPI.Util.GetSlicedSetting; 012 negates
+        /// <summary>The TYPE of a sliced-order setting (TCoreAPI.Util.GetSlicedSetting; StrategySetting negates
         /// the QTY for the same TYPE 1).</summary>
         public enum SlicedOrderTypeEnum
         {
@@ -68,7 +68,7 @@ namespace StrategyMonitor
 
     public static class I4Message
     {
-        /// <summary>OrderData.SlicedType (012 sends 4 for the same disclosed slicing).</summary>
+        /// <summary>OrderData.SlicedType (StrategySetting sends 4 for the same disclosed slicing).</summary>
         public enum SlicedType
         {
             Disclosed = 4,
