@@ -46,7 +46,7 @@ namespace CondOrderList.ViewModels
         //记录待删除的条件单
         private List<string> list_waiting_delete_guid = new List<string>();
         /// <summary>
-        /// Listed as they stand. This collection is not read anywhere in this class.
+        /// Statuses in which an order can be deleted. This collection is not read anywhere in this class.
         /// </summary>
         private int[] status_can_delete = new int[] { int.MinValue, 3, 5, 7, 8, 10 };
 
