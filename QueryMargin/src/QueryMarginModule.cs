@@ -12,9 +12,9 @@ using QueryMargin.Views;
 namespace QueryMargin
 {
     /// <summary>
-    /// Prism module of the margin widget (missing from the part, written from its callers): it holds the
+    /// Prism module of the margin widget: it holds the
     /// services QueryMarginViewModel reads through statics and registers QueryMarginView with its region and its menu entry,
-    /// the way the sibling query widgets (068 QueryDeliverModule) do.
+    /// the way the sibling query widgets (QueryDeliver's QueryDeliverModule) do.
     /// </summary>
     public class QueryMarginModule : IModule
     {

@@ -5,7 +5,7 @@ using QueryMargin.ViewModels;
 namespace QueryMargin.Views
 {
     /// <summary>
-    /// The margin widget's view (missing from the part, written from QueryMarginViewModel's calls):
+    /// The margin widget's view:
     /// it hands itself to the view model, shows its one row in dataGrid and clears it on account change.
     /// </summary>
     public partial class QueryMarginView : UserControl
