@@ -12,7 +12,7 @@ namespace FrontEnd.Tests.ExerciseStatus
 {
     /// <summary>
     /// The exercise-status widget's view model as its view joins it (SetServiceEvents on creation, the query
-    /// button), with the order service a recording fake (the real one, 023, needs a connected trading core),
+    /// button), with the order service a recording fake (the real one, TCoreOrderService, needs a connected trading core),
     /// and the module's spread-symbol helper. The rows (ExerciseDataViewModel: cancel-button state, row
     /// visibility) hold a WPF Visibility, so neither they nor the cancel requests built from them run under
     /// Mono; the column settings and the CSV export live in the views.
