@@ -15,7 +15,7 @@ namespace FrontEnd.Tests.AutoHedgeModule
 {
     /// <summary>
     /// The hedge-pool manager as the workspace builds it: AutoHedgeViewModel takes the log and order services from the
-    /// service locator, and its commands send the extend-order requests to the order service (faked here; 023 passes
+    /// service locator, and its commands send the extend-order requests to the order service (faked here; TCoreOrderService passes
     /// them on to the trade core). The pool and position rows arrive through the batching lists. OnHedgePool/OnPosition
     /// hand rows to the WPF dispatcher, which doesn't load under Mono, so the lists are fed directly.
     /// </summary>
