@@ -7,7 +7,7 @@ namespace ReportModule
 {
     /// <summary>
     /// Prism module of the order report. It registers no menu entry of its own (the report is shown
-    /// inside 047's OrderFillsView and 028's TQuoteOrderBoxView); it hands the shared services to
+    /// inside OrderFillsView and TQuoteOrderBoxView); it hands the shared services to
     /// ReportView, ReportViewModel and EditOrderWindow through these static properties.
     /// </summary>
     public class ReportModule : IModule
