@@ -13,7 +13,7 @@ using RealtimeFund.Views;
 namespace RealtimeFund
 {
     /// <summary>
-    /// Prism module of the real-time funds panel (missing from the part, written from its callers): it holds
+    /// Prism module of the real-time funds panel: it holds
     /// the services RealtimeFundView and RealtimeFundViewModel read through statics and registers the view
     /// with its region and its menu entry, the way the sibling query widgets do.
     /// </summary>
