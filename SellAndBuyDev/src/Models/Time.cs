@@ -4,7 +4,7 @@ namespace SellAndBuyDev.Models
 {
     /// <summary>
     /// A time of day (hours, minutes, seconds), as SellAndBuyDevView builds trading sessions.
-    /// 043's TradingTimeInfo holds its open and close times as DateTime, of which only the time
+    /// M2UIControl's TradingTimeInfo holds its open and close times as DateTime, of which only the time
     /// of day is read, so a Time converts to today's date at that time and back.
     /// </summary>
     public struct Time
