@@ -17,8 +17,7 @@ namespace FuturesMarketGrid.ViewModels
     /// <summary>
     /// The grid's data (the view's DataContext): one header row per product class followed by the
     /// rows of its contracts, live quotes, and working-order and position quantities summed over
-    /// the filtered accounts. Written from its callers in FuturesMarketGridView, after the clone's
-    /// StockQuoteViewModel (090).
+    /// the filtered accounts, the same way as StockQuote's StockQuoteViewModel.
     /// </summary>
     public class FuturesMarketGridViewModel : BindableBase
     {

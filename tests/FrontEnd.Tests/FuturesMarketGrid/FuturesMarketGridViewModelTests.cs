@@ -68,7 +68,7 @@ namespace FrontEnd.Tests.FuturesMarketGrid
         {
             var vm = Make();
             vm.SetClass(new List<ClassTypeInfo> { Class("IF", "S1") });
-            // The order service's sides: 0 buy, 1 sell (023 TCoreOrderService.28); others are not kept.
+            // The order service's sides: 0 buy, 1 sell (TCoreOrderService); others are not kept.
             orders.Raise("OnWorgingOrderQty", "A1", "", "S1", 0, 2);
             orders.Raise("OnWorgingOrderQty", "A2", "", "S1", 0, 3);
             orders.Raise("OnWorgingOrderQty", "A2", "", "S1", 1, 4);
