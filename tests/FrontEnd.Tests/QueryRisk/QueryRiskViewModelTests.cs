@@ -14,7 +14,7 @@ namespace FrontEnd.Tests.QueryRisk
 {
     /// <summary>
     /// The risk query widget's view model as its view joins it (SetServiceEvents, DoQuery), with the order
-    /// service a recording fake: the real one (023) needs a connected trading core, whose GeneralQuery
+    /// service a recording fake: the real one (TCoreOrderService) needs a connected trading core, whose GeneralQuery
     /// answers with the path of a reply file. The view itself (WPF) isn't made: its date range, layout JSON,
     /// start-up mode and widget_menu.txt names live only in QueryRiskView.
     /// </summary>
