@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 namespace QueryHoldLimit.ViewModels
 {
     /// <summary>
-    /// Base of the part's view models: raises PropertyChanged for the bound view.
+    /// Base of this module's view models: raises PropertyChanged for the bound view.
     /// </summary>
     public class ViewModelBase : INotifyPropertyChanged
     {
