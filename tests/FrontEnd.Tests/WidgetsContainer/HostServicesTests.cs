@@ -15,7 +15,7 @@ namespace FrontEnd.Tests.WidgetsContainerTests
     public class HostServicesTests
     {
         // A module registers its entry on the main menu by name (TimeAndSalesModule.OnInitialized); the workspace
-        // reads the menu without a name (WidgetsContainerControl.7 InitializeMenu): both must reach the same entries,
+        // reads the menu without a name (WidgetsContainerControl.MenuSetup InitializeMenu): both must reach the same entries,
         // listed by group and then by index.
         [Fact]
         public void MenuManager_returns_a_registered_context_by_widget_type_and_lists_entries_by_group_and_index()
@@ -65,7 +65,7 @@ namespace FrontEnd.Tests.WidgetsContainerTests
             Assert.Empty(other);
         }
 
-        // The workspace reads its list of saved workspaces without a name (WidgetsContainerControl.6
+        // The workspace reads its list of saved workspaces without a name (WidgetsContainerControl.WidgetOpening
         // InitializeWorkSpaceSettings); a saved one comes back, a store with none gives null and the workspace starts a new list.
         [Fact]
         public void ConfigStore_saves_settings_and_reads_them_back()
