@@ -11,8 +11,8 @@ namespace FrontEnd.Tests.TCoreOrderService
 {
     public class PositionTrackerChannelTests
     {
-        // The core's position-tracker summary (TCoreOrderService.7 -> SendPositionTracker) reaches the widgets that
-        // listen on PositionService (037 PositionTracker, 055 PositionMonitor) as (host, underlying, sums).
+        // The core's position-tracker summary (TCoreOrderService.PositionTracker.cs, SendPositionTracker) reaches the widgets that
+        // listen on PositionService (PositionTracker, PositionMonitor) as (host, underlying, sums).
         [Fact]
         public void ThePositionTrackersGreeksSumsReachThePositionServiceChannel()
         {
