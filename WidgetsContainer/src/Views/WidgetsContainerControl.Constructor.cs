@@ -69,7 +69,7 @@ namespace WidgetsContainer.Views
             win_position_file = workSpaceDir + "TempData.ini";
             ReportMonitorAlertHistoryFile = workSpaceDir + "ReportMonitorAlertHistory.txt";
             Master2_MenuStyle = I4Framework.Func.GetAppGlobalPermanentData("Master2_MenuStyle", "0");
-            // The channels between the MDI windows and the workspace (MdiChild.2 InitializeEventPlatform).
+            // The channels between the MDI windows and the workspace (MdiChild.AccountsAndChannels InitializeEventPlatform).
             var factory = WidgetsContainerModule.EventPlatformFactory;
             addWidgetToMdiPlatform = factory.FetchEventPlatform(EventPlatformChannelEnum.EventPlatformChannel_MdiContainerAddWidget_ToMdiChild);
             addWidgetToMdiPlatform.Subscribe(OnResolveWidget);

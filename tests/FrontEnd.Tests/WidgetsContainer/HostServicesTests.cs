@@ -45,8 +45,8 @@ namespace FrontEnd.Tests.WidgetsContainerTests
             Assert.Equal(new[] { "new" }, manager.GetAllMenuContext().Select(c => c.ControlName));
         }
 
-        // MdiChild publishes on a channel named by the enum and subscribes by the same channel (MdiChild.2 InitializeEventPlatform),
-        // and widgets talk on the channel of their window's guid (MdiChild.12).
+        // MdiChild publishes on a channel named by the enum and subscribes by the same channel (MdiChild.AccountsAndChannels InitializeEventPlatform),
+        // and widgets talk on the channel of their window's guid (MdiChild.MdiWindowApi).
         [Fact]
         public void EventPlatform_delivers_a_publish_to_the_subscribers_of_its_channel_only()
         {
