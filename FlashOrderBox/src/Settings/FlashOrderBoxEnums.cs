@@ -61,7 +61,7 @@ namespace FlashOrderBox
 
     /// <summary>
     /// Colour codes of the Lite ladder's cells (QuoteDataViewModel.Color_*), the numbers the full box
-    /// sets in the same places (FlashOrderBoxView.8.xaml.cs).
+    /// sets in the same places (FlashOrderBoxView.BidAskAndSubscription.xaml.cs).
     /// </summary>
     public enum gridColorIndex
     {

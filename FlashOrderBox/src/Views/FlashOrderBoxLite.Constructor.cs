@@ -62,7 +62,7 @@ namespace FlashOrderBox.Views
 
             ContextMenu = CreateContextMenu();
 
-            // The messages the Lite box unregisters when it closes (FlashOrderBoxLite.6).
+            // The messages the Lite box unregisters when it closes (FlashOrderBoxLite.LifecycleAndQuantity.xaml.cs).
             I4Framework.Func.RegisterMessage(this, "FlashOrderBoxLite_ColumnVisible");
             I4Framework.Func.RegisterMessage(this, "FlashOrderBoxLite_ColumnOrder");
             I4Framework.Func.RegisterMessage(this, "CheckTradeCostResult");

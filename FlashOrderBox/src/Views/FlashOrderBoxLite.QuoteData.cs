@@ -17,9 +17,9 @@ namespace FlashOrderBox.Views
 {
     public partial class FlashOrderBoxLite
     {
-        // The Lite box subscribes QuoteAPI_OnQuoteData (FlashOrderBoxLite.cs) but none of its files held the
-        // handler. The Lite box is a copy of FlashOrderBoxView, so this is the full box's handler
-        // (FlashOrderBoxView.6.xaml.cs) on the Lite box's fields of the same names, without what the
+        // The Lite box's quote handler, subscribed in FlashOrderBoxLite.cs. The Lite box is a copy of
+        // FlashOrderBoxView, so this is the full box's handler
+        // (FlashOrderBoxView.QuoteData.xaml.cs) on the Lite box's fields of the same names, without what the
         // Lite box does not have: the spread branch, the price-list panel and its price counts.
         DateTime quote_tick_time;
         string strTradePrice = "";
