@@ -1,6 +1,6 @@
 // Constants the app manager compares the trading core's command messages and its own settings with. The
 // trading core's numeric codes are not in the first commit: the values below are the ones the code itself
-// uses where it shows them (MainContent.13 feeds (2, 11) as a connect-lost message; App_TradeAccountUpdate is
+// uses where it shows them (MainContent.MenuClick feeds (2, 11) as a connect-lost message; App_TradeAccountUpdate is
 // published with 1 elsewhere; LoginType "0"/"1" are the LoginType property values written for Trade/Mobile);
 // the others are numbered in order.
 namespace APPManager
@@ -30,7 +30,7 @@ namespace APPManager
         public const string Guest = "Guest";
         public const string MemberPwd2 = "MemberPwd2";
         public const string TACServerName = "TACServerName";
-        // The SIM login's LoginMCPRO value: the one after the four Common.2 lists (0 quote ... 3 quick order).
+        // The SIM login's LoginMCPRO value: the one after the four Common.MemberData lists (0 quote ... 3 quick order).
         public const int LOGIN_SIM = 4;
     }
 

@@ -37,7 +37,7 @@ namespace APPManager
         public static bool needLoadDefaultLayout = false;
         public static int AppsPerPage = 12;
         public static string tick_download_file_path = "";
-        // File lists of the clean-up of old app manager, app and folder files (MainContent.9).
+        // File lists of the clean-up of old app manager, app and folder files (MainContent.QuoteEventsAndWebPage).
         public List<string> appm_files = new List<string>();
         public List<string> app_files = new List<string>();
         public List<string> app_dirs = new List<string>();
@@ -65,7 +65,7 @@ namespace APPManager
         public static string log_ReplaySpeed = "";
         public static Stack<string> reportCount_stack = new Stack<string>();
         public static bool bNeedReconnectTCore = false;
-        // Reconnects of the trade-account API after a server error (TradeAccount.2.xaml.cs:739).
+        // Reconnects of the trade-account API after a server error (TradeAccount.CommandMessages.xaml.cs).
         public static int tradeAccountAPI_connect_count_max = 3;
         public int UpdateConfirmDialogCount = 0;
         // Set once the app list has been loaded (MainContent.cs:1682).

@@ -10,7 +10,7 @@ using I4Framework;
 
 namespace APPManager
 {
-    /// <summary>The adjusted-price setting page (created when its flag is on, MainContent.5).</summary>
+    /// <summary>The adjusted-price setting page (created when its flag is on, MainContent.PagesAndButtons).</summary>
     public class AdjustedPriceSetting : UserControl
     {
     }

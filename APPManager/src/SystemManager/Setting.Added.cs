@@ -1,5 +1,5 @@
 // Handlers of the Setting page that Setting.xaml.cs wires and none of its files declares. Each writes the value
-// the page reads back when it loads (Setting.4/5.xaml.cs, Setting.xaml.cs); a row (grid_*) toggles its check box.
+// the page reads back when it loads (Setting.TradeAdvAPI.xaml.cs, Setting.LoadedAndLock.xaml.cs, Setting.xaml.cs); a row (grid_*) toggles its check box.
 using System;
 using System.Runtime.InteropServices;
 using System.Windows;
