@@ -2,7 +2,7 @@ namespace Puzzle.Predefine.Define
 {
     /// <summary>
     /// How many symbols a picker's selection must hold (SymbolPicker's SelectionType, an int).
-    /// Square is the two-leg synthetic-future pick that 019's ProductSelectorWindow opens with 3.
+    /// Square is the two-leg synthetic-future pick that WidgetsContainer's ProductSelectorWindow opens with 3.
     /// </summary>
     public static class SelectionTypeEnum
     {

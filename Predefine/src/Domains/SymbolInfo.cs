@@ -92,7 +92,7 @@ namespace Puzzle.Predefine.Domains
     /// <summary>
     /// Reference data of an option symbol.
     /// </summary>
-    /// <summary>An option is a settlement contract: its month is the settlement month (039 reads it through that type).</summary>
+    /// <summary>An option is a settlement contract: its month is the settlement month (OptionChains reads it through that type).</summary>
     public class OptionSymbolInfo : SettlementSymbolInfo
     {
         public string Adj { get; set; }

@@ -6,7 +6,7 @@ using System.Globalization;
 namespace Puzzle.Predefine.Domains
 {
     /// <summary>
-    /// A symbol's trading hours as ITradingSessionService gives them (048/050 ask InSession): the core's tradable time,
+    /// A symbol's trading hours as ITradingSessionService gives them (PositionAnalyzerPortfolio and PositionAnalyzer ask InSession): the core's tradable time,
     /// "open~close" spans in UTC "HH:mm" separated by ';', turned into spans of local time of day.
     /// </summary>
     public class TradingSessionBase

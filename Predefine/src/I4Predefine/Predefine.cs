@@ -1,7 +1,7 @@
 namespace I4Predefine
 {
     /// <summary>
-    /// Codes of the option strategy runner (069): the closing price kinds its settings screen offers (1 MWP, 2 L, 3 M,
+    /// Codes of the option strategy runner (OptionLottery): the closing price kinds its settings screen offers (1 MWP, 2 L, 3 M,
     /// sent to the engine by name) and how a strategy's order price is given (1 a fixed price, 2 calculated).
     /// </summary>
     public static class Predefine

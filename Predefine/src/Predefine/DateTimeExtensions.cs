@@ -3,7 +3,7 @@ using System;
 namespace Predefine.Utilities
 {
     /// <summary>
-    /// Added for SpreadTrade (its ChangeOrderWindow orders the working orders of a price by time).
+    /// Date and time helpers (SpreadTrade's ChangeOrderWindow orders the working orders of a price by time).
     /// </summary>
     public static class DateTimeExtensions
     {

@@ -1,7 +1,7 @@
 namespace Predefine.Utilities
 {
     /// <summary>
-    /// Number conversions of the technical chart (007): bar prices are decimals, the chart's
+    /// Number conversions of the technical chart (TechnologyChart): bar prices are decimals, the chart's
     /// series take doubles.
     /// </summary>
     public static class DecimalExtensions

@@ -143,7 +143,7 @@ namespace Puzzle.Predefine.Enum.Menu
         SpreadSetting_OPEN_NEW_SPREAD = 95,
         SpreadTechChart = 97,
         SpreadTrade = 98,
-        SpreadTradeProgram = 90022, // the number 087 opens the spread order window by
+        SpreadTradeProgram = 90022, // the number SpreadManager opens the spread order window by
         StrategyManager_StrategyMonitor = 101,
         StrategySymbolSearch = 102,
         SymbolSearch = 103,

@@ -1,4 +1,4 @@
-// Added for part CombReport: the region and model names its module registers its view and menu entry under.
+// The region and model names the CombReport module registers its view and menu entry under.
 namespace Puzzle.Predefine.Enum.Menu
 {
     /// <summary>
