@@ -5,7 +5,7 @@ namespace DeltaSpiritLevel.ViewModels
 {
     /// <summary>
     /// A thread that runs one of the view model's queued jobs each time it is woken (Start, then Resume after each
-    /// Enqueue), as 028's Worker_* threads do; the job itself drains the view model's queue.
+    /// Enqueue), as TQuoteOrderBox's Worker_* threads do; the job itself drains the view model's queue.
     /// </summary>
     internal abstract class Worker
     {
