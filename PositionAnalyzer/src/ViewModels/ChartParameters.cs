@@ -3,9 +3,9 @@ using PositionAnalyzer.DataStruct;
 namespace PositionAnalyzer.ViewModels
 {
     /// <summary>
-    /// The analyzer's chart parameters: the portfolio analyzer's (048) range, step and centre price, plus this view's
-    /// axis types, what-if and overlay settings. DisplayType is this part's own choice (positions merged with or set
-    /// against the sims), which its positions filters read; it hides 048's four-way one.
+    /// The analyzer's chart parameters: the portfolio analyzer's (PositionAnalyzerPortfolio) range, step and centre price, plus this view's
+    /// axis types, what-if and overlay settings. DisplayType is this view's own choice (positions merged with or set
+    /// against the sims), which its positions filters read; it hides PositionAnalyzerPortfolio's four-way one.
     /// </summary>
     public class ChartParameters : PositionAnalyzerPortfolio.ViewModels.ChartParameters
     {
@@ -37,7 +37,7 @@ namespace PositionAnalyzer.ViewModels
         public OverlaySettingViewModel OverlaySetting { get; set; } = new OverlaySettingViewModel();
 
         /// <summary>
-        /// A snapshot for one query: the values 048's Clone copies (tick size first, so the centre price is floored
+        /// A snapshot for one query: the values PositionAnalyzerPortfolio's Clone copies (tick size first, so the centre price is floored
         /// the same way), and this view's own; the what-if and overlay settings are shared, since their dialogs
         /// replace them rather than edit them.
         /// </summary>
