@@ -15,7 +15,7 @@ namespace PositionAnalyzerPortfolio
     /// <summary>
     /// Prism module of the portfolio position analyzer, the class its view models name: it keeps the language
     /// support, log and quote service they read statically and registers the main view with its region and a
-    /// menu entry, the way its sibling 050 does.
+    /// menu entry, the way its sibling PositionAnalyzer does.
     /// </summary>
     public class PositionAnalyzerPortfolioModule : IModule
     {

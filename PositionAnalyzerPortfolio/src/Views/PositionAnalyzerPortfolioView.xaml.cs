@@ -42,7 +42,7 @@ namespace PositionAnalyzerPortfolio.Views
 
         public List<ClassTypeInfo> ClassTypeInfoList => _filterViewModel.ClassTypeInfoList;
 
-        /// <summary>Opened for a product (as 050 is): the filter loads it and queries its positions.</summary>
+        /// <summary>Opened for a product (as PositionAnalyzer is): the filter loads it and queries its positions.</summary>
         public override void SetOpenParameter(OpenWidgetEventPlatformArgs openWidgetEventPlatformArgs)
         {
             if (openWidgetEventPlatformArgs?.ClassTypeInfo != null)
@@ -51,7 +51,7 @@ namespace PositionAnalyzerPortfolio.Views
             }
         }
 
-        /// <summary>The products picked for this widget (UpdateTypeInfo on its channel, as 050 hears it) replace the filter's set.</summary>
+        /// <summary>The products picked for this widget (UpdateTypeInfo on its channel, as PositionAnalyzer hears it) replace the filter's set.</summary>
         protected override void OnEventPlatformMessage(object obj)
         {
             if (obj is EventPlatformArgs evt && evt.Guid == channel && evt.EventPlatformChannel == Puzzle.Predefine.Enum.EventPlatformChannelEnum.UpdateTypeInfo
@@ -61,7 +61,7 @@ namespace PositionAnalyzerPortfolio.Views
             }
         }
 
-        /// <summary>The filter's Product button: the workspace's product selector, at the product shown (as 050 asks for it).</summary>
+        /// <summary>The filter's Product button: the workspace's product selector, at the product shown (as PositionAnalyzer asks for it).</summary>
         public void ShowProductSelector()
         {
             ClassTypeInfo current = ClassTypeInfoList.FirstOrDefault();
@@ -92,7 +92,7 @@ namespace PositionAnalyzerPortfolio.Views
             OpenOptionMatrix(null, null);
         }
 
-        /// <summary>Asks the workspace to open the option matrix of a product (and month), as 050 opens its position matrix.</summary>
+        /// <summary>Asks the workspace to open the option matrix of a product (and month), as PositionAnalyzer opens its position matrix.</summary>
         public void OpenOptionMatrix(ClassTypeInfo classTypeInfo, string month)
         {
             var arg = new OpenWidgetByClassTypeEventPlatformArgs(this);
