@@ -38,7 +38,7 @@ namespace ClosedPosition.Views
             viewModel.SetServiceEvents();
             myDataGrid.MouseLeftButtonUp += myDataGrid_MouseLeftButtonUp;
             myDataGrid.PreviewMouseLeftButtonDown += myDataGrid_PreviewMouseLeftButtonDown;
-            // 023 sends this with "BrokerID-Account" once it has cleared and refetched that account's closed positions.
+            // TCoreOrderService sends this with "BrokerID-Account" once it has cleared and refetched that account's closed positions.
             Func.RegisterMessage(this, "QueryClosedPositionData_OK", false);
             // A missing setting defaults to "1", so the totals row shows until the user turns it
             // off.
