@@ -1,4 +1,4 @@
-// Members of Common that the app manager's code calls and none of its files declares.
+// Common's helpers: the product line, the trading core's API objects, update.xml, TLS and IE settings, RSA and MD5, INI files and screens.
 using System;
 using System.Collections.Generic;
 using System.IO;

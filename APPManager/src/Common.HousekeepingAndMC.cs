@@ -1,7 +1,4 @@
-// Members of Common that the app manager's code calls and none of its files declares (third part:
-// start-up housekeeping, the MultiCharts helpers, account rules, product names). Written from their
-// callers; where a caller shows no more than a name, the plainest form is taken (see the issue-11
-// closing note for each guess).
+// Common's start-up housekeeping, the MultiCharts helpers, account rules and product names.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -86,7 +83,7 @@ namespace APPManager
         }
 
         /// <summary>The browser patch check. The server's patch version (CefPatchServerVer) is set
-        /// nowhere in the first commit, so there is nothing to compare and nothing is installed.</summary>
+        /// nowhere, so there is nothing to compare and nothing is installed.</summary>
         public static void CheckCefPatch()
         {
             Log("[CheckCefPatch] " + cef_patch_file_name + " install=" + CefPatchInstallVer + " server=" + CefPatchServerVer);

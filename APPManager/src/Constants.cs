@@ -1,5 +1,5 @@
 // Constants the app manager compares the trading core's command messages and its own settings with. The
-// trading core's numeric codes are not in the first commit: the values below are the ones the code itself
+// trading core's numeric codes are not given here: the values below are the ones the code itself
 // uses where it shows them (MainContent.MenuClick feeds (2, 11) as a connect-lost message; App_TradeAccountUpdate is
 // published with 1 elsewhere; LoginType "0"/"1" are the LoginType property values written for Trade/Mobile);
 // the others are numbered in order.

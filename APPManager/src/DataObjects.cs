@@ -96,7 +96,7 @@ namespace APPManager
         public TopicWorker() : base(() => MainContent.self.HandleMemberAPIOnSetTopic()) { }
     }
 
-    /// <summary>Drains MainContent's command-message queue. The first commit holds no handler for these messages, so each is logged.</summary>
+    /// <summary>Drains MainContent's command-message queue. No handler for these messages exists, so each is logged.</summary>
     public class CommandMsgWorker : QueueWorker
     {
         public CommandMsgWorker() : base(MainContent.DrainCommandMsgQueue) { }

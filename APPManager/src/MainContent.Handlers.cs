@@ -56,7 +56,7 @@ namespace APPManager
 
     public partial class TCoreLoginWindow5
     {
-        // Whether pages (the CTP settlement) may be shown over the login (not set by this part: off).
+        // Whether pages (the CTP settlement) may be shown over the login (set nowhere: off).
         public bool can_show_URL_window = false;
     }
 

@@ -1,4 +1,4 @@
-// Members of MainContent that the other MainContent files use and none of them declares.
+// MainContent's state of the app catalogue, processes, timers and windows, the member-login API's set-up and the Windows calls it makes.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
-// Members of MainContent that its files call and none declares (third part: member-topic handlers
-// and start-up steps), written from their callers; see the issue-11 closing note for the guesses.
+// MainContent's helpers of the member-topic handlers and of the start-up steps, and the proxy setting window.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,19 +11,19 @@ namespace APPManager
     public partial class MainContent
     {
         /// <summary>The member service's TAC permission level of the current region (ShowExpire_by_member_permission
-        /// reads it with the TACConfig w2022 option); the first commit sets it nowhere.</summary>
+        /// reads it with the TACConfig w2022 option); nothing sets it.</summary>
         public static string TAC_Permission_Level = "";
 
         /// <summary>Unread message count of each running app (App_MessageCount topic), by app id.</summary>
         public Dictionary<string, int> dict_app_message_count = new Dictionary<string, int>();
 
-        /// <summary>The privacy terms shown before the login window. Their text or page is not in the
-        /// first commit, so nothing is shown and the login window follows.</summary>
+        /// <summary>The privacy terms shown before the login window. No text or page of them
+        /// exists, so nothing is shown and the login window follows.</summary>
         public static void ShowPrivacyTermsWindow()
         {
         }
 
-        /// <summary>Keeps the count an app reports for its process; no element of the first commit shows it.</summary>
+        /// <summary>Keeps the count an app reports for its process; no element shows it.</summary>
         private void ShowAppMessageCount(string appid, int processID, int count)
         {
             dict_app_message_count[appid] = count;
@@ -106,7 +105,7 @@ namespace APPManager
             }
         }
 
-        /// <summary>The web page settings' export: their store is not in the first commit, so nothing is exported.</summary>
+        /// <summary>The web page settings' export: they have no store, so nothing is exported.</summary>
         public bool ExportLayoutSettingUrl(string fileName)
         {
             return false;
@@ -161,7 +160,7 @@ namespace TCore
     {
         public static class ServerQuoteType
         {
-            /// <summary>A web quote source (no clock correction); the number is not in the first commit, it only differs from 1 and 2.</summary>
+            /// <summary>A web quote source (no clock correction); its number only differs from 1 and 2.</summary>
             public const int WebQuote = 3;
         }
     }

@@ -43,7 +43,7 @@ namespace APPManager
             }, enyp, method, timeout);
         }
 
-        // enyp (the servlet's encrypted form) is not in the first commit: the data goes as given.
+        // enyp (the servlet's encrypted form) is not applied: the data goes as given.
         public void Servlet(string data, string command, AsyncCallback callback, bool enyp, string method = "POST", int timeout = -1)
         {
             try

@@ -1,4 +1,4 @@
-// The Loaded handler that ConnectionWindow's constructor wires and none of its files declares.
+// The Loaded handler that ConnectionWindow's constructor wires.
 using System.Windows;
 
 namespace APPManager.SystemManager

@@ -1,4 +1,4 @@
-// Handlers of the Setting page that Setting.xaml.cs wires and none of its files declares. Each writes the value
+// Handlers of the Setting page's options that Setting.xaml.cs wires. Each writes the value
 // the page reads back when it loads (Setting.TradeAdvAPI.xaml.cs, Setting.LoadedAndLock.xaml.cs, Setting.xaml.cs); a row (grid_*) toggles its check box.
 using System;
 using System.Runtime.InteropServices;

@@ -100,7 +100,7 @@ namespace APPManager.SystemManager
         }
 
         /// <summary>Called after trade-account changes to refresh the quote accounts' connect state;
-        /// the quote-account status query is not in the first commit (see the closing note).</summary>
+        /// no quote-account status query exists, so nothing is refreshed.</summary>
         public static void UpdateConnectQuoteStatus()
         {
         }

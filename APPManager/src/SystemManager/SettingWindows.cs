@@ -116,7 +116,7 @@ namespace APPManager
         public LayoutSettingWindow() : base(() => MainContent.page9) { }
     }
 
-    /// <summary>The tutorial window MainContent keeps ready (teachWin); nothing in this part shows it yet.</summary>
+    /// <summary>The tutorial window MainContent keeps ready (teachWin); nothing shows it.</summary>
     public class TeachWindow : Window
     {
     }

@@ -1,4 +1,4 @@
-// Members of TradeAccount that its other files use and none of them declares.
+// TradeAccount's connection state and the connection of the trade-account API.
 using System;
 using System.Collections.Generic;
 using I4Framework;
