@@ -166,27 +166,22 @@ namespace DeltaSpiritLevel.Views
             {
                 EventPlatformArgs eventPlatformArgs = obj as EventPlatformArgs;
                 // Messages for other channels or other event types are ignored.
-                bool flag = eventPlatformArgs != null && eventPlatformArgs.Guid == this.channel && eventPlatformArgs.EventPlatformChannel == EventPlatformChannelEnum.SymbolSelected;
-                if (flag)
+                if (eventPlatformArgs != null && eventPlatformArgs.Guid == this.channel && eventPlatformArgs.EventPlatformChannel == EventPlatformChannelEnum.SymbolSelected)
                 {
                     AddNewTabEventPlatformArgs addNewTabEventPlatformArgs = eventPlatformArgs as AddNewTabEventPlatformArgs;
-                    bool flag2 = addNewTabEventPlatformArgs != null && addNewTabEventPlatformArgs.IsAddNewTab;
-                    if (flag2)
+                    if (addNewTabEventPlatformArgs != null && addNewTabEventPlatformArgs.IsAddNewTab)
                     {
                         IList<ClassTypeInfo> list = eventPlatformArgs.Args as IList<ClassTypeInfo>;
-                        bool flag3 = list != null;
-                        if (flag3)
+                        if (list != null)
                         {
                             for (int i = 0; i < list.Count; i++)
                             {
                                 ClassTypeInfo tag = list[i];
-                                bool flag4 = this.viewModel.SelectedClassType == null;
-                                if (flag4)
+                                if (this.viewModel.SelectedClassType == null)
                                 {
                                     // IndexOf finds the first equal item, so a duplicate of the
                                     // first entry also counts as index 0 here.
-                                    bool flag5 = list.IndexOf(tag) == 0;
-                                    if (flag5)
+                                    if (list.IndexOf(tag) == 0)
                                     {
                                         this.viewModel.SelectedClassType = tag;
                                         this.viewModel.SelectedExchnage = tag.ExchangeInfo;
@@ -200,8 +195,7 @@ namespace DeltaSpiritLevel.Views
                                         {
                                             foreach (ComboBoxItem item in this.viewModel.ListExchange)
                                             {
-                                                bool flag7 = (item.Tag as ExchangeInfo).Code == this.viewModel.SelectedExchnage.Code;
-                                                if (flag7)
+                                                if ((item.Tag as ExchangeInfo).Code == this.viewModel.SelectedExchnage.Code)
                                                 {
                                                     this.viewModel.ExchangeIndex = this.viewModel.ListExchange.IndexOf(item);
                                                     break;
@@ -211,8 +205,7 @@ namespace DeltaSpiritLevel.Views
                                     }
                                     else
                                     {
-                                        bool flag6 = i != 0;
-                                        if (flag6)
+                                        if (i != 0)
                                         {
                                             // Only the first tab is opened with the last argument
                                             // true; every later tab gets false.
@@ -226,8 +219,7 @@ namespace DeltaSpiritLevel.Views
                                 }
                                 else
                                 {
-                                    bool flag8 = i == 0;
-                                    if (flag8)
+                                    if (i == 0)
                                     {
                                         mdiWindow.AddTab(tag, tag.Name, true);
                                     }
@@ -245,14 +237,12 @@ namespace DeltaSpiritLevel.Views
                         // this panel's class type, even when one is already selected, and the
                         // others open as tabs.
                         IList<ClassTypeInfo> list2 = eventPlatformArgs.Args as IList<ClassTypeInfo>;
-                        bool flag9 = list2 != null;
-                        if (flag9)
+                        if (list2 != null)
                         {
                             for (int j = 0; j < list2.Count; j++)
                             {
                                 ClassTypeInfo tag2 = list2[j];
-                                bool flag10 = list2.IndexOf(tag2) == 0;
-                                if (flag10)
+                                if (list2.IndexOf(tag2) == 0)
                                 {
                                     this.viewModel.SelectedClassType = tag2;
                                     this.viewModel.SelectedExchnage = tag2.ExchangeInfo;
@@ -263,8 +253,7 @@ namespace DeltaSpiritLevel.Views
                                     {
                                         foreach (ComboBoxItem item in this.viewModel.ListExchange)
                                         {
-                                            bool flag12 = (item.Tag as ExchangeInfo).Code == this.viewModel.SelectedExchnage.Code;
-                                            if (flag12)
+                                            if ((item.Tag as ExchangeInfo).Code == this.viewModel.SelectedExchnage.Code)
                                             {
                                                 this.viewModel.ExchangeIndex = this.viewModel.ListExchange.IndexOf(item);
                                                 break;
@@ -300,23 +289,19 @@ namespace DeltaSpiritLevel.Views
                 this.m_setting = setting;
                 int ShowStrikeCount = 0;
                 JObject jobject = JsonConvert.DeserializeObject(setting) as JObject;
-                bool flag = jobject["ClassType"] != null;
-                if (flag)
+                if (jobject["ClassType"] != null)
                 {
                     this.m_classType_code = jobject["ClassType"].ToString();
                 }
-                bool flag2 = jobject["Exchange"] != null;
-                if (flag2)
+                if (jobject["Exchange"] != null)
                 {
                     this.m_exchange_code = jobject["Exchange"].ToString();
                 }
-                bool flag3 = jobject["Month"] != null;
-                if (flag3)
+                if (jobject["Month"] != null)
                 {
                     this.m_month = jobject["Month"].ToString();
                 }
-                bool flag4 = jobject["ShowStrikeCount"] != null;
-                if (flag4)
+                if (jobject["ShowStrikeCount"] != null)
                 {
                     // If the value does not parse, ShowStrikeCount stays 0 and later falls back to
                     // m_show_strike_count.
@@ -324,15 +309,13 @@ namespace DeltaSpiritLevel.Views
                 }
                 // The exchange combo is positioned only when exchange, class type and month are
                 // all known.
-                bool flag5 = !string.IsNullOrEmpty(this.m_exchange_code) && !string.IsNullOrEmpty(this.m_classType_code) && !string.IsNullOrEmpty(this.m_month);
-                if (flag5)
+                if (!string.IsNullOrEmpty(this.m_exchange_code) && !string.IsNullOrEmpty(this.m_classType_code) && !string.IsNullOrEmpty(this.m_month))
                 {
                     this.sync.Post(delegate (object _)
                     {
                         foreach (ComboBoxItem item in this.viewModel.ListExchange)
                         {
-                            bool flag7 = (item.Tag as ExchangeInfo).Code == this.m_exchange_code;
-                            if (flag7)
+                            if ((item.Tag as ExchangeInfo).Code == this.m_exchange_code)
                             {
                                 this.viewModel.ExchangeIndex = this.viewModel.ListExchange.IndexOf(item);
                                 break;
@@ -350,16 +333,14 @@ namespace DeltaSpiritLevel.Views
                     {
                         // -1 is how "All" is saved (see comboBox_strike_SelectionChanged), so it
                         // selects the item tagged "All".
-                        bool flag7 = ShowStrikeCount == -1;
-                        if (flag7)
+                        if (ShowStrikeCount == -1)
                         {
                             this.comboBox_strike.SelectionChanged -= this.comboBox_strike_SelectionChanged;
                             this.comboBox_strike.SelectionChanged += this.comboBox_strike_SelectionChanged;
                             foreach (object item in this.comboBox_strike.Items)
                             {
                                 ComboBoxItem comboBoxItem = (ComboBoxItem)item;
-                                bool flag8 = comboBoxItem.Tag.ToString() == "All";
-                                if (flag8)
+                                if (comboBoxItem.Tag.ToString() == "All")
                                 {
                                     this.comboBox_strike.SelectedItem = comboBoxItem;
                                     break;
@@ -370,8 +351,7 @@ namespace DeltaSpiritLevel.Views
                         {
                             // 0 or a negative value other than -1 falls back to the current count.
                             // A count with no matching item (for example 7) selects nothing.
-                            bool flag9 = ShowStrikeCount <= 0;
-                            if (flag9)
+                            if (ShowStrikeCount <= 0)
                             {
                                 ShowStrikeCount = this.m_show_strike_count;
                             }
@@ -380,8 +360,7 @@ namespace DeltaSpiritLevel.Views
                             foreach (object item2 in this.comboBox_strike.Items)
                             {
                                 ComboBoxItem comboBoxItem2 = (ComboBoxItem)item2;
-                                bool flag10 = comboBoxItem2.Tag.ToString() == ShowStrikeCount.ToString();
-                                if (flag10)
+                                if (comboBoxItem2.Tag.ToString() == ShowStrikeCount.ToString())
                                 {
                                     this.comboBox_strike.SelectedItem = comboBoxItem2;
                                     break;
@@ -417,24 +396,20 @@ namespace DeltaSpiritLevel.Views
                 // Stored as a string; SetSettingString parses it with int.TryParse, so "-1"
                 // round-trips as "All".
                 jobject["ShowStrikeCount"] = this.m_show_strike_count.ToString();
-                bool flag = this.viewModel.SelectedClassType != null;
-                if (flag)
+                if (this.viewModel.SelectedClassType != null)
                 {
                     jobject["ClassType"] = this.viewModel.SelectedClassType.Code;
-                    bool flag2 = this.viewModel.SelectedExchnage != null;
-                    if (flag2)
+                    if (this.viewModel.SelectedExchnage != null)
                     {
                         jobject["Exchange"] = this.viewModel.SelectedExchnage.Code;
-                        bool flag3 = this.viewModel.SelectedExchnage != null;
-                        if (flag3)
+                        if (this.viewModel.SelectedExchnage != null)
                         {
                             jobject["Month"] = this.viewModel.SelectedMonth;
                             result = jobject.ToString(Formatting.None, new JsonConverter[0]);
                         }
                     }
                 }
-                bool flag4 = string.IsNullOrEmpty(result) && !string.IsNullOrEmpty(this.m_setting);
-                if (flag4)
+                if (string.IsNullOrEmpty(result) && !string.IsNullOrEmpty(this.m_setting))
                 {
                     result = this.m_setting;
                 }
@@ -455,8 +430,7 @@ namespace DeltaSpiritLevel.Views
             try
             {
                 ClassTypeInfo classTypeInfo = parameter as ClassTypeInfo;
-                bool flag = classTypeInfo != null;
-                if (flag)
+                if (classTypeInfo != null)
                 {
                     this.viewModel.SelectedClassType = classTypeInfo;
                     this.viewModel.SelectedExchnage = classTypeInfo.ExchangeInfo;
@@ -469,8 +443,7 @@ namespace DeltaSpiritLevel.Views
                         {
                             foreach (ComboBoxItem item in this.viewModel.ListExchange)
                             {
-                                bool flag2 = (item.Tag as ExchangeInfo).Code == this.viewModel.SelectedExchnage.Code;
-                                if (flag2)
+                                if ((item.Tag as ExchangeInfo).Code == this.viewModel.SelectedExchnage.Code)
                                 {
                                     this.viewModel.ExchangeIndex = this.viewModel.ListExchange.IndexOf(item);
                                     break;
@@ -548,13 +521,11 @@ namespace DeltaSpiritLevel.Views
         {
             try
             {
-                bool flag = false;
-                bool flag2 = this.scrollViewer_Price == null;
-                if (flag2)
+                bool anyViewerMissing = false;
+                if (this.scrollViewer_Price == null)
                 {
                     this.scrollViewer_Price = this.GetScrollViewer(this.dataGrid_Price);
-                    bool flag3 = this.scrollViewer_Price != null;
-                    if (flag3)
+                    if (this.scrollViewer_Price != null)
                     {
                         commonLogs.Debug(this, "[GetScrollViewers] scrollViewers add scrollViewer_Price");
                         this.scrollViewers.Add(this.scrollViewer_Price, "group" + base.GetHashCode());
@@ -562,16 +533,14 @@ namespace DeltaSpiritLevel.Views
                     }
                     else
                     {
-                        flag = true;
+                        anyViewerMissing = true;
                         commonLogs.Debug(this, "[GetScrollViewers] scrollViewer_Price is null");
                     }
                 }
-                bool flag4 = this.scrollViewer_P == null;
-                if (flag4)
+                if (this.scrollViewer_P == null)
                 {
                     this.scrollViewer_P = this.GetScrollViewer(this.dataGrid_Put);
-                    bool flag5 = this.scrollViewer_P != null;
-                    if (flag5)
+                    if (this.scrollViewer_P != null)
                     {
                         commonLogs.Debug(this, "[GetScrollViewers] scrollViewers add scrollViewer_P");
                         this.scrollViewers.Add(this.scrollViewer_P, "group" + base.GetHashCode());
@@ -579,16 +548,14 @@ namespace DeltaSpiritLevel.Views
                     }
                     else
                     {
-                        flag = true;
+                        anyViewerMissing = true;
                         commonLogs.Debug(this, "[GetScrollViewers] scrollViewer_P is null");
                     }
                 }
-                bool flag6 = this.scrollViewer_C == null;
-                if (flag6)
+                if (this.scrollViewer_C == null)
                 {
                     this.scrollViewer_C = this.GetScrollViewer(this.dataGrid_Call);
-                    bool flag7 = this.scrollViewer_C != null;
-                    if (flag7)
+                    if (this.scrollViewer_C != null)
                     {
                         commonLogs.Debug(this, "[GetScrollViewers] scrollViewers add scrollViewer_C");
                         this.scrollViewers.Add(this.scrollViewer_C, "group" + base.GetHashCode());
@@ -596,12 +563,11 @@ namespace DeltaSpiritLevel.Views
                     }
                     else
                     {
-                        flag = true;
+                        anyViewerMissing = true;
                         commonLogs.Debug(this, "[GetScrollViewers] scrollViewer_C is null");
                     }
                 }
-                bool flag8 = flag && this.error_count < 3;
-                if (flag8)
+                if (anyViewerMissing && this.error_count < 3)
                 {
                     new Thread(delegate ()
                     {
@@ -633,9 +599,8 @@ namespace DeltaSpiritLevel.Views
         /// </summary>
         private ScrollViewer GetScrollViewer(UIElement element)
         {
-            bool flag = element == null;
             ScrollViewer result;
-            if (flag)
+            if (element == null)
             {
                 result = null;
             }
@@ -644,8 +609,7 @@ namespace DeltaSpiritLevel.Views
                 ScrollViewer scrollViewer = null;
                 for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element) && scrollViewer == null; i++)
                 {
-                    bool flag2 = VisualTreeHelper.GetChild(element, i) is ScrollViewer;
-                    if (flag2)
+                    if (VisualTreeHelper.GetChild(element, i) is ScrollViewer)
                     {
                         scrollViewer = (ScrollViewer)VisualTreeHelper.GetChild(element, i);
                     }
@@ -667,8 +631,7 @@ namespace DeltaSpiritLevel.Views
         {
             try
             {
-                bool flag = !e.VerticalChange.Equals(0.0) || !e.HorizontalChange.Equals(0.0);
-                if (flag)
+                if (!e.VerticalChange.Equals(0.0) || !e.HorizontalChange.Equals(0.0))
                 {
                     ScrollViewer scrollViewer = sender as ScrollViewer;
                     this.Scroll(scrollViewer);
@@ -698,24 +661,20 @@ namespace DeltaSpiritLevel.Views
                                                                             where s.Value == str && !(s.Key == changedScrollViewer)
                                                                             select s)
                 {
-                    bool flag = !keyValuePair.Key.VerticalOffset.Equals(changedScrollViewer.VerticalOffset);
-                    if (flag)
+                    if (!keyValuePair.Key.VerticalOffset.Equals(changedScrollViewer.VerticalOffset))
                     {
                         keyValuePair.Key.ScrollToVerticalOffset(changedScrollViewer.VerticalOffset);
                     }
                     // Followers that cannot scroll horizontally are skipped, which also avoids
                     // dividing by zero in the check below.
-                    bool flag2 = !keyValuePair.Key.ScrollableWidth.Equals(0.0);
-                    if (flag2)
+                    if (!keyValuePair.Key.ScrollableWidth.Equals(0.0))
                     {
                         double num = changedScrollViewer.HorizontalOffset / changedScrollViewer.ScrollableWidth;
                         // A changed viewer with zero scrollable width gives 0/0 = NaN; in that
                         // case no horizontal sync is done.
-                        bool flag3 = !double.IsNaN(num);
-                        if (flag3)
+                        if (!double.IsNaN(num))
                         {
-                            bool flag4 = !((keyValuePair.Key.ScrollableWidth - keyValuePair.Key.HorizontalOffset) / keyValuePair.Key.ScrollableWidth).Equals(num);
-                            if (flag4)
+                            if (!((keyValuePair.Key.ScrollableWidth - keyValuePair.Key.HorizontalOffset) / keyValuePair.Key.ScrollableWidth).Equals(num))
                             {
                                 keyValuePair.Key.ScrollToHorizontalOffset(keyValuePair.Key.ScrollableWidth - keyValuePair.Key.ScrollableWidth * num);
                             }
@@ -743,20 +702,17 @@ namespace DeltaSpiritLevel.Views
                 {
                     try
                     {
-                        bool flag = scrollViewer_P != null;
-                        if (flag)
+                        if (scrollViewer_P != null)
                         {
                             this.scrollViewer_P.ScrollToHorizontalOffset(0.0);
                         }
-                        bool flag2 = scrollViewer_C != null && scrollViewer_C.ScrollableWidth > 0.0;
-                        if (flag2)
+                        if (scrollViewer_C != null && scrollViewer_C.ScrollableWidth > 0.0)
                         {
                             scrollViewer_C.ScrollToRightEnd();
                         }
                         Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(delegate ()
                         {
-                            bool flag3 = scrollViewer_C != null && scrollViewer_C.ScrollableWidth > 0.0;
-                            if (flag3)
+                            if (scrollViewer_C != null && scrollViewer_C.ScrollableWidth > 0.0)
                             {
                                 this.scrollViewer_C.ScrollToRightEnd();
                             }
@@ -787,18 +743,15 @@ namespace DeltaSpiritLevel.Views
                 {
                     dependencyObject = VisualTreeHelper.GetParent(dependencyObject);
                 }
-                bool flag = dependencyObject == null;
-                if (!flag)
+                if (dependencyObject != null)
                 {
-                    bool flag2 = dependencyObject is DataGridCell;
-                    if (flag2)
+                    if (dependencyObject is DataGridCell)
                     {
                         while (dependencyObject != null && !(dependencyObject is DataGridRow))
                         {
                             dependencyObject = VisualTreeHelper.GetParent(dependencyObject);
                         }
-                        bool flag3 = dependencyObject is DataGridRow;
-                        if (flag3)
+                        if (dependencyObject is DataGridRow)
                         {
                             this.viewModel.GoATM();
                         }
@@ -844,18 +797,15 @@ namespace DeltaSpiritLevel.Views
             {
                 ComboBox comboBox = sender as ComboBox;
                 OptionData optionData = comboBox.Tag as OptionData;
-                bool flag2 = optionData != null;
-                if (flag2)
+                if (optionData != null)
                 {
-                    bool flag3 = optionData.Side == 1;
-                    if (flag3)
+                    if (optionData.Side == 1)
                     {
                         optionData.Side = 2;
                     }
                     else
                     {
-                        bool flag4 = optionData.Side == 2;
-                        if (flag4)
+                        if (optionData.Side == 2)
                         {
                             optionData.Side = 1;
                         }
@@ -863,22 +813,18 @@ namespace DeltaSpiritLevel.Views
                 }
                 else
                 {
-                    bool flag5 = comboBox.Tag != null;
-                    if (flag5)
+                    if (comboBox.Tag != null)
                     {
                         UnderlyingData underlyingData = comboBox.Tag as UnderlyingData;
-                        bool flag6 = underlyingData != null;
-                        if (flag6)
+                        if (underlyingData != null)
                         {
-                            bool flag7 = underlyingData.Side == 1;
-                            if (flag7)
+                            if (underlyingData.Side == 1)
                             {
                                 underlyingData.Side = 2;
                             }
                             else
                             {
-                                bool flag8 = underlyingData.Side == 2;
-                                if (flag8)
+                                if (underlyingData.Side == 2)
                                 {
                                     underlyingData.Side = 1;
                                 }
@@ -941,23 +887,19 @@ namespace DeltaSpiritLevel.Views
             try
             {
                 ComboBox comboBox = sender as ComboBox;
-                bool flag = comboBox.SelectedItem == null;
-                if (!flag)
+                if (comboBox.SelectedItem != null)
                 {
                     ComboBoxItem comboBoxItem = comboBox.SelectedItem as ComboBoxItem;
                     int show_strike_count = 0;
-                    bool flag2 = !int.TryParse(comboBoxItem.Tag.ToString(), out show_strike_count);
-                    if (flag2)
+                    if (!int.TryParse(comboBoxItem.Tag.ToString(), out show_strike_count))
                     {
                         show_strike_count = -1;
                     }
-                    bool flag3 = show_strike_count != this.m_show_strike_count;
-                    if (flag3)
+                    if (show_strike_count != this.m_show_strike_count)
                     {
                         this.m_show_strike_count = show_strike_count;
                         this.viewModel.StartChangeShowStrike();
-                        bool flag4 = this.viewModel.SelectedClassType != null;
-                        if (flag4)
+                        if (this.viewModel.SelectedClassType != null)
                         {
                             string string_data = this.viewModel.SelectedClassType.ExchangeInfo.Code + "," + this.viewModel.SelectedClassType.Code + "," + this.m_show_strike_count.ToString();
                             Func.SendMessage(this, MessageType.DataMessage, string_data, "DeltaSpiritLevel_ChangeShowStrike");
@@ -975,13 +917,11 @@ namespace DeltaSpiritLevel.Views
         {
             try
             {
-                bool flag = this.scrollViewer_PL == null;
-                if (flag)
+                if (this.scrollViewer_PL == null)
                 {
                     this.scrollViewer_PL = this.GetScrollViewer(this.dataGrid_PL);
                 }
-                bool flag2 = this.scrollViewer_PL != null;
-                if (flag2)
+                if (this.scrollViewer_PL != null)
                 {
                     this.ScrollHorizontalScrollBar(this.scrollViewer_PL, e.Delta);
                 }
@@ -996,13 +936,11 @@ namespace DeltaSpiritLevel.Views
         {
             try
             {
-                bool flag = this.scrollViewer_greeks == null;
-                if (flag)
+                if (this.scrollViewer_greeks == null)
                 {
                     this.scrollViewer_greeks = this.GetScrollViewer(this.dataGrid_greeks);
                 }
-                bool flag2 = this.scrollViewer_greeks != null;
-                if (flag2)
+                if (this.scrollViewer_greeks != null)
                 {
                     this.ScrollHorizontalScrollBar(this.scrollViewer_greeks, e.Delta);
                 }
@@ -1017,13 +955,11 @@ namespace DeltaSpiritLevel.Views
         {
             try
             {
-                bool flag = this.scrollViewer_underlying == null;
-                if (flag)
+                if (this.scrollViewer_underlying == null)
                 {
                     this.scrollViewer_underlying = this.GetScrollViewer(this.dataGrid_underlying);
                 }
-                bool flag2 = this.scrollViewer_underlying != null;
-                if (flag2)
+                if (this.scrollViewer_underlying != null)
                 {
                     this.ScrollHorizontalScrollBar(this.scrollViewer_underlying, e.Delta);
                 }
@@ -1042,15 +978,13 @@ namespace DeltaSpiritLevel.Views
         {
             try
             {
-                bool flag = delta > 0;
-                if (flag)
+                if (delta > 0)
                 {
                     scrolViewer.ScrollToHorizontalOffset(scrolViewer.HorizontalOffset - 30.0);
                 }
                 else
                 {
-                    bool flag2 = delta < 0;
-                    if (flag2)
+                    if (delta < 0)
                     {
                         scrolViewer.ScrollToHorizontalOffset(scrolViewer.HorizontalOffset + 30.0);
                     }
@@ -1077,8 +1011,7 @@ namespace DeltaSpiritLevel.Views
             {
                 // A closed window cannot be shown again, so a new one is created once the previous
                 // one has unloaded.
-                bool flag = this.detail_win == null || !this.detail_win.IsLoaded;
-                if (flag)
+                if (this.detail_win == null || !this.detail_win.IsLoaded)
                 {
                     this.detail_win = new DetailWindowView(this);
                 }
@@ -1113,16 +1046,13 @@ namespace DeltaSpiritLevel.Views
                 }
                 // The underlying counts only when an underlying symbol is set and its row is
                 // checked.
-                bool flag = !string.IsNullOrEmpty(this.viewModel.m_underlying) && this.viewModel.underlyingDatas[0].IsChecked;
-                if (flag)
+                if (!string.IsNullOrEmpty(this.viewModel.m_underlying) && this.viewModel.underlyingDatas[0].IsChecked)
                 {
                     num += this.viewModel.underlyingDatas[0].Qty;
                 }
-                bool flag2 = num > 0;
-                if (flag2)
+                if (num > 0)
                 {
-                    bool flag3 = Util.ReadString("DeltaSpiritLevel", "ShowOrderConfirmWindow", "1", this.m_strFile, "utf-8") == "1";
-                    if (flag3)
+                    if (Util.ReadString("DeltaSpiritLevel", "ShowOrderConfirmWindow", "1", this.m_strFile, "utf-8") == "1")
                     {
                         this.viewModel.SetDetailData();
                         OrderConfirmWindow orderConfirmWindow = new OrderConfirmWindow(this);
@@ -1151,8 +1081,7 @@ namespace DeltaSpiritLevel.Views
         {
             try
             {
-                bool flag = symbol == this.viewModel.m_underlying;
-                if (flag)
+                if (symbol == this.viewModel.m_underlying)
                 {
                     this.viewModel.underlyingDatas[0].IsChecked = false;
                 }
@@ -1160,14 +1089,12 @@ namespace DeltaSpiritLevel.Views
                 {
                     foreach (PriceData priceData in this.viewModel.dict_priceData.Values)
                     {
-                        bool flag2 = priceData.Symbol_Call == symbol;
-                        if (flag2)
+                        if (priceData.Symbol_Call == symbol)
                         {
                             priceData.IsChecked_Call = false;
                             break;
                         }
-                        bool flag3 = priceData.Symbol_Put == symbol;
-                        if (flag3)
+                        if (priceData.Symbol_Put == symbol)
                         {
                             priceData.IsChecked_Put = false;
                             break;
@@ -1194,8 +1121,7 @@ namespace DeltaSpiritLevel.Views
                         foreach (object obj in this.dataGrid_PL.Columns)
                         {
                             DataGridTextColumn dataGridTextColumn = obj as DataGridTextColumn;
-                            bool flag = dataGridTextColumn != null;
-                            if (flag)
+                            if (dataGridTextColumn != null)
                             {
                                 // Setting a fixed width before Auto forces the grid to measure the
                                 // column again; setting Auto on a column that is already Auto
@@ -1206,8 +1132,7 @@ namespace DeltaSpiritLevel.Views
                         }
                         break;
                     case 2:
-                        bool flag2 = this.win_pl == null || !this.win_pl.IsLoaded;
-                        if (flag2)
+                        if (this.win_pl == null || !this.win_pl.IsLoaded)
                         {
                             // The settings window is reused while it is still loaded; otherwise a
                             // new one is created for this grid.
@@ -1240,8 +1165,7 @@ namespace DeltaSpiritLevel.Views
                         foreach (object obj in this.dataGrid_greeks.Columns)
                         {
                             DataGridTextColumn dataGridTextColumn = obj as DataGridTextColumn;
-                            bool flag = dataGridTextColumn != null;
-                            if (flag)
+                            if (dataGridTextColumn != null)
                             {
                                 dataGridTextColumn.Width = new DataGridLength(1.0);
                                 dataGridTextColumn.Width = new DataGridLength(1.0, DataGridLengthUnitType.Auto);
@@ -1249,8 +1173,7 @@ namespace DeltaSpiritLevel.Views
                         }
                         break;
                     case 2:
-                        bool flag2 = this.win_greeks == null || !this.win_greeks.IsLoaded;
-                        if (flag2)
+                        if (this.win_greeks == null || !this.win_greeks.IsLoaded)
                         {
                             this.win_greeks = new ColumnSettingWindow(this, this.dataGrid_greeks);
                         }
@@ -1281,8 +1204,7 @@ namespace DeltaSpiritLevel.Views
                         foreach (object obj in this.dataGrid_underlying.Columns)
                         {
                             DataGridTextColumn dataGridTextColumn = obj as DataGridTextColumn;
-                            bool flag = dataGridTextColumn != null;
-                            if (flag)
+                            if (dataGridTextColumn != null)
                             {
                                 dataGridTextColumn.Width = new DataGridLength(1.0);
                                 dataGridTextColumn.Width = new DataGridLength(1.0, DataGridLengthUnitType.Auto);
@@ -1290,8 +1212,7 @@ namespace DeltaSpiritLevel.Views
                         }
                         break;
                     case 2:
-                        bool flag2 = this.win_underlying == null || !this.win_underlying.IsLoaded;
-                        if (flag2)
+                        if (this.win_underlying == null || !this.win_underlying.IsLoaded)
                         {
                             this.win_underlying = new ColumnSettingWindow(this, this.dataGrid_underlying);
                         }
@@ -1327,8 +1248,7 @@ namespace DeltaSpiritLevel.Views
                         foreach (object obj in this.dataGrid_Call.Columns)
                         {
                             DataGridTextColumn dataGridTextColumn = obj as DataGridTextColumn;
-                            bool flag = dataGridTextColumn != null;
-                            if (flag)
+                            if (dataGridTextColumn != null)
                             {
                                 dataGridTextColumn.Width = new DataGridLength(1.0);
                                 dataGridTextColumn.Width = new DataGridLength(1.0, DataGridLengthUnitType.Auto);
@@ -1337,8 +1257,7 @@ namespace DeltaSpiritLevel.Views
                         foreach (object obj2 in this.dataGrid_Put.Columns)
                         {
                             DataGridTextColumn dataGridTextColumn2 = obj2 as DataGridTextColumn;
-                            bool flag2 = dataGridTextColumn2 != null;
-                            if (flag2)
+                            if (dataGridTextColumn2 != null)
                             {
                                 dataGridTextColumn2.Width = new DataGridLength(1.0);
                                 dataGridTextColumn2.Width = new DataGridLength(1.0, DataGridLengthUnitType.Auto);
@@ -1346,8 +1265,7 @@ namespace DeltaSpiritLevel.Views
                         }
                         break;
                     case 2:
-                        bool flag3 = this.win_call == null || !this.win_call.IsLoaded;
-                        if (flag3)
+                        if (this.win_call == null || !this.win_call.IsLoaded)
                         {
                             this.win_call = new ColumnSettingWindow(this, this.dataGrid_Call);
                         }
@@ -1391,32 +1309,28 @@ namespace DeltaSpiritLevel.Views
         {
             try
             {
-                bool flag = Group.ToString() == "DeltaSpiritLevel_ChangeColumnShowHide_PL" + base.GetHashCode();
-                if (flag)
+                if (Group.ToString() == "DeltaSpiritLevel_ChangeColumnShowHide_PL" + base.GetHashCode())
                 {
                     this.ModifyColumnSetting(this.dataGrid_PL);
                     Func.SendMessage(this, MessageType.DataMessage, null, DispatcherPriority.ContextIdle, "DeltaSpiritLevel_RestoreColumnSetting");
                 }
                 else
                 {
-                    bool flag2 = Group.ToString() == "DeltaSpiritLevel_ChangeColumnShowHide_Greeks" + base.GetHashCode();
-                    if (flag2)
+                    if (Group.ToString() == "DeltaSpiritLevel_ChangeColumnShowHide_Greeks" + base.GetHashCode())
                     {
                         this.ModifyColumnSetting(this.dataGrid_greeks);
                         Func.SendMessage(this, MessageType.DataMessage, null, DispatcherPriority.ContextIdle, "DeltaSpiritLevel_RestoreColumnSetting");
                     }
                     else
                     {
-                        bool flag3 = Group.ToString() == "DeltaSpiritLevel_ChangeColumnShowHide_Underlying" + base.GetHashCode();
-                        if (flag3)
+                        if (Group.ToString() == "DeltaSpiritLevel_ChangeColumnShowHide_Underlying" + base.GetHashCode())
                         {
                             this.ModifyColumnSetting(this.dataGrid_underlying);
                             Func.SendMessage(this, MessageType.DataMessage, null, DispatcherPriority.ContextIdle, "DeltaSpiritLevel_RestoreColumnSetting");
                         }
                         else
                         {
-                            bool flag4 = Group.ToString() == "DeltaSpiritLevel_ChangeColumnShowHide_Call" + base.GetHashCode();
-                            if (flag4)
+                            if (Group.ToString() == "DeltaSpiritLevel_ChangeColumnShowHide_Call" + base.GetHashCode())
                             {
                                 // Call and put share one visibility setting, so both grids are
                                 // updated from the same column list.
@@ -1426,18 +1340,15 @@ namespace DeltaSpiritLevel.Views
                             }
                             else
                             {
-                                bool flag5 = Group.ToString() == "DeltaSpiritLevel_RestoreColumnSetting";
-                                if (flag5)
+                                if (Group.ToString() == "DeltaSpiritLevel_RestoreColumnSetting")
                                 {
                                     this.RestoreColumnSetting();
                                 }
                                 else
                                 {
-                                    bool flag6 = Group.ToString() == "DeltaSpiritLevel_ChangeShowOrderConfirmWindow";
-                                    if (flag6)
+                                    if (Group.ToString() == "DeltaSpiritLevel_ChangeShowOrderConfirmWindow")
                                     {
-                                        bool flag7 = Util.ReadString("DeltaSpiritLevel", "ShowOrderConfirmWindow", "1", this.m_strFile, "utf-8") == "1";
-                                        if (flag7)
+                                        if (Util.ReadString("DeltaSpiritLevel", "ShowOrderConfirmWindow", "1", this.m_strFile, "utf-8") == "1")
                                         {
                                             this.item_showOrderConfirm.IsChecked = true;
                                         }
@@ -1470,13 +1381,11 @@ namespace DeltaSpiritLevel.Views
                 foreach (object obj in datagrid.Columns)
                 {
                     DataGridTextColumn dataGridTextColumn = obj as DataGridTextColumn;
-                    bool flag = dataGridTextColumn != null && dataGridTextColumn.Header != null;
-                    if (flag)
+                    if (dataGridTextColumn != null && dataGridTextColumn.Header != null)
                     {
                         foreach (ColumnData columnData in ColumnSettingWindow.colDatas)
                         {
-                            bool flag2 = dataGridTextColumn.Header.ToString() == columnData.Name;
-                            if (flag2)
+                            if (dataGridTextColumn.Header.ToString() == columnData.Name)
                             {
                                 dataGridTextColumn.Visibility = (columnData.Check ? Visibility.Visible : Visibility.Collapsed);
                                 break;
@@ -1486,13 +1395,11 @@ namespace DeltaSpiritLevel.Views
                     else
                     {
                         DataGridTemplateColumn dataGridTemplateColumn = obj as DataGridTemplateColumn;
-                        bool flag3 = dataGridTemplateColumn != null && dataGridTemplateColumn.Header != null;
-                        if (flag3)
+                        if (dataGridTemplateColumn != null && dataGridTemplateColumn.Header != null)
                         {
                             foreach (ColumnData columnData2 in ColumnSettingWindow.colDatas)
                             {
-                                bool flag4 = dataGridTemplateColumn.Header.ToString() == columnData2.Name;
-                                if (flag4)
+                                if (dataGridTemplateColumn.Header.ToString() == columnData2.Name)
                                 {
                                     dataGridTemplateColumn.Visibility = (columnData2.Check ? Visibility.Visible : Visibility.Collapsed);
                                     break;
@@ -1527,8 +1434,7 @@ namespace DeltaSpiritLevel.Views
                 foreach (object obj in this.dataGrid_PL.Columns)
                 {
                     DataGridTextColumn dataGridTextColumn = obj as DataGridTextColumn;
-                    bool flag = dataGridTextColumn != null;
-                    if (flag)
+                    if (dataGridTextColumn != null)
                     {
                         list.Add((dataGridTextColumn.Visibility == Visibility.Visible) ? 1 : 0);
                         list2.Add(dataGridTextColumn.DisplayIndex);
@@ -1536,8 +1442,7 @@ namespace DeltaSpiritLevel.Views
                     else
                     {
                         DataGridTemplateColumn dataGridTemplateColumn = obj as DataGridTemplateColumn;
-                        bool flag2 = dataGridTemplateColumn != null;
-                        if (flag2)
+                        if (dataGridTemplateColumn != null)
                         {
                             list.Add((dataGridTemplateColumn.Visibility == Visibility.Visible) ? 1 : 0);
                             list2.Add(dataGridTemplateColumn.DisplayIndex);
@@ -1551,8 +1456,7 @@ namespace DeltaSpiritLevel.Views
                 foreach (object obj2 in this.dataGrid_greeks.Columns)
                 {
                     DataGridTextColumn dataGridTextColumn2 = obj2 as DataGridTextColumn;
-                    bool flag3 = dataGridTextColumn2 != null;
-                    if (flag3)
+                    if (dataGridTextColumn2 != null)
                     {
                         list3.Add((dataGridTextColumn2.Visibility == Visibility.Visible) ? 1 : 0);
                         list4.Add(dataGridTextColumn2.DisplayIndex);
@@ -1560,8 +1464,7 @@ namespace DeltaSpiritLevel.Views
                     else
                     {
                         DataGridTemplateColumn dataGridTemplateColumn2 = obj2 as DataGridTemplateColumn;
-                        bool flag4 = dataGridTemplateColumn2 != null;
-                        if (flag4)
+                        if (dataGridTemplateColumn2 != null)
                         {
                             list3.Add((dataGridTemplateColumn2.Visibility == Visibility.Visible) ? 1 : 0);
                             list4.Add(dataGridTemplateColumn2.DisplayIndex);
@@ -1575,8 +1478,7 @@ namespace DeltaSpiritLevel.Views
                 foreach (object obj3 in this.dataGrid_underlying.Columns)
                 {
                     DataGridTextColumn dataGridTextColumn3 = obj3 as DataGridTextColumn;
-                    bool flag5 = dataGridTextColumn3 != null;
-                    if (flag5)
+                    if (dataGridTextColumn3 != null)
                     {
                         list5.Add((dataGridTextColumn3.Visibility == Visibility.Visible) ? 1 : 0);
                         list6.Add(dataGridTextColumn3.DisplayIndex);
@@ -1584,8 +1486,7 @@ namespace DeltaSpiritLevel.Views
                     else
                     {
                         DataGridTemplateColumn dataGridTemplateColumn3 = obj3 as DataGridTemplateColumn;
-                        bool flag6 = dataGridTemplateColumn3 != null;
-                        if (flag6)
+                        if (dataGridTemplateColumn3 != null)
                         {
                             list5.Add((dataGridTemplateColumn3.Visibility == Visibility.Visible) ? 1 : 0);
                             list6.Add(dataGridTemplateColumn3.DisplayIndex);
@@ -1599,8 +1500,7 @@ namespace DeltaSpiritLevel.Views
                 foreach (object obj4 in this.dataGrid_Call.Columns)
                 {
                     DataGridTextColumn dataGridTextColumn4 = obj4 as DataGridTextColumn;
-                    bool flag7 = dataGridTextColumn4 != null;
-                    if (flag7)
+                    if (dataGridTextColumn4 != null)
                     {
                         list7.Add((dataGridTextColumn4.Visibility == Visibility.Visible) ? 1 : 0);
                         list8.Add(dataGridTextColumn4.DisplayIndex);
@@ -1608,8 +1508,7 @@ namespace DeltaSpiritLevel.Views
                     else
                     {
                         DataGridTemplateColumn dataGridTemplateColumn4 = obj4 as DataGridTemplateColumn;
-                        bool flag8 = dataGridTemplateColumn4 != null;
-                        if (flag8)
+                        if (dataGridTemplateColumn4 != null)
                         {
                             list7.Add((dataGridTemplateColumn4.Visibility == Visibility.Visible) ? 1 : 0);
                             list8.Add(dataGridTemplateColumn4.DisplayIndex);
@@ -1640,8 +1539,7 @@ namespace DeltaSpiritLevel.Views
                 this.dataGrid_PL.ColumnDisplayIndexChanged -= this.Datagrid_ColumnDisplayIndexChanged;
                 string text = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_PL", "", this.m_strFile, "utf-8");
                 string text2 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_PL", "", this.m_strFile, "utf-8");
-                bool flag = text != "";
-                if (flag)
+                if (text != "")
                 {
                     string[] array = text.Split(new char[]
                     {
@@ -1651,8 +1549,7 @@ namespace DeltaSpiritLevel.Views
                     // Columns added since the last save are appended hidden, and their indices
                     // continue from the saved count. For example, with 3 saved columns and 5 in
                     // the grid, "0,0" is added to the flags and ",3,4" to the index list.
-                    bool flag2 = list.Count < this.dataGrid_PL.Columns.Count;
-                    if (flag2)
+                    if (list.Count < this.dataGrid_PL.Columns.Count)
                     {
                         for (int i = 1; i <= this.dataGrid_PL.Columns.Count - array.Length; i++)
                         {
@@ -1666,15 +1563,12 @@ namespace DeltaSpiritLevel.Views
                     foreach (object obj in this.dataGrid_PL.Columns)
                     {
                         DataGridTextColumn dataGridTextColumn = obj as DataGridTextColumn;
-                        bool flag3 = dataGridTextColumn != null;
-                        if (flag3)
+                        if (dataGridTextColumn != null)
                         {
                             int num2 = this.dataGrid_PL.Columns.IndexOf(dataGridTextColumn);
-                            bool flag4 = list.Count > num2;
-                            if (flag4)
+                            if (list.Count > num2)
                             {
-                                bool flag5 = list[num2] == "0";
-                                if (flag5)
+                                if (list[num2] == "0")
                                 {
                                     dataGridTextColumn.Visibility = Visibility.Collapsed;
                                 }
@@ -1686,8 +1580,7 @@ namespace DeltaSpiritLevel.Views
                         }
                     }
                 }
-                bool flag6 = text2 != "";
-                if (flag6)
+                if (text2 != "")
                 {
                     string[] array2 = text2.Split(new char[]
                     {
@@ -1706,8 +1599,7 @@ namespace DeltaSpiritLevel.Views
                     }
                     for (int k = 0; k < array3.Length; k++)
                     {
-                        bool flag7 = this.dataGrid_PL.Columns.Count > array3[k];
-                        if (flag7)
+                        if (this.dataGrid_PL.Columns.Count > array3[k])
                         {
                             this.dataGrid_PL.Columns[array3[k]].DisplayIndex = k;
                         }
@@ -1717,16 +1609,14 @@ namespace DeltaSpiritLevel.Views
                 this.dataGrid_greeks.ColumnDisplayIndexChanged -= this.Datagrid_ColumnDisplayIndexChanged;
                 string text5 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_Greeks", "", this.m_strFile, "utf-8");
                 string text6 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_Greeks", "", this.m_strFile, "utf-8");
-                bool flag8 = text5 != "";
-                if (flag8)
+                if (text5 != "")
                 {
                     string[] array4 = text5.Split(new char[]
                     {
                 ','
                     });
                     List<string> list2 = new List<string>(array4);
-                    bool flag9 = list2.Count < this.dataGrid_greeks.Columns.Count;
-                    if (flag9)
+                    if (list2.Count < this.dataGrid_greeks.Columns.Count)
                     {
                         for (int l = 1; l <= this.dataGrid_greeks.Columns.Count - array4.Length; l++)
                         {
@@ -1740,15 +1630,12 @@ namespace DeltaSpiritLevel.Views
                     foreach (object obj2 in this.dataGrid_greeks.Columns)
                     {
                         DataGridTextColumn dataGridTextColumn2 = obj2 as DataGridTextColumn;
-                        bool flag10 = dataGridTextColumn2 != null;
-                        if (flag10)
+                        if (dataGridTextColumn2 != null)
                         {
                             int num3 = this.dataGrid_greeks.Columns.IndexOf(dataGridTextColumn2);
-                            bool flag11 = list2.Count > num3;
-                            if (flag11)
+                            if (list2.Count > num3)
                             {
-                                bool flag12 = list2[num3] == "0";
-                                if (flag12)
+                                if (list2[num3] == "0")
                                 {
                                     dataGridTextColumn2.Visibility = Visibility.Collapsed;
                                 }
@@ -1760,8 +1647,7 @@ namespace DeltaSpiritLevel.Views
                         }
                     }
                 }
-                bool flag13 = text6 != "";
-                if (flag13)
+                if (text6 != "")
                 {
                     string[] array5 = text6.Split(new char[]
                     {
@@ -1774,8 +1660,7 @@ namespace DeltaSpiritLevel.Views
                     }
                     for (int n = 0; n < array6.Length; n++)
                     {
-                        bool flag14 = this.dataGrid_greeks.Columns.Count > array6[n];
-                        if (flag14)
+                        if (this.dataGrid_greeks.Columns.Count > array6[n])
                         {
                             this.dataGrid_greeks.Columns[array6[n]].DisplayIndex = n;
                         }
@@ -1786,16 +1671,14 @@ namespace DeltaSpiritLevel.Views
                 this.dataGrid_underlying.ColumnDisplayIndexChanged -= this.Datagrid_ColumnDisplayIndexChanged;
                 string text9 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_Underlying", "", this.m_strFile, "utf-8");
                 string text10 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_Underlying", "", this.m_strFile, "utf-8");
-                bool flag15 = text9 != "";
-                if (flag15)
+                if (text9 != "")
                 {
                     string[] array7 = text9.Split(new char[]
                     {
                 ','
                     });
                     List<string> list3 = new List<string>(array7);
-                    bool flag16 = list3.Count < this.dataGrid_underlying.Columns.Count;
-                    if (flag16)
+                    if (list3.Count < this.dataGrid_underlying.Columns.Count)
                     {
                         for (int num4 = 1; num4 <= this.dataGrid_underlying.Columns.Count - array7.Length; num4++)
                         {
@@ -1809,15 +1692,12 @@ namespace DeltaSpiritLevel.Views
                     foreach (object obj3 in this.dataGrid_underlying.Columns)
                     {
                         DataGridTextColumn dataGridTextColumn3 = obj3 as DataGridTextColumn;
-                        bool flag17 = dataGridTextColumn3 != null;
-                        if (flag17)
+                        if (dataGridTextColumn3 != null)
                         {
                             int num5 = this.dataGrid_underlying.Columns.IndexOf(dataGridTextColumn3);
-                            bool flag18 = list3.Count > num5;
-                            if (flag18)
+                            if (list3.Count > num5)
                             {
-                                bool flag19 = list3[num5] == "0";
-                                if (flag19)
+                                if (list3[num5] == "0")
                                 {
                                     dataGridTextColumn3.Visibility = Visibility.Collapsed;
                                 }
@@ -1829,8 +1709,7 @@ namespace DeltaSpiritLevel.Views
                         }
                     }
                 }
-                bool flag20 = text10 != "";
-                if (flag20)
+                if (text10 != "")
                 {
                     string[] array8 = text10.Split(new char[]
                     {
@@ -1843,8 +1722,7 @@ namespace DeltaSpiritLevel.Views
                     }
                     for (int num7 = 0; num7 < array9.Length; num7++)
                     {
-                        bool flag21 = this.dataGrid_underlying.Columns.Count > array9[num7];
-                        if (flag21)
+                        if (this.dataGrid_underlying.Columns.Count > array9[num7])
                         {
                             this.dataGrid_underlying.Columns[array9[num7]].DisplayIndex = num7;
                         }
@@ -1855,16 +1733,14 @@ namespace DeltaSpiritLevel.Views
                 this.dataGrid_Call.ColumnDisplayIndexChanged -= this.Datagrid_ColumnDisplayIndexChanged;
                 string text13 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_Call", "", this.m_strFile, "utf-8");
                 string text14 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_Call", "", this.m_strFile, "utf-8");
-                bool flag22 = text13 != "";
-                if (flag22)
+                if (text13 != "")
                 {
                     string[] array10 = text13.Split(new char[]
                     {
                 ','
                     });
                     List<string> list4 = new List<string>(array10);
-                    bool flag23 = list4.Count < this.dataGrid_Call.Columns.Count;
-                    if (flag23)
+                    if (list4.Count < this.dataGrid_Call.Columns.Count)
                     {
                         // For the call grid only the flags are padded; the index list is used as
                         // saved.
@@ -1876,15 +1752,12 @@ namespace DeltaSpiritLevel.Views
                     foreach (object obj4 in this.dataGrid_Call.Columns)
                     {
                         DataGridTextColumn dataGridTextColumn4 = obj4 as DataGridTextColumn;
-                        bool flag24 = dataGridTextColumn4 != null;
-                        if (flag24)
+                        if (dataGridTextColumn4 != null)
                         {
                             int num9 = this.dataGrid_Call.Columns.IndexOf(dataGridTextColumn4);
-                            bool flag25 = list4.Count > num9;
-                            if (flag25)
+                            if (list4.Count > num9)
                             {
-                                bool flag26 = list4[num9] == "0";
-                                if (flag26)
+                                if (list4[num9] == "0")
                                 {
                                     dataGridTextColumn4.Visibility = Visibility.Collapsed;
                                 }
@@ -1896,8 +1769,7 @@ namespace DeltaSpiritLevel.Views
                         }
                     }
                 }
-                bool flag27 = text14 != "";
-                if (flag27)
+                if (text14 != "")
                 {
                     string[] array11 = text14.Split(new char[]
                     {
@@ -1910,8 +1782,7 @@ namespace DeltaSpiritLevel.Views
                     }
                     for (int num11 = 0; num11 < array12.Length; num11++)
                     {
-                        bool flag28 = this.dataGrid_Call.Columns.Count > array12[num11];
-                        if (flag28)
+                        if (this.dataGrid_Call.Columns.Count > array12[num11])
                         {
                             this.dataGrid_Call.Columns[array12[num11]].DisplayIndex = num11;
                         }
@@ -1939,18 +1810,15 @@ namespace DeltaSpiritLevel.Views
                         foreach (object obj5 in this.dataGrid_PL.Columns)
                         {
                             DataGridTextColumn dataGridTextColumn5 = obj5 as DataGridTextColumn;
-                            bool flag29 = dataGridTextColumn5 != null && dataGridTextColumn5.Header.ToString() == array14[0];
-                            if (flag29)
+                            if (dataGridTextColumn5 != null && dataGridTextColumn5.Header.ToString() == array14[0])
                             {
-                                bool flag30 = array14[1] == "True";
-                                if (flag30)
+                                if (array14[1] == "True")
                                 {
                                     dataGridTextColumn5.Visibility = Visibility.Visible;
                                 }
                                 else
                                 {
-                                    bool flag31 = array14[1] == "False";
-                                    if (flag31)
+                                    if (array14[1] == "False")
                                     {
                                         dataGridTextColumn5.Visibility = Visibility.Collapsed;
                                     }
@@ -1978,18 +1846,15 @@ namespace DeltaSpiritLevel.Views
                         foreach (object obj6 in this.dataGrid_greeks.Columns)
                         {
                             DataGridTextColumn dataGridTextColumn6 = obj6 as DataGridTextColumn;
-                            bool flag32 = dataGridTextColumn6 != null && dataGridTextColumn6.Header.ToString() == array16[0];
-                            if (flag32)
+                            if (dataGridTextColumn6 != null && dataGridTextColumn6.Header.ToString() == array16[0])
                             {
-                                bool flag33 = array16[1] == "True";
-                                if (flag33)
+                                if (array16[1] == "True")
                                 {
                                     dataGridTextColumn6.Visibility = Visibility.Visible;
                                 }
                                 else
                                 {
-                                    bool flag34 = array16[1] == "False";
-                                    if (flag34)
+                                    if (array16[1] == "False")
                                     {
                                         dataGridTextColumn6.Visibility = Visibility.Collapsed;
                                     }
@@ -2017,18 +1882,15 @@ namespace DeltaSpiritLevel.Views
                         foreach (object obj7 in this.dataGrid_underlying.Columns)
                         {
                             DataGridTextColumn dataGridTextColumn7 = obj7 as DataGridTextColumn;
-                            bool flag35 = dataGridTextColumn7 != null && dataGridTextColumn7.Header.ToString() == array18[0];
-                            if (flag35)
+                            if (dataGridTextColumn7 != null && dataGridTextColumn7.Header.ToString() == array18[0])
                             {
-                                bool flag36 = array18[1] == "True";
-                                if (flag36)
+                                if (array18[1] == "True")
                                 {
                                     dataGridTextColumn7.Visibility = Visibility.Visible;
                                 }
                                 else
                                 {
-                                    bool flag37 = array18[1] == "False";
-                                    if (flag37)
+                                    if (array18[1] == "False")
                                     {
                                         dataGridTextColumn7.Visibility = Visibility.Collapsed;
                                     }
@@ -2056,17 +1918,14 @@ namespace DeltaSpiritLevel.Views
                         foreach (object obj8 in this.dataGrid_Call.Columns)
                         {
                             DataGridTextColumn dataGridTextColumn8 = obj8 as DataGridTextColumn;
-                            bool flag38 = dataGridTextColumn8 != null && dataGridTextColumn8.Header.ToString() == array20[0];
-                            if (flag38)
+                            if (dataGridTextColumn8 != null && dataGridTextColumn8.Header.ToString() == array20[0])
                             {
-                                bool flag39 = array20[1] == "True";
-                                if (flag39)
+                                if (array20[1] == "True")
                                 {
                                     dataGridTextColumn8.Visibility = Visibility.Visible;
                                     continue;
                                 }
-                                bool flag40 = array20[1] == "False";
-                                if (flag40)
+                                if (array20[1] == "False")
                                 {
                                     dataGridTextColumn8.Visibility = Visibility.Collapsed;
                                     continue;
@@ -2078,17 +1937,14 @@ namespace DeltaSpiritLevel.Views
                         foreach (object obj9 in this.dataGrid_Put.Columns)
                         {
                             DataGridTextColumn dataGridTextColumn9 = obj9 as DataGridTextColumn;
-                            bool flag41 = dataGridTextColumn9 != null && dataGridTextColumn9.Header.ToString() == array20[0];
-                            if (flag41)
+                            if (dataGridTextColumn9 != null && dataGridTextColumn9.Header.ToString() == array20[0])
                             {
-                                bool flag42 = array20[1] == "True";
-                                if (flag42)
+                                if (array20[1] == "True")
                                 {
                                     dataGridTextColumn9.Visibility = Visibility.Visible;
                                     continue;
                                 }
-                                bool flag43 = array20[1] == "False";
-                                if (flag43)
+                                if (array20[1] == "False")
                                 {
                                     dataGridTextColumn9.Visibility = Visibility.Collapsed;
                                     continue;
@@ -2157,15 +2013,13 @@ namespace DeltaSpiritLevel.Views
                 foreach (object obj in this.dataGrid_Call.Columns)
                 {
                     DataGridTextColumn dataGridTextColumn = (DataGridTextColumn)obj;
-                    bool flag = text.Length > 0;
-                    if (flag)
+                    if (text.Length > 0)
                     {
                         text += ",";
                     }
                     text += dataGridTextColumn.DisplayIndex.ToString();
                 }
-                bool flag2 = text != "";
-                if (flag2)
+                if (text != "")
                 {
                     string[] array = text.Split(new char[]
                     {
@@ -2196,15 +2050,13 @@ namespace DeltaSpiritLevel.Views
                 foreach (object obj in this.dataGrid_Put.Columns)
                 {
                     DataGridTextColumn dataGridTextColumn = (DataGridTextColumn)obj;
-                    bool flag = text.Length > 0;
-                    if (flag)
+                    if (text.Length > 0)
                     {
                         text += ",";
                     }
                     text += dataGridTextColumn.DisplayIndex.ToString();
                 }
-                bool flag2 = text != "";
-                if (flag2)
+                if (text != "")
                 {
                     string[] array = text.Split(new char[]
                     {
@@ -2243,14 +2095,12 @@ namespace DeltaSpiritLevel.Views
         {
             try
             {
-                bool flag = this.list_menuItem.Count == 0;
-                if (flag)
+                if (this.list_menuItem.Count == 0)
                 {
                     this.list_menuItem.Add(this.item_showOrderConfirm);
                     this.item_showOrderConfirm.IsCheckable = true;
                     string text = Util.ReadString("DeltaSpiritLevel", "ShowOrderConfirmWindow", "1", this.m_strFile, "utf-8");
-                    bool flag2 = text == "1";
-                    if (flag2)
+                    if (text == "1")
                     {
                         this.item_showOrderConfirm.IsChecked = true;
                     }
@@ -2299,8 +2149,7 @@ namespace DeltaSpiritLevel.Views
             try
             {
                 MenuItem menuItem = sender as MenuItem;
-                bool flag = menuItem != null && menuItem.Tag != null;
-                if (flag)
+                if (menuItem != null && menuItem.Tag != null)
                 {
                     string tag = menuItem.Tag.ToString();
                     if (!(tag == "ShowOrderConfirmWindow"))
@@ -2320,8 +2169,7 @@ namespace DeltaSpiritLevel.Views
                                 value = "0";
                             }
                             Util.WriteString(section, key, value, this.m_strFile, "utf-8");
-                            bool flag2 = !string.IsNullOrEmpty(this.viewModel.SetPRIADJ);
-                            if (flag2)
+                            if (!string.IsNullOrEmpty(this.viewModel.SetPRIADJ))
                             {
                                 // Resetting atm_type and firstTimeGoATM makes SetATM recompute and
                                 // re-centre as on first load.
