@@ -1,17 +1,14 @@
 namespace VolatilityTrend2.Enums
 {
     /// <summary>
-    /// The span of history to display; Period_all has no limit.
+    /// Values equal the number of days covered, so they can be used as day counts directly.
     /// </summary>
-    enum TimeAmount
+    public enum TimeAmount
     {
-        Period_1mo,
-        Period_3mo,
-        Period_6mo,
-        Period_1y,
-        Period_2y,
-        Period_4y,
-        Period_8y,
-        Period_all
+        None = 0,
+        OneDay = 1,
+        TwoDays = 2,
+        FiveDays = 5,
+        ThirtyDays = 30
     }
 }
