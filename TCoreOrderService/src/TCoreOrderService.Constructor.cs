@@ -241,7 +241,7 @@ namespace TCoreOrderService
             var qEvent_UpdateCanOpenVolume = EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.UpdateCanOpenVolume);
             eventPlatformDictionary.Add(EventPlatformChannelEnum.UpdateCanOpenVolume, qEvent_UpdateCanOpenVolume);
 
-            // Only published to, from SendPositionTracker (the underlyings' greeks sums for 037 and 055).
+            // Only published to, from SendPositionTracker (the underlyings' greeks sums for PositionTracker and PositionMonitor).
             eventPlatformDictionary.Add(EventPlatformChannelEnum.PositionService, EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.PositionService));
 
             var qEvent = EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.SilentMode);

@@ -16,7 +16,7 @@ using TCoreOrderService.Command;
 namespace TCoreOrderService
 {
     /// <summary>
-    /// 交易服務; also the position service (IPositionService) that 037's view model is handed: it publishes the
+    /// 交易服務; also the position service (IPositionService) that PositionTracker's view model is handed: it publishes the
     /// position tracker's greeks (SendPositionTracker).
     /// </summary>
     public partial class TCoreOrderService : Puzzle.Predefine.Interfaces.Services.Order.IAccountService, IProcessMessageService, IOrderService, Puzzle.Predefine.Interfaces.Services.PositionService.IPositionService
@@ -271,7 +271,7 @@ namespace TCoreOrderService
 
                     var tuple = Tuple.Create(host, otkey, sumPosGreeks);
                     // Each underlying is published as a Tuple of host, otkey and sums on the
-                    // PositionService channel (037, 055); subscribers must match this exact tuple type.
+                    // PositionService channel (PositionTracker, PositionMonitor); subscribers must match this exact tuple type.
                     eventPlatformDictionary[EventPlatformChannelEnum.PositionService].Publish(tuple);
                 }
             }
