@@ -69,7 +69,7 @@ namespace TechLine.Controller
             grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             mainControl.AddTimeScale(grid, null, containers.Count);
             Content = grid;
-            // The symbol its panel's opener sends on the group (075: "ChangeSymbol1", "ChangeSymbol" + symbol).
+            // The symbol its panel's opener sends on the group (OptionTrader: "ChangeSymbol1", "ChangeSymbol" + symbol).
             I4Framework.Func.RegisterMessage(this, groupName);
         }
 

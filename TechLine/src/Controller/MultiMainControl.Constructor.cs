@@ -14,7 +14,7 @@ using TechLine.Components.Base;
 
 namespace TechLine.Controller
 {
-    // Members of MultiMainControl that its other files call and none of them holds: the constructor
+    // MultiMainControl's constructor
     // (MultiMainControl2 passes the global-binding name), the quote API it listens to, greeks recovery,
     // the TPO hooks and the release of the quote API on close.
     public partial class MultiMainControl : UserControl, MainControlInterface, DrawControlInterface
