@@ -6,13 +6,13 @@ using Xunit;
 
 namespace FrontEnd.Tests.Predefine
 {
-    // Objects the order (023) and quote (088) services build and other widgets read.
+    // Objects the order (TCoreOrderService) and quote (RenneTix) services build and other widgets read.
     public class DomainTests
     {
         [Fact]
         public void An_account_key_is_broker_and_account_and_a_refresh_reports_a_change()
         {
-            // 023's GetAccountKey is account.ToString().
+            // TCoreOrderService's GetAccountKey is account.ToString().
             var account = new TradingAccount { BrokerId = "F002000", AccountId = "9801234" };
             Assert.Equal("F002000-9801234", account.ToString());
 
@@ -25,7 +25,7 @@ namespace FrontEnd.Tests.Predefine
         [Fact]
         public void A_virtual_month_stands_for_its_contract()
         {
-            // 088 adds the HOT wrapper of a settlement contract next to the contract itself.
+            // RenneTix adds the HOT wrapper of a settlement contract next to the contract itself.
             var contract = new SettlementSymbolInfo { Symbol = "TC.F.SHFE.rb.202405", Name = "rb2405" };
             VirtualSettlementSymbolInfo hot = contract.CreateVirtualSettlementSymbolInfo("HOT");
 

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace FrontEnd.Tests.Predefine
 {
-    // Report grids (038, 065, 085) enable their change/cancel buttons and fold group orders through these rules.
+    // Report grids (ReportModule, SpreadReportModule, FilledReportModule) enable their change/cancel buttons and fold group orders through these rules.
     public class ExecutionReportTests
     {
         [Theory]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace FrontEnd.Tests.Predefine
 {
-    // The order service (023) keeps one Position per key and merges each pushed update into it.
+    // The order service (TCoreOrderService) keeps one Position per key and merges each pushed update into it.
     public class PositionTests
     {
         private static Position Pushed(int updateType, bool rtUpdate)

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace FrontEnd.Tests.Predefine
 {
-    // Option pickers (022, 048, 050 ...) list a product's months through GetMixSymbolList; layouts and
+    // Option pickers (SymbolPicker, PositionAnalyzerPortfolio, PositionAnalyzer ...) list a product's months through GetMixSymbolList; layouts and
     // column settings go through SerializableToJson/DeserializableFromJson.
     public class UtilityTests
     {
