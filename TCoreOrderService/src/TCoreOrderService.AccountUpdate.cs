@@ -177,7 +177,7 @@ namespace TCoreOrderService
                             // For each refreshed account, cached update IDs are dropped so the
                             // next position notification never matches a stale ID and always
                             // triggers a query.
-                            foreach (TradingAccount item2 in listTradingAccount)
+                            foreach (TradingAccount account in listTradingAccount)
                             {
                                 //移除報價快速異動更新暫存key
                                 List<string> lstDict_RT = _dctRtUpdID.Keys.ToList();
@@ -185,7 +185,7 @@ namespace TCoreOrderService
                                 {
                                     // The match is a substring test on "broker-account" inside
                                     // keys shaped like "type^mask".
-                                    if (item.Contains(item2.BrokerId + "-" + item2.AccountId))
+                                    if (item.Contains(account.BrokerId + "-" + account.AccountId))
                                     {
                                         string temp = "";
                                         _dctRtUpdID.TryRemove(item, out temp);
@@ -195,7 +195,7 @@ namespace TCoreOrderService
                                 List<string> lstDict_Greeks = _dctGreeksUpdID.Keys.ToList();
                                 foreach (string item in lstDict_Greeks)
                                 {
-                                    if (item.Contains(item2.BrokerId + "-" + item2.AccountId))
+                                    if (item.Contains(account.BrokerId + "-" + account.AccountId))
                                     {
                                         string temp = "";
                                         _dctGreeksUpdID.TryRemove(item, out temp);
@@ -205,7 +205,7 @@ namespace TCoreOrderService
                                 List<string> lstDict_PosRt1 = _dctPosKeyToRtUpdID.Keys.ToList();
                                 foreach (string item in lstDict_PosRt1)
                                 {
-                                    if (item.Contains(item2.BrokerId + "-" + item2.AccountId))
+                                    if (item.Contains(account.BrokerId + "-" + account.AccountId))
                                     {
                                         string temp = "";
                                         _dctPosKeyToRtUpdID.TryRemove(item, out temp);
@@ -215,7 +215,7 @@ namespace TCoreOrderService
                                 List<string> lstDict_PosGreeks1 = _dctPosKeyToGreeksUpdID.Keys.ToList();
                                 foreach (string item in lstDict_PosGreeks1)
                                 {
-                                    if (item.Contains(item2.BrokerId + "-" + item2.AccountId))
+                                    if (item.Contains(account.BrokerId + "-" + account.AccountId))
                                     {
                                         string temp = "";
                                         _dctPosKeyToGreeksUpdID.TryRemove(item, out temp);
@@ -226,7 +226,7 @@ namespace TCoreOrderService
                                 List<string> lstDict_RT_Sim = _dctSimKeyToRtUpdID.Keys.ToList();
                                 foreach (string item in lstDict_RT_Sim)
                                 {
-                                    if (item.Contains(item2.BrokerId + "-" + item2.AccountId))
+                                    if (item.Contains(account.BrokerId + "-" + account.AccountId))
                                     {
                                         string temp = "";
                                         _dctSimKeyToRtUpdID.TryRemove(item, out temp);
@@ -236,7 +236,7 @@ namespace TCoreOrderService
                                 List<string> lstDict_Greeks_Sim = _dctSimKeyToGreeksUpdID.Keys.ToList();
                                 foreach (string item in lstDict_Greeks_Sim)
                                 {
-                                    if (item.Contains(item2.BrokerId + "-" + item2.AccountId))
+                                    if (item.Contains(account.BrokerId + "-" + account.AccountId))
                                     {
                                         string temp = "";
                                         _dctSimKeyToGreeksUpdID.TryRemove(item, out temp);
@@ -248,30 +248,30 @@ namespace TCoreOrderService
                                 // Cached exercise, combination, closed-position, lock and monitor
                                 // reports for the account are discarded; the next query rebuilds
                                 // them.
-                                _exerciseDatas.TryRemove(item2.BrokerId + "-" + item2.AccountId, out list_old_ExerciseData);
+                                _exerciseDatas.TryRemove(account.BrokerId + "-" + account.AccountId, out list_old_ExerciseData);
                                 List<CombReportData> list_old_CombReportData;
-                                _combReportDatas.TryRemove(item2.BrokerId + "-" + item2.AccountId, out list_old_CombReportData);
+                                _combReportDatas.TryRemove(account.BrokerId + "-" + account.AccountId, out list_old_CombReportData);
                                 List<ClosedPositionData> list_old_ClosedPositionData;
-                                _closedPositionDatas.TryRemove(item2.BrokerId + "-" + item2.AccountId, out list_old_ClosedPositionData);
+                                _closedPositionDatas.TryRemove(account.BrokerId + "-" + account.AccountId, out list_old_ClosedPositionData);
                                 List<LockReportData> list_old_LockReportData;
-                                _lockReportDatas.TryRemove(item2.BrokerId + "-" + item2.AccountId, out list_old_LockReportData);
+                                _lockReportDatas.TryRemove(account.BrokerId + "-" + account.AccountId, out list_old_LockReportData);
                                 List<ReportMonitorData> list_old_ReportMonitorData;
-                                _reportMonitorDatas.TryRemove(item2.BrokerId + "-" + item2.AccountId, out list_old_ReportMonitorData);
+                                _reportMonitorDatas.TryRemove(account.BrokerId + "-" + account.AccountId, out list_old_ReportMonitorData);
                                 List<ReportMonitorAlert> list_old_ReportMonitorAlert;
-                                _reportMonitorAlerts.TryRemove(item2.BrokerId + "-" + item2.AccountId, out list_old_ReportMonitorAlert);
+                                _reportMonitorAlerts.TryRemove(account.BrokerId + "-" + account.AccountId, out list_old_ReportMonitorAlert);
 
                                 //清單移除掉下線Broker Id部位
                                 RemoveAccountPositionsCommand command1 = new RemoveAccountPositionsCommand()
                                 {
-                                    BrokerID = item2.BrokerId,
-                                    AccountID = item2.AccountId,
-                                    Exchange = item2.OrderExchange
+                                    BrokerID = account.BrokerId,
+                                    AccountID = account.AccountId,
+                                    Exchange = account.OrderExchange
                                 };
                                 // Positions are removed locally at once and the same command is
                                 // also queued on the work set under the account key, so consumers
                                 // clear their copies in order with later updates.
                                 RemovePositions(command1);
-                                string key1 = string.Format("{0}-{1}", item2.BrokerId, item2.AccountId);
+                                string key1 = string.Format("{0}-{1}", account.BrokerId, account.AccountId);
                                 //直接在這裡就清空這個Broker ID 所有部位
                                 _orderWorkSet.Feed(new PositionCommandWorkSetContext()
                                 {
@@ -282,14 +282,14 @@ namespace TCoreOrderService
                                 //清單移除掉下線Broker Id組合部位
                                 RemoveAccountCombPositionsCommand command2 = new RemoveAccountCombPositionsCommand()
                                 {
-                                    BrokerID = item2.BrokerId,
-                                    AccountID = item2.AccountId,
-                                    Exchange = item2.OrderExchange
+                                    BrokerID = account.BrokerId,
+                                    AccountID = account.AccountId,
+                                    Exchange = account.OrderExchange
                                 };
                                 // Combination positions are cleared the same way as plain
                                 // positions.
                                 RemoveCombPositions(command2);
-                                string key2 = string.Format("{0}-{1}", item2.BrokerId, item2.AccountId);
+                                string key2 = string.Format("{0}-{1}", account.BrokerId, account.AccountId);
                                 //直接在這裡就清空這個Broker ID 所有部位
                                 _orderWorkSet.Feed(new PositionCommandWorkSetContext()
                                 {
@@ -305,8 +305,8 @@ namespace TCoreOrderService
                                 {
                                     AccountUpdateCommand command = new AccountUpdateCommand()
                                     {
-                                        BrokerID = item2.BrokerId,
-                                        AccountID = item2.AccountId
+                                        BrokerID = account.BrokerId,
+                                        AccountID = account.AccountId
                                     };
                                     dicAccUptSimCmd.Add(key1, command);
                                 }

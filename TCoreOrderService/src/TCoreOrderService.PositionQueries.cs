@@ -322,24 +322,24 @@ namespace TCoreOrderService
                     // are skipped below. For "SF" the result is two TradingAccount entries with
                     // identical fields. This is the reason one broker account can appear several
                     // times in the list.
-                    string[] array2 = Regex.Split(item.AccountType, string.Empty);
-                    string text = item.GetStringItem("Agreements");
-                    string text2 = item.GetStringItem("AccNeedCheckSignDoc");
-                    string text3 = item.GetStringItem("AccEnableTouchOrder");
-                    string text4 = item.GetStringItem("BrokerGroup");
+                    string[] accountTypeCodes = Regex.Split(item.AccountType, string.Empty);
+                    string agreements = item.GetStringItem("Agreements");
+                    string accNeedCheckSignDoc = item.GetStringItem("AccNeedCheckSignDoc");
+                    string accEnableTouchOrder = item.GetStringItem("AccEnableTouchOrder");
+                    string brokerGroup = item.GetStringItem("BrokerGroup");
                     // 處理無基金公司群組ID的情況
-                    if (string.IsNullOrEmpty(text4))
+                    if (string.IsNullOrEmpty(brokerGroup))
                     {
-                        text4 = item.BrokerID;
+                        brokerGroup = item.BrokerID;
                     }
                     // Collapses "::" to ":" in the exchange list. An account whose exchange list
                     // is empty produces no TradingAccount at all.
                     string orderExchange = item.OrderExchange.Replace("::", ":");
                     if (!string.IsNullOrEmpty(orderExchange))
                     {
-                        foreach (string text5 in array2)
+                        foreach (string accountTypeCode in accountTypeCodes)
                         {
-                            if (!string.IsNullOrEmpty(text5))
+                            if (!string.IsNullOrEmpty(accountTypeCode))
                             {
                                 AccountGroupType accountGroupType = AccountGroupType.Normal;
                                 if (bGroup)
@@ -352,14 +352,14 @@ namespace TCoreOrderService
                                     AccountName = item.AccountName,
                                     AccountType = item.AccountType,
                                     BrokerId = item.BrokerID,
-                                    BrokerGroup = text4,
+                                    BrokerGroup = brokerGroup,
                                     BrokerName = item.BrokerName,
                                     LoginId = item.LoginID,
                                     OrderExchange = orderExchange,
                                     AccountGroupType = accountGroupType,
-                                    Agreements = text,
-                                    AccNeedCheckSignDoc = text2,
-                                    AccEnableTouchOrder = text3
+                                    Agreements = agreements,
+                                    AccNeedCheckSignDoc = accNeedCheckSignDoc,
+                                    AccEnableTouchOrder = accEnableTouchOrder
                                 };
 
                                 if (tradingAccount.AccountGroupType == AccountGroupType.Group)

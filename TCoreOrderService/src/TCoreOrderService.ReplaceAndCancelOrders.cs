@@ -49,13 +49,13 @@ namespace TCoreOrderService
                 {
                     arg.TimeInForce = num;
                 }
-                int num2 = _tradeApi.ReplaceOrder(arg);
-                _logManager.Debug("[ReplacePriceOrder] ReportID=" + ordData.ReportID + " OrderAction=" + ordData.OrderAction.ToString() + " OrderQty=" + ordData.OrderQty.ToString() + " ret=" + num2);
+                int result = _tradeApi.ReplaceOrder(arg);
+                _logManager.Debug("[ReplacePriceOrder] ReportID=" + ordData.ReportID + " OrderAction=" + ordData.OrderAction.ToString() + " OrderQty=" + ordData.OrderQty.ToString() + " ret=" + result);
                 // A negative return code is a rejection. It is logged and shown to the user in a
                 // modal dialog.
-                if (num2 < 0)
+                if (result < 0)
                 {
-                    string newOrderErrorMsg = Util.GetNewOrderErrorMsg(num2);
+                    string newOrderErrorMsg = Util.GetNewOrderErrorMsg(result);
                     Func.SystemLogger(LogStatus.ERROR, this, "[ReplacePriceOrder] error message = " + newOrderErrorMsg + " ReportID = " + arg.ReportID);
                     // The dialog is queued to the UI dispatcher with BeginInvoke because this
                     // method may run off the UI thread, and the caller does not wait for the user
@@ -94,11 +94,11 @@ namespace TCoreOrderService
                 {
                     nOPReplaceOrder.TimeInForce = num;
                 }
-                int num2 = _tradeApi.ReplaceOrder(nOPReplaceOrder);
-                _logManager.Debug("[ReplaceQtyOrder] ReportID=" + ordData.ReportID + " OrderAction=" + ordData.OrderAction.ToString() + " OrderQty=" + ordData.OrderQty.ToString() + " ret=" + num2);
-                if (num2 < 0)
+                int result = _tradeApi.ReplaceOrder(nOPReplaceOrder);
+                _logManager.Debug("[ReplaceQtyOrder] ReportID=" + ordData.ReportID + " OrderAction=" + ordData.OrderAction.ToString() + " OrderQty=" + ordData.OrderQty.ToString() + " ret=" + result);
+                if (result < 0)
                 {
-                    string newOrderErrorMsg = Util.GetNewOrderErrorMsg(num2);
+                    string newOrderErrorMsg = Util.GetNewOrderErrorMsg(result);
                     Func.SystemLogger(LogStatus.ERROR, this, "[ReplaceQtyOrder] error message = " + newOrderErrorMsg +" ReportID = "+nOPReplaceOrder.ReportID);
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)delegate
                     {
@@ -901,11 +901,11 @@ namespace TCoreOrderService
                     nOPReplaceOrder.TimeInForce = num;
 
                 }
-                int num2 = _tradeApi.ReplaceOrder(nOPReplaceOrder);
-                _logManager.Debug(this, "[ReplaceOrder] ReportID=" + nOPReplaceOrder.ReportID + " ReplaceExecType=" + nOPReplaceOrder.ReplaceExecType.ToString() + " OrderQty=" + nOPReplaceOrder.OrderQty.ToString() + " Price=" + nOPReplaceOrder.Price.ToString() + " StopPrice=" + nOPReplaceOrder.StopPrice.ToString() + " TimeInForce=" + nOPReplaceOrder.TimeInForce.ToString() + " TouchPrice=" + nOPReplaceOrder.TouchPrice + " TouchField=" + nOPReplaceOrder.TouchField.ToString() + " TouchCondition=" + nOPReplaceOrder.TouchCondition.ToString() + " ret=" + num2);
-                if (num2 < 0)
+                int result = _tradeApi.ReplaceOrder(nOPReplaceOrder);
+                _logManager.Debug(this, "[ReplaceOrder] ReportID=" + nOPReplaceOrder.ReportID + " ReplaceExecType=" + nOPReplaceOrder.ReplaceExecType.ToString() + " OrderQty=" + nOPReplaceOrder.OrderQty.ToString() + " Price=" + nOPReplaceOrder.Price.ToString() + " StopPrice=" + nOPReplaceOrder.StopPrice.ToString() + " TimeInForce=" + nOPReplaceOrder.TimeInForce.ToString() + " TouchPrice=" + nOPReplaceOrder.TouchPrice + " TouchField=" + nOPReplaceOrder.TouchField.ToString() + " TouchCondition=" + nOPReplaceOrder.TouchCondition.ToString() + " ret=" + result);
+                if (result < 0)
                 {
-                    string newOrderErrorMsg = Util.GetNewOrderErrorMsg(num2);
+                    string newOrderErrorMsg = Util.GetNewOrderErrorMsg(result);
                     Func.SystemLogger(LogStatus.ERROR, this, "[ReplaceOrder] error message = " + newOrderErrorMsg + " ReportID = " + nOPReplaceOrder.ReportID);
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)delegate
                     {
