@@ -21,9 +21,9 @@ namespace I4Framework
         }
 
         /// <summary>OnAccountUpdate's data kinds as the order app switches on them, each one its account filter queues
-        /// (083 ToggleButtons.2): 1, 31, 21, 12 as 023 names them; the combination positions 8 and 11 (023's CombPosition
-        /// kinds, the "8strLog"/"11strLog" of 083's case); 9 the margin rows (023's OnMarginUpdate); 10 the reply to the
-        /// position reload query 10 that ends its loading; 2 the summary; 99 the report reset 083 queues itself.</summary>
+        /// (Order's ToggleButtons): 1, 31, 21, 12 as TCoreOrderService names them; the combination positions 8 and 11 (TCoreOrderService's CombPosition
+        /// kinds, the "8strLog"/"11strLog" of Order's case); 9 the margin rows (TCoreOrderService's OnMarginUpdate); 10 the reply to the
+        /// position reload query 10 that ends its loading; 2 the summary; 99 the report reset Order queues itself.</summary>
         public const int ACCOUNT_DATA_TYPE_ACCOUNT = 1, ACCOUNT_DATA_TYPE_POSITION = 8, ACCOUNT_DATA_TYPE_CLOSED_POSITION = 12,
             ACCOUNT_DATA_TYPE_EXERCISE_STATUS = 21, ACCOUNT_DATA_TYPE_GROUP_ACCOUNT = 31, ACCOUNT_DATA_TYPE_BALANCE = 9,
             ACCOUNT_DATA_TYPE_BALANCE_QUERY = 10, ACCOUNT_DATA_TYPE_SUMMARY = 2, ACCOUNT_DATA_TYPE_POSITION_QUERY = 11,
@@ -87,7 +87,7 @@ namespace I4Framework
             public const int BUY = 1, Buy = 1, SELL = 2, Sell = 2;
         }
 
-        /// <summary>What a trade-alert item asks the account API to do with the entry: 066 writes 1 to add and 3 to delete.</summary>
+        /// <summary>What a trade-alert item asks the account API to do with the entry: APPManager writes 1 to add and 3 to delete.</summary>
         public enum ACTION
         {
             LAST_OR_INSERT = 1, DELETE = 3
