@@ -3,7 +3,7 @@ namespace TCoreAPI
     /// <summary>Replies of the trading core's history queries.</summary>
     public class CommDataTransRespond
     {
-        /// <summary>The dialog codes a query reply maps to (025's view model: "ERROR:-300" unsupported, "-400" timed out,
+        /// <summary>The dialog codes a query reply maps to (QueryHistoryOrder's view model: "ERROR:-300" unsupported, "-400" timed out,
         /// "0" no response, "-500" not implemented).</summary>
         public enum QhRespEnum
         {

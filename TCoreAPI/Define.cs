@@ -34,7 +34,7 @@ namespace TCoreAPI.Define
     }
 
     /// <summary>Message types of the quote API's command callback: 2 carries the connection state (code 1 connected, 0
-    /// disconnected), as the first-commit handlers (011, 066, 075, 086) read it.</summary>
+    /// disconnected), as the handlers of NewOrderBox, APPManager, OptionTrader and ChartSetting read it.</summary>
     public enum TopicMsgType
     {
         Type_OnCommand = 2

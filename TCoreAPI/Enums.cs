@@ -67,7 +67,7 @@ namespace TCoreAPI
 
 namespace TCoreAPI.Enums
 {
-    /// <summary>Message types of the quote API's command callback: 2 the connection state, as 011, 066, 075 and 086 read it.</summary>
+    /// <summary>Message types of the quote API's command callback: 2 the connection state, as NewOrderBox, APPManager, OptionTrader and ChartSetting read it.</summary>
     public enum TCoreQuoteDLLEventType
     {
         EVT_CONNECTIONSTATUS = 2,

@@ -50,7 +50,7 @@ namespace FrontEnd.Tests.TCoreAPI
             Assert.Equal(new[] { 0.05m, 0.05m }, Util.GetPriceTickSize2("TC.F.SGX.CN.202312", 10m));
             Assert.Equal(10m, Util.GetPriceByTick("TC.F.XXX.NONE.202312", 10m, 2));
 
-            // 011 OrderBox: the mid of the displayed bid and ask, on the last trade's side of a tick.
+            // NewOrderBox's OrderBox: the mid of the displayed bid and ask, on the last trade's side of a tick.
             Assert.Equal("100.25", Util.CalcMidPrice("TC.F.CME.NQ.202312", "100.00", "100.50", "100.50"));
             Assert.Equal("100.25", Util.CalcMidPrice("TC.F.CME.NQ.202312", "100.00", "100.25", "100.25"));
             Assert.Equal("100.00", Util.CalcMidPrice("TC.F.CME.NQ.202312", "100.00", "100.25", "100.00"));
@@ -77,7 +77,7 @@ namespace FrontEnd.Tests.TCoreAPI
         [Fact]
         public void SymbolLookupSplitsTheCoresAnswerIntoEntries()
         {
-            // 088 RenneTix: the first entry is the total count, then "symbol,name" entries.
+            // RenneTix: the first entry is the total count, then "symbol,name" entries.
             TCQuoteAPIEx.FeedReferenceData("SymbolLookup", "2|TC.F.TWF.TXF.202312,TXF Dec|TC.F.TWF.TXF.202401,TXF Jan", 0, "1||50||TXF");
             List<string> entries = Quote.SymbolLookup(new TCQuoteAPIEx(), 0, "1||50||TXF");
             Assert.Equal(new[] { "2", "TC.F.TWF.TXF.202312,TXF Dec", "TC.F.TWF.TXF.202401,TXF Jan" }, entries);
@@ -87,7 +87,7 @@ namespace FrontEnd.Tests.TCoreAPI
         [Fact]
         public void DisplayedPriceGoesBackToTheCoresLongForm()
         {
-            // 083 Common: long p = Util.ConvertToTrade(Symbol, Price); prices are scaled by 10^10.
+            // Order's Common: long p = Util.ConvertToTrade(Symbol, Price); prices are scaled by 10^10.
             Assert.Equal(45012500000000L, Util.ConvertToTrade("TC.F.CME.ES.202312", "4501.25"));
             Assert.Equal(long.MinValue, Util.ConvertToTrade("TC.F.CME.ES.202312", "-"));
             Assert.Equal("4501.250", Util.ConvertToDisplay2("TC.F.CME.ES.202312", 45012500000000L, true, 3));
