@@ -1,4 +1,4 @@
-// M2TimePicker: the program's date and time picker that 043 (TimelineChartView) and 078 (assembly=M2TimePicker) open.
+// M2TimePicker: the program's date and time picker that M2UIControl (TimelineChartView) and VolatilityTrend2 (assembly=M2TimePicker) open.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
