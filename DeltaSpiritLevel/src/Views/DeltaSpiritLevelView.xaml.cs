@@ -1429,94 +1429,94 @@ namespace DeltaSpiritLevel.Views
         {
             try
             {
-                List<int> list = new List<int>();
-                List<int> list2 = new List<int>();
-                foreach (object obj in this.dataGrid_PL.Columns)
+                List<int> plVisible = new List<int>();
+                List<int> plIndex = new List<int>();
+                foreach (object column in this.dataGrid_PL.Columns)
                 {
-                    DataGridTextColumn dataGridTextColumn = obj as DataGridTextColumn;
+                    DataGridTextColumn dataGridTextColumn = column as DataGridTextColumn;
                     if (dataGridTextColumn != null)
                     {
-                        list.Add((dataGridTextColumn.Visibility == Visibility.Visible) ? 1 : 0);
-                        list2.Add(dataGridTextColumn.DisplayIndex);
+                        plVisible.Add((dataGridTextColumn.Visibility == Visibility.Visible) ? 1 : 0);
+                        plIndex.Add(dataGridTextColumn.DisplayIndex);
                     }
                     else
                     {
-                        DataGridTemplateColumn dataGridTemplateColumn = obj as DataGridTemplateColumn;
+                        DataGridTemplateColumn dataGridTemplateColumn = column as DataGridTemplateColumn;
                         if (dataGridTemplateColumn != null)
                         {
-                            list.Add((dataGridTemplateColumn.Visibility == Visibility.Visible) ? 1 : 0);
-                            list2.Add(dataGridTemplateColumn.DisplayIndex);
+                            plVisible.Add((dataGridTemplateColumn.Visibility == Visibility.Visible) ? 1 : 0);
+                            plIndex.Add(dataGridTemplateColumn.DisplayIndex);
                         }
                     }
                 }
-                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_PL", string.Join<int>(",", list.ToArray()), this.m_strFile, "utf-8");
-                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_PL", string.Join<int>(",", list2.ToArray()), this.m_strFile, "utf-8");
-                List<int> list3 = new List<int>();
-                List<int> list4 = new List<int>();
-                foreach (object obj2 in this.dataGrid_greeks.Columns)
+                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_PL", string.Join<int>(",", plVisible.ToArray()), this.m_strFile, "utf-8");
+                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_PL", string.Join<int>(",", plIndex.ToArray()), this.m_strFile, "utf-8");
+                List<int> greeksVisible = new List<int>();
+                List<int> greeksIndex = new List<int>();
+                foreach (object column in this.dataGrid_greeks.Columns)
                 {
-                    DataGridTextColumn dataGridTextColumn2 = obj2 as DataGridTextColumn;
-                    if (dataGridTextColumn2 != null)
+                    DataGridTextColumn dataGridTextColumn = column as DataGridTextColumn;
+                    if (dataGridTextColumn != null)
                     {
-                        list3.Add((dataGridTextColumn2.Visibility == Visibility.Visible) ? 1 : 0);
-                        list4.Add(dataGridTextColumn2.DisplayIndex);
+                        greeksVisible.Add((dataGridTextColumn.Visibility == Visibility.Visible) ? 1 : 0);
+                        greeksIndex.Add(dataGridTextColumn.DisplayIndex);
                     }
                     else
                     {
-                        DataGridTemplateColumn dataGridTemplateColumn2 = obj2 as DataGridTemplateColumn;
-                        if (dataGridTemplateColumn2 != null)
+                        DataGridTemplateColumn dataGridTemplateColumn = column as DataGridTemplateColumn;
+                        if (dataGridTemplateColumn != null)
                         {
-                            list3.Add((dataGridTemplateColumn2.Visibility == Visibility.Visible) ? 1 : 0);
-                            list4.Add(dataGridTemplateColumn2.DisplayIndex);
+                            greeksVisible.Add((dataGridTemplateColumn.Visibility == Visibility.Visible) ? 1 : 0);
+                            greeksIndex.Add(dataGridTemplateColumn.DisplayIndex);
                         }
                     }
                 }
-                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_Greeks", string.Join<int>(",", list3.ToArray()), this.m_strFile, "utf-8");
-                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_Greeks", string.Join<int>(",", list4.ToArray()), this.m_strFile, "utf-8");
-                List<int> list5 = new List<int>();
-                List<int> list6 = new List<int>();
-                foreach (object obj3 in this.dataGrid_underlying.Columns)
+                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_Greeks", string.Join<int>(",", greeksVisible.ToArray()), this.m_strFile, "utf-8");
+                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_Greeks", string.Join<int>(",", greeksIndex.ToArray()), this.m_strFile, "utf-8");
+                List<int> underlyingVisible = new List<int>();
+                List<int> underlyingIndex = new List<int>();
+                foreach (object column in this.dataGrid_underlying.Columns)
                 {
-                    DataGridTextColumn dataGridTextColumn3 = obj3 as DataGridTextColumn;
-                    if (dataGridTextColumn3 != null)
+                    DataGridTextColumn dataGridTextColumn = column as DataGridTextColumn;
+                    if (dataGridTextColumn != null)
                     {
-                        list5.Add((dataGridTextColumn3.Visibility == Visibility.Visible) ? 1 : 0);
-                        list6.Add(dataGridTextColumn3.DisplayIndex);
+                        underlyingVisible.Add((dataGridTextColumn.Visibility == Visibility.Visible) ? 1 : 0);
+                        underlyingIndex.Add(dataGridTextColumn.DisplayIndex);
                     }
                     else
                     {
-                        DataGridTemplateColumn dataGridTemplateColumn3 = obj3 as DataGridTemplateColumn;
-                        if (dataGridTemplateColumn3 != null)
+                        DataGridTemplateColumn dataGridTemplateColumn = column as DataGridTemplateColumn;
+                        if (dataGridTemplateColumn != null)
                         {
-                            list5.Add((dataGridTemplateColumn3.Visibility == Visibility.Visible) ? 1 : 0);
-                            list6.Add(dataGridTemplateColumn3.DisplayIndex);
+                            underlyingVisible.Add((dataGridTemplateColumn.Visibility == Visibility.Visible) ? 1 : 0);
+                            underlyingIndex.Add(dataGridTemplateColumn.DisplayIndex);
                         }
                     }
                 }
-                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_Underlying", string.Join<int>(",", list5.ToArray()), this.m_strFile, "utf-8");
-                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_Underlying", string.Join<int>(",", list6.ToArray()), this.m_strFile, "utf-8");
-                List<int> list7 = new List<int>();
-                List<int> list8 = new List<int>();
-                foreach (object obj4 in this.dataGrid_Call.Columns)
+                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_Underlying", string.Join<int>(",", underlyingVisible.ToArray()), this.m_strFile, "utf-8");
+                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_Underlying", string.Join<int>(",", underlyingIndex.ToArray()), this.m_strFile, "utf-8");
+                List<int> callVisible = new List<int>();
+                List<int> callIndex = new List<int>();
+                foreach (object column in this.dataGrid_Call.Columns)
                 {
-                    DataGridTextColumn dataGridTextColumn4 = obj4 as DataGridTextColumn;
-                    if (dataGridTextColumn4 != null)
+                    DataGridTextColumn dataGridTextColumn = column as DataGridTextColumn;
+                    if (dataGridTextColumn != null)
                     {
-                        list7.Add((dataGridTextColumn4.Visibility == Visibility.Visible) ? 1 : 0);
-                        list8.Add(dataGridTextColumn4.DisplayIndex);
+                        callVisible.Add((dataGridTextColumn.Visibility == Visibility.Visible) ? 1 : 0);
+                        callIndex.Add(dataGridTextColumn.DisplayIndex);
                     }
                     else
                     {
-                        DataGridTemplateColumn dataGridTemplateColumn4 = obj4 as DataGridTemplateColumn;
-                        if (dataGridTemplateColumn4 != null)
+                        DataGridTemplateColumn dataGridTemplateColumn = column as DataGridTemplateColumn;
+                        if (dataGridTemplateColumn != null)
                         {
-                            list7.Add((dataGridTemplateColumn4.Visibility == Visibility.Visible) ? 1 : 0);
-                            list8.Add(dataGridTemplateColumn4.DisplayIndex);
+                            callVisible.Add((dataGridTemplateColumn.Visibility == Visibility.Visible) ? 1 : 0);
+                            callIndex.Add(dataGridTemplateColumn.DisplayIndex);
                         }
                     }
                 }
-                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_Call", string.Join<int>(",", list7.ToArray()), this.m_strFile, "utf-8");
-                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_Call", string.Join<int>(",", list8.ToArray()), this.m_strFile, "utf-8");
+                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_Call", string.Join<int>(",", callVisible.ToArray()), this.m_strFile, "utf-8");
+                Util.WriteString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_Call", string.Join<int>(",", callIndex.ToArray()), this.m_strFile, "utf-8");
             }
             catch (Exception ex)
             {
@@ -1537,38 +1537,36 @@ namespace DeltaSpiritLevel.Views
             try
             {
                 this.dataGrid_PL.ColumnDisplayIndexChanged -= this.Datagrid_ColumnDisplayIndexChanged;
-                string text = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_PL", "", this.m_strFile, "utf-8");
-                string text2 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_PL", "", this.m_strFile, "utf-8");
-                if (text != "")
+                string plVisibleSetting = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_PL", "", this.m_strFile, "utf-8");
+                string plIndexSetting = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_PL", "", this.m_strFile, "utf-8");
+                if (plVisibleSetting != "")
                 {
-                    string[] array = text.Split(new char[]
+                    string[] plVisibleFlags = plVisibleSetting.Split(new char[]
                     {
                 ','
                     });
-                    List<string> list = new List<string>(array);
+                    List<string> plVisible = new List<string>(plVisibleFlags);
                     // Columns added since the last save are appended hidden, and their indices
                     // continue from the saved count. For example, with 3 saved columns and 5 in
                     // the grid, "0,0" is added to the flags and ",3,4" to the index list.
-                    if (list.Count < this.dataGrid_PL.Columns.Count)
+                    if (plVisible.Count < this.dataGrid_PL.Columns.Count)
                     {
-                        for (int i = 1; i <= this.dataGrid_PL.Columns.Count - array.Length; i++)
+                        for (int i = 1; i <= this.dataGrid_PL.Columns.Count - plVisibleFlags.Length; i++)
                         {
-                            list.Add("0");
-                            string text3 = text2;
-                            string text4 = ",";
-                            int num = i + array.Length - 1;
-                            text2 = text3 + text4 + num.ToString();
+                            plVisible.Add("0");
+                            int addedIndex = i + plVisibleFlags.Length - 1;
+                            plIndexSetting = plIndexSetting + "," + addedIndex.ToString();
                         }
                     }
-                    foreach (object obj in this.dataGrid_PL.Columns)
+                    foreach (object column in this.dataGrid_PL.Columns)
                     {
-                        DataGridTextColumn dataGridTextColumn = obj as DataGridTextColumn;
+                        DataGridTextColumn dataGridTextColumn = column as DataGridTextColumn;
                         if (dataGridTextColumn != null)
                         {
-                            int num2 = this.dataGrid_PL.Columns.IndexOf(dataGridTextColumn);
-                            if (list.Count > num2)
+                            int columnIndex = this.dataGrid_PL.Columns.IndexOf(dataGridTextColumn);
+                            if (plVisible.Count > columnIndex)
                             {
-                                if (list[num2] == "0")
+                                if (plVisible[columnIndex] == "0")
                                 {
                                     dataGridTextColumn.Visibility = Visibility.Collapsed;
                                 }
@@ -1580,9 +1578,9 @@ namespace DeltaSpiritLevel.Views
                         }
                     }
                 }
-                if (text2 != "")
+                if (plIndexSetting != "")
                 {
-                    string[] array2 = text2.Split(new char[]
+                    string[] plIndexes = plIndexSetting.Split(new char[]
                     {
                 ','
                     });
@@ -1592,199 +1590,195 @@ namespace DeltaSpiritLevel.Views
                     // position 0, column 2 to position 1, column 0 to position 2. A non-numeric
                     // entry or an index past the end throws, which ends the whole restore in the
                     // outer catch.
-                    int[] array3 = new int[array2.Length];
-                    for (int j = 0; j < array2.Length; j++)
+                    int[] columnAtPosition = new int[plIndexes.Length];
+                    for (int j = 0; j < plIndexes.Length; j++)
                     {
-                        array3[int.Parse(array2[j])] = j;
+                        columnAtPosition[int.Parse(plIndexes[j])] = j;
                     }
-                    for (int k = 0; k < array3.Length; k++)
+                    for (int k = 0; k < columnAtPosition.Length; k++)
                     {
-                        if (this.dataGrid_PL.Columns.Count > array3[k])
+                        if (this.dataGrid_PL.Columns.Count > columnAtPosition[k])
                         {
-                            this.dataGrid_PL.Columns[array3[k]].DisplayIndex = k;
+                            this.dataGrid_PL.Columns[columnAtPosition[k]].DisplayIndex = k;
                         }
                     }
                 }
                 this.dataGrid_PL.ColumnDisplayIndexChanged += this.Datagrid_ColumnDisplayIndexChanged;
                 this.dataGrid_greeks.ColumnDisplayIndexChanged -= this.Datagrid_ColumnDisplayIndexChanged;
-                string text5 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_Greeks", "", this.m_strFile, "utf-8");
-                string text6 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_Greeks", "", this.m_strFile, "utf-8");
-                if (text5 != "")
+                string greeksVisibleSetting = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_Greeks", "", this.m_strFile, "utf-8");
+                string greeksIndexSetting = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_Greeks", "", this.m_strFile, "utf-8");
+                if (greeksVisibleSetting != "")
                 {
-                    string[] array4 = text5.Split(new char[]
+                    string[] greeksVisibleFlags = greeksVisibleSetting.Split(new char[]
                     {
                 ','
                     });
-                    List<string> list2 = new List<string>(array4);
-                    if (list2.Count < this.dataGrid_greeks.Columns.Count)
+                    List<string> greeksVisible = new List<string>(greeksVisibleFlags);
+                    if (greeksVisible.Count < this.dataGrid_greeks.Columns.Count)
                     {
-                        for (int l = 1; l <= this.dataGrid_greeks.Columns.Count - array4.Length; l++)
+                        for (int l = 1; l <= this.dataGrid_greeks.Columns.Count - greeksVisibleFlags.Length; l++)
                         {
-                            list2.Add("0");
-                            string text7 = text6;
-                            string text8 = ",";
-                            int num = l + array4.Length - 1;
-                            text6 = text7 + text8 + num.ToString();
+                            greeksVisible.Add("0");
+                            int addedIndex = l + greeksVisibleFlags.Length - 1;
+                            greeksIndexSetting = greeksIndexSetting + "," + addedIndex.ToString();
                         }
                     }
-                    foreach (object obj2 in this.dataGrid_greeks.Columns)
+                    foreach (object column in this.dataGrid_greeks.Columns)
                     {
-                        DataGridTextColumn dataGridTextColumn2 = obj2 as DataGridTextColumn;
-                        if (dataGridTextColumn2 != null)
+                        DataGridTextColumn dataGridTextColumn = column as DataGridTextColumn;
+                        if (dataGridTextColumn != null)
                         {
-                            int num3 = this.dataGrid_greeks.Columns.IndexOf(dataGridTextColumn2);
-                            if (list2.Count > num3)
+                            int columnIndex = this.dataGrid_greeks.Columns.IndexOf(dataGridTextColumn);
+                            if (greeksVisible.Count > columnIndex)
                             {
-                                if (list2[num3] == "0")
+                                if (greeksVisible[columnIndex] == "0")
                                 {
-                                    dataGridTextColumn2.Visibility = Visibility.Collapsed;
+                                    dataGridTextColumn.Visibility = Visibility.Collapsed;
                                 }
                                 else
                                 {
-                                    dataGridTextColumn2.Visibility = Visibility.Visible;
+                                    dataGridTextColumn.Visibility = Visibility.Visible;
                                 }
                             }
                         }
                     }
                 }
-                if (text6 != "")
+                if (greeksIndexSetting != "")
                 {
-                    string[] array5 = text6.Split(new char[]
+                    string[] greeksIndexes = greeksIndexSetting.Split(new char[]
                     {
                 ','
                     });
-                    int[] array6 = new int[array5.Length];
-                    for (int m = 0; m < array5.Length; m++)
+                    int[] columnAtPosition = new int[greeksIndexes.Length];
+                    for (int m = 0; m < greeksIndexes.Length; m++)
                     {
-                        array6[int.Parse(array5[m])] = m;
+                        columnAtPosition[int.Parse(greeksIndexes[m])] = m;
                     }
-                    for (int n = 0; n < array6.Length; n++)
+                    for (int n = 0; n < columnAtPosition.Length; n++)
                     {
-                        if (this.dataGrid_greeks.Columns.Count > array6[n])
+                        if (this.dataGrid_greeks.Columns.Count > columnAtPosition[n])
                         {
-                            this.dataGrid_greeks.Columns[array6[n]].DisplayIndex = n;
+                            this.dataGrid_greeks.Columns[columnAtPosition[n]].DisplayIndex = n;
                         }
                     }
                 }
                 this.dataGrid_greeks.ColumnDisplayIndexChanged += this.Datagrid_ColumnDisplayIndexChanged;
                 this.dataGrid_greeks.ColumnDisplayIndexChanged += this.Datagrid_ColumnDisplayIndexChanged;
                 this.dataGrid_underlying.ColumnDisplayIndexChanged -= this.Datagrid_ColumnDisplayIndexChanged;
-                string text9 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_Underlying", "", this.m_strFile, "utf-8");
-                string text10 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_Underlying", "", this.m_strFile, "utf-8");
-                if (text9 != "")
+                string underlyingVisibleSetting = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_Underlying", "", this.m_strFile, "utf-8");
+                string underlyingIndexSetting = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_Underlying", "", this.m_strFile, "utf-8");
+                if (underlyingVisibleSetting != "")
                 {
-                    string[] array7 = text9.Split(new char[]
+                    string[] underlyingVisibleFlags = underlyingVisibleSetting.Split(new char[]
                     {
                 ','
                     });
-                    List<string> list3 = new List<string>(array7);
-                    if (list3.Count < this.dataGrid_underlying.Columns.Count)
+                    List<string> underlyingVisible = new List<string>(underlyingVisibleFlags);
+                    if (underlyingVisible.Count < this.dataGrid_underlying.Columns.Count)
                     {
-                        for (int num4 = 1; num4 <= this.dataGrid_underlying.Columns.Count - array7.Length; num4++)
+                        for (int i = 1; i <= this.dataGrid_underlying.Columns.Count - underlyingVisibleFlags.Length; i++)
                         {
-                            list3.Add("0");
-                            string text11 = text10;
-                            string text12 = ",";
-                            int num = num4 + array7.Length - 1;
-                            text10 = text11 + text12 + num.ToString();
+                            underlyingVisible.Add("0");
+                            int addedIndex = i + underlyingVisibleFlags.Length - 1;
+                            underlyingIndexSetting = underlyingIndexSetting + "," + addedIndex.ToString();
                         }
                     }
-                    foreach (object obj3 in this.dataGrid_underlying.Columns)
+                    foreach (object column in this.dataGrid_underlying.Columns)
                     {
-                        DataGridTextColumn dataGridTextColumn3 = obj3 as DataGridTextColumn;
-                        if (dataGridTextColumn3 != null)
+                        DataGridTextColumn dataGridTextColumn = column as DataGridTextColumn;
+                        if (dataGridTextColumn != null)
                         {
-                            int num5 = this.dataGrid_underlying.Columns.IndexOf(dataGridTextColumn3);
-                            if (list3.Count > num5)
+                            int columnIndex = this.dataGrid_underlying.Columns.IndexOf(dataGridTextColumn);
+                            if (underlyingVisible.Count > columnIndex)
                             {
-                                if (list3[num5] == "0")
+                                if (underlyingVisible[columnIndex] == "0")
                                 {
-                                    dataGridTextColumn3.Visibility = Visibility.Collapsed;
+                                    dataGridTextColumn.Visibility = Visibility.Collapsed;
                                 }
                                 else
                                 {
-                                    dataGridTextColumn3.Visibility = Visibility.Visible;
+                                    dataGridTextColumn.Visibility = Visibility.Visible;
                                 }
                             }
                         }
                     }
                 }
-                if (text10 != "")
+                if (underlyingIndexSetting != "")
                 {
-                    string[] array8 = text10.Split(new char[]
+                    string[] underlyingIndexes = underlyingIndexSetting.Split(new char[]
                     {
                 ','
                     });
-                    int[] array9 = new int[array8.Length];
-                    for (int num6 = 0; num6 < array8.Length; num6++)
+                    int[] columnAtPosition = new int[underlyingIndexes.Length];
+                    for (int j = 0; j < underlyingIndexes.Length; j++)
                     {
-                        array9[int.Parse(array8[num6])] = num6;
+                        columnAtPosition[int.Parse(underlyingIndexes[j])] = j;
                     }
-                    for (int num7 = 0; num7 < array9.Length; num7++)
+                    for (int k = 0; k < columnAtPosition.Length; k++)
                     {
-                        if (this.dataGrid_underlying.Columns.Count > array9[num7])
+                        if (this.dataGrid_underlying.Columns.Count > columnAtPosition[k])
                         {
-                            this.dataGrid_underlying.Columns[array9[num7]].DisplayIndex = num7;
+                            this.dataGrid_underlying.Columns[columnAtPosition[k]].DisplayIndex = k;
                         }
                     }
                 }
                 this.dataGrid_underlying.ColumnDisplayIndexChanged += this.Datagrid_ColumnDisplayIndexChanged;
                 this.dataGrid_underlying.ColumnDisplayIndexChanged += this.Datagrid_ColumnDisplayIndexChanged;
                 this.dataGrid_Call.ColumnDisplayIndexChanged -= this.Datagrid_ColumnDisplayIndexChanged;
-                string text13 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_Call", "", this.m_strFile, "utf-8");
-                string text14 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_Call", "", this.m_strFile, "utf-8");
-                if (text13 != "")
+                string callVisibleSetting = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnVisible_Call", "", this.m_strFile, "utf-8");
+                string callIndexSetting = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_DetailColumnIndex_Call", "", this.m_strFile, "utf-8");
+                if (callVisibleSetting != "")
                 {
-                    string[] array10 = text13.Split(new char[]
+                    string[] callVisibleFlags = callVisibleSetting.Split(new char[]
                     {
                 ','
                     });
-                    List<string> list4 = new List<string>(array10);
-                    if (list4.Count < this.dataGrid_Call.Columns.Count)
+                    List<string> callVisible = new List<string>(callVisibleFlags);
+                    if (callVisible.Count < this.dataGrid_Call.Columns.Count)
                     {
                         // For the call grid only the flags are padded; the index list is used as
                         // saved.
-                        for (int num8 = 1; num8 <= this.dataGrid_Call.Columns.Count - array10.Length; num8++)
+                        for (int i = 1; i <= this.dataGrid_Call.Columns.Count - callVisibleFlags.Length; i++)
                         {
-                            list4.Add("0");
+                            callVisible.Add("0");
                         }
                     }
-                    foreach (object obj4 in this.dataGrid_Call.Columns)
+                    foreach (object column in this.dataGrid_Call.Columns)
                     {
-                        DataGridTextColumn dataGridTextColumn4 = obj4 as DataGridTextColumn;
-                        if (dataGridTextColumn4 != null)
+                        DataGridTextColumn dataGridTextColumn = column as DataGridTextColumn;
+                        if (dataGridTextColumn != null)
                         {
-                            int num9 = this.dataGrid_Call.Columns.IndexOf(dataGridTextColumn4);
-                            if (list4.Count > num9)
+                            int columnIndex = this.dataGrid_Call.Columns.IndexOf(dataGridTextColumn);
+                            if (callVisible.Count > columnIndex)
                             {
-                                if (list4[num9] == "0")
+                                if (callVisible[columnIndex] == "0")
                                 {
-                                    dataGridTextColumn4.Visibility = Visibility.Collapsed;
+                                    dataGridTextColumn.Visibility = Visibility.Collapsed;
                                 }
                                 else
                                 {
-                                    dataGridTextColumn4.Visibility = Visibility.Visible;
+                                    dataGridTextColumn.Visibility = Visibility.Visible;
                                 }
                             }
                         }
                     }
                 }
-                if (text14 != "")
+                if (callIndexSetting != "")
                 {
-                    string[] array11 = text14.Split(new char[]
+                    string[] callIndexes = callIndexSetting.Split(new char[]
                     {
                 ','
                     });
-                    int[] array12 = new int[array11.Length];
-                    for (int num10 = 0; num10 < array11.Length; num10++)
+                    int[] columnAtPosition = new int[callIndexes.Length];
+                    for (int j = 0; j < callIndexes.Length; j++)
                     {
-                        array12[int.Parse(array11[num10])] = num10;
+                        columnAtPosition[int.Parse(callIndexes[j])] = j;
                     }
-                    for (int num11 = 0; num11 < array12.Length; num11++)
+                    for (int k = 0; k < columnAtPosition.Length; k++)
                     {
-                        if (this.dataGrid_Call.Columns.Count > array12[num11])
+                        if (this.dataGrid_Call.Columns.Count > columnAtPosition[k])
                         {
-                            this.dataGrid_Call.Columns[array12[num11]].DisplayIndex = num11;
+                            this.dataGrid_Call.Columns[columnAtPosition[k]].DisplayIndex = k;
                         }
                     }
                     // The put grid takes its order from the call grid, mirrored.
@@ -1797,30 +1791,30 @@ namespace DeltaSpiritLevel.Views
                 // entry only skips that grid.
                 try
                 {
-                    string[] array13 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_UserColumnSetting_PL", "", this.m_strFile, "utf-8").Split(new char[]
+                    string[] plOverrides = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_UserColumnSetting_PL", "", this.m_strFile, "utf-8").Split(new char[]
                     {
                 ','
                     });
-                    foreach (string text15 in array13)
+                    foreach (string entry in plOverrides)
                     {
-                        string[] array14 = text15.Split(new char[]
+                        string[] headerAndValue = entry.Split(new char[]
                         {
                     ':'
                         });
-                        foreach (object obj5 in this.dataGrid_PL.Columns)
+                        foreach (object column in this.dataGrid_PL.Columns)
                         {
-                            DataGridTextColumn dataGridTextColumn5 = obj5 as DataGridTextColumn;
-                            if (dataGridTextColumn5 != null && dataGridTextColumn5.Header.ToString() == array14[0])
+                            DataGridTextColumn dataGridTextColumn = column as DataGridTextColumn;
+                            if (dataGridTextColumn != null && dataGridTextColumn.Header.ToString() == headerAndValue[0])
                             {
-                                if (array14[1] == "True")
+                                if (headerAndValue[1] == "True")
                                 {
-                                    dataGridTextColumn5.Visibility = Visibility.Visible;
+                                    dataGridTextColumn.Visibility = Visibility.Visible;
                                 }
                                 else
                                 {
-                                    if (array14[1] == "False")
+                                    if (headerAndValue[1] == "False")
                                     {
-                                        dataGridTextColumn5.Visibility = Visibility.Collapsed;
+                                        dataGridTextColumn.Visibility = Visibility.Collapsed;
                                     }
                                 }
                             }
@@ -1833,120 +1827,120 @@ namespace DeltaSpiritLevel.Views
                 }
                 try
                 {
-                    string[] array15 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_UserColumnSetting_Greeks", "", this.m_strFile, "utf-8").Split(new char[]
+                    string[] greeksOverrides = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_UserColumnSetting_Greeks", "", this.m_strFile, "utf-8").Split(new char[]
                     {
                 ','
                     });
-                    foreach (string text16 in array15)
+                    foreach (string entry in greeksOverrides)
                     {
-                        string[] array16 = text16.Split(new char[]
+                        string[] headerAndValue = entry.Split(new char[]
                         {
                     ':'
                         });
-                        foreach (object obj6 in this.dataGrid_greeks.Columns)
+                        foreach (object column in this.dataGrid_greeks.Columns)
                         {
-                            DataGridTextColumn dataGridTextColumn6 = obj6 as DataGridTextColumn;
-                            if (dataGridTextColumn6 != null && dataGridTextColumn6.Header.ToString() == array16[0])
+                            DataGridTextColumn dataGridTextColumn = column as DataGridTextColumn;
+                            if (dataGridTextColumn != null && dataGridTextColumn.Header.ToString() == headerAndValue[0])
                             {
-                                if (array16[1] == "True")
+                                if (headerAndValue[1] == "True")
                                 {
-                                    dataGridTextColumn6.Visibility = Visibility.Visible;
+                                    dataGridTextColumn.Visibility = Visibility.Visible;
                                 }
                                 else
                                 {
-                                    if (array16[1] == "False")
+                                    if (headerAndValue[1] == "False")
                                     {
-                                        dataGridTextColumn6.Visibility = Visibility.Collapsed;
+                                        dataGridTextColumn.Visibility = Visibility.Collapsed;
                                     }
                                 }
                             }
                         }
                     }
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    Logger.Exception(this, ex2);
+                    Logger.Exception(this, ex);
                 }
                 try
                 {
-                    string[] array17 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_UserColumnSetting_Underlying", "", this.m_strFile, "utf-8").Split(new char[]
+                    string[] underlyingOverrides = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_UserColumnSetting_Underlying", "", this.m_strFile, "utf-8").Split(new char[]
                     {
                 ','
                     });
-                    foreach (string text17 in array17)
+                    foreach (string entry in underlyingOverrides)
                     {
-                        string[] array18 = text17.Split(new char[]
+                        string[] headerAndValue = entry.Split(new char[]
                         {
                     ':'
                         });
-                        foreach (object obj7 in this.dataGrid_underlying.Columns)
+                        foreach (object column in this.dataGrid_underlying.Columns)
                         {
-                            DataGridTextColumn dataGridTextColumn7 = obj7 as DataGridTextColumn;
-                            if (dataGridTextColumn7 != null && dataGridTextColumn7.Header.ToString() == array18[0])
+                            DataGridTextColumn dataGridTextColumn = column as DataGridTextColumn;
+                            if (dataGridTextColumn != null && dataGridTextColumn.Header.ToString() == headerAndValue[0])
                             {
-                                if (array18[1] == "True")
+                                if (headerAndValue[1] == "True")
                                 {
-                                    dataGridTextColumn7.Visibility = Visibility.Visible;
+                                    dataGridTextColumn.Visibility = Visibility.Visible;
                                 }
                                 else
                                 {
-                                    if (array18[1] == "False")
+                                    if (headerAndValue[1] == "False")
                                     {
-                                        dataGridTextColumn7.Visibility = Visibility.Collapsed;
+                                        dataGridTextColumn.Visibility = Visibility.Collapsed;
                                     }
                                 }
                             }
                         }
                     }
                 }
-                catch (Exception ex3)
+                catch (Exception ex)
                 {
-                    Logger.Exception(this, ex3);
+                    Logger.Exception(this, ex);
                 }
                 try
                 {
-                    string[] array19 = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_UserColumnSetting_Call", "", this.m_strFile, "utf-8").Split(new char[]
+                    string[] callOverrides = Util.ReadString("DeltaSpiritLevel", "DeltaSpiritLevel_UserColumnSetting_Call", "", this.m_strFile, "utf-8").Split(new char[]
                     {
                 ','
                     });
-                    foreach (string text18 in array19)
+                    foreach (string entry in callOverrides)
                     {
-                        string[] array20 = text18.Split(new char[]
+                        string[] headerAndValue = entry.Split(new char[]
                         {
                     ':'
                         });
-                        foreach (object obj8 in this.dataGrid_Call.Columns)
+                        foreach (object column in this.dataGrid_Call.Columns)
                         {
-                            DataGridTextColumn dataGridTextColumn8 = obj8 as DataGridTextColumn;
-                            if (dataGridTextColumn8 != null && dataGridTextColumn8.Header.ToString() == array20[0])
+                            DataGridTextColumn dataGridTextColumn = column as DataGridTextColumn;
+                            if (dataGridTextColumn != null && dataGridTextColumn.Header.ToString() == headerAndValue[0])
                             {
-                                if (array20[1] == "True")
+                                if (headerAndValue[1] == "True")
                                 {
-                                    dataGridTextColumn8.Visibility = Visibility.Visible;
+                                    dataGridTextColumn.Visibility = Visibility.Visible;
                                     continue;
                                 }
-                                if (array20[1] == "False")
+                                if (headerAndValue[1] == "False")
                                 {
-                                    dataGridTextColumn8.Visibility = Visibility.Collapsed;
+                                    dataGridTextColumn.Visibility = Visibility.Collapsed;
                                     continue;
                                 }
                                 continue;
                             }
                         }
                         // The call setting also applies to put columns with the same header.
-                        foreach (object obj9 in this.dataGrid_Put.Columns)
+                        foreach (object column in this.dataGrid_Put.Columns)
                         {
-                            DataGridTextColumn dataGridTextColumn9 = obj9 as DataGridTextColumn;
-                            if (dataGridTextColumn9 != null && dataGridTextColumn9.Header.ToString() == array20[0])
+                            DataGridTextColumn dataGridTextColumn = column as DataGridTextColumn;
+                            if (dataGridTextColumn != null && dataGridTextColumn.Header.ToString() == headerAndValue[0])
                             {
-                                if (array20[1] == "True")
+                                if (headerAndValue[1] == "True")
                                 {
-                                    dataGridTextColumn9.Visibility = Visibility.Visible;
+                                    dataGridTextColumn.Visibility = Visibility.Visible;
                                     continue;
                                 }
-                                if (array20[1] == "False")
+                                if (headerAndValue[1] == "False")
                                 {
-                                    dataGridTextColumn9.Visibility = Visibility.Collapsed;
+                                    dataGridTextColumn.Visibility = Visibility.Collapsed;
                                     continue;
                                 }
                                 continue;
@@ -1961,16 +1955,16 @@ namespace DeltaSpiritLevel.Views
                     this.dataGrid_Call.ColumnReordered += this.DataGrid_Call_ColumnReordered;
                     this.dataGrid_Put.ColumnReordered += this.DataGrid_Put_ColumnReordered;
                 }
-                catch (Exception ex4)
+                catch (Exception ex)
                 {
-                    Logger.Exception(this, ex4);
+                    Logger.Exception(this, ex);
                 }
             }
-            catch (Exception ex5)
+            catch (Exception ex)
             {
                 Func.SystemLogger(LogStatus.ERROR, this, new string[]
                 {
-            ex5.Message + Environment.NewLine + ex5.StackTrace
+            ex.Message + Environment.NewLine + ex.StackTrace
                 });
             }
         }
