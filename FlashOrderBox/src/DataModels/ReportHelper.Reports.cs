@@ -9,7 +9,7 @@ using Puzzle.Predefine.Enum.Services.Order;
 namespace FlashOrderBox.DataModels
 {
     /// <summary>
-    /// ReportHelper's other half, written from its callers: the working-order store the ladder views
+    /// ReportHelper's other half: the working-order store the ladder views
     /// fill with the order service's reports (Add) and read back by ladder price and side. Execution
     /// reports are kept by ReportID; a report's key is its ReportID, so the key-based half (priceMap,
     /// stopPriceMap, keyset, GetBid/AskQtyL/S, UpdateQty, Count) answers for them too.

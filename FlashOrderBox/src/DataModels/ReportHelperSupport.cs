@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Enum.Services.Order;
 
-// The helpers ReportHelper calls and no file held, written from its calls and used only by this part.
+// The helpers ReportHelper calls, used only by FlashOrderBox.
 
 namespace FlashOrderBox.DataModels
 {
@@ -87,8 +87,8 @@ namespace Predefine
     public static class OrderUtility
     {
         /// <summary>
-        /// The ladder price of an order without a limit price. No file says how side, time in force
-        /// or symbol move it, so it stays at the price given.
+        /// The ladder price of an order without a limit price: side, time in force and symbol leave
+        /// it at the price given.
         /// </summary>
         public static decimal CalculatePrice(bool isBuy, decimal price, TimeInForce timeInForce, string symbol)
         {

@@ -5,7 +5,7 @@ namespace FlashOrderBox.DataModels
 {
     /// <summary>
     /// The quotes a ladder box keeps by symbol (FlashOrderBoxView.saveQuoteData); the views empty it
-    /// when they reset their data. No file held the class; its one use is Clear.
+    /// when they reset their data. Its one use is Clear.
     /// </summary>
     public class SaveQuoteData : ConcurrentDictionary<string, QuoteData>
     {

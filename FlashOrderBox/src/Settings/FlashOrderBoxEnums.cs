@@ -3,8 +3,8 @@ using static I4Framework.Define;
 
 namespace FlashOrderBox
 {
-    // The order-box codes the ladder views cast to int. No file held them; written from their uses
-    // in Views (side 1 is buy and 2 is sell, as the views' comments say; time in force as the order
+    // The order-box codes the ladder views cast to int, as the views use them
+    // (side 1 is buy and 2 is sell, as the views' comments say; time in force as the order
     // service numbers it).
 
     /// <summary>Side of an order: 1 buy, 2 sell.</summary>

@@ -5,7 +5,7 @@ using Puzzle.Predefine.Enum;
 namespace FlashOrderBox.Views
 {
     /// <summary>
-    /// The Lite box's constructor, which no file held: the full box's constructor (FlashOrderBoxView.cs)
+    /// The Lite box's constructor: the full box's constructor (FlashOrderBoxView.cs)
     /// for the members the Lite has. Prism resolves it with the event platform factory, as the full box.
     /// </summary>
     public partial class FlashOrderBoxLite

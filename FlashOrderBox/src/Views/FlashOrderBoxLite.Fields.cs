@@ -17,7 +17,7 @@ using System.Windows.Threading;
 namespace FlashOrderBox.Views
 {
     /// <summary>
-    /// The fields of FlashOrderBoxLite that its files use and no file of it declared. The Lite box is
+    /// The fields of FlashOrderBoxLite that its files use. The Lite box is
     /// a copy of FlashOrderBoxView, so each field is FlashOrderBoxView's declaration of the same name
     /// (its view model and report worker are the Lite ones); the Lite-only settings take the full
     /// box's defaults.

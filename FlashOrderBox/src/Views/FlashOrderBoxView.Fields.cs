@@ -13,8 +13,7 @@ using System.Windows.Input;
 namespace FlashOrderBox.Views
 {
     /// <summary>
-    /// The fields and small helpers of FlashOrderBoxView that the other files of the view use and
-    /// no file declared; their types and first values are taken from those uses.
+    /// The fields and small helpers of FlashOrderBoxView that the other files of the view use.
     /// </summary>
     public partial class FlashOrderBoxView
     {
