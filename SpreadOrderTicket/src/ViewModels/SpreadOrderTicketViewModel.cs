@@ -144,7 +144,7 @@ namespace SpreadOrderTicket.ViewModels
             var list_trading_account = orderService.GetTradingAccount();
             var err = false;
 
-            // The spread file beside the entry program, where LoadSpread reads the spread and the spread editor (073) writes Account.
+            // The spread file beside the entry program, where LoadSpread reads the spread and the spread editor (SpreadEditor) writes Account.
             string user_setting_file = new System.IO.FileInfo(System.Reflection.Assembly.GetEntryAssembly().Location).Directory.FullName + @"\OrderSpread.ini";
             // The saved value is a comma-separated list of "BrokerId-AccountId" entries. An empty
             // setting gives one empty entry, which counts as an error.
