@@ -10,7 +10,7 @@ namespace SpreadManager
     {
         public static void ModifySpreadName(SpreadItem item)
         {
-            // The path is resolved once and cached: the OrderSpread.ini beside the entry program that the list, the setting window and the spread order window (062) use.
+            // The path is resolved once and cached: the OrderSpread.ini beside the entry program that the list, the setting window and the spread order window (SpreadTrade) use.
             if (String.IsNullOrEmpty(file))
             {
                 file = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location) + "\\OrderSpread.ini";

@@ -24,7 +24,7 @@ namespace SpreadManager.Views
         public ProductSelectorWindow()
         {
             InitializeComponent();
-            // 022's picker fills the window, as in the workspace's product selector; it answers on SymbolPickerReturn_ with this window's hash.
+            // SymbolPicker's picker fills the window, as in the workspace's product selector; it answers on SymbolPickerReturn_ with this window's hash.
             var picker = new global::SymbolPicker.Views.SymbolInfoPickerView(SpreadManagerModule.ContainerProvider.Resolve<IEventPlatformFactory>());
             picker.SetChannelId(Guid.NewGuid());
             SymbolPicker.Content = picker;

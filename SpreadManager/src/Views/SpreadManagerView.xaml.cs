@@ -82,7 +82,7 @@ namespace SpreadManager.Views
                         String Name = Util.ReadString(Section, "Name", null, file, "utf-8");
                         String Color = Util.ReadString(Section, "Color", null, file, "utf-8");
                         String Modified = Util.ReadString(Section, "Modified", null, file, "utf-8");
-                        // The file is shared with the spread editor (073), whose sections have no Color: only this
+                        // The file is shared with the spread editor (SpreadEditor), whose sections have no Color: only this
                         // window's spreads are listed.
                         if (!string.IsNullOrEmpty(Guid) && !string.IsNullOrEmpty(Name) && !string.IsNullOrEmpty(Color))
                         {
