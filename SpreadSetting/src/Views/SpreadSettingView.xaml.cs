@@ -834,7 +834,7 @@ namespace SpreadSetting.Views
         }
 
         /// <summary>
-        /// Opens the strategy order window (003) for this row, passing its GUID as {"StrategyGuid": ...}.
+        /// Opens the strategy order window (StrategyOrder) for this row, passing its GUID as {"StrategyGuid": ...}.
         /// </summary>
         private void btn_submit_Click(object sender, RoutedEventArgs e)
         {

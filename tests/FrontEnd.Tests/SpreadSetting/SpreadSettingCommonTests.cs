@@ -8,7 +8,7 @@ using Xunit;
 namespace FrontEnd.Tests.SpreadSetting
 {
     /// <summary>
-    /// 056's shared helpers: the account a leg is sent from (ACCOUNT section of OrderSpread.ini,
+    /// SpreadSetting's shared helpers: the account a leg is sent from (ACCOUNT section of OrderSpread.ini,
     /// keyed by exchange and product) and the symbol format helper that turns a HOT symbol into
     /// the month the core names for it.
     /// </summary>
