@@ -2,10 +2,10 @@ namespace SpreadTechChart.Models
 {
     /// <summary>
     /// Exec type codes of a spread report (SpreadReport.ExecType) that the trade panel counts as
-    /// working. Written from its caller, SpreadTradePanelViewModel.IsReportValid. The names that the
+    /// working, read by SpreadTradePanelViewModel.IsReportValid. The names that the
     /// order service's own list of the trading core's codes holds (TCoreOrderService's
-    /// TCoreExecType: New 0, PartialFill 1, Stopped 7, PendingNew 10) take its codes; for
-    /// REPLACED_NEW, SENT, STATUS and SUSPENDED the repo states no code, so they hold values no
+    /// TCoreExecType: New 0, PartialFill 1, Stopped 7, PendingNew 10) take its codes;
+    /// REPLACED_NEW, SENT, STATUS and SUSPENDED hold values no
     /// report carries and match nothing.
     /// </summary>
     internal static class ExecType

@@ -1,4 +1,4 @@
-// Missing in this part: the sibling TechChart part's class of the same name (TechChart), in this part's namespace.
+// TechChart's class of the same name, in SpreadTechChart's namespace.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -17,7 +17,7 @@ namespace SpreadTechChart.ViewModels
     /// row (its UpdateGrapgh event) makes the view switch the chart and the trade panel to it.
     /// Each row's spread symbol is subscribed: its quotes fill the prices (with the direction
     /// against the previous quote) and its spread position the quantity and profit.
-    /// Written from its callers (SpreadInfoView, SpreadTechChartView, SpreadTradePanelViewModel).
+    /// SpreadInfoView, SpreadTechChartView and SpreadTradePanelViewModel use it.
     /// </summary>
     public class SpreadInfoViewModel : BindableBase
     {

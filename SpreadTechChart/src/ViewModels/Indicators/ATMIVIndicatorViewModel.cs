@@ -8,9 +8,9 @@ using SpreadTechChart.Utilities;
 namespace SpreadTechChart.ViewModels.Indicators
 {
     /// <summary>
-    /// The at-the-money implied volatility line (SubDataType.ATM_IV) in its own pane. Written from
-    /// its callers in SpreadTechChartGraphViewModel, in the form of the other fitted lines of this
-    /// part (OIPCRatioIndicatorViewModel).
+    /// The at-the-money implied volatility line (SubDataType.ATM_IV) in its own pane, drawn for
+    /// SpreadTechChartGraphViewModel like the other fitted lines of SpreadTechChart
+    /// (OIPCRatioIndicatorViewModel).
     /// </summary>
     class ATMIVIndicatorViewModel : FittableIndicatorViewModel
     {

@@ -23,7 +23,6 @@ namespace SpreadTechChart.ViewModels.Indicators
     /// <summary>
     /// Base for chart indicators. It owns the indicator's series, data dictionaries and
     /// annotations; the pane (ChartPaneViewModelBase.AddIndicator) takes its series onto its axes.
-    /// Written from its callers in this part and from the sibling TechChart copy.
     /// </summary>
     internal abstract class IndicatorViewModelBase : BindableBase
     {

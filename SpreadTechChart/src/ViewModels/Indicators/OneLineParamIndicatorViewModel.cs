@@ -16,7 +16,7 @@ namespace SpreadTechChart.ViewModels.Indicators
     /// <summary>
     /// Base for a single-line indicator with one period parameter. It has one data series and one
     /// horizontal label, both stored under the default key; each indicator builds its own setting
-    /// rows. Written from its callers in this part and from the sibling TechChart copy.
+    /// rows.
     /// </summary>
     abstract class OneLineParamIndicatorViewModel : BindingIndicatorViewModel
     {
