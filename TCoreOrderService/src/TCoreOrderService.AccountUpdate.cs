@@ -1453,8 +1453,7 @@ namespace TCoreOrderService
                     {
                         try
                         {
-                            TCTradeWrapperAPILib.ADIFutureClosedPosition item1 = new TCTradeWrapperAPILib.ADIFutureClosedPosition();
-                            TCTradeWrapperAPILib.ADIFutureClosedPosition item = (TCTradeWrapperAPILib.ADIFutureClosedPosition)item1;
+                            TCTradeWrapperAPILib.ADIFutureClosedPosition item = new TCTradeWrapperAPILib.ADIFutureClosedPosition();
                             _tradeApi.GetAccountData(type, i, accountMask, item);
 
                             string Account = item.Account;
