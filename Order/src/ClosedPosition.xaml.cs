@@ -7,9 +7,9 @@ using static I4Framework.Define;
 namespace Order
 {
     /// <summary>
-    /// The closed-positions grid the hub fills (ToggleButtons.3 stores the trade API's closed positions in
+    /// The closed-positions grid the hub fills (ToggleButtons.AccountUpdateQueue stores the trade API's closed positions in
     /// Common.closedPositionDatas and sends "OrderManager_RefreshClosedPositionData"); the column chooser reads
-    /// its columns. Written from those callers: the first commit has no such control.
+    /// its columns.
     /// </summary>
     public partial class ClosedPosition : UserControl
     {

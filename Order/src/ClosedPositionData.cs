@@ -4,8 +4,8 @@ using System.Windows;
 namespace Order
 {
     /// <summary>
-    /// One closed-position row (ToggleButtons.3 from the trade API's closed positions) or one per-symbol summary of
-    /// them (ToggleButtons.6). Money fields are already scaled; long.MinValue marks a missing value.
+    /// One closed-position row (ToggleButtons.AccountUpdateQueue from the trade API's closed positions) or one per-symbol summary of
+    /// them (ToggleButtons.ClosedPositionsAndAccountButtons). Money fields are already scaled; long.MinValue marks a missing value.
     /// </summary>
     public class ClosedPositionData : INotifyPropertyChanged
     {

@@ -1,5 +1,5 @@
-// The fast order box (namespace FastOrderBox) is a library the first commit lacks; 083 opens it from the positions
-// grid (UserControl4.5 ShowOrderBox when OrderBoxType is "1"). Written from that caller: a window holding 011's
+// Stands in for the fast order box (namespace FastOrderBox), a library no project here builds; Order opens it from the
+// positions grid (UserControl4.MenuColumnsAndOrderBox ShowOrderBox when OrderBoxType is "1"): a window holding NewOrderBox's
 // order ticket prefilled with the position's account, broker, symbol and quantity.
 using System.Collections.Generic;
 using System.Windows;

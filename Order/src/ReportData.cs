@@ -8,7 +8,7 @@ namespace Order
     /// <summary>
     /// One order report row of the orders grids (UserControl2) and of Common.dict_reportData, keyed by ReportID.
     /// Built by the trade-API hub (ToggleButtons) from the trade API's execution reports; the per-row buttons
-    /// (cancel, change, to market) follow ExecType, OrderQty and Group. Written from its callers.
+    /// (cancel, change, to market) follow ExecType, OrderQty and Group.
     /// </summary>
     public class ReportData : INotifyPropertyChanged
     {
@@ -464,7 +464,7 @@ namespace Order
         public string TimeInForceString => TCoreAPI.Util.GetTimeInForceText(TimeInForce);
 
         /// <summary>
-        /// The exec types 083 can't cancel (ToggleButtons.list_canNotCancel, the same list its report filter "6" and the
+        /// The exec types Order can't cancel (ToggleButtons.list_canNotCancel, the same list its report filter "6" and the
         /// hub's re-filter signature use) can no longer be cancelled or sent to market; those, parked (31) and pending
         /// (20) orders, an empty quantity and limit legs of OTO/OCO groups can't be changed.
         /// </summary>

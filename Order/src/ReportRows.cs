@@ -1,4 +1,4 @@
-// Rows of 083's report grids (lock, combination, cover quantity), written from their callers.
+// Stand-ins for the rows of Order's report grids (lock, combination, cover quantity) that its code uses.
 using System.ComponentModel;
 using System.Windows;
 

@@ -1,4 +1,4 @@
-// Members of 083's own classes that the first commit calls and no file holds, written from their callers.
+// Stand-ins for members of Order's own classes that its code calls and no other file holds.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -92,7 +92,7 @@ namespace Order
     }
 
     /// <summary>
-    /// The view of a positions window the first commit lacks; the positions grids refresh it when a row's expiry
+    /// The view of a positions window no file holds; the positions grids refresh it when a row's expiry
     /// arrives. Nothing in the repo creates that window, so view stays null and the refresh is skipped.
     /// </summary>
     public static class UserControl5
@@ -121,7 +121,7 @@ namespace Order
 
     public partial class UserControl4
     {
-        /// <summary>The positions grid's quote connection, as 075's panels make theirs: its own API, its callbacks hooked, then
+        /// <summary>The positions grid's quote connection, as OptionTrader's panels make theirs: its own API, its callbacks hooked, then
         /// connected; the subscriptions follow on the connected message (QuoteAPI_OnCommandMsg).</summary>
         private void fq()
         {
@@ -179,7 +179,7 @@ namespace Order
             }
             SetSymbol();
             GetOrderTypeMatrix();
-            // Its own quote connection, as 075's panels make theirs: the symbol is subscribed on the connected message.
+            // Its own quote connection, as OptionTrader's panels make theirs: the symbol is subscribed on the connected message.
             QuoteAPI = new TCQuoteAPIEx();
             QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
             QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;

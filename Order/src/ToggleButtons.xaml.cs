@@ -104,7 +104,7 @@ namespace Order
                 Common.SetRenderModeSoftwareOnly(this);
 
 
-                // The shared trade API's replies are heard once, by the first hub (075's page places one too).
+                // The shared trade API's replies are heard once, by the first hub (OptionTrader's page places one too).
                 if (self == null)
                 {
                     TradeAPI.OnAccountUpdate += TradeAPI_OnAccountUpdate;
