@@ -12,7 +12,7 @@ namespace OptionTrader
         public MainPage()
         {
             InitializeComponent();
-            // The order tickets the page opens (NewOrderBox) work on the trade hub's API and account maps, as on 083's page.
+            // The order tickets the page opens (NewOrderBox) work on the trade hub's API and account maps, as on Order's page.
             NewOrderBox.MutilControl.TradeAPI = Order.ToggleButtons.TradeAPI;
             NewOrderBox.MutilControl.accountMap = Order.Common.accountMap;
             NewOrderBox.MutilControl.accountGroupMap = Order.Common.accountGroupMap;

@@ -28,7 +28,7 @@ namespace OptionTrader
         LargeEqual = 4,
     }
 
-    // The order type whose legs alone take greeks when the app property StrategyAnalysis is "1" (StrategyOrder.3).
+    // The order type whose legs alone take greeks when the app property StrategyAnalysis is "1" (StrategyOrder.QuoteData).
     // Nothing in the code gives its number, so it takes one that none of the price-kind codes of OrderData.OrderType
     // (1-11, 15, 20-24, 300, 400, 699) has.
     public enum OrderType
@@ -45,9 +45,9 @@ namespace OptionTrader
 
 namespace Order.Define
 {
-    // The order codes the strategy builder puts on a new leg (StrategyOrder.4). 083 holds no Order.Define, so they are
-    // 075's own. The side and time in force are the trading core's (1 buy, 2 sell; ROD 1). The price kinds are the
-    // OrderData.OrderType2 choices that StrategyOrder.2 gives for the same trade-preference PRICE values
+    // The order codes the strategy builder puts on a new leg (StrategyOrder.OrdersAndSubscriptions). Order holds no Order.Define, so they are
+    // OptionTrader's own. The side and time in force are the trading core's (1 buy, 2 sell; ROD 1). The price kinds are the
+    // OrderData.OrderType2 choices that StrategyOrder.AddTargetAndScenario gives for the same trade-preference PRICE values
     // ("1" -> 2, "2" -> 1, "3" -> 3, "0" -> 4).
 
     public enum uiBidAskSide
