@@ -12,7 +12,7 @@ namespace NewOrderBox
 {
     /// <summary>
     /// The state every order ticket shares: the trade API, the account maps (the host's, and the two filled here from
-    /// the trade API), the position maps, the pending orders of the trade-cost check, and the open ticket windows. 083
+    /// the trade API), the position maps, the pending orders of the trade-cost check, and the open ticket windows. Order
     /// opens tickets through ShowOrderBox.
     /// </summary>
     public static class MutilControl

@@ -16,7 +16,7 @@ namespace NewOrderBox
 {
     /// <summary>
     /// The order ticket's constructor, the state its other files share, and the two order builders that btn_ok_Click
-    /// calls (written from their callers: the ticket's fields in, one NOPFutOpt parked under an id and sent by
+    /// calls (the ticket's fields in, one NOPFutOpt parked under an id and sent by
     /// ContinueSendOrder).
     /// </summary>
     public partial class OrderBox : UserControl
@@ -203,7 +203,7 @@ namespace NewOrderBox
             futopt.Variance = variance;
             if (tick != 0)
             {
-                // The chase the tick box asks for, in the form 083's close window sends: tick size x 10^10|ticks|1 s|from bid.
+                // The chase the tick box asks for, in the form Order's close window sends: tick size x 10^10|ticks|1 s|from bid.
                 decimal tickSize;
                 decimal.TryParse(TCoreAPI.Util.GetInstrumentInfo(orderData.Symbol).TickSize, out tickSize);
                 futopt.ChasePrice = (long)(tickSize * 10000000000m) + "|" + tick + "|1|M";

@@ -8,7 +8,7 @@ using System.Windows.Input;
 namespace NewOrderBox
 {
     /// <summary>
-    /// The account side of the ticket's data, written from the ticket's account and symbol messages: the quote
+    /// The account side of the ticket's data, filled from the ticket's account and symbol messages: the quote
     /// account (fund) name, the account check, the account's positions split into long and short, futures and options.
     /// </summary>
     public partial class OrderBoxData
