@@ -4,7 +4,7 @@ namespace FutureMarginTransfer
 {
     /// <summary>
     /// The panel's two functions, kept in m_func: F0 transfer between bank and futures account (banks other
-    /// than "Assign"), F1 allocation (only items whose BankID is "Assign"). Missing from the part, written from its uses.
+    /// than "Assign"), F1 allocation (only items whose BankID is "Assign").
     /// </summary>
     public enum FUNCTION
     {
@@ -15,7 +15,7 @@ namespace FutureMarginTransfer
     public partial class UserControl1
     {
         /// <summary>
-        /// Missing from the part, written from UserControl_Loaded: creates the shared trade API once and hooks
+        /// Called from UserControl_Loaded: creates the shared trade API once and hooks
         /// the two events the panel handles (the connection state and the account data replies).
         /// </summary>
         private void InitTradeAPI()

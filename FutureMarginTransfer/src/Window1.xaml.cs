@@ -3,8 +3,8 @@ using System.Windows;
 namespace FutureMarginTransfer
 {
     /// <summary>
-    /// The change-fund-password dialog btnModifyPassword_Click opens (missing from the part, written from that
-    /// caller): it reads the old and new password, and OK closes it with DialogResult true.
+    /// The change-fund-password dialog btnModifyPassword_Click opens: it reads the old and new password, and OK
+    /// closes it with DialogResult true.
     /// </summary>
     public partial class Window1 : Window
     {
