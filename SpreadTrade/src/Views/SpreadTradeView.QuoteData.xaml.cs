@@ -1063,7 +1063,7 @@ namespace SpreadTrade.Views
         {
             try
             {
-                int num = QuoteDataGridItemsSource.Count();
+                int rowCount = QuoteDataGridItemsSource.Count();
                 // Int64.MinValue means no centre price has been chosen yet, so the column is left
                 // as it is.
                 if (centerPrice == Int64.MinValue)
@@ -1158,7 +1158,7 @@ namespace SpreadTrade.Views
                     i = centerIndex + 1;
                     // Rows below the centre get successively lower prices, down to the last row of
                     // the grid.
-                    while (i <= num - 1)
+                    while (i <= rowCount - 1)
                     {
                         L2_i++;
                         down_nextPrice2 = GetDownPrice(symbol, down_nextPrice2, this.nMergeTick);

@@ -43,26 +43,26 @@ namespace SpreadTrade.Views
         {
             try
             {
-                int num;
-                // Text that does not parse leaves num at 0, so a step then starts from zero.
-                int.TryParse(this.textBox_qty.Text, out num);
+                int qty;
+                // Text that does not parse leaves qty at 0, so a step then starts from zero.
+                int.TryParse(this.textBox_qty.Text, out qty);
                 // 0 means step up and any other value means step down. spinner_qty_Spin passes 0
                 // for Increase and 1 for Decrease.
                 if (direction == 0)
                 {
-                    num += this.IncrementQty;
+                    qty += this.IncrementQty;
                 }
                 else
                 {
-                    num -= this.IncrementQty;
+                    qty -= this.IncrementQty;
                 }
                 // The quantity never drops below one increment. With IncrementQty 5 and text "3",
                 // a step down gives -2, which is raised to 5.
-                if (num < this.IncrementQty)
+                if (qty < this.IncrementQty)
                 {
-                    num = this.IncrementQty;
+                    qty = this.IncrementQty;
                 }
-                this.viewModel.NumberSetterControlViewModel.CurrentNumber = num;
+                this.viewModel.NumberSetterControlViewModel.CurrentNumber = qty;
                 this.UpdateGroupAccountOrderQty();
             }
             catch (Exception e)
@@ -75,15 +75,13 @@ namespace SpreadTrade.Views
         {
             try
             {
-                double num = 9.0;
-                double num2 = 9.0;
-                double num3 = 16.0;
-                double num4 = num2;
-                double num5 = num;
+                double orderWeight = 9.0;
+                double bookWeight = 9.0;
+                double priceWeight = 16.0;
                 // Column weights are 9, 9, 16, 9, 9, which add up to 52, so the middle column gets
                 // 16/52 of the width. At an ActualWidth of 520 the columns become 90, 90, 160, 90,
                 // 90.
-                double num6 = num + num2 + num3 + num4 + num5;
+                double totalWeight = orderWeight + bookWeight + priceWeight + bookWeight + orderWeight;
                 // The weights are computed before this check, but no column width changes unless
                 // the grid exists. Columns 0 to 4 must all exist, or the indexer throws and the
                 // catch below logs it.
@@ -92,11 +90,11 @@ namespace SpreadTrade.Views
                     return;
                 }
                 double actualWidth = this.myDataGrid.ActualWidth;
-                this.myDataGrid.Columns[0].Width = new DataGridLength(actualWidth * num / num6);
-                this.myDataGrid.Columns[1].Width = new DataGridLength(actualWidth * num2 / num6);
-                this.myDataGrid.Columns[2].Width = new DataGridLength(actualWidth * num3 / num6);
-                this.myDataGrid.Columns[3].Width = new DataGridLength(actualWidth * num4 / num6);
-                this.myDataGrid.Columns[4].Width = new DataGridLength(actualWidth * num5 / num6);
+                this.myDataGrid.Columns[0].Width = new DataGridLength(actualWidth * orderWeight / totalWeight);
+                this.myDataGrid.Columns[1].Width = new DataGridLength(actualWidth * bookWeight / totalWeight);
+                this.myDataGrid.Columns[2].Width = new DataGridLength(actualWidth * priceWeight / totalWeight);
+                this.myDataGrid.Columns[3].Width = new DataGridLength(actualWidth * bookWeight / totalWeight);
+                this.myDataGrid.Columns[4].Width = new DataGridLength(actualWidth * orderWeight / totalWeight);
                 // The layout has to settle before ChangeSize runs, so that it reads the new column
                 // widths.
                 this.myDataGrid.UpdateLayout();
@@ -131,20 +129,20 @@ namespace SpreadTrade.Views
                 // section name in the file, each ending in a '\0' and the list ending in a second
                 // '\0'. The return value is the character count without the final terminator, and
                 // 0 means the file is missing or has no sections.
-                int privateProfileString = SpreadTradeView.GetPrivateProfileString(null, null, "", returnBuffer, SpreadTradeView.capacity, filePath);
-                if (privateProfileString == 0)
+                int charCount = SpreadTradeView.GetPrivateProfileString(null, null, "", returnBuffer, SpreadTradeView.capacity, filePath);
+                if (charCount == 0)
                 {
                     return null;
                 }
                 // When the buffer is too small, GetPrivateProfileString returns capacity - 2. A
                 // return below that value means the whole list fit. Otherwise the loop doubles
                 // capacity and reads again: 128, 256, 512 and so on until the list fits.
-                if (privateProfileString < SpreadTradeView.capacity - 2)
+                if (charCount < SpreadTradeView.capacity - 2)
                 {
-                    string text = new string(returnBuffer, 0, privateProfileString);
+                    string sectionNames = new string(returnBuffer, 0, charCount);
                     // new char[1] holds a single '\0', so the split cuts at each terminator.
                     // RemoveEmptyEntries drops the empty piece left after the last name.
-                    return text.Split(new char[1], StringSplitOptions.RemoveEmptyEntries);
+                    return sectionNames.Split(new char[1], StringSplitOptions.RemoveEmptyEntries);
                 }
                 // capacity is static and is never reduced, so the larger size carries over to
                 // every later read on all instances, including ReadKeys and ReadValue.
@@ -169,15 +167,15 @@ namespace SpreadTrade.Views
                 // With a section and a null key, GetPrivateProfileString returns all key names in
                 // that section, in the same '\0'-separated form and with the same truncation rule
                 // as ReadSections.
-                int privateProfileString = SpreadTradeView.GetPrivateProfileString(section, null, "", returnBuffer, SpreadTradeView.capacity, filePath);
-                if (privateProfileString == 0)
+                int charCount = SpreadTradeView.GetPrivateProfileString(section, null, "", returnBuffer, SpreadTradeView.capacity, filePath);
+                if (charCount == 0)
                 {
                     return null;
                 }
-                if (privateProfileString < SpreadTradeView.capacity - 2)
+                if (charCount < SpreadTradeView.capacity - 2)
                 {
-                    string text = new string(returnBuffer, 0, privateProfileString);
-                    return text.Split(new char[1], StringSplitOptions.RemoveEmptyEntries);
+                    string keyNames = new string(returnBuffer, 0, charCount);
+                    return keyNames.Split(new char[1], StringSplitOptions.RemoveEmptyEntries);
                 }
                 SpreadTradeView.capacity *= 2;
             }
@@ -354,13 +352,13 @@ namespace SpreadTrade.Views
             }
             if (!string.IsNullOrEmpty(this.SpreadGuid) && File.Exists(this.file))
             {
-                string text = Util.ReadString(this.SpreadGuid, "SpreadSymbol", "", this.file, "utf-8", 1024U);
+                string spreadSymbol = Util.ReadString(this.SpreadGuid, "SpreadSymbol", "", this.file, "utf-8", 1024U);
                 this.SpreadName = Util.ReadString(this.SpreadGuid, "Name", "", this.file, "utf-8", 1024U);
                 // isResetData is cleared before ApplySpread, which presumably keeps restored data
                 // during the reload. Here ApplySpread runs even when the SpreadSymbol value is
                 // empty, unlike in SetOpenParameter.
                 this.isResetData = false;
-                this.ApplySpread(text);
+                this.ApplySpread(spreadSymbol);
                 base.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate()
                 {
                     base.Tag = this.SpreadName;
@@ -423,11 +421,11 @@ namespace SpreadTrade.Views
             this.SpreadGuid = openWidgetEventPlatformArgs.Symbol;
             if (!string.IsNullOrEmpty(this.SpreadGuid) && File.Exists(this.file))
             {
-                string text = Util.ReadString(this.SpreadGuid, "SpreadSymbol", "", this.file, "utf-8", 1024U);
+                string spreadSymbol = Util.ReadString(this.SpreadGuid, "SpreadSymbol", "", this.file, "utf-8", 1024U);
                 this.SpreadName = Util.ReadString(this.SpreadGuid, "Name", "", this.file, "utf-8", 1024U);
-                if (!string.IsNullOrEmpty(text))
+                if (!string.IsNullOrEmpty(spreadSymbol))
                 {
-                    this.ApplySpread(text);
+                    this.ApplySpread(spreadSymbol);
                 }
             }
         }
@@ -672,21 +670,21 @@ namespace SpreadTrade.Views
             // IsHOT is reset on every call. ConvertToHOT reads it later, so it reflects only the
             // most recent conversion.
             this.IsHOT = 0;
-            string[] array = strSymbol.Split(new char[]
+            string[] segments = strSymbol.Split(new char[]
             {
                 '.'
             });
             // Only a fifth dot-separated segment of exactly "HOT" or "HOT2" is treated as a
             // continuous-contract alias. The symbol is then replaced with the current hot month
             // from the instrument info. Any other symbol comes back unchanged with IsHOT set to 0.
-            if (array.Length > 4)
+            if (segments.Length > 4)
             {
-                if (array[4] == "HOT")
+                if (segments[4] == "HOT")
                 {
                     this.IsHOT = 1;
                     result = Util.GetInstrumentInfo(strSymbol).HotMonth;
                 }
-                else if (array[4] == "HOT2")
+                else if (segments[4] == "HOT2")
                 {
                     this.IsHOT = 2;
                     result = Util.GetInstrumentInfo(strSymbol).HotMonth2;
@@ -703,20 +701,20 @@ namespace SpreadTrade.Views
             // alias.
             if (this.IsHOT > 0)
             {
-                string[] array = result.Split(new char[]
+                string[] segments = result.Split(new char[]
                 {
                     '.'
                 });
-                if (array.Length > 4)
+                if (segments.Length > 4)
                 {
-                    string text = array[4];
+                    string month = segments[4];
                     if (this.IsHOT == 1)
                     {
-                        result = result.Replace("." + text, ".HOT");
+                        result = result.Replace("." + month, ".HOT");
                     }
                     else if (this.IsHOT == 2)
                     {
-                        result = result.Replace("." + text, ".HOT2");
+                        result = result.Replace("." + month, ".HOT2");
                     }
                 }
             }
@@ -849,95 +847,91 @@ namespace SpreadTrade.Views
             base.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(delegate()
             {
                 this.menu_buy_market.Items.Clear();
-                MenuItem menuItem = new MenuItem();
-                menuItem.FontSize = 13.0;
-                menuItem.IsCheckable = true;
-                menuItem.Header = I4Framework.Func.GetResource("SpreadTrade.IOC.Show", "IOC").ToString();
-                menuItem.Tag = "IOC";
-                menuItem.Click += this.Item_tif_Click;
-                this.menu_buy_market.Items.Add(menuItem);
-                MenuItem menuItem2 = new MenuItem();
-                menuItem2.FontSize = 13.0;
-                menuItem2.IsCheckable = true;
-                menuItem2.Header = I4Framework.Func.GetResource("SpreadTrade.ROD.Show", "ROD").ToString();
-                menuItem2.Tag = "ROD";
-                menuItem2.Click += this.Item_tif_Click;
-                this.menu_buy_market.Items.Add(menuItem2);
-                MenuItem menuItem3 = new MenuItem();
-                menuItem3.FontSize = 13.0;
-                menuItem3.IsCheckable = true;
-                menuItem3.Header = I4Framework.Func.GetResource("SpreadTrade.FOK.Show", "FOK").ToString();
-                menuItem3.Tag = "FOK";
-                menuItem3.Click += this.Item_tif_Click;
-                this.menu_buy_market.Items.Add(menuItem3);
+                MenuItem buyIocItem = new MenuItem();
+                buyIocItem.FontSize = 13.0;
+                buyIocItem.IsCheckable = true;
+                buyIocItem.Header = I4Framework.Func.GetResource("SpreadTrade.IOC.Show", "IOC").ToString();
+                buyIocItem.Tag = "IOC";
+                buyIocItem.Click += this.Item_tif_Click;
+                this.menu_buy_market.Items.Add(buyIocItem);
+                MenuItem buyRodItem = new MenuItem();
+                buyRodItem.FontSize = 13.0;
+                buyRodItem.IsCheckable = true;
+                buyRodItem.Header = I4Framework.Func.GetResource("SpreadTrade.ROD.Show", "ROD").ToString();
+                buyRodItem.Tag = "ROD";
+                buyRodItem.Click += this.Item_tif_Click;
+                this.menu_buy_market.Items.Add(buyRodItem);
+                MenuItem buyFokItem = new MenuItem();
+                buyFokItem.FontSize = 13.0;
+                buyFokItem.IsCheckable = true;
+                buyFokItem.Header = I4Framework.Func.GetResource("SpreadTrade.FOK.Show", "FOK").ToString();
+                buyFokItem.Tag = "FOK";
+                buyFokItem.Click += this.Item_tif_Click;
+                this.menu_buy_market.Items.Add(buyFokItem);
                 this.menu_sell_market.Items.Clear();
-                MenuItem menuItem4 = new MenuItem();
-                menuItem4.FontSize = 13.0;
-                menuItem4.IsCheckable = true;
-                menuItem4.Header = I4Framework.Func.GetResource("SpreadTrade.IOC.Show", "IOC").ToString();
-                menuItem4.Tag = "IOC";
-                menuItem4.Click += this.Item_tif_Click;
-                this.menu_sell_market.Items.Add(menuItem4);
-                MenuItem menuItem5 = new MenuItem();
-                menuItem5.FontSize = 13.0;
-                menuItem5.IsCheckable = true;
-                menuItem5.Header = I4Framework.Func.GetResource("SpreadTrade.ROD.Show", "ROD").ToString();
-                menuItem5.Tag = "ROD";
-                menuItem5.Click += this.Item_tif_Click;
-                this.menu_sell_market.Items.Add(menuItem5);
-                MenuItem menuItem6 = new MenuItem();
-                menuItem6.FontSize = 13.0;
-                menuItem6.IsCheckable = true;
-                menuItem6.Header = I4Framework.Func.GetResource("SpreadTrade.FOK.Show", "FOK").ToString();
-                menuItem6.Tag = "FOK";
-                menuItem6.Click += this.Item_tif_Click;
-                this.menu_sell_market.Items.Add(menuItem6);
+                MenuItem sellIocItem = new MenuItem();
+                sellIocItem.FontSize = 13.0;
+                sellIocItem.IsCheckable = true;
+                sellIocItem.Header = I4Framework.Func.GetResource("SpreadTrade.IOC.Show", "IOC").ToString();
+                sellIocItem.Tag = "IOC";
+                sellIocItem.Click += this.Item_tif_Click;
+                this.menu_sell_market.Items.Add(sellIocItem);
+                MenuItem sellRodItem = new MenuItem();
+                sellRodItem.FontSize = 13.0;
+                sellRodItem.IsCheckable = true;
+                sellRodItem.Header = I4Framework.Func.GetResource("SpreadTrade.ROD.Show", "ROD").ToString();
+                sellRodItem.Tag = "ROD";
+                sellRodItem.Click += this.Item_tif_Click;
+                this.menu_sell_market.Items.Add(sellRodItem);
+                MenuItem sellFokItem = new MenuItem();
+                sellFokItem.FontSize = 13.0;
+                sellFokItem.IsCheckable = true;
+                sellFokItem.Header = I4Framework.Func.GetResource("SpreadTrade.FOK.Show", "FOK").ToString();
+                sellFokItem.Tag = "FOK";
+                sellFokItem.Click += this.Item_tif_Click;
+                this.menu_sell_market.Items.Add(sellFokItem);
                 // If the order-type matrix has no "MARKET" entry, all three choices stay visible
                 // and none is checked. When the entry exists, only the listed TIFs are shown and
                 // the first visible one in IOC, ROD, FOK order becomes the default.
                 if (this.dict_orderTypeMatrix.ContainsKey("MARKET"))
                 {
-                    foreach (object obj in this.menu_buy_market.Items)
+                    foreach (MenuItem tifItem in this.menu_buy_market.Items)
                     {
-                        MenuItem menuItem7 = (MenuItem)obj;
-                        menuItem7.IsChecked = false;
-                        if (this.dict_orderTypeMatrix["MARKET"].Contains(menuItem7.Tag.ToString()))
+                        tifItem.IsChecked = false;
+                        if (this.dict_orderTypeMatrix["MARKET"].Contains(tifItem.Tag.ToString()))
                         {
-                            menuItem7.Visibility = Visibility.Visible;
+                            tifItem.Visibility = Visibility.Visible;
                         }
                         else
                         {
-                            menuItem7.Visibility = Visibility.Collapsed;
+                            tifItem.Visibility = Visibility.Collapsed;
                         }
                     }
-                    foreach (object obj2 in this.menu_sell_market.Items)
+                    foreach (MenuItem tifItem in this.menu_sell_market.Items)
                     {
-                        MenuItem menuItem8 = (MenuItem)obj2;
-                        menuItem8.IsChecked = false;
-                        if (this.dict_orderTypeMatrix["MARKET"].Contains(menuItem8.Tag.ToString()))
+                        tifItem.IsChecked = false;
+                        if (this.dict_orderTypeMatrix["MARKET"].Contains(tifItem.Tag.ToString()))
                         {
-                            menuItem8.Visibility = Visibility.Visible;
+                            tifItem.Visibility = Visibility.Visible;
                         }
                         else
                         {
-                            menuItem8.Visibility = Visibility.Collapsed;
+                            tifItem.Visibility = Visibility.Collapsed;
                         }
                     }
-                    foreach (object obj3 in this.menu_buy_market.Items)
+                    foreach (MenuItem tifItem in this.menu_buy_market.Items)
                     {
-                        MenuItem menuItem9 = (MenuItem)obj3;
-                        if (menuItem9.Visibility == Visibility.Visible)
+                        if (tifItem.Visibility == Visibility.Visible)
                         {
-                            menuItem9.IsChecked = true;
+                            tifItem.IsChecked = true;
                             break;
                         }
                     }
-                    foreach (object obj4 in this.menu_sell_market.Items)
+                    foreach (MenuItem tifItem in this.menu_sell_market.Items)
                     {
-                        MenuItem menuItem10 = (MenuItem)obj4;
-                        if (menuItem10.Visibility == Visibility.Visible)
+                        if (tifItem.Visibility == Visibility.Visible)
                         {
-                            menuItem10.IsChecked = true;
+                            tifItem.IsChecked = true;
                             break;
                         }
                     }
@@ -952,12 +946,11 @@ namespace SpreadTrade.Views
             // This makes the TIF items act like radio buttons: the clicked item is checked and
             // every sibling in the same context menu is unchecked. It assumes the item's parent is
             // a ContextMenu.
-            foreach (object obj in (menuItem.Parent as ContextMenu).Items)
+            foreach (MenuItem siblingItem in (menuItem.Parent as ContextMenu).Items)
             {
-                MenuItem menuItem2 = (MenuItem)obj;
-                if (menuItem != menuItem2)
+                if (menuItem != siblingItem)
                 {
-                    menuItem2.IsChecked = false;
+                    siblingItem.IsChecked = false;
                 }
             }
         }
@@ -965,12 +958,12 @@ namespace SpreadTrade.Views
         private void MenuItem_Click(object sender, RoutedEventArgs e)
         {
             MenuItem menuItem = sender as MenuItem;
-            string text = menuItem.Tag.ToString();
-            string text2 = menuItem.IsChecked ? "1" : "0";
+            string columnKey = menuItem.Tag.ToString();
+            string visible = menuItem.IsChecked ? "1" : "0";
             // The column's visibility is saved under the item's Tag as "1" or "0" before it is
             // applied, so it is restored on the next load.
-            Util.WriteString(this.user_setting_section, text, text2, this.user_setting_file, "utf-8");
-            this.SetColumnVisibility(text, text2);
+            Util.WriteString(this.user_setting_section, columnKey, visible, this.user_setting_file, "utf-8");
+            this.SetColumnVisibility(columnKey, visible);
         }
 
         private static int capacity = 128;
