@@ -15,9 +15,9 @@ using VolatilityTrend2Lite.Views;
 namespace VolatilityTrend2Lite
 {
     /// <summary>
-    /// Prism module of the lite volatility-trend chart. Like 078's VolatilityTrend2Module it keeps
+    /// Prism module of the lite volatility-trend chart. Like VolatilityTrend2's VolatilityTrend2Module it keeps
     /// the platform services in static properties for the view model, and it registers the
-    /// widget that 078 opens for one chart (OnPopupChart publishes MenuGroupItems.TrendIV_AllMarketQuotes).
+    /// widget that VolatilityTrend2 opens for one chart (OnPopupChart publishes MenuGroupItems.TrendIV_AllMarketQuotes).
     /// </summary>
     public class VolatilityTrend2LiteModule : IModule
     {
@@ -37,7 +37,7 @@ namespace VolatilityTrend2Lite
             m_objLanguageSupport ??= objContainerProvider.Resolve<ILanguageSupport>();
             m_objSymbolInfoService ??= objContainerProvider.Resolve<ISymbolInfoService>();
             m_objIGobalSetting ??= objContainerProvider.Resolve<IGobalSetting>();
-            // The lite chart reads 078's properties (its view model asks for the VolatilityTrend2-* permissions).
+            // The lite chart reads VolatilityTrend2's properties (its view model asks for the VolatilityTrend2-* permissions).
             m_bIsDebugMode = objContainerProvider.Resolve<II4FrameworkService>().GetAppCommonProperty("VolatilityTrend2_DebugMode", "") == "1";
 
             var objMenuManagerFactory = objContainerProvider.Resolve<IMenuManagerFactory>();

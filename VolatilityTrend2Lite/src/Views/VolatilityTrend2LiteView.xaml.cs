@@ -14,7 +14,7 @@ using VolatilityTrend2Lite.ViewModels;
 namespace VolatilityTrend2Lite.Views
 {
     /// <summary>
-    /// The lite widget: one chart of 078, opened by 078's OnPopupChart with the chart's setting
+    /// The lite widget: one chart of VolatilityTrend2, opened by VolatilityTrend2's OnPopupChart with the chart's setting
     /// (Chart, VarietyNameCode, Exchange, Month, ...) as the open parameter.
     /// </summary>
     public partial class VolatilityTrend2LiteView : Widget

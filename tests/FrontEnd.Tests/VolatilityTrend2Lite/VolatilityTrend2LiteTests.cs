@@ -47,7 +47,7 @@ namespace FrontEnd.Tests.VolatilityTrend2Lite
         private static object Call(string method, params object[] args)
         {
             typeof(global::VolatilityTrend2Lite.VolatilityTrend2LiteModule).GetProperty("m_objCommonLogs").SetValue(null, new M2UIControl.TestLog());
-            // The sessions are anchored to the server date, read through 078's module as the workspace registers it.
+            // The sessions are anchored to the server date, read through VolatilityTrend2's module as the workspace registers it.
             typeof(global::VolatilityTrend2.VolatilityTrend2Module).GetProperty("m_objIGobalSetting").SetValue(null, new WidgetsContainer.Services.GobalSetting());
             var viewModel = FormatterServices.GetUninitializedObject(typeof(VolatilityTrend2LiteViewModel));
             typeof(VolatilityTrend2LiteViewModel).GetField("_aliasByMonth", BindingFlags.Instance | BindingFlags.NonPublic)
