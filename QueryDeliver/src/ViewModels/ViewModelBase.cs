@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 namespace QueryDeliver.ViewModels
 {
     /// <summary>
-    /// Base of the part's view models: raises PropertyChanged for the bound view.
+    /// Base of QueryDeliver's view models: raises PropertyChanged for the bound view.
     /// </summary>
     public class ViewModelBase : INotifyPropertyChanged
     {
