@@ -7,7 +7,7 @@ namespace VolCurveManager.Services
     /// <summary>
     /// The curve chart's point-edit modifier. The view hands it itself, its view model and the
     /// widget's hash code when the chart is initialised, and disposes it with the chart; the editing
-    /// behaviour itself is not in the part, so it keeps only that state.
+    /// behaviour itself is absent, so it keeps only that state.
     /// </summary>
     public class SimpleDataPointEditModifier : ChartModifierBase
     {

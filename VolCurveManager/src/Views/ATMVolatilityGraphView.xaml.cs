@@ -7,7 +7,7 @@ using VolCurveManager.Models;
 namespace VolCurveManager.Views
 {
     /// <summary>
-    /// The ATM-volatility pane of the widget. Its chart code is not in the part; the view keeps the
+    /// The ATM-volatility pane of the widget. Its chart code is absent; the view keeps the
     /// pane's settings (hidden lines, chart setting, period, percentage and one-day modes) so the
     /// widget's layout saves and restores them unchanged.
     /// </summary>
