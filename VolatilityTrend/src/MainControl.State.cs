@@ -18,8 +18,8 @@ using static I4Framework.Define;
 namespace VolatilityTrend
 {
     /// <summary>
-    /// The part of MainControl that the part's two files use but do not hold: its state, constructor and the
-    /// chart/setting helpers, written from their callers. Lines: "Calld", "Putd", "MonthIV" (charted month m_strMonth),
+    /// Stands in for the rest of MainControl that MainControl.cs and MainControl.xaml.cs use but do not hold: its
+    /// state, constructor and chart/setting helpers. Lines: "Calld", "Putd", "MonthIV" (charted month m_strMonth),
     /// "Month2IV" (next month m_strMonth2), "CrossIV" (their spread); a line's points are buffered in its list_* until
     /// InitLineLast marks it ready.
     /// </summary>

@@ -7,8 +7,8 @@ using Puzzle.Predefine.Interfaces.Menu;
 namespace VolatilityTrend
 {
     /// <summary>
-    /// Nothing in the first commit starts the older volatility trend (MainControl): this module joins it to the
-    /// workspace with a menu entry, the way its successors 070 and 078 join.
+    /// Stands in for a module of the volatility trend (MainControl), which nothing else starts: it joins it to the
+    /// workspace with a menu entry, the way VolCurveManager and VolatilityTrend2 join.
     /// </summary>
     public class VolatilityTrendModule : IModule
     {
