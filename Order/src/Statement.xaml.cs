@@ -66,20 +66,20 @@ namespace Order
         {
             InitializeComponent();
             Common.SetRenderModeSoftwareOnly(this);
-            int num = 14;
-            int num2 = 30;
-            int.TryParse(Func.GetAppCommonProperty("ColumnFontSize", "14").ToString(), out num);
-            int.TryParse(Func.GetAppCommonProperty("ColumnRowHeight", "30").ToString(), out num2);
-            if (num <= 0)
+            int fontSize = 14;
+            int rowHeight = 30;
+            int.TryParse(Func.GetAppCommonProperty("ColumnFontSize", "14").ToString(), out fontSize);
+            int.TryParse(Func.GetAppCommonProperty("ColumnRowHeight", "30").ToString(), out rowHeight);
+            if (fontSize <= 0)
             {
-                num = 14;
+                fontSize = 14;
             }
-            if (num2 <= 0)
+            if (rowHeight <= 0)
             {
-                num2 = 30;
+                rowHeight = 30;
             }
-            myDataGrid.FontSize = num;
-            myDataGrid.RowHeight = num2;
+            myDataGrid.FontSize = fontSize;
+            myDataGrid.RowHeight = rowHeight;
             // With the dark theme, the overlay takes the page background brush instead of the
             // translucent white set in the XAML.
             if (Common.AppExtendedResources == "Dark")
@@ -291,8 +291,8 @@ namespace Order
                 var subBrokerAccountList = Common.GetSubBrokerAccountList(m_broker_acc);
                 // SelectedDate.Value throws if a picker is cleared. The catch only logs it, which
                 // leaves the loading overlay visible.
-                string value = datePicker_start.SelectedDate.Value.ToString("yyyyMMdd");
-                string value2 = datePicker_end.SelectedDate.Value.ToString("yyyyMMdd");
+                string startDate = datePicker_start.SelectedDate.Value.ToString("yyyyMMdd");
+                string endDate = datePicker_end.SelectedDate.Value.ToString("yyyyMMdd");
                 foreach (string s in subBrokerAccountList)
                 {
                     // The in-flight flag is set before sending, so an error that arrives quickly
@@ -303,14 +303,14 @@ namespace Order
                         // The parameter string is
                         // START_DATE=yyyyMMdd&END_DATE=yyyyMMdd&PAGECNT=50&PAGEIDX=n, where
                         // PageIndex starts at 0 and rises by one for each next-page click.
-                        string param = "START_DATE=" + value + "&END_DATE=" + value2 + "&PAGECNT=" + PageCount + "&PAGEIDX=" + PageIndex;
+                        string param = "START_DATE=" + startDate + "&END_DATE=" + endDate + "&PAGECNT=" + PageCount + "&PAGEIDX=" + PageIndex;
                         ToggleButtons.TradeAPI.GeneralQuery(1, "QueryStatement", param, 1, s);
                         Func.SystemLogger(LogStatus.Debug, this, "TradeAPI.GeneralQuery QueryStatement " + s + " param=" + param);
                     }
                     else if (m_type == 2)
                     {
                         isQueryDeliver = true;
-                        string param2 = "START_DATE=" + value + "&END_DATE=" + value2 + "&PAGECNT=" + PageCount + "&PAGEIDX=" + PageIndex;
+                        string param2 = "START_DATE=" + startDate + "&END_DATE=" + endDate + "&PAGECNT=" + PageCount + "&PAGEIDX=" + PageIndex;
                         ToggleButtons.TradeAPI.GeneralQuery(1, "QueryDeliver", param2, 1, s);
                         Func.SystemLogger(LogStatus.Debug, this, "TradeAPI.GeneralQuery QueryDeliver " + s + " param=" + param2);
                     }
@@ -478,33 +478,33 @@ namespace Order
                     // Replace removes every occurrence of the extension text, not only the
                     // trailing one. A name that repeats the extension text elsewhere would be cut
                     // there too.
-                    string text = fileInfo.Name.Replace(fileInfo.Extension, "");
-                    string[] array = text.Split('_');
-                    if (array.Length >= 4)
+                    string fileName = fileInfo.Name.Replace(fileInfo.Extension, "");
+                    string[] nameParts = fileName.Split('_');
+                    if (nameParts.Length >= 4)
                     {
-                        string text2 = array[array.Length - 2];
-                        string text3 = array[array.Length - 1];
+                        string fileStartDate = nameParts[nameParts.Length - 2];
+                        string fileEndDate = nameParts[nameParts.Length - 1];
                         // The sub-account is rebuilt by removing the prefix and both date parts
                         // from the full name. For "P_acc_x_S_E" the parts are P, acc, x, S and E,
                         // and the result is "acc_x". An underscore inside the account therefore
                         // survives, which a single array index would lose.
-                        string text4 = text.Replace(array[0] + "_", "").Replace("_" + text2, "").Replace("_" + text3, "");
+                        string subAccount = fileName.Replace(nameParts[0] + "_", "").Replace("_" + fileStartDate, "").Replace("_" + fileEndDate, "");
                         // PageMode is only ever set to true here. It is cleared by ResetPageMode
                         // and by an account change, never by a later file whose prefix lacks
                         // "Page".
-                        if (array[0].Contains("Page"))
+                        if (nameParts[0].Contains("Page"))
                         {
                             PageMode = true;
                         }
                         ChangePageMode();
                         var subBrokerAccountList = Common.GetSubBrokerAccountList(m_broker_acc);
-                        if (subBrokerAccountList.Contains(text4))
+                        if (subBrokerAccountList.Contains(subAccount))
                         {
-                            string value = datePicker_start.SelectedDate.Value.ToString("yyyyMMdd");
-                            string value2 = datePicker_end.SelectedDate.Value.ToString("yyyyMMdd");
+                            string startDate = datePicker_start.SelectedDate.Value.ToString("yyyyMMdd");
+                            string endDate = datePicker_end.SelectedDate.Value.ToString("yyyyMMdd");
                             // The dates are compared as yyyyMMdd strings, in the same format that
                             // DoQuery sends as START_DATE and END_DATE.
-                            if (value == text2 && value2 == text3)
+                            if (startDate == fileStartDate && endDate == fileEndDate)
                             {
                                 // Clearing the in-flight flag here means a later error message for
                                 // the same query type is ignored by OnFrameworkMessageEx.
@@ -516,35 +516,35 @@ namespace Order
                                 {
                                     isQueryDeliver = false;
                                 }
-                                // num ends up as the field count of the last data row read. num2
+                                // fieldCount ends up as the field count of the last data row read. rowCount
                                 // counts the data rows in this file. The first data row is kept so
                                 // that a later page can be scrolled to it.
-                                int num = 0;
-                                int num2 = 0;
-                                CommonGenerayQueryData commonGenerayQueryData = null;
+                                int fieldCount = 0;
+                                int rowCount = 0;
+                                CommonGenerayQueryData firstRowData = null;
                                 using (StreamReader streamReader = new StreamReader(file))
                                 {
-                                    string text6;
-                                    while ((text6 = streamReader.ReadLine()) != null)
+                                    string line;
+                                    while ((line = streamReader.ReadLine()) != null)
                                     {
                                         // Lines starting with "**" are skipped. A single "*" marks
                                         // the header line, and every other line is a
                                         // comma-separated data row. Values are split on ',' with
                                         // no quoting, so a field containing a comma shifts every
                                         // field after it.
-                                        if (!text6.StartsWith("**"))
+                                        if (!line.StartsWith("**"))
                                         {
-                                            if (text6.StartsWith("*"))
+                                            if (line.StartsWith("*"))
                                             {
                                                 // Headers and column widths are applied only for an
                                                 // unpaged result or the first page. Later pages
                                                 // reuse the columns already set up.
                                                 if (!PageMode || PageIndex == 0)
                                                 {
-                                                    string[] array2 = text6.Substring(1).Split(',');
-                                                    for (int i = 0; i < array2.Length; i++)
+                                                    string[] headers = line.Substring(1).Split(',');
+                                                    for (int i = 0; i < headers.Length; i++)
                                                     {
-                                                        string header = array2[i];
+                                                        string header = headers[i];
                                                         // Header i goes to grid column i. The XAML defines
                                                         // 50 columns (Col0 to Col49), so a header line with
                                                         // more than 50 names throws here. The outer catch
@@ -560,7 +560,7 @@ namespace Order
                                                     // Columns beyond the header count are hidden and
                                                     // given zero width, up to but not including the last
                                                     // column.
-                                                    for (int j = array2.Length; j < myDataGrid.Columns.Count - 1; j++)
+                                                    for (int j = headers.Length; j < myDataGrid.Columns.Count - 1; j++)
                                                     {
                                                         myDataGrid.Columns[j].Visibility = Visibility.Collapsed;
                                                         myDataGrid.Columns[j].Width = new DataGridLength(0.0);
@@ -569,266 +569,266 @@ namespace Order
                                             }
                                             else
                                             {
-                                                num2++;
-                                                string[] array3 = text6.Split(',');
-                                                num = array3.Length;
+                                                rowCount++;
+                                                string[] fields = line.Split(',');
+                                                fieldCount = fields.Length;
                                                 // Each of the 50 fields defaults to "" when the row
                                                 // is shorter, so short rows never index past the
                                                 // array. Fields beyond index 49 are dropped.
                                                 string col  = "";
-                                                if (array3.Length != 0)
+                                                if (fields.Length != 0)
                                                 {
-                                                    col  = array3[0];
+                                                    col  = fields[0];
                                                 }
                                                 string col1 = "";
-                                                if (array3.Length > 1)
+                                                if (fields.Length > 1)
                                                 {
-                                                    col1 = array3[1];
+                                                    col1 = fields[1];
                                                 }
                                                 string col2 = "";
-                                                if (array3.Length > 2)
+                                                if (fields.Length > 2)
                                                 {
-                                                    col2 = array3[2];
+                                                    col2 = fields[2];
                                                 }
                                                 string col3 = "";
-                                                if (array3.Length > 3)
+                                                if (fields.Length > 3)
                                                 {
-                                                    col3 = array3[3];
+                                                    col3 = fields[3];
                                                 }
                                                 string col4 = "";
-                                                if (array3.Length > 4)
+                                                if (fields.Length > 4)
                                                 {
-                                                    col4 = array3[4];
+                                                    col4 = fields[4];
                                                 }
                                                 string col5 = "";
-                                                if (array3.Length > 5)
+                                                if (fields.Length > 5)
                                                 {
-                                                    col5 = array3[5];
+                                                    col5 = fields[5];
                                                 }
                                                 string col6 = "";
-                                                if (array3.Length > 6)
+                                                if (fields.Length > 6)
                                                 {
-                                                    col6 = array3[6];
+                                                    col6 = fields[6];
                                                 }
                                                 string col7 = "";
-                                                if (array3.Length > 7)
+                                                if (fields.Length > 7)
                                                 {
-                                                    col7 = array3[7];
+                                                    col7 = fields[7];
                                                 }
                                                 string col8 = "";
-                                                if (array3.Length > 8)
+                                                if (fields.Length > 8)
                                                 {
-                                                    col8 = array3[8];
+                                                    col8 = fields[8];
                                                 }
                                                 string col9 = "";
-                                                if (array3.Length > 9)
+                                                if (fields.Length > 9)
                                                 {
-                                                    col9 = array3[9];
+                                                    col9 = fields[9];
                                                 }
                                                 string col10 = "";
-                                                if (array3.Length > 10)
+                                                if (fields.Length > 10)
                                                 {
-                                                    col10 = array3[10];
+                                                    col10 = fields[10];
                                                 }
                                                 string col11 = "";
-                                                if (array3.Length > 11)
+                                                if (fields.Length > 11)
                                                 {
-                                                    col11 = array3[11];
+                                                    col11 = fields[11];
                                                 }
                                                 string col12 = "";
-                                                if (array3.Length > 12)
+                                                if (fields.Length > 12)
                                                 {
-                                                    col12 = array3[12];
+                                                    col12 = fields[12];
                                                 }
                                                 string col13 = "";
-                                                if (array3.Length > 13)
+                                                if (fields.Length > 13)
                                                 {
-                                                    col13 = array3[13];
+                                                    col13 = fields[13];
                                                 }
                                                 string col14 = "";
-                                                if (array3.Length > 14)
+                                                if (fields.Length > 14)
                                                 {
-                                                    col14 = array3[14];
+                                                    col14 = fields[14];
                                                 }
                                                 string col15 = "";
-                                                if (array3.Length > 15)
+                                                if (fields.Length > 15)
                                                 {
-                                                    col15 = array3[15];
+                                                    col15 = fields[15];
                                                 }
                                                 string col16 = "";
-                                                if (array3.Length > 16)
+                                                if (fields.Length > 16)
                                                 {
-                                                    col16 = array3[16];
+                                                    col16 = fields[16];
                                                 }
                                                 string col17 = "";
-                                                if (array3.Length > 17)
+                                                if (fields.Length > 17)
                                                 {
-                                                    col17 = array3[17];
+                                                    col17 = fields[17];
                                                 }
                                                 string col18 = "";
-                                                if (array3.Length > 18)
+                                                if (fields.Length > 18)
                                                 {
-                                                    col18 = array3[18];
+                                                    col18 = fields[18];
                                                 }
                                                 string col19 = "";
-                                                if (array3.Length > 19)
+                                                if (fields.Length > 19)
                                                 {
-                                                    col19 = array3[19];
+                                                    col19 = fields[19];
                                                 }
                                                 string col20 = "";
-                                                if (array3.Length > 20)
+                                                if (fields.Length > 20)
                                                 {
-                                                    col20 = array3[20];
+                                                    col20 = fields[20];
                                                 }
                                                 string col21 = "";
-                                                if (array3.Length > 21)
+                                                if (fields.Length > 21)
                                                 {
-                                                    col21 = array3[21];
+                                                    col21 = fields[21];
                                                 }
                                                 string col22 = "";
-                                                if (array3.Length > 22)
+                                                if (fields.Length > 22)
                                                 {
-                                                    col22 = array3[22];
+                                                    col22 = fields[22];
                                                 }
                                                 string col23 = "";
-                                                if (array3.Length > 23)
+                                                if (fields.Length > 23)
                                                 {
-                                                    col23 = array3[23];
+                                                    col23 = fields[23];
                                                 }
                                                 string col24 = "";
-                                                if (array3.Length > 24)
+                                                if (fields.Length > 24)
                                                 {
-                                                    col24 = array3[24];
+                                                    col24 = fields[24];
                                                 }
                                                 string col25 = "";
-                                                if (array3.Length > 25)
+                                                if (fields.Length > 25)
                                                 {
-                                                    col25 = array3[25];
+                                                    col25 = fields[25];
                                                 }
                                                 string col26 = "";
-                                                if (array3.Length > 26)
+                                                if (fields.Length > 26)
                                                 {
-                                                    col26 = array3[26];
+                                                    col26 = fields[26];
                                                 }
                                                 string col27 = "";
-                                                if (array3.Length > 27)
+                                                if (fields.Length > 27)
                                                 {
-                                                    col27 = array3[27];
+                                                    col27 = fields[27];
                                                 }
                                                 string col28 = "";
-                                                if (array3.Length > 28)
+                                                if (fields.Length > 28)
                                                 {
-                                                    col28 = array3[28];
+                                                    col28 = fields[28];
                                                 }
                                                 string col29 = "";
-                                                if (array3.Length > 29)
+                                                if (fields.Length > 29)
                                                 {
-                                                    col29 = array3[29];
+                                                    col29 = fields[29];
                                                 }
                                                 string col30 = "";
-                                                if (array3.Length > 30)
+                                                if (fields.Length > 30)
                                                 {
-                                                    col30 = array3[30];
+                                                    col30 = fields[30];
                                                 }
                                                 string col31 = "";
-                                                if (array3.Length > 31)
+                                                if (fields.Length > 31)
                                                 {
-                                                    col31 = array3[31];
+                                                    col31 = fields[31];
                                                 }
                                                 string col32 = "";
-                                                if (array3.Length > 32)
+                                                if (fields.Length > 32)
                                                 {
-                                                    col32 = array3[32];
+                                                    col32 = fields[32];
                                                 }
                                                 string col33 = "";
-                                                if (array3.Length > 33)
+                                                if (fields.Length > 33)
                                                 {
-                                                    col33 = array3[33];
+                                                    col33 = fields[33];
                                                 }
                                                 string col34 = "";
-                                                if (array3.Length > 34)
+                                                if (fields.Length > 34)
                                                 {
-                                                    col34 = array3[34];
+                                                    col34 = fields[34];
                                                 }
                                                 string col35 = "";
-                                                if (array3.Length > 35)
+                                                if (fields.Length > 35)
                                                 {
-                                                    col35 = array3[35];
+                                                    col35 = fields[35];
                                                 }
                                                 string col36 = "";
-                                                if (array3.Length > 36)
+                                                if (fields.Length > 36)
                                                 {
-                                                    col36 = array3[36];
+                                                    col36 = fields[36];
                                                 }
                                                 string col37 = "";
-                                                if (array3.Length > 37)
+                                                if (fields.Length > 37)
                                                 {
-                                                    col37 = array3[37];
+                                                    col37 = fields[37];
                                                 }
                                                 string col38 = "";
-                                                if (array3.Length > 38)
+                                                if (fields.Length > 38)
                                                 {
-                                                    col38 = array3[38];
+                                                    col38 = fields[38];
                                                 }
                                                 string col39 = "";
-                                                if (array3.Length > 39)
+                                                if (fields.Length > 39)
                                                 {
-                                                    col39 = array3[39];
+                                                    col39 = fields[39];
                                                 }
                                                 string col40 = "";
-                                                if (array3.Length > 40)
+                                                if (fields.Length > 40)
                                                 {
-                                                    col40 = array3[40];
+                                                    col40 = fields[40];
                                                 }
                                                 string col41 = "";
-                                                if (array3.Length > 41)
+                                                if (fields.Length > 41)
                                                 {
-                                                    col41 = array3[41];
+                                                    col41 = fields[41];
                                                 }
                                                 string col42 = "";
-                                                if (array3.Length > 42)
+                                                if (fields.Length > 42)
                                                 {
-                                                    col42 = array3[42];
+                                                    col42 = fields[42];
                                                 }
                                                 string col43 = "";
-                                                if (array3.Length > 43)
+                                                if (fields.Length > 43)
                                                 {
-                                                    col43 = array3[43];
+                                                    col43 = fields[43];
                                                 }
                                                 string col44 = "";
-                                                if (array3.Length > 44)
+                                                if (fields.Length > 44)
                                                 {
-                                                    col44 = array3[44];
+                                                    col44 = fields[44];
                                                 }
                                                 string col45 = "";
-                                                if (array3.Length > 45)
+                                                if (fields.Length > 45)
                                                 {
-                                                    col45 = array3[45];
+                                                    col45 = fields[45];
                                                 }
                                                 string col46 = "";
-                                                if (array3.Length > 46)
+                                                if (fields.Length > 46)
                                                 {
-                                                    col46 = array3[46];
+                                                    col46 = fields[46];
                                                 }
                                                 string col47 = "";
-                                                if (array3.Length > 47)
+                                                if (fields.Length > 47)
                                                 {
-                                                    col47 = array3[47];
+                                                    col47 = fields[47];
                                                 }
                                                 string col48 = "";
-                                                if (array3.Length > 48)
+                                                if (fields.Length > 48)
                                                 {
-                                                    col48 = array3[48];
+                                                    col48 = fields[48];
                                                 }
                                                 string col49 = "";
-                                                if (array3.Length > 49)
+                                                if (fields.Length > 49)
                                                 {
-                                                    col49 = array3[49];
+                                                    col49 = fields[49];
                                                 }
                                                 // RightAlignedCellStyle is looked up once per row.
                                                 // It is applied to a whole column as soon as any row
                                                 // has a value that qualifies in that column.
-                                                Style value3 = Func.GetResource("RightAlignedCellStyle", null) as Style;
+                                                Style rightAlignedStyle = Func.GetResource("RightAlignedCellStyle", null) as Style;
                                                 // A value counts as a decimal number only if it has
                                                 // a '.' after its first character and ends in "00".
                                                 // For example, "12.3400" is normalised by
@@ -842,7 +842,7 @@ namespace Order
                                                     {
                                                         col = Common.Normalize(result).ToString();
                                                     }
-                                                    myDataGrid.Columns[0].CellStyle = value3;
+                                                    myDataGrid.Columns[0].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col1.IndexOf('.') > 0 && col1.EndsWith("00"))
                                                 {
@@ -850,7 +850,7 @@ namespace Order
                                                     {
                                                         col1 = Common.Normalize(result2).ToString();
                                                     }
-                                                    myDataGrid.Columns[1].CellStyle = value3;
+                                                    myDataGrid.Columns[1].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col2.IndexOf('.') > 0 && col2.EndsWith("00"))
                                                 {
@@ -858,7 +858,7 @@ namespace Order
                                                     {
                                                         col2 = Common.Normalize(result3).ToString();
                                                     }
-                                                    myDataGrid.Columns[2].CellStyle = value3;
+                                                    myDataGrid.Columns[2].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col3.IndexOf('.') > 0 && col3.EndsWith("00"))
                                                 {
@@ -866,7 +866,7 @@ namespace Order
                                                     {
                                                         col3 = Common.Normalize(result4).ToString();
                                                     }
-                                                    myDataGrid.Columns[3].CellStyle = value3;
+                                                    myDataGrid.Columns[3].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col4.IndexOf('.') > 0 && col4.EndsWith("00"))
                                                 {
@@ -874,7 +874,7 @@ namespace Order
                                                     {
                                                         col4 = Common.Normalize(result5).ToString();
                                                     }
-                                                    myDataGrid.Columns[4].CellStyle = value3;
+                                                    myDataGrid.Columns[4].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col5.IndexOf('.') > 0 && col5.EndsWith("00"))
                                                 {
@@ -882,7 +882,7 @@ namespace Order
                                                     {
                                                         col5 = Common.Normalize(result6).ToString();
                                                     }
-                                                    myDataGrid.Columns[5].CellStyle = value3;
+                                                    myDataGrid.Columns[5].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col6.IndexOf('.') > 0 && col6.EndsWith("00"))
                                                 {
@@ -890,7 +890,7 @@ namespace Order
                                                     {
                                                         col6 = Common.Normalize(result7).ToString();
                                                     }
-                                                    myDataGrid.Columns[6].CellStyle = value3;
+                                                    myDataGrid.Columns[6].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col7.IndexOf('.') > 0 && col7.EndsWith("00"))
                                                 {
@@ -898,7 +898,7 @@ namespace Order
                                                     {
                                                         col7 = Common.Normalize(result8).ToString();
                                                     }
-                                                    myDataGrid.Columns[7].CellStyle = value3;
+                                                    myDataGrid.Columns[7].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col8.IndexOf('.') > 0 && col8.EndsWith("00"))
                                                 {
@@ -906,7 +906,7 @@ namespace Order
                                                     {
                                                         col8 = Common.Normalize(result9).ToString();
                                                     }
-                                                    myDataGrid.Columns[8].CellStyle = value3;
+                                                    myDataGrid.Columns[8].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col9.IndexOf('.') > 0 && col9.EndsWith("00"))
                                                 {
@@ -914,7 +914,7 @@ namespace Order
                                                     {
                                                         col9 = Common.Normalize(result10).ToString();
                                                     }
-                                                    myDataGrid.Columns[9].CellStyle = value3;
+                                                    myDataGrid.Columns[9].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col10.IndexOf('.') > 0 && col10.EndsWith("00"))
                                                 {
@@ -922,7 +922,7 @@ namespace Order
                                                     {
                                                         col10 = Common.Normalize(result11).ToString();
                                                     }
-                                                    myDataGrid.Columns[10].CellStyle = value3;
+                                                    myDataGrid.Columns[10].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col11.IndexOf('.') > 0 && col11.EndsWith("00"))
                                                 {
@@ -930,7 +930,7 @@ namespace Order
                                                     {
                                                         col11 = Common.Normalize(result12).ToString();
                                                     }
-                                                    myDataGrid.Columns[11].CellStyle = value3;
+                                                    myDataGrid.Columns[11].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col12.IndexOf('.') > 0 && col12.EndsWith("00"))
                                                 {
@@ -938,7 +938,7 @@ namespace Order
                                                     {
                                                         col12 = Common.Normalize(result13).ToString();
                                                     }
-                                                    myDataGrid.Columns[12].CellStyle = value3;
+                                                    myDataGrid.Columns[12].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col13.IndexOf('.') > 0 && col13.EndsWith("00"))
                                                 {
@@ -946,7 +946,7 @@ namespace Order
                                                     {
                                                         col13 = Common.Normalize(result14).ToString();
                                                     }
-                                                    myDataGrid.Columns[13].CellStyle = value3;
+                                                    myDataGrid.Columns[13].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col14.IndexOf('.') > 0 && col14.EndsWith("00"))
                                                 {
@@ -954,7 +954,7 @@ namespace Order
                                                     {
                                                         col14 = Common.Normalize(result15).ToString();
                                                     }
-                                                    myDataGrid.Columns[14].CellStyle = value3;
+                                                    myDataGrid.Columns[14].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col15.IndexOf('.') > 0 && col15.EndsWith("00"))
                                                 {
@@ -962,7 +962,7 @@ namespace Order
                                                     {
                                                         col15 = Common.Normalize(result16).ToString();
                                                     }
-                                                    myDataGrid.Columns[15].CellStyle = value3;
+                                                    myDataGrid.Columns[15].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col16.IndexOf('.') > 0 && col16.EndsWith("00"))
                                                 {
@@ -970,7 +970,7 @@ namespace Order
                                                     {
                                                         col16 = Common.Normalize(result17).ToString();
                                                     }
-                                                    myDataGrid.Columns[16].CellStyle = value3;
+                                                    myDataGrid.Columns[16].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col17.IndexOf('.') > 0 && col17.EndsWith("00"))
                                                 {
@@ -978,7 +978,7 @@ namespace Order
                                                     {
                                                         col17 = Common.Normalize(result18).ToString();
                                                     }
-                                                    myDataGrid.Columns[17].CellStyle = value3;
+                                                    myDataGrid.Columns[17].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col18.IndexOf('.') > 0 && col18.EndsWith("00"))
                                                 {
@@ -986,7 +986,7 @@ namespace Order
                                                     {
                                                         col18 = Common.Normalize(result19).ToString();
                                                     }
-                                                    myDataGrid.Columns[18].CellStyle = value3;
+                                                    myDataGrid.Columns[18].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col19.IndexOf('.') > 0 && col19.EndsWith("00"))
                                                 {
@@ -994,7 +994,7 @@ namespace Order
                                                     {
                                                         col19 = Common.Normalize(result20).ToString();
                                                     }
-                                                    myDataGrid.Columns[19].CellStyle = value3;
+                                                    myDataGrid.Columns[19].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col20.IndexOf('.') > 0 && col20.EndsWith("00"))
                                                 {
@@ -1002,7 +1002,7 @@ namespace Order
                                                     {
                                                         col20 = Common.Normalize(result21).ToString();
                                                     }
-                                                    myDataGrid.Columns[20].CellStyle = value3;
+                                                    myDataGrid.Columns[20].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col21.IndexOf('.') > 0 && col21.EndsWith("00"))
                                                 {
@@ -1010,7 +1010,7 @@ namespace Order
                                                     {
                                                         col21 = Common.Normalize(result22).ToString();
                                                     }
-                                                    myDataGrid.Columns[21].CellStyle = value3;
+                                                    myDataGrid.Columns[21].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col22.IndexOf('.') > 0 && col22.EndsWith("00"))
                                                 {
@@ -1018,7 +1018,7 @@ namespace Order
                                                     {
                                                         col22 = Common.Normalize(result23).ToString();
                                                     }
-                                                    myDataGrid.Columns[22].CellStyle = value3;
+                                                    myDataGrid.Columns[22].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col23.IndexOf('.') > 0 && col23.EndsWith("00"))
                                                 {
@@ -1026,7 +1026,7 @@ namespace Order
                                                     {
                                                         col23 = Common.Normalize(result24).ToString();
                                                     }
-                                                    myDataGrid.Columns[23].CellStyle = value3;
+                                                    myDataGrid.Columns[23].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col24.IndexOf('.') > 0 && col24.EndsWith("00"))
                                                 {
@@ -1034,7 +1034,7 @@ namespace Order
                                                     {
                                                         col24 = Common.Normalize(result25).ToString();
                                                     }
-                                                    myDataGrid.Columns[24].CellStyle = value3;
+                                                    myDataGrid.Columns[24].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col25.IndexOf('.') > 0 && col25.EndsWith("00"))
                                                 {
@@ -1042,7 +1042,7 @@ namespace Order
                                                     {
                                                         col25 = Common.Normalize(result26).ToString();
                                                     }
-                                                    myDataGrid.Columns[25].CellStyle = value3;
+                                                    myDataGrid.Columns[25].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col26.IndexOf('.') > 0 && col26.EndsWith("00"))
                                                 {
@@ -1050,7 +1050,7 @@ namespace Order
                                                     {
                                                         col26 = Common.Normalize(result27).ToString();
                                                     }
-                                                    myDataGrid.Columns[26].CellStyle = value3;
+                                                    myDataGrid.Columns[26].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col27.IndexOf('.') > 0 && col27.EndsWith("00"))
                                                 {
@@ -1058,7 +1058,7 @@ namespace Order
                                                     {
                                                         col27 = Common.Normalize(result28).ToString();
                                                     }
-                                                    myDataGrid.Columns[27].CellStyle = value3;
+                                                    myDataGrid.Columns[27].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col28.IndexOf('.') > 0 && col28.EndsWith("00"))
                                                 {
@@ -1066,7 +1066,7 @@ namespace Order
                                                     {
                                                         col28 = Common.Normalize(result29).ToString();
                                                     }
-                                                    myDataGrid.Columns[28].CellStyle = value3;
+                                                    myDataGrid.Columns[28].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col29.IndexOf('.') > 0 && col29.EndsWith("00"))
                                                 {
@@ -1074,7 +1074,7 @@ namespace Order
                                                     {
                                                         col29 = Common.Normalize(result30).ToString();
                                                     }
-                                                    myDataGrid.Columns[29].CellStyle = value3;
+                                                    myDataGrid.Columns[29].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col30.IndexOf('.') > 0 && col30.EndsWith("00"))
                                                 {
@@ -1082,7 +1082,7 @@ namespace Order
                                                     {
                                                         col30 = Common.Normalize(result31).ToString();
                                                     }
-                                                    myDataGrid.Columns[30].CellStyle = value3;
+                                                    myDataGrid.Columns[30].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col31.IndexOf('.') > 0 && col31.EndsWith("00"))
                                                 {
@@ -1090,7 +1090,7 @@ namespace Order
                                                     {
                                                         col31 = Common.Normalize(result32).ToString();
                                                     }
-                                                    myDataGrid.Columns[31].CellStyle = value3;
+                                                    myDataGrid.Columns[31].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col32.IndexOf('.') > 0 && col32.EndsWith("00"))
                                                 {
@@ -1098,7 +1098,7 @@ namespace Order
                                                     {
                                                         col32 = Common.Normalize(result33).ToString();
                                                     }
-                                                    myDataGrid.Columns[32].CellStyle = value3;
+                                                    myDataGrid.Columns[32].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col33.IndexOf('.') > 0 && col33.EndsWith("00"))
                                                 {
@@ -1106,7 +1106,7 @@ namespace Order
                                                     {
                                                         col33 = Common.Normalize(result34).ToString();
                                                     }
-                                                    myDataGrid.Columns[33].CellStyle = value3;
+                                                    myDataGrid.Columns[33].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col34.IndexOf('.') > 0 && col34.EndsWith("00"))
                                                 {
@@ -1114,7 +1114,7 @@ namespace Order
                                                     {
                                                         col34 = Common.Normalize(result35).ToString();
                                                     }
-                                                    myDataGrid.Columns[34].CellStyle = value3;
+                                                    myDataGrid.Columns[34].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col35.IndexOf('.') > 0 && col35.EndsWith("00"))
                                                 {
@@ -1122,7 +1122,7 @@ namespace Order
                                                     {
                                                         col35 = Common.Normalize(result36).ToString();
                                                     }
-                                                    myDataGrid.Columns[35].CellStyle = value3;
+                                                    myDataGrid.Columns[35].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col36.IndexOf('.') > 0 && col36.EndsWith("00"))
                                                 {
@@ -1130,7 +1130,7 @@ namespace Order
                                                     {
                                                         col36 = Common.Normalize(result37).ToString();
                                                     }
-                                                    myDataGrid.Columns[36].CellStyle = value3;
+                                                    myDataGrid.Columns[36].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col37.IndexOf('.') > 0 && col37.EndsWith("00"))
                                                 {
@@ -1138,7 +1138,7 @@ namespace Order
                                                     {
                                                         col37 = Common.Normalize(result38).ToString();
                                                     }
-                                                    myDataGrid.Columns[37].CellStyle = value3;
+                                                    myDataGrid.Columns[37].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col38.IndexOf('.') > 0 && col38.EndsWith("00"))
                                                 {
@@ -1146,7 +1146,7 @@ namespace Order
                                                     {
                                                         col38 = Common.Normalize(result39).ToString();
                                                     }
-                                                    myDataGrid.Columns[38].CellStyle = value3;
+                                                    myDataGrid.Columns[38].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col39.IndexOf('.') > 0 && col39.EndsWith("00"))
                                                 {
@@ -1154,7 +1154,7 @@ namespace Order
                                                     {
                                                         col39 = Common.Normalize(result40).ToString();
                                                     }
-                                                    myDataGrid.Columns[39].CellStyle = value3;
+                                                    myDataGrid.Columns[39].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col40.IndexOf('.') > 0 && col40.EndsWith("00"))
                                                 {
@@ -1162,7 +1162,7 @@ namespace Order
                                                     {
                                                         col40 = Common.Normalize(result41).ToString();
                                                     }
-                                                    myDataGrid.Columns[40].CellStyle = value3;
+                                                    myDataGrid.Columns[40].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col41.IndexOf('.') > 0 && col41.EndsWith("00"))
                                                 {
@@ -1170,7 +1170,7 @@ namespace Order
                                                     {
                                                         col41 = Common.Normalize(result42).ToString();
                                                     }
-                                                    myDataGrid.Columns[41].CellStyle = value3;
+                                                    myDataGrid.Columns[41].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col42.IndexOf('.') > 0 && col42.EndsWith("00"))
                                                 {
@@ -1178,7 +1178,7 @@ namespace Order
                                                     {
                                                         col42 = Common.Normalize(result43).ToString();
                                                     }
-                                                    myDataGrid.Columns[42].CellStyle = value3;
+                                                    myDataGrid.Columns[42].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col43.IndexOf('.') > 0 && col43.EndsWith("00"))
                                                 {
@@ -1186,7 +1186,7 @@ namespace Order
                                                     {
                                                         col43 = Common.Normalize(result44).ToString();
                                                     }
-                                                    myDataGrid.Columns[43].CellStyle = value3;
+                                                    myDataGrid.Columns[43].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col44.IndexOf('.') > 0 && col44.EndsWith("00"))
                                                 {
@@ -1194,7 +1194,7 @@ namespace Order
                                                     {
                                                         col44 = Common.Normalize(result45).ToString();
                                                     }
-                                                    myDataGrid.Columns[44].CellStyle = value3;
+                                                    myDataGrid.Columns[44].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col45.IndexOf('.') > 0 && col45.EndsWith("00"))
                                                 {
@@ -1202,7 +1202,7 @@ namespace Order
                                                     {
                                                         col45 = Common.Normalize(result46).ToString();
                                                     }
-                                                    myDataGrid.Columns[45].CellStyle = value3;
+                                                    myDataGrid.Columns[45].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col46.IndexOf('.') > 0 && col46.EndsWith("00"))
                                                 {
@@ -1210,7 +1210,7 @@ namespace Order
                                                     {
                                                         col46 = Common.Normalize(result47).ToString();
                                                     }
-                                                    myDataGrid.Columns[46].CellStyle = value3;
+                                                    myDataGrid.Columns[46].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col47.IndexOf('.') > 0 && col47.EndsWith("00"))
                                                 {
@@ -1218,7 +1218,7 @@ namespace Order
                                                     {
                                                         col47 = Common.Normalize(result48).ToString();
                                                     }
-                                                    myDataGrid.Columns[47].CellStyle = value3;
+                                                    myDataGrid.Columns[47].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col48.IndexOf('.') > 0 && col48.EndsWith("00"))
                                                 {
@@ -1226,7 +1226,7 @@ namespace Order
                                                     {
                                                         col48 = Common.Normalize(result49).ToString();
                                                     }
-                                                    myDataGrid.Columns[48].CellStyle = value3;
+                                                    myDataGrid.Columns[48].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col49.IndexOf('.') > 0 && col49.EndsWith("00"))
                                                 {
@@ -1234,19 +1234,19 @@ namespace Order
                                                     {
                                                         col49 = Common.Normalize(result50).ToString();
                                                     }
-                                                    myDataGrid.Columns[49].CellStyle = value3;
+                                                    myDataGrid.Columns[49].CellStyle = rightAlignedStyle;
                                                 }
                                                 // The sub-account is stored with each row, so
                                                 // results for several sub-accounts can share one
                                                 // collection. Fields are passed in file order into
                                                 // Col0 to Col49.
-                                                CommonGenerayQueryData commonGenerayQueryData2 = new CommonGenerayQueryData(text4, col, col1, col2, col3, col4, col5, col6, col7, col8, col9, col10, col11, col12, col13, col14, col15, col16, col17, col18, col19, col20, col21, col22, col23, col24, col25, col26, col27, col28, col29, col30, col31, col32, col33, col34, col35, col36, col37, col38, col39, col40, col41, col42, col43, col44, col45, col46, col47, col48, col49);
-                                                stateDatas.Add(commonGenerayQueryData2);
+                                                CommonGenerayQueryData rowData = new CommonGenerayQueryData(subAccount, col, col1, col2, col3, col4, col5, col6, col7, col8, col9, col10, col11, col12, col13, col14, col15, col16, col17, col18, col19, col20, col21, col22, col23, col24, col25, col26, col27, col28, col29, col30, col31, col32, col33, col34, col35, col36, col37, col38, col39, col40, col41, col42, col43, col44, col45, col46, col47, col48, col49);
+                                                stateDatas.Add(rowData);
                                                 // The first data row of this file is kept as the
                                                 // scroll target for the next page.
-                                                if (num2 == 1)
+                                                if (rowCount == 1)
                                                 {
-                                                    commonGenerayQueryData = commonGenerayQueryData2;
+                                                    firstRowData = rowData;
                                                 }
                                             }
                                         }
@@ -1255,12 +1255,12 @@ namespace Order
                                 }
                                 // Column visibility is reset from the field count of the last data
                                 // row, overriding the hiding done after the header. If the file
-                                // has no data rows, num is 0 and every column is collapsed.
+                                // has no data rows, fieldCount is 0 and every column is collapsed.
                                 if (!PageMode || PageIndex == 0)
                                 {
                                     for (int k = 0; k < myDataGrid.Columns.Count; k++)
                                     {
-                                        if (k < num)
+                                        if (k < fieldCount)
                                         {
                                             myDataGrid.Columns[k].Visibility = Visibility.Visible;
                                         }
@@ -1286,7 +1286,7 @@ namespace Order
                                 }
                                 // The next-page button is enabled whenever this file had any data
                                 // row, even fewer than PageCount. An empty page disables it.
-                                if (num2 > 0)
+                                if (rowCount > 0)
                                 {
                                     btn_down.IsEnabled = true;
                                 }
@@ -1306,9 +1306,9 @@ namespace Order
                                         scrollViewer.ScrollToTop();
                                     }
                                 }
-                                else if (PageIndex > 0 && commonGenerayQueryData != null && stateDatas.Contains(commonGenerayQueryData))
+                                else if (PageIndex > 0 && firstRowData != null && stateDatas.Contains(firstRowData))
                                 {
-                                    myDataGrid.ScrollIntoView(commonGenerayQueryData);
+                                    myDataGrid.ScrollIntoView(firstRowData);
                                 }
                             }
                         }
