@@ -55,8 +55,8 @@ namespace TCTradeWrapperAPILib
     public enum enum_OrderType { otMarket = 1, otLimit = 2, otHit = 10, otJoin = 11, otMarketWith5 = 22, otMarketWithLeftOverAsLimit = 24 }
     public enum AccountSummaryReportDataType { llReportQty_BuySell_AndNewPending, llReportQty_TimeSeqPos }
     public enum TM_CallBackType { cbt_SPOrderReport }
-    /// <summary>Order kinds, position effects and message kinds of the order requests and of OnCommandMsg that 083 names. The first
-    /// commit gives few numbers: where a name matches one the stand-in already uses, the same number, else the stand-in's own.</summary>
+    /// <summary>Order kinds, position effects and message kinds of the order requests and of OnCommandMsg that Order names. Few
+    /// numbers are known: where a name matches one the stand-in already uses, the same number, else the stand-in's own.</summary>
     public enum NOP10OrderType { MARKET = 1, FOK_OR_LIMIT, FAK_OR_LIMIT, LIMITCHASE, MIT, STOP_LOSS_LIMIT }
     public enum NOP10AlgoUsageConstants { DEFAULT = 0 }
     public enum NOP10OrderPositionEffect { COMMON_CLOSE = 1 }
@@ -69,8 +69,8 @@ namespace TCTradeWrapperAPILib
     public enum CommandMsgType { BASIC = 0 }
     public enum CommandMsgBasic { LOGIN_OK = 1 }
     /// <summary>Kinds of account data (OnAccountUpdate's type, QueryAccountData's and GeneralQuery's data type), one table with
-    /// I4Framework.Define's: 1, 3, 5 and 13 as 072 logs them (5 also 023's and 083's margin query); the rest have no number in the
-    /// first commit and take ones no caller uses for another kind.</summary>
+    /// I4Framework.Define's: 1, 3, 5 and 13 as FutureMarginTransfer logs them (5 also TCoreOrderService's and Order's margin query); the rest have no known
+    /// number and take ones no caller uses for another kind.</summary>
     public enum ACCOUNT_DATA_TYPE
     {
         ACCOUNT_DATA_TYPE_ACCOUNT = 1, ACCOUNT_DATA_TYPE_MARGIN = 5, ACCOUNT_DATA_TYPE_MARGIN_LIST = 4, ACCOUNT_DATA_TYPE_BANK = 3,

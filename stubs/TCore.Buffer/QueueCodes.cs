@@ -1,6 +1,6 @@
 // Stand-in for the trading core's COM API (the quote buffer's codes, namespace TCore.Buffer): the subscription
-// queue's data types and actions. The data-type numbers are the ones 088's own code subscribes and reads with
-// (RenneTix.21 DequeueSubUnsub, RenneTix.8 OnQuoteData): 1 quote, 2 match list, 6 greeks, 20 second greeks,
+// queue's data types and actions. The data-type numbers are the ones RenneTix's own code subscribes and reads with
+// (DequeueSubUnsub, OnQuoteData): 1 quote, 2 match list, 6 greeks, 20 second greeks,
 // 700 seconds, 1000/1100 smiles.
 namespace TCore.Buffer
 {

@@ -27,7 +27,7 @@ namespace Prism.Commands
 
         protected override void Execute(object parameter) => _executeMethod();
 
-        /// <summary>Runs the command's action (017 calls it from code).</summary>
+        /// <summary>Runs the command's action (SymbolSearch calls it from code).</summary>
         public void Execute() => _executeMethod();
     }
 

@@ -1,5 +1,5 @@
 // Stand-in for Prism: the AddRange extension on collections (ObservableCollection and the like) that view models of
-// 13 parts call with only System.Collections.ObjectModel imported, e.g. 050 PositionsFilterViewModel.cs:1500.
+// 13 parts call with only System.Collections.ObjectModel imported, e.g. PositionAnalyzer's PositionsFilterViewModel.cs.
 using System.Collections.Generic;
 
 namespace System.Collections.ObjectModel
