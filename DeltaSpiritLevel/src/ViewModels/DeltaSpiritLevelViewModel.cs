@@ -690,12 +690,12 @@ namespace DeltaSpiritLevel.ViewModels
                 int type = 0;
                 bool isFirst = false;
 
-                List<decimal> list = new List<decimal>();
+                List<decimal> strikes = new List<decimal>();
                 if (ShowSetPRIADJ)
                 {
                     // Copying the list avoids reading list_strike while it is being rebuilt on the
                     // loading thread.
-                    list = list_strike.ToList();
+                    strikes = list_strike.ToList();
                 }
                 else
                 {
@@ -703,7 +703,7 @@ namespace DeltaSpiritLevel.ViewModels
                     {
                         if (!list_SetPRIADJ_price.Contains(strike))
                         {
-                            list.Add(strike);
+                            strikes.Add(strike);
                         }
                     }
                 }
@@ -714,21 +714,21 @@ namespace DeltaSpiritLevel.ViewModels
                     // brushes (type 1) and skips the upper one with i++, so it is not reset to
                     // grey on the next pass. For example, with strikes 2.9, 3.0, 3.1 and a price
                     // of 2.95, strike 2.9 becomes ATM with type 1.
-                    for (int i = 0; i < list.Count; i++)
+                    for (int i = 0; i < strikes.Count; i++)
                     {
                         decimal strike1 = 0;
                         decimal strike2 = 0;
-                        if (i < (list.Count - 1))
+                        if (i < (strikes.Count - 1))
                         {
-                            strike1 = list[i];
-                            strike2 = list[i + 1];
+                            strike1 = strikes[i];
+                            strike2 = strikes[i + 1];
                         }
                         else
                         {
                             // On the last strike both ends of the pair are the same strike, so
                             // only an exact match or the grey reset can apply.
-                            strike1 = list[i];
-                            strike2 = list[i];
+                            strike1 = strikes[i];
+                            strike2 = strikes[i];
                         }
 
                         if (strike1 == m_targetPrice)
@@ -780,10 +780,10 @@ namespace DeltaSpiritLevel.ViewModels
                 {
                     // With no trade price the middle strike stands in as ATM. With 7 strikes that
                     // is index 3.
-                    tempPrice = list[list.Count()/2];
-                    for (int i = 0; i < list.Count; i++)
+                    tempPrice = strikes[strikes.Count()/2];
+                    for (int i = 0; i < strikes.Count; i++)
                     {
-                        decimal strike1 = list[i];
+                        decimal strike1 = strikes[i];
 
                         if (strike1 == tempPrice)
                         {
@@ -881,16 +881,16 @@ namespace DeltaSpiritLevel.ViewModels
         {
             try
             {
-                List<TradingAccount> list = OrderService.GetTradingAccount();
+                List<TradingAccount> allAccounts = OrderService.GetTradingAccount();
 
-                List<TradingAccount> list2 = new List<TradingAccount>();
+                List<TradingAccount> singleAccounts = new List<TradingAccount>();
                 List<string> list_account_name = new List<string>();
                 List<string> list_broker_acc = new List<string>();
-                foreach (var p in list)
+                foreach (var p in allAccounts)
                 {
                     if (p.AccountGroupType == AccountGroupType.Single)
                     {
-                        list2.Add(p);
+                        singleAccounts.Add(p);
                         list_account_name.Add(p.DisplayName);
                         // The same "BrokerId-AccountId" form as the first part of the position
                         // cache keys, so stale cache entries can be matched by prefix.
@@ -898,7 +898,7 @@ namespace DeltaSpiritLevel.ViewModels
                     }
                 }
 
-                list2 = list2.OrderBy(x => x.DisplayName).ToList();
+                singleAccounts = singleAccounts.OrderBy(x => x.DisplayName).ToList();
 
                 view.sync.Post(_ =>
                 {
@@ -960,14 +960,14 @@ namespace DeltaSpiritLevel.ViewModels
 
                         if (SelectedExchnage != null)
                         {
-                            foreach (TradingAccount item in list2)
+                            foreach (TradingAccount item in singleAccounts)
                             {
                                 if (item.AccountType.Contains("O") && item.OrderExchange.Contains(SelectedExchnage.Code))
                                 {
                                     bool hasFind1 = false;
-                                    foreach (ComboBoxItem item2 in TradingAccountList1.Cast<ComboBoxItem>().ToList())
+                                    foreach (ComboBoxItem listedItem in TradingAccountList1.Cast<ComboBoxItem>().ToList())
                                     {
-                                        if (item2.Content.ToString() == item.DisplayName)
+                                        if (listedItem.Content.ToString() == item.DisplayName)
                                         {
                                             hasFind1 = true;
                                             break;
@@ -993,9 +993,9 @@ namespace DeltaSpiritLevel.ViewModels
                                     if (item.OrderExchange.Contains(SelectedExchnage.Code))
                                     {
                                         bool hasFind1 = false;
-                                        foreach (ComboBoxItem item2 in TradingAccountList2.Cast<ComboBoxItem>().ToList())
+                                        foreach (ComboBoxItem listedItem in TradingAccountList2.Cast<ComboBoxItem>().ToList())
                                         {
-                                            if (item2.Content.ToString() == item.DisplayName)
+                                            if (listedItem.Content.ToString() == item.DisplayName)
                                             {
                                                 hasFind1 = true;
                                                 break;

@@ -171,17 +171,17 @@ namespace DeltaSpiritLevel.Views
                     AddNewTabEventPlatformArgs addNewTabEventPlatformArgs = eventPlatformArgs as AddNewTabEventPlatformArgs;
                     if (addNewTabEventPlatformArgs != null && addNewTabEventPlatformArgs.IsAddNewTab)
                     {
-                        IList<ClassTypeInfo> list = eventPlatformArgs.Args as IList<ClassTypeInfo>;
-                        if (list != null)
+                        IList<ClassTypeInfo> classTypes = eventPlatformArgs.Args as IList<ClassTypeInfo>;
+                        if (classTypes != null)
                         {
-                            for (int i = 0; i < list.Count; i++)
+                            for (int i = 0; i < classTypes.Count; i++)
                             {
-                                ClassTypeInfo tag = list[i];
+                                ClassTypeInfo tag = classTypes[i];
                                 if (this.viewModel.SelectedClassType == null)
                                 {
                                     // IndexOf finds the first equal item, so a duplicate of the
                                     // first entry also counts as index 0 here.
-                                    if (list.IndexOf(tag) == 0)
+                                    if (classTypes.IndexOf(tag) == 0)
                                     {
                                         this.viewModel.SelectedClassType = tag;
                                         this.viewModel.SelectedExchnage = tag.ExchangeInfo;
@@ -236,16 +236,16 @@ namespace DeltaSpiritLevel.Views
                         // A plain selection, not a new-tab request: the first item always replaces
                         // this panel's class type, even when one is already selected, and the
                         // others open as tabs.
-                        IList<ClassTypeInfo> list2 = eventPlatformArgs.Args as IList<ClassTypeInfo>;
-                        if (list2 != null)
+                        IList<ClassTypeInfo> classTypes = eventPlatformArgs.Args as IList<ClassTypeInfo>;
+                        if (classTypes != null)
                         {
-                            for (int j = 0; j < list2.Count; j++)
+                            for (int j = 0; j < classTypes.Count; j++)
                             {
-                                ClassTypeInfo tag2 = list2[j];
-                                if (list2.IndexOf(tag2) == 0)
+                                ClassTypeInfo tag = classTypes[j];
+                                if (classTypes.IndexOf(tag) == 0)
                                 {
-                                    this.viewModel.SelectedClassType = tag2;
-                                    this.viewModel.SelectedExchnage = tag2.ExchangeInfo;
+                                    this.viewModel.SelectedClassType = tag;
+                                    this.viewModel.SelectedExchnage = tag.ExchangeInfo;
                                     Logger.Debug(this, "[OnEventPlatformMessage] 2 SelectedExchnage=" + ((this.viewModel.SelectedExchnage == null) ? null : this.viewModel.SelectedExchnage.ToString()));
                                     Logger.Debug(this, "2 GetExchangeList");
                                     this.viewModel.GetExchangeList();
@@ -263,7 +263,7 @@ namespace DeltaSpiritLevel.Views
                                 }
                                 else
                                 {
-                                    mdiWindow.AddTab(tag2, tag2.Name, false);
+                                    mdiWindow.AddTab(tag, tag.Name, false);
                                 }
                             }
                         }
@@ -357,12 +357,12 @@ namespace DeltaSpiritLevel.Views
                             }
                             this.comboBox_strike.SelectionChanged -= this.comboBox_strike_SelectionChanged;
                             this.comboBox_strike.SelectionChanged += this.comboBox_strike_SelectionChanged;
-                            foreach (object item2 in this.comboBox_strike.Items)
+                            foreach (object item in this.comboBox_strike.Items)
                             {
-                                ComboBoxItem comboBoxItem2 = (ComboBoxItem)item2;
-                                if (comboBoxItem2.Tag.ToString() == ShowStrikeCount.ToString())
+                                ComboBoxItem comboBoxItem = (ComboBoxItem)item;
+                                if (comboBoxItem.Tag.ToString() == ShowStrikeCount.ToString())
                                 {
-                                    this.comboBox_strike.SelectedItem = comboBoxItem2;
+                                    this.comboBox_strike.SelectedItem = comboBoxItem;
                                     break;
                                 }
                             }
@@ -654,11 +654,11 @@ namespace DeltaSpiritLevel.Views
         {
             try
             {
-                string str = this.scrollViewers[changedScrollViewer];
-                this.verticalScrollOffsets[str] = changedScrollViewer.VerticalOffset;
-                this.horizontalScrollOffsets[str] = changedScrollViewer.HorizontalOffset;
+                string scrollGroup = this.scrollViewers[changedScrollViewer];
+                this.verticalScrollOffsets[scrollGroup] = changedScrollViewer.VerticalOffset;
+                this.horizontalScrollOffsets[scrollGroup] = changedScrollViewer.HorizontalOffset;
                 foreach (KeyValuePair<ScrollViewer, string> keyValuePair in from s in this.scrollViewers
-                                                                            where s.Value == str && !(s.Key == changedScrollViewer)
+                                                                            where s.Value == scrollGroup && !(s.Key == changedScrollViewer)
                                                                             select s)
                 {
                     if (!keyValuePair.Key.VerticalOffset.Equals(changedScrollViewer.VerticalOffset))
@@ -669,14 +669,14 @@ namespace DeltaSpiritLevel.Views
                     // dividing by zero in the check below.
                     if (!keyValuePair.Key.ScrollableWidth.Equals(0.0))
                     {
-                        double num = changedScrollViewer.HorizontalOffset / changedScrollViewer.ScrollableWidth;
+                        double horizontalRatio = changedScrollViewer.HorizontalOffset / changedScrollViewer.ScrollableWidth;
                         // A changed viewer with zero scrollable width gives 0/0 = NaN; in that
                         // case no horizontal sync is done.
-                        if (!double.IsNaN(num))
+                        if (!double.IsNaN(horizontalRatio))
                         {
-                            if (!((keyValuePair.Key.ScrollableWidth - keyValuePair.Key.HorizontalOffset) / keyValuePair.Key.ScrollableWidth).Equals(num))
+                            if (!((keyValuePair.Key.ScrollableWidth - keyValuePair.Key.HorizontalOffset) / keyValuePair.Key.ScrollableWidth).Equals(horizontalRatio))
                             {
-                                keyValuePair.Key.ScrollToHorizontalOffset(keyValuePair.Key.ScrollableWidth - keyValuePair.Key.ScrollableWidth * num);
+                                keyValuePair.Key.ScrollToHorizontalOffset(keyValuePair.Key.ScrollableWidth - keyValuePair.Key.ScrollableWidth * horizontalRatio);
                             }
                         }
                     }
@@ -1035,22 +1035,22 @@ namespace DeltaSpiritLevel.Views
         {
             try
             {
-                int num = 0;
+                int totalQty = 0;
                 foreach (OptionData optionData in this.viewModel.list_selected_call)
                 {
-                    num += optionData.Qty;
+                    totalQty += optionData.Qty;
                 }
-                foreach (OptionData optionData2 in this.viewModel.list_selected_put)
+                foreach (OptionData optionData in this.viewModel.list_selected_put)
                 {
-                    num += optionData2.Qty;
+                    totalQty += optionData.Qty;
                 }
                 // The underlying counts only when an underlying symbol is set and its row is
                 // checked.
                 if (!string.IsNullOrEmpty(this.viewModel.m_underlying) && this.viewModel.underlyingDatas[0].IsChecked)
                 {
-                    num += this.viewModel.underlyingDatas[0].Qty;
+                    totalQty += this.viewModel.underlyingDatas[0].Qty;
                 }
-                if (num > 0)
+                if (totalQty > 0)
                 {
                     if (Util.ReadString("DeltaSpiritLevel", "ShowOrderConfirmWindow", "1", this.m_strFile, "utf-8") == "1")
                     {
@@ -1114,13 +1114,13 @@ namespace DeltaSpiritLevel.Views
             {
                 // Tag 1 auto-fits the columns, tag 2 opens the column settings. Any other tag does
                 // nothing, and a non-numeric tag throws and is logged.
-                int num = int.Parse((sender as MenuItem).Tag.ToString());
-                switch (num)
+                int menuTag = int.Parse((sender as MenuItem).Tag.ToString());
+                switch (menuTag)
                 {
                     case 1:
-                        foreach (object obj in this.dataGrid_PL.Columns)
+                        foreach (object column in this.dataGrid_PL.Columns)
                         {
-                            DataGridTextColumn dataGridTextColumn = obj as DataGridTextColumn;
+                            DataGridTextColumn dataGridTextColumn = column as DataGridTextColumn;
                             if (dataGridTextColumn != null)
                             {
                                 // Setting a fixed width before Auto forces the grid to measure the
@@ -1158,13 +1158,13 @@ namespace DeltaSpiritLevel.Views
         {
             try
             {
-                int num = int.Parse((sender as MenuItem).Tag.ToString());
-                switch (num)
+                int menuTag = int.Parse((sender as MenuItem).Tag.ToString());
+                switch (menuTag)
                 {
                     case 1:
-                        foreach (object obj in this.dataGrid_greeks.Columns)
+                        foreach (object column in this.dataGrid_greeks.Columns)
                         {
-                            DataGridTextColumn dataGridTextColumn = obj as DataGridTextColumn;
+                            DataGridTextColumn dataGridTextColumn = column as DataGridTextColumn;
                             if (dataGridTextColumn != null)
                             {
                                 dataGridTextColumn.Width = new DataGridLength(1.0);
@@ -1197,13 +1197,13 @@ namespace DeltaSpiritLevel.Views
         {
             try
             {
-                int num = int.Parse((sender as MenuItem).Tag.ToString());
-                switch (num)
+                int menuTag = int.Parse((sender as MenuItem).Tag.ToString());
+                switch (menuTag)
                 {
                     case 1:
-                        foreach (object obj in this.dataGrid_underlying.Columns)
+                        foreach (object column in this.dataGrid_underlying.Columns)
                         {
-                            DataGridTextColumn dataGridTextColumn = obj as DataGridTextColumn;
+                            DataGridTextColumn dataGridTextColumn = column as DataGridTextColumn;
                             if (dataGridTextColumn != null)
                             {
                                 dataGridTextColumn.Width = new DataGridLength(1.0);
@@ -1241,26 +1241,26 @@ namespace DeltaSpiritLevel.Views
         {
             try
             {
-                int num = int.Parse((sender as MenuItem).Tag.ToString());
-                switch (num)
+                int menuTag = int.Parse((sender as MenuItem).Tag.ToString());
+                switch (menuTag)
                 {
                     case 1:
-                        foreach (object obj in this.dataGrid_Call.Columns)
+                        foreach (object column in this.dataGrid_Call.Columns)
                         {
-                            DataGridTextColumn dataGridTextColumn = obj as DataGridTextColumn;
+                            DataGridTextColumn dataGridTextColumn = column as DataGridTextColumn;
                             if (dataGridTextColumn != null)
                             {
                                 dataGridTextColumn.Width = new DataGridLength(1.0);
                                 dataGridTextColumn.Width = new DataGridLength(1.0, DataGridLengthUnitType.Auto);
                             }
                         }
-                        foreach (object obj2 in this.dataGrid_Put.Columns)
+                        foreach (object column in this.dataGrid_Put.Columns)
                         {
-                            DataGridTextColumn dataGridTextColumn2 = obj2 as DataGridTextColumn;
-                            if (dataGridTextColumn2 != null)
+                            DataGridTextColumn dataGridTextColumn = column as DataGridTextColumn;
+                            if (dataGridTextColumn != null)
                             {
-                                dataGridTextColumn2.Width = new DataGridLength(1.0);
-                                dataGridTextColumn2.Width = new DataGridLength(1.0, DataGridLengthUnitType.Auto);
+                                dataGridTextColumn.Width = new DataGridLength(1.0);
+                                dataGridTextColumn.Width = new DataGridLength(1.0, DataGridLengthUnitType.Auto);
                             }
                         }
                         break;
@@ -1378,9 +1378,9 @@ namespace DeltaSpiritLevel.Views
         {
             try
             {
-                foreach (object obj in datagrid.Columns)
+                foreach (object column in datagrid.Columns)
                 {
-                    DataGridTextColumn dataGridTextColumn = obj as DataGridTextColumn;
+                    DataGridTextColumn dataGridTextColumn = column as DataGridTextColumn;
                     if (dataGridTextColumn != null && dataGridTextColumn.Header != null)
                     {
                         foreach (ColumnData columnData in ColumnSettingWindow.colDatas)
@@ -1394,14 +1394,14 @@ namespace DeltaSpiritLevel.Views
                     }
                     else
                     {
-                        DataGridTemplateColumn dataGridTemplateColumn = obj as DataGridTemplateColumn;
+                        DataGridTemplateColumn dataGridTemplateColumn = column as DataGridTemplateColumn;
                         if (dataGridTemplateColumn != null && dataGridTemplateColumn.Header != null)
                         {
-                            foreach (ColumnData columnData2 in ColumnSettingWindow.colDatas)
+                            foreach (ColumnData columnData in ColumnSettingWindow.colDatas)
                             {
-                                if (dataGridTemplateColumn.Header.ToString() == columnData2.Name)
+                                if (dataGridTemplateColumn.Header.ToString() == columnData.Name)
                                 {
-                                    dataGridTemplateColumn.Visibility = (columnData2.Check ? Visibility.Visible : Visibility.Collapsed);
+                                    dataGridTemplateColumn.Visibility = (columnData.Check ? Visibility.Visible : Visibility.Collapsed);
                                     break;
                                 }
                             }
@@ -2003,30 +2003,30 @@ namespace DeltaSpiritLevel.Views
         {
             try
             {
-                string text = "";
-                foreach (object obj in this.dataGrid_Call.Columns)
+                string displayIndexes = "";
+                foreach (object column in this.dataGrid_Call.Columns)
                 {
-                    DataGridTextColumn dataGridTextColumn = (DataGridTextColumn)obj;
-                    if (text.Length > 0)
+                    DataGridTextColumn dataGridTextColumn = (DataGridTextColumn)column;
+                    if (displayIndexes.Length > 0)
                     {
-                        text += ",";
+                        displayIndexes += ",";
                     }
-                    text += dataGridTextColumn.DisplayIndex.ToString();
+                    displayIndexes += dataGridTextColumn.DisplayIndex.ToString();
                 }
-                if (text != "")
+                if (displayIndexes != "")
                 {
-                    string[] array = text.Split(new char[]
+                    string[] indexEntries = displayIndexes.Split(new char[]
                     {
                 ','
                     });
-                    int[] array2 = new int[array.Length];
-                    for (int i = 0; i < array.Length; i++)
+                    int[] columnAtPosition = new int[indexEntries.Length];
+                    for (int i = 0; i < indexEntries.Length; i++)
                     {
-                        array2[int.Parse(array[i])] = i;
+                        columnAtPosition[int.Parse(indexEntries[i])] = i;
                     }
-                    for (int j = 0; j < array2.Length; j++)
+                    for (int j = 0; j < columnAtPosition.Length; j++)
                     {
-                        this.dataGrid_Put.Columns[array2.Length - 1 - array2[j]].DisplayIndex = array2.Length - 1 - j;
+                        this.dataGrid_Put.Columns[columnAtPosition.Length - 1 - columnAtPosition[j]].DisplayIndex = columnAtPosition.Length - 1 - j;
                     }
                 }
             }
@@ -2040,30 +2040,30 @@ namespace DeltaSpiritLevel.Views
         {
             try
             {
-                string text = "";
-                foreach (object obj in this.dataGrid_Put.Columns)
+                string displayIndexes = "";
+                foreach (object column in this.dataGrid_Put.Columns)
                 {
-                    DataGridTextColumn dataGridTextColumn = (DataGridTextColumn)obj;
-                    if (text.Length > 0)
+                    DataGridTextColumn dataGridTextColumn = (DataGridTextColumn)column;
+                    if (displayIndexes.Length > 0)
                     {
-                        text += ",";
+                        displayIndexes += ",";
                     }
-                    text += dataGridTextColumn.DisplayIndex.ToString();
+                    displayIndexes += dataGridTextColumn.DisplayIndex.ToString();
                 }
-                if (text != "")
+                if (displayIndexes != "")
                 {
-                    string[] array = text.Split(new char[]
+                    string[] indexEntries = displayIndexes.Split(new char[]
                     {
                 ','
                     });
-                    int[] array2 = new int[array.Length];
-                    for (int i = 0; i < array.Length; i++)
+                    int[] columnAtPosition = new int[indexEntries.Length];
+                    for (int i = 0; i < indexEntries.Length; i++)
                     {
-                        array2[int.Parse(array[i])] = i;
+                        columnAtPosition[int.Parse(indexEntries[i])] = i;
                     }
-                    for (int j = 0; j < array2.Length; j++)
+                    for (int j = 0; j < columnAtPosition.Length; j++)
                     {
-                        this.dataGrid_Call.Columns[array2.Length - 1 - array2[j]].DisplayIndex = array2.Length - 1 - j;
+                        this.dataGrid_Call.Columns[columnAtPosition.Length - 1 - columnAtPosition[j]].DisplayIndex = columnAtPosition.Length - 1 - j;
                     }
                 }
             }
@@ -2093,8 +2093,8 @@ namespace DeltaSpiritLevel.Views
                 {
                     this.list_menuItem.Add(this.item_showOrderConfirm);
                     this.item_showOrderConfirm.IsCheckable = true;
-                    string text = Util.ReadString("DeltaSpiritLevel", "ShowOrderConfirmWindow", "1", this.m_strFile, "utf-8");
-                    if (text == "1")
+                    string showOrderConfirm = Util.ReadString("DeltaSpiritLevel", "ShowOrderConfirmWindow", "1", this.m_strFile, "utf-8");
+                    if (showOrderConfirm == "1")
                     {
                         this.item_showOrderConfirm.IsChecked = true;
                     }
@@ -2114,16 +2114,16 @@ namespace DeltaSpiritLevel.Views
                     menuItem.Click += this.Item_Click;
                     // The "show ex-dividend contracts" item is two-way bound to the view model, so
                     // IsChecked is already updated when Item_Click reads ShowSetPRIADJ.
-                    Binding binding = new Binding();
-                    binding.Source = this.viewModel;
-                    binding.Path = new PropertyPath("ShowSetPRIADJ", new object[0]);
-                    binding.Mode = BindingMode.TwoWay;
-                    binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-                    menuItem.SetBinding(MenuItem.IsCheckedProperty, binding);
-                    Binding binding2 = new Binding();
-                    binding2.Source = this.viewModel;
-                    binding2.Path = new PropertyPath("ShowSetPriADJVisibility", new object[0]);
-                    menuItem.SetBinding(UIElement.VisibilityProperty, binding2);
+                    Binding checkedBinding = new Binding();
+                    checkedBinding.Source = this.viewModel;
+                    checkedBinding.Path = new PropertyPath("ShowSetPRIADJ", new object[0]);
+                    checkedBinding.Mode = BindingMode.TwoWay;
+                    checkedBinding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                    menuItem.SetBinding(MenuItem.IsCheckedProperty, checkedBinding);
+                    Binding visibilityBinding = new Binding();
+                    visibilityBinding.Source = this.viewModel;
+                    visibilityBinding.Path = new PropertyPath("ShowSetPriADJVisibility", new object[0]);
+                    menuItem.SetBinding(UIElement.VisibilityProperty, visibilityBinding);
                 }
                 base.MdiWindow.SetSettingItem2(this.list_menuItem);
             }
