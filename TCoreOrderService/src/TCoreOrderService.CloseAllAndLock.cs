@@ -59,31 +59,31 @@ namespace TCoreOrderService
 
                 foreach (var acckey in list_acc)
                 {
-                    bool b = true;
+                    bool selected = true;
                     // Matching uses substring Contains on the whole key, so a filter entry that is
                     // part of another account's ID also selects that account.
                     if (list_sub_broker_acc != null && list_sub_broker_acc.Count > 0)
                     {
-                        bool f = false;
+                        bool matched = false;
                         foreach (string o in list_sub_broker_acc)
                         {
                             if (acckey.Contains(o))
                             {
-                                f = true;
+                                matched = true;
                                 break;
                             }
                         }
-                        if (f)
+                        if (matched)
                         {
-                            b = true;
+                            selected = true;
                         }
                         else
                         {
-                            b = false;
+                            selected = false;
                         }
                     }
 
-                    if (b)
+                    if (selected)
                     {
                         Dictionary<string, Puzzle.Predefine.Domains.Services.Order.Position> positions = new Dictionary<string, Puzzle.Predefine.Domains.Services.Order.Position>();
                         // 鎖定持倉
@@ -440,29 +440,29 @@ namespace TCoreOrderService
 
                 foreach (var acckey in list_acc)
                 {
-                    bool b = true;
+                    bool selected = true;
                     if (list_sub_broker_acc != null && list_sub_broker_acc.Count > 0)
                     {
-                        bool f = false;
+                        bool matched = false;
                         foreach (string o in list_sub_broker_acc)
                         {
                             if (acckey.Contains(o))
                             {
-                                f = true;
+                                matched = true;
                                 break;
                             }
                         }
-                        if (f)
+                        if (matched)
                         {
-                            b = true;
+                            selected = true;
                         }
                         else
                         {
-                            b = false;
+                            selected = false;
                         }
                     }
 
-                    if (b)
+                    if (selected)
                     {
                         Dictionary<string, Puzzle.Predefine.Domains.Services.Order.Position> positions = new Dictionary<string, Puzzle.Predefine.Domains.Services.Order.Position>();
                         // 鎖定持倉

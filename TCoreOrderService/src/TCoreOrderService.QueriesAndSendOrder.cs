@@ -626,12 +626,12 @@ namespace TCoreOrderService
         /// </summary>
         private string ConvertPriceFromOrderDataPrice(string symbol,string price)
         {
-           string s = "";
+           string converted = "";
             if (price != null)
             {
                 if ((price.ToUpper().Contains("+") || price.ToUpper().Contains("-")) && price.ToUpper().Contains("T"))
                 {
-                    s = price.ToUpper();
+                    converted = price.ToUpper();
                 }
                 else
                 {
@@ -643,7 +643,7 @@ namespace TCoreOrderService
                             {
                                 if(price.ToUpper().Contains("+") || price.ToUpper().Contains("-"))
                                 {
-                                    s = price.ToUpper();
+                                    converted = price.ToUpper();
                                     break;
                                 }
                             }
@@ -651,18 +651,18 @@ namespace TCoreOrderService
                             // and when it ends in "T" without a sign. Either way the result is
                             // forced to an explicit zero offset, so a price that already ends in
                             // "T" gains a second "+0T".
-                            s = price.ToUpper() + "+0T";
+                            converted = price.ToUpper() + "+0T";
                             break;
                         }
                     }
                 }
             }
-            // Checking s for "" also covers a prefix-free price that did not match the first
+            // Checking converted for "" also covers a prefix-free price that did not match the first
             // branch. A null price skips conversion and yields "", which the NOPStock fields
             // receive as-is.
-            if (s == ""&&price!=null)
-                s = TCoreAPI.Util.ConvertToTrade(symbol, price).ToString();
-            return s;
+            if (converted == ""&&price!=null)
+                converted = TCoreAPI.Util.ConvertToTrade(symbol, price).ToString();
+            return converted;
         }
 
         /// <summary>

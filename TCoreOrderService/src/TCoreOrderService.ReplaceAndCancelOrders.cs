@@ -44,10 +44,10 @@ namespace TCoreOrderService
                 }
                 // A time-in-force value below 1 is left unset, so the request does not override
                 // the order's existing time in force.
-                int num = (int)ordData.TimeInForce;
-                if (num >= 1)
+                int timeInForce = (int)ordData.TimeInForce;
+                if (timeInForce >= 1)
                 {
-                    arg.TimeInForce = num;
+                    arg.TimeInForce = timeInForce;
                 }
                 int result = _tradeApi.ReplaceOrder(arg);
                 _logManager.Debug("[ReplacePriceOrder] ReportID=" + ordData.ReportID + " OrderAction=" + ordData.OrderAction.ToString() + " OrderQty=" + ordData.OrderQty.ToString() + " ret=" + result);
@@ -89,10 +89,10 @@ namespace TCoreOrderService
                 nOPReplaceOrder.ReplaceExecType = 1;
                 nOPReplaceOrder.ReportID = ordData.ReportID;
                 nOPReplaceOrder.OrderQty = ordData.OrderQty;
-                int num = (int)ordData.TimeInForce;
-                if (num >= 1)
+                int timeInForce = (int)ordData.TimeInForce;
+                if (timeInForce >= 1)
                 {
-                    nOPReplaceOrder.TimeInForce = num;
+                    nOPReplaceOrder.TimeInForce = timeInForce;
                 }
                 int result = _tradeApi.ReplaceOrder(nOPReplaceOrder);
                 _logManager.Debug("[ReplaceQtyOrder] ReportID=" + ordData.ReportID + " OrderAction=" + ordData.OrderAction.ToString() + " OrderQty=" + ordData.OrderQty.ToString() + " ret=" + result);
@@ -138,11 +138,11 @@ namespace TCoreOrderService
                 {
                     nOPReplaceOrder.Price = Util.ConvertToTrade(ordData.Symbol, ordData.DisplayPrice);
                 }
-                int num = _tradeApi.ReplaceOrder(nOPReplaceOrder);
-                _logManager.Debug("[ReplacePriceAndQtyOrder] ReportID=" + ordData.ReportID + " OrderAction=" + ordData.OrderAction.ToString() + " OrderQty=" + ordData.OrderQty.ToString() + " ret=" + num);
-                if (num < 0)
+                int result = _tradeApi.ReplaceOrder(nOPReplaceOrder);
+                _logManager.Debug("[ReplacePriceAndQtyOrder] ReportID=" + ordData.ReportID + " OrderAction=" + ordData.OrderAction.ToString() + " OrderQty=" + ordData.OrderQty.ToString() + " ret=" + result);
+                if (result < 0)
                 {
-                    string newOrderErrorMsg = Util.GetNewOrderErrorMsg(num);
+                    string newOrderErrorMsg = Util.GetNewOrderErrorMsg(result);
                     Func.SystemLogger(LogStatus.ERROR, this, "[ReplacePriceAndQtyOrder] error message = " + newOrderErrorMsg + " ReportID = " + nOPReplaceOrder.ReportID);
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)delegate
                     {
@@ -790,7 +790,7 @@ namespace TCoreOrderService
             {
                 _logManager.Debug(this, "[CancelOrder] reportID=" + reportID + " param=" + param);
 
-                int num = 0;
+                int result = 0;
                 bool isDoingCancel = false;
                 DateTime cancelTime;
                 // An entry older than the wait window is removed here and then rewritten after the
@@ -814,12 +814,12 @@ namespace TCoreOrderService
                 }
                 else
                 {
-                    num = this._tradeApi.CancelOrder(reportID, param);
+                    result = this._tradeApi.CancelOrder(reportID, param);
                     // The timestamp is recorded after the call returns and regardless of its
                     // result, so a failed cancel still blocks retries until the window passes. If
                     // CancelOrder throws, nothing is recorded and an immediate retry is allowed.
                     this.dict_reportID_cancelTime[reportID] = System.DateTime.Now;
-                    _logManager.Debug(this, "[CancelOrder] reportID=" + reportID + " param=" + param + " --> return=" + num.ToString());
+                    _logManager.Debug(this, "[CancelOrder] reportID=" + reportID + " param=" + param + " --> return=" + result.ToString());
                 }
             }
             catch (Exception ex)
@@ -893,12 +893,12 @@ namespace TCoreOrderService
                         nOPReplaceOrder.TouchCondition = touch_condition;
                     }
                 }
-                int num = time_in_force;
+                int timeInForce = time_in_force;
                 // A time_in_force below 1, including the default -1, leaves TimeInForce unset so
                 // the request does not override the order's existing value.
-                if (num >= 1)
+                if (timeInForce >= 1)
                 {
-                    nOPReplaceOrder.TimeInForce = num;
+                    nOPReplaceOrder.TimeInForce = timeInForce;
 
                 }
                 int result = _tradeApi.ReplaceOrder(nOPReplaceOrder);

@@ -40,18 +40,18 @@ namespace TCoreOrderService
                             // GetValue returns null when the key is missing and "" when only the
                             // value is missing. In that second case File.Exists("") is false and
                             // the fallback below is used.
-                            object obj = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
+                            object registryValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
                             string tcorePath = "";
-                            if (obj != null)
+                            if (registryValue != null)
                             {
-                                tcorePath = obj.ToString();
+                                tcorePath = registryValue.ToString();
                             }
                             else
                             {
-                                obj = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\WOW6432Node\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
-                                if (obj != null)
+                                registryValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\WOW6432Node\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
+                                if (registryValue != null)
                                 {
-                                    tcorePath = obj.ToString();
+                                    tcorePath = registryValue.ToString();
                                 }
                             }
                             if (File.Exists(tcorePath))
@@ -100,18 +100,18 @@ namespace TCoreOrderService
             {
                 try
                 {
-                    object obj = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
+                    object registryValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
                     string tcorePath = "";
-                    if (obj != null)
+                    if (registryValue != null)
                     {
-                        tcorePath = obj.ToString();
+                        tcorePath = registryValue.ToString();
                     }
                     else
                     {
-                        obj = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\WOW6432Node\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
-                        if (obj != null)
+                        registryValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\WOW6432Node\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
+                        if (registryValue != null)
                         {
-                            tcorePath = obj.ToString();
+                            tcorePath = registryValue.ToString();
                         }
                     }
                     if (File.Exists(tcorePath))
@@ -144,18 +144,18 @@ namespace TCoreOrderService
             {
                 try
                 {
-                    object obj = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
+                    object registryValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
                     string tcorePath = "";
-                    if (obj != null)
+                    if (registryValue != null)
                     {
-                        tcorePath = obj.ToString();
+                        tcorePath = registryValue.ToString();
                     }
                     else
                     {
-                        obj = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\WOW6432Node\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
-                        if (obj != null)
+                        registryValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\WOW6432Node\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
+                        if (registryValue != null)
                         {
-                            tcorePath = obj.ToString();
+                            tcorePath = registryValue.ToString();
                         }
                     }
 
@@ -195,18 +195,18 @@ namespace TCoreOrderService
                 {
                     try
                     {
-                        object obj = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
+                        object registryValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
                         string tcorePath = "";
-                        if (obj != null)
+                        if (registryValue != null)
                         {
-                            tcorePath = obj.ToString();
+                            tcorePath = registryValue.ToString();
                         }
                         else
                         {
-                            obj = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\WOW6432Node\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
-                            if (obj != null)
+                            registryValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\WOW6432Node\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
+                            if (registryValue != null)
                             {
-                                tcorePath = obj.ToString();
+                                tcorePath = registryValue.ToString();
                             }
                         }
 
@@ -246,18 +246,18 @@ namespace TCoreOrderService
             {
                 try
                 {
-                    object obj = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
+                    object registryValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
                     string tcorePath = "";
-                    if (obj != null)
+                    if (registryValue != null)
                     {
-                        tcorePath = obj.ToString();
+                        tcorePath = registryValue.ToString();
                     }
                     else
                     {
-                        obj = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\WOW6432Node\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
-                        if (obj != null)
+                        registryValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\WOW6432Node\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
+                        if (registryValue != null)
                         {
-                            tcorePath = obj.ToString();
+                            tcorePath = registryValue.ToString();
                         }
                     }
 
@@ -295,18 +295,18 @@ namespace TCoreOrderService
             {
                 try
                 {
-                    object obj = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
+                    object registryValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
                     string tcorePath = "";
-                    if (obj != null)
+                    if (registryValue != null)
                     {
-                        tcorePath = obj.ToString();
+                        tcorePath = registryValue.ToString();
                     }
                     else
                     {
-                        obj = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\WOW6432Node\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
-                        if (obj != null)
+                        registryValue = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\WOW6432Node\\JALRELOR\\" + TCoreOrderService._systemName_, "TCore", "");
+                        if (registryValue != null)
                         {
-                            tcorePath = obj.ToString();
+                            tcorePath = registryValue.ToString();
                         }
                     }
 
