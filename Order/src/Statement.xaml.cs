@@ -112,10 +112,10 @@ namespace Order
                     {
                         return;
                     }
-                    string text = base.Tag.ToString();
-                    string[] array = text.Split(':');
-                    text = array[0];
-                    if (!int.TryParse(text, out m_type))
+                    string tag = base.Tag.ToString();
+                    string[] tagParts = tag.Split(':');
+                    tag = tagParts[0];
+                    if (!int.TryParse(tag, out m_type))
                     {
                         return;
                     }
@@ -180,52 +180,52 @@ namespace Order
             try
             {
                 comboBox_account.SelectionChanged -= comboBox_account_SelectionChanged;
-                int num = -1;
+                int selectedIndex = -1;
                 comboBox_account.Items.Clear();
                 foreach (string key in Common.accountMap.Keys)
                 {
-                    string text = "";
+                    string showName = "";
                     // The display name comes first from dict_brokerAcc_showName. Accounts starting
                     // with "1998_" or "1999_" show in full. Any other account shows its part after
                     // the first '-'; for example, "B-123-4" shows "123".
                     if (ToggleButtons.dict_brokerAcc_showName.ContainsKey(key))
                     {
-                        text = ToggleButtons.dict_brokerAcc_showName[key];
+                        showName = ToggleButtons.dict_brokerAcc_showName[key];
                     }
                     else
                     {
                         if (Common.accountMap[key].Account.StartsWith("1998_") || Common.accountMap[key].Account.StartsWith("1999_"))
                         {
-                            text = Common.accountMap[key].Account;
+                            showName = Common.accountMap[key].Account;
                         }
                         else
                         {
-                            string[] array = Common.accountMap[key].Account.Split('-');
-                            if (array.Length > 1)
+                            string[] accountParts = Common.accountMap[key].Account.Split('-');
+                            if (accountParts.Length > 1)
                             {
-                                text = array[1];
+                                showName = accountParts[1];
                             }
                             else
                             {
-                                text = Common.accountMap[key].Account;
+                                showName = Common.accountMap[key].Account;
                             }
                         }
                     }
                     ComboBoxItem comboBoxItem = new ComboBoxItem();
-                    comboBoxItem.Content = text;
+                    comboBoxItem.Content = showName;
                     comboBoxItem.Tag = key;
                     comboBox_account.Items.Add(comboBoxItem);
                     if (m_broker_acc == key)
                     {
-                        num = comboBox_account.Items.IndexOf(comboBoxItem);
+                        selectedIndex = comboBox_account.Items.IndexOf(comboBoxItem);
                     }
                 }
                 // When the previous account is gone, the first account is selected and its key is
                 // stored directly. The selection handler is detached at this point, so the grid is
                 // cleared here instead of by that handler.
-                if (num >= 0)
+                if (selectedIndex >= 0)
                 {
-                    comboBox_account.SelectedIndex = num;
+                    comboBox_account.SelectedIndex = selectedIndex;
                 }
                 else
                 {
@@ -400,8 +400,8 @@ namespace Order
                     {
                         // The code is upper-cased and its "ERROR:" prefix removed, leaving text
                         // such as "-300..." for the prefix checks in ShowQueryFaileMessageWindow.
-                        string text2 = MsgData.ToString().ToUpper().Replace("ERROR:", "");
-                        ShowQueryFaileMessageWindow(text2);
+                        string errorMessage = MsgData.ToString().ToUpper().Replace("ERROR:", "");
+                        ShowQueryFaileMessageWindow(errorMessage);
                     }
                 }
                 else if (Group.ToString() == "OrderManager_OnAccountUpdate")
@@ -413,9 +413,9 @@ namespace Order
                     // The size message is "fontSize|rowHeight". Fewer than two parts, or a part
                     // that is not a number, throws and is only logged, leaving the font size
                     // possibly changed without the row height.
-                    string[] array = MsgData.ToString().Split('|');
-                    myDataGrid.FontSize = Convert.ToInt32(array[0]);
-                    myDataGrid.RowHeight = Convert.ToInt32(array[1]);
+                    string[] sizes = MsgData.ToString().Split('|');
+                    myDataGrid.FontSize = Convert.ToInt32(sizes[0]);
+                    myDataGrid.RowHeight = Convert.ToInt32(sizes[1]);
                     // Column widths are recalculated at idle priority, after the new font and row
                     // height have been applied. Setting each width to 0 and then back to Auto
                     // forces the column to measure its content again, so columns can shrink as
@@ -1331,49 +1331,49 @@ namespace Order
             {
                 try
                 {
-                    int num = -1;
+                    int dialogType = -1;
                     // The prefixes are tested in order with StartsWith, so a code such as "-3001"
                     // also matches the -300 branch. Keep the order if you add longer codes that
                     // share a prefix.
                     if (msg_type.StartsWith("-300"))
                     {
-                        num = 14;
+                        dialogType = 14;
                     }
                     else if (msg_type.StartsWith("-400"))
                     {
-                        num = 15;
+                        dialogType = 15;
                     }
                     else if (msg_type.StartsWith("0"))
                     {
-                        num = 16;
+                        dialogType = 16;
                     }
                     else if (msg_type.StartsWith("-500"))
                     {
-                        num = 17;
+                        dialogType = 17;
                     }
                     // The value -1 means the code was not recognised. No dialog is shown in that
                     // case.
-                    if (num > 0)
+                    if (dialogType > 0)
                     {
-                        DialogWindow dialogWindow = new DialogWindow(num, true, "", "");
+                        DialogWindow dialogWindow = new DialogWindow(dialogType, true, "", "");
                         dialogWindow.Owner = Window.GetWindow(this);
                         if (m_broker_acc != "")
                         {
-                            string text = "";
-                            string text2 = "";
+                            string broker = "";
+                            string account = "";
                             // The account key is split at its first '-' into a broker id and an
                             // account part. For "B-123", the broker id "B" is replaced by its
                             // display name from dict_broker_id_name, giving "<name>-123". A key
                             // with no '-', or with '-' as its first character, is shown unchanged.
                             if (m_broker_acc.IndexOf('-') > 0)
                             {
-                                int num2 = m_broker_acc.IndexOf('-');
-                                text = m_broker_acc.Substring(0, num2);
-                                text2 = m_broker_acc.Substring(num2 + 1);
-                                if (Common.dict_broker_id_name.ContainsKey(text))
+                                int dashIndex = m_broker_acc.IndexOf('-');
+                                broker = m_broker_acc.Substring(0, dashIndex);
+                                account = m_broker_acc.Substring(dashIndex + 1);
+                                if (Common.dict_broker_id_name.ContainsKey(broker))
                                 {
-                                    text = Common.dict_broker_id_name[text];
-                                    dialogWindow.text1.Text = text + "-" + text2 + " " + dialogWindow.text1.Text;
+                                    broker = Common.dict_broker_id_name[broker];
+                                    dialogWindow.text1.Text = broker + "-" + account + " " + dialogWindow.text1.Text;
                                 }
                                 else
                                 {
@@ -1412,11 +1412,11 @@ namespace Order
                 menuItem.Tag = 2;
                 menuItem.FontSize = 14.0;
                 menuItem.Click += subitem_Click;
-                System.Windows.Controls.Image obj = new System.Windows.Controls.Image();
-                obj.Source = Func.GetImageFromFile(this, Prop.AppDictionariesAPath + "Images/tool.png", ImageFormat.Png, true);
-                obj.Height = 16;
-                obj.Width = 16;
-                menuItem.Icon = obj;
+                System.Windows.Controls.Image icon = new System.Windows.Controls.Image();
+                icon.Source = Func.GetImageFromFile(this, Prop.AppDictionariesAPath + "Images/tool.png", ImageFormat.Png, true);
+                icon.Height = 16;
+                icon.Width = 16;
+                menuItem.Icon = icon;
                 contextMenu.Items.Add(menuItem);
                 return contextMenu;
             }
@@ -1437,12 +1437,12 @@ namespace Order
             {
                 if (sender is MenuItem menuItem)
                 {
-                    int num = int.Parse(menuItem.Tag.ToString());
-                    if (num == 2)
+                    int action = int.Parse(menuItem.Tag.ToString());
+                    if (action == 2)
                     {
                         Point point = Mouse.GetPosition(menuItem);
-                        Point point2 = menuItem.PointToScreen(point);
-                        ShowSettingWindow(point2);
+                        Point screenPoint = menuItem.PointToScreen(point);
+                        ShowSettingWindow(screenPoint);
                     }
                 }
             }
