@@ -708,18 +708,18 @@ namespace SpreadReportModule.ViewModels
                             //是否有選取聯絡人
                             if (FilterContact.Count == 0 || FilterContact.Contains(rd.Name))
                             {
-                                bool flag = false;
+                                bool accountMatched = false;
                                 foreach (var account in rd.ListAccount)
                                 {
                                     if (list_broker_acc.Contains(account))
                                     {
-                                        flag = true;
+                                        accountMatched = true;
                                         rd.RowVisibility = Visibility.Visible;
                                         break;
                                     }
                                 }
 
-                                if (!flag)
+                                if (!accountMatched)
                                 {
                                     rd.RowVisibility = Visibility.Collapsed;
                                 }
@@ -1204,18 +1204,18 @@ namespace SpreadReportModule.ViewModels
             {
                 if (FilterContact.Count == 0 || FilterContact.Contains(spreadReportData.Name))
                 {
-                    bool flag = false;
+                    bool accountMatched = false;
                     foreach (var account in spreadReportData.ListAccount)
                     {
                         if (list_broker_acc.Contains(account))
                         {
-                            flag = true;
+                            accountMatched = true;
                             spreadReportData.RowVisibility = Visibility.Visible;
                             break;
                         }
                     }
                     
-                    if (!flag)
+                    if (!accountMatched)
                     {
                         spreadReportData.RowVisibility = Visibility.Collapsed;
                     }

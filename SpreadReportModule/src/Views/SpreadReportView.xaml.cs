@@ -856,51 +856,51 @@ namespace SpreadReportModule.Views
                 #endregion
                 #region 委託回報
                 // 保存所有Column
-                List<int> visible2 = new List<int>();
-                List<int> index2 = new List<int>();
+                List<int> orderVisible = new List<int>();
+                List<int> orderIndex = new List<int>();
                 foreach (var col in datagrid_order.Columns)
                 {
                     if (col is DataGridTextColumn)
                     {
                         DataGridTextColumn textcol = col as DataGridTextColumn;
 
-                        visible2.Add(textcol.Visibility == Visibility.Visible ? 1 : 0);
-                        index2.Add(textcol.DisplayIndex);
+                        orderVisible.Add(textcol.Visibility == Visibility.Visible ? 1 : 0);
+                        orderIndex.Add(textcol.DisplayIndex);
                     }
                     else if (col is DataGridTemplateColumn)
                     {
                         DataGridTemplateColumn templatecol = col as DataGridTemplateColumn;
 
-                        visible2.Add(templatecol.Visibility == Visibility.Visible ? 1 : 0);
-                        index2.Add(templatecol.DisplayIndex);
+                        orderVisible.Add(templatecol.Visibility == Visibility.Visible ? 1 : 0);
+                        orderIndex.Add(templatecol.DisplayIndex);
                     }
                 }
-                Util.WriteString("SpreadReportModule", "SpreadReport_DetailColumnVisible_Order", string.Join(",", visible2.ToArray()), m_strFile, "utf-8");
-                Util.WriteString("SpreadReportModule", "SpreadReport_DetailColumnIndex_Order", string.Join(",", index2.ToArray()), m_strFile, "utf-8");
+                Util.WriteString("SpreadReportModule", "SpreadReport_DetailColumnVisible_Order", string.Join(",", orderVisible.ToArray()), m_strFile, "utf-8");
+                Util.WriteString("SpreadReportModule", "SpreadReport_DetailColumnIndex_Order", string.Join(",", orderIndex.ToArray()), m_strFile, "utf-8");
                 #endregion
                 #region 成交回報
                 // 保存所有Column
-                List<int> visible3 = new List<int>();
-                List<int> index3 = new List<int>();
+                List<int> fillVisible = new List<int>();
+                List<int> fillIndex = new List<int>();
                 foreach (var col in datagrid_fill.Columns)
                 {
                     if (col is DataGridTextColumn)
                     {
                         DataGridTextColumn textcol = col as DataGridTextColumn;
 
-                        visible3.Add(textcol.Visibility == Visibility.Visible ? 1 : 0);
-                        index3.Add(textcol.DisplayIndex);
+                        fillVisible.Add(textcol.Visibility == Visibility.Visible ? 1 : 0);
+                        fillIndex.Add(textcol.DisplayIndex);
                     }
                     else if (col is DataGridTemplateColumn)
                     {
                         DataGridTemplateColumn templatecol = col as DataGridTemplateColumn;
 
-                        visible3.Add(templatecol.Visibility == Visibility.Visible ? 1 : 0);
-                        index3.Add(templatecol.DisplayIndex);
+                        fillVisible.Add(templatecol.Visibility == Visibility.Visible ? 1 : 0);
+                        fillIndex.Add(templatecol.DisplayIndex);
                     }
                 }
-                Util.WriteString("SpreadReportModule", "SpreadReport_DetailColumnVisible_Fill", string.Join(",", visible3.ToArray()), m_strFile, "utf-8");
-                Util.WriteString("SpreadReportModule", "SpreadReport_DetailColumnIndex_Fill", string.Join(",", index3.ToArray()), m_strFile, "utf-8");
+                Util.WriteString("SpreadReportModule", "SpreadReport_DetailColumnVisible_Fill", string.Join(",", fillVisible.ToArray()), m_strFile, "utf-8");
+                Util.WriteString("SpreadReportModule", "SpreadReport_DetailColumnIndex_Fill", string.Join(",", fillIndex.ToArray()), m_strFile, "utf-8");
                 #endregion
             }
             catch (Exception ex)
@@ -993,19 +993,19 @@ namespace SpreadReportModule.Views
 
                 datagrid_order.ColumnDisplayIndexChanged -= Datagrid_ColumnDisplayIndexChanged;
 
-                string visible2 = Util.ReadString("SpreadReportModule", "SpreadReport_DetailColumnVisible_Order", "", m_strFile, "utf-8", 1024);
-                string index2 = Util.ReadString("SpreadReportModule", "SpreadReport_DetailColumnIndex_Order", "", m_strFile, "utf-8", 1024);
+                string orderVisible = Util.ReadString("SpreadReportModule", "SpreadReport_DetailColumnVisible_Order", "", m_strFile, "utf-8", 1024);
+                string orderIndex = Util.ReadString("SpreadReportModule", "SpreadReport_DetailColumnIndex_Order", "", m_strFile, "utf-8", 1024);
 
-                if (visible2 != "")
+                if (orderVisible != "")
                 {
-                    string[] target = visible2.Split(',');
+                    string[] target = orderVisible.Split(',');
                     List<string> target2 = new List<string>(target);
                     if (target2.Count < datagrid_order.Columns.Count)
                     {
                         for (int i = 1; i <= datagrid_order.Columns.Count - target.Length; i++)
                         {
                             target2.Add("0");
-                            index2 += "," + (target.Length - 1 + i);
+                            orderIndex += "," + (target.Length - 1 + i);
                         }
                     }
                     foreach (var col in datagrid_order.Columns)
@@ -1029,9 +1029,9 @@ namespace SpreadReportModule.Views
                     }
                 }
 
-                if (index2 != "")
+                if (orderIndex != "")
                 {
-                    string[] target = index2.Split(',');
+                    string[] target = orderIndex.Split(',');
                     int[] target2 = new int[target.Length];
                     for (int i = 0; i < target.Length; i++)
                     {
@@ -1049,19 +1049,19 @@ namespace SpreadReportModule.Views
 
                 datagrid_fill.ColumnDisplayIndexChanged -= Datagrid_ColumnDisplayIndexChanged;
 
-                string visible3 = Util.ReadString("SpreadReportModule", "SpreadReport_DetailColumnVisible_Fill", "", m_strFile, "utf-8", 1024);
-                string index3 = Util.ReadString("SpreadReportModule", "SpreadReport_DetailColumnIndex_Fill", "", m_strFile, "utf-8", 1024);
+                string fillVisible = Util.ReadString("SpreadReportModule", "SpreadReport_DetailColumnVisible_Fill", "", m_strFile, "utf-8", 1024);
+                string fillIndex = Util.ReadString("SpreadReportModule", "SpreadReport_DetailColumnIndex_Fill", "", m_strFile, "utf-8", 1024);
 
-                if (visible3 != "")
+                if (fillVisible != "")
                 {
-                    string[] target = visible3.Split(',');
+                    string[] target = fillVisible.Split(',');
                     List<string> target2 = new List<string>(target);
                     if (target2.Count < datagrid_fill.Columns.Count)
                     {
                         for (int i = 1; i <= datagrid_fill.Columns.Count - target.Length; i++)
                         {
                             target2.Add("0");
-                            index3 += "," + (target.Length - 1 + i);
+                            fillIndex += "," + (target.Length - 1 + i);
                         }
                     }
                     foreach (var col in datagrid_fill.Columns)
@@ -1085,9 +1085,9 @@ namespace SpreadReportModule.Views
                     }
                 }
 
-                if (index3 != "")
+                if (fillIndex != "")
                 {
-                    string[] target = index3.Split(',');
+                    string[] target = fillIndex.Split(',');
                     int[] target2 = new int[target.Length];
                     for (int i = 0; i < target.Length; i++)
                     {
