@@ -829,24 +829,24 @@ namespace TechLine.Controller
 				this.todayDataList2.Clear();
 				if (string.IsNullOrWhiteSpace(this.m_NewFormatOCT))
 				{
-					string[] array = this.m_openclose.Split(new char[]
+					string[] sessions = this.m_openclose.Split(new char[]
 					{
 						';'
 					});
-					for (int i = 0; i < array.Length; i++)
+					for (int i = 0; i < sessions.Length; i++)
 					{
-						string str = array[i];
-						string[] strArray2 = str.Split(new char[]
+						string session = sessions[i];
+						string[] openClose = session.Split(new char[]
 						{
 							'~'
 						});
-						if (strArray2.Length == 2)
+						if (openClose.Length == 2)
 						{
 							// The old format is "HH:mm~HH:mm"; Substring(3) skips the colon, so
 							// "08:45" gives 84500.
-							int otime = int.Parse(strArray2[0].Substring(0, 2)) * 10000 + int.Parse(strArray2[0].Substring(3)) * 100;
+							int otime = int.Parse(openClose[0].Substring(0, 2)) * 10000 + int.Parse(openClose[0].Substring(3)) * 100;
 							this.m_iOpenTime.Add(otime);
-							int ctime = int.Parse(strArray2[1].Substring(0, 2)) * 10000 + int.Parse(strArray2[1].Substring(3)) * 100;
+							int ctime = int.Parse(openClose[1].Substring(0, 2)) * 10000 + int.Parse(openClose[1].Substring(3)) * 100;
 							this.m_iCloseTime.Add(ctime);
 						}
 					}
@@ -861,14 +861,14 @@ namespace TechLine.Controller
 					// cleared lists and m_bNewFormatOCT false.
 					if (oct_listpre.Length == 2)
 					{
-						string[] array2 = oct_listpre[0].Split(new char[]
+						string[] sessions = oct_listpre[0].Split(new char[]
 						{
 							';'
 						});
-						for (int i = 0; i < array2.Length; i++)
+						for (int i = 0; i < sessions.Length; i++)
 						{
-							string s2 = array2[i];
-							string[] ss = s2.Split(new char[]
+							string session = sessions[i];
+							string[] ss = session.Split(new char[]
 							{
 								'~'
 							});
@@ -890,14 +890,14 @@ namespace TechLine.Controller
 							// The number after ':' is a weekday index; it is kept in 0..6 by the
 							// modulo below.
 							this.m_iNewFormatOCT = int.Parse(oct_listpost[1]);
-							string[] array3 = oct_listpost[0].Split(new char[]
+							string[] specialSessions = oct_listpost[0].Split(new char[]
 							{
 								';'
 							});
-							for (int i = 0; i < array3.Length; i++)
+							for (int i = 0; i < specialSessions.Length; i++)
 							{
-								string str2 = array3[i];
-								string[] ss = str2.Split(new char[]
+								string specialSession = specialSessions[i];
+								string[] ss = specialSession.Split(new char[]
 								{
 									'~'
 								});
