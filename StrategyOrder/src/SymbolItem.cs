@@ -500,9 +500,7 @@ namespace StrategyOrder
             get { return this._Account; }
             set
             {
-                // The cast to object forces a reference comparison, which bypasses any == operator
-                // defined on TradingAccount.
-                if ((object)this._Account == (object)value)
+                if (this._Account == value)
                     return;
                 this._Account = value;
                 Notify("Account");
@@ -514,7 +512,7 @@ namespace StrategyOrder
         {
             get
             {
-                if ((object)Account != null)
+                if (Account != null)
                 {
                     return Account.AccountId;
                 }
@@ -1576,7 +1574,7 @@ namespace StrategyOrder
                     }
                     // With no BrokerAcc, or when no account matched, the default account for the
                     // symbol and spread flag is used.
-                    if ((object)Account == null)
+                    if (Account == null)
                     {
                         Account = Common.GetAccount(Symbol, IsSpread);
                     } 
@@ -1589,7 +1587,7 @@ namespace StrategyOrder
                     SetPositionEffectBySymbol();
                     SetSideBySymbol();
 
-                    if ((object)Account != null)
+                    if (Account != null)
                     {
                         GetOrderTypeMatrix(Account.BrokerId, Account.AccountId, Symbol);
                         SetTimeInForceByOrderType();
