@@ -76,11 +76,11 @@ namespace OrderTicket.Views
     /// </summary>
     public override void OnApplyTemplate()
     {
-      Button _close = (object)this.GetTemplateChild("PART_Close") as Button;
+      Button _close = this.GetTemplateChild("PART_Close") as Button;
       if (_close != null)
         _close.Click += this.btn_close_Click;
 
-      Border _titlebar = (object)this.GetTemplateChild("PART_TITLEBAR") as Border;
+      Border _titlebar = this.GetTemplateChild("PART_TITLEBAR") as Border;
       if (_titlebar != null)
         _titlebar.MouseLeftButtonDown += bdr_MouseLeftButtonDown;
     }
