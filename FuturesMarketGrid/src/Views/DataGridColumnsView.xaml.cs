@@ -51,7 +51,7 @@ namespace FuturesMarketGrid.Views
             this.myDataGrid.ItemsSource = DataGridColumnsViewModel.colDatas;
             this.IsVisibleChanged += ColumnSettingWindow_IsVisibleChanged;
 
-            if(((object)Func.GetAppCommonProperty("AppExtendedResources","")).ToString() == "Dark")
+            if(Func.GetAppCommonProperty("AppExtendedResources","").ToString() == "Dark")
             {
                 this.Style = Func.GetResource("BlackWindow", null) as Style;
             }
