@@ -49,11 +49,11 @@ namespace StrategyMonitor
                 // other fifth part leaves the code as given.
                 if (parts[4] == "HOT")
                 {
-                    newSymbol = (string)Util.GetSingleInstrumentInfo("HotMonth", strSymbol);
+                    newSymbol = Util.GetSingleInstrumentInfo("HotMonth", strSymbol);
                 }
                 else if (parts[4] == "HOT2")
                 {
-                    newSymbol = (string)Util.GetSingleInstrumentInfo("HotMonth2", strSymbol);
+                    newSymbol = Util.GetSingleInstrumentInfo("HotMonth2", strSymbol);
                 }
             }
             return newSymbol;
