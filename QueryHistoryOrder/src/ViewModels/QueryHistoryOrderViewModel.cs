@@ -503,7 +503,7 @@ namespace QueryHistoryOrder.ViewModels
                                             // data row read. That count, not the header line,
                                             // decides which columns the loop after the file read
                                             // leaves visible.
-                                            headerCol = (int)items.Length;
+                                            headerCol = items.Length;
                                             string strItem1 = "";
                                             // Rows shorter than 50 fields are padded with empty
                                             // strings. Fields after the 50th are ignored.
