@@ -19,19 +19,19 @@ namespace CondOrderList.Converter
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // value 為交易編號
-            int a = (int)value;
+            int code = (int)value;
             // parameter 為目前欄位
             string sPar = (string)parameter;
 
             // Column "1": 0 is par and 3 is BuyBG. Every other value uses SellBG.
             if (sPar == "1")
             {
-                if (a == 0)
+                if (code == 0)
                 {
                     return Func.GetResource("OM_BG_Par") as SolidColorBrush;
                 }
                 // 戳合中
-                else if (a == 3)
+                else if (code == 3)
                 {
                     return Func.GetResource("BuyBG") as SolidColorBrush;
                 }
@@ -44,23 +44,23 @@ namespace CondOrderList.Converter
             {
                 // Column "2" returns a Style, not a brush, so the target property must accept a
                 // Style. Unknown values fall back to par.
-                if (a == (int)Puzzle.Predefine.Enum.Tool.UpDown.STATICS)
+                if (code == (int)Puzzle.Predefine.Enum.Tool.UpDown.STATICS)
                 {
                     return Func.GetResource("OrderManager_ButtonStyle_Par") as Style;
                 }
-                else if (a == (int)Puzzle.Predefine.Enum.Tool.UpDown.UP)
+                else if (code == (int)Puzzle.Predefine.Enum.Tool.UpDown.UP)
                 {
                     return Func.GetResource("OrderManager_ButtonStyle_Up") as Style;
                 }
-                else if (a == (int)Puzzle.Predefine.Enum.Tool.UpDown.DOWN)
+                else if (code == (int)Puzzle.Predefine.Enum.Tool.UpDown.DOWN)
                 {
                     return Func.GetResource("OrderManager_ButtonStyle_Down") as Style;
                 }
-                else if (a == (int)Puzzle.Predefine.Enum.Tool.UpDown.LIMIT)
+                else if (code == (int)Puzzle.Predefine.Enum.Tool.UpDown.LIMIT)
                 {
                     return Func.GetResource("OrderManager_ButtonStyle_UpperLimit") as Style;
                 }
-                else if (a == (int)Puzzle.Predefine.Enum.Tool.UpDown.DOWN_LIMIT)
+                else if (code == (int)Puzzle.Predefine.Enum.Tool.UpDown.DOWN_LIMIT)
                 {
                     return Func.GetResource("OrderManager_ButtonStyle_LowerLimit") as Style;
                 }
@@ -72,7 +72,7 @@ namespace CondOrderList.Converter
             else if (sPar == "4")
             {
                 //交替颜色，白底白字看不清。。。
-                if (a % 2 == 0)
+                if (code % 2 == 0)
                 {
                     // A negative odd index gives a remainder of -1 (for example, -3 % 2), which
                     // still selects Background2.
@@ -87,11 +87,11 @@ namespace CondOrderList.Converter
             else
             {
                 // Any other parameter, including null, uses the highlight brushes.
-                if (a == (int)Puzzle.Predefine.Enum.Tool.UpDown.LIMIT)
+                if (code == (int)Puzzle.Predefine.Enum.Tool.UpDown.LIMIT)
                 {
                     return Func.GetResource("OM_BG_UpperLimit_Highlight") as SolidColorBrush;
                 }
-                else if (a == (int)Puzzle.Predefine.Enum.Tool.UpDown.DOWN_LIMIT)
+                else if (code == (int)Puzzle.Predefine.Enum.Tool.UpDown.DOWN_LIMIT)
                 {
                     return Func.GetResource("OM_BG_LowerLimit_Highlight") as SolidColorBrush;
                 }

@@ -49,26 +49,26 @@ namespace CondOrderList.Converter
             {
                 // Every field other than "5" needs a boxed int. Another type throws
                 // InvalidCastException.
-                int a = (int)value;
+                int code = (int)value;
                 if (fieldType == "1")
                 {
-                    if (a == (int)Puzzle.Predefine.Enum.Tool.UpDown.STATICS)
+                    if (code == (int)Puzzle.Predefine.Enum.Tool.UpDown.STATICS)
                     {
                         return Func.GetResource("OM_FG_Par") as SolidColorBrush;
                     }
-                    else if (a == (int)Puzzle.Predefine.Enum.Tool.UpDown.UP)
+                    else if (code == (int)Puzzle.Predefine.Enum.Tool.UpDown.UP)
                     {
                         return Func.GetResource("OM_FG_Up") as SolidColorBrush;
                     }
-                    else if (a == (int)Puzzle.Predefine.Enum.Tool.UpDown.DOWN)
+                    else if (code == (int)Puzzle.Predefine.Enum.Tool.UpDown.DOWN)
                     {
                         return Func.GetResource("OM_FG_Down") as SolidColorBrush;
                     }
-                    else if (a == (int)Puzzle.Predefine.Enum.Tool.UpDown.LIMIT)
+                    else if (code == (int)Puzzle.Predefine.Enum.Tool.UpDown.LIMIT)
                     {
                         return Func.GetResource("OM_FG_UpperLimit") as SolidColorBrush;
                     }
-                    else if (a == (int)Puzzle.Predefine.Enum.Tool.UpDown.DOWN_LIMIT)
+                    else if (code == (int)Puzzle.Predefine.Enum.Tool.UpDown.DOWN_LIMIT)
                     {
                         return Func.GetResource("OM_FG_LowerLimit") as SolidColorBrush;
                     }
@@ -80,16 +80,16 @@ namespace CondOrderList.Converter
                 else if (fieldType == "3")
                 {
                     // Field "3": 1 is buy and 2 is sell. Any other value is par.
-                    if (a == 0)
+                    if (code == 0)
                     {
                         return Func.GetResource("OM_FG_Par") as SolidColorBrush;
                     }
-                    else if (a == 1)
+                    else if (code == 1)
                     {
                         Func.GetResource("OM_FG_Buy");
                         return Func.GetResource("OM_FG_Buy") as SolidColorBrush;
                     }
-                    else if (a == 2)
+                    else if (code == 2)
                     {
                         return Func.GetResource("OM_FG_Sell") as SolidColorBrush;
                     }
@@ -101,19 +101,19 @@ namespace CondOrderList.Converter
                 else if (fieldType == "4")
                 {
                     // Field "4": only 2 and 3 change colour from the grid default.
-                    if (a == 0)
+                    if (code == 0)
                     {
                         return Func.GetResource("DataGridFG") as SolidColorBrush;
                     }
-                    else if (a == 1)
+                    else if (code == 1)
                     {
                         return Func.GetResource("DataGridFG") as SolidColorBrush;
                     }
-                    else if (a == 2)
+                    else if (code == 2)
                     {
                         return Func.GetResource("OM_FG_Up") as SolidColorBrush;
                     }
-                    else if (a == 3)
+                    else if (code == 3)
                     {
                         // This colour is parsed from a literal rather than taken from a resource,
                         // so it does not follow a theme change.
@@ -127,11 +127,11 @@ namespace CondOrderList.Converter
                 else
                 {
                     // Unknown field types use the highlight brushes, with up and down told apart.
-                    if (a == (int)Puzzle.Predefine.Enum.Tool.UpDown.UP)
+                    if (code == (int)Puzzle.Predefine.Enum.Tool.UpDown.UP)
                     {
                         return Func.GetResource("OM_FG_Up_Highlight") as SolidColorBrush;
                     }
-                    else if (a == (int)Puzzle.Predefine.Enum.Tool.UpDown.DOWN)
+                    else if (code == (int)Puzzle.Predefine.Enum.Tool.UpDown.DOWN)
                     {
                         return Func.GetResource("OM_FG_Down_Highlight") as SolidColorBrush;
                     }
