@@ -1120,16 +1120,16 @@ namespace ExeAgreement.ViewModels
                     // is looped over.
                     foreach (ComboBoxItem lp_item in ListProduct.ToList())
                     {
-                        bool b = true;
+                        bool notInGrid = true;
                         foreach (PositionDataViewModel item in listExeAgreementDataGrid2)
                         {
                             if (lp_item.Tag.ToString() == item.Symbol)
                             {
-                                b = false;
+                                notInGrid = false;
                                 break;
                             }
                         }
-                        if (b)
+                        if (notInGrid)
                         {
                             ListProduct.Remove(lp_item);
                         }
