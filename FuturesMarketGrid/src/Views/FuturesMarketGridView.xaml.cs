@@ -121,12 +121,12 @@ namespace FuturesMarketGrid.Views
                         string s = null;
                         while ((s = sr.ReadLine()) != null)
                         {
-                            String[] s1 = s.Split(',');
+                            String[] fields = s.Split(',');
                             // Each line of widget_menu.txt is "key,display name". Lines without a
                             // comma are ignored, and a repeated key keeps its last value.
-                            if (s1.Length > 1)
+                            if (fields.Length > 1)
                             {
-                                dict_widget_name[s1[0]] = s1[1];
+                                dict_widget_name[fields[0]] = fields[1];
                             }
                         }
                     }
@@ -613,17 +613,17 @@ namespace FuturesMarketGrid.Views
                     // Two Data shapes are accepted: a two-item tuple, and a three-item tuple whose
                     // first item is passed through as the first argument of SetClass. The two-item
                     // form is tried first, and the search mask is shown when neither shape parses.
-                    var item1 = Puzzle.Predefine.Utilities.Utility.DeserializableFromJson<System.Tuple<string, HashSet<string>>>(ls.Data);
-                    if (item1 != null)
+                    var twoItemData = Puzzle.Predefine.Utilities.Utility.DeserializableFromJson<System.Tuple<string, HashSet<string>>>(ls.Data);
+                    if (twoItemData != null)
                     {
-                        viewModel.SetClass("", item1.Item1, item1.Item2);
+                        viewModel.SetClass("", twoItemData.Item1, twoItemData.Item2);
                     }
                     else
                     {
-                        var item2 = Puzzle.Predefine.Utilities.Utility.DeserializableFromJson<System.Tuple<string, string, HashSet<string>>>(ls.Data);
-                        if (item2 != null)
+                        var threeItemData = Puzzle.Predefine.Utilities.Utility.DeserializableFromJson<System.Tuple<string, string, HashSet<string>>>(ls.Data);
+                        if (threeItemData != null)
                         {
-                            viewModel.SetClass(item2.Item1, item2.Item2, item2.Item3);
+                            viewModel.SetClass(threeItemData.Item1, threeItemData.Item2, threeItemData.Item3);
                         }
                         else
                         {
@@ -1615,8 +1615,8 @@ namespace FuturesMarketGrid.Views
                 if (!saveAnyway && all_DataGridColumnsView.IndexOf(this) != 0)
                     return;
 
-                List<Int32> list1 = new List<int>();
-                List<Int32> list2 = new List<int>();
+                List<Int32> visibleFlags = new List<int>();
+                List<Int32> displayIndexes = new List<int>();
                 foreach (var dataGridColumn in this.PART_DataGrid.Columns)
                 {
                     if ((dataGridColumn is DataGridTemplateColumn) || (dataGridColumn is DataGridTextColumn))
@@ -1624,12 +1624,12 @@ namespace FuturesMarketGrid.Views
                         // Visibility and order are written in column-collection order, which is
                         // the same order RestoreColumnSetting reads them back in. Adding a column
                         // in the middle of the XAML would shift every saved entry after it.
-                        list1.Add(dataGridColumn.Visibility != Visibility.Visible ? 0 : 1);
-                        list2.Add(dataGridColumn.DisplayIndex);
+                        visibleFlags.Add(dataGridColumn.Visibility != Visibility.Visible ? 0 : 1);
+                        displayIndexes.Add(dataGridColumn.DisplayIndex);
                     }
                 }
-                string ColumnVisible = string.Join(",", list1.ToArray());
-                string ColumnOrder = string.Join(",", list2.ToArray());
+                string ColumnVisible = string.Join(",", visibleFlags.ToArray());
+                string ColumnOrder = string.Join(",", displayIndexes.ToArray());
 
                 bool bSaveAll = false;
                 if (I4Framework.Func.GetAppCommonProperty("FuturesMarketGrid_ColumnVisible", "").ToString() != ColumnVisible)
