@@ -2550,22 +2550,22 @@ namespace OrderTicket.ViewModels
                 {
                     // The matrix text has the form "TYPE:TIF,TIF;TYPE:TIF;...", for example
                     // "LIMIT:ROD,IOC;MARKET:IOC". It is upper-cased, and each non-empty section
-                    // needs a colon or split2[1] throws.
+                    // needs a colon or pair[1] throws.
                     string orderTypeMatrix = AccountAPI.GetTimeInForce(bid, account, Symbol, 0).ToUpper();
 
                     commonLogs.Debug(this, "[GetOrderTypeMatrix] BrokerId=" + bid + " AccountId=" + account + " Symbol=" + Symbol + " orderTypeMatrix=" + orderTypeMatrix);
 
-                    string[] split1 = orderTypeMatrix.Split(';');
+                    string[] sections = orderTypeMatrix.Split(';');
 
-                    foreach (string str1 in split1)
+                    foreach (string section in sections)
                     {
-                        if (str1 != "")
+                        if (section != "")
                         {
-                            string[] split2 = str1.Split(':');
+                            string[] pair = section.Split(':');
 
-                            List<string> list = split2[1].Split(',').ToList<string>();
+                            List<string> list = pair[1].Split(',').ToList<string>();
 
-                            dict_orderTypeMatrix[split2[0]] = list;
+                            dict_orderTypeMatrix[pair[0]] = list;
                         }
                     }
                 }
@@ -3711,7 +3711,7 @@ namespace OrderTicket.ViewModels
                 // to use each one.
                 if (SelectTradingAccount.AccountGroupType == AccountGroupType.GroupAccount)
                 {
-                    int num4 = 0;
+                    int accCount = 0;
                     bool bErrorQty = false;
                     foreach (AccountData accdata in accountDatas)
                     {
@@ -3757,7 +3757,7 @@ namespace OrderTicket.ViewModels
 
                         if (accdata.Enable)
                         {
-                            num4++;
+                            accCount++;
                         }
 
                     }
@@ -3773,9 +3773,9 @@ namespace OrderTicket.ViewModels
                     }
 
                     // A group with no enabled sub-account sends nothing.
-                    if (num4 == 0)
+                    if (accCount == 0)
                     {
-                        commonLogs.Debug("[NewOrder] 群組帳號 acc_count=" + num4.ToString() + " --> 不下單");
+                        commonLogs.Debug("[NewOrder] 群組帳號 acc_count=" + accCount.ToString() + " --> 不下單");
                         return;
                     }
                 }
@@ -5021,11 +5021,11 @@ namespace OrderTicket.ViewModels
                             try
                             {
 
-                                foreach (ComboBoxItem item3 in ListOrderType)
+                                foreach (ComboBoxItem orderTypeItem in ListOrderType)
                                 {
-                                    if (item3.Tag != null && list_order_type.Contains(item3.Tag.ToString()))
+                                    if (orderTypeItem.Tag != null && list_order_type.Contains(orderTypeItem.Tag.ToString()))
                                     {
-                                        OrderTypeIndex = ListOrderType.IndexOf(item3);
+                                        OrderTypeIndex = ListOrderType.IndexOf(orderTypeItem);
                                         break;
                                     }
                                 }

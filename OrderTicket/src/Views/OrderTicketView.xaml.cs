@@ -1156,16 +1156,16 @@ namespace OrderTicket.Views
                                     // symbol and data are declared outside the loop, so a row
                                     // without SYMBOL or ENABLE_COVER_QTY reuses the previous row's
                                     // value.
-                                    foreach (JObject obj2 in obj["Data"] as JArray)
+                                    foreach (JObject row in obj["Data"] as JArray)
                                     {
-                                        if (obj2["SYMBOL"] != null)
+                                        if (row["SYMBOL"] != null)
                                         {
-                                            symbol = obj2["SYMBOL"].ToString();
+                                            symbol = row["SYMBOL"].ToString();
                                         }
 
-                                        if (obj2["ENABLE_COVER_QTY"] != null)
+                                        if (row["ENABLE_COVER_QTY"] != null)
                                         {
-                                            data = obj2["ENABLE_COVER_QTY"].ToString();
+                                            data = row["ENABLE_COVER_QTY"].ToString();
                                             // An empty value or the long.MinValue text becomes
                                             // "-", which fails int.TryParse and is stored as -1.
                                             if (data == "" || data == long.MinValue.ToString())
@@ -1191,13 +1191,13 @@ namespace OrderTicket.Views
                                             // of the coverable open quantity.
                                             if (symbol == viewModel.Symbol_Underlying)
                                             {
-                                                var value2 = -1;
-                                                if (!int.TryParse(data, out value2))
+                                                var enableCoverQty = -1;
+                                                if (!int.TryParse(data, out enableCoverQty))
                                                 {
-                                                    value2 = -1;
+                                                    enableCoverQty = -1;
                                                 }
 
-                                                viewModel.enable_cover_qty_underlying = value2;
+                                                viewModel.enable_cover_qty_underlying = enableCoverQty;
                                                 commonLogs.Debug(this, "(UpdateEnableCoverQty) Symbol_Underlying=" + viewModel.Symbol_Underlying + " enable_cover_qty_underlying=" + viewModel.enable_cover_qty_underlying);
 
                                                 viewModel.CalcCanOpenCoverQty();
