@@ -85,10 +85,10 @@ namespace ReportModule.ViewModels
 				this._serviceGUID = value;
 				// The short id is the part before the first '-'. Example: "ab12-cd34" becomes
 				// "ab12". With no dash, or a dash at index 0, the whole value is used.
-				int num = this._serviceGUID.IndexOf('-');
-				if (num > 0)
+				int dashIndex = this._serviceGUID.IndexOf('-');
+				if (dashIndex > 0)
 				{
-					this._shortID = this._serviceGUID.Substring(0, num);
+					this._shortID = this._serviceGUID.Substring(0, dashIndex);
 					return;
 				}
 				this._shortID = this._serviceGUID;
