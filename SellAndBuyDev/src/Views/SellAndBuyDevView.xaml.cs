@@ -264,8 +264,8 @@ namespace SellAndBuyDev.Views
         /// </summary>
         private List<TradingTimeInfo> IntersectTradingTime(List<TradingTimeInfo> tradingTimeInfos)
         {
-            List<TradingTimeInfo> list = new List<TradingTimeInfo>();
-            List<TradingTimeInfo> list2 = new List<TradingTimeInfo>();
+            List<TradingTimeInfo> sessions = new List<TradingTimeInfo>();
+            List<TradingTimeInfo> clipped = new List<TradingTimeInfo>();
             // A null list from GetRealTradingTime leaves nothing to clip to.
             var realTradingTimes = GetRealTradingTime() ?? new List<TradingTimeInfo>();
             foreach (TradingTimeInfo realTradingTime in realTradingTimes)
@@ -274,12 +274,12 @@ namespace SellAndBuyDev.Views
                 DateTime end = ConvertTimeToDateTime(realTradingTime.CloseTime);
                 if (start > end)
                 {
-                    list.Add(new TradingTimeInfo
+                    sessions.Add(new TradingTimeInfo
                     {
                         OpenTime = realTradingTime.OpenTime,
                         CloseTime = new Time(23, 59, 59)
                     });
-                    list.Add(new TradingTimeInfo
+                    sessions.Add(new TradingTimeInfo
                     {
                         OpenTime = new Time(0, 0, 0),
                         CloseTime = realTradingTime.CloseTime
@@ -287,49 +287,49 @@ namespace SellAndBuyDev.Views
                 }
                 else
                 {
-                    list.Add(realTradingTime);
+                    sessions.Add(realTradingTime);
                 }
             }
             // Four overlap cases are checked per pair: custom inside the session, session inside
             // custom, custom starting inside the session, and custom ending inside it. Example:
             // session 08:45 to 13:45 and custom 13:00 to 15:00 give 13:00 to 13:45. Pairs that do
             // not overlap add nothing.
-            foreach (TradingTimeInfo item in list)
+            foreach (TradingTimeInfo session in sessions)
             {
-                DateTime realOpenTime = ConvertTimeToDateTime(item.OpenTime);
-                DateTime realCloseTime = ConvertTimeToDateTime(item.CloseTime);
-                foreach (TradingTimeInfo item2 in tradingTimeInfos)
+                DateTime realOpenTime = ConvertTimeToDateTime(session.OpenTime);
+                DateTime realCloseTime = ConvertTimeToDateTime(session.CloseTime);
+                foreach (TradingTimeInfo custom in tradingTimeInfos)
                 {
-                    DateTime openTime = ConvertTimeToDateTime(item2.OpenTime);
-                    DateTime closeTime = ConvertTimeToDateTime(item2.CloseTime);
+                    DateTime openTime = ConvertTimeToDateTime(custom.OpenTime);
+                    DateTime closeTime = ConvertTimeToDateTime(custom.CloseTime);
 
                     if (realOpenTime <= openTime && realCloseTime >= closeTime)
                     {
-                        list2.Add(item2);
+                        clipped.Add(custom);
                     }
                     else if (realOpenTime >= openTime && realCloseTime <= closeTime)
                     {
-                        list2.Add(item);
+                        clipped.Add(session);
                     }
                     else if (realCloseTime > openTime && realOpenTime < openTime && realCloseTime < closeTime)
                     {
-                        list2.Add(new TradingTimeInfo
+                        clipped.Add(new TradingTimeInfo
                         {
-                            OpenTime = item2.OpenTime,
-                            CloseTime = item.CloseTime
+                            OpenTime = custom.OpenTime,
+                            CloseTime = session.CloseTime
                         });
                     }
                     else if (realCloseTime > closeTime && realOpenTime < closeTime && realOpenTime > openTime)
                     {
-                        list2.Add(new TradingTimeInfo
+                        clipped.Add(new TradingTimeInfo
                         {
-                            OpenTime = item.OpenTime,
-                            CloseTime = item2.CloseTime
+                            OpenTime = session.OpenTime,
+                            CloseTime = custom.CloseTime
                         });
                     }
                 }
             }
-            return list2;
+            return clipped;
         }
 
         /// <summary>
