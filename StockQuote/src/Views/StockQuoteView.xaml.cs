@@ -514,10 +514,10 @@ namespace StockQuote.Views
                     case EventPlatformChannelEnum.EventPlatformChannel_LockAccount:
                         if (eventArgs.Args != null)
                         {
-                            object obj2 = eventArgs.Args;
-                            if (obj2 is bool)
+                            object args = eventArgs.Args;
+                            if (args is bool)
                             {
-                                bool isLocked = (bool)obj2;
+                                bool isLocked = (bool)args;
                                 m_objViewModel.IsLockAccount = isLocked;
                                 if (this.MdiWindow != null)
                                 {
