@@ -13,14 +13,14 @@ namespace StrategyMonitor.Converter
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // The value must be a boxed int; a null or any other type throws here.
-            int value1 = (int)value;
+            int code = (int)value;
             string para = (string)parameter;
             // Row background: 0 is par, 3 is buy, and every other code falls to sell.
             if (para == "1")
             {
-                if (value1 == 0)
+                if (code == 0)
                     return Func.GetResource("OM_BG_Par") as System.Windows.Media.SolidColorBrush;
-                if (value1 == 3)
+                if (code == 3)
                     return Func.GetResource("BuyBG") as System.Windows.Media.SolidColorBrush;
                 else
                     return Func.GetResource("SellBG") as System.Windows.Media.SolidColorBrush;
@@ -28,15 +28,15 @@ namespace StrategyMonitor.Converter
             else if (para == "2")
             {
                 // Button style for price-move codes 0 to 4; any other code reuses the par style.
-                if (value1 == 0)
+                if (code == 0)
                     return Func.GetResource("OrderManager_ButtonStyle_Par")  as System.Windows.Style;
-                else if (value1 == 1)
+                else if (code == 1)
                     return Func.GetResource("OrderManager_ButtonStyle_Up")  as System.Windows.Style;
-                else if (value1 == 2)
+                else if (code == 2)
                     return Func.GetResource("OrderManager_ButtonStyle_Down") as System.Windows.Style;
-                else if (value1 == 3)
+                else if (code == 3)
                     return Func.GetResource("OrderManager_ButtonStyle_UpperLimit")  as System.Windows.Style;
-                else if (value1 == 4)
+                else if (code == 4)
                     return Func.GetResource("OrderManager_ButtonStyle_LowerLimit") as System.Windows.Style;
                 else
                     return Func.GetResource("OrderManager_ButtonStyle_Par") as System.Windows.Style;
@@ -45,7 +45,7 @@ namespace StrategyMonitor.Converter
             {
                 // Alternating rows by parity, so even indexes get Background1 and odd ones,
                 // negatives included, get Background2.
-                int m = value1 % 2;
+                int m = code % 2;
                 if (m == 0)
                     return Func.GetResource("Detail.Background1") as System.Windows.Media.SolidColorBrush;
                 else
@@ -54,15 +54,15 @@ namespace StrategyMonitor.Converter
             else if (para == "5")
             {
                 // Fixed colours, not theme resources, so theme changes never reach this mode.
-                if (value1 == 0)
+                if (code == 0)
                     return new System.Windows.Media.BrushConverter().ConvertFromString("#222222") as System.Windows.Media.SolidColorBrush;
                 else
                     return new System.Windows.Media.BrushConverter().ConvertFromString("#333333") as System.Windows.Media.SolidColorBrush;
             }
 
-            if (value1 == 3)
+            if (code == 3)
                 return Func.GetResource("OM_BG_UpperLimit_Highlight") as System.Windows.Media.SolidColorBrush;
-            else if (value1 == 4)
+            else if (code == 4)
                 return Func.GetResource("OM_BG_LowerLimit_Highlight") as System.Windows.Media.SolidColorBrush;
             else
                 return Func.GetResource("OM_BG_Highlight") as System.Windows.Media.SolidColorBrush;

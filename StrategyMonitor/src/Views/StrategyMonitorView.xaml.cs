@@ -852,11 +852,11 @@ namespace StrategyMonitor.Views
                             // throws here and ends the whole scan.
                             string strategyguid = guid.Split('_')[0];
                             string orderguid = guid.Split('_')[1];
-                            string[] obj = Util.ReadSections(Common.file);
-                            string[] obj_spread = Util.ReadSections(Common.file_spread);
+                            string[] strategySections = Util.ReadSections(Common.file);
+                            string[] spreadSections = Util.ReadSections(Common.file_spread);
                             // History for a strategy that is no longer in either settings file is
                             // ignored.
-                            if ((obj != null && obj.Contains(strategyguid)) || (obj_spread != null && obj_spread.Contains(strategyguid)))
+                            if ((strategySections != null && strategySections.Contains(strategyguid)) || (spreadSections != null && spreadSections.Contains(strategyguid)))
                             {
                                 string name = Util.ReadString(guid, "Name", "", Common.file_history, "utf-8", 1024);
                                 string sendtime = Util.ReadString(guid, "SendTime", "", Common.file_history, "utf-8", 1024);
@@ -1300,16 +1300,16 @@ namespace StrategyMonitor.Views
                 string orderguid = item.viewModel.OrderGuid;
                 string selectedGuid = strategyguid + "_" + orderguid;
 
-                string[] obj = Util.ReadSections(Common.file);
-                string[] obj_spread = Util.ReadSections(Common.file_spread);
+                string[] strategySections = Util.ReadSections(Common.file);
+                string[] spreadSections = Util.ReadSections(Common.file_spread);
                 List<string> list_strategy = new List<string>();
-                if (obj != null)
+                if (strategySections != null)
                 {
-                    list_strategy.AddRange(obj);
+                    list_strategy.AddRange(strategySections);
                 }
-                if (obj_spread != null)
+                if (spreadSections != null)
                 {
-                    list_strategy.AddRange(obj_spread);
+                    list_strategy.AddRange(spreadSections);
                 }
                 // An entry whose strategy is gone from both settings files is removed from the
                 // list box, not just deselected.
