@@ -1238,21 +1238,21 @@ namespace StrategyOrder
                         // first entry is used.
                         if (PositionEffectIndex == -1)
                         {
-                            foreach (ComboBoxItem item2 in ListPositionEffect)
+                            foreach (ComboBoxItem positionEffectItem in ListPositionEffect)
                             {
                                 if (POSITION_EFFECT == "0")
                                 {
-                                    if (item2.Tag.ToString() == "401")
+                                    if (positionEffectItem.Tag.ToString() == "401")
                                     {
-                                        PositionEffectIndex = ListPositionEffect.IndexOf(item2);
+                                        PositionEffectIndex = ListPositionEffect.IndexOf(positionEffectItem);
                                         break;
                                     }
                                 }
                                 else if (POSITION_EFFECT == "1")
                                 {
-                                    if (item2.Tag.ToString() == "4")
+                                    if (positionEffectItem.Tag.ToString() == "4")
                                     {
-                                        PositionEffectIndex = ListPositionEffect.IndexOf(item2);
+                                        PositionEffectIndex = ListPositionEffect.IndexOf(positionEffectItem);
                                         break;
                                     }
                                 }
@@ -1271,11 +1271,11 @@ namespace StrategyOrder
                     // preference, as long as a matching tag exists.
                     if (this.Order_PositionEffect >= 0)
                     {
-                        foreach (ComboBoxItem item3 in ListPositionEffect)
+                        foreach (ComboBoxItem positionEffectItem in ListPositionEffect)
                         {
-                            if (item3.Tag.ToString() == Order_PositionEffect.ToString())
+                            if (positionEffectItem.Tag.ToString() == Order_PositionEffect.ToString())
                             {
-                                PositionEffectIndex = ListPositionEffect.IndexOf(item3);
+                                PositionEffectIndex = ListPositionEffect.IndexOf(positionEffectItem);
                                 break;
                             }
                         }

@@ -1082,11 +1082,11 @@ namespace StrategyOrder.ViewModels
             {
                 item.ExecType = report.ExecType;
                 bool EnableSendButton = false;
-                foreach (SymbolItem item2 in symbolItems)
+                foreach (SymbolItem leg in symbolItems)
                 {
-                    if (item2.Selected)
+                    if (leg.Selected)
                     {
-                        if (item2.EnableResend)
+                        if (leg.EnableResend)
                         {
                             EnableSendButton = true;
                             break;
@@ -1104,11 +1104,11 @@ namespace StrategyOrder.ViewModels
         public void UpdateButtonStatus()
         {
             bool EnableSendButton = false;
-            foreach (SymbolItem item2 in symbolItems)
+            foreach (SymbolItem leg in symbolItems)
             {
-                if (item2.Selected)
+                if (leg.Selected)
                 {
-                    if (item2.ExecType == -1 || item2.ExecType == 101)
+                    if (leg.ExecType == -1 || leg.ExecType == 101)
                     {
                         EnableSendButton = true;
                         break;

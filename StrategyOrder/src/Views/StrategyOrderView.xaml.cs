@@ -321,12 +321,12 @@ namespace StrategyOrder.Views
                                 {
                                     if (JsonConvert.DeserializeObject(ret.ToString()) is JArray jsonarr)
                                     {
-                                        foreach (var item2 in jsonarr)
+                                        foreach (var token in jsonarr)
                                         {
-                                            var objstr = (item2 as JObject);
-                                            var broker_id = objstr["BrokerID"].ToString();
-                                            var account_id = objstr["Account"].ToString();
-                                            if (int.TryParse(objstr["Multiple"].ToString(), out int n))
+                                            var entry = (token as JObject);
+                                            var broker_id = entry["BrokerID"].ToString();
+                                            var account_id = entry["Account"].ToString();
+                                            if (int.TryParse(entry["Multiple"].ToString(), out int n))
                                             {
                                                 if (str_qty_int > 0)
                                                     dicc_symbol_qty[broker_id + "-" + account_id] = n;
@@ -781,16 +781,16 @@ namespace StrategyOrder.Views
                                 {
                                     if (JsonConvert.DeserializeObject(ret.ToString()) is JArray jsonarr)
                                     {
-                                        foreach (var item2 in jsonarr)
+                                        foreach (var token in jsonarr)
                                         {
-                                            var objstr = (item2 as JObject);
-                                            var broker_id = objstr["BrokerID"].ToString();
-                                            var account_id = objstr["Account"].ToString();
+                                            var entry = (token as JObject);
+                                            var broker_id = entry["BrokerID"].ToString();
+                                            var account_id = entry["Account"].ToString();
                                             // Entries whose Multiple does not parse are skipped.
                                             // Their sub-account then gets quantity 0 below. A
                                             // reply that is not a JSON array leaves every
                                             // sub-account at 0.
-                                            if (int.TryParse(objstr["Multiple"].ToString(), out int n))
+                                            if (int.TryParse(entry["Multiple"].ToString(), out int n))
                                             {
                                                 if (str_qty_int > 0)
                                                     dicc_symbol_qty[broker_id + "-" + account_id] = n;
