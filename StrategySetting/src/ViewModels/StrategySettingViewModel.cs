@@ -1080,9 +1080,9 @@ namespace StrategySetting.ViewModels
                 {
                     bool isExist = false;
                     var tempList2 = Common.list_tradingAccount.ToList();
-                    foreach (var item2 in tempList2)
+                    foreach (var existing in tempList2)
                     {
-                        if (item2.BrokerId == item.BrokerId && item2.AccountId == item.AccountId)
+                        if (existing.BrokerId == item.BrokerId && existing.AccountId == item.AccountId)
                         {
                             isExist = true;
                             break;
