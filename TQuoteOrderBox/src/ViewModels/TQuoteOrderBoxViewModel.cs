@@ -869,15 +869,15 @@ namespace TQuoteOrderBox.ViewModels
                                 }
                                 var PRIADJ = TCoreAPI.Util.GetSingleInstrumentInfo("SetPRIADJ", x.Symbol);
                                 var value = TCoreAPI.Util.GetSingleInstrumentInfo("6", x.Symbol);
-                                decimal value2 = 0;
-                                decimal.TryParse(value, out value2);
+                                decimal divisor = 0;
+                                decimal.TryParse(value, out divisor);
                                 if (PRIADJ != "")
                                 {
-                                    PRIADJ_div = value2;
+                                    PRIADJ_div = divisor;
                                 }
                                 else
                                 {
-                                    PRIADJ_div2 = value2;
+                                    PRIADJ_div2 = divisor;
                                 }
                             }
                             int PriceDecimals = 0;
@@ -1087,8 +1087,8 @@ namespace TQuoteOrderBox.ViewModels
                                         // symbol|side|orderType|timeInForce|qty|posQty|selected.
                                         // Missing fields default to side 1, qty 1, posQty 0 and
                                         // selected true; only "0" deselects.
-                                        var list2 = this.view.m_SymbolList.Split(',');
-                                        foreach (var x in list2)
+                                        var entries = this.view.m_SymbolList.Split(',');
+                                        foreach (var x in entries)
                                         {
                                             var temp = x.Split('|');
                                             var symbol = temp[0];

@@ -81,7 +81,7 @@ namespace TQuoteOrderBox.Views
             string ShowOrderConfirm = Util.ReadString("TQuoteOrderBox", "ShowOrderConfirmWindow", "1", parent.m_strFile, "utf-8", 1024);
             if (ShowOrderConfirm == "1")
             {
-                bool b = false;
+                bool cancelled = false;
                 int nSendCount = 0;
                 foreach (OrderListData orderData in parent.orderListView.viewModel.orderListDatas)
                 {
@@ -94,8 +94,8 @@ namespace TQuoteOrderBox.Views
                 var window = new OrderConfirmWindow(parent);
                 window.ShowDialog();
                 // Closing the dialog without a result counts as a cancel, just like No.
-                if (window.DialogResult == null || window.DialogResult == false) b = true;
-                if (b) return;
+                if (window.DialogResult == null || window.DialogResult == false) cancelled = true;
+                if (cancelled) return;
             }
 
             viewModel.SendOrder();
