@@ -350,16 +350,16 @@ namespace Order
                 // single visible column shown there, so the file follows the order the user sees,
                 // not the order the columns were declared in. When a column at some position is
                 // hidden, nothing is written for that position. The next visible column still adds
-                // its leading comma, because num1 is greater than 0, so an extra empty field can
+                // its leading comma, because displayIndex is greater than 0, so an extra empty field can
                 // appear.
-                for (int num1 = 0; num1 < dataGrid.Columns.Count; ++num1)
+                for (int displayIndex = 0; displayIndex < dataGrid.Columns.Count; ++displayIndex)
                 {
                     foreach (var e in dataGrid.Columns)
                     {
                         DataGridTextColumn col = e as DataGridTextColumn;
-                        if (col != null && col.Visibility == Visibility.Visible && col.DisplayIndex == num1)
+                        if (col != null && col.Visibility == Visibility.Visible && col.DisplayIndex == displayIndex)
                         {
-                            if (num1 > 0)
+                            if (displayIndex > 0)
                                 csv += ",";
                             // The header text is written as it is, with no quoting. A header that
                             // contains a comma will shift the columns in the file.
@@ -368,7 +368,7 @@ namespace Order
                             for (int y = 0; y < dataGrid.Items.Count; y++)
                             {
                                 string str = rows[y];
-                                if (num1 > 0)
+                                if (displayIndex > 0)
                                 {
                                     str = str + ",";
                                 }
@@ -595,16 +595,16 @@ namespace Order
                         }
                         //combobox export csv
                         DataGridTemplateColumn col2 = e as DataGridTemplateColumn;
-                        if (col2 != null && col2.Visibility == Visibility.Visible && col2.DisplayIndex == num1)
+                        if (col2 != null && col2.Visibility == Visibility.Visible && col2.DisplayIndex == displayIndex)
                         {
-                            if (num1 > 0)
+                            if (displayIndex > 0)
                                 csv += ",";
                             csv = csv + col2.Header;
                             int index2 = dataGrid.Columns.IndexOf(col2);
                             for (int y2 = 0; y2 < dataGrid.Items.Count; y2++)
                             {
                                 string str = rows[y2];
-                                if (num1 > 0)
+                                if (displayIndex > 0)
                                 {
                                     str = str + ",";
                                 }
