@@ -136,17 +136,17 @@ namespace PositionTracker
 		{
 			try
 			{
-				string text = "";
-				List<string> list = new List<string>();
+				string headerLine = "";
+				List<string> rows = new List<string>();
 				for (int i = 0; i < dataGrid.Items.Count; i++)
 				{
-					string item = "";
-					list.Add(item);
+					string emptyRow = "";
+					rows.Add(emptyRow);
 				}
 				Func.SystemLogger(LogStatus.Warn, null, "ExportCsv:" + name);
 				// Stays false until the first header is written, so the first exported column gets
 				// no leading comma.
-				bool flag = false;
+				bool anyColumnWritten = false;
 				// The outer loop walks screen positions and the inner loop finds the column shown
 				// there, so CSV columns follow DisplayIndex, not the Columns collection order.
 				for (int j = 0; j < dataGrid.Columns.Count; j++)
@@ -186,12 +186,12 @@ namespace PositionTracker
 										{
 											continue;
 										}
-										string value = list[k];
+										string value = rows[k];
 										// A group row gets its GroupName in the first exported
 										// column and only empty cells after that.
 										if (positionData.IsGroup)
 										{
-											if (flag)
+											if (anyColumnWritten)
 											{
 												value += ",";
 											}
@@ -199,10 +199,10 @@ namespace PositionTracker
 											{
 												value = positionData.GroupName;
 											}
-											list[k] = value;
+											rows[k] = value;
 											continue;
 										}
-										if (flag)
+										if (anyColumnWritten)
 										{
 											value += ",";
 										}
@@ -210,13 +210,13 @@ namespace PositionTracker
 										// PositionData, since it is looked up with GetProperty.
 										if (dataGridTextColumn.Binding is Binding binding && binding.Path != null && positionData != null)
 										{
-											string name2 = binding.Path.Path;
-                                            object value2 = ((object)positionData).GetType().GetProperty(name2).GetValue(positionData, null);
-											if (value2 != null)
+											string propertyName = binding.Path.Path;
+                                            object cellValue = positionData.GetType().GetProperty(propertyName).GetValue(positionData, null);
+											if (cellValue != null)
 											{
 												// Fields are not quoted, so commas are removed:
 												// "1,234.5" becomes "1234.5".
-												value += value2.ToString().Replace(",", "");
+												value += cellValue.ToString().Replace(",", "");
 											}
 											else
 											{
@@ -227,14 +227,14 @@ namespace PositionTracker
 										{
 											// Only the first inner binding of a MultiBinding
 											// supplies the exported value.
-											Binding binding2 = multiBinding.Bindings[0] as Binding;
-											if (binding2 != null && binding2.Path != null && positionData != null)
+											Binding firstBinding = multiBinding.Bindings[0] as Binding;
+											if (firstBinding != null && firstBinding.Path != null && positionData != null)
 											{
-												string name3 = binding2.Path.Path;
-                                                object value3 = ((object)positionData).GetType().GetProperty(name3).GetValue(positionData, null);
-												if (value3 != null)
+												string propertyName = firstBinding.Path.Path;
+                                                object cellValue = positionData.GetType().GetProperty(propertyName).GetValue(positionData, null);
+												if (cellValue != null)
 												{
-													value += value3.ToString().Replace(",", "");
+													value += cellValue.ToString().Replace(",", "");
 												}
 												else
 												{
@@ -246,18 +246,18 @@ namespace PositionTracker
 										{
 											value = value ?? "";
 										}
-										list[k] = value;
+										rows[k] = value;
 									}
 								}
-								if (flag)
+								if (anyColumnWritten)
 								{
-									text += ",";
+									headerLine += ",";
 								}
 								else
 								{
-									flag = true;
+									anyColumnWritten = true;
 								}
-								text += dataGridTextColumn.Header?.ToString();
+								headerLine += dataGridTextColumn.Header?.ToString();
 							}
 							break;
 						}
@@ -265,11 +265,11 @@ namespace PositionTracker
 						// empty cell.
 						if (column is DataGridTemplateColumn dataGridTemplateColumn && dataGridTemplateColumn.Visibility == Visibility.Visible && dataGridTemplateColumn.DisplayIndex == j)
 						{
-							if (flag)
+							if (anyColumnWritten)
 							{
-								text += ",";
+								headerLine += ",";
 							}
-							text += dataGridTemplateColumn.Header?.ToString();
+							headerLine += dataGridTemplateColumn.Header?.ToString();
 							int num = dataGrid.Columns.IndexOf(dataGridTemplateColumn);
 							for (int l = 0; l < dataGrid.Items.Count; l++)
 							{
@@ -277,14 +277,14 @@ namespace PositionTracker
 								{
 									continue;
 								}
-								string text2 = list[l];
-								if (flag)
+								string row = rows[l];
+								if (anyColumnWritten)
 								{
-									text2 += ",";
+									row += ",";
 								}
-								list[l] = text2;
+								rows[l] = row;
 							}
-							flag = true;
+							anyColumnWritten = true;
 							break;
 						}
 					}
@@ -298,10 +298,10 @@ namespace PositionTracker
 				{
 					return;
 				}
-				string text3 = "";
+				string fileName = "";
 				if (saveFileDialog.FileName != "")
 				{
-					text3 = saveFileDialog.FileName;
+					fileName = saveFileDialog.FileName;
 				}
 				else
 				{
@@ -310,13 +310,13 @@ namespace PositionTracker
 				try
 				{
 					// FileMode.Create overwrites an existing file of the same name.
-					StreamWriter streamWriter = new StreamWriter(new FileStream(text3, FileMode.Create, FileAccess.ReadWrite), System.Text.Encoding.UTF8);
-					streamWriter.WriteLine(text);
-					for (int m = 0; m < list.Count; m++)
+					StreamWriter streamWriter = new StreamWriter(new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite), System.Text.Encoding.UTF8);
+					streamWriter.WriteLine(headerLine);
+					for (int m = 0; m < rows.Count; m++)
 					{
-						if (!string.IsNullOrEmpty(list[m]))
+						if (!string.IsNullOrEmpty(rows[m]))
 						{
-							streamWriter.WriteLine(list[m]);
+							streamWriter.WriteLine(rows[m]);
 						}
 					}
 					streamWriter.Close();
@@ -326,10 +326,10 @@ namespace PositionTracker
 					MessageBox.Show(ex.Message);
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				PositionTrackerModule.WriteLog("[PositionTracker][ExportCsv][ERROR] :" + ex2?.ToString(), 3);
-				Func.SystemLogger(LogStatus.Exception, null, ex2.Message + Environment.NewLine + ex2.StackTrace);
+				PositionTrackerModule.WriteLog("[PositionTracker][ExportCsv][ERROR] :" + ex?.ToString(), 3);
+				Func.SystemLogger(LogStatus.Exception, null, ex.Message + Environment.NewLine + ex.StackTrace);
 			}
 		}
 
@@ -364,46 +364,46 @@ namespace PositionTracker
 					bool first = true;
 					for (int i = 0; i < dataGrid.Columns.Count - 1; i++)
 					{
-						int num = i + 1;
-						if (dataGrid.Columns[num].Visibility != Visibility.Visible)
+						int columnIndex = i + 1;
+						if (dataGrid.Columns[columnIndex].Visibility != Visibility.Visible)
 						{
 							continue;
 						}
-						TextBlock textBlock = dataGrid.Columns[num].GetCellContent(item) as TextBlock;
+						TextBlock textBlock = dataGrid.Columns[columnIndex].GetCellContent(item) as TextBlock;
 						// Rows outside the viewport are virtualized and have no cell yet;
 						// scrolling them into view creates the cell, and reflection on the binding
 						// path is the last fallback.
 						if (textBlock == null)
 						{
-							dataGrid.ScrollIntoView(item, dataGrid.Columns[num]);
-							textBlock = (dataGrid.Columns[num].GetCellContent(item) as TextBlock);
+							dataGrid.ScrollIntoView(item, dataGrid.Columns[columnIndex]);
+							textBlock = (dataGrid.Columns[columnIndex].GetCellContent(item) as TextBlock);
 						}
-						string text = "";
+						string cellText = "";
 						if (textBlock != null)
 						{
-							text = textBlock.Text;
-							if (text.IndexOf(',') >= 0)
+							cellText = textBlock.Text;
+							if (cellText.IndexOf(',') >= 0)
 							{
-								text = textBlock.Text.Replace(",", "");
+								cellText = textBlock.Text.Replace(",", "");
 							}
 						}
-						else if (dataGrid.Columns[num] is DataGridTextColumn dataGridTextColumn && dataGridTextColumn.Binding is Binding binding && binding.Path != null)
+						else if (dataGrid.Columns[columnIndex] is DataGridTextColumn dataGridTextColumn && dataGridTextColumn.Binding is Binding binding && binding.Path != null)
 						{
-							string name2 = binding.Path.Path;
-                            object value = ((object)item).GetType().GetProperty(name2).GetValue(item, null);
+							string propertyName = binding.Path.Path;
+                            object value = item.GetType().GetProperty(propertyName).GetValue(item, null);
 							if (value != null)
 							{
-								text = value.ToString().Replace(",", "");
+								cellText = value.ToString().Replace(",", "");
 							}
 						}
 						if (first)
 						{
-							stringBuilder.Append(text);
+							stringBuilder.Append(cellText);
 							first = false;
 						}
 						else
 						{
-							stringBuilder.Append($", {text}");
+							stringBuilder.Append($", {cellText}");
 						}
 					}
 					stringBuilder.Append(Environment.NewLine);
@@ -451,8 +451,8 @@ namespace PositionTracker
 		private static void Getsymbols(List<PositionData> list, List<PositionData> result)
 		{
 			// A null symbols list means no filter, so every position is copied.
-			List<string> list2 = symbols;
-			if (list2 == null)
+			List<string> prefixes = symbols;
+			if (prefixes == null)
 			{
 				result.AddRange(list);
 				return;
@@ -462,38 +462,38 @@ namespace PositionTracker
 			// symbol. If AllGSymbol is empty the loop never runs and nothing matches.
 			if (symbols.Contains("ALL"))
 			{
-				list2 = AllGSymbol;
+				prefixes = AllGSymbol;
 				isall = true;
 			}
 			// Positions are tested in parallel, so result order does not follow the input order,
 			// and adds are locked because List is not thread-safe.
 			list.AsParallel().ForAll(delegate (PositionData pd)
 			{
-				bool flag = false;
-				foreach (string item in list2)
+				bool matched = false;
+				foreach (string prefix in prefixes)
 				{
 					if (isall)
 					{
 						if (pd.Symbol.StartsWith("TC.O.") || pd.Symbol.StartsWith("TC.F."))
 						{
-							flag = true;
+							matched = true;
 							break;
 						}
-						if (pd.Symbol.StartsWith(item))
+						if (pd.Symbol.StartsWith(prefix))
 						{
-							flag = true;
+							matched = true;
 							break;
 						}
 					}
-					else if (pd.Symbol.StartsWith(item))
+					else if (pd.Symbol.StartsWith(prefix))
 					{
-						flag = true;
+						matched = true;
 						break;
 					}
 				}
 				lock (result)
 				{
-					if (flag)
+					if (matched)
 					{
 						result.Add(pd);
 					}
