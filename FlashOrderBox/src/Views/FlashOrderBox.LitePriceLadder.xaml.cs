@@ -587,27 +587,27 @@ namespace FlashOrderBox.Views
                 // colour.
                 for (int i = 0; i < QuoteDataGridItemsSource.Count() - 2; i++)
                 {
-                    QuoteDataViewModel item1 = QuoteDataGridItemsSource[i];
-                    QuoteDataViewModel item2 = QuoteDataGridItemsSource[i + 1];
+                    QuoteDataViewModel row = QuoteDataGridItemsSource[i];
+                    QuoteDataViewModel nextRow = QuoteDataGridItemsSource[i + 1];
                     // A blank row cannot hold the line and is reset to Normal.
-                    if (item1.PriceLong == long.MinValue || last_centerLinePrice == long.MinValue)
+                    if (row.PriceLong == long.MinValue || last_centerLinePrice == long.MinValue)
                     {
-                        item1.Color_CenterLine = (int)CenterLineColor.Normal;
+                        row.Color_CenterLine = (int)CenterLineColor.Normal;
                         continue;
                     }
-                    long p1 = item1.PriceLong;
-                    long p2 = item2.PriceLong;
+                    long p1 = row.PriceLong;
+                    long p2 = nextRow.PriceLong;
                     if (p1 == last_centerLinePrice)
                     {
-                        item1.Color_CenterLine = (int)CenterLineColor.TradePrice;
+                        row.Color_CenterLine = (int)CenterLineColor.TradePrice;
                     }
                     else if (p1 > last_centerLinePrice && p2 < last_centerLinePrice)
                     {
-                        item1.Color_CenterLine = (int)CenterLineColor.TradePrice;
+                        row.Color_CenterLine = (int)CenterLineColor.TradePrice;
                     }
                     else
                     {
-                        item1.Color_CenterLine = (int)CenterLineColor.Normal;
+                        row.Color_CenterLine = (int)CenterLineColor.Normal;
                     }
                 }
             }

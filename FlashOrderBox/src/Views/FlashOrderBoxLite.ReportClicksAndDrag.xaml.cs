@@ -944,10 +944,10 @@ namespace FlashOrderBox.Views
 
             // The first array element describes the group and symbol; every element after it is
             // one member account.
-            JObject jsonObject99 = new JObject();
-            jsonObject99["GroupAccount"] = m_tradingAccount.BrokerId + "-" + m_tradingAccount.AccountId;
-            jsonObject99["Symbol"] = m_symbolInfoBase.Symbol;
-            jsonArray.Add(jsonObject99);
+            JObject groupEntry = new JObject();
+            groupEntry["GroupAccount"] = m_tradingAccount.BrokerId + "-" + m_tradingAccount.AccountId;
+            groupEntry["Symbol"] = m_symbolInfoBase.Symbol;
+            jsonArray.Add(groupEntry);
 
             JObject jsonObject;
             foreach (AccountData account in accountDatas)

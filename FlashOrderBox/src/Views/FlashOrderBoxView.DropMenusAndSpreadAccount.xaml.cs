@@ -538,9 +538,9 @@ namespace FlashOrderBox.Views
             {
                 var item = cm.Items[0] as MenuItem;
                 var list = item.Items.Cast<object>().ToList();
-                foreach (var item2 in list)
+                foreach (var child in list)
                 {
-                    var mi = item2 as MenuItem;
+                    var mi = child as MenuItem;
                     if (mi != null && mi.Tag != null && mi.Tag.ToString() != "CondOrderList")
                     {
                         item.Items.Remove(mi);
@@ -556,12 +556,12 @@ namespace FlashOrderBox.Views
                         foreach (var section in sections)
                         {
                             var name = TCoreAPI.Util.ReadString(section, "Name", "", fpath, "utf-8");
-                            var item2 = new MenuItem();
-                            item2.Header = name.Replace(".", "");
-                            item2.Tag = section;
-                            item2.FontSize = 13;
-                            item2.Click += new RoutedEventHandler(Item_condOrderList_template_Click_Bid);
-                            item.Items.Insert(item.Items.Count - 1, item2);
+                            var templateItem = new MenuItem();
+                            templateItem.Header = name.Replace(".", "");
+                            templateItem.Tag = section;
+                            templateItem.FontSize = 13;
+                            templateItem.Click += new RoutedEventHandler(Item_condOrderList_template_Click_Bid);
+                            item.Items.Insert(item.Items.Count - 1, templateItem);
                         }
                     }
                 }
@@ -576,9 +576,9 @@ namespace FlashOrderBox.Views
             {
                 var item = cm.Items[0] as MenuItem;
                 var list = item.Items.Cast<object>().ToList();
-                foreach (var item2 in list)
+                foreach (var child in list)
                 {
-                    var mi = item2 as MenuItem;
+                    var mi = child as MenuItem;
                     if (mi != null && mi.Tag != null && mi.Tag.ToString() != "CondOrderList")
                     {
                         item.Items.Remove(mi);
@@ -594,12 +594,12 @@ namespace FlashOrderBox.Views
                         foreach (var section in sections)
                         {
                             var name = TCoreAPI.Util.ReadString(section, "Name", "", fpath, "utf-8");
-                            var item2 = new MenuItem();
-                            item2.Header = name.Replace(".", "");
-                            item2.Tag = section;
-                            item2.FontSize = 13;
-                            item2.Click += new RoutedEventHandler(Item_condOrderList_template_Click_Ask);
-                            item.Items.Insert(item.Items.Count - 1, item2);
+                            var templateItem = new MenuItem();
+                            templateItem.Header = name.Replace(".", "");
+                            templateItem.Tag = section;
+                            templateItem.FontSize = 13;
+                            templateItem.Click += new RoutedEventHandler(Item_condOrderList_template_Click_Ask);
+                            item.Items.Insert(item.Items.Count - 1, templateItem);
                         }
                     }
                 }

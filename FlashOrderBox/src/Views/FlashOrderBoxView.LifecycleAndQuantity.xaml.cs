@@ -229,28 +229,28 @@ namespace FlashOrderBox.Views
                 }
 
                 // 設置 CurrentAccount 裏的 ExcessEquity 值
-                var str = "";
+                var excessEquity = "";
                 // A value that does not parse is shown as the raw text instead of being dropped.
                 if (decimal.TryParse(margin.ExcessEquity, out decimal e1))
                 {
-                    str = e1.ToString(roundType);
+                    excessEquity = e1.ToString(roundType);
                 }
                 else
                 {
-                    str = margin.ExcessEquity;
+                    excessEquity = margin.ExcessEquity;
                 }
-                SelectedAccount.ExcessEquity = str;
+                SelectedAccount.ExcessEquity = excessEquity;
 
-                var str1 = "";
+                var tryExcessEquity = "";
                 if (decimal.TryParse(margin.TryExcessEquity, out decimal e2))
                 {
-                    str1 = e2.ToString(roundType);
+                    tryExcessEquity = e2.ToString(roundType);
                 }
                 else
                 {
-                    str1 = margin.TryExcessEquity;
+                    tryExcessEquity = margin.TryExcessEquity;
                 }
-                SelectedAccount.TryExcessEquity = str1;
+                SelectedAccount.TryExcessEquity = tryExcessEquity;
                 CheckMarginInfoVisible();
             }
         }

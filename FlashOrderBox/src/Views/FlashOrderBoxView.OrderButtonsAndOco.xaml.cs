@@ -569,9 +569,9 @@ namespace FlashOrderBox.Views
             {
                 //1.換displaymember
                 ComboBoxItem item = this.combobox_TimeInForce.SelectedItem as ComboBoxItem;
-                ComboBoxItem item1 = this.combobox_TimeInForce.Items[0] as ComboBoxItem;
-                item1.Tag = item.Tag.ToString();
-                item1.Content = Func.GetResource("FlashOrderBox." + item.Tag.ToString(), "").ToString();
+                ComboBoxItem shownItem = this.combobox_TimeInForce.Items[0] as ComboBoxItem;
+                shownItem.Tag = item.Tag.ToString();
+                shownItem.Content = Func.GetResource("FlashOrderBox." + item.Tag.ToString(), "").ToString();
                 //3.選擇第1個item
                 if (combobox_TimeInForce.SelectedIndex != 0)
                     combobox_TimeInForce.SelectedIndex = 0;
@@ -600,9 +600,9 @@ namespace FlashOrderBox.Views
                         stackPanel_stl_tick.Visibility = Visibility.Collapsed;
                         break;
                 }
-                ComboBoxItem item1 = this.combobox_Stop.Items[0] as ComboBoxItem;
-                item1.Tag = item.Tag.ToString();
-                item1.Content = Func.GetResource("FlashOrderBox." + item.Tag.ToString(), "").ToString();
+                ComboBoxItem shownItem = this.combobox_Stop.Items[0] as ComboBoxItem;
+                shownItem.Tag = item.Tag.ToString();
+                shownItem.Content = Func.GetResource("FlashOrderBox." + item.Tag.ToString(), "").ToString();
                 //3.選擇第1個item
                 if (combobox_Stop.SelectedIndex != 0)
                     combobox_Stop.SelectedIndex = 0;
@@ -625,8 +625,8 @@ namespace FlashOrderBox.Views
                     OrderSetting.TrailingType = trailing_type;
 
 
-                ComboBoxItem item1 = this.combobox_trailing.Items[0] as ComboBoxItem;
-                item1.Tag = item.Tag.ToString();
+                ComboBoxItem shownItem = this.combobox_trailing.Items[0] as ComboBoxItem;
+                shownItem.Tag = item.Tag.ToString();
 
 
                 // The trailing caption depends on the current stop type. Changing the stop type
@@ -634,22 +634,22 @@ namespace FlashOrderBox.Views
                 if (item.Tag.ToString() == "0")
                 {
                     if (OrderSetting.Stop == "STP")
-                        item1.Content = Func.GetResource("FlashOrderBox.TrailingSTP", "TSTP").ToString();
+                        shownItem.Content = Func.GetResource("FlashOrderBox.TrailingSTP", "TSTP").ToString();
                     else if (OrderSetting.Stop == "STL")
-                        item1.Content = Func.GetResource("FlashOrderBox.TrailingSTL", "TSTL").ToString();
+                        shownItem.Content = Func.GetResource("FlashOrderBox.TrailingSTL", "TSTL").ToString();
 
 
                 }
                 else if (item.Tag.ToString() == "1")
                 {
-                    item1.Content = Func.GetResource("FlashOrderBox.TrailingLimit", "TLMT").ToString();
+                    shownItem.Content = Func.GetResource("FlashOrderBox.TrailingLimit", "TLMT").ToString();
                 }
                 else if (item.Tag.ToString() == "2")
                 {
                     if (OrderSetting.Stop == "STP")
-                        item1.Content = Func.GetResource("FlashOrderBox.TrailingAndTrailingSTP", "TLMT & TSTP").ToString();
+                        shownItem.Content = Func.GetResource("FlashOrderBox.TrailingAndTrailingSTP", "TLMT & TSTP").ToString();
                     else if (OrderSetting.Stop == "STL")
-                        item1.Content = Func.GetResource("FlashOrderBox.TrailingAndTrailingSTL", "TLMT & TSTL").ToString();
+                        shownItem.Content = Func.GetResource("FlashOrderBox.TrailingAndTrailingSTL", "TLMT & TSTL").ToString();
                 }
 
                 // Statistics are logged under the Stop combobox's key.

@@ -401,54 +401,54 @@ namespace FlashOrderBox.Views
       this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new System.Threading.ThreadStart(delegate
       {
         menu_buy_market.Items.Clear();
-        System.Windows.Controls.MenuItem item2 = new System.Windows.Controls.MenuItem();
-        item2.FontSize = 13;
-        item2.IsCheckable = true;
-        item2.Header = Func.GetResource("FlashOrderBox.IOC.Show", "IOC").ToString();
-        item2.Tag = "IOC";
-        item2.Click += Item_tif_Click;
-        menu_buy_market.Items.Add(item2);
+        System.Windows.Controls.MenuItem buyIocItem = new System.Windows.Controls.MenuItem();
+        buyIocItem.FontSize = 13;
+        buyIocItem.IsCheckable = true;
+        buyIocItem.Header = Func.GetResource("FlashOrderBox.IOC.Show", "IOC").ToString();
+        buyIocItem.Tag = "IOC";
+        buyIocItem.Click += Item_tif_Click;
+        menu_buy_market.Items.Add(buyIocItem);
 
-        System.Windows.Controls.MenuItem item3 = new System.Windows.Controls.MenuItem();
-        item3.FontSize = 13;
-        item3.IsCheckable = true;
-        item3.Header = Func.GetResource("FlashOrderBox.ROD.Show", "ROD").ToString();
-        item3.Tag = "ROD";
-        item3.Click += Item_tif_Click;
-        menu_buy_market.Items.Add(item3);
+        System.Windows.Controls.MenuItem buyRodItem = new System.Windows.Controls.MenuItem();
+        buyRodItem.FontSize = 13;
+        buyRodItem.IsCheckable = true;
+        buyRodItem.Header = Func.GetResource("FlashOrderBox.ROD.Show", "ROD").ToString();
+        buyRodItem.Tag = "ROD";
+        buyRodItem.Click += Item_tif_Click;
+        menu_buy_market.Items.Add(buyRodItem);
 
-        System.Windows.Controls.MenuItem item4 = new System.Windows.Controls.MenuItem();
-        item4.FontSize = 13;
-        item4.IsCheckable = true;
-        item4.Header = Func.GetResource("FlashOrderBox.FOK.Show", "FOK").ToString();
-        item4.Tag = "FOK";
-        item4.Click += Item_tif_Click;
-        menu_buy_market.Items.Add(item4);
+        System.Windows.Controls.MenuItem buyFokItem = new System.Windows.Controls.MenuItem();
+        buyFokItem.FontSize = 13;
+        buyFokItem.IsCheckable = true;
+        buyFokItem.Header = Func.GetResource("FlashOrderBox.FOK.Show", "FOK").ToString();
+        buyFokItem.Tag = "FOK";
+        buyFokItem.Click += Item_tif_Click;
+        menu_buy_market.Items.Add(buyFokItem);
 
         menu_sell_market.Items.Clear();
-        System.Windows.Controls.MenuItem item5 = new System.Windows.Controls.MenuItem();
-        item5.FontSize = 13;
-        item5.IsCheckable = true;
-        item5.Header = Func.GetResource("FlashOrderBox.IOC.Show", "IOC").ToString();
-        item5.Tag = "IOC";
-        item5.Click += Item_tif_Click;
-        menu_sell_market.Items.Add(item5);
+        System.Windows.Controls.MenuItem sellIocItem = new System.Windows.Controls.MenuItem();
+        sellIocItem.FontSize = 13;
+        sellIocItem.IsCheckable = true;
+        sellIocItem.Header = Func.GetResource("FlashOrderBox.IOC.Show", "IOC").ToString();
+        sellIocItem.Tag = "IOC";
+        sellIocItem.Click += Item_tif_Click;
+        menu_sell_market.Items.Add(sellIocItem);
 
-        System.Windows.Controls.MenuItem item6 = new System.Windows.Controls.MenuItem();
-        item6.FontSize = 13;
-        item6.IsCheckable = true;
-        item6.Header = Func.GetResource("FlashOrderBox.ROD.Show", "ROD").ToString();
-        item6.Tag = "ROD";
-        item6.Click += Item_tif_Click;
-        menu_sell_market.Items.Add(item6);
+        System.Windows.Controls.MenuItem sellRodItem = new System.Windows.Controls.MenuItem();
+        sellRodItem.FontSize = 13;
+        sellRodItem.IsCheckable = true;
+        sellRodItem.Header = Func.GetResource("FlashOrderBox.ROD.Show", "ROD").ToString();
+        sellRodItem.Tag = "ROD";
+        sellRodItem.Click += Item_tif_Click;
+        menu_sell_market.Items.Add(sellRodItem);
 
-        System.Windows.Controls.MenuItem item7 = new System.Windows.Controls.MenuItem();
-        item7.FontSize = 13;
-        item7.IsCheckable = true;
-        item7.Header = Func.GetResource("FlashOrderBox.FOK.Show", "FOK").ToString();
-        item7.Tag = "FOK";
-        item7.Click += Item_tif_Click;
-        menu_sell_market.Items.Add(item7);
+        System.Windows.Controls.MenuItem sellFokItem = new System.Windows.Controls.MenuItem();
+        sellFokItem.FontSize = 13;
+        sellFokItem.IsCheckable = true;
+        sellFokItem.Header = Func.GetResource("FlashOrderBox.FOK.Show", "FOK").ToString();
+        sellFokItem.Tag = "FOK";
+        sellFokItem.Click += Item_tif_Click;
+        menu_sell_market.Items.Add(sellFokItem);
 
         // When the "MARKET" entry is absent, all three choices stay visible and none is checked.
         if(dict_orderTypeMatrix.ContainsKey("MARKET"))
