@@ -102,9 +102,9 @@ namespace APPManager
                     {
                         // A pid registered as silent under any appid ends handling here, before
                         // logging, so the same end-of-method cleanup is skipped for it too.
-                        foreach (var item2 in dict_appid_silent_process_id[item])
+                        foreach (var silentPid in dict_appid_silent_process_id[item])
                         {
-                            if (item2 == p.Id)
+                            if (silentPid == p.Id)
                             {
                                 return;
                             }
@@ -657,29 +657,29 @@ namespace APPManager
                             }
                         }
 
-                        foreach (var item1 in list_exit)
+                        foreach (var exitItem in list_exit)
                         {
-                            item1.favorite.Source = (ImageSource)Func.GetImageFromFile(this, Prop.AppDictionariesAPath + "Images/favorite.png", System.Drawing.Imaging.ImageFormat.Png);
-                            item1.favorite.Visibility = Visibility.Collapsed;
-                            item1.dragDropEffect = DragDropEffects.None;
+                            exitItem.favorite.Source = (ImageSource)Func.GetImageFromFile(this, Prop.AppDictionariesAPath + "Images/favorite.png", System.Drawing.Imaging.ImageFormat.Png);
+                            exitItem.favorite.Visibility = Visibility.Collapsed;
+                            exitItem.dragDropEffect = DragDropEffects.None;
 
-                            AppList.self.stackPanel1.Children.Remove(item1);
+                            AppList.self.stackPanel1.Children.Remove(exitItem);
 
-                            foreach (var item2 in AppList.self.stackPanel2.Children)
+                            foreach (var child in AppList.self.stackPanel2.Children)
                             {
-                                AppListCategoryItem item3 = item2 as AppListCategoryItem;
-                                if (item3 != null)
+                                AppListCategoryItem header = child as AppListCategoryItem;
+                                if (header != null)
                                 {
-                                    if (item3.cate == item1.cate)
+                                    if (header.cate == exitItem.cate)
                                     {
                                         if (MainContent.AppCategoryOrder != "")
                                         {
-                                            item3.Visibility = Visibility.Visible;
+                                            header.Visibility = Visibility.Visible;
                                         }
                                         // Each item is inserted right after the header of its
                                         // category. If no header matches, the item is removed from
                                         // stackPanel1 without being inserted anywhere.
-                                        AppList.self.stackPanel2.Children.Insert(AppList.self.stackPanel2.Children.IndexOf(item3) + 1, item1);
+                                        AppList.self.stackPanel2.Children.Insert(AppList.self.stackPanel2.Children.IndexOf(header) + 1, exitItem);
 
                                         break;
                                     }
@@ -693,13 +693,13 @@ namespace APPManager
                                 // during the loop. Cast requires every child to be an
                                 // AppListItemSmall. Items whose btn_cancel is visible are left in
                                 // place.
-                                foreach (var item3 in AppManagement.self.stackPanel.Children.Cast<AppListItemSmall>().ToList())
+                                foreach (var smallItem in AppManagement.self.stackPanel.Children.Cast<AppListItemSmall>().ToList())
                                 {
-                                    if (item3.appId == item1.appId)
+                                    if (smallItem.appId == exitItem.appId)
                                     {
-                                        if (item3.btn_cancel.Visibility != Visibility.Visible)
+                                        if (smallItem.btn_cancel.Visibility != Visibility.Visible)
                                         {
-                                            AppManagement.self.RemoveItem(item3);
+                                            AppManagement.self.RemoveItem(smallItem);
                                             break;
                                         }
                                     }
@@ -714,17 +714,17 @@ namespace APPManager
                                     list = AppManagement2.self.wrapPanel.Children.Cast<object>().ToList();
                                 }
 
-                                foreach (var item3 in list)
+                                foreach (var child in list)
                                 {
-                                    AppListItemSmall2 item4 = (AppListItemSmall2)item3;
+                                    AppListItemSmall2 smallItem2 = (AppListItemSmall2)child;
 
-                                    if (item4.appId == item1.appId)
+                                    if (smallItem2.appId == exitItem.appId)
                                     {
-                                        if (item4.btn_cancel.Visibility != Visibility.Visible)
+                                        if (smallItem2.btn_cancel.Visibility != Visibility.Visible)
                                         {
-                                            Logger.Debug(this, ".......6 AppManagement2.self.RemoveItem " + item1.appId);
-                                            AppManagement2.self.RemoveItem(item1.appId);
-                                            RemoveAppMenuItem(item1.appId);
+                                            Logger.Debug(this, ".......6 AppManagement2.self.RemoveItem " + exitItem.appId);
+                                            AppManagement2.self.RemoveItem(exitItem.appId);
+                                            RemoveAppMenuItem(exitItem.appId);
                                             break;
                                         }
                                     }
@@ -737,43 +737,43 @@ namespace APPManager
                         // AppImg.ico icon and Copy as its drag effect, whereas removed items get
                         // None.
                         List<AppListItem> list_download = new List<AppListItem>();
-                        foreach (var item1 in AppList.self.stackPanel2.Children)
+                        foreach (var child in AppList.self.stackPanel2.Children)
                         {
-                            AppListItem item2 = item1 as AppListItem;
-                            if (item2 != null)
+                            AppListItem item = child as AppListItem;
+                            if (item != null)
                             {
-                                if (File.Exists(AppFilesPath + item2.appId + "\\AppInfo.xml"))
+                                if (File.Exists(AppFilesPath + item.appId + "\\AppInfo.xml"))
                                 {
-                                    Property<string, string> p = APPManager.Download.AppInfo.GetAppInfoMap(AppFilesPath + item2.appId + "\\AppInfo.xml", this, true);
+                                    Property<string, string> p = APPManager.Download.AppInfo.GetAppInfoMap(AppFilesPath + item.appId + "\\AppInfo.xml", this, true);
                                     if (p != null)
                                     {
-                                        list_download.Add(item2);
+                                        list_download.Add(item);
                                     }
                                 }
                             }
                         }
 
-                        foreach (var item2 in list_download)
+                        foreach (var installedItem in list_download)
                         {
-                            item2.favorite.Source = (ImageSource)Func.GetImageFromFile(this, Prop.AppDictionariesAPath + "Images/favorite.png", System.Drawing.Imaging.ImageFormat.Png);
-                            item2.favorite.Visibility = Visibility.Visible;
-                            item2.IconFileName = AppFilesPath + item2.appId + "\\AppImg.ico";
-                            item2.dragDropEffect = DragDropEffects.Copy;
+                            installedItem.favorite.Source = (ImageSource)Func.GetImageFromFile(this, Prop.AppDictionariesAPath + "Images/favorite.png", System.Drawing.Imaging.ImageFormat.Png);
+                            installedItem.favorite.Visibility = Visibility.Visible;
+                            installedItem.IconFileName = AppFilesPath + installedItem.appId + "\\AppImg.ico";
+                            installedItem.dragDropEffect = DragDropEffects.Copy;
 
-                            AppList.self.stackPanel2.Children.Remove(item2);
+                            AppList.self.stackPanel2.Children.Remove(installedItem);
 
-                            foreach (var item3 in AppList.self.stackPanel1.Children)
+                            foreach (var child in AppList.self.stackPanel1.Children)
                             {
-                                AppListCategoryItem item4 = item3 as AppListCategoryItem;
-                                if (item4 != null)
+                                AppListCategoryItem header = child as AppListCategoryItem;
+                                if (header != null)
                                 {
-                                    if (item4.cate == item2.cate)
+                                    if (header.cate == installedItem.cate)
                                     {
                                         if (MainContent.AppCategoryOrder != "")
                                         {
-                                            item4.Visibility = Visibility.Visible;
+                                            header.Visibility = Visibility.Visible;
                                         }
-                                        AppList.self.stackPanel1.Children.Insert(AppList.self.stackPanel1.Children.IndexOf(item4) + 1, item2);
+                                        AppList.self.stackPanel1.Children.Insert(AppList.self.stackPanel1.Children.IndexOf(header) + 1, installedItem);
 
                                         break;
                                     }
@@ -785,7 +785,7 @@ namespace APPManager
                             {
                                 foreach (var item in list_appListItemSmall)
                                 {
-                                    if (item.appId == item2.appId)
+                                    if (item.appId == installedItem.appId)
                                     {
                                         // AfterInstalled runs before the Contains check, so it is
                                         // called even when the item is already in the panel.
@@ -799,18 +799,18 @@ namespace APPManager
                                     }
                                 }
 
-                                foreach (var item3 in list_appListItemSmall2)
+                                foreach (var smallItem2 in list_appListItemSmall2)
                                 {
-                                    if (item3.appId == item2.appId)
+                                    if (smallItem2.appId == installedItem.appId)
                                     {
-                                        if (!AppManagement2.self.stackPanel.Children.Contains(item3))
+                                        if (!AppManagement2.self.stackPanel.Children.Contains(smallItem2))
                                         {
-                                            AppManagement2.self.AddItem(item3.appId);
+                                            AppManagement2.self.AddItem(smallItem2.appId);
                                         }
 
                                         // AddAppMenuItem is called for every match, whether or not
                                         // the item was just added to the panel.
-                                        AddAppMenuItem(item3.appId, item3.appName);
+                                        AddAppMenuItem(smallItem2.appId, smallItem2.appName);
 
                                         break;
                                     }
@@ -823,49 +823,49 @@ namespace APPManager
                         // y] shows A and C and hides B.
                         if (AppCategoryOrder != "")
                         {
-                            foreach (var item2 in AppList.self.stackPanel1.Children)
+                            foreach (var child in AppList.self.stackPanel1.Children)
                             {
-                                AppListCategoryItem item3 = item2 as AppListCategoryItem;
-                                if (item3 != null)
+                                AppListCategoryItem header = child as AppListCategoryItem;
+                                if (header != null)
                                 {
-                                    if (AppList.self.stackPanel1.Children.IndexOf(item3) == AppList.self.stackPanel1.Children.Count - 1)
+                                    if (AppList.self.stackPanel1.Children.IndexOf(header) == AppList.self.stackPanel1.Children.Count - 1)
                                     {
-                                        item3.Visibility = Visibility.Collapsed;
+                                        header.Visibility = Visibility.Collapsed;
                                     }
                                     else
                                     {
-                                        int index = AppList.self.stackPanel1.Children.IndexOf(item3);
+                                        int index = AppList.self.stackPanel1.Children.IndexOf(header);
                                         if (AppList.self.stackPanel1.Children[index + 1] is AppListCategoryItem)
                                         {
-                                            item3.Visibility = Visibility.Collapsed;
+                                            header.Visibility = Visibility.Collapsed;
                                         }
                                         else
                                         {
-                                            item3.Visibility = Visibility.Visible;
+                                            header.Visibility = Visibility.Visible;
                                         }
                                     }
                                 }
                             }
 
-                            foreach (var item2 in AppList.self.stackPanel2.Children)
+                            foreach (var child in AppList.self.stackPanel2.Children)
                             {
-                                AppListCategoryItem item3 = item2 as AppListCategoryItem;
-                                if (item3 != null)
+                                AppListCategoryItem header = child as AppListCategoryItem;
+                                if (header != null)
                                 {
-                                    if (AppList.self.stackPanel2.Children.IndexOf(item3) == AppList.self.stackPanel2.Children.Count - 1)
+                                    if (AppList.self.stackPanel2.Children.IndexOf(header) == AppList.self.stackPanel2.Children.Count - 1)
                                     {
-                                        item3.Visibility = Visibility.Collapsed;
+                                        header.Visibility = Visibility.Collapsed;
                                     }
                                     else
                                     {
-                                        int index = AppList.self.stackPanel2.Children.IndexOf(item3);
+                                        int index = AppList.self.stackPanel2.Children.IndexOf(header);
                                         if (AppList.self.stackPanel2.Children[index + 1] is AppListCategoryItem)
                                         {
-                                            item3.Visibility = Visibility.Collapsed;
+                                            header.Visibility = Visibility.Collapsed;
                                         }
                                         else
                                         {
-                                            item3.Visibility = Visibility.Visible;
+                                            header.Visibility = Visibility.Visible;
                                         }
                                     }
                                 }
@@ -880,34 +880,34 @@ namespace APPManager
                         {
                             // Only items whose AppInfo.xml is missing are dropped. Existing but
                             // unreadable files are not checked on this path.
-                            foreach (var item1 in list_appListItemBig.Cast<AppListItemBig>().ToList())
+                            foreach (var bigItem in list_appListItemBig.Cast<AppListItemBig>().ToList())
                             {
-                                if (!File.Exists(AppFilesPath + item1.appId + "\\AppInfo.xml"))
+                                if (!File.Exists(AppFilesPath + bigItem.appId + "\\AppInfo.xml"))
                                 {
-                                    AppList2.self.RemoveAppListItem(item1.appId);
+                                    AppList2.self.RemoveAppListItem(bigItem.appId);
                                 }
                             }
                         }
                         else if (NewAppManager == "2" || MainWindowPostfix == "4")
                         {
-                            foreach (var item1 in list_appListItemBig2.Cast<AppListItemBig2>().ToList())
+                            foreach (var bigItem in list_appListItemBig2.Cast<AppListItemBig2>().ToList())
                             {
-                                if (!File.Exists(AppFilesPath + item1.appId + "\\AppInfo.xml"))
+                                if (!File.Exists(AppFilesPath + bigItem.appId + "\\AppInfo.xml"))
                                 {
                                     // A missing install resets the big item to its installable
                                     // state rather than removing it from the list.
-                                    item1.btn_install.Visibility = Visibility.Visible;
-                                    item1.btn_comingSoon.Visibility = Visibility.Collapsed;
-                                    item1.image_star.IsEnabled = false;
-                                    item1.image_star.Source = (ImageSource)Func.GetImageFromFile(this, Prop.AppDictionariesAPath + "Images/favorite.png", System.Drawing.Imaging.ImageFormat.Png);
+                                    bigItem.btn_install.Visibility = Visibility.Visible;
+                                    bigItem.btn_comingSoon.Visibility = Visibility.Collapsed;
+                                    bigItem.image_star.IsEnabled = false;
+                                    bigItem.image_star.Source = (ImageSource)Func.GetImageFromFile(this, Prop.AppDictionariesAPath + "Images/favorite.png", System.Drawing.Imaging.ImageFormat.Png);
 
-                                    foreach (var item3 in AppManagement.self.stackPanel.Children.Cast<AppListItemSmall>().ToList())
+                                    foreach (var smallItem in AppManagement.self.stackPanel.Children.Cast<AppListItemSmall>().ToList())
                                     {
-                                        if (item3.appId == item1.appId)
+                                        if (smallItem.appId == bigItem.appId)
                                         {
-                                            if (item3.btn_cancel.Visibility != Visibility.Visible)
+                                            if (smallItem.btn_cancel.Visibility != Visibility.Visible)
                                             {
-                                                AppManagement.self.RemoveItem(item3);
+                                                AppManagement.self.RemoveItem(smallItem);
                                                 break;
                                             }
                                         }
@@ -922,18 +922,18 @@ namespace APPManager
                                             list = AppManagement2.self.wrapPanel.Children.Cast<object>().ToList();
                                         }
 
-                                        foreach (var item3 in list)
+                                        foreach (var child in list)
                                         {
-                                            AppListItemSmall2 item4 = (AppListItemSmall2)item3;
+                                            AppListItemSmall2 smallItem2 = (AppListItemSmall2)child;
 
 
-                                            if (item4.appId == item1.appId)
+                                            if (smallItem2.appId == bigItem.appId)
                                             {
-                                                if (item4.btn_cancel.Visibility != Visibility.Visible)
+                                                if (smallItem2.btn_cancel.Visibility != Visibility.Visible)
                                                 {
-                                                    Logger.Debug(this, ".......7 AppManagement2.self.RemoveItem " + item1.appId);
-                                                    AppManagement2.self.RemoveItem(item1.appId);
-                                                    RemoveAppMenuItem(item1.appId);
+                                                    Logger.Debug(this, ".......7 AppManagement2.self.RemoveItem " + bigItem.appId);
+                                                    AppManagement2.self.RemoveItem(bigItem.appId);
+                                                    RemoveAppMenuItem(bigItem.appId);
                                                     break;
                                                 }
                                             }
