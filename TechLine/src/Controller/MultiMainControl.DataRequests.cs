@@ -50,7 +50,7 @@ namespace TechLine.Controller
 					// The extension window ends at the current first date and reaches datelen days
 					// back, e.g. first 2024-03-10 with 30 days gives start 2024-02-09; times are
 					// "yyMMddHH" so they fit an int.
-					DateTime dtTmp = dtFirst.AddDays((double)(-(double)datelen));
+					DateTime dtTmp = dtFirst.AddDays(-datelen);
 					this.m_startTimeExt = string.Format("{0:yyMMddHH}", dtTmp);
 					this.m_dtLastFirst = dtTmp;
 					DataParameters parameters1 = (DataParameters)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("DD6AF848-6BA8-4F05-8570-059A3FDC962A")));
