@@ -239,24 +239,24 @@ namespace OptionTrader
 		/// </summary>
 		private string CalcMidPrice(string Symbol, string Bid, string Ask, string TradingPrice)
 		{
-			string text = "-";
+			string midPrice = "-";
 			try
 			{
-				decimal result = default(decimal);
-				decimal result2 = default(decimal);
-				decimal result3 = default(decimal);
-				decimal result4 = default(decimal);
-				decimal.TryParse(TradingPrice, out result);
-				decimal.TryParse(Bid, out result2);
-				decimal.TryParse(Ask, out result3);
-				// Worked example: bid 1.00, ask 1.05 gives mid 1.025. With tick 0.05, num = 20 and
-				// num2 = 20, so the search starts at offset 0 from the bid.
-				result4 = (result2 + result3) / 2m;
-				decimal result5 = default(decimal);
-				string purchasePrice = TCoreAPI.Util.GetInstrumentInfo(Symbol).TickSize;
-				if (decimal.TryParse(purchasePrice, out result5))
+				decimal lastPrice = default(decimal);
+				decimal bid = default(decimal);
+				decimal ask = default(decimal);
+				decimal mid = default(decimal);
+				decimal.TryParse(TradingPrice, out lastPrice);
+				decimal.TryParse(Bid, out bid);
+				decimal.TryParse(Ask, out ask);
+				// Worked example: bid 1.00, ask 1.05 gives mid 1.025. With tick 0.05, midTicks = 20 and
+				// bidTicks = 20, so the search starts at offset 0 from the bid.
+				mid = (bid + ask) / 2m;
+				decimal tick = default(decimal);
+				string tickSizeText = TCoreAPI.Util.GetInstrumentInfo(Symbol).TickSize;
+				if (decimal.TryParse(tickSizeText, out tick))
 				{
-					decimal.TryParse(purchasePrice, out result5);
+					decimal.TryParse(tickSizeText, out tick);
 				}
 				else
 				{
@@ -265,66 +265,66 @@ namespace OptionTrader
 						"TickSize error!! symbol=" + Symbol
 					});
 				}
-				int num = (int)(result4 / result5);
-				int num2 = (int)(result2 / result5);
-				decimal result6 = default(decimal);
-				decimal result7 = default(decimal);
+				int midTicks = (int)(mid / tick);
+				int bidTicks = (int)(bid / tick);
+				decimal lower = default(decimal);
+				decimal upper = default(decimal);
 				// The starting offset is an estimate of how many ticks the midpoint lies above the
 				// bid. The loop walks upward from there and checks each pair of neighbouring tick
 				// prices.
-				int num3 = num - num2;
-				int num4 = 0;
+				int offset = midTicks - bidTicks;
+				int steps = 0;
 				do
 				{
-					num4++;
-					result6 = TCoreAPI.Util.GetPriceByTick(Symbol, result2, num3);
-					result7 = TCoreAPI.Util.GetPriceByTick(Symbol, result2, num3 + 1);
+					steps++;
+					lower = TCoreAPI.Util.GetPriceByTick(Symbol, bid, offset);
+					upper = TCoreAPI.Util.GetPriceByTick(Symbol, bid, offset + 1);
 					// If the midpoint is itself a valid tick price, it is used unchanged.
-					if (result6 == result4)
+					if (lower == mid)
 					{
-						text = result4.ToString();
+						midPrice = mid.ToString();
 						break;
 					}
-					if (result7 == result4)
+					if (upper == mid)
 					{
-						text = result4.ToString();
+						midPrice = mid.ToString();
 						break;
 					}
 					// If the lower candidate has already passed the midpoint, the choice is
 					// between the bid and that candidate: the one closer to the last trade wins,
 					// and a tie goes to the bid.
-					if (result6 > result4)
+					if (lower > mid)
 					{
-						decimal d = Math.Abs(result2 - result);
-						decimal d2 = Math.Abs(result6 - result);
-						if (d > d2)
+						decimal bidGap = Math.Abs(bid - lastPrice);
+						decimal lowerGap = Math.Abs(lower - lastPrice);
+						if (bidGap > lowerGap)
 						{
-							text = result6.ToString();
+							midPrice = lower.ToString();
 							break;
 						}
-						if (d < d2)
+						if (bidGap < lowerGap)
 						{
-							text = result2.ToString();
+							midPrice = bid.ToString();
 							break;
 						}
-						text = result2.ToString();
+						midPrice = bid.ToString();
 						break;
 					}
-					else if (result7 < result4)
+					else if (upper < mid)
 					{
-						decimal d3 = Math.Abs(result3 - result);
-						decimal d4 = Math.Abs(result7 - result);
-						if (d3 > d4)
+						decimal askGap = Math.Abs(ask - lastPrice);
+						decimal upperGap = Math.Abs(upper - lastPrice);
+						if (askGap > upperGap)
 						{
-							text = result7.ToString();
+							midPrice = upper.ToString();
 							break;
 						}
-						if (d3 < d4)
+						if (askGap < upperGap)
 						{
-							text = result3.ToString();
+							midPrice = ask.ToString();
 							break;
 						}
-						text = result3.ToString();
+						midPrice = ask.ToString();
 						break;
 					}
 					else
@@ -332,30 +332,30 @@ namespace OptionTrader
 						// If the midpoint falls between two ticks, it is rounded toward the last
 						// trade price; a tie rounds down. In the example, a last trade of 1.04
 						// picks 1.05.
-						if (result6 < result4 && result7 > result4)
+						if (lower < mid && upper > mid)
 						{
-							decimal d5 = Math.Abs(result6 - result);
-							decimal d6 = Math.Abs(result7 - result);
-							if (d5 > d6)
+							decimal lowerGap2 = Math.Abs(lower - lastPrice);
+							decimal upperGap2 = Math.Abs(upper - lastPrice);
+							if (lowerGap2 > upperGap2)
 							{
-								text = result7.ToString();
+								midPrice = upper.ToString();
 								break;
 							}
-							if (d5 < d6)
+							if (lowerGap2 < upperGap2)
 							{
-								text = result6.ToString();
+								midPrice = lower.ToString();
 								break;
 							}
-							text = result6.ToString();
+							midPrice = lower.ToString();
 							break;
 						}
 						else
 						{
-							num3++;
+							offset++;
 						}
 					}
 				}
-				while (result6 <= result3 && num4 < 10);
+				while (lower <= ask && steps < 10);
 			}
 			catch (Exception ex)
 			{
@@ -364,7 +364,7 @@ namespace OptionTrader
 					ex.Message + Environment.NewLine + ex.StackTrace
 				});
 			}
-			return text;
+			return midPrice;
 		}
 
 		/// <summary>
@@ -378,7 +378,7 @@ namespace OptionTrader
 			try
 			{
 				DependencyObject dependencyObject = (DependencyObject)e.OriginalSource;
-				bool flag = false;
+				bool headerClicked = false;
 				// Walks up from the clicked element to the cell or header it belongs to; a click
 				// outside both leaves null and does nothing.
 				while (dependencyObject != null && !(dependencyObject is DataGridCell) && !(dependencyObject is DataGridColumnHeader))
@@ -388,15 +388,15 @@ namespace OptionTrader
 				if (dependencyObject != null && dependencyObject is DataGridColumnHeader)
 				{
 					this.ShowSettingWindow();
-					flag = true;
+					headerClicked = true;
 				}
-				if (!flag && dependencyObject != null)
+				if (!headerClicked && dependencyObject != null)
 				{
-					bool flag2 = false;
+					bool useMidPrice = false;
 					int selectedIndex = this.dataGrid_Call.SelectedIndex;
-					double num;
+					double parsedPrice;
 					DataGridCellInfo currentCell = this.dataGrid_Call.CurrentCell;
-					string text = "";
+					string price = "";
 					OptionData optionData = null;
 					if (this.dataGrid_Call.CurrentCell.Column.Header.ToString().IndexOf("价") > -1)
 					{
@@ -411,27 +411,27 @@ namespace OptionTrader
 							// row, so the text matches what the cell shows whatever the binding
 							// path is.
 							BindingOperations.SetBinding(frameworkElement, FrameworkElement.TagProperty, dataGridBoundColumn.Binding);
-							text = frameworkElement.Tag.ToString();
-							if (!double.TryParse(text, out num))
+							price = frameworkElement.Tag.ToString();
+							if (!double.TryParse(price, out parsedPrice))
 							{
-								text = "";
+								price = "";
 							}
 						}
-						if (string.IsNullOrWhiteSpace(text))
+						if (string.IsNullOrWhiteSpace(price))
 						{
-							flag2 = true;
+							useMidPrice = true;
 						}
 					}
 					else
 					{
-						flag2 = true;
+						useMidPrice = true;
 					}
 					if (selectedIndex >= 0)
 					{
 						optionData = (this.dataGrid_Call.SelectedItem as OptionData);
-						if (flag2)
+						if (useMidPrice)
 						{
-							text = this.CalcMidPrice(optionData.Symbol, optionData.Bid, optionData.Ask, optionData.TradingPrice);
+							price = this.CalcMidPrice(optionData.Symbol, optionData.Bid, optionData.Ask, optionData.TradingPrice);
 						}
 					}
 					// Any exception here, such as no row being selected, is logged by the catch
@@ -456,7 +456,7 @@ namespace OptionTrader
 			try
 			{
 				DependencyObject dependencyObject = (DependencyObject)e.OriginalSource;
-				bool flag = false;
+				bool headerClicked = false;
 				while (dependencyObject != null && !(dependencyObject is DataGridCell) && !(dependencyObject is DataGridColumnHeader))
 				{
 					dependencyObject = VisualTreeHelper.GetParent(dependencyObject);
@@ -464,15 +464,15 @@ namespace OptionTrader
 				if (dependencyObject != null && dependencyObject is DataGridColumnHeader)
 				{
 					this.ShowSettingWindow();
-					flag = true;
+					headerClicked = true;
 				}
-				if (!flag && dependencyObject != null)
+				if (!headerClicked && dependencyObject != null)
 				{
-					bool flag2 = false;
+					bool useMidPrice = false;
 					int selectedIndex = this.dataGrid_Put.SelectedIndex;
-					double num;
+					double parsedPrice;
 					DataGridCellInfo currentCell = this.dataGrid_Put.CurrentCell;
-					string text = "";
+					string price = "";
 					OptionData optionData = null;
 					if (this.dataGrid_Put.CurrentCell.Column.Header.ToString().IndexOf("价") > -1)
 					{
@@ -484,27 +484,27 @@ namespace OptionTrader
 								DataContext = currentCell.Item
 							};
 							BindingOperations.SetBinding(frameworkElement, FrameworkElement.TagProperty, dataGridBoundColumn.Binding);
-							text = frameworkElement.Tag.ToString();
-							if (!double.TryParse(text, out num))
+							price = frameworkElement.Tag.ToString();
+							if (!double.TryParse(price, out parsedPrice))
 							{
-								text = "";
+								price = "";
 							}
 						}
-						if (string.IsNullOrWhiteSpace(text))
+						if (string.IsNullOrWhiteSpace(price))
 						{
-							flag2 = true;
+							useMidPrice = true;
 						}
 					}
 					else
 					{
-						flag2 = true;
+						useMidPrice = true;
 					}
 					if (selectedIndex >= 0)
 					{
 						optionData = (this.dataGrid_Put.SelectedItem as OptionData);
-						if (flag2)
+						if (useMidPrice)
 						{
-							text = this.CalcMidPrice(optionData.Symbol, optionData.Bid, optionData.Ask, optionData.TradingPrice);
+							price = this.CalcMidPrice(optionData.Symbol, optionData.Bid, optionData.Ask, optionData.TradingPrice);
 						}
 					}
 					Common.ShowOrderBox(optionData.Symbol, 0, 0, 0);
