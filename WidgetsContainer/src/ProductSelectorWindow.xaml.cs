@@ -40,7 +40,7 @@ namespace WidgetsContainer
 		public ProductSelectorWindow(IEventPlatform _eventPlatform, ISymbolInfoService _symbolInfoService, Guid _Channel, int _SelectionType = 0, string _ExchangeCode = "", string _ClassTypeCode = "", List<SymbolType> _SymbolTypeList = null, List<string> listSymbol = null, bool enableSelectAll = false)
 		{
 			InitializeComponent();
-			// The picker (022) fills the window; it answers on SymbolPickerReturn_ with this window's hash. Its own channel:
+			// The picker (SymbolPicker) fills the window; it answers on SymbolPickerReturn_ with this window's hash. Its own channel:
 			// on load it asks for its class there (SymbolInfoPickerBaseView.OnLoaded).
 			var picker = new global::SymbolPicker.Views.SymbolInfoPickerView(WidgetsContainerModule.EventPlatformFactory);
 			picker.SetChannelId(Guid.NewGuid());
@@ -99,7 +99,7 @@ namespace WidgetsContainer
 			{
 				ExchangeInfo exchangeInfo = null;
 				ClassTypeInfo classTypeInfo = null;
-				// Needs both codes. With no symbol type (only OP_ names are mapped; 046, 050 send Option) the exchange is the one
+				// Needs both codes. With no symbol type (only OP_ names are mapped; QuikVol, PositionAnalyzer send Option) the exchange is the one
 				// holding the class, and its symbol type is used. If no exchange matches, exchangeInfo stays null.
 				if (!string.IsNullOrEmpty(ExchangeCode) && !string.IsNullOrEmpty(ClassTypeCode))
 				{
@@ -178,7 +178,7 @@ namespace WidgetsContainer
 					eventPlatformArgs.SetChannel(EventPlatformChannelEnum.ProductSelectorChannel);
 					eventPlatformArgs.Args = list_SymbolInfoBase;
 					eventPlatform.Publish(eventPlatformArgs);
-					// The asking widgets wait for the pick under their own channel names (029, 036, 050, 046).
+					// The asking widgets wait for the pick under their own channel names (CondOrderList, PaperTradeDataSetting, PositionAnalyzer, QuikVol).
 					foreach (EventPlatformChannelEnum replyChannel in new[] { EventPlatformChannelEnum.EventPlatformChannel_Symbol_Selected, EventPlatformChannelEnum.SymbolSelected, EventPlatformChannelEnum.QuoteSearch, EventPlatformChannelEnum.ChartGeneralSettingService })
 					{
 						EventPlatformArgs replyArgs = new EventPlatformArgs(this, Channel) { Args = list_SymbolInfoBase };

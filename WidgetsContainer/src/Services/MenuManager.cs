@@ -21,7 +21,7 @@ namespace WidgetsContainer.Services
     {
         /// <summary>
         /// The widgets whose view opens in one of several modes, its start-up parameter, as the workspace's permission
-        /// keys "QueryHistoryOrderView,1"/",2" and "QueryDeliver,0"/",1" name them (037's all-positions mode is its "1"): one entry a mode, with its default header.
+        /// keys "QueryHistoryOrderView,1"/",2" and "QueryDeliver,0"/",1" name them (PositionTracker's all-positions mode is its "1"): one entry a mode, with its default header.
         /// </summary>
         private static readonly Dictionary<string, string[][]> viewModes = new Dictionary<string, string[][]>
         {

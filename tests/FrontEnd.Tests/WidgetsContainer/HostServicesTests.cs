@@ -97,7 +97,7 @@ namespace FrontEnd.Tests.WidgetsContainerTests
             public override Action<string, object, Dictionary<string, object>, Dictionary<string, object>> DedicateTask { get; set; }
         }
 
-        // The trading services keep their work sets and stores on these queues (023 FeedReportReset, 088
+        // The trading services keep their work sets and stores on these queues (TCoreOrderService FeedReportReset, RenneTix
         // SetWorkSetAndStore): one queue per id, items run in feed order with the task registered for their type,
         // each queue keeps its own cache and all share one.
         [Fact]

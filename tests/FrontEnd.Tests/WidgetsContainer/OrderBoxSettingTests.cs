@@ -8,7 +8,7 @@ using Xunit;
 
 namespace FrontEnd.Tests.WidgetsContainerTests
 {
-    // A click on a quote or position opens the order box the app manager's general setting chose (066 GeneralSetting
+    // A click on a quote or position opens the order box the app manager's general setting chose (APPManager GeneralSetting
     // writes [AppManager] OrderBoxType and OrderBoxClickType "0"/"1" into UserSetting.ini); the workspace looks the
     // widget up by that type in its menu (WidgetsContainerControl.WidgetOpening OnOpenWidget).
     public class OrderBoxSettingTests
