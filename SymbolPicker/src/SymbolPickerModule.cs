@@ -27,14 +27,14 @@ namespace SymbolPicker
             if (QuoteService == null)
                 QuoteService = ServiceLocator.Current.GetInstance<IQuoteServiceFactory>().FetchQuoteService();
 
-            // Options: 028 (NONE), 039, 046, 050, 059, 063's IV view (QuoteDepthRegion), 067, 070/076/078/080
-            // (DisplaySetting), 071, 091, and "Other", shared by 037 and 055 (055 looks its class up as an option).
+            // Options: TQuoteOrderBox (NONE), OptionChains, QuikVol, PositionAnalyzer, SpreadQuote, IntercommoditySpread's IV view (QuoteDepthRegion), OptionQuoteSheets, VolCurveManager/OptionSkew/VolatilityTrend2/VolatilityTrend
+            // (DisplaySetting), OptionBreakdown, OptionsMatrix, and "Other", shared by PositionTracker and PositionMonitor (PositionMonitor looks its class up as an option).
             IRegionManager regionManager = containerProvider.Resolve<IRegionManager>();
             foreach (MenuGroupItems mask in new[] { MenuGroupItems.NONE, MenuGroupItems.Menu_90006, MenuGroupItems.Widget_SyntheticOrder,
                 MenuGroupItems.MGPQU_WIDGETMENU_INSTRUMENTCONTAINER, MenuGroupItems.Other, MenuGroupItems.SpreadQuote, MenuGroupItems.QuoteDepthRegion,
                 MenuGroupItems.AccountMaskDefine, MenuGroupItems.DisplaySetting, MenuGroupItems.MENUMODULE_CUSTOMIZE_BEGIN, MenuGroupItems.ActiveChildMask })
                 regionManager.RegisterViewWithRegion(mask.ToString(), typeof(OptionsClassTypeInfoPickerView));
-            // Futures: 081 (SeniorOption) and 090 (Window); options and futures: 063 (MdiChildMaskRegion).
+            // Futures: FuturesMarketGrid (SeniorOption) and StockQuote (Window); options and futures: IntercommoditySpread (MdiChildMaskRegion).
             regionManager.RegisterViewWithRegion(MenuGroupItems.SeniorOption.ToString(), typeof(FuturesClassTypeInfoPickerView));
             regionManager.RegisterViewWithRegion(MenuGroupItems.Window.ToString(), typeof(FuturesClassTypeInfoPickerView));
             regionManager.RegisterViewWithRegion(MenuGroupItems.MdiChildMaskRegion.ToString(), typeof(FutOptClassTypeInfoPickerView));

@@ -116,7 +116,7 @@ namespace SymbolPicker.Views
         }
 
         /// <summary>
-        /// The window sends its MenuContext's picker flags right after SetMdiWindow (and 037 its tab's merge state
+        /// The window sends its MenuContext's picker flags right after SetMdiWindow (and PositionTracker its tab's merge state
         /// when it loads), each group + the window's hash code: months shown, merge shown, from the portfolio and
         /// checked, trading-time filter.
         /// </summary>

@@ -7,7 +7,7 @@ using Xunit;
 namespace FrontEnd.Tests.SymbolPicker
 {
     /// <summary>
-    /// 022's pickers through the classes that load under Mono. The view models derive from BaseViewModel,
+    /// SymbolPicker's pickers through the classes that load under Mono. The view models derive from BaseViewModel,
     /// whose fields are WPF Visibility values, so the class tree, the CustomSetting.ini classes, the
     /// session filter and the event-platform exchange are followed in the code, not run here.
     /// </summary>
