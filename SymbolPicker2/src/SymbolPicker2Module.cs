@@ -36,7 +36,7 @@ public class SymbolPicker2Module : IModule
         {
             WindowTitle = "SymbolPickerView",
             Group = MenuGroup.Widget,
-            // The widget 017's search asks for when the "SYMSELECT" classification this picker browses exists.
+            // The widget SymbolSearch's search asks for when the "SYMSELECT" classification this picker browses exists.
             WidgetType = MenuGroupItems.StrategySymbolSearch,
             MenuGroupItemIndex = (int)MenuGroupItems.SYMBOL_PICKER,
             ControlName = "SymbolPickerView",

@@ -10,7 +10,7 @@ using Xunit;
 namespace FrontEnd.Tests.SymbolPicker2
 {
     /// <summary>
-    /// 006's option grid as the view fills it: the at-the-money marks come from the quotes of each month's
+    /// SymbolPicker2's option grid as the view fills it: the at-the-money marks come from the quotes of each month's
     /// underlying on the module's quote service.
     /// </summary>
     public class SymbolPickerViewModelTests
