@@ -27,8 +27,8 @@ namespace SymbolSearch
             // the menu region must use that exact name.
             containerProvider.Resolve<IRegionManager>()
                 .RegisterViewWithRegion(MenuGroupItems.SymbolSearch.ToString(), typeof(SymbolSearchControl));
-            // The masks of the single-symbol widgets take the same search: 004 (also its title region),
-            // 005 and 007, 030's ladders (also their title region), 034.
+            // The masks of the single-symbol widgets take the same search: TimeAndSales (also its title region),
+            // CandlestickChart and TechnologyChart, FlashOrderBox's ladders (also their title region), TechChart.
             containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion(MenuGroupItems.miSubViewName.ToString(), typeof(SymbolSearchControl));
             containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion(MenuGroupItems.WidgetDragMdiMaskBar.ToString(), typeof(SymbolSearchControl));
             containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion(MenuGroupItems.Empty.ToString(), typeof(SymbolSearchControl));

@@ -10,7 +10,7 @@ using Xunit;
 namespace FrontEnd.Tests.SymbolSearch
 {
     /// <summary>
-    /// 017's type-ahead search through its view model, with the symbol info service answering pages of a
+    /// SymbolSearch's type-ahead search through its view model, with the symbol info service answering pages of a
     /// 45-symbol list. The extend popup, the pickers' opening and the symbol sync live in SymbolSearchControl
     /// (a WPF control) and are followed in the code, not run here.
     /// </summary>
