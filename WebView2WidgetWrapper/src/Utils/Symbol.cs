@@ -9,7 +9,7 @@ namespace WebView2WidgetWrapper.Utils
         /// The trading core's "Symbol.SS2" code wins: its first four dot segments replace those of the
         /// symbol (e.g. "TC.O.A.B.C.D" with "I.O.X.Y" gives "I.O.X.Y.C.D"). Without one, "TC.F." becomes
         /// "I.F.", "TC.O." becomes "I.O." and "TC.F2." becomes "I.F." with every "^" turned into ".";
-        /// any other code stays as it is. These are the rules of 052's web page widget (OIListCefView.SymbolReplace).
+        /// any other code stays as it is. These are the rules of OIList's web page widget (OIListCefView.SymbolReplace).
         /// </summary>
         public static string GetSS2Symbol(string symbol)
         {
