@@ -12,10 +12,10 @@ using TVChart.Views;
 namespace TVChart
 {
     /// <summary>
-    /// The chart widget's module, written from its callers (TVChartView and the view models read the
-    /// services and WriteLog through this type). Like its sibling web-page modules (052, 053) it keeps
+    /// The chart widget's module (TVChartView and the view models read the
+    /// services and WriteLog through this type). Like its sibling web-page modules (OIList, WatchList) it keeps
     /// the services in statics and puts the view on the main menu; other parts open it by
-    /// MenuGroupItems.TVChartView (081 FuturesMarketGrid SendOpenWidget).
+    /// MenuGroupItems.TVChartView (FuturesMarketGrid's SendOpenWidget).
     /// </summary>
     public class TVChartModule : IModule
     {

@@ -3,7 +3,7 @@ using System.ComponentModel;
 namespace TVChart.ViewModels
 {
     /// <summary>
-    /// Base of the chart's view models, written from its callers (OnPropertyChanged in the setters).
+    /// Base of the chart's view models (OnPropertyChanged in the setters).
     /// </summary>
     public class ViewModelBase : INotifyPropertyChanged
     {
