@@ -73,7 +73,7 @@ namespace ChartSetting
         }
 
         /// <summary>
-        /// Opens the editor (019's "Chart Setting" menu entry). The quote connection is made on
+        /// Opens the editor (WidgetsContainer's "Chart Setting" menu entry). The quote connection is made on
         /// first use and the JSON files are loaded before the window reads them; an open window is
         /// brought to the front.
         /// </summary>
