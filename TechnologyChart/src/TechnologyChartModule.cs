@@ -12,7 +12,7 @@ namespace TechnologyChart
 {
     /// <summary>
     /// The chart's Prism module: keeps the log and the language texts the chart classes read, and
-    /// registers the chart under MenuGroupItems.TechnologyChart, the name 081 opens it by, and the trend chart.
+    /// registers the chart under MenuGroupItems.TechnologyChart, the name FuturesMarketGrid opens it by, and the trend chart.
     /// </summary>
     public class TechnologyChartModule : IModule
     {
@@ -43,7 +43,7 @@ namespace TechnologyChart
                 MdiChildMaskRegionType = MenuGroupItems.WidgetDragMdiMaskBar.ToString(),
                 SingleInstance = false
             });
-            // The trend chart, under MenuGroupItems.TrendChartMenu, the name 090 and 016 open it by.
+            // The trend chart, under MenuGroupItems.TrendChartMenu, the name StockQuote and PositionModule open it by.
             widgetMenuManager.UpdateMenuItem(PredefineMenu.WidgetMenuGroup, (int)MenuGroupItems.TrendChartMenu, new MenuContext()
             {
                 WindowTitle = "TrendChart",

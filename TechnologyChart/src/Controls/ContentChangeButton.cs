@@ -9,8 +9,7 @@ namespace TechnologyChart.Controls
     /// <summary>
     /// A button that shows its first item on load; each click reports the shown item through
     /// OnSelectionChanged (the item names the action the click performs) and shows the next one,
-    /// wrapping to the first. (067's OptionQuoteSheets holds a similar control; that part is not in
-    /// the build, so the chart has its own.)
+    /// wrapping to the first.
     /// </summary>
     [ContentProperty("Items")]
     public class ContentChangeButton : Button
