@@ -2,7 +2,7 @@ namespace TechChart.Models
 {
     /// <summary>
     /// One K bar (candle): open, high, low and close, with the base Value carrying the volume.
-    /// Written from its callers here and from the sibling SpreadTechChart.Models.KDataModel.
+    /// The same as SpreadTechChart.Models.KDataModel.
     /// </summary>
     public class KDataModel : DataModel
     {

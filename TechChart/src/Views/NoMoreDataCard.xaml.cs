@@ -4,7 +4,7 @@ namespace TechChart.Views
 {
     /// <summary>
     /// The card the "no more data" marker opens: the history server has no bars before the first
-    /// one shown. Written from its caller, NoMoreDataAnnotationView.
+    /// one shown. NoMoreDataAnnotationView opens it.
     /// </summary>
     public partial class NoMoreDataCard : Window
     {

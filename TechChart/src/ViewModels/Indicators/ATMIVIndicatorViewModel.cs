@@ -9,7 +9,7 @@ namespace TechChart.ViewModels.Indicators
 {
     /// <summary>
     /// The at-the-money implied volatility line (SubDataType.ATM_IV), in the format the global IV
-    /// display setting gives. Written from its callers in TechChartGraphViewModel.
+    /// display setting gives.
     /// </summary>
     internal class ATMIVIndicatorViewModel : FittableIndicatorViewModel
     {

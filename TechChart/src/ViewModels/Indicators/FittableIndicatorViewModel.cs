@@ -21,7 +21,7 @@ namespace TechChart.ViewModels.Indicators
     /// HV ...). Its points are aligned to the bar period and padded at the front with as many
     /// placeholder points as the price indicator has (MinFakeDataCount, or DayFakeDataCount on
     /// the one-day period), so FitDataTime can line its X indexes up with the price bars.
-    /// Written from its callers in this part and from the sibling SpreadTechChart copy.
+    /// The same as SpreadTechChart's FittableIndicatorViewModel.
     /// </summary>
     abstract class FittableIndicatorViewModel : IndicatorViewModelBase, IAddData
     {

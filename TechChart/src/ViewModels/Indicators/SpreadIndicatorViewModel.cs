@@ -11,8 +11,7 @@ namespace TechChart.ViewModels.Indicators
     /// <summary>
     /// A spread line drawn from the K bars of a spread symbol, in the price's format: the chart's
     /// month-option symbol (".U_", see GlobalFunction.GetUSymbol) less its underlying, registered
-    /// with the greeks engine the way 070 and 078 register theirs. Written from its callers in
-    /// TechChartGraphViewModel.
+    /// with the greeks engine the way VolCurveManager and VolatilityTrend2 register theirs.
     /// </summary>
     internal class SpreadIndicatorViewModel : FittableIndicatorViewModel
     {

@@ -15,8 +15,7 @@ namespace TechChart.ViewModels.Indicators
 {
     /// <summary>
     /// Volume bars drawn as columns on the hidden volume axis of the price pane, coloured by
-    /// whether each candle closed at or above its open. Written from its callers in this part and
-    /// from the sibling SpreadTechChart copy.
+    /// whether each candle closed at or above its open. The same as SpreadTechChart's copy.
     /// </summary>
     internal class VolumnIndicatorViewModel : BindingIndicatorViewModel
     {

@@ -9,7 +9,7 @@ namespace TechChart.ViewModels.Indicators
 {
     /// <summary>
     /// Put/call volume ratio line, shown as a percentage ("P"); it shares its subscription with
-    /// OIPCRatioIndicatorViewModel. Written from its callers and the sibling in SpreadTechChart.
+    /// OIPCRatioIndicatorViewModel. The same as SpreadTechChart's copy.
     /// </summary>
     internal class VolumnPCRatioIndicatorViewModel : FittableIndicatorViewModel
     {
