@@ -16,12 +16,12 @@ namespace M2UIControl.Enums
         Custom,
 
         /// <summary>
-        /// 自動配色 (046)
+        /// 自動配色 (QuikVol)
         /// </summary>
         AutoColor,
 
         /// <summary>
-        /// 線 (046)
+        /// 線 (QuikVol)
         /// </summary>
         Line,
     }
