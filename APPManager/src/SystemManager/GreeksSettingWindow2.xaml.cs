@@ -501,8 +501,8 @@ namespace APPManager.SystemManager
                     string[] a = s.Split('|');
                     foreach (var item in a)
                     {
-                        string[] item2 = item.Split(',');
-                        string key = item2[0];
+                        string[] fields = item.Split(',');
+                        string key = fields[0];
                         GetAllSymbolClassifications(param1, key, param3, param4, param5);
                     }
                     return;
@@ -512,8 +512,8 @@ namespace APPManager.SystemManager
                     string[] a = s.Split('|');
                     foreach (var item in a)
                     {
-                        string[] item2 = item.Split(',');
-                        string key = item2[0];
+                        string[] fields = item.Split(',');
+                        string key = fields[0];
                         GetAllSymbolClassifications(param1, param2, key, param4, param5);
                     }
                     return;
@@ -527,8 +527,8 @@ namespace APPManager.SystemManager
                         // contribute a product.
                         if (!item.Contains("HOT"))
                         {
-                            string[] item2 = item.Split(',');
-                            string key = item2[0];
+                            string[] fields = item.Split(',');
+                            string key = fields[0];
                             GetAllSymbolClassifications(param1, param2, param3, key, param5);
                         }
                     }
@@ -539,8 +539,8 @@ namespace APPManager.SystemManager
                     string[] a = s.Split('|');
                     foreach (var item in a)
                     {
-                        string[] item2 = item.Split(',');
-                        string key = item2[0];
+                        string[] fields = item.Split(',');
+                        string key = fields[0];
                         GetAllSymbolClassifications(param1, param2, param3, param4, key);
                     }
                     return;
@@ -622,10 +622,10 @@ namespace APPManager.SystemManager
                         m_treeViewItem = null;
                         foreach (var item in a)
                         {
-                            string[] item2 = item.Split(',');
-                            string key = item2[0];
+                            string[] fields = item.Split(',');
+                            string key = fields[0];
                             // The option markers "(權)" and "(权)" are removed from the root labels.
-                            string value = item2[1].Replace("(權)", "").Replace("(权)", "");
+                            string value = fields[1].Replace("(權)", "").Replace("(权)", "");
 
                             TreeViewItem tvi = new TreeViewItem();
                             tvi.Header = value;
@@ -649,9 +649,9 @@ namespace APPManager.SystemManager
                         m_treeViewItem.Items.Clear();
                         foreach (var item in a)
                         {
-                            string[] item2 = item.Split(',');
-                            string key = item2[0];
-                            string value = item2[1];
+                            string[] fields = item.Split(',');
+                            string key = fields[0];
+                            string value = fields[1];
 
                             TreeViewItem tvi = new TreeViewItem();
                             tvi.Header = value;
@@ -734,9 +734,9 @@ namespace APPManager.SystemManager
             string[] a = s.Split('|');
             foreach (var item in a)
             {
-                string[] item2 = item.Split(',');
-                string key = item2[0];
-                string value = item2[1];
+                string[] fields = item.Split(',');
+                string key = fields[0];
+                string value = fields[1];
                 if (!key.Contains("HOT"))
                 {
                     string key2 = key;
@@ -744,10 +744,10 @@ namespace APPManager.SystemManager
                     if (s2 != "")
                     {
                         string[] a2 = s2.Split('|');
-                        foreach (var item3 in a2)
+                        foreach (var callEntry in a2)
                         {
-                            string[] item4 = item3.Split(',');
-                            string key3 = item4[0];
+                            string[] callFields = callEntry.Split(',');
+                            string key3 = callFields[0];
                             // m_symbol ends as the last call symbol inspected. The DCOREGREEKS.RSP
                             // handler matches incoming symbols against it.
                             m_symbol = key3;

@@ -399,38 +399,38 @@ namespace APPManager.SystemManager
                     if (json == null) return;
                     foreach (string property in json.Properties().Select(p => p.Name).ToList())
                     {
-                        JObject obj1 = json[property] as JObject;
-                        if (obj1 != null)
+                        JObject accountJson = json[property] as JObject;
+                        if (accountJson != null)
                         {
-                            List<string> prods = obj1.Properties().Select(p => p.Name).ToList();
-                            var _dict1 = new Dictionary<string, string>();
+                            List<string> prods = accountJson.Properties().Select(p => p.Name).ToList();
+                            var defaultProdSettings = new Dictionary<string, string>();
                             foreach (string prod in prods)
                             {
                                 // A product value that is not an object gives null and throws
                                 // here. The remaining accounts are skipped, but the flag below is
                                 // still set.
-                                string _val = (obj1[prod] as JObject).ToString(Formatting.None);                                
+                                string _val = (accountJson[prod] as JObject).ToString(Formatting.None);                                
                                 if (prod == "ALL")
                                 {
-                                    _dict1[prod] = _val;
+                                    defaultProdSettings[prod] = _val;
                                 }
                                 else
                                 {
-                                    _dict1[prod] = _val;
+                                    defaultProdSettings[prod] = _val;
                                 }
                             }
-                            dict_account_setting_default[property] = _dict1;
+                            dict_account_setting_default[property] = defaultProdSettings;
 
                             // A separate dictionary is built from the same strings, so later
                             // merges into dict_account_setting do not change
                             // dict_account_setting_default.
-                            var _dict2 = new Dictionary<string, string>();
+                            var prodSettings = new Dictionary<string, string>();
                             foreach (string prod in prods)
                             {
-                                string _val = (obj1[prod] as JObject).ToString(Formatting.None);
-                                _dict2[prod] = _val;
+                                string _val = (accountJson[prod] as JObject).ToString(Formatting.None);
+                                prodSettings[prod] = _val;
                             }
-                            dict_account_setting[property] = _dict2;
+                            dict_account_setting[property] = prodSettings;
                         }
                     }
                 }
@@ -524,40 +524,40 @@ namespace APPManager.SystemManager
                             dict_prod_setting = new Dictionary<string, string>();
                             dict_account_setting[account] = dict_prod_setting;
                         }
-                        JObject obj1 = json[account] as JObject;
-                        if (obj1 != null)
+                        JObject accountJson = json[account] as JObject;
+                        if (accountJson != null)
                         {
-                            List<string> prods = obj1.Properties().Select(p => p.Name).ToList();
+                            List<string> prods = accountJson.Properties().Select(p => p.Name).ToList();
                             foreach (string prod in prods)
                             {
-                                JObject obj2 = obj1[prod] as JObject;
+                                JObject userProdJson = accountJson[prod] as JObject;
 
                                 #region 交易安全設定的商品名稱
                                 // The name is taken even when it is empty.
                                 // CheckDefaultAndUserSetting skips empty names.
-                                if (obj2["Name"] != null)
+                                if (userProdJson["Name"] != null)
                                 {
-                                    string name = obj2["Name"].ToString();
+                                    string name = userProdJson["Name"].ToString();
                                     Common.dict_product_name[prod] = name;
                                 }
                                 #endregion
 
                                 if (dict_prod_setting.ContainsKey(prod))
                                 {
-                                    JObject obj3 = JsonConvert.DeserializeObject(dict_prod_setting[prod]) as JObject;
-                                    foreach (string prop in obj2.Properties().Select(p => p.Name).ToList())
+                                    JObject mergedJson = JsonConvert.DeserializeObject(dict_prod_setting[prod]) as JObject;
+                                    foreach (string prop in userProdJson.Properties().Select(p => p.Name).ToList())
                                     {
                                         // Each user value replaces the default one as a string. A
                                         // number 5 is stored as "5", and a nested object is stored
                                         // as its JSON text.
-                                        obj3[prop] = obj2[prop].ToString();
+                                        mergedJson[prop] = userProdJson[prop].ToString();
                                     }
-                                    string val = obj3.ToString(Formatting.None);
+                                    string val = mergedJson.ToString(Formatting.None);
                                     dict_prod_setting[prod] = val;
                                 }
                                 else
                                 {
-                                    string val = obj2.ToString(Formatting.None);
+                                    string val = userProdJson.ToString(Formatting.None);
                                     dict_prod_setting[prod] = val;
                                 }
                             }

@@ -290,14 +290,14 @@ namespace APPManager.SystemManager
 
                             // Reordering happens during DragEnter on other rows, so every row's
                             // highlight is reset, not just this one's.
-                            List<Object> list1 = TradeAccountGroupModify.self.stackPanel.Children.Cast<Object>().ToList();
-                            foreach (Object obj in list1)
+                            List<Object> rows = TradeAccountGroupModify.self.stackPanel.Children.Cast<Object>().ToList();
+                            foreach (Object obj in rows)
                             {
-                                TradeAccountSelectItem obj1 = obj as TradeAccountSelectItem;
-                                if (obj1 != null)
+                                TradeAccountSelectItem row = obj as TradeAccountSelectItem;
+                                if (row != null)
                                 {
                                     // 恢复样式为正常状态
-                                    obj1.border_highlight.Opacity = 0;
+                                    row.border_highlight.Opacity = 0;
                                 }
                             }
                         }
@@ -373,19 +373,19 @@ namespace APPManager.SystemManager
                         // below B. Otherwise A goes in at B's index, above it. Example: A=1, B=3.
                         // After removal B sits at 2, so A is inserted at 3.
                         int indexA = -1, indexB = -1;
-                        List<Object> list1 = TradeAccountGroupModify.self.stackPanel.Children.Cast<Object>().ToList();
-                        foreach (Object obj in list1)
+                        List<Object> rows = TradeAccountGroupModify.self.stackPanel.Children.Cast<Object>().ToList();
+                        foreach (Object obj in rows)
                         {
-                            TradeAccountSelectItem obj1 = obj as TradeAccountSelectItem;
-                            if (obj1 != null)
+                            TradeAccountSelectItem row = obj as TradeAccountSelectItem;
+                            if (row != null)
                             {
-                                if (obj1.brokerID + "-" + obj1.account == a_BrokerAccount)
+                                if (row.brokerID + "-" + row.account == a_BrokerAccount)
                                 {
-                                    indexA = TradeAccountGroupModify.self.stackPanel.Children.IndexOf(obj1);
+                                    indexA = TradeAccountGroupModify.self.stackPanel.Children.IndexOf(row);
                                 }
-                                else if (obj1.brokerID + "-" + obj1.account == b_BrokerAccount)
+                                else if (row.brokerID + "-" + row.account == b_BrokerAccount)
                                 {
-                                    indexB = TradeAccountGroupModify.self.stackPanel.Children.IndexOf(obj1);
+                                    indexB = TradeAccountGroupModify.self.stackPanel.Children.IndexOf(row);
                                 }
                             }
                         }
@@ -400,18 +400,18 @@ namespace APPManager.SystemManager
                             List<Object> list = TradeAccountGroupModify.self.stackPanel.Children.Cast<Object>().ToList();
                             foreach (Object obj in list)
                             {
-                                TradeAccountSelectItem obj1 = obj as TradeAccountSelectItem;
-                                if (obj1 != null)
+                                TradeAccountSelectItem row = obj as TradeAccountSelectItem;
+                                if (row != null)
                                 {
-                                    if (obj1.brokerID + "-" + obj1.account == b_BrokerAccount)
+                                    if (row.brokerID + "-" + row.account == b_BrokerAccount)
                                     {
                                         if (indexA < indexB)
                                         {
-                                            indexNew = TradeAccountGroupModify.self.stackPanel.Children.IndexOf(obj1) + 1;
+                                            indexNew = TradeAccountGroupModify.self.stackPanel.Children.IndexOf(row) + 1;
                                         }
                                         else
                                         {
-                                            indexNew = TradeAccountGroupModify.self.stackPanel.Children.IndexOf(obj1);
+                                            indexNew = TradeAccountGroupModify.self.stackPanel.Children.IndexOf(row);
                                         }
                                         break;
                                     }
