@@ -364,9 +364,9 @@ namespace RenneTix
         //載入股票商品
         private void LoadStock(string loadName)
         {
-            string str = _quoteApi.GetSymbolClassifications(loadName, string.Empty, string.Empty, string.Empty, string.Empty);
-            _logManager.Debug(this, "[GetSymbolClassifications] " + loadName + " " + str);
-            var levelExchanges = GetRowData(GetRows(str));
+            string classifications = _quoteApi.GetSymbolClassifications(loadName, string.Empty, string.Empty, string.Empty, string.Empty);
+            _logManager.Debug(this, "[GetSymbolClassifications] " + loadName + " " + classifications);
+            var levelExchanges = GetRowData(GetRows(classifications));
             foreach (var exchange in levelExchanges)
             {
                 var StartTime = DateTime.Now;
@@ -447,9 +447,9 @@ namespace RenneTix
         //載入期貨商品
         private void LoadFutures(string loadName)
         {
-            string str = _quoteApi.GetSymbolClassifications(loadName, string.Empty, string.Empty, string.Empty, string.Empty);
-            _logManager.Debug(this, "[GetSymbolClassifications] " + loadName + " " + str);
-            var levelExchanges = GetRowData(GetRows(str));
+            string classifications = _quoteApi.GetSymbolClassifications(loadName, string.Empty, string.Empty, string.Empty, string.Empty);
+            _logManager.Debug(this, "[GetSymbolClassifications] " + loadName + " " + classifications);
+            var levelExchanges = GetRowData(GetRows(classifications));
             foreach (var exchange in levelExchanges)
             {
                 var StartTime = DateTime.Now;
@@ -622,9 +622,9 @@ namespace RenneTix
         //載入選擇權商品
         private void LoadOption(string loadName)
         {
-            string str = _quoteApi.GetSymbolClassifications(loadName, string.Empty, string.Empty, string.Empty, string.Empty);
-            _logManager.Debug(this, "[GetSymbolClassifications] " + loadName + " " + str);
-            var levelExchanges = GetRowData(GetRows(str));
+            string classifications = _quoteApi.GetSymbolClassifications(loadName, string.Empty, string.Empty, string.Empty, string.Empty);
+            _logManager.Debug(this, "[GetSymbolClassifications] " + loadName + " " + classifications);
+            var levelExchanges = GetRowData(GetRows(classifications));
             foreach (var exchange in levelExchanges)
             {
                 var StartTime = DateTime.Now;
