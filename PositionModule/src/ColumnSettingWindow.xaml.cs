@@ -221,11 +221,11 @@ namespace PositionModule
                         {
                             // A part with no ':' throws here. The handler below then stops parsing
                             // but keeps the pairs already read.
-                            var item1 = item.Split(':');
-                            var key = item1[0];
+                            var nameAndValue = item.Split(':');
+                            var key = nameAndValue[0];
                             // Only the exact text "True" (what bool.ToString writes) means
                             // checked. A repeated name keeps its last value.
-                            var val = item1[1] == "True" ? true : false;
+                            var val = nameAndValue[1] == "True" ? true : false;
                             action[key] = val;
                         }
                     }

@@ -674,7 +674,7 @@ namespace PositionModule.Views
                                 var keys = TCoreAPI.Util.ReadKeys(temp, fileSetting0);
                                 foreach (var temp2 in keys)
                                 {
-                                    bool flag = false;
+                                    bool productAdded = false;
                                     if (temp2.StartsWith(key2 + "^"))
                                     {
                                         // Through m_listProduct, the first matching key adds the
@@ -682,7 +682,7 @@ namespace PositionModule.Views
                                         if (!m_listProduct.Contains(key))
                                         {
                                             m_listProduct.Add(key);
-                                            flag = true;
+                                            productAdded = true;
                                         }
                                     }
                                     else if (temp2.Equals(key0))
@@ -690,10 +690,10 @@ namespace PositionModule.Views
                                         if (!m_listProduct.Contains(key))
                                         {
                                             m_listProduct.Add(key);
-                                            flag = true;
+                                            productAdded = true;
                                         }
                                     }
-                                    if (flag)
+                                    if (productAdded)
                                     {
                                         var ChildList = new ComboBoxDataViewModel() { ComboBoxName = strs[3] + " " + productName, Tag = key };
                                         Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -1050,33 +1050,33 @@ namespace PositionModule.Views
                                                 // so every leg-A entry has a positive quantity.
                                                 if (availableQty > 0)
                                                 {
-                                                    bool flag = false;
+                                                    bool callPutMatches = false;
                                                     if (strCallPut.Equals("CP"))
                                                     {
                                                         if (item.CallPut.Equals("C") || item.CallPut.Equals("P"))
                                                         {
-                                                            flag = true;
+                                                            callPutMatches = true;
                                                         }
                                                     }
                                                     else if (item.CallPut.Equals(strCallPut))
                                                     {
-                                                        flag = true;
+                                                        callPutMatches = true;
                                                     }
-                                                    if (flag)
+                                                    if (callPutMatches)
                                                     {
-                                                        string text = null;
+                                                        string itemName = null;
                                                         if (strLongShort.Equals("L"))
                                                         {
                                                             // The "+" or "-" prefix set here is what SetQtyMax
                                                             // parses and what the OK handler turns into the side
                                                             // code.
-                                                            text = "+" + availableQty.ToString() + " " + item.Product;
+                                                            itemName = "+" + availableQty.ToString() + " " + item.Product;
                                                         }
                                                         else if (strLongShort.Equals("S") || strLongShort.Equals("C"))
                                                         {
-                                                            text = "-" + availableQty.ToString() + " " + item.Product;
+                                                            itemName = "-" + availableQty.ToString() + " " + item.Product;
                                                         }
-                                                        var ChildList = new ComboBoxDataViewModel() { ComboBoxName = text, Tag = item.Symbol, PositionTag = item };
+                                                        var ChildList = new ComboBoxDataViewModel() { ComboBoxName = itemName, Tag = item.Symbol, PositionTag = item };
                                                         Application.Current.Dispatcher.Invoke(new Action(() =>
                                                         {
                                                             ViewModel.listSymbolAComboBox.Add(ChildList);
@@ -1189,7 +1189,7 @@ namespace PositionModule.Views
                                                                 && TCoreAPI.Util.ReadString(strs[2], temp2, "", fileSetting0, "utf-8", 1024).Contains(strategyType.ToString())
                                                                 && strLongShort.Equals("LS"))
                                                             {
-                                                                bool flag = false;
+                                                                bool legAdded = false;
                                                                 if (availableLongValue > 0)
                                                                 {
                                                                     var ChildList = new ComboBoxDataViewModel() { ComboBoxName = "+" + availableLongValue.ToString() + " " + item.Product, Tag = item.Symbol, PositionTag = item };
@@ -1197,7 +1197,7 @@ namespace PositionModule.Views
                                                                     {
                                                                         ViewModel.listSymbolAComboBox.Add(ChildList);
                                                                     }));
-                                                                    flag = true;
+                                                                    legAdded = true;
                                                                 }
                                                                 if (availableShortValue > 0)
                                                                 {
@@ -1206,9 +1206,9 @@ namespace PositionModule.Views
                                                                     {
                                                                         ViewModel.listSymbolAComboBox.Add(ChildList);
                                                                     }));
-                                                                    flag = true;
+                                                                    legAdded = true;
                                                                 }
-                                                                if (flag)
+                                                                if (legAdded)
                                                                 {
                                                                     // After the first matching pairing key adds this
                                                                     // position, the scan stops, so each position is
@@ -1223,16 +1223,16 @@ namespace PositionModule.Views
                                         }
                                         else if (m_listProduct.Contains(symbol) && availableQty > 0 && string.IsNullOrEmpty(item.CallPut))
                                         {
-                                            string text = null;
+                                            string itemName = null;
                                             if (strLongShort.Equals("L"))
                                             {
-                                                text = "+" + availableQty.ToString() + " " + item.Product;
+                                                itemName = "+" + availableQty.ToString() + " " + item.Product;
                                             }
                                             else if (strLongShort.Equals("S") || strLongShort.Equals("C"))
                                             {
-                                                text = "-" + availableQty.ToString() + " " + item.Product;
+                                                itemName = "-" + availableQty.ToString() + " " + item.Product;
                                             }
-                                            var ChildList = new ComboBoxDataViewModel() { ComboBoxName = text, Tag = item.Symbol, PositionTag = item };
+                                            var ChildList = new ComboBoxDataViewModel() { ComboBoxName = itemName, Tag = item.Symbol, PositionTag = item };
                                             Application.Current.Dispatcher.Invoke(new Action(() =>
                                             {
                                                 ViewModel.listSymbolAComboBox.Add(ChildList);
@@ -1470,16 +1470,16 @@ namespace PositionModule.Views
                                         // as leg A.
                                         if (item.Symbol.Equals(dataA.Symbol))
                                         {
-                                            string text = null;
+                                            string itemName = null;
                                             if (strLongShort.Equals("L"))
                                             {
-                                                text = "+" + availableQty.ToString() + " " + item.Product;
+                                                itemName = "+" + availableQty.ToString() + " " + item.Product;
                                             }
                                             else if (strLongShort.Equals("S"))
                                             {
-                                                text = "-" + availableQty.ToString() + " " + item.Product;
+                                                itemName = "-" + availableQty.ToString() + " " + item.Product;
                                             }
-                                            var ChildList = new ComboBoxDataViewModel() { ComboBoxName = text, Tag = item.Symbol, PositionTag = item };
+                                            var ChildList = new ComboBoxDataViewModel() { ComboBoxName = itemName, Tag = item.Symbol, PositionTag = item };
                                             Application.Current.Dispatcher.Invoke(new Action(() =>
                                             {
                                                 ViewModel.listSymbolBComboBox.Add(ChildList);
@@ -1507,16 +1507,16 @@ namespace PositionModule.Views
                                                 continue;
                                             }
 
-                                            string text = null;
+                                            string itemName = null;
                                             if (strLongShort.Equals("L"))
                                             {
-                                                text = "+" + availableQty.ToString() + " " + item.Product;
+                                                itemName = "+" + availableQty.ToString() + " " + item.Product;
                                             }
                                             else if (strLongShort.Equals("S"))
                                             {
-                                                text = "-" + availableQty.ToString() + " " + item.Product;
+                                                itemName = "-" + availableQty.ToString() + " " + item.Product;
                                             }
-                                            var ChildList = new ComboBoxDataViewModel() { ComboBoxName = text, Tag = item.Symbol, PositionTag = item };
+                                            var ChildList = new ComboBoxDataViewModel() { ComboBoxName = itemName, Tag = item.Symbol, PositionTag = item };
                                             Application.Current.Dispatcher.Invoke(new Action(() =>
                                             {
                                                 ViewModel.listSymbolBComboBox.Add(ChildList);
@@ -1568,16 +1568,16 @@ namespace PositionModule.Views
                                             continue;
                                         }
 
-                                        string text = null;
+                                        string itemName = null;
                                         if (strLongShort.Equals("L"))
                                         {
-                                            text = "+" + availableQty.ToString() + " " + item.Product;
+                                            itemName = "+" + availableQty.ToString() + " " + item.Product;
                                         }
                                         else if (strLongShort.Equals("S"))
                                         {
-                                            text = "-" + availableQty.ToString() + " " + item.Product;
+                                            itemName = "-" + availableQty.ToString() + " " + item.Product;
                                         }
-                                        var ChildList = new ComboBoxDataViewModel() { ComboBoxName = text, Tag = item.Symbol, PositionTag = item };
+                                        var ChildList = new ComboBoxDataViewModel() { ComboBoxName = itemName, Tag = item.Symbol, PositionTag = item };
                                         Application.Current.Dispatcher.Invoke(new Action(() =>
                                         {
                                             ViewModel.listSymbolBComboBox.Add(ChildList);
@@ -1725,21 +1725,21 @@ namespace PositionModule.Views
                                         // the short of one contract.
                                         if (strategyType != 8 && item.Equals(dataA)) continue;
 
-                                        bool flag = false;
+                                        bool legBMatches = false;
                                         if (strategyType == 8)
                                         {
                                             // The same-contract lock needs the same product and
                                             // the same month.
                                             if (strs[3].Equals(strsA[3]) && item.Month.Equals(dataA.Month))
                                             {
-                                                flag = true;
+                                                legBMatches = true;
                                             }
                                         }
                                         else if (strategyType == 10)
                                         {
                                             if (!strs[3].Equals(strsA[3]) && item.Month.Equals(dataA.Month))
                                             {
-                                                flag = true;
+                                                legBMatches = true;
                                             }
                                         }
                                         else if (strategyType == 11 || strategyType == 12)
@@ -1748,21 +1748,21 @@ namespace PositionModule.Views
                                             // future of the option in leg A.
                                             if (dataA.Underlying.Equals(item.Symbol))
                                             {
-                                                flag = true;
+                                                legBMatches = true;
                                             }
                                         }
-                                        if (flag)
+                                        if (legBMatches)
                                         {
-                                            string text = null;
+                                            string itemName = null;
                                             if (strLongShort.Equals("L"))
                                             {
-                                                text = "+" + availableQty.ToString() + " " + item.Product;
+                                                itemName = "+" + availableQty.ToString() + " " + item.Product;
                                             }
                                             else if (strLongShort.Equals("S"))
                                             {
-                                                text = "-" + availableQty.ToString() + " " + item.Product;
+                                                itemName = "-" + availableQty.ToString() + " " + item.Product;
                                             }
-                                            var ChildList = new ComboBoxDataViewModel() { ComboBoxName = text, Tag = item.Symbol, PositionTag = item };
+                                            var ChildList = new ComboBoxDataViewModel() { ComboBoxName = itemName, Tag = item.Symbol, PositionTag = item };
                                             Application.Current.Dispatcher.Invoke(new Action(() =>
                                             {
                                                 ViewModel.listSymbolBComboBox.Add(ChildList);
