@@ -95,7 +95,7 @@ namespace FlashOrderBox.Views
                         ll = GetUpPrice(symbol, ll, nMergeTick);
                         strDisplay = ConvertToDisplay2(symbol, ll, true, digit_len);
                         // Unscales to the same units as upper and lower before the range test.
-                        decimal lvalue = (decimal)((decimal)ll / (decimal)10000000000);
+                        decimal lvalue = (decimal)ll / (decimal)10000000000;
                         if (CheckCompressLevel(ll))
                         {
                             // Prices outside the limits keep their row but show blank with
@@ -121,7 +121,7 @@ namespace FlashOrderBox.Views
                         ++ii;
                         ll = GetDownPrice(symbol, ll, nMergeTick);
                         strDisplay = ConvertToDisplay2(symbol, ll, true, digit_len);
-                        decimal lvalue = (decimal)((decimal)ll / (decimal)10000000000);
+                        decimal lvalue = (decimal)ll / (decimal)10000000000;
                         if (CheckCompressLevel(ll))
                         {
                             if ((lvalue == (decimal) long.MinValue || (upper != (decimal) long.MinValue && lvalue > upper)) || (lower != (decimal) long.MinValue && lvalue < lower))
