@@ -1027,7 +1027,7 @@ namespace SpreadSetting.Views
         /// </summary>
         private void DeleteSpread(SpreadItem item)
         {
-            DialogWindow dlg = new DialogWindow((bool)false);
+            DialogWindow dlg = new DialogWindow(false);
             dlg.txtBlock1.Text = Func.GetResource("SpreadSetting.DeleteConfirm", "是否确定删除策略：[NAME]？").ToString().Replace("[NAME]", item.Name);
             dlg.btn_ok.Content = Func.GetResource("SpreadSetting.Delete", "删除").ToString();
             dlg.Owner = Window.GetWindow(this);
@@ -1208,7 +1208,7 @@ namespace SpreadSetting.Views
                     string Symbol2 = Common.ConvertFromHOT(Symbol1);
                     if (GetAccount(Symbol2, item) == null)
                     {
-                        DialogWindow dlgOrderPlaced = new DialogWindow((bool)false);
+                        DialogWindow dlgOrderPlaced = new DialogWindow(false);
                         dlgOrderPlaced.txtBlock1.Text = Func.GetResource("SpreadSetting.SemeltaZoccount", "請設定下單账号").ToString().Replace("[NAME]", item.Name);
                         dlgOrderPlaced.btn_ok.Content = Func.GetResource("SpreadSetting.Close", "关闭").ToString();
                         dlgOrderPlaced.Owner = Window.GetWindow(this);
@@ -1359,7 +1359,7 @@ namespace SpreadSetting.Views
                                 // inline, so this loop returns first.
                                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
                                 {
-                                    TCoreAPI.DialogWindow dialogWindow = new TCoreAPI.DialogWindow((bool)false);
+                                    TCoreAPI.DialogWindow dialogWindow = new TCoreAPI.DialogWindow(false);
                                     dialogWindow.txtBlock1.Text = errMsg;
                                     dialogWindow.btn_no.Visibility = Visibility.Collapsed;
                                     dialogWindow.Owner = Application.Current.MainWindow;
