@@ -132,8 +132,7 @@ namespace TVChart.Views
             bool flag;
             using (registryKey = localMachine.OpenSubKey(subKeyName))
             {
-                bool flag2 = registryKey != null && registryKey.GetSubKeyNames().Contains("{F3017226-FE2A-4295-8BDF-00C3A9A7E4C5}");
-                if (flag2)
+                if (registryKey != null && registryKey.GetSubKeyNames().Contains("{F3017226-FE2A-4295-8BDF-00C3A9A7E4C5}"))
                 {
                     flag = true;
                 }
