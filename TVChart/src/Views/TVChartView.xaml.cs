@@ -129,19 +129,19 @@ namespace TVChart.Views
             string subKeyName = "SOFTWARE\\WOW6432Node\\Microsoft\\EdgeUpdate\\Clients";
             RegistryKey localMachine = Registry.LocalMachine;
             RegistryKey registryKey;
-            bool flag;
+            bool isInstalled;
             using (registryKey = localMachine.OpenSubKey(subKeyName))
             {
                 if (registryKey != null && registryKey.GetSubKeyNames().Contains("{F3017226-FE2A-4295-8BDF-00C3A9A7E4C5}"))
                 {
-                    flag = true;
+                    isInstalled = true;
                 }
                 else
                 {
-                    flag = false;
+                    isInstalled = false;
                 }
             }
-            return flag;
+            return isInstalled;
         }
 
         private void TVChartView_Loaded(object sender, RoutedEventArgs e)
@@ -266,12 +266,12 @@ namespace TVChart.Views
                 return new string[] { };
             }
             List<string> synUList = new List<string>();
-            foreach (var item1 in subClassifications.Split('|'))
+            foreach (var subClassification in subClassifications.Split('|'))
             {
-                string subClassificationName = item1.Split(',')[0];
-                foreach (string item2 in TVChartModule.m_objQuoteService.GetSymbolClassifications("SYMSELECT", code, "SynU", subClassificationName, "").Split('|'))
+                string subClassificationName = subClassification.Split(',')[0];
+                foreach (string synUEntry in TVChartModule.m_objQuoteService.GetSymbolClassifications("SYMSELECT", code, "SynU", subClassificationName, "").Split('|'))
                 {
-                    string synUSymbol = item2.Split(',')[0];
+                    string synUSymbol = synUEntry.Split(',')[0];
                     string[] tempSymbolArr = synUSymbol.Split('.');
                     int index;
                     if (tempSymbolArr.Length >= 5)
@@ -648,8 +648,8 @@ namespace TVChart.Views
                 {
                     return;
                 }
-                string text = (string)json["act"];
-                switch (text)
+                string action = (string)json["act"];
+                switch (action)
                 {
                     case "search":
                         {
@@ -936,8 +936,8 @@ namespace TVChart.Views
                 if (DateTime.Now.Subtract(m_dtOpenTime).TotalHours >= 23.0)
                 {
                     m_dtOpenTime = DateTime.Now;
-                    long num = ((DateTimeOffset)DateTime.Now).ToUnixTimeSeconds();
-                    m_strDT = num.ToString() + "000";
+                    long unixTime = ((DateTimeOffset)DateTime.Now).ToUnixTimeSeconds();
+                    m_strDT = unixTime.ToString() + "000";
                     decimal result;
                     if (decimal.TryParse(m_strDT, out result))
                     {
@@ -1054,14 +1054,14 @@ namespace TVChart.Views
                     {
                         try
                         {
-                            string text = null;
+                            string title = null;
             
                             // The service name is preferred. Otherwise a localized instrument name
                             // is used, followed by every segment after the fourth with no
                             // separator; for example, a name N for "A.B.C.D.E.F" gives "NEF".
                             if (TVChartModule.m_objSymbolInfoService.GetSymbolInfo(m_strSymbol) != null && !string.IsNullOrEmpty(TVChartModule.m_objSymbolInfoService.GetSymbolInfo(m_strSymbol).SymbolName))
                             {
-                                text = TVChartModule.m_objSymbolInfoService.GetSymbolInfo(m_strSymbol).Name;
+                                title = TVChartModule.m_objSymbolInfoService.GetSymbolInfo(m_strSymbol).Name;
                             }
                             else
                             {
@@ -1071,30 +1071,30 @@ namespace TVChart.Views
                                 {
                                     if (Prop.AppCulture == "zh-CHS")
                                     {
-                                        text = TCoreAPI.Util.GetSingleInstrumentInfo("Name.CHS", this.m_strSymbol);
+                                        title = TCoreAPI.Util.GetSingleInstrumentInfo("Name.CHS", this.m_strSymbol);
                                     }
                                     else if (Prop.AppCulture == "zh-CHT")
                                     {
-                                        text = TCoreAPI.Util.GetSingleInstrumentInfo("Name.CHT", this.m_strSymbol);
+                                        title = TCoreAPI.Util.GetSingleInstrumentInfo("Name.CHT", this.m_strSymbol);
                                     }
                                     else if (Prop.AppCulture == "en-US")
                                     {
-                                        text = TCoreAPI.Util.GetSingleInstrumentInfo("Name.ENG", this.m_strSymbol);
+                                        title = TCoreAPI.Util.GetSingleInstrumentInfo("Name.ENG", this.m_strSymbol);
                                     }
 
                                     List<string> symbolList = this.m_strSymbol.Split('.').ToList();
                                     symbolList.RemoveRange(0, 4);
                                     foreach (string timeSymbol in symbolList)
                                     {
-                                        text += timeSymbol;
+                                        title += timeSymbol;
                                     }
                                 }
                                 else
                                 {
-                                    text = this.m_strSymbol;
+                                    title = this.m_strSymbol;
                                 }
                             }
-                            this.Tag = text;
+                            this.Tag = title;
                         }
                         catch (Exception ex)
                         {
