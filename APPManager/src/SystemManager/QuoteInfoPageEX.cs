@@ -310,14 +310,14 @@ namespace APPManager.SystemManager
 
                             // Any quote ID of the same broker group and group that is connected
                             // makes the row show as connected, with that ID's memo code.
-                            foreach (QuoteListItemEX item1 in QuoteAccountEX.dict_quoteID_quoteListItem.Values)
+                            foreach (QuoteListItemEX groupItem in QuoteAccountEX.dict_quoteID_quoteListItem.Values)
                             {
-                                if (item1.brokerGroupName == quoteListItem.brokerGroupName && item1.group == quoteListItem.group)
+                                if (groupItem.brokerGroupName == quoteListItem.brokerGroupName && groupItem.group == quoteListItem.group)
                                 {
-                                    if (item1.status == 1)
+                                    if (groupItem.status == 1)
                                     {
-                                        status = item1.status;
-                                        memoCode = item1.memoCode;
+                                        status = groupItem.status;
+                                        memoCode = groupItem.memoCode;
                                         isGetConnected = true;
                                         break;
                                     }
@@ -333,12 +333,12 @@ namespace APPManager.SystemManager
 
                                     Func.SystemLogger(LogStatus.INFO, this, "[UpdateAccountInfo] last_quoteID=" + last_quoteID);
 
-                                    foreach (QuoteListItemEX item1 in QuoteAccountEX.dict_quoteID_quoteListItem.Values)
+                                    foreach (QuoteListItemEX groupItem in QuoteAccountEX.dict_quoteID_quoteListItem.Values)
                                     {
-                                        if (item1.brokerGroupName == quoteListItem.brokerGroupName && item1.group == quoteListItem.group && item1.quoteid == last_quoteID)
+                                        if (groupItem.brokerGroupName == quoteListItem.brokerGroupName && groupItem.group == quoteListItem.group && groupItem.quoteid == last_quoteID)
                                         {
-                                            status = item1.status;
-                                            memoCode = item1.memoCode;
+                                            status = groupItem.status;
+                                            memoCode = groupItem.memoCode;
                                             break;
                                         }
                                     }
@@ -431,11 +431,11 @@ namespace APPManager.SystemManager
                         dict_last_quoteID[quoteListItem.brokerGroupName] = quoteListItem.quoteid;
                         Func.SystemLogger(LogStatus.INFO, this, "[btn_connect_Click] dict_last_quoteID add" + quoteListItem.brokerGroupName + "=" + quoteListItem.quoteid);
 
-                        foreach (quoteTableItem item1 in tableItems)
+                        foreach (quoteTableItem otherItem in tableItems)
                         {
-                            if (item1 != item)
+                            if (otherItem != item)
                             {
-                                item1.IsDefault = 0;
+                                otherItem.IsDefault = 0;
                             }
                         }
                     }
@@ -582,10 +582,10 @@ namespace APPManager.SystemManager
                     dict_last_quoteID[quoteListItem.brokerGroupName] = quoteListItem.quoteid;
                     Func.SystemLogger(LogStatus.INFO, this, "[checkbox_default_PreviewMouseLeftButtonDown] dict_last_quoteID add" + quoteListItem.brokerGroupName + "=" + quoteListItem.quoteid);
 
-                    foreach (quoteTableItem item1 in tableItems)
+                    foreach (quoteTableItem otherItem in tableItems)
                     {
-                        if (item1 != item)
-                            item1.IsDefault = 0;
+                        if (otherItem != item)
+                            otherItem.IsDefault = 0;
                     }
 
                     e.Handled = true;

@@ -313,9 +313,9 @@ namespace APPManager.SystemManager
 
                         // Each key is matched a second time against the order-security keys, so
                         // one key can produce at most one alert item and one security item.
-                        OrderSecurityItem item2 = Setting.NewOrderSecurityItem(account, product);
-                        item2.Action = 1;
-                        item2.UserKey = key;
+                        OrderSecurityItem securityItem = Setting.NewOrderSecurityItem(account, product);
+                        securityItem.Action = 1;
+                        securityItem.UserKey = key;
 
                         // value is parsed again from the same key. svalue is cleared because no
                         // order-security field uses the raw text.
@@ -327,39 +327,39 @@ namespace APPManager.SystemManager
                         case "TradeAlert_OpenLimit": {
                                 if (Common.version_type == Common.VersionType.TW &&
                                     ShowSetting_TradeAlertOpenLimit != "1") {
-                                    item2 = null;
+                                    securityItem = null;
                                     break;
                                 }
 
-                                item2.OpenLimit = value;
+                                securityItem.OpenLimit = value;
 
                                 int enable = 0;
                                 int.TryParse(jobj_setting["TradeAlert_OpenLimit_Enable"].ToString(), out enable);
-                                item2.Status = enable;
+                                securityItem.Status = enable;
                                 break;
                             }
                         case "TradeAlert_OcDelayTime": {
                                 // OcDelayTime is skipped only on TW. JALRELOR builds still
                                 // register it.
                                 if (Common.version_type == Common.VersionType.TW) {
-                                    item2 = null;
+                                    securityItem = null;
                                     break;
                                 }
 
-                                item2.OcDelayTime = value;
+                                securityItem.OcDelayTime = value;
 
                                 int enable = 0;
                                 int.TryParse(jobj_setting["TradeAlert_OcDelayTime_Enable"].ToString(), out enable);
-                                item2.Status = enable;
+                                securityItem.Status = enable;
                                 break;
                             }
                         default: {
-                                item2 = null;
+                                securityItem = null;
                                 break;
                             }
                         }
-                        if (item2 != null) {
-                            TradeAccount.self.AddOrderSecurity(item2);
+                        if (securityItem != null) {
+                            TradeAccount.self.AddOrderSecurity(securityItem);
 
                             // The same per-account bookkeeping as the alert items, which
                             // DeleteAccount relies on to remove these limits.
@@ -368,7 +368,7 @@ namespace APPManager.SystemManager
                                     List<OrderSecurityItem> itemList = new List<OrderSecurityItem>();
                                     Setting.dict_orderSecurityItem[account] = itemList;
                                 }
-                                Setting.dict_orderSecurityItem[account].Add(item2);
+                                Setting.dict_orderSecurityItem[account].Add(securityItem);
                             }
                         }
                     }

@@ -599,8 +599,8 @@ dict_brokerAcc_subAcc[BrokerID + "-" + InventorID] = list;
 if (Status == 0) {
 if (BrokerID.Contains(",")) {
 string[] sp2 = BrokerID.Split(',');
-foreach (string item2 in sp2) {
-string brokerGroup_0 = MainContent.TradeAccountAPI.GetBrokerGroup(item2);
+foreach (string subBrokerID in sp2) {
+string brokerGroup_0 = MainContent.TradeAccountAPI.GetBrokerGroup(subBrokerID);
 dict_subBrokerAcc_status[brokerGroup_0 + "-" + InventorID] = 0;
 }
 } else {
@@ -676,9 +676,9 @@ var brokerStatus = "";
 try {
 foreach (var key2 in MainContent.dict_statusInfo.Keys.ToList()) {
 if (key2.StartsWith("TradeErrorList")) {
-foreach (var item2 in key2.Split('|')) {
-if (item2.Contains(":")) {
-var tmp = item2.Split(':');
+foreach (var segment in key2.Split('|')) {
+if (segment.Contains(":")) {
+var tmp = segment.Split(':');
 var brokerId = tmp[0];
 var acc = tmp[1];
 var brokerGroup2 = MainContent.TradeAccountAPI.GetBrokerGroup(curConn.SelectBrokerID);
@@ -892,8 +892,8 @@ dict_brokerAcc_subAcc[BrokerID + "-" + InventorID] = list;
 if (Status == 0) {
 if (BrokerID.Contains(",")) {
 string[] sp2 = BrokerID.Split(',');
-foreach (string item2 in sp2) {
-string brokerGroup_0 = MainContent.TradeAccountAPI.GetBrokerGroup(item2);
+foreach (string subBrokerID in sp2) {
+string brokerGroup_0 = MainContent.TradeAccountAPI.GetBrokerGroup(subBrokerID);
 dict_subBrokerAcc_status[brokerGroup_0 + "-" + InventorID] = 0;
 }
 } else {
@@ -1073,8 +1073,8 @@ dict_brokerAcc_subAcc[BrokerID + "-" + InventorID] = list;
 if (Status == 0) {
 if (BrokerID.Contains(",")) {
 string[] sp2 = BrokerID.Split(',');
-foreach (string item2 in sp2) {
-string brokerGroup_0 = MainContent.TradeAccountAPI.GetBrokerGroup(item2);
+foreach (string subBrokerID in sp2) {
+string brokerGroup_0 = MainContent.TradeAccountAPI.GetBrokerGroup(subBrokerID);
 dict_subBrokerAcc_status[brokerGroup_0 + "-" + InventorID] = 0;
 }
 } else {
