@@ -41,7 +41,7 @@ namespace TCoreOrderService
                 // equals the mask. Other types with count 0 are ignored.
                 if (count == 0)
                 {
-                    if (type == 7)
+                    if (type == (int)RpcReturnValueType.RealTimePosition)
                     {
                         string strLog = "";
                         // ToList snapshots the account values so the loop does not enumerate a
@@ -91,7 +91,7 @@ namespace TCoreOrderService
                     // Type 11 returns the same OptCombID and Symbol twice and never sends an empty
                     // batch. The cached combination rows for this account mask are therefore
                     // dropped before the new batch is read.
-                    if (type == 11) //11=cc 同一OptCombID相同Symbol返回2次(寫死不反回0筆)
+                    if (type == (int)RpcReturnValueType.GetUscCombPosition) //11=cc 同一OptCombID相同Symbol返回2次(寫死不反回0筆)
                     {
                         if (_positions_comb.TryRemove(accountMask, out var dummyItem))
                         {
@@ -123,7 +123,7 @@ namespace TCoreOrderService
                         }
                         else
                         {
-                            if (type == 8 || type == 11)
+                            if (type == (int)RpcReturnValueType.UsomCombPosition || type == (int)RpcReturnValueType.GetUscCombPosition)
                             {
                                 if (m_adiCombPosition == null)
                                 {
@@ -177,7 +177,7 @@ namespace TCoreOrderService
 
                         // Combination feeds log only the TC.F2, TC.O2 and TC.FO symbols. These are
                         // the same symbols kept by the combination branch further down.
-                        if (type == 8 || type == 11)
+                        if (type == (int)RpcReturnValueType.UsomCombPosition || type == (int)RpcReturnValueType.GetUscCombPosition)
                         {
                             if (symbol.Contains("TC.F2") || symbol.Contains("TC.O2") || symbol.Contains("TC.FO"))
                             {
@@ -228,14 +228,14 @@ namespace TCoreOrderService
                         if (TCTradeAPI_is_ready)
                         {
                             //cc才要濾comb的 其它不用 因為rk前置會拆
-                            if (isMultiLegs && type != 11)
+                            if (isMultiLegs && type != (int)RpcReturnValueType.GetUscCombPosition)
                             {
                                 continue;
                             }
                         }
                         else
                         {
-                            if (isMultiLegs && type != 8)
+                            if (isMultiLegs && type != (int)RpcReturnValueType.UsomCombPosition)
                             {
                                 continue;
                             }
@@ -848,7 +848,7 @@ namespace TCoreOrderService
                             pos.iUpdateType = type;
                             // Combination feeds carry no transaction time, so TransactionTimeUTC
                             // is filled only for the other types.
-                            if (type != 8 && type != 11)
+                            if (type != (int)RpcReturnValueType.UsomCombPosition && type != (int)RpcReturnValueType.GetUscCombPosition)
                             {
                                 DateTime transactionTime = DateTime.Now;
 
@@ -955,7 +955,7 @@ namespace TCoreOrderService
                                 }
                             }
 
-                            if (type == 8 || type == 11)
+                            if (type == (int)RpcReturnValueType.UsomCombPosition || type == (int)RpcReturnValueType.GetUscCombPosition)
                             {
                                 #region 組合策略
 
@@ -1961,7 +1961,7 @@ namespace TCoreOrderService
                             // The dollar greeks and time values are copied for every combination
                             // and type-7 row, whatever the update IDs. A greeks-only change on
                             // these feeds still reaches the record.
-                            if (type == 8 || type == 11 || type == 7)
+                            if (type == (int)RpcReturnValueType.UsomCombPosition || type == (int)RpcReturnValueType.GetUscCombPosition || type == (int)RpcReturnValueType.RealTimePosition)
                             {
                                 #region Common Greek
                                 long lDDelta = position.GetItemVal("$Delta");
