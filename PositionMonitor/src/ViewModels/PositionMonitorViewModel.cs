@@ -906,20 +906,20 @@ namespace PositionMonitor.ViewModels
                     // are filled.
                     if (dictionary.Count > 0)
                     {
-                        string text = null;
-                        foreach (KeyValuePair<string, string> keyValuePair2 in mapMonth)
+                        string underlying = null;
+                        foreach (KeyValuePair<string, string> monthEntry in mapMonth)
                         {
-                            if (Utility.IsNullOrEmpty(text))
+                            if (Utility.IsNullOrEmpty(underlying))
                             {
                                 // An indexer lookup: a section missing from _mapUnderlying throws
                                 // KeyNotFoundException, which the outer catch logs. In that case
                                 // no rows and no menu check marks are updated.
-                                text = PositionMonitorModule._mapUnderlying[keyValuePair2.Value];
+                                underlying = PositionMonitorModule._mapUnderlying[monthEntry.Value];
                             }
                             if (!_isShowMonth)
                                 break;
                             SumPosGreeks sumPosGreeks2 = null;
-                            string key = string.Format("{0}-{1}", text, keyValuePair2.Key);
+                            string key = string.Format("{0}-{1}", underlying, monthEntry.Key);
                             if (dictionary.ContainsKey(key))
                             {
                                 sumPosGreeks2 = dictionary[key];
@@ -928,12 +928,12 @@ namespace PositionMonitor.ViewModels
                             {
                                 if (this._nGridType == 1)
                                 {
-                                    key = string.Format("Day-{0}", keyValuePair2.Key);
+                                    key = string.Format("Day-{0}", monthEntry.Key);
                                     if (_mapGreeksBinding.ContainsKey(key))
                                     {
                                         setMonthData(this._mapGreeksBinding[key], sumPosGreeks2, 2);
                                     }
-                                    key = string.Format("Position-{0}", keyValuePair2.Key);
+                                    key = string.Format("Position-{0}", monthEntry.Key);
                                     if (_mapGreeksBinding.ContainsKey(key))
                                     {
                                         setMonthData(this._mapGreeksBinding[key], sumPosGreeks2, 1);
@@ -941,17 +941,17 @@ namespace PositionMonitor.ViewModels
                                 }
                                 else if (this._nGridType == 2)
                                 {
-                                    PositionSummary positionSummaryDay = this.RowGreekSummaries.FirstOrDefault<PositionSummary>((PositionSummary p) => p.Security == keyValuePair2.Key && p.Section == "Day");
+                                    PositionSummary positionSummaryDay = this.RowGreekSummaries.FirstOrDefault<PositionSummary>((PositionSummary p) => p.Security == monthEntry.Key && p.Section == "Day");
                                     setMonthData(positionSummaryDay, sumPosGreeks2, 2);
-                                    PositionSummary positionSummaryPos = this.RowGreekSummaries.FirstOrDefault<PositionSummary>((PositionSummary p) => p.Security == keyValuePair2.Key && p.Section == "Position");
+                                    PositionSummary positionSummaryPos = this.RowGreekSummaries.FirstOrDefault<PositionSummary>((PositionSummary p) => p.Security == monthEntry.Key && p.Section == "Position");
                                     setMonthData(positionSummaryPos, sumPosGreeks2, 1);
                                 }
                             }
                         }
-                        if (!Utility.IsNullOrEmpty(text))
+                        if (!Utility.IsNullOrEmpty(underlying))
                         {
                             SumPosGreeks sumPosGreeks3 = null;
-                            string key = string.Format("{0}-Total", text);
+                            string key = string.Format("{0}-Total", underlying);
                             if (dictionary.ContainsKey(key))
                             {
                                 sumPosGreeks3 = dictionary[key];

@@ -1048,23 +1048,23 @@ namespace PositionMonitor.Views
                         {
                             MultiBinding binding = new MultiBinding();
                             binding.Converter = new IsEnableConverter();
-                            Binding b1 = new Binding();
-                            b1.Path = new PropertyPath("TotalQty");
-                            b1.Source = summary;
-                            b1.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-                            binding.Bindings.Add(b1);
+                            Binding totalQtyBinding = new Binding();
+                            totalQtyBinding.Path = new PropertyPath("TotalQty");
+                            totalQtyBinding.Source = summary;
+                            totalQtyBinding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                            binding.Bindings.Add(totalQtyBinding);
 
-                            Binding b2 = new Binding();
-                            b2.Path = new PropertyPath("TodayFillQty");
-                            b2.Source = summary;
-                            b2.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-                            binding.Bindings.Add(b2);
+                            Binding todayFillQtyBinding = new Binding();
+                            todayFillQtyBinding.Path = new PropertyPath("TodayFillQty");
+                            todayFillQtyBinding.Source = summary;
+                            todayFillQtyBinding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                            binding.Bindings.Add(todayFillQtyBinding);
 
-                            Binding b3 = new Binding();
-                            b3.Path = new PropertyPath("QtyDelta");
-                            b3.Source = summary;
-                            b3.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-                            binding.Bindings.Add(b3);
+                            Binding qtyDeltaBinding = new Binding();
+                            qtyDeltaBinding.Path = new PropertyPath("QtyDelta");
+                            qtyDeltaBinding.Source = summary;
+                            qtyDeltaBinding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                            binding.Bindings.Add(qtyDeltaBinding);
 
                             binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
                             BindingOperations.SetBinding(dynamicDefinition, ColumnDefinition.WidthProperty, binding);
@@ -1182,23 +1182,23 @@ namespace PositionMonitor.Views
                         {
                             MultiBinding binding = new MultiBinding();
                             binding.Converter = new IsEnableConverter();
-                            Binding b1 = new Binding();
-                            b1.Path = new PropertyPath("TotalQty");
-                            b1.Source = summary;
-                            b1.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-                            binding.Bindings.Add(b1);
+                            Binding totalQtyBinding = new Binding();
+                            totalQtyBinding.Path = new PropertyPath("TotalQty");
+                            totalQtyBinding.Source = summary;
+                            totalQtyBinding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                            binding.Bindings.Add(totalQtyBinding);
 
-                            Binding b2 = new Binding();
-                            b2.Path = new PropertyPath("TodayFillQty");
-                            b2.Source = summary;
-                            b2.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-                            binding.Bindings.Add(b2);
+                            Binding todayFillQtyBinding = new Binding();
+                            todayFillQtyBinding.Path = new PropertyPath("TodayFillQty");
+                            todayFillQtyBinding.Source = summary;
+                            todayFillQtyBinding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                            binding.Bindings.Add(todayFillQtyBinding);
 
-                            Binding b3 = new Binding();
-                            b3.Path = new PropertyPath("QtyDelta");
-                            b3.Source = summary;
-                            b3.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-                            binding.Bindings.Add(b3);
+                            Binding qtyDeltaBinding = new Binding();
+                            qtyDeltaBinding.Path = new PropertyPath("QtyDelta");
+                            qtyDeltaBinding.Source = summary;
+                            qtyDeltaBinding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                            binding.Bindings.Add(qtyDeltaBinding);
 
                             binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
                             BindingOperations.SetBinding(dynamicDefinition, ColumnDefinition.WidthProperty, binding);
