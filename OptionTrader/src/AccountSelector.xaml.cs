@@ -291,11 +291,11 @@ namespace OptionTrader
                             Func.SendMessage(this, MessageType.I3, account.BrokerID + "-" + account.Account, DispatcherPriority.ContextIdle, "OrderManager_DoQueryCoverQty");
                         }
 
-                        string str1 = account.GetStringItem("OrderExchange");
+                        string orderExchange = account.GetStringItem("OrderExchange");
                         // OrderExchange is a ':'-separated list. An empty value yields a single
                         // empty entry.
-                        Common.OrderExchange = str1.Split(':').ToList();
-                        Func.SystemLogger(LogStatus.DEBUG, this, Common.m_trade_account.Account + " OrderExchange=" + str1);
+                        Common.OrderExchange = orderExchange.Split(':').ToList();
+                        Func.SystemLogger(LogStatus.DEBUG, this, Common.m_trade_account.Account + " OrderExchange=" + orderExchange);
 
                         //重新获得报单类型矩阵
                         foreach (OrderData data in orderDatas)
@@ -2621,8 +2621,8 @@ namespace OptionTrader
                                         // earlier updates stay.
                                         dict_userAddGroup[account.BrokerID + "-" + account.Account] = account.UserAddGroup;
                                         int count = account.GetSubAccountCount();
-                                        List<string> list1 = new List<string>();
-                                        List<string> list2 = new List<string>();
+                                        List<string> subAccountKeys = new List<string>();
+                                        List<string> subAccountPairs = new List<string>();
                                         // Each sub-account record has the form
                                         // SubBrokerID:SubAccount:SubAccountType:SubAccountUserGroup.
                                         // A record with fewer than four fields throws here. The
@@ -2642,19 +2642,19 @@ namespace OptionTrader
                                             string SubAccountType = splits[2];
                                             string SubAccountUserGroup = splits[3];
 
-                                            // The same sub-account is stored in two forms. list1
+                                            // The same sub-account is stored in two forms. subAccountKeys
                                             // holds "Broker-Account", which is matched against
-                                            // accMask in the margin handler. list2 holds
+                                            // accMask in the margin handler. subAccountPairs holds
                                             // "Broker,Account".
-                                            list1.Add(SubBrokerID + "-" + SubAccount);
-                                            list2.Add(string.Format("{0},{1}", SubBrokerID, SubAccount));
+                                            subAccountKeys.Add(SubBrokerID + "-" + SubAccount);
+                                            subAccountPairs.Add(string.Format("{0},{1}", SubBrokerID, SubAccount));
 
                                             Func.SystemLogger(LogStatus.DEBUG, this, str);
                                         }
                                         // Only groups with at least one sub-account are kept. A
                                         // group with none is absent from all three maps and from
                                         // the combobox.
-                                        if (list1.Count > 0)
+                                        if (subAccountKeys.Count > 0)
                                         {
                                             if(Common.m_trade_account == null)
                                             {
@@ -2662,8 +2662,8 @@ namespace OptionTrader
                                             }
                                             
                                             accountGroupMap[account.BrokerID + "-" + account.Account] = account;
-                                            accountGroupDetail[account.BrokerID + "-" + account.Account] = list1;
-                                            accountGroupDetail2[account.BrokerID + "-" + account.Account] = list2;
+                                            accountGroupDetail[account.BrokerID + "-" + account.Account] = subAccountKeys;
+                                            accountGroupDetail2[account.BrokerID + "-" + account.Account] = subAccountPairs;
                                             Func.SystemLogger(LogStatus.DEBUG, this, "[TradeAPI_OnAccountUpdate] (Group) Account=" + account.Account + " Status=" + account.Status + " AccountType=" + account.AccountType + " BrokerID=" + account.BrokerID);
                                         }
                                     }
@@ -2938,8 +2938,8 @@ namespace OptionTrader
                                 // not run for any negative count.
                                 if (itemCount < 0 && itemCount != -100)//clear
                                 {
-                                    ADIMarginData obj;   //clear for DPC memory
-                                    Common.dict_accountMargin.TryRemove(accMask, out obj);
+                                    ADIMarginData removedMargin;   //clear for DPC memory
+                                    Common.dict_accountMargin.TryRemove(accMask, out removedMargin);
 
                                     Func.SendMessage(this, MessageType.I3, Common.m_trade_account, "OptionTrader_UpdateMarginData");
                                 }
@@ -2948,39 +2948,39 @@ namespace OptionTrader
                                     ADIMargin margin = Common.GetMarginItem();
                                     TradeAPI.GetAccountData(dataType, i, accMask, margin);
 
-                                    ADIMarginData obj = null;
+                                    ADIMarginData marginData = null;
                                     // With more than one margin row, each row is kept per currency
                                     // under "Broker-Account-Currency". A single row is kept under
                                     // "Broker-Account". The two key shapes never overwrite each
                                     // other.
                                     if (itemCount > 1)
                                     {
-                                        Common.dict_accountMargin.TryGetValue(margin.BrokerID + "-" + margin.Account + "-" + margin.CurrencyToClient, out obj);
+                                        Common.dict_accountMargin.TryGetValue(margin.BrokerID + "-" + margin.Account + "-" + margin.CurrencyToClient, out marginData);
                                     }
                                     else
                                     {
-                                        Common.dict_accountMargin.TryGetValue(margin.BrokerID + "-" + margin.Account, out obj);
+                                        Common.dict_accountMargin.TryGetValue(margin.BrokerID + "-" + margin.Account, out marginData);
                                     }
 
                                     // An existing ADIMarginData is updated in place, so readers
                                     // holding that object see the new values. A new object is
                                     // created only the first time.
-                                    if (obj == null)
+                                    if (marginData == null)
                                     {
-                                        obj = new ADIMarginData();
+                                        marginData = new ADIMarginData();
                                     }
-                                    obj.TryExcessEquity = margin.GetItemData("TryExcessEquity");
-                                    obj.FloatProfitByDate = margin.GetItemData("FloatProfitByDate");
-                                    obj.DynamicEquity = margin.GetItemData("DynamicEquity");
-                                    obj.CurrMargin = margin.CurrMargin;                                    
-                                    obj.RiskPct = margin.GetItemData("RiskPct");
+                                    marginData.TryExcessEquity = margin.GetItemData("TryExcessEquity");
+                                    marginData.FloatProfitByDate = margin.GetItemData("FloatProfitByDate");
+                                    marginData.DynamicEquity = margin.GetItemData("DynamicEquity");
+                                    marginData.CurrMargin = margin.CurrMargin;                                    
+                                    marginData.RiskPct = margin.GetItemData("RiskPct");
                                     if (itemCount > 1)
                                     {
-                                        Common.dict_accountMargin[margin.BrokerID + "-" + margin.Account + "-" + margin.CurrencyToClient] = obj;
+                                        Common.dict_accountMargin[margin.BrokerID + "-" + margin.Account + "-" + margin.CurrencyToClient] = marginData;
                                     }
                                     else
                                     {
-                                        Common.dict_accountMargin[margin.BrokerID + "-" + margin.Account] = obj;
+                                        Common.dict_accountMargin[margin.BrokerID + "-" + margin.Account] = marginData;
                                     }
                                 }
 

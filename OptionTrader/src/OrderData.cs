@@ -753,11 +753,11 @@ namespace OptionTrader
                                 }
                             }
 
-                            string value2 = AccountSelector.TradeAPI.GetOrderTypeMatrix(m_brokerID, m_account, this.Symbol, 1).ToUpper();
-                            I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Debug, this, new string[] { "[GetOrderTypeMatrixSynthetic] 1 BrokerID=" + m_brokerID + " Account=" + m_account + " Symbol=" + this.Symbol + " return=" + value2 });
+                            string orderTypeMatrix = AccountSelector.TradeAPI.GetOrderTypeMatrix(m_brokerID, m_account, this.Symbol, 1).ToUpper();
+                            I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Debug, this, new string[] { "[GetOrderTypeMatrixSynthetic] 1 BrokerID=" + m_brokerID + " Account=" + m_account + " Symbol=" + this.Symbol + " return=" + orderTypeMatrix });
 
-                            value2 = value2.ToUpper();
-                            foreach (string tmp in value2.Split(';'))
+                            orderTypeMatrix = orderTypeMatrix.ToUpper();
+                            foreach (string tmp in orderTypeMatrix.Split(';'))
                             {
                                 if (tmp.Trim() != "")
                                 {
@@ -781,10 +781,10 @@ namespace OptionTrader
                             }
                         }
 
-                        string value2 = AccountSelector.TradeAPI.GetOrderTypeMatrix(Common.m_trade_account.BrokerID, Common.m_trade_account.Account, this.Symbol, 1).ToUpper();
-                        I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Debug, this, new string[] { "[GetOrderTypeMatrixSynthetic] 2 BrokerID=" + Common.m_trade_account.BrokerID + " Account=" + Common.m_trade_account.Account + " Symbol=" + this.Symbol + " return=" + value2 });
+                        string orderTypeMatrix = AccountSelector.TradeAPI.GetOrderTypeMatrix(Common.m_trade_account.BrokerID, Common.m_trade_account.Account, this.Symbol, 1).ToUpper();
+                        I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Debug, this, new string[] { "[GetOrderTypeMatrixSynthetic] 2 BrokerID=" + Common.m_trade_account.BrokerID + " Account=" + Common.m_trade_account.Account + " Symbol=" + this.Symbol + " return=" + orderTypeMatrix });
 
-                        foreach (string tmp in value2.Split(';'))
+                        foreach (string tmp in orderTypeMatrix.Split(';'))
                         {
                             if (tmp.Trim() != "")
                             {

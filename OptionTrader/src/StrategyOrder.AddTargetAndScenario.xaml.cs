@@ -28,29 +28,29 @@ namespace OptionTrader
             {
                 Common.scenarioType = 2;
                 ChangeScenarioType();
-                int num = -1;
+                int targetIndex = -1;
                 foreach (OrderData current in Common.orderDatas)
                 {
-                    string text = "";
+                    string targetSymbol = "";
                     if (Common.target_symbol_underlying.StartsWith("TC.S."))
                     {
-                        text = Common.target_symbol_underlying;
+                        targetSymbol = Common.target_symbol_underlying;
                     }
                     else
                     {
-                        text = Common.target_symbol_future;
+                        targetSymbol = Common.target_symbol_future;
                     }
                     if (Common.IsCFFEX)
                     {
-                        text = Common.target_symbol_future;
+                        targetSymbol = Common.target_symbol_future;
                     }
-                    if (current.Symbol == text && current.Position == 0)
+                    if (current.Symbol == targetSymbol && current.Position == 0)
                     {
-                        num = Common.orderDatas.IndexOf(current);
+                        targetIndex = Common.orderDatas.IndexOf(current);
                         break;
                     }
                 }
-                if (num == -1)
+                if (targetIndex == -1)
                 {
                     string deltashow = "";
                     if (Common.TCSystemName == "GALAXY")
@@ -62,15 +62,15 @@ namespace OptionTrader
                         deltashow = string.Format("{0:F" + Common.frac_Delta + "}", 1);
                     }
                     OrderData orderData = null;
-                    string text2 = "";
+                    string legSymbol = "";
                     if (Common.IsCFFEX)
                     {
-                        text2 = Common.target_symbol_future;
+                        legSymbol = Common.target_symbol_future;
                         if (Common.futureMonthShift)
                         {
                             return;
                         }
-                        orderData = new OrderData(text2, TCoreAPI.Util.GetProductShowName(text2),
+                        orderData = new OrderData(legSymbol, TCoreAPI.Util.GetProductShowName(legSymbol),
                             "", 1, Common.target.TradingPrice_Future, "", decimal.Zero, "", "", Common.target.EndDate_Future,
                             "－", "－", "－", deltashow, "－", "－", "－", Common.target.BestBuyPrice_Future,
                             Common.target.BestSellPrice_Future, Common.target.TradingPrice_Future, 0, 0, 0,
@@ -80,8 +80,8 @@ namespace OptionTrader
                     {
                         if (Common.target_symbol_underlying.StartsWith("TC.S."))
                         {
-                            text2 = Common.target_symbol_underlying;
-                            orderData = new OrderData(text2, TCoreAPI.Util.GetProductShowName(text2),
+                            legSymbol = Common.target_symbol_underlying;
+                            orderData = new OrderData(legSymbol, TCoreAPI.Util.GetProductShowName(legSymbol),
                             "", 1, Common.target.TradingPrice_Underlying, "", decimal.Zero, "", "", Common.target.EndDate_Future,
                             "－", "－", "－", deltashow, "－", "－", "－", Common.target.BestBuyPrice_Underlying,
                             Common.target.BestSellPrice_Underlying, Common.target.TradingPrice_Underlying, 0, 0, 0,
@@ -89,8 +89,8 @@ namespace OptionTrader
                         }
                         else
                         {
-                            text2 = Common.target_symbol_future;
-                            orderData = new OrderData(text2, TCoreAPI.Util.GetProductShowName(text2),
+                            legSymbol = Common.target_symbol_future;
+                            orderData = new OrderData(legSymbol, TCoreAPI.Util.GetProductShowName(legSymbol),
                             "", 1, Common.target.TradingPrice_Future, "", decimal.Zero, "", "", Common.target.EndDate_Future,
                             "－", "－", "－", deltashow, "－", "－", "－", Common.target.BestBuyPrice_Future,
                             Common.target.BestSellPrice_Future, Common.target.TradingPrice_Future, 0, 0, 0,
@@ -98,7 +98,7 @@ namespace OptionTrader
                         }
                     }
                     orderData.dataobj = orderData;
-                    string PRICE = TCoreAPI.Util.GetTradePreferenceSetting(text2).PRICE;
+                    string PRICE = TCoreAPI.Util.GetTradePreferenceSetting(legSymbol).PRICE;
                     switch (PRICE)
                     {
                         case "1":
@@ -114,18 +114,18 @@ namespace OptionTrader
                             orderData.OrderType2 = 4;
                             break;
                     }
-                    orderData.Qty = TCoreAPI.Util.GetTradePreferenceSetting(text2).ORDER_QTY;
-                    orderData.QtyIncrement = TCoreAPI.Util.GetTradePreferenceSetting(text2).CHANGE_QTY;
-                    bool flag = false;
-                    foreach (OrderData current2 in Common.orderDatas)
+                    orderData.Qty = TCoreAPI.Util.GetTradePreferenceSetting(legSymbol).ORDER_QTY;
+                    orderData.QtyIncrement = TCoreAPI.Util.GetTradePreferenceSetting(legSymbol).CHANGE_QTY;
+                    bool alreadyListed = false;
+                    foreach (OrderData existing in Common.orderDatas)
                     {
-                        if (current2.Symbol == orderData.Symbol)
+                        if (existing.Symbol == orderData.Symbol)
                         {
-                            flag = true;
-                            current2.Qty += orderData.Qty;
+                            alreadyListed = true;
+                            existing.Qty += orderData.Qty;
                         }
                     }
-                    if (!flag)
+                    if (!alreadyListed)
                     {
                         orderData.ChangeOrderTypeByOrderType2();
                         orderData.SetShowPrice(true, true);
@@ -154,7 +154,7 @@ namespace OptionTrader
                 }
                 else
                 {
-                    Common.orderDatas[num].Qty += Common.orderDatas[num].QtyIncrement;
+                    Common.orderDatas[targetIndex].Qty += Common.orderDatas[targetIndex].QtyIncrement;
                 }
             }
             catch (Exception ex)
@@ -173,12 +173,12 @@ namespace OptionTrader
         {
             try
             {
-                bool flag = false;
+                bool hasPosition = false;
                 foreach (OrderData current in Common.orderDatas)
                 {
                     if (current.Position != 0)
                     {
-                        flag = true;
+                        hasPosition = true;
                         break;
                     }
                 }
@@ -186,7 +186,7 @@ namespace OptionTrader
                 {
                     if (myDataGrid.Columns[i].Header != null && myDataGrid.Columns[i].Header.ToString() == Func.GetResource("OptionTrader.k03022", "").ToString())
                     {
-                        if (flag)
+                        if (hasPosition)
                         {
                             myDataGrid.Columns[i].Visibility = Visibility.Visible;
 
@@ -296,16 +296,16 @@ namespace OptionTrader
                         Func.SendMessage(this, MessageType.Port, StrategyOrder.scenarioSelect.ToString(), "OptionTrader_DisableSelectScenario");
                     }
                 }
-                bool flag = false;
+                bool hasPosition = false;
                 foreach (OrderData current in Common.orderDatas)
                 {
                     if (current.Position != 0)
                     {
-                        flag = true;
+                        hasPosition = true;
                         break;
                     }
                 }
-                if (flag)
+                if (hasPosition)
                 {
                     this.myDataGrid.Columns[12].Visibility = Visibility.Visible;
                 }

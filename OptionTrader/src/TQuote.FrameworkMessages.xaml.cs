@@ -68,7 +68,7 @@ namespace OptionTrader
                             // its own.
                             if (this.ColumnSync.Equals("1"))
                             {
-                                bool flag = true;
+                                bool scrollBarVisible = true;
                                 // The dictionary is keyed by header text. Two visible columns with
                                 // the same header would overwrite each other here, but both still
                                 // add to the total.
@@ -90,13 +90,13 @@ namespace OptionTrader
                                 // viewer fit, and 499 does not.
                                 if (total_col_width_all <= scrollViewer_Call.ActualWidth - 2.0)
                                 {
-                                    flag = false;
+                                    scrollBarVisible = false;
                                 }
                                 else
                                 {
-                                    flag = true;
+                                    scrollBarVisible = true;
                                 }
-                                if (flag) // scrollbar visible
+                                if (scrollBarVisible) // scrollbar visible
                                 {
                                     // The price grid and both side viewers share one scrollbar
                                     // state when synced.
@@ -155,7 +155,7 @@ namespace OptionTrader
                                 // Unsynced mode measures each grid against its own total, so the
                                 // call grid and the put grid can differ in scrollbar state and
                                 // proportions.
-                                bool flag = true;
+                                bool scrollBarVisible = true;
                                 Dictionary<string, double> dict_width_call = new Dictionary<string, double>();
                                 Dictionary<string, double> dict_width_put = new Dictionary<string, double>();
                                 double total_col_width_call = 0.0;
@@ -184,13 +184,13 @@ namespace OptionTrader
                                 // same 2-unit margin as above.
                                 if (total_col_width_call <= scrollViewer_Call.ActualWidth - 2.0)
                                 {
-                                    flag = false;
+                                    scrollBarVisible = false;
                                 }
                                 else 
                                 {
-                                    flag = true;
+                                    scrollBarVisible = true;
                                 }
-                                if (flag) // scrollbar visible
+                                if (scrollBarVisible) // scrollbar visible
                                 {
                                     dataGrid_Price.HorizontalScrollBarVisibility = ScrollBarVisibility.Visible;
                                     scrollViewer_Call.HorizontalScrollBarVisibility = ScrollBarVisibility.Visible;
@@ -216,13 +216,13 @@ namespace OptionTrader
                                 // as their reference.
                                 if (total_col_width_put <= scrollViewer_Call.ActualWidth - 2.0)
                                 {
-                                    flag = false;
+                                    scrollBarVisible = false;
                                 }
                                 else
                                 {
-                                    flag = true;
+                                    scrollBarVisible = true;
                                 }
-                                if (flag) // scrollbar visible
+                                if (scrollBarVisible) // scrollbar visible
                                 {
                                     scrollViewer_Put.HorizontalScrollBarVisibility = ScrollBarVisibility.Visible;
                                 }

@@ -337,15 +337,15 @@ namespace OptionTrader
                                 // names, by reflection, so that name must match a property of
                                 // OptionData. The arrow and percent marks are stripped off, and
                                 // "▼" turns the value negative.
-                                var obj = tmpData.GetType().GetProperty(Common.BarValuePropertyName).GetValue(tmpData, null);
-                                if (obj == null)
-                                    obj = "0";
+                                var barValue = tmpData.GetType().GetProperty(Common.BarValuePropertyName).GetValue(tmpData, null);
+                                if (barValue == null)
+                                    barValue = "0";
 
-                                string barS = obj.ToString().Replace("▼", "").Replace("▲", "").Replace("%", "").Trim();
+                                string barS = barValue.ToString().Replace("▼", "").Replace("▲", "").Replace("%", "").Trim();
                                 double barV = 0;
                                 if (double.TryParse(barS, out barV))
                                 {
-                                    if (obj.ToString().Contains("▼"))
+                                    if (barValue.ToString().Contains("▼"))
                                         barV = 0 - barV;
                                     tmpData.BarValue = barV;
                                 }
@@ -752,14 +752,14 @@ namespace OptionTrader
 
                         if (Common.BarValueShowHide == "1")
                         {
-                            var obj = tmpData.GetType().GetProperty(Common.BarValuePropertyName).GetValue(tmpData, null);
-                            if (obj == null)
-                                obj = "0";
-                            string barS = obj.ToString().Replace("▼", "").Replace("▲", "").Replace("%", "").Trim();
+                            var barValue = tmpData.GetType().GetProperty(Common.BarValuePropertyName).GetValue(tmpData, null);
+                            if (barValue == null)
+                                barValue = "0";
+                            string barS = barValue.ToString().Replace("▼", "").Replace("▲", "").Replace("%", "").Trim();
                             double barV = 0;
                             if (double.TryParse(barS, out barV))
                             {
-                                if (obj.ToString().Contains("▼"))
+                                if (barValue.ToString().Contains("▼"))
                                     barV = 0 - barV;
                                 tmpData.BarValue = barV;
                             }

@@ -853,13 +853,13 @@ namespace OptionTrader
                             }
                             // OptionTrader_ChangeTargetPrice is only sent on the first price after
                             // target_price was 0.
-                            bool flag = false;
-                            if (Common.target_price == 0) flag = true;
+                            bool firstPrice = false;
+                            if (Common.target_price == 0) firstPrice = true;
                             if (Common.target.TradingPrice != "")
                                 decimal.TryParse(Common.target.TradingPrice, out Common.target_price);
                             else
                                 Common.target_price = 0;
-                            if (flag)
+                            if (firstPrice)
                             {
                                 I4Framework.Func.SendMessage(this, I4Framework.Define.MessageType.Data, "", "OptionTrader_ChangeTargetPrice");
                             }
@@ -1049,13 +1049,13 @@ namespace OptionTrader
                                 {
                                     Common.target.TradingPrice = TCoreAPI.Util.ConvertToDisplay(futureData.Symbol, futureData.TradingPrice);
                                 }
-                                bool flag = false;
-                                if (Common.target_price == 0) flag = true;
+                                bool firstPrice = false;
+                                if (Common.target_price == 0) firstPrice = true;
                                 if (Common.target.TradingPrice != "")
                                     decimal.TryParse(Common.target.TradingPrice, out Common.target_price);
                                 else
                                     Common.target_price = 0;
-                                if (flag)
+                                if (firstPrice)
                                 {
                                     I4Framework.Func.SendMessage(this, I4Framework.Define.MessageType.Data, "", "OptionTrader_ChangeTargetPrice");
                                 }
