@@ -602,22 +602,22 @@ namespace SpreadOrderTicket.Views
                     {
                         string bidString = viewModel.last_quoteData.BidString;
                         string askString = viewModel.last_quoteData.AskString;
-                        decimal value = 0;
-                        decimal value2 = 0;
-                        decimal.TryParse(bidString, out value);
-                        decimal.TryParse(askString, out value2);
-                        bidString = value.ToString("F" + viewModel.spread_tick_size_digit.ToString());
-                        askString = value2.ToString("F" + viewModel.spread_tick_size_digit.ToString());
+                        decimal bid = 0;
+                        decimal ask = 0;
+                        decimal.TryParse(bidString, out bid);
+                        decimal.TryParse(askString, out ask);
+                        bidString = bid.ToString("F" + viewModel.spread_tick_size_digit.ToString());
+                        askString = ask.ToString("F" + viewModel.spread_tick_size_digit.ToString());
                         viewModel.Bid = bidString;
                         viewModel.Ask = askString;
 
                         viewModel.TradingPrice = viewModel.last_quoteData.TradingPriceString;
-                        decimal value1 = 0;
-                        decimal.TryParse(viewModel.TradingPrice, out value1);
-                        viewModel.TradingPrice = value1.ToString("F" + viewModel.spread_tick_size_digit.ToString());
+                        decimal tradingPrice = 0;
+                        decimal.TryParse(viewModel.TradingPrice, out tradingPrice);
+                        viewModel.TradingPrice = tradingPrice.ToString("F" + viewModel.spread_tick_size_digit.ToString());
 
-                        decimal.TryParse(viewModel.TradingPrice, out value1);
-                        viewModel.SpreadPrice = value1;
+                        decimal.TryParse(viewModel.TradingPrice, out tradingPrice);
+                        viewModel.SpreadPrice = tradingPrice;
                     }
                 }
             }
@@ -835,16 +835,16 @@ namespace SpreadOrderTicket.Views
             string value_s = item.Tag.ToString();
             // Legs are matched by Tag, not index, so a leg combo box with its items in another
             // order still gets the right position effect.
-            foreach (var item1 in this.stackPanel_spreadSymbol.Children)
+            foreach (var child in this.stackPanel_spreadSymbol.Children)
             {
-                SymbolItemView control = item1 as SymbolItemView;
+                SymbolItemView control = child as SymbolItemView;
                 if (control != null)
                 {
-                    foreach (ComboBoxItem item2 in control.comboBox_positionEffect.Items)
+                    foreach (ComboBoxItem positionEffectItem in control.comboBox_positionEffect.Items)
                     {
-                        if ((item2.Tag != null) && (item2.Tag.ToString() == value_s))
+                        if ((positionEffectItem.Tag != null) && (positionEffectItem.Tag.ToString() == value_s))
                         {
-                            control.viewModel.PositionEffectIndex = control.comboBox_positionEffect.Items.IndexOf(item2);
+                            control.viewModel.PositionEffectIndex = control.comboBox_positionEffect.Items.IndexOf(positionEffectItem);
                         }
                     }
                 }
@@ -880,11 +880,11 @@ namespace SpreadOrderTicket.Views
                         // The hidden "multi account" item sits at index 0 with no Tag, so
                         // SetSelectedAccountForAllSpread can show it when legs differ without the
                         // handler applying it to any leg.
-                        ComboBoxItem item1 = new ComboBoxItem();
+                        ComboBoxItem multiAccountItem = new ComboBoxItem();
 
-                        item1.Content = Func.GetResource("FlashOrderBox.MultiAccount", "多账戶").ToString();
-                        item1.Visibility = Visibility.Collapsed;
-                        comboBox_allSpreadAccount.Items.Insert(0, item1);
+                        multiAccountItem.Content = Func.GetResource("FlashOrderBox.MultiAccount", "多账戶").ToString();
+                        multiAccountItem.Visibility = Visibility.Collapsed;
+                        comboBox_allSpreadAccount.Items.Insert(0, multiAccountItem);
 
                         comboBox_allSpreadAccount.SelectionChanged += comboBox_allSpreadAccount_SelectionChanged;
                         SetSelectedAccountForAllSpread();
@@ -975,18 +975,18 @@ namespace SpreadOrderTicket.Views
             }
             TradingAccount tradingAccount = item.Tag as TradingAccount;
             string value_s = tradingAccount.BrokerId + "-" + tradingAccount.AccountId;
-            foreach (var item1 in this.stackPanel_spreadSymbol.Children)
+            foreach (var child in this.stackPanel_spreadSymbol.Children)
             {
-                SymbolItemView control = item1 as SymbolItemView;
+                SymbolItemView control = child as SymbolItemView;
                 if (control != null)
                 {
-                    foreach (ComboBoxItem item2 in control.viewModel.TradingAccountList)
+                    foreach (ComboBoxItem accountItem in control.viewModel.TradingAccountList)
                     {
                         // Leg account items are found through their Tag text, which must equal
                         // "BrokerId-AccountId" for the match to work.
-                        if ((item2.Tag != null) && (item2.Tag.ToString() == value_s))
+                        if ((accountItem.Tag != null) && (accountItem.Tag.ToString() == value_s))
                         {
-                            control.viewModel.TradingAccountIndex = control.viewModel.TradingAccountList.IndexOf(item2);
+                            control.viewModel.TradingAccountIndex = control.viewModel.TradingAccountList.IndexOf(accountItem);
                         }
                     }
                 }
