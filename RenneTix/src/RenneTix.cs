@@ -380,8 +380,8 @@ namespace RenneTix
                         ClissifyName = loadName,
                         SymbolType = SymbolType.Stock
                     };
-                    var service1 = _quoteApi.GetSymbolClassifications(loadName, exchange.Item1, string.Empty, string.Empty, string.Empty);
-                    var levelTypes = GetRowData(GetRows(service1));
+                    var typeClassifications = _quoteApi.GetSymbolClassifications(loadName, exchange.Item1, string.Empty, string.Empty, string.Empty);
+                    var levelTypes = GetRowData(GetRows(typeClassifications));
                     foreach (var type in levelTypes)
                     {
                         ClassTypeInfo classTypeInfo = new ClassTypeInfo()
@@ -492,11 +492,11 @@ namespace RenneTix
                         Name = orgName,
                         ClissifyName = loadName
                     };
-                    var service1 = _quoteApi.GetSymbolClassifications(loadName, exchange.Item1, string.Empty, string.Empty, string.Empty);
-                    var levelTypes = GetRowData(GetRows(service1));
+                    var typeClassifications = _quoteApi.GetSymbolClassifications(loadName, exchange.Item1, string.Empty, string.Empty, string.Empty);
+                    var levelTypes = GetRowData(GetRows(typeClassifications));
                     if (VersionType != "TW")
                     {
-                        _logManager.Debug(this, "[GetSymbolClassifications] " + loadName + " " + exchange.Item1 + " " + service1);
+                        _logManager.Debug(this, "[GetSymbolClassifications] " + loadName + " " + exchange.Item1 + " " + typeClassifications);
                     }
                    
                     foreach (var type in levelTypes)
@@ -512,12 +512,12 @@ namespace RenneTix
                         exchangeInfo.ClassTypeDictionary[type.Item1] = classTypeInfo;
                         subClassTypeCode = "";
                         CheckVirtualAndIndex(classTypeInfo, type.Item1);
-                        var service3 = _quoteApi.GetSymbolClassifications(loadName, exchange.Item1, type.Item1, string.Empty, string.Empty);
+                        var monthClassifications = _quoteApi.GetSymbolClassifications(loadName, exchange.Item1, type.Item1, string.Empty, string.Empty);
                         if (VersionType != "TW")
                         {
-                            _logManager.Debug(this, "[GetSymbolClassifications] " + loadName + " " + exchange.Item1 + " " + type.Item1 + service3);
+                            _logManager.Debug(this, "[GetSymbolClassifications] " + loadName + " " + exchange.Item1 + " " + type.Item1 + monthClassifications);
                         }  
-                        var classTypes = GetRowData(GetRows(service3));
+                        var classTypes = GetRowData(GetRows(monthClassifications));
 
                         foreach (var level2Month in classTypes)
                         {
@@ -537,11 +537,11 @@ namespace RenneTix
                                 classTypeInfo.Code = subClassTypeCode;
                             }
 
-                            var service4 =
+                            var symbolClassifications =
                            _quoteApi.GetSymbolClassifications(loadName, exchange.Item1,
                                                              type.Item1, level2Month.Item1, string.Empty);
                             
-                            var classTypes2 = GetRowData(GetRows(service4));
+                            var classTypes2 = GetRowData(GetRows(symbolClassifications));
                             foreach (var symbol in classTypes2)
                             {
                                 CreateSymbolInfoBase(symbol.Item1, string.Empty, symbol.Item2, exchangeInfo, classTypeInfo);
@@ -637,12 +637,12 @@ namespace RenneTix
                         Name = exchange.Item2,
                         ClissifyName = loadName
                     };
-                    var service1 = _quoteApi.GetSymbolClassifications(loadName, exchange.Item1, string.Empty, string.Empty, string.Empty);
+                    var typeClassifications = _quoteApi.GetSymbolClassifications(loadName, exchange.Item1, string.Empty, string.Empty, string.Empty);
                     if (VersionType != "TW")
                     {
-                        _logManager.Debug(this, "[GetSymbolClassifications] " + loadName + " " + exchange.Item1 + " " + service1);
+                        _logManager.Debug(this, "[GetSymbolClassifications] " + loadName + " " + exchange.Item1 + " " + typeClassifications);
                     }
-                    var levelTypes = GetRowData(GetRows(service1));
+                    var levelTypes = GetRowData(GetRows(typeClassifications));
                     foreach (var type in levelTypes)
                     {
                         ClassTypeInfo classTypeInfo = new ClassTypeInfo()
@@ -654,13 +654,13 @@ namespace RenneTix
                         };
                         exchangeInfo.ClassTypeInfoHashSet.Add(classTypeInfo);
                         exchangeInfo.ClassTypeDictionary[type.Item1] = classTypeInfo;
-                        var service3 = _quoteApi.GetSymbolClassifications(loadName, exchange.Item1, type.Item1, string.Empty, string.Empty);
+                        var monthClassifications = _quoteApi.GetSymbolClassifications(loadName, exchange.Item1, type.Item1, string.Empty, string.Empty);
                         if (VersionType != "TW")
                         {
-                            _logManager.Debug(this, "[GetSymbolClassifications] " + loadName + " " + exchange.Item1 + " " + type.Item1 + service3);
+                            _logManager.Debug(this, "[GetSymbolClassifications] " + loadName + " " + exchange.Item1 + " " + type.Item1 + monthClassifications);
                             
                         }
-                        var classTypes = GetRowData(GetRows(service3));
+                        var classTypes = GetRowData(GetRows(monthClassifications));
                         foreach (var expireMonth in classTypes)
                         {
                             // Keyword rows such as "ATM" or "HOT" are not real months. Each
@@ -712,20 +712,20 @@ namespace RenneTix
                             }
 
                             CreateSymbolInfoBase(expireMonth.Item1, string.Empty, expireMonth.Item2, exchangeInfo, classTypeInfo);
-                            var service4 =
+                            var symbolClassifications =
                                 _quoteApi.GetSymbolClassifications(loadName, exchange.Item1,
                                                                   type.Item1, expireMonth.Item1, string.Empty);
-                            var classTypes2 = GetRowData(GetRows(service4));
+                            var classTypes2 = GetRowData(GetRows(symbolClassifications));
                             foreach (var symbol in classTypes2)
                             {
                                 // Unlike the futures and stock loaders, option symbols carry their
                                 // expiry month as the second argument.
                                 CreateSymbolInfoBase(symbol.Item1, expireMonth.Item1, symbol.Item2, exchangeInfo, classTypeInfo);
 
-                                var service5 =
+                                var optionClassifications =
                                       _quoteApi.GetSymbolClassifications(loadName, exchange.Item1,
                                           type.Item1, expireMonth.Item1, symbol.Item1);
-                                var optionSymbols = GetRowData(GetRows(service5));
+                                var optionSymbols = GetRowData(GetRows(optionClassifications));
                                 foreach (var optionSymbol in optionSymbols)
                                 {
                                     CreateSymbolInfoBase(optionSymbol.Item1, expireMonth.Item1, optionSymbol.Item2, exchangeInfo, classTypeInfo);
