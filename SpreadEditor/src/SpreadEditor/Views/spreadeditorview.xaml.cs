@@ -691,16 +691,16 @@ namespace SpreadEditor.Views
             {
                 if(comboboxItem.Tag.ToString() != "ALL")
                 {
-                    bool b = false;
+                    bool found = false;
                     foreach (SymbolItemView symbolItem in stackPanel.Children)
                     {
                         if (symbolItem.viewModel.ID == comboboxItem.Tag.ToString())
                         {
-                            b = true;
+                            found = true;
                             break;
                         }
                     }
-                    if (b == false)
+                    if (found == false)
                     {
                         comboBox_ExecuteOrder.Items.Remove(comboboxItem);
                     }
@@ -708,16 +708,16 @@ namespace SpreadEditor.Views
             }
             foreach (SymbolItemView symbolItem in stackPanel.Children)
             {
-                bool b = false;
+                bool found = false;
                 foreach (ComboBoxItem comboboxItem in comboBox_ExecuteOrder.Items.Cast<ComboBoxItem>().ToList())
                 {
                     if (comboboxItem.Tag.ToString() == symbolItem.viewModel.ID)
                     {
-                        b = true;
+                        found = true;
                         break;
                     }
                 }
-                if (b == false)
+                if (found == false)
                 {
                     ComboBoxItem comboBoxItem = new ComboBoxItem();
                     comboBoxItem.Tag = symbolItem.viewModel.ID;
@@ -1014,19 +1014,19 @@ namespace SpreadEditor.Views
             // The letter range follows the leg count. For example, 3 legs give "A-C", so a
             // reference to "D" fails.
             string letter = string.Format("A-{0}", (char)(0x41 + stackPanel.Children.Count - 1));
-            string pattern1 = @"^\(*(\-?\(*([" + letter + @"]|[0-9]+)){1}(\)*[\.,\+,\-,\*,\/]\(*\-?([" + letter + @"]|[0-9]+))*\)*$";
-            Regex regex1 = new Regex(pattern1);
-            bool b1 = regex1.IsMatch(formula);
-            bool b2 = true;
+            string pattern = @"^\(*(\-?\(*([" + letter + @"]|[0-9]+)){1}(\)*[\.,\+,\-,\*,\/]\(*\-?([" + letter + @"]|[0-9]+))*\)*$";
+            Regex regex = new Regex(pattern);
+            bool matchesPattern = regex.IsMatch(formula);
+            bool numbersFit = true;
             foreach(Match m in Regex.Matches(formula, @"\d+"))
             {
                 if(m.Value.Length > 6)
                 {
-                    b2 = false;
+                    numbersFit = false;
                     break;
                 }
             }
-            return b1 && b2;
+            return matchesPattern && numbersFit;
         }
 
         /// <summary>
@@ -1036,9 +1036,9 @@ namespace SpreadEditor.Views
         private bool IsInputValid(string input)
         {
             string letter = string.Format("A-{0},a-{1}", (char)(0x41 + stackPanel.Children.Count - 1), (char)(0x61 + stackPanel.Children.Count - 1));
-            string pattern1 = @"[" + letter + @",0-9,\.,\+,\-,\*,\/,\(,\)]";
-            Regex regex1 = new Regex(pattern1);
-            return regex1.IsMatch(input);
+            string pattern = @"[" + letter + @",0-9,\.,\+,\-,\*,\/,\(,\)]";
+            Regex regex = new Regex(pattern);
+            return regex.IsMatch(input);
         }
 
         private bool IsOperator(char c)
@@ -1771,16 +1771,16 @@ namespace SpreadEditor.Views
         /// </summary>
         public void SetChaseIntervalVisibilityByTimeInForce()
         {
-            bool b = false;
+            bool anyChasing = false;
             foreach (SymbolItemView symbolItem in stackPanel.Children)
             {
                 if(symbolItem.viewModel.TimeInForceIndex == 1)
                 {
-                    b = true;
+                    anyChasing = true;
                     break;
                 }
             }
-            if(b == true)
+            if(anyChasing == true)
             {
                 viewModel.ChaseIntervalVisibility = Visibility.Visible;
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate ()
@@ -1804,22 +1804,22 @@ namespace SpreadEditor.Views
         /// </summary>
         public void SetDigit()
         {
-            int v = 0;
+            int digits = 0;
             foreach (SymbolItemView symbolItem in stackPanel.Children)
             {
                 if (symbolItem.viewModel.SelectedSymbolInfo != null)
                 {
-                    string str = symbolItem.viewModel.SelectedSymbolInfo.TickSize.ToString();
-                    if (str.IndexOf('.') > 0)
+                    string tickSize = symbolItem.viewModel.SelectedSymbolInfo.TickSize.ToString();
+                    if (tickSize.IndexOf('.') > 0)
                     {
-                        string str2 = str.Substring(str.IndexOf('.') + 1);
-                        v = Math.Max(v, str2.Length);
+                        string decimals = tickSize.Substring(tickSize.IndexOf('.') + 1);
+                        digits = Math.Max(digits, decimals.Length);
                     }
                 }
             }
             if(viewModel != null)
             {
-                viewModel.DigitIndex = v;
+                viewModel.DigitIndex = digits;
             }
         }
     }
