@@ -83,7 +83,7 @@ namespace WidgetsContainer.Views
         private static ConcurrentQueue<Tuple<int, string, int, string>> sendProfileDataQueue = new ConcurrentQueue<Tuple<int, string, int, string>>();
         private static Worker_SendProfileData worker_SendProfileData = null;
 
-        private void bl()
+        private void InsertUserInfoIntoTitleBar()
         {
             try
             {
@@ -106,7 +106,7 @@ namespace WidgetsContainer.Views
             }
         }
 
-        private void bm()
+        private void ClearTVChartGuidCache()
         { //清除緩存
             try
             {
@@ -125,7 +125,7 @@ namespace WidgetsContainer.Views
             }
         }
 
-        private void cd() //回Core視窗載入完成
+        private void PublishLoadEndStatus() //回Core視窗載入完成
         {
             // Waits briefly before the core is told that loading is done.
             System.Threading.Thread.Sleep(50);

@@ -475,7 +475,7 @@ namespace WidgetsContainer.Views
                     // The arguments must be parsed before the menu setup and layout loading below,
                     // because those depend on isChildWindow, pageName and workSpaceName.
                     GetWorkSpaceName();
-                    bl();
+                    InsertUserInfoIntoTitleBar();
 
                     SetStyle();
 

@@ -67,10 +67,10 @@ namespace WidgetsContainer.Views
                     list_menu_apps_mc2.Clear();
                     foreach (var item in list)
                     {
-                        var list2 = item.Split('|');
-                        var exe = list2[0];
-                        var name = list2[1];
-                        var tag = list2[2];
+                        var appFields = item.Split('|');
+                        var exe = appFields[0];
+                        var name = appFields[1];
+                        var tag = appFields[2];
 
                         // The tag-to-name map is filled for every entry, even when the exe is not
                         // found on disk. Only the menu items depend on the file existing.
@@ -86,7 +86,7 @@ namespace WidgetsContainer.Views
                                 try
                                 {
                                     //視窗
-                                    var flag = false;
+                                    var alreadyAdded = false;
                                     foreach (var menuItem in this.list_menu_apps_mc)
                                     {
                                         // Older items may carry the tag "MC:exe" and newer ones
@@ -94,11 +94,11 @@ namespace WidgetsContainer.Views
                                         // never added twice.
                                         if (menuItem.Tag.ToString() == ("MC:" + exe) || menuItem.Tag.ToString() == ("MC:" + tag + "," + exe))
                                         {
-                                            flag = true;
+                                            alreadyAdded = true;
                                             break;
                                         }
                                     }
-                                    if (flag == false)
+                                    if (alreadyAdded == false)
                                     {
                                         MenuItem MenuItem = new MenuItem();
                                         MenuItem.Header = name;
@@ -116,7 +116,7 @@ namespace WidgetsContainer.Views
                                     }
 
                                     //視窗>應用程式
-                                    flag = false;
+                                    alreadyAdded = false;
                                     // This second list feeds the Window > Applications submenu. It
                                     // is deduplicated on its own, so an item can exist in one list
                                     // and be missing from the other.
@@ -124,11 +124,11 @@ namespace WidgetsContainer.Views
                                     {
                                         if (menuItem.Tag.ToString() == ("MC:" + exe) || menuItem.Tag.ToString() == ("MC:" + tag + "," + exe))
                                         {
-                                            flag = true;
+                                            alreadyAdded = true;
                                             break;
                                         }
                                     }
-                                    if (flag == false)
+                                    if (alreadyAdded == false)
                                     {
                                         MenuItem MenuItem = new MenuItem();
                                         MenuItem.FontSize = 13;
@@ -208,7 +208,7 @@ namespace WidgetsContainer.Views
                                 {
                                     try
                                     {
-                                        var flag = false;
+                                        var alreadyAdded = false;
                                         foreach (var item in this.list_menu_apps)
                                         {
                                             // Items for other apps are tagged "APPID:<id>". This
@@ -216,12 +216,12 @@ namespace WidgetsContainer.Views
                                             // handler can tell the two kinds apart by prefix.
                                             if (item.Tag.ToString() == ("APPID:" + appid))
                                             {
-                                                flag = true;
+                                                alreadyAdded = true;
                                                 break;
                                             }
                                         }
                                         //掛到MenuItem下
-                                        if (flag == false)
+                                        if (alreadyAdded == false)
                                         {
                                             MenuItem MenuItem = new MenuItem();
                                             MenuItem.Header = appname;  //TASK0035352 "視窗選單進入應用程式是模糊的" 顯示應用程式名稱
@@ -243,17 +243,17 @@ namespace WidgetsContainer.Views
                                         }
 
                                         //掛到>視窗>應用程式下
-                                        flag = false;
+                                        alreadyAdded = false;
                                         foreach (var item in this.list_menu_apps2)
                                         {
                                             if (item.Tag.ToString() == "APPID:" + appid)
                                             {
-                                                flag = true;
+                                                alreadyAdded = true;
                                                 break;
                                             }
                                         }
 
-                                        if (flag == false)
+                                        if (alreadyAdded == false)
                                         {
                                             MenuItem MenuItem = new MenuItem();
                                             MenuItem.FontSize = 13;
@@ -700,7 +700,7 @@ namespace WidgetsContainer.Views
                                         if (index != list_seperator_index.Last())
                                         {
                                             var index2 = list_seperator_index[i + 1];
-                                            bool flag = false;
+                                            bool hasVisibleItem = false;
                                             for (int s = index + 1; s < index2; s++)
                                             {
                                                 // Entries that are not MenuItems between two
@@ -710,14 +710,14 @@ namespace WidgetsContainer.Views
                                                 {
                                                     if (item.Visibility == Visibility.Visible)
                                                     {
-                                                        flag = true;
+                                                        hasVisibleItem = true;
                                                         break;
                                                     }
                                                 }
                                             }
 
                                             var sep = menu.Items[index2] as System.Windows.Controls.Separator;
-                                            if (flag == false)
+                                            if (hasVisibleItem == false)
                                             {
                                                 sep.Visibility = Visibility.Collapsed;
                                             }

@@ -802,8 +802,8 @@ namespace WidgetsContainer.Views
         {
             // In mini mode the main page is not saved and counts as success; child windows are
             // saved only when that first step succeeds.
-            bool flag = (MiniMode == 1) ? true : SavePage();
-            if (flag)
+            bool saved = (MiniMode == 1) ? true : SavePage();
+            if (saved)
             {
                 foreach (string str in dict_child_window_name.Keys.ToList<string>())
                 {
@@ -819,7 +819,7 @@ namespace WidgetsContainer.Views
                         // the result false.
                         if (int.TryParse(str, out processId) && Process.GetProcessById(processId) != null)
                         {
-                            flag = SavePage(false, str) && flag;
+                            saved = SavePage(false, str) && saved;
                         }
                     }
                     catch (Exception exception)
@@ -828,7 +828,7 @@ namespace WidgetsContainer.Views
                     }
                 }
             }
-            return flag;
+            return saved;
         }
     }
 }

@@ -277,29 +277,29 @@ namespace WidgetsContainer.Views
             {
                 //固定視窗大小
                 string[] cmdArgs = Environment.GetCommandLineArgs();
-                bool b = false;
+                bool isChildWindowArg = false;
                 foreach (string s in cmdArgs)
                 {
                     if (s.StartsWith(WINTYPE))
                     {
-                        b = true;
+                        isChildWindowArg = true;
                         break;
                     }
                 }
-                if (!b)
+                if (!isChildWindowArg)
                 {
-                    int i = 0;
-                    int tmp = 0;
-                    if (int.TryParse(TCoreAPI.Util.ReadString("WidgetsContainerControl", "Master2_MiniMode", "", UserSettingINI, "utf-8"), out tmp))
+                    int miniMode = 0;
+                    int savedMiniMode = 0;
+                    if (int.TryParse(TCoreAPI.Util.ReadString("WidgetsContainerControl", "Master2_MiniMode", "", UserSettingINI, "utf-8"), out savedMiniMode))
                     {
-                        i = tmp;
+                        miniMode = savedMiniMode;
                     }
                     else
                     {
-                        int.TryParse(I4Framework.Func.GetAppGlobalPermanentData("Master2_MiniMode", "1"), out i);
+                        int.TryParse(I4Framework.Func.GetAppGlobalPermanentData("Master2_MiniMode", "1"), out miniMode);
                     }
 
-                    if (i == 1)
+                    if (miniMode == 1)
                     {
                         CommonLogs.Debug(this, "[ChangeWindowSizeInStartUp] minimode=1 --> do not change size");
                     }
