@@ -478,29 +478,28 @@ namespace WidgetsContainer.Views {
                 //Recent Files
                 if (item_recentFiles != null) {
                     item_recentFiles.Items.Clear();
-                    int num = 0;
+                    int shownCount = 0;
                     string files = TCoreAPI.Util.ReadString("Framework", "RecentFiles", "", iniFile);
                     if (!string.IsNullOrEmpty(files)) {
                         foreach (string s in files.Split(',')) {
                             // No more than 20 recent pages are shown. SaveRecent keeps at most 10
                             // entries in the list.
-                            if (num >= 20) break;
-                            string s2 = s;
+                            if (shownCount >= 20) break;
                             // Names are stored without the page prefix. The Tag carries the
                             // prefixed file name and the Header the bare name.
-                            string s3 = WidgetsContainerControl.PAGE_FILE + s2;
-                            if (s3 == "page_last") continue;
-                            if (s3.EndsWith("_last")) continue;
+                            string pageFile = WidgetsContainerControl.PAGE_FILE + s;
+                            if (pageFile == "page_last") continue;
+                            if (pageFile.EndsWith("_last")) continue;
                             // Entries whose file no longer exists are skipped without being
                             // removed from the ini.
-                            if (!System.IO.File.Exists(chartPath + s3)) continue;
+                            if (!System.IO.File.Exists(chartPath + pageFile)) continue;
                             
                             System.Windows.Controls.MenuItem item = new System.Windows.Controls.MenuItem();
                             item.PreviewMouseLeftButtonUp += Item_recentPage_Click;
-                            item.Header = s2;
-                            item.Tag = s3;
+                            item.Header = s;
+                            item.Tag = pageFile;
                             item_recentFiles.Items.Add(item);
-                            num++;
+                            shownCount++;
                         }
                     }
 
@@ -519,16 +518,15 @@ namespace WidgetsContainer.Views {
                     // as its sections are listed.
                     iniFile = chartPath + "Layout.ini"; // 過濾不存在的版面
 
-                    string[] array = TCoreAPI.Util.ReadSections(iniFile);
+                    string[] layoutSections = TCoreAPI.Util.ReadSections(iniFile);
                     if (string.IsNullOrEmpty(workspaces) == false)
                         foreach (string s in workspaces.Split(',')) {
                             if (s == "last") continue;
-                            if (!array.Contains(s)) continue;
-                            string s2 = s;
+                            if (!layoutSections.Contains(s)) continue;
                             System.Windows.Controls.MenuItem item = new System.Windows.Controls.MenuItem();
                             item.PreviewMouseLeftButtonUp += Item_recentLayout_Click;
-                            item.Header = s2;
-                            item.Tag = s2;
+                            item.Header = s;
+                            item.Tag = s;
                             item_recentWorkspaces.Items.Add(item);
                         }
 
