@@ -56,10 +56,10 @@ namespace APPManager
                 // Text that is not JSON throws here and is only logged. Only a null result, as
                 // from "null" or an empty input, reaches the else at the bottom that shows the raw
                 // string.
-                object obj3 = JsonConvert.DeserializeObject(MsgString);
-                if (obj3 != null)
+                object parsed = JsonConvert.DeserializeObject(MsgString);
+                if (parsed != null)
                 {
-                    JObject jsonObj = obj3 as JObject;
+                    JObject jsonObj = parsed as JObject;
                     if (jsonObj["MsgType"] != null)
                     {
                         // MsgType must be an integer, or int.Parse throws and the message is

@@ -1405,49 +1405,49 @@ namespace APPManager
 						{
 							if (AppItemOrder.Count > 0)
 							{
-								var c1 = new System.Collections.Generic.List<AppListItemBig>();
-								var c2 = new System.Collections.Generic.List<AppListItemBig>();
+								var ordered = new System.Collections.Generic.List<AppListItemBig>();
+								var unordered = new System.Collections.Generic.List<AppListItemBig>();
 								foreach (var item in list_appListItemBig)
 								{
 									// Insertion by saved position; ids absent from AppItemOrder
 									// keep their relative order and go after all ordered ones.
 									// Example: order [B, A, C], items [C, X, A, B]: C is placed; A
-									// goes before C; B goes before A; X goes to c2; result [B, A,
+									// goes before C; B goes before A; X goes to unordered; result [B, A,
 									// C, X].
 									if (AppItemOrder.IndexOf(item.appId) >= 0)
 									{
-										if (c1.Count > 0)
+										if (ordered.Count > 0)
 										{
-											bool foo = false;
-											foreach (var item2 in c1)
+											bool inserted = false;
+											foreach (var placed in ordered)
 											{
-												int fini = AppItemOrder.IndexOf(item.appId);
-												int findex = AppItemOrder.IndexOf(item2.appId);
+												int itemOrder = AppItemOrder.IndexOf(item.appId);
+												int placedOrder = AppItemOrder.IndexOf(placed.appId);
 
-												if (fini < findex)
+												if (itemOrder < placedOrder)
 												{
-													c1.Insert(c1.IndexOf(item2), item);
-													foo = true;
+													ordered.Insert(ordered.IndexOf(placed), item);
+													inserted = true;
 													break;
 												}
 											}
-											if (!foo)
+											if (!inserted)
 											{
-												c1.Add(item);
+												ordered.Add(item);
 											}
 										}
 										else
 										{
-											c1.Add(item);
+											ordered.Add(item);
 										}
 									}
 									else
 									{
-										c2.Add(item);
+										unordered.Add(item);
 									}
 								}
-								c1.AddRange(c2);
-								list_appListItemBig = c1;
+								ordered.AddRange(unordered);
+								list_appListItemBig = ordered;
 
 								foreach (var item in list_appListItemBig)
 								{
@@ -1474,44 +1474,44 @@ namespace APPManager
 						{
 							if (AppItemOrder.Count > 0)
 							{
-								var c1 = new System.Collections.Generic.List<AppListItemBig2>();
-								var c2 = new System.Collections.Generic.List<AppListItemBig2>();
+								var ordered = new System.Collections.Generic.List<AppListItemBig2>();
+								var unordered = new System.Collections.Generic.List<AppListItemBig2>();
 								foreach (var item in list_appListItemBig2)
 								{
 									if (AppItemOrder.IndexOf(item.appId) >= 0)
 									{
-										if (c1.Count > 0)
+										if (ordered.Count > 0)
 										{
-											bool foo = false;
-											foreach (var item2 in c1)
+											bool inserted = false;
+											foreach (var placed in ordered)
 											{
-												int fini = AppItemOrder.IndexOf(item.appId);
-												int findex = AppItemOrder.IndexOf(item2.appId);
+												int itemOrder = AppItemOrder.IndexOf(item.appId);
+												int placedOrder = AppItemOrder.IndexOf(placed.appId);
 
-												if (fini < findex)
+												if (itemOrder < placedOrder)
 												{
-													c1.Insert(c1.IndexOf(item2), item);
-													foo = true;
+													ordered.Insert(ordered.IndexOf(placed), item);
+													inserted = true;
 													break;
 												}
 											}
-											if (!foo)
+											if (!inserted)
 											{
-												c1.Add(item);
+												ordered.Add(item);
 											}
 										}
 										else
 										{
-											c1.Add(item);
+											ordered.Add(item);
 										}
 									}
 									else
 									{
-										c2.Add(item);
+										unordered.Add(item);
 									}
 								}
-								c1.AddRange(c2);
-								list_appListItemBig2 = c1;
+								ordered.AddRange(unordered);
+								list_appListItemBig2 = ordered;
 
 
 								if (AppList3.self != null)

@@ -706,10 +706,10 @@ namespace APPManager.SystemManager
                             Func.SystemLogger(Define.LogStatus.DEBUG, this, new string[] { "[TradeAccountAPI_OnCommandMsg] 都找不到相對應的 AlertID DeleteTradeAlertItem AlertID=" + item.AlertID });//debug
                             DeleteTradeAlertItem(item);
 
-                            TCTradeAdvAPILib.OrderSecurityItem item2 = Common.Get_TCTradeAdvAPILib_OrderSecurityItem();
-                            item2.AlertID = alertID;
-                            Func.SystemLogger(Define.LogStatus.DEBUG, this, new string[] { "[TradeAccountAPI_OnCommandMsg] 都找不到相對應的 AlertID DeleteOrderSecurity AlertID=" + item2.AlertID });//debug
-                            DeleteOrderSecurity(item2);
+                            TCTradeAdvAPILib.OrderSecurityItem securityItem = Common.Get_TCTradeAdvAPILib_OrderSecurityItem();
+                            securityItem.AlertID = alertID;
+                            Func.SystemLogger(Define.LogStatus.DEBUG, this, new string[] { "[TradeAccountAPI_OnCommandMsg] 都找不到相對應的 AlertID DeleteOrderSecurity AlertID=" + securityItem.AlertID });//debug
+                            DeleteOrderSecurity(securityItem);
                         }
                     }//if (MsgCode == (int)TCoreCommandTradeAlert.COMMAND_ALERT_DELETE)
 

@@ -178,15 +178,15 @@ namespace APPManager.SystemManager
                     item.border_highlight.Visibility = Visibility.Collapsed;
                     item.image_arrow.Visibility = Visibility.Collapsed;
                 }
-                foreach (AccountListItem item2 in this.stackPanel2.Children)
+                foreach (AccountListItem row in this.stackPanel2.Children)
                 {
-                    item2.grid.Cursor = System.Windows.Input.Cursors.Arrow;
-                    item2.border_highlight.Visibility = Visibility.Collapsed;
-                    if (item2.canDelete)
+                    row.grid.Cursor = System.Windows.Input.Cursors.Arrow;
+                    row.border_highlight.Visibility = Visibility.Collapsed;
+                    if (row.canDelete)
                     {
-                        item2.image_delete.Visibility = Visibility.Visible;
+                        row.image_delete.Visibility = Visibility.Visible;
                     }
-                    item2.image_arrow.Visibility = Visibility.Collapsed;
+                    row.image_arrow.Visibility = Visibility.Collapsed;
                 }
             }
             catch (Exception exception)
