@@ -408,21 +408,21 @@ namespace PositionTrans.Views
             dialog.checkBox.HorizontalAlignment = HorizontalAlignment.Center;
             dialog.checkBox.Content = Func.GetResource("PositionTrans.Order.DoNotShow", "不再提醒").ToString();
 
-            TextBlock result1 = new TextBlock();
-            result1.Text = Func.GetResource("PositionTrans.DetailInfoIn", "详细信息展示在").ToString();
-            result1.Foreground = Func.GetResource("DataGridFG") as SolidColorBrush;
+            TextBlock detailInfoLabel = new TextBlock();
+            detailInfoLabel.Text = Func.GetResource("PositionTrans.DetailInfoIn", "详细信息展示在").ToString();
+            detailInfoLabel.Foreground = Func.GetResource("DataGridFG") as SolidColorBrush;
 
-            TextBlock result2 = new TextBlock();
-            result2.Text = GetSpreadReportViewName();
-            result2.Margin = new Thickness(3, 0, 0, 0);
-            result2.Foreground = Brushes.DarkOrange;
-            result2.Cursor = Cursors.Hand;
-            result2.MouseDown += TextBlock2_MouseDown;
+            TextBlock reportViewLink = new TextBlock();
+            reportViewLink.Text = GetSpreadReportViewName();
+            reportViewLink.Margin = new Thickness(3, 0, 0, 0);
+            reportViewLink.Foreground = Brushes.DarkOrange;
+            reportViewLink.Cursor = Cursors.Hand;
+            reportViewLink.MouseDown += TextBlock2_MouseDown;
 
             StackPanel stackPanel = new StackPanel();
             stackPanel.Orientation = Orientation.Horizontal;
-            stackPanel.Children.Add(result1);
-            stackPanel.Children.Add(result2);
+            stackPanel.Children.Add(detailInfoLabel);
+            stackPanel.Children.Add(reportViewLink);
             stackPanel.VerticalAlignment = VerticalAlignment.Center;
             stackPanel.HorizontalAlignment = HorizontalAlignment.Center;
             ((dialog.txtBlock1.Parent) as Grid).Children.Add(stackPanel);
