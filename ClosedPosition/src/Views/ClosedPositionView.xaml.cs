@@ -284,12 +284,12 @@ namespace ClosedPosition.Views
                 string str1 = row1[_colName].ToString();
                 string str2 = row2[_colName].ToString();
                 decimal decimal1;
-                bool b = decimal.TryParse(str1, out decimal1);
+                bool firstIsNumber = decimal.TryParse(str1, out decimal1);
                 decimal decimal2;
-                bool b2 = decimal.TryParse(str2, out decimal2);
+                bool secondIsNumber = decimal.TryParse(str2, out decimal2);
                 // Text comparison is used only when neither value parses as a decimal. If one side
                 // parses, the other side's parsed value is 0, so "abc" compares as 0 against 12.5.
-                if (!b && !b2)
+                if (!firstIsNumber && !secondIsNumber)
                 {
                     if (_direction == ListSortDirection.Ascending)
                     {
