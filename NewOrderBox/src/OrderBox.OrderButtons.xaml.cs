@@ -302,7 +302,7 @@ namespace NewOrderBox
                     }
                     else if (m_side == (int)TCQuoteWrapperAPILib.TORDERSIDE.TORDER_SIDE_SELL)
                     {
-                        bool flag = false;
+                        bool lotRulePassed = false;
                         int availQty = 0;
                         // For an account group, the first matching position in each member account
                         // is added up. Otherwise the single account's position is used. The key is
@@ -343,9 +343,9 @@ namespace NewOrderBox
                         // no matching position availQty stays 0, so only whole multiples pass.
                         if (availQty % m_short_qty == qty || qty % m_short_qty == 0 || availQty % m_short_qty == qty % m_short_qty)
                         {
-                            flag = true;
+                            lotRulePassed = true;
                         }
-                        if (flag)
+                        if (lotRulePassed)
                         {
                             return true;
                         }
@@ -397,7 +397,7 @@ namespace NewOrderBox
                     }
                     else if (m_side == (int)TCQuoteWrapperAPILib.TORDERSIDE.TORDER_SIDE_SELL)
                     {
-                        bool flag = false;
+                        bool lotRulePassed = false;
                         int availQty = 0;
                         if (MutilControl.accountGroupDetail.ContainsKey(orderData.BrokerID + "-" + orderData.Account))
                         {
@@ -431,9 +431,9 @@ namespace NewOrderBox
                         // % 100, 200 passes as a whole lot, and 30 fails.
                         if (availQty % 100 == qty || qty % 100 == 0 || availQty % 100 == qty % 100)
                         {
-                            flag = true;
+                            lotRulePassed = true;
                         }
-                        if (flag)
+                        if (lotRulePassed)
                         {
                             return true;
                         }
@@ -659,7 +659,7 @@ namespace NewOrderBox
                 if (m_orderType != (int)TCQuoteWrapperAPILib.TORDERTYPE.TORDER_TYPE_MARKET && textBox_price_market.Visibility == Visibility.Collapsed && !Func.GetAppGlobalPermanentData("TCSystemName", "").ToUpper().Contains("JALRELOR"))
                 {
                     //限价单不能为0或者负数
-                    bool flag = false;
+                    bool priceNotPositive = false;
 
                     //期权和股票的产品限价单不能为0或者负数
                     if (orderData.Symbol.StartsWith("TC.S") || orderData.Symbol.StartsWith("TC.O"))
@@ -674,7 +674,7 @@ namespace NewOrderBox
                                 decimal.TryParse(textBox_price.Text, out dRealPrice);
                                 if (dRealPrice <= 0)
                                 {
-                                    flag = true;
+                                    priceNotPositive = true;
                                 }
                             }
 
@@ -684,7 +684,7 @@ namespace NewOrderBox
                                 decimal.TryParse(textBox_limitPrice.Text, out dRealLimitPrice);
                                 if (dRealLimitPrice <= 0)
                                 {
-                                    flag = true;
+                                    priceNotPositive = true;
                                 }
                             }
                             if (grid_stopPrice.Height != new GridLength(0))
@@ -693,11 +693,11 @@ namespace NewOrderBox
                                 decimal.TryParse(textBox_stopPrice.Text, out dRealStopPrice);
                                 if (dRealStopPrice <= 0)
                                 {
-                                    flag = true;
+                                    priceNotPositive = true;
                                 }
                             }
 
-                            if (flag)
+                            if (priceNotPositive)
                             {
                                 TCoreAPI.DialogWindow dialog = new TCoreAPI.DialogWindow(false);
                                 dialog.SizeToContent = SizeToContent.Manual;

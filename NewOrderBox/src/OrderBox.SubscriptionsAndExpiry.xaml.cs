@@ -67,15 +67,15 @@ namespace NewOrderBox
             {
                 "SubGreeks:" + this.orderData.Symbol
             });
-            string text = Quote.SubSymbol(this.QuoteAPI, 1, this.orderData.Symbol);
+            string subSymbolResult = Quote.SubSymbol(this.QuoteAPI, 1, this.orderData.Symbol);
             Func.SystemLogger(Define.LogStatus.Info, this, new string[]
             {
-                "SubSymbol ret=" + text
+                "SubSymbol ret=" + subSymbolResult
             });
-            string text2 = Quote.SubGreeks(this.QuoteAPI, this.orderData.Symbol, "");
+            string subGreeksResult = Quote.SubGreeks(this.QuoteAPI, this.orderData.Symbol, "");
             Func.SystemLogger(Define.LogStatus.Info, this, new string[]
             {
-                "SubGreeks ret=" + text2
+                "SubGreeks ret=" + subGreeksResult
             });
         }
 
@@ -89,10 +89,10 @@ namespace NewOrderBox
            {
                 "SubSymbolUnderlying:" + this.symbol_underlying
            });
-            string text = Quote.SubSymbol(this.QuoteAPI, 1, this.symbol_underlying);
+            string subSymbolResult = Quote.SubSymbol(this.QuoteAPI, 1, this.symbol_underlying);
             Func.SystemLogger(Define.LogStatus.Info, this, new string[]
             {
-                "SubSymbol Underlying ret=" + text
+                "SubSymbol Underlying ret=" + subSymbolResult
             });
         }
 

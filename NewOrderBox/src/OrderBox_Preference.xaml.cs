@@ -59,11 +59,11 @@ namespace NewOrderBox
                 if (File.Exists(strOrderditFile1))
                 {
                     strOrderditFile1 = new FileInfo(strOrderditFile1).FullName;
-                    string[] array1 = ReadSections(strOrderditFile1);
+                    string[] sections = ReadSections(strOrderditFile1);
                     string account_branch = "";
                     string brokerid_and_account = broker_acc;
 
-                    if (array1 != null)
+                    if (sections != null)
                     {
                         // An account of "-" is treated like a missing account, and only the "ALL"
                         // section is searched.
@@ -72,7 +72,7 @@ namespace NewOrderBox
                             // The section test is also a substring match on section names, so an
                             // account string that is part of a longer section name selects that
                             // section.
-                            if (array1.Any(s => s.Contains(brokerid_and_account)))
+                            if (sections.Any(s => s.Contains(brokerid_and_account)))
                             {
                                 string[] array1_keys = ReadKeys(brokerid_and_account, strOrderditFile1);
                                 if (array1_keys != null)
