@@ -1733,18 +1733,18 @@ namespace SpreadSetting.Views
 
                         for (int i = 0; i < exist_guid.Count; i++)
                         {
-                            SpreadItem item1 = null;
+                            SpreadItem savedItem = null;
                             foreach (SpreadItem item in viewModel.SpreadItems)
                             {
                                 if (item.Guid == exist_guid[i])
                                 {
-                                    item1 = item;
+                                    savedItem = item;
                                     break;
                                 }
                             }
-                            if (item1 != null)
+                            if (savedItem != null)
                             {
-                                int newIndex = viewModel.SpreadItems.IndexOf(item1);
+                                int newIndex = viewModel.SpreadItems.IndexOf(savedItem);
                                 // Each listed row is moved to position i in turn, so after the
                                 // loop the first exist_guid.Count rows follow the saved order.
                                 viewModel.SpreadItems.Move(newIndex, i);
@@ -1831,33 +1831,33 @@ namespace SpreadSetting.Views
 
                 if (dlg.DialogResult.HasValue && dlg.DialogResult.Value)
                 {
-                    List<string> list_symbol1 = new List<string>();
-                    List<int> list_qty1 = new List<int>();
-                    foreach (var item1 in dlg.viewModel.symbolItems)
+                    List<string> list_editedSymbol = new List<string>();
+                    List<int> list_editedQty = new List<int>();
+                    foreach (var legItem in dlg.viewModel.symbolItems)
                     {
-                        list_symbol1.Add(item1.Symbol);
-                        list_qty1.Add(item1.Qty);
+                        list_editedSymbol.Add(legItem.Symbol);
+                        list_editedQty.Add(legItem.Qty);
                     }
 
                     // A spread needs at least two legs. With fewer, the dialog result is discarded
                     // and the old spread stays unchanged.
-                    if (list_symbol1.Count >= 2)
+                    if (list_editedSymbol.Count >= 2)
                     {
-                        SpreadItem settingItem = new SpreadItem(viewModel, item.Guid, dlg.viewModel.SpreadSymbol, dlg.viewModel.SpreadName, string.Join(",", list_symbol1), string.Join<int>(",", list_qty1), 1, 0, "0",1);
+                        SpreadItem settingItem = new SpreadItem(viewModel, item.Guid, dlg.viewModel.SpreadSymbol, dlg.viewModel.SpreadName, string.Join(",", list_editedSymbol), string.Join<int>(",", list_editedQty), 1, 0, "0",1);
                         Common.SaveSpread(settingItem);
 
                         ObservableCollection<SpreadDetailItem> spreadDetailItem = new ObservableCollection<SpreadDetailItem>();
 
-                        for (int i = 0; i < list_symbol1.Count; i++)
+                        for (int i = 0; i < list_editedSymbol.Count; i++)
                         {
-                            if (!string.IsNullOrEmpty(list_symbol1[i]))
+                            if (!string.IsNullOrEmpty(list_editedSymbol[i]))
                             {
                                 SpreadDetailItem detailItem = new SpreadDetailItem
                                 {
-                                    ProductShowName = Util.GetProductShowName2(list_symbol1[i]),
-                                    SymbolName = Util.GetSymbolName(list_symbol1[i]),
-                                    Price = GetPrice(list_symbol1[i]),
-                                    Qty = list_qty1[i].ToString()
+                                    ProductShowName = Util.GetProductShowName2(list_editedSymbol[i]),
+                                    SymbolName = Util.GetSymbolName(list_editedSymbol[i]),
+                                    Price = GetPrice(list_editedSymbol[i]),
+                                    Qty = list_editedQty[i].ToString()
                                 };
                                 spreadDetailItem.Add(detailItem);
                             }
@@ -1872,7 +1872,7 @@ namespace SpreadSetting.Views
                             Util.WriteString(orgItem.Guid, null, null, Common.file, "utf-8");
                             viewModel.SpreadItems.Remove(orgItem);
                         }
-                        EditSpread(settingItem, dlg.viewModel.SpreadSymbol, dlg.viewModel.SpreadName, list_symbol1, list_qty1);
+                        EditSpread(settingItem, dlg.viewModel.SpreadSymbol, dlg.viewModel.SpreadName, list_editedSymbol, list_editedQty);
 
                         Func.SendMessage(this, Define.MessageType.Command, null, "SpreadSetting_UpdateOrderSpread");
                         SpreadSettingModule.QuoteService.TopicPublish("SpreadSetting_UpdateOrderSpread", 0, "");
