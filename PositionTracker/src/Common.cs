@@ -170,7 +170,6 @@ namespace PositionTracker
 								{
 									continue;
 								}
-								int columnIndex = dataGrid.Columns.IndexOf(dataGridTextColumn);
 								for (int k = 0; k < dataGrid.Items.Count; k++)
 								{
 									PositionData positionData = dataGrid.Items[k] as PositionData;
@@ -270,7 +269,6 @@ namespace PositionTracker
 								headerLine += ",";
 							}
 							headerLine += dataGridTemplateColumn.Header?.ToString();
-							int num = dataGrid.Columns.IndexOf(dataGridTemplateColumn);
 							for (int l = 0; l < dataGrid.Items.Count; l++)
 							{
 								if (!(dataGrid.Items[l] is PositionData pd) || !pd.IsVisibility)

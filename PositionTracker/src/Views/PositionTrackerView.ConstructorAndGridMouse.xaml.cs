@@ -617,20 +617,20 @@ namespace PositionTracker.Views
                         // The column tag decides the order quantity. A quantity column sends that
                         // cell's quantity, and any other column sends 1.
                         object Occ = GridCoumngTag.GetTag(dataGridCell.Column);
-                        string num = "1";
+                        string orderQty = "1";
 
                         switch (Occ as string)
                         {
                             case "Quantity":
-                                num = DefinedData.Quantity.ToString();
+                                orderQty = DefinedData.Quantity.ToString();
                                 break;
 
                             case "SumLongQty":
-                                num = DefinedData.SumLongQty.ToString();
+                                orderQty = DefinedData.SumLongQty.ToString();
                                 break;
 
                             case "SumShortQty":
-                                num = DefinedData.SumShortQty.ToString();
+                                orderQty = DefinedData.SumShortQty.ToString();
                                 break;
 
                         }
@@ -640,7 +640,7 @@ namespace PositionTracker.Views
                         settingArg.AccountId = DefinedData.Account;
                         settingArg.Symbol = DefinedData.Symbol;
                         // A value that does not parse as an int is sent as 0 lots.
-                        if (int.TryParse(num, out int ordNum))
+                        if (int.TryParse(orderQty, out int ordNum))
                         {
                             settingArg.Lots = ordNum;   
                         }
