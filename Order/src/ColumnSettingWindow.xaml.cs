@@ -329,16 +329,16 @@ namespace Order
 
             // By the time Click runs, the TwoWay binding with the PropertyChanged trigger has
             // already written the new state into Check, so this scan sees the result of the click.
-            bool flag = false;
+            bool anyChecked = false;
             foreach (var item in colDatas)
             {
                 if (item.Check)
                 {
-                    flag = true;
+                    anyChecked = true;
                     break;
                 }
             }
-            if (!flag)
+            if (!anyChecked)
             {
                 // Undoes the uncheck when no column would remain checked; the binding writes true
                 // back to the row, so at least one column always stays checked.

@@ -562,9 +562,9 @@ namespace Order
                 foreach (String broker_account in brokerAccountList)
                 {
                     ComboBoxItem cbi = new ComboBoxItem();
-                    String[] array = broker_account.Split(',');
-                    String broker = array[0];
-                    String account = array[1];
+                    String[] brokerAccountParts = broker_account.Split(',');
+                    String broker = brokerAccountParts[0];
+                    String account = brokerAccountParts[1];
                     // This Tag is the "broker-account" key that the position filters compare
                     // against.
                     cbi.Tag = broker + "-" + account;
@@ -769,8 +769,8 @@ namespace Order
                                 put_symbol = data.Symbol;
                             }
                             string exerciseid01 = call_symbol + "^";
-                            string[] array = call_symbol.Split('.');
-                            string str = array[0] + "." + array[1] + "." + array[2] + ".";
+                            string[] symbolParts = call_symbol.Split('.');
+                            string str = symbolParts[0] + "." + symbolParts[1] + "." + symbolParts[2] + ".";
                             // Example: call "TC.O.SSE.A.C.1" and put "TC.O.SSE.A.P.2". The call's
                             // first three dot-separated parts give the prefix "TC.O.SSE.", which
                             // is removed from the put, so the id becomes "TC.O.SSE.A.C.1^A.P.2".
@@ -853,8 +853,8 @@ namespace Order
                                 put_symbol = data.Symbol;
                             }
                             string exerciseid01 = call_symbol + "^";
-                            string[] array = call_symbol.Split('.');
-                            string str = array[0] + "." + array[1] + "." + array[2] + ".";
+                            string[] symbolParts = call_symbol.Split('.');
+                            string str = symbolParts[0] + "." + symbolParts[1] + "." + symbolParts[2] + ".";
                             exerciseid01 += put_symbol.Replace(str, "");
                             exerciseid01 = exerciseid01.Replace("TC.O.", "TC.O2.");
                             req_str = "SYMBOL=" + exerciseid01;

@@ -7265,11 +7265,11 @@ namespace Order
                 // The loop takes a snapshot with ToList so it can walk the shared margin list
                 // while other code changes it. Only the base-currency margin row for this broker
                 // and account is used.
-                foreach (MarginData obj in Common.list_all_margin.ToList())
+                foreach (MarginData margin in Common.list_all_margin.ToList())
                 {
-                    if (obj.CurrencyToClient == Common.BaseCurrencyString && obj.BrokerID + "-" + obj.Account == BrokerID + "-" + Account)
+                    if (margin.CurrencyToClient == Common.BaseCurrencyString && margin.BrokerID + "-" + margin.Account == BrokerID + "-" + Account)
                     {
-                        string baseCur = obj.CurrencyToSystem;
+                        string baseCur = margin.CurrencyToSystem;
                         decimal ex = decimal.One;
                         // An ExchangeRate that was set takes precedence. Otherwise the rate is
                         // looked up; if that string fails to parse, ex becomes 0 and the ratio
@@ -7286,7 +7286,7 @@ namespace Order
 
                         // A margin of zero or a missing margin would make the division throw, so
                         // the ratio is marked as "no value" instead.
-                        if (obj.Dynamic_Query == Int64.MinValue || obj.Dynamic_Query == Decimal.Zero)
+                        if (margin.Dynamic_Query == Int64.MinValue || margin.Dynamic_Query == Decimal.Zero)
                         {
                             PositionLeverageRatio = Int64.MinValue;
                             break;
@@ -7294,7 +7294,7 @@ namespace Order
 
                         // For example, a notional of 1,000,000 at a rate of 1 over 200,000 of
                         // margin gives a ratio of 5.
-                        PositionLeverageRatio = AbsMarketValue * ex / obj.Dynamic_Query;
+                        PositionLeverageRatio = AbsMarketValue * ex / margin.Dynamic_Query;
                         break;
                     }
                 }

@@ -368,8 +368,8 @@ namespace Order
                 {
                     if (MsgData != null)
                     {
-                        string text = MsgData.ToString();
-                        ShowDataFromFile(text);
+                        string file = MsgData.ToString();
+                        ShowDataFromFile(file);
                     }
                 }
                 else if (Group.ToString() == "OrderManager_QueryStatement_Error" || Group.ToString() == "OrderManager_QueryDeliver_Error")
@@ -838,401 +838,401 @@ namespace Order
                                                 // column is still right-aligned.
                                                 if (col.IndexOf('.') > 0 && col.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col, out var result))
+                                                    if (decimal.TryParse(col, out var colValue))
                                                     {
-                                                        col = Common.Normalize(result).ToString();
+                                                        col = Common.Normalize(colValue).ToString();
                                                     }
                                                     myDataGrid.Columns[0].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col1.IndexOf('.') > 0 && col1.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col1, out var result2))
+                                                    if (decimal.TryParse(col1, out var col1Value))
                                                     {
-                                                        col1 = Common.Normalize(result2).ToString();
+                                                        col1 = Common.Normalize(col1Value).ToString();
                                                     }
                                                     myDataGrid.Columns[1].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col2.IndexOf('.') > 0 && col2.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col2, out var result3))
+                                                    if (decimal.TryParse(col2, out var col2Value))
                                                     {
-                                                        col2 = Common.Normalize(result3).ToString();
+                                                        col2 = Common.Normalize(col2Value).ToString();
                                                     }
                                                     myDataGrid.Columns[2].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col3.IndexOf('.') > 0 && col3.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col3, out var result4))
+                                                    if (decimal.TryParse(col3, out var col3Value))
                                                     {
-                                                        col3 = Common.Normalize(result4).ToString();
+                                                        col3 = Common.Normalize(col3Value).ToString();
                                                     }
                                                     myDataGrid.Columns[3].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col4.IndexOf('.') > 0 && col4.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col4, out var result5))
+                                                    if (decimal.TryParse(col4, out var col4Value))
                                                     {
-                                                        col4 = Common.Normalize(result5).ToString();
+                                                        col4 = Common.Normalize(col4Value).ToString();
                                                     }
                                                     myDataGrid.Columns[4].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col5.IndexOf('.') > 0 && col5.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col5, out var result6))
+                                                    if (decimal.TryParse(col5, out var col5Value))
                                                     {
-                                                        col5 = Common.Normalize(result6).ToString();
+                                                        col5 = Common.Normalize(col5Value).ToString();
                                                     }
                                                     myDataGrid.Columns[5].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col6.IndexOf('.') > 0 && col6.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col6, out var result7))
+                                                    if (decimal.TryParse(col6, out var col6Value))
                                                     {
-                                                        col6 = Common.Normalize(result7).ToString();
+                                                        col6 = Common.Normalize(col6Value).ToString();
                                                     }
                                                     myDataGrid.Columns[6].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col7.IndexOf('.') > 0 && col7.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col7, out var result8))
+                                                    if (decimal.TryParse(col7, out var col7Value))
                                                     {
-                                                        col7 = Common.Normalize(result8).ToString();
+                                                        col7 = Common.Normalize(col7Value).ToString();
                                                     }
                                                     myDataGrid.Columns[7].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col8.IndexOf('.') > 0 && col8.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col8, out var result9))
+                                                    if (decimal.TryParse(col8, out var col8Value))
                                                     {
-                                                        col8 = Common.Normalize(result9).ToString();
+                                                        col8 = Common.Normalize(col8Value).ToString();
                                                     }
                                                     myDataGrid.Columns[8].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col9.IndexOf('.') > 0 && col9.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col9, out var result10))
+                                                    if (decimal.TryParse(col9, out var col9Value))
                                                     {
-                                                        col9 = Common.Normalize(result10).ToString();
+                                                        col9 = Common.Normalize(col9Value).ToString();
                                                     }
                                                     myDataGrid.Columns[9].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col10.IndexOf('.') > 0 && col10.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col10, out var result11))
+                                                    if (decimal.TryParse(col10, out var col10Value))
                                                     {
-                                                        col10 = Common.Normalize(result11).ToString();
+                                                        col10 = Common.Normalize(col10Value).ToString();
                                                     }
                                                     myDataGrid.Columns[10].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col11.IndexOf('.') > 0 && col11.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col11, out var result12))
+                                                    if (decimal.TryParse(col11, out var col11Value))
                                                     {
-                                                        col11 = Common.Normalize(result12).ToString();
+                                                        col11 = Common.Normalize(col11Value).ToString();
                                                     }
                                                     myDataGrid.Columns[11].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col12.IndexOf('.') > 0 && col12.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col12, out var result13))
+                                                    if (decimal.TryParse(col12, out var col12Value))
                                                     {
-                                                        col12 = Common.Normalize(result13).ToString();
+                                                        col12 = Common.Normalize(col12Value).ToString();
                                                     }
                                                     myDataGrid.Columns[12].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col13.IndexOf('.') > 0 && col13.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col13, out var result14))
+                                                    if (decimal.TryParse(col13, out var col13Value))
                                                     {
-                                                        col13 = Common.Normalize(result14).ToString();
+                                                        col13 = Common.Normalize(col13Value).ToString();
                                                     }
                                                     myDataGrid.Columns[13].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col14.IndexOf('.') > 0 && col14.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col14, out var result15))
+                                                    if (decimal.TryParse(col14, out var col14Value))
                                                     {
-                                                        col14 = Common.Normalize(result15).ToString();
+                                                        col14 = Common.Normalize(col14Value).ToString();
                                                     }
                                                     myDataGrid.Columns[14].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col15.IndexOf('.') > 0 && col15.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col15, out var result16))
+                                                    if (decimal.TryParse(col15, out var col15Value))
                                                     {
-                                                        col15 = Common.Normalize(result16).ToString();
+                                                        col15 = Common.Normalize(col15Value).ToString();
                                                     }
                                                     myDataGrid.Columns[15].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col16.IndexOf('.') > 0 && col16.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col16, out var result17))
+                                                    if (decimal.TryParse(col16, out var col16Value))
                                                     {
-                                                        col16 = Common.Normalize(result17).ToString();
+                                                        col16 = Common.Normalize(col16Value).ToString();
                                                     }
                                                     myDataGrid.Columns[16].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col17.IndexOf('.') > 0 && col17.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col17, out var result18))
+                                                    if (decimal.TryParse(col17, out var col17Value))
                                                     {
-                                                        col17 = Common.Normalize(result18).ToString();
+                                                        col17 = Common.Normalize(col17Value).ToString();
                                                     }
                                                     myDataGrid.Columns[17].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col18.IndexOf('.') > 0 && col18.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col18, out var result19))
+                                                    if (decimal.TryParse(col18, out var col18Value))
                                                     {
-                                                        col18 = Common.Normalize(result19).ToString();
+                                                        col18 = Common.Normalize(col18Value).ToString();
                                                     }
                                                     myDataGrid.Columns[18].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col19.IndexOf('.') > 0 && col19.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col19, out var result20))
+                                                    if (decimal.TryParse(col19, out var col19Value))
                                                     {
-                                                        col19 = Common.Normalize(result20).ToString();
+                                                        col19 = Common.Normalize(col19Value).ToString();
                                                     }
                                                     myDataGrid.Columns[19].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col20.IndexOf('.') > 0 && col20.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col20, out var result21))
+                                                    if (decimal.TryParse(col20, out var col20Value))
                                                     {
-                                                        col20 = Common.Normalize(result21).ToString();
+                                                        col20 = Common.Normalize(col20Value).ToString();
                                                     }
                                                     myDataGrid.Columns[20].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col21.IndexOf('.') > 0 && col21.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col21, out var result22))
+                                                    if (decimal.TryParse(col21, out var col21Value))
                                                     {
-                                                        col21 = Common.Normalize(result22).ToString();
+                                                        col21 = Common.Normalize(col21Value).ToString();
                                                     }
                                                     myDataGrid.Columns[21].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col22.IndexOf('.') > 0 && col22.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col22, out var result23))
+                                                    if (decimal.TryParse(col22, out var col22Value))
                                                     {
-                                                        col22 = Common.Normalize(result23).ToString();
+                                                        col22 = Common.Normalize(col22Value).ToString();
                                                     }
                                                     myDataGrid.Columns[22].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col23.IndexOf('.') > 0 && col23.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col23, out var result24))
+                                                    if (decimal.TryParse(col23, out var col23Value))
                                                     {
-                                                        col23 = Common.Normalize(result24).ToString();
+                                                        col23 = Common.Normalize(col23Value).ToString();
                                                     }
                                                     myDataGrid.Columns[23].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col24.IndexOf('.') > 0 && col24.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col24, out var result25))
+                                                    if (decimal.TryParse(col24, out var col24Value))
                                                     {
-                                                        col24 = Common.Normalize(result25).ToString();
+                                                        col24 = Common.Normalize(col24Value).ToString();
                                                     }
                                                     myDataGrid.Columns[24].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col25.IndexOf('.') > 0 && col25.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col25, out var result26))
+                                                    if (decimal.TryParse(col25, out var col25Value))
                                                     {
-                                                        col25 = Common.Normalize(result26).ToString();
+                                                        col25 = Common.Normalize(col25Value).ToString();
                                                     }
                                                     myDataGrid.Columns[25].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col26.IndexOf('.') > 0 && col26.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col26, out var result27))
+                                                    if (decimal.TryParse(col26, out var col26Value))
                                                     {
-                                                        col26 = Common.Normalize(result27).ToString();
+                                                        col26 = Common.Normalize(col26Value).ToString();
                                                     }
                                                     myDataGrid.Columns[26].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col27.IndexOf('.') > 0 && col27.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col27, out var result28))
+                                                    if (decimal.TryParse(col27, out var col27Value))
                                                     {
-                                                        col27 = Common.Normalize(result28).ToString();
+                                                        col27 = Common.Normalize(col27Value).ToString();
                                                     }
                                                     myDataGrid.Columns[27].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col28.IndexOf('.') > 0 && col28.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col28, out var result29))
+                                                    if (decimal.TryParse(col28, out var col28Value))
                                                     {
-                                                        col28 = Common.Normalize(result29).ToString();
+                                                        col28 = Common.Normalize(col28Value).ToString();
                                                     }
                                                     myDataGrid.Columns[28].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col29.IndexOf('.') > 0 && col29.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col29, out var result30))
+                                                    if (decimal.TryParse(col29, out var col29Value))
                                                     {
-                                                        col29 = Common.Normalize(result30).ToString();
+                                                        col29 = Common.Normalize(col29Value).ToString();
                                                     }
                                                     myDataGrid.Columns[29].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col30.IndexOf('.') > 0 && col30.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col30, out var result31))
+                                                    if (decimal.TryParse(col30, out var col30Value))
                                                     {
-                                                        col30 = Common.Normalize(result31).ToString();
+                                                        col30 = Common.Normalize(col30Value).ToString();
                                                     }
                                                     myDataGrid.Columns[30].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col31.IndexOf('.') > 0 && col31.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col31, out var result32))
+                                                    if (decimal.TryParse(col31, out var col31Value))
                                                     {
-                                                        col31 = Common.Normalize(result32).ToString();
+                                                        col31 = Common.Normalize(col31Value).ToString();
                                                     }
                                                     myDataGrid.Columns[31].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col32.IndexOf('.') > 0 && col32.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col32, out var result33))
+                                                    if (decimal.TryParse(col32, out var col32Value))
                                                     {
-                                                        col32 = Common.Normalize(result33).ToString();
+                                                        col32 = Common.Normalize(col32Value).ToString();
                                                     }
                                                     myDataGrid.Columns[32].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col33.IndexOf('.') > 0 && col33.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col33, out var result34))
+                                                    if (decimal.TryParse(col33, out var col33Value))
                                                     {
-                                                        col33 = Common.Normalize(result34).ToString();
+                                                        col33 = Common.Normalize(col33Value).ToString();
                                                     }
                                                     myDataGrid.Columns[33].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col34.IndexOf('.') > 0 && col34.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col34, out var result35))
+                                                    if (decimal.TryParse(col34, out var col34Value))
                                                     {
-                                                        col34 = Common.Normalize(result35).ToString();
+                                                        col34 = Common.Normalize(col34Value).ToString();
                                                     }
                                                     myDataGrid.Columns[34].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col35.IndexOf('.') > 0 && col35.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col35, out var result36))
+                                                    if (decimal.TryParse(col35, out var col35Value))
                                                     {
-                                                        col35 = Common.Normalize(result36).ToString();
+                                                        col35 = Common.Normalize(col35Value).ToString();
                                                     }
                                                     myDataGrid.Columns[35].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col36.IndexOf('.') > 0 && col36.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col36, out var result37))
+                                                    if (decimal.TryParse(col36, out var col36Value))
                                                     {
-                                                        col36 = Common.Normalize(result37).ToString();
+                                                        col36 = Common.Normalize(col36Value).ToString();
                                                     }
                                                     myDataGrid.Columns[36].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col37.IndexOf('.') > 0 && col37.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col37, out var result38))
+                                                    if (decimal.TryParse(col37, out var col37Value))
                                                     {
-                                                        col37 = Common.Normalize(result38).ToString();
+                                                        col37 = Common.Normalize(col37Value).ToString();
                                                     }
                                                     myDataGrid.Columns[37].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col38.IndexOf('.') > 0 && col38.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col38, out var result39))
+                                                    if (decimal.TryParse(col38, out var col38Value))
                                                     {
-                                                        col38 = Common.Normalize(result39).ToString();
+                                                        col38 = Common.Normalize(col38Value).ToString();
                                                     }
                                                     myDataGrid.Columns[38].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col39.IndexOf('.') > 0 && col39.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col39, out var result40))
+                                                    if (decimal.TryParse(col39, out var col39Value))
                                                     {
-                                                        col39 = Common.Normalize(result40).ToString();
+                                                        col39 = Common.Normalize(col39Value).ToString();
                                                     }
                                                     myDataGrid.Columns[39].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col40.IndexOf('.') > 0 && col40.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col40, out var result41))
+                                                    if (decimal.TryParse(col40, out var col40Value))
                                                     {
-                                                        col40 = Common.Normalize(result41).ToString();
+                                                        col40 = Common.Normalize(col40Value).ToString();
                                                     }
                                                     myDataGrid.Columns[40].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col41.IndexOf('.') > 0 && col41.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col41, out var result42))
+                                                    if (decimal.TryParse(col41, out var col41Value))
                                                     {
-                                                        col41 = Common.Normalize(result42).ToString();
+                                                        col41 = Common.Normalize(col41Value).ToString();
                                                     }
                                                     myDataGrid.Columns[41].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col42.IndexOf('.') > 0 && col42.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col42, out var result43))
+                                                    if (decimal.TryParse(col42, out var col42Value))
                                                     {
-                                                        col42 = Common.Normalize(result43).ToString();
+                                                        col42 = Common.Normalize(col42Value).ToString();
                                                     }
                                                     myDataGrid.Columns[42].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col43.IndexOf('.') > 0 && col43.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col43, out var result44))
+                                                    if (decimal.TryParse(col43, out var col43Value))
                                                     {
-                                                        col43 = Common.Normalize(result44).ToString();
+                                                        col43 = Common.Normalize(col43Value).ToString();
                                                     }
                                                     myDataGrid.Columns[43].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col44.IndexOf('.') > 0 && col44.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col44, out var result45))
+                                                    if (decimal.TryParse(col44, out var col44Value))
                                                     {
-                                                        col44 = Common.Normalize(result45).ToString();
+                                                        col44 = Common.Normalize(col44Value).ToString();
                                                     }
                                                     myDataGrid.Columns[44].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col45.IndexOf('.') > 0 && col45.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col45, out var result46))
+                                                    if (decimal.TryParse(col45, out var col45Value))
                                                     {
-                                                        col45 = Common.Normalize(result46).ToString();
+                                                        col45 = Common.Normalize(col45Value).ToString();
                                                     }
                                                     myDataGrid.Columns[45].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col46.IndexOf('.') > 0 && col46.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col46, out var result47))
+                                                    if (decimal.TryParse(col46, out var col46Value))
                                                     {
-                                                        col46 = Common.Normalize(result47).ToString();
+                                                        col46 = Common.Normalize(col46Value).ToString();
                                                     }
                                                     myDataGrid.Columns[46].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col47.IndexOf('.') > 0 && col47.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col47, out var result48))
+                                                    if (decimal.TryParse(col47, out var col47Value))
                                                     {
-                                                        col47 = Common.Normalize(result48).ToString();
+                                                        col47 = Common.Normalize(col47Value).ToString();
                                                     }
                                                     myDataGrid.Columns[47].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col48.IndexOf('.') > 0 && col48.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col48, out var result49))
+                                                    if (decimal.TryParse(col48, out var col48Value))
                                                     {
-                                                        col48 = Common.Normalize(result49).ToString();
+                                                        col48 = Common.Normalize(col48Value).ToString();
                                                     }
                                                     myDataGrid.Columns[48].CellStyle = rightAlignedStyle;
                                                 }
                                                 if (col49.IndexOf('.') > 0 && col49.EndsWith("00"))
                                                 {
-                                                    if (decimal.TryParse(col49, out var result50))
+                                                    if (decimal.TryParse(col49, out var col49Value))
                                                     {
-                                                        col49 = Common.Normalize(result50).ToString();
+                                                        col49 = Common.Normalize(col49Value).ToString();
                                                     }
                                                     myDataGrid.Columns[49].CellStyle = rightAlignedStyle;
                                                 }

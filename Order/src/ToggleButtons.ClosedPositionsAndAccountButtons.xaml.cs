@@ -756,17 +756,17 @@ namespace Order
                     worker_report = null;
                 }
 
-                TCTradeWrapperAPILib.RPTExecutionReport value3;
+                TCTradeWrapperAPILib.RPTExecutionReport executionReport;
 
                 // Empty loop bodies are intentional. TryDequeue alone removes each item.
-                while (executionReportQueue.TryDequeue(out value3))
+                while (executionReportQueue.TryDequeue(out executionReport))
                 {
 
                 }
 
-                ReportData value4;
+                ReportData report;
 
-                while (reportQueue.TryDequeue(out value4))
+                while (reportQueue.TryDequeue(out report))
                 {
 
                 }

@@ -684,12 +684,12 @@ namespace Order
                     // Trimming means keys that differ only in surrounding spaces count as the same
                     // report. Any of these four fields being null makes Trim throw, and the error
                     // is caught and logged below.
-                    string obj = data.BrokerID.Trim() + "," + data.Account.Trim() + "," + data.OrderID.Trim() + "," + data.OptCombCode.Trim();
+                    string reportKey = data.BrokerID.Trim() + "," + data.Account.Trim() + "," + data.OrderID.Trim() + "," + data.OptCombCode.Trim();
                     bool isHave = false;
                     foreach (CombReportData comData in Common.combReportDatas)
                     {
-                        string data2 = comData.BrokerID.Trim() + "," + comData.Account.Trim() + "," + comData.OrderID.Trim() + "," + comData.OptCombCode.Trim();
-                        if (data2 == obj)
+                        string existingKey = comData.BrokerID.Trim() + "," + comData.Account.Trim() + "," + comData.OrderID.Trim() + "," + comData.OptCombCode.Trim();
+                        if (existingKey == reportKey)
                         {
                             isHave = true;
                             comData.StatusMsg = data.StatusMsg;

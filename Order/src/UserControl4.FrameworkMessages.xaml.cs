@@ -148,7 +148,7 @@ namespace Order
                     this.sodata.IsAnalysisAll = false;
                     if (myDataGrid.Items.Count > 0)
                     {
-                        bool result2 = true;
+                        bool allAnalysed = true;
                         int i = 0;
                         foreach (PositionData pd in myDataGrid.Items)
                         {
@@ -157,13 +157,13 @@ namespace Order
                                 i++;
                                 if (!pd.IsAnalysis)
                                 {
-                                    result2 = false;
+                                    allAnalysed = false;
                                     break;
                                 }
                             }
                         }
                         if (i > 0)
-                            this.sodata.IsAnalysisAll = result2;
+                            this.sodata.IsAnalysisAll = allAnalysed;
                     }
                     //清除篩選
                     SetFilter(null);

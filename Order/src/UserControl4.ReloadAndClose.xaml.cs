@@ -369,8 +369,8 @@ namespace Order
                             if (arr[i] != "")
                             {
                                 string[] content = arr[i].Split(new char[1] { ':' });
-                                List<string> value3 = content[1].Split(new char[1] { ',' }).ToList();
-                                ToggleButtons.dict_orderTypeMatrix[content[0]] = value3;
+                                List<string> orderTypes = content[1].Split(new char[1] { ',' }).ToList();
+                                ToggleButtons.dict_orderTypeMatrix[content[0]] = orderTypes;
                             }
                         }
                         // The preference is ROD, then IOC, then FOK. With no MARKET key, or none
@@ -554,8 +554,8 @@ namespace Order
                             if (arr[i] != "")
                             {
                                 string[] content = arr[i].Split(new char[1] { ':' });
-                                List<string> value3 = content[1].Split(new char[1] { ',' }).ToList();
-                                ToggleButtons.dict_orderTypeMatrix[content[0]] = value3;
+                                List<string> orderTypes = content[1].Split(new char[1] { ',' }).ToList();
+                                ToggleButtons.dict_orderTypeMatrix[content[0]] = orderTypes;
                             }
                         }
                         if (ToggleButtons.dict_orderTypeMatrix.ContainsKey("MARKET"))

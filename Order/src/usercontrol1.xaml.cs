@@ -2472,12 +2472,12 @@ namespace Order
             {
                 if (Cbx_Currency.SelectedItem != null)
                 {
-                    object obj = Cbx_Currency.SelectedItem;
-                    if (obj != null)
+                    object selectedCurrency = Cbx_Currency.SelectedItem;
+                    if (selectedCurrency != null)
                     {
                         // The selected currency name is kept in Common so MarginDataSumChange can
                         // find it again after rebuilding the list. An empty value means no choice.
-                        Common.MarginCurreccy = obj.ToString();
+                        Common.MarginCurreccy = selectedCurrency.ToString();
                     }
                     else
                     {
