@@ -747,14 +747,14 @@ namespace SymbolPicker2.Views
                 // it fills the symbol list and hides the product box and grid.
                 if (result.StartsWith("TC.S"))
                 {
-                    ListBoxItem item2 = new ListBoxItem();
-                    item2.FontSize = 13;
+                    ListBoxItem symbolListItem = new ListBoxItem();
+                    symbolListItem.FontSize = 13;
                     SymbolInfoBase symbolInfo = SymbolInfoService.GetSymbolInfo(key);
                     if (symbolInfo != null)
                     {
-                        item2.Content = symbolInfo.TradeSymbol + "　" + symbolInfo.SymbolName;
-                        item2.Tag = symbolInfo;
-                        listBox_symbol.Items.Add(item2);
+                        symbolListItem.Content = symbolInfo.TradeSymbol + "　" + symbolInfo.SymbolName;
+                        symbolListItem.Tag = symbolInfo;
+                        listBox_symbol.Items.Add(symbolListItem);
                     }
                 }
                 else
@@ -836,16 +836,16 @@ namespace SymbolPicker2.Views
                     {
                         value = key;
                     }
-                    ListBoxItem item2 = new ListBoxItem();
-                    item2.FontSize = 13;
+                    ListBoxItem symbolListItem = new ListBoxItem();
+                    symbolListItem.FontSize = 13;
                     SymbolInfoBase symbolInfo = SymbolInfoService.GetSymbolInfo(key);
                     if (symbolInfo != null)
                     {
-                        item2.Content = symbolInfo.SymbolName;
-                        item2.Tag = symbolInfo;
+                        symbolListItem.Content = symbolInfo.SymbolName;
+                        symbolListItem.Tag = symbolInfo;
                         TCoreAPI.Logger.Debug(this, "[comboBox_product_SelectionChanged] key=" + key);
                         TCoreAPI.Logger.Debug(this, "[comboBox_product_SelectionChanged] symbolInfo.Symbol=" + symbolInfo.Symbol);
-                        listBox_symbol.Items.Add(item2);
+                        listBox_symbol.Items.Add(symbolListItem);
                     }
                 }
             }
@@ -908,8 +908,8 @@ namespace SymbolPicker2.Views
                         {
                             value = key;
                         }
-                        ListBoxItem item3 = new ListBoxItem();
-                        item3.FontSize = 13;
+                        ListBoxItem symbolListItem = new ListBoxItem();
+                        symbolListItem.FontSize = 13;
                         SymbolInfoBase symbolInfo = SymbolInfoService.GetSymbolInfo(key);
                         // A symbol unknown to the info service gets a stand-alone option record so
                         // it can still be sent.
@@ -923,9 +923,9 @@ namespace SymbolPicker2.Views
                             symbolInfo.Tag = key;
                             symbolInfo.TradeSymbol = key;
                         }
-                        item3.Content = symbolInfo.SymbolName;
-                        item3.Tag = symbolInfo;
-                        listBox_symbol.Items.Add(item3);
+                        symbolListItem.Content = symbolInfo.SymbolName;
+                        symbolListItem.Tag = symbolInfo;
+                        listBox_symbol.Items.Add(symbolListItem);
                     }
                 }
 
@@ -1149,21 +1149,21 @@ namespace SymbolPicker2.Views
                         }
                         foreach (string month in list_month)
                         {
-                            Month2DArrayViewItemModel item = new Month2DArrayViewItemModel();
-                            item.Month = month;
-                            item.IsHot = month == HOT;
-                            item.IsHot2 = month == HOT2;
+                            Month2DArrayViewItemModel callMonth = new Month2DArrayViewItemModel();
+                            callMonth.Month = month;
+                            callMonth.IsHot = month == HOT;
+                            callMonth.IsHot2 = month == HOT2;
                             // Calls are inserted at the front so months run right to left toward
                             // the strike column, mirroring the puts which are appended left to
                             // right; with months A, B, C the call side shows C B A | strike | A B
                             // C.
-                            viewModel.CallItemsSource.Insert(0, item);
+                            viewModel.CallItemsSource.Insert(0, callMonth);
 
-                            Month2DArrayViewItemModel item2 = new Month2DArrayViewItemModel();
-                            item2.Month = month;
-                            item2.IsHot = month == HOT;
-                            item2.IsHot2 = month == HOT2;
-                            viewModel.PutItemsSource.Add(item2);
+                            Month2DArrayViewItemModel putMonth = new Month2DArrayViewItemModel();
+                            putMonth.Month = month;
+                            putMonth.IsHot = month == HOT;
+                            putMonth.IsHot2 = month == HOT2;
+                            viewModel.PutItemsSource.Add(putMonth);
 
                             int yy = -1;
                             foreach (string strike in list_strike)
@@ -1186,24 +1186,24 @@ namespace SymbolPicker2.Views
                                         {
                                         }
                                     }
-                                    SymbolInfo2DArrayViewItemModel item3 = new SymbolInfo2DArrayViewItemModel(optionSymbolInfo) { Strike = price };
-                                    item.ItemsSource.Add(item3);
+                                    SymbolInfo2DArrayViewItemModel callCell = new SymbolInfo2DArrayViewItemModel(optionSymbolInfo) { Strike = price };
+                                    callMonth.ItemsSource.Add(callCell);
                                     // A month that has calls but no put entry at all gets empty
                                     // put cells.
                                     if (!dict_month_strke_symbolInfo_p.ContainsKey(month) || !dict_month_strke_symbolInfo_p[month].TryGetValue(strike, out optionSymbolInfo))
                                     {
                                         optionSymbolInfo = null;
                                     }
-                                    SymbolInfo2DArrayViewItemModel item4 = new SymbolInfo2DArrayViewItemModel(optionSymbolInfo) { Strike = price };
-                                    item2.ItemsSource.Add(item4);
+                                    SymbolInfo2DArrayViewItemModel putCell = new SymbolInfo2DArrayViewItemModel(optionSymbolInfo) { Strike = price };
+                                    putMonth.ItemsSource.Add(putCell);
                                     decimal price_val_atm;
                                     if (dict_atm1_price.TryGetValue(month, out price_val_atm))
                                     {
                                         if (price_val_atm == price)
                                         {
-                                            yy = item.ItemsSource.IndexOf(item3);
-                                            item3.ATMType = 1;
-                                            item4.ATMType = 1;
+                                            yy = callMonth.ItemsSource.IndexOf(callCell);
+                                            callCell.ATMType = 1;
+                                            putCell.ATMType = 1;
                                         }
                                     }
                                     if (dict_atm2_price.TryGetValue(month, out price_val_atm))
@@ -1212,10 +1212,10 @@ namespace SymbolPicker2.Views
                                         {
                                             if (yy < 0)
                                             {
-                                                yy = item.ItemsSource.IndexOf(item3);
+                                                yy = callMonth.ItemsSource.IndexOf(callCell);
                                             }
-                                            item3.ATMType = 2;
-                                            item4.ATMType = 2;
+                                            callCell.ATMType = 2;
+                                            putCell.ATMType = 2;
                                         }
                                     }
                                 }
