@@ -1213,10 +1213,10 @@ namespace SpreadTrade.Views
 
             try
             {
-                bool p = true;
+                bool hasSecondLevel = true;
 
                 // When the second ask and second bid slots are both empty (zero or
-                // Int64.MinValue), p turns false. The top-5 tests then only ask whether the price
+                // Int64.MinValue), hasSecondLevel turns false. The top-5 tests then only ask whether the price
                 // has volume in the dictionaries, not whether it appears in the price arrays.
                 if (this.AskPrice.Length > 0)
                 {
@@ -1226,7 +1226,7 @@ namespace SpreadTrade.Views
                         {
                             if (this.BidPrice[1] == 0 || this.BidPrice[1] == Int64.MinValue)
                             {
-                                p = false;
+                                hasSecondLevel = false;
                             }
                         }
                     }
@@ -1249,7 +1249,7 @@ namespace SpreadTrade.Views
                         // always shown.
                         if ((ask_p_max >= p_long && ask_p_min <= p_long) || (bid_p_max >= p_long && bid_p_min <= p_long))
                         {
-                            if (p)
+                            if (hasSecondLevel)
                             {
                                 if ((this.AskPrice.Contains(p_long) && this.AskPriceVolume.ContainsKey(p_long) && this.AskPriceVolume[p_long] > 0) ||
                                     (this.BidPrice.Contains(p_long) && this.BidPriceVolume.ContainsKey(p_long) && this.BidPriceVolume[p_long] > 0))
@@ -1303,7 +1303,7 @@ namespace SpreadTrade.Views
                     {
                         if ((ask_p_max >= p_long && ask_p_min <= p_long) || (bid_p_max >= p_long && bid_p_min <= p_long))
                         {
-                            if (p)
+                            if (hasSecondLevel)
                             {
                                 if ((this.AskPrice.Contains(p_long) && this.AskPriceVolume.ContainsKey(p_long) && this.AskPriceVolume[p_long] > 0) ||
                                     (this.BidPrice.Contains(p_long) && this.BidPriceVolume.ContainsKey(p_long) && this.BidPriceVolume[p_long] > 0))
