@@ -29,34 +29,34 @@ namespace PositionTracker.ViewModels
                 // is empty, the app-wide common property is used instead. The value is always a
                 // comma-separated list, and an empty result leaves the CTMonitor fields as they
                 // are.
-                string pbMode = TCoreAPI.Util.ReadString(view.Session, "PositionTracker_CTModifyCheck", string.Empty, file, "utf-8", 1024);
-                if (Utility.IsNullOrEmpty(pbMode))
+                string checkSetting = TCoreAPI.Util.ReadString(view.Session, "PositionTracker_CTModifyCheck", string.Empty, file, "utf-8", 1024);
+                if (Utility.IsNullOrEmpty(checkSetting))
                 {
-                    pbMode = Func.GetAppCommonProperty("PositionTracker_CTModifyCheck", string.Empty).ToString();
+                    checkSetting = Func.GetAppCommonProperty("PositionTracker_CTModifyCheck", string.Empty).ToString();
                 }
-                string pbCCharge = TCoreAPI.Util.ReadString(view.Session, "PositionTracker_CTModifySetting", string.Empty, file, "utf-8", 1024);
-                if (Utility.IsNullOrEmpty(pbCCharge))
+                string upperLimitSetting = TCoreAPI.Util.ReadString(view.Session, "PositionTracker_CTModifySetting", string.Empty, file, "utf-8", 1024);
+                if (Utility.IsNullOrEmpty(upperLimitSetting))
                 {
-                    pbCCharge = Func.GetAppCommonProperty("PositionTracker_CTModifySetting", string.Empty).ToString();
+                    upperLimitSetting = Func.GetAppCommonProperty("PositionTracker_CTModifySetting", string.Empty).ToString();
                 }
-                string pbCCharge2 = TCoreAPI.Util.ReadString(view.Session, "PositionTracker_CTModifyColor", string.Empty, file, "utf-8", 1024);
-                if (Utility.IsNullOrEmpty(pbCCharge2))
+                string colorSetting = TCoreAPI.Util.ReadString(view.Session, "PositionTracker_CTModifyColor", string.Empty, file, "utf-8", 1024);
+                if (Utility.IsNullOrEmpty(colorSetting))
                 {
-                    pbCCharge2 = Func.GetAppCommonProperty("PositionTracker_CTModifyColor", string.Empty).ToString();
+                    colorSetting = Func.GetAppCommonProperty("PositionTracker_CTModifyColor", string.Empty).ToString();
                 }
-                string pbDionPrice = TCoreAPI.Util.ReadString(view.Session, "PositionTracker_CTModifySCheck", string.Empty, file, "utf-8", 1024);
-                if (Utility.IsNullOrEmpty(pbDionPrice))
+                string soundSetting = TCoreAPI.Util.ReadString(view.Session, "PositionTracker_CTModifySCheck", string.Empty, file, "utf-8", 1024);
+                if (Utility.IsNullOrEmpty(soundSetting))
                 {
-                    pbDionPrice = Func.GetAppCommonProperty("PositionTracker_CTModifySCheck", string.Empty).ToString();
+                    soundSetting = Func.GetAppCommonProperty("PositionTracker_CTModifySCheck", string.Empty).ToString();
                 }
-                string pbCExPrice = TCoreAPI.Util.ReadString(view.Session, "PositionTracker_CTModifyDown", string.Empty, file, "utf-8", 1024);
-                if (Utility.IsNullOrEmpty(pbCExPrice))
+                string lowerLimitSetting = TCoreAPI.Util.ReadString(view.Session, "PositionTracker_CTModifyDown", string.Empty, file, "utf-8", 1024);
+                if (Utility.IsNullOrEmpty(lowerLimitSetting))
                 {
-                    pbCExPrice = Func.GetAppCommonProperty("PositionTracker_CTModifyDown", string.Empty).ToString();
+                    lowerLimitSetting = Func.GetAppCommonProperty("PositionTracker_CTModifyDown", string.Empty).ToString();
                 }
-                if (pbMode != "")
+                if (checkSetting != "")
                 {
-                    string[] pb1s = pbMode.Split(',');
+                    string[] pb1s = checkSetting.Split(',');
 
                     // A saved list needs at least nine comma-separated fields, one for each of the
                     // first nine monitor items, or it is ignored entirely. Fields 9 to 14 are
@@ -105,9 +105,9 @@ namespace PositionTracker.ViewModels
                         }
                     }
                 }
-                if (pbDionPrice != "")
+                if (soundSetting != "")
                 {
-                    string[] pb2s = pbDionPrice.Split(',');
+                    string[] pb2s = soundSetting.Split(',');
 
                     if (pb2s.Length > 8)
                     {
@@ -146,9 +146,9 @@ namespace PositionTracker.ViewModels
                         }
                     }
                 }
-                if (pbCCharge2 != "")
+                if (colorSetting != "")
                 {
-                    string[] s1s = pbCCharge2.Split(',');
+                    string[] s1s = colorSetting.Split(',');
 
                     if (s1s.Length > 8)
                     {
@@ -196,9 +196,9 @@ namespace PositionTracker.ViewModels
                         });
                     }
                 }
-                if (pbCCharge != "")
+                if (upperLimitSetting != "")
                 {
-                    string[] s1s = pbCCharge.Split(',');
+                    string[] s1s = upperLimitSetting.Split(',');
                     if (s1s.Length > 8)
                     {
                         // Convert.ToDecimal parses with the current culture. A malformed field
@@ -241,9 +241,9 @@ namespace PositionTracker.ViewModels
 
                     }
                 }
-                if (pbCExPrice != "")
+                if (lowerLimitSetting != "")
                 {
-                    string[] s1s = pbCExPrice.Split(',');
+                    string[] s1s = lowerLimitSetting.Split(',');
                     if (s1s.Length > 8)
                     {
                         CTMonitor.LDDelta = Convert.ToDecimal(s1s[0]);
@@ -302,29 +302,29 @@ namespace PositionTracker.ViewModels
             try
             {
                 string file = Prop.AppRootPath + "UserSetting.ini";
-                string pbMode = TCoreAPI.Util.ReadString(view.Session, "PositionTracker_DetailModifyCheck", string.Empty, file, "utf-8", 1024);
-                if (Utility.IsNullOrEmpty(pbMode))
+                string rankSetting = TCoreAPI.Util.ReadString(view.Session, "PositionTracker_DetailModifyCheck", string.Empty, file, "utf-8", 1024);
+                if (Utility.IsNullOrEmpty(rankSetting))
                 {
-                    pbMode = Func.GetAppCommonProperty("PositionTracker_DetailModifyCheck", string.Empty).ToString();
+                    rankSetting = Func.GetAppCommonProperty("PositionTracker_DetailModifyCheck", string.Empty).ToString();
                 }
-                string pbCCharge = TCoreAPI.Util.ReadString(view.Session, "PositionTracker_DetailModifySetting", string.Empty, file, "utf-8", 1024);
-                if (Utility.IsNullOrEmpty(pbCCharge))
+                string classificationSetting = TCoreAPI.Util.ReadString(view.Session, "PositionTracker_DetailModifySetting", string.Empty, file, "utf-8", 1024);
+                if (Utility.IsNullOrEmpty(classificationSetting))
                 {
-                    pbCCharge = Func.GetAppCommonProperty("PositionTracker_DetailModifySetting", string.Empty).ToString();
+                    classificationSetting = Func.GetAppCommonProperty("PositionTracker_DetailModifySetting", string.Empty).ToString();
                 }
-                string pbCCharge2 = TCoreAPI.Util.ReadString(view.Session, "PositionTracker_DetailModifyColor", string.Empty, file, "utf-8", 1024);
-                if (Utility.IsNullOrEmpty(pbCCharge2))
+                string colorSetting = TCoreAPI.Util.ReadString(view.Session, "PositionTracker_DetailModifyColor", string.Empty, file, "utf-8", 1024);
+                if (Utility.IsNullOrEmpty(colorSetting))
                 {
-                    pbCCharge2 = Func.GetAppCommonProperty("PositionTracker_DetailModifyColor", string.Empty).ToString();
+                    colorSetting = Func.GetAppCommonProperty("PositionTracker_DetailModifyColor", string.Empty).ToString();
                 }
                 // If parsing fails, Rankend becomes 0. OriRankend keeps the restored value to
                 // compare against later.
-                Int32.TryParse(pbMode, out Rankend);
+                Int32.TryParse(rankSetting, out Rankend);
                 OriRankend = Rankend;
 
-                if (pbCCharge != "")
+                if (classificationSetting != "")
                 {
-                    string[] s1s = pbCCharge.Split(',');
+                    string[] s1s = classificationSetting.Split(',');
                     DetailMonitorClassification cp = DetailMonitorClassification.Non;
                     foreach (var item in s1s)
                     {
@@ -355,9 +355,9 @@ namespace PositionTracker.ViewModels
                         }
                     }
                 }
-                if (pbCCharge2 != "")
+                if (colorSetting != "")
                 {
-                    string[] s1s = pbCCharge2.Split(',');
+                    string[] s1s = colorSetting.Split(',');
                     lock (DetailColorList)
                     {
                         // The colour list is replaced, not merged. Order is kept because the list
