@@ -432,32 +432,32 @@ namespace CondOrderList
             foreach (var item in dict_report.Values)
             {
                 tempCumQty += item.CumQty;
-                var tmp = 0;
+                var reportStatus = 0;
                 // Per report: a complete code gives 3 and an error code gives 2. Positive
                 // LeavesQty overrides either one with 1.
                 if (status_complete.Contains(item.ExecType))// 完成
-                    tmp = 3;
+                    reportStatus = 3;
                 else if (status_error.Contains(item.ExecType))
-                    tmp = 2;
+                    reportStatus = 2;
                 if (item.LeavesQty > 0)// 有剩余为执行中
-                    tmp = 1;
+                    reportStatus = 1;
 
                 // Precedence: 1 beats everything, 2 beats 3 and 0, 3 only replaces 0, and a report
                 // that maps to 0 changes nothing. For example, reports mapping to 3, 2 give 2, and
                 // 3, 1, 2 give 1.
-                if (tmp == 3)
+                if (reportStatus == 3)
                 {
                     if (tempStatus == 0 || tempStatus == 3)
-                        tempStatus = tmp;
+                        tempStatus = reportStatus;
                 }
-                else if (tmp == 2)
+                else if (reportStatus == 2)
                 {
                     if (tempStatus == 0 || tempStatus == 3 || tempStatus == 2)
-                        tempStatus = tmp;
+                        tempStatus = reportStatus;
                 }
-                else if (tmp == 1)
+                else if (reportStatus == 1)
                 {
-                    tempStatus = tmp;
+                    tempStatus = reportStatus;
                 }
             }
             Status = tempStatus;

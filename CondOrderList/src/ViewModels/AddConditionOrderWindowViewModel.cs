@@ -1440,13 +1440,13 @@ namespace CondOrderList.ViewModels
                 CondOrderListModule.CommonLogs.Debug(this, "[GetOrderTypeMatrix] GetOrderTypeMatrix brokerid=" + TradingAccount.BrokerId + " account=" + TradingAccount.AccountId + " symbol=" + this.SelectedSymbolInfo.Symbol + " result=" + orderMatrix);
             }
 
-            foreach (var temp in orderMatrix.Split(';'))
+            foreach (var section in orderMatrix.Split(';'))
             {
                 // Skips the empty piece a trailing ';' produces. A non-empty piece without ':'
                 // makes typeList[1] throw.
-                if (temp != string.Empty)
+                if (section != string.Empty)
                 {
-                    string[] typeList = temp.Split(':');
+                    string[] typeList = section.Split(':');
                     List<string> tifList = typeList[1].Split(',').ToList();
                     dict_orderTypeMatrix[typeList[0]] = tifList;
                 }
