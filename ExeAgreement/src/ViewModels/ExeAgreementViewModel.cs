@@ -1209,17 +1209,17 @@ namespace ExeAgreement.ViewModels
                     if (item[3] == "" || item[3].Contains("ALL") || item[3].Contains("SSE") || item[3].Contains("SZSE"))
                     {
                         nstep = 4;
-                        string tmp = item[3];
+                        string marketField = item[3];
                         // An empty or blank market field hides the market selector (argument 2).
                         // Otherwise only the buttons named in its ':' list are shown. Example:
                         // "ALL:SSE" shows All and SSE and hides SZSE.
-                        if (string.IsNullOrEmpty(tmp.Trim()))
+                        if (string.IsNullOrEmpty(marketField.Trim()))
                         {
                             parent.SetVisible(2, false);
                         }
                         else
                         {
-                            string[] marklist = tmp.Split(':');
+                            string[] marklist = marketField.Split(':');
                             BRbtnAllVisible = marklist.Contains("ALL");
                             BRbtnSSEVisible = marklist.Contains("SSE");
                             BRbtnSZSEVisible = marklist.Contains("SZSE");
