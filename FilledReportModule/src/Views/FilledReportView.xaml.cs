@@ -210,12 +210,12 @@ namespace FilledReportModule.Views
                         // The count is taken before replacing, so going from no accounts to no
                         // accounts skips FilterUpdate. FilterAccount must already be non-null
                         // here.
-                        var temp = this._detailViewModel.FilterAccount.Count;
+                        var previousCount = this._detailViewModel.FilterAccount.Count;
                         // ToList copies, so later changes to the sender's list do not reach the
                         // view model.
                         this._detailViewModel.FilterAccount = account.ToList();
                         Func.SystemLogger(LogStatus.Trace, "[FilterAccount] [" + this.GetHashCode().ToString() + "] " + this._detailViewModel.FilterAccount.Count.ToString());
-                        if (temp == 0 && this._detailViewModel.FilterAccount.Count == 0) return;
+                        if (previousCount == 0 && this._detailViewModel.FilterAccount.Count == 0) return;
                         this._detailViewModel.FilterUpdate();
                     }
                 }
