@@ -404,17 +404,17 @@ namespace FuturesMarketGrid.Views
                         case Puzzle.Predefine.Enum.EventPlatformChannelEnum.AddNewTab:
                             {
                                 bool isAddNewTab = false;
-                                var v1 = _EventPlatformArgs as AddNewTabEventPlatformArgs;
-                                if (v1 != null)
+                                var addNewTabArgs = _EventPlatformArgs as AddNewTabEventPlatformArgs;
+                                if (addNewTabArgs != null)
                                 {
-                                    isAddNewTab = v1.IsAddNewTab == true;
+                                    isAddNewTab = addNewTabArgs.IsAddNewTab == true;
 
                                 }
 
                                 var list = _EventPlatformArgs.Args as List<ClassTypeInfo>;
                                 if (list != null)
                                 {
-                                    var v_e1 = GetExchangeGroup(list);
+                                    var exchangeGroups = GetExchangeGroup(list);
                                     // This path is for a new tab after the first class has already
                                     // been applied. Every exchange group is added as a tab on a
                                     // background task, and only the first group's tab is selected.
@@ -426,7 +426,7 @@ namespace FuturesMarketGrid.Views
                                                 try
                                                 {
                                                     int tag_index1 = 0;
-                                                    foreach (var ob in v_e1)
+                                                    foreach (var ob in exchangeGroups)
                                                     {
                                                         mdiWindow.AddTab(ob.Value, ob.Key, tag_index1 == 0);
                                                         tag_index1++;
@@ -448,17 +448,17 @@ namespace FuturesMarketGrid.Views
                                         // remaining groups open as new tabs. tag_index == 0 is
                                         // never true inside the else branch, so those tabs are
                                         // added unselected.
-                                        foreach (var ob in v_e1)
+                                        foreach (var ob in exchangeGroups)
                                         {
-                                            List<ClassTypeInfo> v2 = ob.Value.ToList();
+                                            List<ClassTypeInfo> groupClasses = ob.Value.ToList();
                                             string tag = ob.Key;
                                             if (tag_index == 0)
                                             {
-                                                ApplyClass(v2);
+                                                ApplyClass(groupClasses);
                                                 SetSelectedAccountToMdiWindow();
                                             }
                                             else
-                                                mdiWindow.AddTab(v2, tag, tag_index == 0);
+                                                mdiWindow.AddTab(groupClasses, tag, tag_index == 0);
                                             tag_index++;
 
                                         }
@@ -753,12 +753,12 @@ namespace FuturesMarketGrid.Views
                 return;
 
             string _key = "DefaultAccount_" + ((ClassificationsGroupInfo)m_classTypeInfo.ExchangeInfo).Code;
-            bool v1 = false;
+            bool saveDefault = false;
             // A manual account choice always overwrites the stored default. An automatic change
             // only fills it in when the file exists and has no default for this key yet.
             if (viewModel.SelectAccountByUser)
             {
-                v1 = true;
+                saveDefault = true;
             }
             else
             {
@@ -767,12 +767,12 @@ namespace FuturesMarketGrid.Views
                 {
                     if (string.IsNullOrEmpty(Util.ReadString("FuturesMarketGrid", _key, "", user_setting)))
                     {
-                        v1 = true;
+                        saveDefault = true;
                     }
                 }
             }
 
-            if (v1)
+            if (saveDefault)
             {
                 // The account is stored as "BrokerId-AccountId". For example, broker "B1" with
                 // account "123" is stored as "B1-123".
@@ -1036,7 +1036,7 @@ namespace FuturesMarketGrid.Views
                         }
                     }
                 }
-                var v1 = this.PART_DataGrid.CurrentCell;
+                var currentCell = this.PART_DataGrid.CurrentCell;
 
                 string header_position = I4Framework.Func.GetResource("FuturesMarketGridView.Position", "净仓").ToString();
                 string header_last = I4Framework.Func.GetResource("FuturesMarketGridView.Last", "最新价").ToString();
@@ -1048,7 +1048,7 @@ namespace FuturesMarketGrid.Views
                 string header_wrk_qty_sell = I4Framework.Func.GetResource("FuturesMarketGridView.WrkSells", "委卖").ToString();
 
                 var fel = new FrameworkElement();
-                fel.DataContext = v1.Item;
+                fel.DataContext = currentCell.Item;
                 double vtag = 0.0;
                 // fel is a new element whose Tag is never set, so vtag stays 0.0.
                 if (fel.Tag != null)
@@ -1092,10 +1092,10 @@ namespace FuturesMarketGrid.Views
                             if (this.eventPlatformFactory != null)
                             {
                                 SymbolInfoBase symbolInfoBase = viewModel.symbolInfoService.GetSymbolInfo(_qSelectposData.Symbol);
-                                EventPlatformArgs e1 = new EventPlatformArgs(this);
-                                e1.Args = symbolInfoBase;
-                                var v2 = this.eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.SymbolClickedByGrid);
-                                v2.Publish(e1);
+                                EventPlatformArgs clickArgs = new EventPlatformArgs(this);
+                                clickArgs.Args = symbolInfoBase;
+                                var symbolClicked = this.eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.SymbolClickedByGrid);
+                                symbolClicked.Publish(clickArgs);
                             }
                         }
                     }
@@ -1104,10 +1104,10 @@ namespace FuturesMarketGrid.Views
                         if (this.eventPlatformFactory != null)
                         {
                             SymbolInfoBase symbolInfoBase = viewModel.symbolInfoService.GetSymbolInfo(_qSelectposData.Symbol);
-                            EventPlatformArgs e1 = new EventPlatformArgs(this);
-                            e1.Args = symbolInfoBase;
-                            var v2 = this.eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.SymbolClickedByGrid);
-                            v2.Publish(e1);
+                            EventPlatformArgs clickArgs = new EventPlatformArgs(this);
+                            clickArgs.Args = symbolInfoBase;
+                            var symbolClicked = this.eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.SymbolClickedByGrid);
+                            symbolClicked.Publish(clickArgs);
                         }
                     }
                 }
@@ -1171,12 +1171,12 @@ namespace FuturesMarketGrid.Views
                         }
                     }
                 }
-                var v1 = this.PART_DataGrid.CurrentCell;
+                var currentCell = this.PART_DataGrid.CurrentCell;
 
 
 
                 var fel = new FrameworkElement();
-                fel.DataContext = v1.Item;
+                fel.DataContext = currentCell.Item;
                 double vtag = 0.0;
                 if (fel.Tag != null)
                     double.TryParse(fel.Tag.ToString(), out vtag);
