@@ -1561,14 +1561,14 @@ namespace StrategyOrder
                 {
                     if (!string.IsNullOrEmpty(BrokerAcc))
                     {
-                        foreach (var temp in Common.list_tradingAccount.ToList())
+                        foreach (var candidate in Common.list_tradingAccount.ToList())
                         {
                             // BrokerAcc is matched as "BrokerId-AccountId". If several accounts
                             // match, the last one wins. The lookup iterates a ToList snapshot of
                             // the shared account list.
-                            if (temp.BrokerId + "-" + temp.AccountId == BrokerAcc)
+                            if (candidate.BrokerId + "-" + candidate.AccountId == BrokerAcc)
                             {
-                                Account = temp;
+                                Account = candidate;
                             }
                         }
                     }
