@@ -130,9 +130,9 @@ namespace StrategySetting
                 string iniFilePath = Prop.AppGlobalRootPath + "UserSetting.ini";
                 if (File.Exists(iniFilePath))
                 {
-                    var temp = TCoreAPI.Util.ReadString("Common", "ShowNewOrderPlaceCountMessage", "", iniFilePath);
-                    if (!string.IsNullOrEmpty(temp))
-                        strYesOrNo = temp;
+                    var setting = TCoreAPI.Util.ReadString("Common", "ShowNewOrderPlaceCountMessage", "", iniFilePath);
+                    if (!string.IsNullOrEmpty(setting))
+                        strYesOrNo = setting;
                 }
 
                 if (strYesOrNo == "1")

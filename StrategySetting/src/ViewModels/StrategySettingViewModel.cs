@@ -424,20 +424,20 @@ namespace StrategySetting.ViewModels
                                 {
                                     //TC.O.089.SPX.A.00.40.231026.5500.TC.E.USD.TCX
                                     //變成TC.IO.G.Underlying.SPX.A.2023/10/31.TWSE
-                                    var temp = Util.GetSingleInstrumentInfo("Underlying.G", symbol);
+                                    var underlyingSymbol = Util.GetSingleInstrumentInfo("Underlying.G", symbol);
                                     // Underlying subscriptions are reference-counted: only the
                                     // first option leg referring to an underlying subscribes it,
                                     // and later ones just increment the count. Two strategies with
                                     // options on the same underlying give a count of 2.
-                                    if (!dict_underlying_sub_count.ContainsKey(temp))
+                                    if (!dict_underlying_sub_count.ContainsKey(underlyingSymbol))
                                     {
-                                        dict_underlying_sub_count[temp] = 0;
+                                        dict_underlying_sub_count[underlyingSymbol] = 0;
                                     }
-                                    if (dict_underlying_sub_count[temp] == 0)
+                                    if (dict_underlying_sub_count[underlyingSymbol] == 0)
                                     {
-                                        QuoteAPI.SubSymbolEx(temp, view.GetHashCode().ToString());
+                                        QuoteAPI.SubSymbolEx(underlyingSymbol, view.GetHashCode().ToString());
                                     }
-                                    dict_underlying_sub_count[temp]++;
+                                    dict_underlying_sub_count[underlyingSymbol]++;
                                 }
 
 
@@ -473,16 +473,16 @@ namespace StrategySetting.ViewModels
                                     {
                                         //TC.O.089.SPX.A.00.40.231026.5500.TC.E.USD.TCX
                                         //變成TC.IO.G.Underlying.SPX.A.2023/10/31.TWSE
-                                        var temp = Util.GetSingleInstrumentInfo("Underlying.G", symbol);
-                                        if (!dict_underlying_sub_count.ContainsKey(temp))
+                                        var underlyingSymbol = Util.GetSingleInstrumentInfo("Underlying.G", symbol);
+                                        if (!dict_underlying_sub_count.ContainsKey(underlyingSymbol))
                                         {
-                                            dict_underlying_sub_count[temp] = 0;
+                                            dict_underlying_sub_count[underlyingSymbol] = 0;
                                         }
-                                        if (dict_underlying_sub_count[temp] == 0)
+                                        if (dict_underlying_sub_count[underlyingSymbol] == 0)
                                         {
-                                            QuoteAPI.SubSymbolEx(temp, view.GetHashCode().ToString());
+                                            QuoteAPI.SubSymbolEx(underlyingSymbol, view.GetHashCode().ToString());
                                         }
-                                        dict_underlying_sub_count[temp]++;
+                                        dict_underlying_sub_count[underlyingSymbol]++;
                                     }
 
 
@@ -537,19 +537,19 @@ namespace StrategySetting.ViewModels
 
                                 if (symbol.StartsWith("TC.O"))
                                 {
-                                    var temp = Util.GetSingleInstrumentInfo("Underlying.G", symbol);
-                                    if (dict_underlying_sub_count.ContainsKey(temp))
+                                    var underlyingSymbol = Util.GetSingleInstrumentInfo("Underlying.G", symbol);
+                                    if (dict_underlying_sub_count.ContainsKey(underlyingSymbol))
                                     {
                                         // The count never goes below zero, and the underlying is
                                         // unsubscribed when the count reaches zero. The entry
                                         // stays in the dictionary at 0.
-                                        if (dict_underlying_sub_count[temp] > 0)
+                                        if (dict_underlying_sub_count[underlyingSymbol] > 0)
                                         {
-                                            dict_underlying_sub_count[temp]--;
+                                            dict_underlying_sub_count[underlyingSymbol]--;
                                         }
-                                        if (dict_underlying_sub_count[temp] == 0)
+                                        if (dict_underlying_sub_count[underlyingSymbol] == 0)
                                         {
-                                            QuoteAPI.UnSubSymbolEx(temp, view.GetHashCode().ToString());
+                                            QuoteAPI.UnSubSymbolEx(underlyingSymbol, view.GetHashCode().ToString());
                                         }
                                     }
                                 }
@@ -593,16 +593,16 @@ namespace StrategySetting.ViewModels
                                     {
                                         //TC.O.089.SPX.A.00.40.231026.5500.TC.E.USD.TCX
                                         //變成TC.IO.G.Underlying.SPX.A.2023/10/31.TWSE
-                                        var temp = Util.GetSingleInstrumentInfo("Underlying.G", symbol);
-                                        if (dict_underlying_sub_count.ContainsKey(temp))
+                                        var underlyingSymbol = Util.GetSingleInstrumentInfo("Underlying.G", symbol);
+                                        if (dict_underlying_sub_count.ContainsKey(underlyingSymbol))
                                         {
-                                            if (dict_underlying_sub_count[temp] > 0)
+                                            if (dict_underlying_sub_count[underlyingSymbol] > 0)
                                             {
-                                                dict_underlying_sub_count[temp]--;
+                                                dict_underlying_sub_count[underlyingSymbol]--;
                                             }
-                                            if (dict_underlying_sub_count[temp] == 0)
+                                            if (dict_underlying_sub_count[underlyingSymbol] == 0)
                                             {
-                                                QuoteAPI.UnSubSymbolEx(temp, view.GetHashCode().ToString());
+                                                QuoteAPI.UnSubSymbolEx(underlyingSymbol, view.GetHashCode().ToString());
                                             }
                                         }
                                     }

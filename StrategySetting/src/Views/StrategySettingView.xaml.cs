@@ -104,14 +104,14 @@ namespace StrategySetting.Views
         }
         private void btn_newStrategy_Click(object sender, RoutedEventArgs e)
         {
-            var e2 = new OpenAddNewTabWidgetEventPlatformArgs(this, channel);
-            e2.SetChannel(EventPlatformChannelEnum.EventPlatformChannel_StrategySetting);
-            e2.Args = MenuGroupItems.Group_Strategy;
-            e2.IsTopmost = true;
-            e2.From = mdiWindow;
+            var openArgs = new OpenAddNewTabWidgetEventPlatformArgs(this, channel);
+            openArgs.SetChannel(EventPlatformChannelEnum.EventPlatformChannel_StrategySetting);
+            openArgs.Args = MenuGroupItems.Group_Strategy;
+            openArgs.IsTopmost = true;
+            openArgs.From = mdiWindow;
             // Mode "1" with no StrategyGuid opens the editor for a new strategy.
-            e2.Param = new JObject { ["StrategyMode"] = "1" }.ToString(Formatting.None);
-            eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.EventPlatformChannel_StrategySetting).Publish(e2);
+            openArgs.Param = new JObject { ["StrategyMode"] = "1" }.ToString(Formatting.None);
+            eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.EventPlatformChannel_StrategySetting).Publish(openArgs);
         }
 
 
@@ -173,10 +173,10 @@ namespace StrategySetting.Views
                     {
                         if (e is AddNewTabEventPlatformArgs)
                         {
-                            var e2 = e as AddNewTabEventPlatformArgs;
-                            if (e2 != null)
+                            var tabArgs = e as AddNewTabEventPlatformArgs;
+                            if (tabArgs != null)
                             {
-                                JObject args = JsonConvert.DeserializeObject(e2.Args.ToString()) as JObject;
+                                JObject args = JsonConvert.DeserializeObject(tabArgs.Args.ToString()) as JObject;
                                 // Only arguments that carry a StrategyGuid are handled. The
                                 // strategy is reloaded, its history name is updated, and its new
                                 // name is broadcast.
@@ -487,11 +487,11 @@ namespace StrategySetting.Views
                 var item = btn.Tag as StrategyItem;
                 if (item != null)
                 {
-                    var e2 = new OpenAddNewTabWidgetEventPlatformArgs(this, channel);
-                    e2.SetChannel(EventPlatformChannelEnum.EventPlatformChannel_StrategySetting);
-                    e2.Args = MenuGroupItems.Group_Strategy;
-                    e2.IsTopmost = true;
-                    e2.From = mdiWindow;
+                    var openArgs = new OpenAddNewTabWidgetEventPlatformArgs(this, channel);
+                    openArgs.SetChannel(EventPlatformChannelEnum.EventPlatformChannel_StrategySetting);
+                    openArgs.Args = MenuGroupItems.Group_Strategy;
+                    openArgs.IsTopmost = true;
+                    openArgs.From = mdiWindow;
                     // The editor gets the current legs as "symbol,qty" pairs joined by ';'.
                     JObject jobj = new JObject { ["StrategyMode"] = "1", ["StrategyGuid"] = item.Guid };
                     List<string> symbolqty = new List<string>();
@@ -500,8 +500,8 @@ namespace StrategySetting.Views
                         symbolqty.Add($"{SymbolName},{item.dict_SymbolQty[SymbolName]}");
                     }
                     jobj["StrategySymbolQty"] = string.Join(";", symbolqty);
-                    e2.Param = jobj.ToString(Formatting.None);
-                    eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.EventPlatformChannel_StrategySetting).Publish(e2);
+                    openArgs.Param = jobj.ToString(Formatting.None);
+                    eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.EventPlatformChannel_StrategySetting).Publish(openArgs);
                 }
             }
         }
@@ -1386,9 +1386,9 @@ namespace StrategySetting.Views
                         for (int i = 0; i < guids.Length; i++)
                         {
                             var item = guids[i];
-                            foreach (var temp in viewModel.strategyItems)
+                            foreach (var strategy in viewModel.strategyItems)
                             {
-                                if (temp.Guid == item)
+                                if (strategy.Guid == item)
                                 {
                                     existGuids.Add(item);
                                     break;
@@ -1403,11 +1403,11 @@ namespace StrategySetting.Views
                         for (int i = 0; i < existGuids.Count; i++)
                         {
                             StrategyItem item = null;
-                            foreach (var temp in viewModel.strategyItems)
+                            foreach (var strategy in viewModel.strategyItems)
                             {
-                                if (temp.Guid == existGuids[i])
+                                if (strategy.Guid == existGuids[i])
                                 {
-                                    item = temp;
+                                    item = strategy;
                                     break;
                                 }
                             }
