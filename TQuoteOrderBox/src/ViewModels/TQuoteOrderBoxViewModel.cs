@@ -1002,9 +1002,9 @@ namespace TQuoteOrderBox.ViewModels
                                 o.Symbol = dict_strike_symbol[x];
                                 // PointValue is parsed as an int. A fractional or missing value
                                 // leaves the OptionData default.
-                                if (int.TryParse(TCoreAPI.Util.GetSingleInstrumentInfo("6", o.Symbol), out var j))
+                                if (int.TryParse(TCoreAPI.Util.GetSingleInstrumentInfo("6", o.Symbol), out var callPointValue))
                                 {
-                                    o.PointValue = j;
+                                    o.PointValue = callPointValue;
                                 };
                                 this.dict_symbol_data[o.Symbol] = o;
                                 this.dict_optionDataC[x] = o;
@@ -1012,9 +1012,9 @@ namespace TQuoteOrderBox.ViewModels
                                 var po = new OptionData(this);
                                 po.Price = x;
                                 po.Symbol = dict_strike_symbol[x].Replace(".C.", ".P.");
-                                if (int.TryParse(TCoreAPI.Util.GetSingleInstrumentInfo("6", po.Symbol), out var j2))
+                                if (int.TryParse(TCoreAPI.Util.GetSingleInstrumentInfo("6", po.Symbol), out var putPointValue))
                                 {
-                                    po.PointValue = j2;
+                                    po.PointValue = putPointValue;
                                 };
                                 this.dict_symbol_data[po.Symbol] = po;
                                 this.dict_optionDataP[x] = po;
@@ -1090,29 +1090,29 @@ namespace TQuoteOrderBox.ViewModels
                                         var entries = this.view.m_SymbolList.Split(',');
                                         foreach (var x in entries)
                                         {
-                                            var temp = x.Split('|');
-                                            var symbol = temp[0];
-                                            var side_str = temp.Length > 1 ? temp[1] : "";
+                                            var fields = x.Split('|');
+                                            var symbol = fields[0];
+                                            var side_str = fields.Length > 1 ? fields[1] : "";
                                             int side = 1;
-                                            if (Int32.TryParse(side_str, out var t10))
+                                            if (Int32.TryParse(side_str, out var parsedSide))
                                             {
-                                                side = t10;
+                                                side = parsedSide;
                                             }
-                                            var OrderTypeTag = temp.Length > 2 ? temp[2] : "";
-                                            var TimeInForceTag = temp.Length > 3 ? temp[3] : "";
-                                            var letQty_str = temp.Length > 4 ? temp[4] : "";
+                                            var OrderTypeTag = fields.Length > 2 ? fields[2] : "";
+                                            var TimeInForceTag = fields.Length > 3 ? fields[3] : "";
+                                            var letQty_str = fields.Length > 4 ? fields[4] : "";
                                             int letQty = 1;
-                                            if (Int32.TryParse(letQty_str, out var t11))
+                                            if (Int32.TryParse(letQty_str, out var parsedQty))
                                             {
-                                                letQty = t11;
+                                                letQty = parsedQty;
                                             }
-                                            var letPosQty_str = temp.Length > 5 ? temp[5] : "";
+                                            var letPosQty_str = fields.Length > 5 ? fields[5] : "";
                                             int letPosQty = 0;
-                                            if (Int32.TryParse(letPosQty_str, out var t12))
+                                            if (Int32.TryParse(letPosQty_str, out var parsedPosQty))
                                             {
-                                                letPosQty = t12;
+                                                letPosQty = parsedPosQty;
                                             }
-                                            var IsSelected_Str = temp.Length > 6 ? temp[6] : "";
+                                            var IsSelected_Str = fields.Length > 6 ? fields[6] : "";
                                             var IsSelected = true;
                                             if (IsSelected_Str == "0")
                                             {

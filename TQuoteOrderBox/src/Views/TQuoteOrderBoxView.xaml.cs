@@ -879,16 +879,16 @@ namespace TQuoteOrderBox.Views
                                     {
                                         for (int i = 0; i < args2.Count; i++)
                                         {
-                                            var temp = args2[i];
-                                            ClassTypeInfo classTypeInfo = temp.Item1;
-                                            string month = temp.Item2;
+                                            var classAndMonth = args2[i];
+                                            ClassTypeInfo classTypeInfo = classAndMonth.Item1;
+                                            string month = classAndMonth.Item2;
                                             if (i == 0)
                                             {
-                                                this.mdiWindow.AddTab(temp, classTypeInfo.Name + " " + month.Substring(2), false);
+                                                this.mdiWindow.AddTab(classAndMonth, classTypeInfo.Name + " " + month.Substring(2), false);
                                             }
                                             else
                                             {
-                                                this.mdiWindow.AddTab(temp, classTypeInfo.Name + " " + month.Substring(2), false);
+                                                this.mdiWindow.AddTab(classAndMonth, classTypeInfo.Name + " " + month.Substring(2), false);
                                             }
                                         }
                                     }
@@ -920,18 +920,18 @@ namespace TQuoteOrderBox.Views
                                     {
                                         for (int i = 0; i < args2.Count; i++)
                                         {
-                                            var temp = args2[i];
-                                            ClassTypeInfo classTypeInfo = temp.Item1;
-                                            string month = temp.Item2;
+                                            var classAndMonth = args2[i];
+                                            ClassTypeInfo classTypeInfo = classAndMonth.Item1;
+                                            string month = classAndMonth.Item2;
                                             if (i == 0)
                                             {
-                                                this.viewModel.SelectedClassType = temp.Item1;
+                                                this.viewModel.SelectedClassType = classAndMonth.Item1;
                                                 this.m_month = month;
                                                 this.viewModel.GetMonthList();
                                             }
                                             else
                                             {
-                                                this.mdiWindow.AddTab(temp, classTypeInfo.Name + " " + month.Substring(2), false);
+                                                this.mdiWindow.AddTab(classAndMonth, classTypeInfo.Name + " " + month.Substring(2), false);
                                             }
                                         }
                                     }
