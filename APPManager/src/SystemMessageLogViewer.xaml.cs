@@ -642,30 +642,30 @@ namespace APPManager
                     // the lookup throws, the main window icon is used below.
                     if (Common.version_type == Common.VersionType.EvviViaOEM && !Common.IsM2)
                     {
-                        foreach (var w1 in AppList.self.stackPanel1.Children)
+                        foreach (var child in AppList.self.stackPanel1.Children)
                         {
-                            AppListItem temp1 = w1 as AppListItem;
+                            AppListItem appItem = child as AppListItem;
 
-                            if (temp1 != null)
+                            if (appItem != null)
                             {
-                                if (temp1.appId == appid && temp1.image.Source != null)
+                                if (appItem.appId == appid && appItem.image.Source != null)
                                 {
-                                    msg_item.image.Source = temp1.image.Source;
+                                    msg_item.image.Source = appItem.image.Source;
                                     get_image = true;
                                     break;
                                 }
                             }
                         }
 
-                        foreach (var w1 in AppList.self.stackPanel2.Children)
+                        foreach (var child in AppList.self.stackPanel2.Children)
                         {
-                            AppListItem temp1 = w1 as AppListItem;
+                            AppListItem appItem = child as AppListItem;
 
-                            if (temp1 != null)
+                            if (appItem != null)
                             {
-                                if (temp1.appId == appid && temp1.image.Source != null)
+                                if (appItem.appId == appid && appItem.image.Source != null)
                                 {
-                                    msg_item.image.Source = temp1.image.Source;
+                                    msg_item.image.Source = appItem.image.Source;
                                     get_image = true;
                                     break;
                                 }
@@ -676,11 +676,11 @@ namespace APPManager
                     {
                         // This cast in the foreach throws if the panel holds any other kind of
                         // child. The catch below then falls back to the default icon.
-                        foreach (AppListItemSmall temp1 in AppManagement.self.stackPanel.Children)
+                        foreach (AppListItemSmall appItem in AppManagement.self.stackPanel.Children)
                         {
-                            if (temp1.appId == appid && temp1.image.Source != null)
+                            if (appItem.appId == appid && appItem.image.Source != null)
                             {
-                                msg_item.image.Source = temp1.image.Source;
+                                msg_item.image.Source = appItem.image.Source;
                                 get_image = true;
                                 break;
                             }
@@ -688,11 +688,11 @@ namespace APPManager
                     }
                     else if (MainContent.NewAppManager == "2" || MainContent.MainWindowPostfix == "4")
                     {
-                        foreach (AppListItemBig2 temp1 in AppList3.self.wrapPanel.Children)
+                        foreach (AppListItemBig2 appItem in AppList3.self.wrapPanel.Children)
                         {
-                            if (temp1.appId == appid && temp1.image.Source != null)
+                            if (appItem.appId == appid && appItem.image.Source != null)
                             {
-                                msg_item.image.Source = temp1.image.Source;
+                                msg_item.image.Source = appItem.image.Source;
                                 get_image = true;
                                 break;
                             }

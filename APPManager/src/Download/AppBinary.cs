@@ -575,11 +575,11 @@ namespace APPManager.Download {
                 if (e.Data != null && e.Data.Length > 0 && e.Data.IndexOf("%") >= 0)
                 {
                     //[7z] 1% 4646 - infosupport.dll
-                    string[] tmp1 = e.Data.Split('%');
-                    double v1 = 0;
-                    if (Double.TryParse(tmp1[0], out v1))
+                    string[] progressFields = e.Data.Split('%');
+                    double percent = 0;
+                    if (Double.TryParse(progressFields[0], out percent))
                     {
-                        Func.SendMessage(this, MessageType.GENERAL, v1, "UpdateUnzipProgressBarValue"+appId);
+                        Func.SendMessage(this, MessageType.GENERAL, percent, "UpdateUnzipProgressBarValue"+appId);
                     }
                 }
             }

@@ -740,11 +740,11 @@ namespace APPManager.SystemManager
                 if (!key.Contains("HOT"))
                 {
                     string key2 = key;
-                    string s2 = QuoteAPI.GetSymbolClassifications(m_param1, m_param2, product, key, "Call");
-                    if (s2 != "")
+                    string callClassifications = QuoteAPI.GetSymbolClassifications(m_param1, m_param2, product, key, "Call");
+                    if (callClassifications != "")
                     {
-                        string[] a2 = s2.Split('|');
-                        foreach (var callEntry in a2)
+                        string[] callEntries = callClassifications.Split('|');
+                        foreach (var callEntry in callEntries)
                         {
                             string[] callFields = callEntry.Split(',');
                             string key3 = callFields[0];
@@ -2163,17 +2163,17 @@ namespace APPManager.SystemManager
                     {
                         SetExtCommands(item, Days, day.ToString());
                     }
-                    decimal d2 = (decimal)doubleUpDown_rate.Value;
-                    d2 = decimal.Truncate(d2 * 100);
-                    d2 = d2 / 100;
-                    doubleUpDown_rate.Value = d2;
+                    decimal rate = (decimal)doubleUpDown_rate.Value;
+                    rate = decimal.Truncate(rate * 100);
+                    rate = rate / 100;
+                    doubleUpDown_rate.Value = rate;
                     // This uses the same percent-to-long scaling as the rate handler: 5.00 becomes
                     // 500000000. It is compared per item, so only templates whose rate differs
                     // mark the window dirty.
-                    long v2 = (long)(d2 * 10000000000 / 100);
-                    if (item.InterestRate != v2)
+                    long scaledRate = (long)(rate * 10000000000 / 100);
+                    if (item.InterestRate != scaledRate)
                     {
-                        item.InterestRate = v2;
+                        item.InterestRate = scaledRate;
                         btn_apply.IsEnabled = true;
                         btn_restore.IsEnabled = true;
                     }
@@ -2289,20 +2289,20 @@ namespace APPManager.SystemManager
                 var item = comboBox_template.SelectedItem as TemplateItem;
                 if (item != null)
                 {
-                    bool b = false;
+                    bool anyApplied = false;
                     foreach (var key in dict_month_product.Keys.ToList())
                     {
                         // The chosen template is remembered for "Apply to all".
                         selected_guid = item.Tag.ToString();
 
                         string value = dict_month_product[key];
-                        var b2 = ApplyTemplate(item.Tag.ToString(), value, false);
-                        if (b2)
+                        var applied = ApplyTemplate(item.Tag.ToString(), value, false);
+                        if (applied)
                         {
-                            b = b2;
+                            anyApplied = applied;
                         }
                     }
-                    if (b)
+                    if (anyApplied)
                     {
                         ShowApplyTemplateMessage();
                     }
@@ -2394,11 +2394,11 @@ namespace APPManager.SystemManager
                 }
                 if (bhas)
                 {
-                    DialogWindow d2 = new DialogWindow(false);
-                    d2.txtBlock1.Text = (Func.GetResource("APPM.k3039", "模板名称已存在，是否覆盖？")).ToString();
-                    d2.Owner = this;
-                    d2.ShowDialog();
-                    if (d2.DialogResult == null || d2.DialogResult == false)
+                    DialogWindow overwriteDialog = new DialogWindow(false);
+                    overwriteDialog.txtBlock1.Text = (Func.GetResource("APPM.k3039", "模板名称已存在，是否覆盖？")).ToString();
+                    overwriteDialog.Owner = this;
+                    overwriteDialog.ShowDialog();
+                    if (overwriteDialog.DialogResult == null || overwriteDialog.DialogResult == false)
                     {
                         return false;
                     }
@@ -2449,16 +2449,16 @@ namespace APPManager.SystemManager
             if (!string.IsNullOrEmpty(selected_guid))
             {
                 //全部产品                
-                bool b = false;
+                bool anyApplied = false;
                 foreach (var key in list_all_product)
                 {
-                    var b2 = ApplyTemplate(selected_guid, key, true);
-                    if (b2)
+                    var applied = ApplyTemplate(selected_guid, key, true);
+                    if (applied)
                     {
-                        b = b2;
+                        anyApplied = applied;
                     }
                 }
-                if (b)
+                if (anyApplied)
                 {
                     ShowApplyTemplateMessage();
                 }

@@ -796,11 +796,11 @@ namespace APPManager.SystemManager
                                 string[] names = result.Split('|');
                                 for (int j = 0; j < names.Length; j++)
                                 {
-                                    string[] tmp2 = names[j].Split(',');
+                                    string[] nameParts = names[j].Split(',');
                                     if (strTmp.Length > 0)
                                         strTmp += "|";
                                     // Swaps each pair, so "A,B" from the quote API becomes "B,A".
-                                    strTmp += tmp2[1] + "," + tmp2[0];
+                                    strTmp += nameParts[1] + "," + nameParts[0];
                                 }
                                 return strTmp;
                             }
