@@ -1165,7 +1165,7 @@ namespace SymbolPicker2.Views
                             putMonth.IsHot2 = month == HOT2;
                             viewModel.PutItemsSource.Add(putMonth);
 
-                            int yy = -1;
+                            int atmRowIndex = -1;
                             foreach (string strike in list_strike)
                             {
                                 OptionSymbolInfo optionSymbolInfo = null;
@@ -1201,7 +1201,7 @@ namespace SymbolPicker2.Views
                                     {
                                         if (price_val_atm == price)
                                         {
-                                            yy = callMonth.ItemsSource.IndexOf(callCell);
+                                            atmRowIndex = callMonth.ItemsSource.IndexOf(callCell);
                                             callCell.ATMType = 1;
                                             putCell.ATMType = 1;
                                         }
@@ -1210,9 +1210,9 @@ namespace SymbolPicker2.Views
                                     {
                                         if (price_val_atm == price)
                                         {
-                                            if (yy < 0)
+                                            if (atmRowIndex < 0)
                                             {
-                                                yy = callMonth.ItemsSource.IndexOf(callCell);
+                                                atmRowIndex = callMonth.ItemsSource.IndexOf(callCell);
                                             }
                                             callCell.ATMType = 2;
                                             putCell.ATMType = 2;
@@ -1220,12 +1220,12 @@ namespace SymbolPicker2.Views
                                     }
                                 }
                             }
-                            if (yy >= 0)
+                            if (atmRowIndex >= 0)
                             {
                                 // Only the first month's ATM row drives the scroll position.
                                 if (list_month.IndexOf(month) == 0)
                                 {
-                                    ScrollContent(yy);
+                                    ScrollContent(atmRowIndex);
                                 }
                             }
                         }
