@@ -162,7 +162,7 @@ namespace FlashOrderBox.DataModels
         public void SetChangePriceCursor()
         {
             //將委改委託改改改到新單
-            var tmp = TCoreAPI.Util.ReadString("FlashOrderBox", "ReplaceChangePriceToNewOrder", "0", FlashOrderBoxView.user_setting_file, "utf-8", 1024);
+            var replaceChangeWithNewOrder = TCoreAPI.Util.ReadString("FlashOrderBox", "ReplaceChangePriceToNewOrder", "0", FlashOrderBoxView.user_setting_file, "utf-8", 1024);
             // Each constructor sets only one of view and viewLite, so a row always takes just one
             // of these branches. If neither is set, the cursors and EnableDragChangePrice keep
             // their current values.
@@ -171,7 +171,7 @@ namespace FlashOrderBox.DataModels
                 // Spread rows and the "1" setting both fall back to the plain arrow. In that case
                 // EnableDragChangePrice is left as it was, though its getter still returns false
                 // while the setting is "1".
-                if (view.IsSpread || tmp == "1")
+                if (view.IsSpread || replaceChangeWithNewOrder == "1")
                 {
                     ChangePriceCursor = Cursors.Arrow;
                     ChangeBuyPriceCursor = Cursors.Arrow;
@@ -203,7 +203,7 @@ namespace FlashOrderBox.DataModels
 
                 // The lite host has no spread check, so only the setting decides the arrow cursor
                 // here. The setting is still read from FlashOrderBoxView.user_setting_file.
-                if ( tmp == "1")
+                if ( replaceChangeWithNewOrder == "1")
                 {
                     ChangePriceCursor = Cursors.Arrow;
                     ChangeBuyPriceCursor = Cursors.Arrow;
@@ -280,10 +280,10 @@ namespace FlashOrderBox.DataModels
                 // The setting is read from the user settings file on every get. A changed value
                 // takes effect on the next read, but nothing raises a notification for it. Bound
                 // controls only refresh when the setter raises EnableDragChangePrice.
-                var tmp = TCoreAPI.Util.ReadString("FlashOrderBox", "ReplaceChangePriceToNewOrder", "0", FlashOrderBoxView.user_setting_file, "utf-8", 1024);
+                var replaceChangeWithNewOrder = TCoreAPI.Util.ReadString("FlashOrderBox", "ReplaceChangePriceToNewOrder", "0", FlashOrderBoxView.user_setting_file, "utf-8", 1024);
                 // "1" forces false whatever was stored, so the stored flag only matters while the
                 // setting is anything else, including the default "0".
-                if (tmp == "1")
+                if (replaceChangeWithNewOrder == "1")
                 {
                     return false;
                 }

@@ -113,23 +113,23 @@ namespace FlashOrderBox.Views
                         }
                         else
                         {
-                            Dictionary<decimal, int> tmp = null;
-                            if (this.dict_oco_buy.TryGetValue(key, out tmp) == true)
+                            Dictionary<decimal, int> ocoQtyByPrice = null;
+                            if (this.dict_oco_buy.TryGetValue(key, out ocoQtyByPrice) == true)
                             {
                                 // The account key being present is not enough. The price also has
                                 // to be checked, because the inner dictionary may hold no entry
                                 // for this row.
-                                if (tmp.ContainsKey(price) == true)
+                                if (ocoQtyByPrice.ContainsKey(price) == true)
                                 {
-                                    bidQty_OCOOrder = tmp[price];
+                                    bidQty_OCOOrder = ocoQtyByPrice[price];
                                 }
                             }
 
-                            if (this.dict_oco_sell.TryGetValue(key, out tmp) == true)
+                            if (this.dict_oco_sell.TryGetValue(key, out ocoQtyByPrice) == true)
                             {
-                                if (tmp.ContainsKey(price) == true)
+                                if (ocoQtyByPrice.ContainsKey(price) == true)
                                 {
-                                    askQty_OCOOrder = tmp[price];
+                                    askQty_OCOOrder = ocoQtyByPrice[price];
                                 }
                             }
                         }
@@ -440,14 +440,14 @@ namespace FlashOrderBox.Views
                         // OCO quantities are summed on their own. They still add their prices to
                         // the merge map, but they do not change bidQty_Triggered, so an OCO-only
                         // row keeps an empty Buy cell and shows only the OCO colour.
-                        Dictionary<decimal, int> tmp = null;
-                        if (this.dict_oco_buy.TryGetValue(key, out tmp) == true)
+                        Dictionary<decimal, int> ocoQtyByPrice = null;
+                        if (this.dict_oco_buy.TryGetValue(key, out ocoQtyByPrice) == true)
                         {
-                            foreach (decimal p in tmp.Keys.ToList())
+                            foreach (decimal p in ocoQtyByPrice.Keys.ToList())
                             {
                                 if (price_tick <= p && p < preInfPrice)
                                 {
-                                    int bidQty = tmp[p];
+                                    int bidQty = ocoQtyByPrice[p];
                                     bidQty_OCOOrder += bidQty;
                                     if (dict_bid_merge_price.ContainsKey(price) == false)
                                     {
@@ -518,13 +518,13 @@ namespace FlashOrderBox.Views
 
                         // The same account key is used for the sell OCO map. Asks merge downward,
                         // matching the ask range above.
-                        if (this.dict_oco_sell.TryGetValue(key, out tmp) == true)
+                        if (this.dict_oco_sell.TryGetValue(key, out ocoQtyByPrice) == true)
                         {
-                            foreach (decimal p in tmp.Keys.ToList())
+                            foreach (decimal p in ocoQtyByPrice.Keys.ToList())
                             {
                                 if (price_tick >= p && p > nextInfPrice)
                                 {
-                                    int askQty = tmp[p];
+                                    int askQty = ocoQtyByPrice[p];
                                     askQty_OCOOrder += askQty;
                                     if (dict_ask_merge_price.ContainsKey(price) == false)
                                     {

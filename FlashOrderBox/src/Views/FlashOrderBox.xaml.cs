@@ -756,36 +756,36 @@ namespace FlashOrderBox.Views
                                         // OPG, GIS, TFXQ. With no entry, the copied value is kept.
                                         if (dict_orderTypeMatrix_synthetic.ContainsKey("STOP"))
                                         {
-                                            List<string> tmp = dict_orderTypeMatrix_synthetic["STOP"];
-                                            if (tmp.Contains("ROD"))
+                                            List<string> stopTifs = dict_orderTypeMatrix_synthetic["STOP"];
+                                            if (stopTifs.Contains("ROD"))
                                             {
                                                 order2.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.ROD;
                                             }
-                                            else if (tmp.Contains("IOC"))
+                                            else if (stopTifs.Contains("IOC"))
                                             {
                                                 order2.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.IOC;
                                             }
-                                            else if (tmp.Contains("FOK"))
+                                            else if (stopTifs.Contains("FOK"))
                                             {
                                                 order2.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.FOK;
                                             }
-                                            else if (tmp.Contains("GTC"))
+                                            else if (stopTifs.Contains("GTC"))
                                             {
                                                 order2.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GTC;
                                             }
-                                            else if (tmp.Contains("GTD"))
+                                            else if (stopTifs.Contains("GTD"))
                                             {
                                                 order2.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GTD;
                                             }
-                                            else if (tmp.Contains("OPG"))
+                                            else if (stopTifs.Contains("OPG"))
                                             {
                                                 order2.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.OPG;
                                             }
-                                            else if (tmp.Contains("GIS"))
+                                            else if (stopTifs.Contains("GIS"))
                                             {
                                                 order2.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GIS;
                                             }
-                                            else if (tmp.Contains("TFXQ"))
+                                            else if (stopTifs.Contains("TFXQ"))
                                             {
                                                 order2.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.TFXQ;
                                             }
@@ -863,36 +863,36 @@ namespace FlashOrderBox.Views
                                         order2.TrailingAmount = viewModel.ATM_TrackStep;
                                         if (dict_orderTypeMatrix_synthetic.ContainsKey("TSTOP"))
                                         {
-                                            List<string> tmp = dict_orderTypeMatrix_synthetic["TSTOP"];
-                                            if (tmp.Contains("ROD"))
+                                            List<string> trailingStopTifs = dict_orderTypeMatrix_synthetic["TSTOP"];
+                                            if (trailingStopTifs.Contains("ROD"))
                                             {
                                                 order2.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.ROD;
                                             }
-                                            else if (tmp.Contains("IOC"))
+                                            else if (trailingStopTifs.Contains("IOC"))
                                             {
                                                 order2.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.IOC;
                                             }
-                                            else if (tmp.Contains("FOK"))
+                                            else if (trailingStopTifs.Contains("FOK"))
                                             {
                                                 order2.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.FOK;
                                             }
-                                            else if (tmp.Contains("GTC"))
+                                            else if (trailingStopTifs.Contains("GTC"))
                                             {
                                                 order2.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GTC;
                                             }
-                                            else if (tmp.Contains("GTD"))
+                                            else if (trailingStopTifs.Contains("GTD"))
                                             {
                                                 order2.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GTD;
                                             }
-                                            else if (tmp.Contains("OPG"))
+                                            else if (trailingStopTifs.Contains("OPG"))
                                             {
                                                 order2.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.OPG;
                                             }
-                                            else if (tmp.Contains("GIS"))
+                                            else if (trailingStopTifs.Contains("GIS"))
                                             {
                                                 order2.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GIS;
                                             }
-                                            else if (tmp.Contains("TFXQ"))
+                                            else if (trailingStopTifs.Contains("TFXQ"))
                                             {
                                                 order2.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.TFXQ;
                                             }
