@@ -1058,8 +1058,7 @@ namespace DeltaSpiritLevel.Views
                         OrderConfirmWindow orderConfirmWindow = new OrderConfirmWindow(this);
                         orderConfirmWindow.ShowDialog();
                         bool? dialogResult = orderConfirmWindow.DialogResult;
-                        bool isCanceled = dialogResult != true;
-                        if (isCanceled)
+                        if (dialogResult != true)
                         {
                             return;
                         }
@@ -2153,8 +2152,7 @@ namespace DeltaSpiritLevel.Views
                             string section = "OptionChains";
                             string key = "ShowSetPRIADJ";
                             string value;
-                            bool showSetPRIADJ = this.viewModel.ShowSetPRIADJ;
-                            if (showSetPRIADJ)
+                            if (this.viewModel.ShowSetPRIADJ)
                             {
                                 value = "1";
                             }
@@ -2175,8 +2173,7 @@ namespace DeltaSpiritLevel.Views
                     }
                     else
                     {
-                        bool isChecked = menuItem.IsChecked;
-                        if (isChecked)
+                        if (menuItem.IsChecked)
                         {
                             Util.WriteString("DeltaSpiritLevel", "ShowOrderConfirmWindow", "1", this.m_strFile, "utf-8");
                         }
