@@ -129,7 +129,7 @@ namespace PositionTracker
 		private static bool isopen = false;
 
 		/// <summary>
-		/// Rows are built in parallel with the grid items; list[k] holds the CSV line for
+		/// Rows are built in parallel with the grid items; rows[k] holds the CSV line for
 		/// dataGrid.Items[k], and rows left empty are never written.
 		/// </summary>
 		public static void ExportCsv(DataGrid dataGrid, string name)
