@@ -539,17 +539,17 @@ namespace WPF.MDI
                                 // widget's. Unlocked: the widget's account is tried first.
                                 if (IsLockAccount)
                                 {
-                                    string tmp;
+                                    string savedAccountKey;
                                     // The saved value is a BrokerId-AccountId key, compared with
                                     // the entry's account built the same way.
-                                    if (!select_matched && dict_mdi_account.TryGetValue(this.GetHashCode(), out tmp))
+                                    if (!select_matched && dict_mdi_account.TryGetValue(this.GetHashCode(), out savedAccountKey))
                                     {
                                         foreach (ComboBoxItem item in comboBox_account.Items)
                                         {
                                             if (item.Tag != null && item.Visibility == Visibility.Visible)
                                             {
                                                 TradingAccount tradingAccount = item.Tag as TradingAccount;
-                                                if (tradingAccount != null && tradingAccount.BrokerId + "-" + tradingAccount.AccountId == tmp)
+                                                if (tradingAccount != null && tradingAccount.BrokerId + "-" + tradingAccount.AccountId == savedAccountKey)
                                                 {
                                                     select_matched = true;
                                                     comboBox_account.SelectedItem = item;
@@ -563,14 +563,14 @@ namespace WPF.MDI
 
                                     // m_fromWidget may be null; then only this window's saved
                                     // account is tried.
-                                    if (!select_matched && m_fromWidget != null && dict_widget_account.TryGetValue(m_fromWidget.GetHashCode(), out tmp))
+                                    if (!select_matched && m_fromWidget != null && dict_widget_account.TryGetValue(m_fromWidget.GetHashCode(), out savedAccountKey))
                                     {
                                         foreach (ComboBoxItem item in comboBox_account.Items)
                                         {
                                             if (item.Tag != null && item.Visibility == Visibility.Visible)
                                             {
                                                 TradingAccount tradingAccount = item.Tag as TradingAccount;
-                                                if (tradingAccount != null && tradingAccount.BrokerId + "-" + tradingAccount.AccountId == tmp)
+                                                if (tradingAccount != null && tradingAccount.BrokerId + "-" + tradingAccount.AccountId == savedAccountKey)
                                                 {
                                                     select_matched = true;
                                                     comboBox_account.SelectedItem = item;
@@ -585,17 +585,17 @@ namespace WPF.MDI
                                 }
                                 else
                                 {
-                                    string tmp;
+                                    string savedAccountKey;
                                     // Same lookup as above, tried first because the account is not
                                     // locked.
-                                    if (!select_matched && m_fromWidget != null && dict_widget_account.TryGetValue(m_fromWidget.GetHashCode(), out tmp))
+                                    if (!select_matched && m_fromWidget != null && dict_widget_account.TryGetValue(m_fromWidget.GetHashCode(), out savedAccountKey))
                                     {
                                         foreach (ComboBoxItem item in comboBox_account.Items)
                                         {
                                             if (item.Tag != null && item.Visibility == Visibility.Visible)
                                             {
                                                 TradingAccount tradingAccount = item.Tag as TradingAccount;
-                                                if (tradingAccount != null && tradingAccount.BrokerId + "-" + tradingAccount.AccountId == tmp)
+                                                if (tradingAccount != null && tradingAccount.BrokerId + "-" + tradingAccount.AccountId == savedAccountKey)
                                                 {
                                                     select_matched = true;
                                                     comboBox_account.SelectedItem = item;
@@ -606,14 +606,14 @@ namespace WPF.MDI
                                         }
 
                                     }
-                                    if (!select_matched && dict_mdi_account.TryGetValue(this.GetHashCode(), out tmp))
+                                    if (!select_matched && dict_mdi_account.TryGetValue(this.GetHashCode(), out savedAccountKey))
                                     {
                                         foreach (ComboBoxItem item in comboBox_account.Items)
                                         {
                                             if (item.Tag != null && item.Visibility == Visibility.Visible)
                                             {
                                                 TradingAccount tradingAccount = item.Tag as TradingAccount;
-                                                if (tradingAccount != null && tradingAccount.BrokerId + "-" + tradingAccount.AccountId == tmp)
+                                                if (tradingAccount != null && tradingAccount.BrokerId + "-" + tradingAccount.AccountId == savedAccountKey)
                                                 {
                                                     select_matched = true;
                                                     comboBox_account.SelectedItem = item;
