@@ -115,7 +115,7 @@ namespace APPManager.SystemManager
                         // including the *_Enable keys themselves, are dropped by the default case,
                         // so each enable flag only affects the value key it belongs to.
                         TradeAlertItem item = TradeAccount.self.NewTradeAlertItem(account, product);
-                        item.Action = 1;
+                        item.Action = (int)Define.ACTION.LAST_OR_INSERT;
                         item.UserKey = key;
 
                         int value = 0;
@@ -314,7 +314,7 @@ namespace APPManager.SystemManager
                         // Each key is matched a second time against the order-security keys, so
                         // one key can produce at most one alert item and one security item.
                         OrderSecurityItem securityItem = Setting.NewOrderSecurityItem(account, product);
-                        securityItem.Action = 1;
+                        securityItem.Action = (int)Define.ACTION.LAST_OR_INSERT;
                         securityItem.UserKey = key;
 
                         // value is parsed again from the same key. svalue is cleared because no

@@ -525,7 +525,7 @@ namespace APPManager.SystemManager
                                 {
                                     // Action 3 items are kept in the core but never enter the
                                     // dictionary, and they are not checked for duplicates.
-                                    if (item.Action != 3)
+                                    if (item.Action != (int)Define.ACTION.DELETE)
                                     {
                                         // Gets or creates the list for this account. The write
                                         // back only matters for a new account.

@@ -63,7 +63,7 @@ namespace APPManager.SystemManager
                     {
                         // Action 3 marks an item as deleted. Such items stay in the list as
                         // tombstones, and every scan must skip them.
-                        if (alertItem.Action == 3)
+                        if (alertItem.Action == (int)Define.ACTION.DELETE)
                         {
                             continue;
                         }
@@ -745,7 +745,7 @@ namespace APPManager.SystemManager
                 {
                     foreach (OrderSecurityItem item in Setting.dict_orderSecurityItem[broker_acc])
                     {
-                        if (item.Action == 3)
+                        if (item.Action == (int)Define.ACTION.DELETE)
                         {
                             continue;
                         }
@@ -925,7 +925,7 @@ namespace APPManager.SystemManager
                     dict_tradeAlertSymbolList[item.Account].Add(item.Symbol);
                 }
 
-                item.Action = 1;
+                item.Action = (int)Define.ACTION.LAST_OR_INSERT;
                 if (MainContent.TradeAdvAPI != null)
                 {
                     // Existing service items with the same account, symbol and UserKey are deleted
@@ -975,7 +975,7 @@ namespace APPManager.SystemManager
                     {
                         var orderSecurity = Common.Get_TCTradeAdvAPILib_OrderSecurityItem();
                         MainContent.TradeAdvAPI.GetOrderSecurity(account, symbol, i, orderSecurity);
-                        if (orderSecurity.Action == 3) continue;
+                        if (orderSecurity.Action == (int)Define.ACTION.DELETE) continue;
                         if (orderSecurity.UserKey == userkey)
                         {
                             // The id index entry is removed before the delete is sent, so it is
@@ -1017,7 +1017,7 @@ namespace APPManager.SystemManager
                     {
                         var TradeAlert = Common.Get_TCTradeAccountAPILib_TradeAlertItem();
                         MainContent.TradeAccountAPI.GetTradeAlert(account, symbol, i, TradeAlert);
-                        if (TradeAlert.Action == 3) continue;
+                        if (TradeAlert.Action == (int)Define.ACTION.DELETE) continue;
                         if (TradeAlert.UserKey == userkey)
                         {
                             dict_tradeAlertID.Remove(TradeAlert.AlertID);
@@ -1087,7 +1087,7 @@ namespace APPManager.SystemManager
         {
             try
             {
-                item.Action = 3;
+                item.Action = (int)Define.ACTION.DELETE;
 
                 if (Setting.dict_orderSecurityItem.ContainsKey(item.Account))
                 {
@@ -1097,7 +1097,7 @@ namespace APPManager.SystemManager
                         // have no AlertID may match one another here.
                         if (t1.AlertID == item.AlertID)
                         {
-                            t1.Action = 3;
+                            t1.Action = (int)Define.ACTION.DELETE;
                         }
                     }
                 }
@@ -1140,7 +1140,7 @@ namespace APPManager.SystemManager
         {
             try
             {
-                item.Action = 1;
+                item.Action = (int)Define.ACTION.LAST_OR_INSERT;
 
                 if (MainContent.TradeAccountAPI != null)
                 {

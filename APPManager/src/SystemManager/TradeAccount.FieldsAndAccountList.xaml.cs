@@ -122,7 +122,7 @@ namespace APPManager.SystemManager
                 // Local state changes before the API check. The per-account entries are marked
                 // with 3 and the ID entry is removed even when TradeAccountAPI is null and nothing
                 // is sent.
-                item.Action = 3;
+                item.Action = (int)Define.ACTION.DELETE;
 
                 if (dict_tradeAlertItem.ContainsKey(item.Account)) {
                     // Entries stay in the per-account list and are only marked. Every entry with
@@ -131,7 +131,7 @@ namespace APPManager.SystemManager
                     {
                         if (tradeItem.AlertID == item.AlertID)
                         {
-                            tradeItem.Action = 3;
+                            tradeItem.Action = (int)Define.ACTION.DELETE;
                         }
                     }
                 }
