@@ -342,10 +342,10 @@ namespace SymbolSearch.Views
                 eString.SetChannel(EventPlatformChannelEnum.SymbolPicker);
 
 
-                var test = SymbolSearchModule.QuoteService.GetSymbolClassifications("SYMSELECT", "", "", "", "");
+                var symSelectClassifications = SymbolSearchModule.QuoteService.GetSymbolClassifications("SYMSELECT", "", "", "", "");
                 // An empty result from the "SYMSELECT" classification query picks the plain symbol
                 // picker; any other result picks the strategy search menu.
-                if (string.IsNullOrEmpty(test))
+                if (string.IsNullOrEmpty(symSelectClassifications))
                 {
                     eString.Args = MenuGroupItems.SelectSymbolPicker;
                 }
@@ -497,17 +497,17 @@ namespace SymbolSearch.Views
                     // History is kept in the INI file as a comma-separated symbol list. Example:
                     // "A,,B" splits to three entries, and the empty middle one is skipped.
                     var lst = Util.ReadString("SymbolSearch", "HistorySymbol", "", user_setting_file).Split(',').ToList();
-                    foreach (string aa in lst.ToList())
+                    foreach (string historySymbol in lst.ToList())
                     {
-                        if (!string.IsNullOrEmpty(aa))
+                        if (!string.IsNullOrEmpty(historySymbol))
                         {
-                            SymbolInfoBase sib = SymbolSearchModule.SymbolInfoService.GetSymbolInfo(aa);
+                            SymbolInfoBase sib = SymbolSearchModule.SymbolInfoService.GetSymbolInfo(historySymbol);
                             if (sib == null || string.IsNullOrEmpty(sib.SymbolName))
                             {
                                 // Symbols that no longer resolve are removed and the file is
                                 // rewritten at once. The loop walks a copy, so removing from lst
                                 // is allowed here.
-                                lst.Remove(aa);
+                                lst.Remove(historySymbol);
                                 Util.WriteString("SymbolSearch", "HistorySymbol", string.Join(",", lst), user_setting_file);
                             }
                             else
@@ -633,10 +633,10 @@ namespace SymbolSearch.Views
                     string[] symbolParts = viewModel.SelectedSymbolInfo.Symbol.Split('.');
                     if (symbolParts.Length > 4)
                     {
-                        string aa = symbolParts[4];
+                        string monthPart = symbolParts[4];
                         // HOT and HOT2 symbols are resolved to their actual contract. A requested
                         // month of HOT or HOT2 becomes that contract's fifth part.
-                        if (aa == "HOT")
+                        if (monthPart == "HOT")
                         {
                             real_symbol = Util.GetInstrumentInfo(viewModel.SelectedSymbolInfo.Symbol).HotMonth;
                             if (month == "HOT" || month == "HOT2")
@@ -644,7 +644,7 @@ namespace SymbolSearch.Views
                             var symbolInfo = viewModel.symbolInfoService.GetSymbolInfo(real_symbol);
                             info = viewModel.symbolInfoService.GetClassTypeInfo(symbolInfo.ExchangeInfo.Code, symbolInfo.ClassTypeInfo.Code, symbolInfo.SymbolType.ToString());
                         }
-                        else if (aa == "HOT2")
+                        else if (monthPart == "HOT2")
                         {
                             real_symbol = Util.GetInstrumentInfo(viewModel.SelectedSymbolInfo.Symbol).HotMonth2;
                             if (month == "HOT" || month == "HOT2")
