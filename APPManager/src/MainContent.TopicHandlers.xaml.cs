@@ -769,11 +769,11 @@ namespace APPManager
                     // Everything up to and including the first "-" is stripped for display.
                     // Replace removes every occurrence of that prefix, not just the first. For
                     // example, "A123-Confirm" shows "Confirm".
-                    string[] temp55 = strParam.Split('-');
+                    string[] fields = strParam.Split('-');
 
-                    if(temp55.Length > 1)
+                    if(fields.Length > 1)
                     {
-                        message = strParam.Replace(temp55[0] + "-", "");
+                        message = strParam.Replace(fields[0] + "-", "");
                     }
                 }
 

@@ -1091,13 +1091,13 @@ namespace APPManager.SystemManager
 
                 if (Setting.dict_orderSecurityItem.ContainsKey(item.Account))
                 {
-                    foreach (OrderSecurityItem t1 in Setting.dict_orderSecurityItem[item.Account])
+                    foreach (OrderSecurityItem storedItem in Setting.dict_orderSecurityItem[item.Account])
                     {
                         // Copies are matched by AlertID. Local items that were never confirmed and
                         // have no AlertID may match one another here.
-                        if (t1.AlertID == item.AlertID)
+                        if (storedItem.AlertID == item.AlertID)
                         {
-                            t1.Action = (int)Define.ACTION.DELETE;
+                            storedItem.Action = (int)Define.ACTION.DELETE;
                         }
                     }
                 }
