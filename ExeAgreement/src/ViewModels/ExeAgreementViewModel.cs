@@ -1230,9 +1230,9 @@ namespace ExeAgreement.ViewModels
                     // STRATEGY_ID, and the name is shown in the combo.
                     for (int index = nstep; index < item.Length; index++)
                     {
-                        var t = item[index].Split(':');
-                        string id = t[0];
-                        string name = t[1];
+                        var idAndName = item[index].Split(':');
+                        string id = idAndName[0];
+                        string name = idAndName[1];
                         ComboBoxItem comboBoxItem = new ComboBoxItem();
                         comboBoxItem.Content = name;
                         comboBoxItem.Tag = id;
