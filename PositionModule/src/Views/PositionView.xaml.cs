@@ -1808,19 +1808,19 @@ namespace PositionModule.Views
                     foreach (var col in PART_DefaultPositionViewDataGrid.Columns)
                     {
                         string header = string.Empty;
-                        var t1 = col as DataGridTextColumn;
-                        DataGridTemplateColumn t2 = null;
-                        if (t1 != null) header = t1.Header?.ToString() ?? string.Empty;
+                        var textColumn = col as DataGridTextColumn;
+                        DataGridTemplateColumn templateColumn = null;
+                        if (textColumn != null) header = textColumn.Header?.ToString() ?? string.Empty;
                         else
                         {
-                            t2 = col as DataGridTemplateColumn;
-                            if (t2 != null) header = t2.Header?.ToString() ?? string.Empty;
+                            templateColumn = col as DataGridTemplateColumn;
+                            if (templateColumn != null) header = templateColumn.Header?.ToString() ?? string.Empty;
                         }
 
                         if (!string.IsNullOrEmpty(header) && map.TryGetValue(header, out var visible))
                         {
-                            if (t1 != null) t1.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
-                            else if (t2 != null) t2.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
+                            if (textColumn != null) textColumn.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
+                            else if (templateColumn != null) templateColumn.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
                         }
                     }
                 }
