@@ -439,10 +439,10 @@ namespace PositionTrans.Views
 
         private void TextBlock2_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            var e1 = new OpenWidgetEventPlatformArgs(this);            
-            e1.Args = MenuGroupItems.SpreadReport;
-            e1.SetChannel(EventPlatformChannelEnum.EventPlatformChannelEnum_WIDGET_UTILITY);
-            eventPlatformFactory.FetchEventPlatform(e1.EventPlatformChannel).Publish(e1);
+            var openReportArgs = new OpenWidgetEventPlatformArgs(this);            
+            openReportArgs.Args = MenuGroupItems.SpreadReport;
+            openReportArgs.SetChannel(EventPlatformChannelEnum.EventPlatformChannelEnum_WIDGET_UTILITY);
+            eventPlatformFactory.FetchEventPlatform(openReportArgs.EventPlatformChannel).Publish(openReportArgs);
             // Closes the dialog after asking the utility channel to open the spread report.
             dialog.DialogResult = true;
         }
