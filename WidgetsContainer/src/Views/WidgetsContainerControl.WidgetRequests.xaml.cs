@@ -286,8 +286,7 @@ namespace WidgetsContainer.Views
                 EventPlatformArgs e = obj as EventPlatformArgs;
                 if (e != null)
                 {
-                    Object o = e.Args;
-                    if (o is WPF.MDI.MdiChild child)
+                    if (e.Args is WPF.MDI.MdiChild child)
                     {
                         // Focus is tracked by hash code, and this branch runs only when a
                         // different child gets focus. The hash is stored before the highlight
@@ -554,8 +553,7 @@ namespace WidgetsContainer.Views
                 EventPlatformArgs e = obj as EventPlatformArgs;
                 if (e != null)
                 {
-                    Object o = e.Args;
-                    if (o is WPF.MDI.MdiChild mdiChild)
+                    if (e.Args is WPF.MDI.MdiChild mdiChild)
                     {
                         //note: 2024.04.01 add for 當所有明細個別關閉時, 再點x關閉視窗時, mdichild_closing會執行兩次, 所以須減訂閱再訂閱讓他始終為一次
                         mdiChild.Closing -= MdiChild_Closing;
@@ -637,8 +635,7 @@ namespace WidgetsContainer.Views
                 EventPlatformArgs e = obj as EventPlatformArgs;
                 if (e != null)
                 {
-                    Object o = e.Args;
-                    if (o is ResolveWidgetData data)
+                    if (e.Args is ResolveWidgetData data)
                     {
                         this.Dispatcher.Invoke(() =>
                         {
