@@ -429,9 +429,9 @@ namespace WidgetsContainer.Views {
         public void MenuItem_page_Click(object sender, RoutedEventArgs e) {
             MenuItem mi = sender as MenuItem;
             if (mi.Tag != null) {
-                string temp = mi.Tag.ToString();
-                if (System.IO.File.Exists(temp)) {
-                    string fileName = new FileInfo(temp).Name;
+                string pagePath = mi.Tag.ToString();
+                if (System.IO.File.Exists(pagePath)) {
+                    string fileName = new FileInfo(pagePath).Name;
 
                     FileInfo fi = new FileInfo(Assembly.GetEntryAssembly().Location);
                     string wsPath = fi.Directory.FullName + "\\WorkSpace\\";
@@ -601,20 +601,20 @@ namespace WidgetsContainer.Views {
 
         private void Item_recentPage_Click_from_MiniMode(object sender, RoutedEventArgs e) {
             MenuItem item = sender as MenuItem;
-            string temp = item.Tag.ToString();
+            string pageFile = item.Tag.ToString();
             if (list_silent_window_pid.Count > 0) {
-                WakeUpSilentWindow(temp);
+                WakeUpSilentWindow(pageFile);
                 return;
             }
             string guid = Guid.NewGuid().ToString("N");
 
             childGuidHashSet.Add(guid);
-            StartChildProcess(guid, temp, temp, "", 0);
+            StartChildProcess(guid, pageFile, pageFile, "", 0);
         }
 
         private void Item_recentPage_Click(object sender, RoutedEventArgs e) {
             MenuItem item = sender as MenuItem;
-            string temp = item.Tag.ToString();
+            string pageFile = item.Tag.ToString();
             string fileName = item.Header.ToString();
             // In mini mode, or when MDI children are already open, the page opens in a separate
             // process. Otherwise it replaces the layout in this window.
@@ -630,21 +630,21 @@ namespace WidgetsContainer.Views {
 
                 
                 childGuidHashSet.Add(guid);
-                StartChildProcess(guid, temp, fileName, "", 0);
+                StartChildProcess(guid, pageFile, fileName, "", 0);
             } else {
                 TCoreAPI.Logger.Debug(this, "LoadLayout.........4");
-                bool close = LoadLayout(temp, LoadLayoutType.Page);
+                bool close = LoadLayout(pageFile, LoadLayoutType.Page);
                 ShowLoadLayoutErrorMsg(close);
             }
         }
 
         private void Item_recentLayout_Click(object sender, RoutedEventArgs e) {
             MenuItem item = sender as MenuItem;
-            string temp = item.Tag.ToString();
+            string layoutName = item.Tag.ToString();
             TCoreAPI.Logger.Debug(this, "LoadLayout.........5");
             // Unlike recent pages, the result of loading a workspace is not passed to the error
             // message helper.
-            LoadLayout(temp, LoadLayoutType.Layout);
+            LoadLayout(layoutName, LoadLayoutType.Layout);
         }
     }
 }

@@ -103,10 +103,10 @@ namespace WidgetsContainer.Views
                     // the lists and positions consistent before the next queued item is read.
                     Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
                     {
-                        var aa = arg as OpenWidgetEventPlatformArgs;
-                        if (aa != null)
+                        var openArgs = arg as OpenWidgetEventPlatformArgs;
+                        if (openArgs != null)
                         {
-                            MenuGroupItems menuGroupItems = aa.Args;
+                            MenuGroupItems menuGroupItems = openArgs.Args;
                             var mcontext = menuManager.GetMenuContext(menuGroupItems);
                             if (mcontext != null && mcontext.RegionType != null)
                             {
@@ -130,7 +130,7 @@ namespace WidgetsContainer.Views
                                             // mask removed and the arguments applied.
                                             mdiChild.CloseMask(false);
 
-                                            ctr.SetOpenParameter(aa);
+                                            ctr.SetOpenParameter(openArgs);
                                         }
 
                                         // Turns a hidden, prepared box into a live one. IsPrepare
@@ -172,11 +172,11 @@ namespace WidgetsContainer.Views
                                                 // and later ones cascade from the previous one.
                                                 if (MdiChild.lastPosition.X == -1 && MdiChild.lastPosition.Y == -1)
                                                 {
-                                                    double yy = System.Windows.Forms.Cursor.Position.Y * sc;
-                                                    double xx = System.Windows.Forms.Cursor.Position.X * sc;
+                                                    double cursorY = System.Windows.Forms.Cursor.Position.Y * sc;
+                                                    double cursorX = System.Windows.Forms.Cursor.Position.X * sc;
 
-                                                    MdiChild.lastPosition.X = xx;
-                                                    MdiChild.lastPosition.Y = yy;
+                                                    MdiChild.lastPosition.X = cursorX;
+                                                    MdiChild.lastPosition.Y = cursorY;
                                                 }
                                                 mdiChild.Topmost = true;
                                                 mdiChild.SetTopmost();
@@ -298,7 +298,7 @@ namespace WidgetsContainer.Views
                                                 Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(() => {
 
 
-                                                    ctr.SetOpenParameter(aa);
+                                                    ctr.SetOpenParameter(openArgs);
                                                     
                                                     
 
@@ -385,7 +385,7 @@ namespace WidgetsContainer.Views
                                 // the wait and this callback, so the widget is created directly.
                                 if (!use_mdiChild_flashOrderBox)
                                 {
-                                    AddMdiChildToMdiContainer(mcontext, mcontext.RegionType.ToString(), aa, WindowState.Normal, from);
+                                    AddMdiChildToMdiContainer(mcontext, mcontext.RegionType.ToString(), openArgs, WindowState.Normal, from);
                                 }
                             }
 
@@ -399,10 +399,10 @@ namespace WidgetsContainer.Views
         {
             CommonLogs.Debug(this, "[OnOpenWidget] start");
 
-            OpenWidgetEventPlatformArgs aa = obj as OpenWidgetEventPlatformArgs;
-            if (aa != null)
+            OpenWidgetEventPlatformArgs openArgs = obj as OpenWidgetEventPlatformArgs;
+            if (openArgs != null)
             {
-                MenuGroupItems menuGroupItems = aa.Args;
+                MenuGroupItems menuGroupItems = openArgs.Args;
 
                 // The ini value wins. An empty value falls back to permanent data with a default
                 // of "0", and only "1" turns symbol sync on.
@@ -414,19 +414,19 @@ namespace WidgetsContainer.Views
                 }
                 if (SyncSymbol == "1")
                 {
-                    aa.SyncSymbol = true;
+                    openArgs.SyncSymbol = true;
                 }
                 else
                 {
-                    aa.SyncSymbol = false;
+                    openArgs.SyncSymbol = false;
                 }
 
                 MdiChild _from = null;
                 // The opening MdiChild is passed on only when the source really is an MdiChild;
                 // any other source gives null.
-                if (aa.From != null && aa.From is MdiChild)
+                if (openArgs.From != null && openArgs.From is MdiChild)
                 {
-                    _from = aa.From as MdiChild;
+                    _from = openArgs.From as MdiChild;
                 }
                 var mcontext = menuManager.GetMenuContext(menuGroupItems);
                 if (mcontext != null && mcontext.RegionType != null)
@@ -488,7 +488,7 @@ namespace WidgetsContainer.Views
                                         break;
                                     }
 
-                                    ctr.SetOpenParameter(aa);
+                                    ctr.SetOpenParameter(openArgs);
                                     break;
                                 }
 
@@ -540,7 +540,7 @@ namespace WidgetsContainer.Views
                                                     break;
                                                 }
 
-                                                ctr.SetOpenParameter(aa);
+                                                ctr.SetOpenParameter(openArgs);
                                                 break;
 
                                             }
@@ -594,7 +594,7 @@ namespace WidgetsContainer.Views
                             }
 
                             // 由獨立視窗中的元件開啟時，也開在獨立視窗
-                            var senderElement = aa.Sender as FrameworkElement;
+                            var senderElement = openArgs.Sender as FrameworkElement;
                             if (senderElement != null)
                             {
                                 Window ownerWindow = Window.GetWindow(senderElement);
@@ -627,7 +627,7 @@ namespace WidgetsContainer.Views
                     }
                     else
                     {
-                        AddMdiChildToMdiContainer(mcontext, mcontext.RegionType.ToString(), aa, WindowState.Normal, _from);
+                        AddMdiChildToMdiContainer(mcontext, mcontext.RegionType.ToString(), openArgs, WindowState.Normal, _from);
                     }
                     
                 }
