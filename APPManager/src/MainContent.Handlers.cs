@@ -211,7 +211,7 @@ namespace APPManager
         }
 
         /// <summary>The two legs of a "legA^legB" spread symbol, by the rule of the order service's GetSymbolAB
-        /// (023 TCoreOrderService): only when both legs are empty; the second leg takes the first's product parts.</summary>
+        /// (TCoreOrderService): only when both legs are empty; the second leg takes the first's product parts.</summary>
         public static void GetSymbolAB(string symbol, ref string symbolA, ref string symbolB)
         {
             try
