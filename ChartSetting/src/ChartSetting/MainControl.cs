@@ -585,26 +585,26 @@ namespace ChartSetting
                 var arry = symbol.Split('.');
                 if(arry.Length>3)
                 {
-                    string tmp = arry[0] + "." + arry[1] + "." + arry[2]+"."+ arry[3];
-                    if(dic_product.ContainsKey(tmp))
+                    string productKey = arry[0] + "." + arry[1] + "." + arry[2]+"."+ arry[3];
+                    if(dic_product.ContainsKey(productKey))
                     {
-                        str = dic_product[tmp];
+                        str = dic_product[productKey];
                     }
                     else
                     {
-                        tmp = arry[0] + "." + arry[1] + "." + arry[2];
-                        if (dic_product.ContainsKey(tmp))
+                        productKey = arry[0] + "." + arry[1] + "." + arry[2];
+                        if (dic_product.ContainsKey(productKey))
                         {
-                            str = dic_product[tmp];
+                            str = dic_product[productKey];
                         }
                     }
                 }
                 else if (arry.Length > 2)
                 {
-                    string tmp = arry[0] + "." + arry[1] + "." + arry[2];
-                    if (dic_product.ContainsKey(tmp))
+                    string productKey = arry[0] + "." + arry[1] + "." + arry[2];
+                    if (dic_product.ContainsKey(productKey))
                     {
-                        str = dic_product[tmp];
+                        str = dic_product[productKey];
                     }
 
                 }
