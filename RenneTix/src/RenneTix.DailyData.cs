@@ -271,13 +271,13 @@ namespace RenneTix
                         {
                             dIV = dIV * 100;
                         }
-                        strIV = IVConvertToDisplay(1, iv, (int)frac_IV, 0);
+                        strIV = IVConvertToDisplay(1, iv, frac_IV, 0);
                         dOutIV = (ivOut == long.MinValue ? 0 : ((decimal)ivOut / 10000000000));
                         if (_gobalSetting.IVDisplayType == 0)
                         {
                             dOutIV = dOutIV * 100;
                         }
-                        strOutIV = IVConvertToDisplay(1, ivOut, (int)frac_IV, 0);
+                        strOutIV = IVConvertToDisplay(1, ivOut, frac_IV, 0);
                         retItem.CloseString = TCoreConvertToDisplay(tmpItem.Symbol, itemTmp.Close);
                         retItem.Symbol = tmpItem.Symbol;
                         retItem.Close = itemTmp.Close;
@@ -294,10 +294,10 @@ namespace RenneTix
                         long civ10d = itemTmp.GetOptValue("10DCIV");
                         long piv10d = itemTmp.GetOptValue("10DPIV");
 
-                        string strCiv25d = IVConvertToDisplay(1, civ25d, (int)frac_IV, 0);
-                        string strPiv25d = IVConvertToDisplay(1, piv25d, (int)frac_IV, 0);
-                        string strCiv10d = IVConvertToDisplay(1, civ10d, (int)frac_IV, 0);
-                        string strPiv10d = IVConvertToDisplay(1, piv10d, (int)frac_IV, 0);
+                        string strCiv25d = IVConvertToDisplay(1, civ25d, frac_IV, 0);
+                        string strPiv25d = IVConvertToDisplay(1, piv25d, frac_IV, 0);
+                        string strCiv10d = IVConvertToDisplay(1, civ10d, frac_IV, 0);
+                        string strPiv10d = IVConvertToDisplay(1, piv10d, frac_IV, 0);
                         retItem.CIV25D = civ25d;
                         retItem.PIV25D = piv25d;
                         retItem.CIV10D = civ10d;
@@ -316,9 +316,9 @@ namespace RenneTix
                         retItem.BIV = biv;
                         retItem.SIV = siv;
 
-                        retItem.MIVString = IVConvertToDisplay(1, miv, (int)frac_IV, 0);
-                        retItem.BIVString = IVConvertToDisplay(1, biv, (int)frac_IV, 0);
-                        retItem.SIVString = IVConvertToDisplay(1, siv, (int)frac_IV, 0);
+                        retItem.MIVString = IVConvertToDisplay(1, miv, frac_IV, 0);
+                        retItem.BIVString = IVConvertToDisplay(1, biv, frac_IV, 0);
+                        retItem.SIVString = IVConvertToDisplay(1, siv, frac_IV, 0);
 
                         long criv1 = itemTmp.GetOptValue("CRIV1");
                         long criv2 = itemTmp.GetOptValue("CRIV2");
@@ -351,19 +351,19 @@ namespace RenneTix
 
 
 
-                        retItem.CRIV1String = IVConvertToDisplay(1, criv1, (int)frac_IV, 0);
-                        retItem.CRIV2String = IVConvertToDisplay(1, criv2, (int)frac_IV, 0);
+                        retItem.CRIV1String = IVConvertToDisplay(1, criv1, frac_IV, 0);
+                        retItem.CRIV2String = IVConvertToDisplay(1, criv2, frac_IV, 0);
 
-                        retItem.CIIV1String = IVConvertToDisplay(1, ciiv1, (int)frac_IV, 0);
-                        retItem.CIIV2String = IVConvertToDisplay(1, ciiv2, (int)frac_IV, 0);
-                        retItem.CIIV3String = IVConvertToDisplay(1, ciiv3, (int)frac_IV, 0);
+                        retItem.CIIV1String = IVConvertToDisplay(1, ciiv1, frac_IV, 0);
+                        retItem.CIIV2String = IVConvertToDisplay(1, ciiv2, frac_IV, 0);
+                        retItem.CIIV3String = IVConvertToDisplay(1, ciiv3, frac_IV, 0);
 
-                        retItem.PRIV1String = IVConvertToDisplay(1, priv1, (int)frac_IV, 0);
-                        retItem.PRIV2String = IVConvertToDisplay(1, priv2, (int)frac_IV, 0);
+                        retItem.PRIV1String = IVConvertToDisplay(1, priv1, frac_IV, 0);
+                        retItem.PRIV2String = IVConvertToDisplay(1, priv2, frac_IV, 0);
 
-                        retItem.PIIV1String = IVConvertToDisplay(1, piiv1, (int)frac_IV, 0);
-                        retItem.PIIV2String = IVConvertToDisplay(1, piiv2, (int)frac_IV, 0);
-                        retItem.PIIV3String = IVConvertToDisplay(1, piiv3, (int)frac_IV, 0);
+                        retItem.PIIV1String = IVConvertToDisplay(1, piiv1, frac_IV, 0);
+                        retItem.PIIV2String = IVConvertToDisplay(1, piiv2, frac_IV, 0);
+                        retItem.PIIV3String = IVConvertToDisplay(1, piiv3, frac_IV, 0);
 
 
 
@@ -515,17 +515,17 @@ namespace RenneTix
                         string strCallD, strPutD, strIV, strCTR, strPTR, strRCTR, strRPTR, strFIV, str25fCiv, str25fPiv, tmp, strds25d, strdp25d, strds10d, strdp10d, strtv25d, strpv25d, strtv10d, strpv10d, strStraddle, strATV;
                         // The call and put strings always display as a percentage, independent of
                         // IVDisplayType. For example, 1234567890 with frac_IV 2 gives "12.35".
-                        strCallD = calld == long.MinValue ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round(((decimal)calld / 10000000000 * 100), (int)frac_IV));
-                        strPutD = putd == long.MinValue ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round(((decimal)putd / 10000000000 * 100), (int)frac_IV));
-                        strIV = IVConvertToDisplay(1, iv, (int)frac_IV, 0);
-                        tmp = IVConvertToDisplay(1, ivOut, (int)frac_IV, 0);
-                        strCTR = ctr == long.MinValue ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round(((decimal)ctr / 10000000000 * 100), (int)frac_IV));
-                        strPTR = ptr == long.MinValue ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round(((decimal)ptr / 10000000000 * 100), (int)frac_IV));
-                        strRCTR = rctr == long.MinValue ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round(((decimal)rctr / 10000000000 * 100), (int)frac_IV));
-                        strRPTR = rptr == long.MinValue ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round(((decimal)rptr / 10000000000 * 100), (int)frac_IV));
-                        strFIV = IVConvertToDisplay(1, fiv, (int)frac_IV, 0);
-                        str25fCiv = IVConvertToDisplay(1, civ25f, (int)frac_IV, 0);
-                        str25fPiv = IVConvertToDisplay(1, piv25f, (int)frac_IV, 0);
+                        strCallD = calld == long.MinValue ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round(((decimal)calld / 10000000000 * 100), frac_IV));
+                        strPutD = putd == long.MinValue ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round(((decimal)putd / 10000000000 * 100), frac_IV));
+                        strIV = IVConvertToDisplay(1, iv, frac_IV, 0);
+                        tmp = IVConvertToDisplay(1, ivOut, frac_IV, 0);
+                        strCTR = ctr == long.MinValue ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round(((decimal)ctr / 10000000000 * 100), frac_IV));
+                        strPTR = ptr == long.MinValue ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round(((decimal)ptr / 10000000000 * 100), frac_IV));
+                        strRCTR = rctr == long.MinValue ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round(((decimal)rctr / 10000000000 * 100), frac_IV));
+                        strRPTR = rptr == long.MinValue ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round(((decimal)rptr / 10000000000 * 100), frac_IV));
+                        strFIV = IVConvertToDisplay(1, fiv, frac_IV, 0);
+                        str25fCiv = IVConvertToDisplay(1, civ25f, frac_IV, 0);
+                        str25fPiv = IVConvertToDisplay(1, piv25f, frac_IV, 0);
 
 
                         var ticksize = GetTickSizeDigit(Symbol);
@@ -535,15 +535,15 @@ namespace RenneTix
                         strdp10d = TCoreConvertToDisplay2(Symbol, dp10d);
 
                         // These use frac_TV rather than frac_IV for their decimal places.
-                        strtv25d = tv25d == long.MinValue ? "-" : string.Format("{0:F" + frac_TV + "}", Math.Round(((decimal)tv25d / 10000000000 * 100), (int)frac_TV));
-                        strpv25d = pv25d == long.MinValue ? "-" : string.Format("{0:F" + frac_TV + "}", Math.Round(((decimal)pv25d / 10000000000 * 100), (int)frac_TV));
-                        strtv10d = tv10d == long.MinValue ? "-" : string.Format("{0:F" + frac_TV + "}", Math.Round(((decimal)tv10d / 10000000000 * 100), (int)frac_TV));
-                        strpv10d = pv10d == long.MinValue ? "-" : string.Format("{0:F" + frac_TV + "}", Math.Round(((decimal)pv10d / 10000000000 * 100), (int)frac_TV));
+                        strtv25d = tv25d == long.MinValue ? "-" : string.Format("{0:F" + frac_TV + "}", Math.Round(((decimal)tv25d / 10000000000 * 100), frac_TV));
+                        strpv25d = pv25d == long.MinValue ? "-" : string.Format("{0:F" + frac_TV + "}", Math.Round(((decimal)pv25d / 10000000000 * 100), frac_TV));
+                        strtv10d = tv10d == long.MinValue ? "-" : string.Format("{0:F" + frac_TV + "}", Math.Round(((decimal)tv10d / 10000000000 * 100), frac_TV));
+                        strpv10d = pv10d == long.MinValue ? "-" : string.Format("{0:F" + frac_TV + "}", Math.Round(((decimal)pv10d / 10000000000 * 100), frac_TV));
 
                         strStraddle = TCoreConvertToDisplay2(Symbol, stdlvl);
                         // ATV is shown without the ×100 percent factor, unlike the TV fields above
                         // it.
-                        strATV = atv == long.MinValue ? "-" : string.Format("{0:F" + frac_TV + "}", Math.Round(((decimal)atv / 10000000000), (int)frac_TV));
+                        strATV = atv == long.MinValue ? "-" : string.Format("{0:F" + frac_TV + "}", Math.Round(((decimal)atv / 10000000000), frac_TV));
 
                         VolData retItem = new VolData();
                         retItem.CloseString = TCoreConvertToDisplay(tmpItem.Symbol, itemTmp.Close);
@@ -615,9 +615,9 @@ namespace RenneTix
                         retItem.MIV = miv;
                         retItem.BIV = biv;
                         retItem.SIV = siv;
-                        retItem.MIVString = IVConvertToDisplay(1, miv, (int)frac_IV, 0);
-                        retItem.BIVString = IVConvertToDisplay(1, biv, (int)frac_IV, 0);
-                        retItem.SIVString = IVConvertToDisplay(1, siv, (int)frac_IV, 0);
+                        retItem.MIVString = IVConvertToDisplay(1, miv, frac_IV, 0);
+                        retItem.BIVString = IVConvertToDisplay(1, biv, frac_IV, 0);
+                        retItem.SIVString = IVConvertToDisplay(1, siv, frac_IV, 0);
 
                         long criv1 = itemTmp.GetOptValue("CRIV1");
                         long criv2 = itemTmp.GetOptValue("CRIV2");
@@ -650,19 +650,19 @@ namespace RenneTix
 
 
 
-                        retItem.CRIV1String = IVConvertToDisplay(1, criv1, (int)frac_IV, 0);
-                        retItem.CRIV2String = IVConvertToDisplay(1, criv2, (int)frac_IV, 0);
+                        retItem.CRIV1String = IVConvertToDisplay(1, criv1, frac_IV, 0);
+                        retItem.CRIV2String = IVConvertToDisplay(1, criv2, frac_IV, 0);
 
-                        retItem.CIIV1String = IVConvertToDisplay(1, ciiv1, (int)frac_IV, 0);
-                        retItem.CIIV2String = IVConvertToDisplay(1, ciiv2, (int)frac_IV, 0);
-                        retItem.CIIV3String = IVConvertToDisplay(1, ciiv3, (int)frac_IV, 0);
+                        retItem.CIIV1String = IVConvertToDisplay(1, ciiv1, frac_IV, 0);
+                        retItem.CIIV2String = IVConvertToDisplay(1, ciiv2, frac_IV, 0);
+                        retItem.CIIV3String = IVConvertToDisplay(1, ciiv3, frac_IV, 0);
 
-                        retItem.PRIV1String = IVConvertToDisplay(1, priv1, (int)frac_IV, 0);
-                        retItem.PRIV2String = IVConvertToDisplay(1, priv2, (int)frac_IV, 0);
+                        retItem.PRIV1String = IVConvertToDisplay(1, priv1, frac_IV, 0);
+                        retItem.PRIV2String = IVConvertToDisplay(1, priv2, frac_IV, 0);
 
-                        retItem.PIIV1String = IVConvertToDisplay(1, piiv1, (int)frac_IV, 0);
-                        retItem.PIIV2String = IVConvertToDisplay(1, piiv2, (int)frac_IV, 0);
-                        retItem.PIIV3String = IVConvertToDisplay(1, piiv3, (int)frac_IV, 0);
+                        retItem.PIIV1String = IVConvertToDisplay(1, piiv1, frac_IV, 0);
+                        retItem.PIIV2String = IVConvertToDisplay(1, piiv2, frac_IV, 0);
+                        retItem.PIIV3String = IVConvertToDisplay(1, piiv3, frac_IV, 0);
 
 
 

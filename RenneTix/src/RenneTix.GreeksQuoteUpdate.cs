@@ -320,12 +320,12 @@ namespace RenneTix
                             gd.Delta = quote.Delta;
                             // Delta-type values use mode 21 with frac_Delta digits. The same
                             // pairing is used for SkewDelta and for the C0_ and E0_ deltas.
-                            gd.DeltaString = GreeksConvertToDisplay(21, gd.Delta, (int)frac_Delta, 0m);
+                            gd.DeltaString = GreeksConvertToDisplay(21, gd.Delta, frac_Delta, 0m);
                             break;
 
                         case "SkewDelta":
                             gd.SkewDelta = quote.GetGreeksValue("SkewDelta");
-                            gd.SkewDeltaString = GreeksConvertToDisplay(21, gd.SkewDelta, (int)frac_Delta, 0m);
+                            gd.SkewDeltaString = GreeksConvertToDisplay(21, gd.SkewDelta, frac_Delta, 0m);
                             break;
 
                         case "ExtVal":
@@ -400,7 +400,7 @@ namespace RenneTix
 
                         case "Gamma":
                             gd.Gamma = quote.Gamma;
-                            gd.GammaString = GreeksConvertToDisplay(3, gd.Gamma, (int)frac_Gamma, 0m);
+                            gd.GammaString = GreeksConvertToDisplay(3, gd.Gamma, frac_Gamma, 0m);
                             break;
 
                         case "HV-w13":
@@ -561,7 +561,7 @@ namespace RenneTix
 
                         case "Theta":
                             gd.Theta = quote.Theta;
-                            gd.ThetaString = GreeksConvertToDisplay(3, gd.Theta, (int)frac_Theta, 0m);
+                            gd.ThetaString = GreeksConvertToDisplay(3, gd.Theta, frac_Theta, 0m);
                             break;
 
                         case "TradingDay":
@@ -831,7 +831,7 @@ namespace RenneTix
 
                         case "Vega":
                             gd.Vega = quote.Vega;
-                            gd.VegaString = GreeksConvertToDisplay(3, gd.Vega, (int)frac_Vega, 0m);
+                            gd.VegaString = GreeksConvertToDisplay(3, gd.Vega, frac_Vega, 0m);
                             break;
 
                         case "VIX":
@@ -1033,42 +1033,42 @@ namespace RenneTix
 
                         case "C0_Delta":
                             gd.C0_Delta = quote.GetGreeksValue("C0_Delta");
-                            gd.C0_DeltaString = GreeksConvertToDisplay(21, gd.C0_Delta, (int)frac_Delta, 0m);
+                            gd.C0_DeltaString = GreeksConvertToDisplay(21, gd.C0_Delta, frac_Delta, 0m);
                             break;
 
                         case "E0_Delta":
                             gd.E0_Delta = quote.GetGreeksValue("E0_Delta");
-                            gd.E0_DeltaString = GreeksConvertToDisplay(21, gd.E0_Delta, (int)frac_Delta, 0m);
+                            gd.E0_DeltaString = GreeksConvertToDisplay(21, gd.E0_Delta, frac_Delta, 0m);
                             break;
 
                         case "C0_Gamma":
                             gd.C0_Gamma = quote.GetGreeksValue("C0_Gamma");
-                            gd.C0_GammaString = GreeksConvertToDisplay(3, gd.C0_Gamma, (int)frac_Gamma, 0m);
+                            gd.C0_GammaString = GreeksConvertToDisplay(3, gd.C0_Gamma, frac_Gamma, 0m);
                             break;
 
                         case "E0_Gamma":
                             gd.E0_Gamma = quote.GetGreeksValue("E0_Gamma");
-                            gd.E0_GammaString = GreeksConvertToDisplay(3, gd.E0_Gamma, (int)frac_Gamma, 0m);
+                            gd.E0_GammaString = GreeksConvertToDisplay(3, gd.E0_Gamma, frac_Gamma, 0m);
                             break;
 
                         case "C0_Vega":
                             gd.C0_Vega = quote.GetGreeksValue("C0_Vega");
-                            gd.C0_VegaString = GreeksConvertToDisplay(3, gd.C0_Vega, (int)frac_Vega, 0m);
+                            gd.C0_VegaString = GreeksConvertToDisplay(3, gd.C0_Vega, frac_Vega, 0m);
                             break;
 
                         case "E0_Vega":
                             gd.E0_Vega = quote.GetGreeksValue("E0_Vega");
-                            gd.E0_VegaString = GreeksConvertToDisplay(3, gd.E0_Vega, (int)frac_Vega, 0m);
+                            gd.E0_VegaString = GreeksConvertToDisplay(3, gd.E0_Vega, frac_Vega, 0m);
                             break;
 
                         case "C0_Theta":
                             gd.C0_Theta = quote.GetGreeksValue("C0_Theta");
-                            gd.C0_ThetaString = GreeksConvertToDisplay(3, gd.C0_Theta, (int)frac_Theta, 0m);
+                            gd.C0_ThetaString = GreeksConvertToDisplay(3, gd.C0_Theta, frac_Theta, 0m);
                             break;
 
                         case "E0_Theta":
                             gd.E0_Theta = quote.GetGreeksValue("E0_Theta");
-                            gd.E0_ThetaString = GreeksConvertToDisplay(3, gd.E0_Theta, (int)frac_Theta, 0m);
+                            gd.E0_ThetaString = GreeksConvertToDisplay(3, gd.E0_Theta, frac_Theta, 0m);
                             break;
 
                         case "C0_Rho":
@@ -1608,7 +1608,7 @@ namespace RenneTix
                             _logManager.Error(ex.Message + Environment.NewLine + ex.StackTrace);
                         }
 
-                        CalculateChangedValue(vol_dec, pre_vol_dec, out strVolChange, out strVolChangePercent, (int)frac_IV);
+                        CalculateChangedValue(vol_dec, pre_vol_dec, out strVolChange, out strVolChangePercent, frac_IV);
 
                         gd.VolatilityChangeString = strVolChange;
                         gd.VolatilityChangePercentString = strVolChangePercent;

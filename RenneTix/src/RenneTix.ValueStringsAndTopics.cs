@@ -112,13 +112,13 @@ namespace RenneTix
                     // places.
                     if (Math.Abs(tmp) >= 100000000)
                     {
-                        return (Math.Round(tmp / 100000000, (int)2)).ToString() + " " + ((string)I4Framework.Func.GetResource("DisplayUnitString.100000000", "亿")).ToString();
+                        return (Math.Round(tmp / 100000000, 2)).ToString() + " " + ((string)I4Framework.Func.GetResource("DisplayUnitString.100000000", "亿")).ToString();
                     }
                     // The 万 unit starts at 100,000 rather than 10,000, and the value is rounded to
                     // whole units. For example, 250,000 gives 25 万 and 99,999 stays "99,999".
                     if (Math.Abs(tmp) >= 100000)
                     {
-                        return (Math.Round(tmp / 10000, (int)0)).ToString() + " " + ((string)I4Framework.Func.GetResource("DisplayUnitString.10000", "万")).ToString();
+                        return (Math.Round(tmp / 10000, 0)).ToString() + " " + ((string)I4Framework.Func.GetResource("DisplayUnitString.10000", "万")).ToString();
                     }
                 }
 
@@ -152,11 +152,11 @@ namespace RenneTix
 
                     if (Math.Abs(tmp) >= 100000000)
                     {
-                        return (Math.Round(tmp / 100000000, (int)2)).ToString() + " " + ((string)I4Framework.Func.GetResource("DisplayUnitString.100000000", "亿")).ToString();
+                        return (Math.Round(tmp / 100000000, 2)).ToString() + " " + ((string)I4Framework.Func.GetResource("DisplayUnitString.100000000", "亿")).ToString();
                     }
                     if (Math.Abs(tmp) >= 100000)
                     {
-                        return (Math.Round(tmp / 10000, (int)0)).ToString() + " " + ((string)I4Framework.Func.GetResource("DisplayUnitString.10000", "万")).ToString();
+                        return (Math.Round(tmp / 10000, 0)).ToString() + " " + ((string)I4Framework.Func.GetResource("DisplayUnitString.10000", "万")).ToString();
                     }
 
                     // The margin-integer setting decides between whole numbers and two decimals
@@ -199,11 +199,11 @@ namespace RenneTix
                 {
                     if (Math.Abs((decimal)val) >= 100000000)
                     {
-                        return (Math.Round(val / 100000000, (int)2)).ToString() + " " + ((string)I4Framework.Func.GetResource("DisplayUnitString.100000000", "亿")).ToString();
+                        return (Math.Round(val / 100000000, 2)).ToString() + " " + ((string)I4Framework.Func.GetResource("DisplayUnitString.100000000", "亿")).ToString();
                     }
                     if (Math.Abs((decimal)val) >= 100000)
                     {
-                        return (Math.Round(val / 10000, (int)0)).ToString() + " " + ((string)I4Framework.Func.GetResource("DisplayUnitString.10000", "万")).ToString();
+                        return (Math.Round(val / 10000, 0)).ToString() + " " + ((string)I4Framework.Func.GetResource("DisplayUnitString.10000", "万")).ToString();
                     }
 
                     if (_gobalSetting.MarginIsIntegerType == MarginIsIntegerTypeEnum.Yes)
@@ -253,11 +253,11 @@ namespace RenneTix
 
                             if (Math.Abs(tmp) >= 100000000)
                             {
-                                return (Math.Round(tmp / 100000000, (int)2)).ToString() + " " + ((string)I4Framework.Func.GetResource("DisplayUnitString.100000000", "亿")).ToString();
+                                return (Math.Round(tmp / 100000000, 2)).ToString() + " " + ((string)I4Framework.Func.GetResource("DisplayUnitString.100000000", "亿")).ToString();
                             }
                             if (Math.Abs(tmp) >= 100000)
                             {
-                                return (Math.Round(tmp / 10000, (int)0)).ToString() + " " + ((string)I4Framework.Func.GetResource("DisplayUnitString.10000", "万")).ToString();
+                                return (Math.Round(tmp / 10000, 0)).ToString() + " " + ((string)I4Framework.Func.GetResource("DisplayUnitString.10000", "万")).ToString();
                             }
 
                             if (_gobalSetting.MarginIsIntegerType == MarginIsIntegerTypeEnum.Yes)
