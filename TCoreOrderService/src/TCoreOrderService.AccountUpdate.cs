@@ -1387,7 +1387,7 @@ namespace TCoreOrderService
                             {
                                 DialogWindow dw = new DialogWindow(false);
                                 dw.txtBlock1.Text = Func.GetResource("OrderManager.DialogWindow.k15", "平仓明细重新查询失败").ToString();
-                                dw.Owner = Application.Current.MainWindow as Window;
+                                dw.Owner = Application.Current.MainWindow;
                                 dw.btn_no.Visibility = Visibility.Collapsed;
 
                                 // The dialog message is prefixed with the account's display name
@@ -1424,7 +1424,7 @@ namespace TCoreOrderService
                             {
                                 DialogWindow dw = new DialogWindow(false);
                                 dw.txtBlock1.Text = Func.GetResource("OrderManager.DialogWindow.k16", "未支援当日平仓查询").ToString();
-                                dw.Owner = Application.Current.MainWindow as Window;
+                                dw.Owner = Application.Current.MainWindow;
                                 dw.btn_no.Visibility = Visibility.Collapsed;
 
                                 if (accountMask != "" && accountMask.IndexOf('-') > 0)

@@ -114,7 +114,7 @@ namespace TCoreOrderService
                     newOrder.ChasePrice = ordData.ChasePrice;
                 }
 
-                newOrder.SpreadType = (int)ordData.SpreadType;
+                newOrder.SpreadType = ordData.SpreadType;
                 newOrder.DayTrade = ordData.DayTrade;
 
                 foreach (var key in ordData.dict_ExtraStr.Keys)
@@ -754,7 +754,7 @@ namespace TCoreOrderService
 
             if (dict.ContainsKey("MARKET"))
             {
-                var lstOrdTypeDetial = (List<string>)dict["MARKET"];
+                var lstOrdTypeDetial = dict["MARKET"];
 
                 // Preference is ROD (1), then IOC (2), then FOK (3). A MARKET entry that lists
                 // none of them leaves 0, and the replace request then goes out without a

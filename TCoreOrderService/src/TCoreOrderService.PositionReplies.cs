@@ -119,11 +119,11 @@ namespace TCoreOrderService
                 {
                     // The existing entry is updated from a fresh clone, so the stored reference
                     // stays the same and listeners keep seeing one object per key.
-                    _balMargins[ak][key].update((balMargin.clone() as BalanceMargin));
+                    _balMargins[ak][key].update(balMargin.clone());
                 }
                 else
                 {
-                    _balMargins[ak].Add(key, balMargin.clone() as BalanceMargin);
+                    _balMargins[ak].Add(key, balMargin.clone());
                 }
                 ret = _balMargins[ak][key];
             }

@@ -522,7 +522,7 @@ namespace TCoreOrderService
                     if (m_RPTExecutionReport_sliced == null)
                         m_RPTExecutionReport_sliced = GetReportItem();
                     else
-                        (m_RPTExecutionReport_sliced as TCTradeWrapperAPILib.RPTExecutionReport).GetItemData("ClearAllData");  //  清空ITEM DATA
+                        m_RPTExecutionReport_sliced.GetItemData("ClearAllData");  //  清空ITEM DATA
 
                     var reportItem = m_RPTExecutionReport_sliced;
 
@@ -726,7 +726,7 @@ namespace TCoreOrderService
             // against data that is being rebuilt.
             if (reloadTimer_queryOrder != null)
             {
-                (reloadTimer_queryOrder as System.Threading.Timer).Dispose();
+                reloadTimer_queryOrder.Dispose();
                 reloadTimer_queryOrder = null;
             }
 
