@@ -258,7 +258,7 @@ namespace TechLine.Controller
         {
             if (MsgType == (int)TCoreAPI.Define.TopicMsgType.Type_OnCommand)
             {
-                switch ((int)MsgCode)
+                switch (MsgCode)
                 {
                     case (int)TCoreAPI.Define.TCoreCMD.Connected:
                         {
