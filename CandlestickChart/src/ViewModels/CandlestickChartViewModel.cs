@@ -1331,12 +1331,12 @@ namespace CandlestickChart.ViewModels
                             diffCount++;
                         }
 
-                        // temp*pm is the elapsed time rounded up to whole periods. startTime is
+                        // periodsElapsed*pm is the elapsed time rounded up to whole periods. startTime is
                         // the open shifted forward by that rounding, so the back-filled bars land
                         // on the same period grid as the tick.
-                        var temp = (int)Math.Ceiling(specialDiffSec / (double)pm);
+                        var periodsElapsed = (int)Math.Ceiling(specialDiffSec / (double)pm);
 
-                        var startTime = headData.DataDateTime.AddSeconds(-1 * specialDiffSec + temp * pm);
+                        var startTime = headData.DataDateTime.AddSeconds(-1 * specialDiffSec + periodsElapsed * pm);
                         // At the start of a new day (interval 0), the filler bars use the
                         // reference price instead of the previous session's bar, because the
                         // previous close belongs to another day.
@@ -1401,8 +1401,8 @@ namespace CandlestickChart.ViewModels
                     {
                         diffCount++;
                     }
-                    int temp = (int)Math.Ceiling(specialDiffSec / (double)pm);
-                    var startTime = headData.DataDateTime.AddSeconds(-1 * specialDiffSec + temp * pm);
+                    int periodsElapsed = (int)Math.Ceiling(specialDiffSec / (double)pm);
+                    var startTime = headData.DataDateTime.AddSeconds(-1 * specialDiffSec + periodsElapsed * pm);
                     var totalDataList = new List<KData>();
 
                     // double.MinValue is the marker for "no reference price received". It is
