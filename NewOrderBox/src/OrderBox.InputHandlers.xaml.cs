@@ -386,8 +386,8 @@ namespace NewOrderBox
                 {
                     // Value.Value throws when the box is empty. The catch logs it and the tooltip
                     // keeps its old text.
-                    int initialPrice = (int)intUpDown_disclose.Value.Value;
-                    int N = (int)intUpDown_Variance.Value.Value;
+                    int initialPrice = intUpDown_disclose.Value.Value;
+                    int N = intUpDown_Variance.Value.Value;
                     // The band is N percent either side of the value, truncated toward zero: 205
                     // with N=15 gives 174 and 235. Both ends are raised to at least 1, so N=150
                     // gives X=1.
@@ -419,8 +419,8 @@ namespace NewOrderBox
                 IntegerUpDown ud = sender as IntegerUpDown;
                 if (ud != null)
                 {
-                    int initialPrice = (int)intUpDown_disclose.Value.Value;
-                    int N = (int)intUpDown_Variance.Value.Value;
+                    int initialPrice = intUpDown_disclose.Value.Value;
+                    int N = intUpDown_Variance.Value.Value;
                     double x = initialPrice - (initialPrice * (double)N / 100);
                     double y = initialPrice + (initialPrice * (double)N / 100);
                     int X = (int)x;

@@ -259,7 +259,7 @@ namespace NewOrderBox
         private void btn_cancel_Click(object sender, RoutedEventArgs e)
         {
             // The click does nothing unless the control sits directly in an OrderBoxWindow.
-            OrderBoxWindow win = (OrderBoxWindow)(this.Parent as OrderBoxWindow);
+            OrderBoxWindow win = this.Parent as OrderBoxWindow;
             if (win != null)
             {
                 UnSubProduct();
@@ -770,7 +770,7 @@ namespace NewOrderBox
                 {
                     if (auto_close_order_window)
                     {
-                        OrderBoxWindow win = (OrderBoxWindow)(this.Parent as OrderBoxWindow);
+                        OrderBoxWindow win = this.Parent as OrderBoxWindow;
                         if (win != null)
                         {
                             UnSubAll();

@@ -147,7 +147,7 @@ namespace NewOrderBox
                     if (symbol.StartsWith("TC.S."))
                     {
                         this.text_qty.Text = Func.GetResource("NewOrderBox.k161", "Qty").ToString();
-                        intUpDown_qty.Minimum = (int)1;
+                        intUpDown_qty.Minimum = 1;
                         this.btn_buyMarket.IsEnabled = true;
                         this.btn_sellMarket.IsEnabled = true;
                         this.qtymin = 100;
