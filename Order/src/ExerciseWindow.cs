@@ -461,7 +461,7 @@ namespace Order
             try
             {
                 //美式期权(标的物美式期权)到期日之前均可行权
-                string canExerciseAnyTime = ((object)Func.GetAppCommonProperty("OrderManager_CanExerciseAnyTime", "")).ToString();
+                string canExerciseAnyTime = Func.GetAppCommonProperty("OrderManager_CanExerciseAnyTime", "").ToString();
                 // Style "0" is treated as exercisable only on the expiry day, meaning LeftDay ==
                 // 0. The app property "OrderManager_CanExerciseAnyTime" equal to "1" lifts that
                 // limit. Every other style enables both buttons unconditionally.

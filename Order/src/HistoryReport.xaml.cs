@@ -1494,7 +1494,7 @@ namespace Order
 
                                 if (!PageMode || PageIndex == 0)
                                 {
-                                    DataGrid dataGrid = this.myDataGrid as DataGrid;
+                                    DataGrid dataGrid = this.myDataGrid;
                                     // This assumes the grid template's first visual child is a
                                     // Decorator wrapping the ScrollViewer. If it is not, the
                                     // scroll reset is skipped.

@@ -136,12 +136,12 @@ namespace Order
                 if (radio_long.IsChecked == true)
                 {
                     vol = intUpDown_qty_long.Value.Value;
-                    side = (int)Define.SIDE.Buy;
+                    side = Define.SIDE.Buy;
                 }
                 else if (radio_short.IsChecked == true)
                 {
                     vol = intUpDown_qty_short.Value.Value;
-                    side = (int)Define.SIDE.Sell;
+                    side = Define.SIDE.Sell;
                 }
 
                 // The request is built as key=value pairs joined by "&", so a volume of 2 gives a

@@ -180,7 +180,7 @@ namespace Order
         {
             for (int i = 0; i < grouplist.Count; i++)
             {
-                var togglebtn = UIHelper.FindChild<ToggleButton>(this, "toggleButton_" + grouplist[i]) as ToggleButton;
+                var togglebtn = UIHelper.FindChild<ToggleButton>(this, "toggleButton_" + grouplist[i]);
                 if (togglebtn != null)
                 {
                     if (togglebtn.IsChecked == true)

@@ -258,7 +258,7 @@ namespace Order
                 Func.SystemLogger(Define.LogStatus.LOG, this, new[]{
                     $"[ClosePositionNetQty] brokerid={pdata.BrokerID} account={pdata.Account} symbol={pdata.Symbol} GetOrderTypeMatrix start..."});
                 string orderType = ToggleButtons.TradeAPI.GetOrderTypeMatrix(pdata.BrokerID, pdata.Account, pdata.Symbol, 0).ToUpper();
-                Func.SystemLogger(Define.LogStatus.LOG, (object)this, (string[])new string[1] { $"[ClosePositionNetQty] brokerid={pdata.BrokerID} account={pdata.Account} symbol={pdata.Symbol} GetOrderTypeMatrix={orderType}" });
+                Func.SystemLogger(Define.LogStatus.LOG, (object)this, new string[1] { $"[ClosePositionNetQty] brokerid={pdata.BrokerID} account={pdata.Account} symbol={pdata.Symbol} GetOrderTypeMatrix={orderType}" });
                 orderType = orderType.ToUpper();
                 int price_type2 = price_type;
                 // This test uses "TC.S." with the dot, while the click handlers pick stock rows by
@@ -356,7 +356,7 @@ namespace Order
                         Func.SystemLogger(Define.LogStatus.LOG, this, new[]{
                             $"[CloseStockPositionNetQty] brokerid={brokerID} account={acc} symbol={stockOrder.Symbol} GetOrderTypeMatrix start..."});
                         string orderType = ToggleButtons.TradeAPI.GetOrderTypeMatrix(brokerID, acc, stockOrder.Symbol, 0).ToUpper();
-                        Func.SystemLogger(Define.LogStatus.LOG, (object)this, (string[])new string[1] { $"[CloseStockPositionNetQty] brokerid={brokerID} account={acc} symbol={stockOrder.Symbol} GetOrderTypeMatrix={orderType}" });
+                        Func.SystemLogger(Define.LogStatus.LOG, (object)this, new string[1] { $"[CloseStockPositionNetQty] brokerid={brokerID} account={acc} symbol={stockOrder.Symbol} GetOrderTypeMatrix={orderType}" });
                         // The matrix string is read as "TYPE:TIF,TIF;TYPE:...". For example,
                         // "MARKET:IOC,FOK;LIMIT:ROD" maps MARKET to [IOC, FOK], which gives
                         // TimeInForce 2. Empty segments, as from a trailing ';', are skipped. A
@@ -497,7 +497,7 @@ namespace Order
                         }
                         string symbol_string = Util.GetSymbolName(stockOrder.Symbol);
                         string error_message = Util.GetNewOrderErrorMsg(rv);
-                        Func.SystemLogger(Define.LogStatus.LOG, (object)this, (string[])new string[1] { $"[CloseStockPositionNetQty] [New Order] error message = {error_message} symbol = {stockOrder.Symbol}" });
+                        Func.SystemLogger(Define.LogStatus.LOG, (object)this, new string[1] { $"[CloseStockPositionNetQty] [New Order] error message = {error_message} symbol = {stockOrder.Symbol}" });
                     }
                 }
                 else
@@ -509,7 +509,7 @@ namespace Order
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.ERROR, (object)this, (string[])new string[1] { ex.Message + Environment.NewLine + ex.StackTrace });
+                Func.SystemLogger(Define.LogStatus.ERROR, (object)this, new string[1] { ex.Message + Environment.NewLine + ex.StackTrace });
             }
         }
 
@@ -545,7 +545,7 @@ namespace Order
                         Func.SystemLogger(Define.LogStatus.LOG, this, new[]{
                             $"[CloseFutureOptionPositionNetQty] brokerid={brokerID} account={acc} symbol={futOptOrder.Symbol} GetOrderTypeMatrix start..."});
                         string orderType = ToggleButtons.TradeAPI.GetOrderTypeMatrix(brokerID, acc, futOptOrder.Symbol, 0).ToUpper();
-                        Func.SystemLogger(Define.LogStatus.LOG, (object)this, (string[])new string[1] { $"[CloseFutureOptionPositionNetQty] brokerid={brokerID} account={acc} symbol={futOptOrder.Symbol} GetOrderTypeMatrix={orderType}" });
+                        Func.SystemLogger(Define.LogStatus.LOG, (object)this, new string[1] { $"[CloseFutureOptionPositionNetQty] brokerid={brokerID} account={acc} symbol={futOptOrder.Symbol} GetOrderTypeMatrix={orderType}" });
                         // This uses the same parsing and preference as the stock path: segments
                         // split on ';', and the first of ROD, IOC, FOK under MARKET wins.
                         string[] arr = orderType.Split(new char[1] { ';' });
@@ -687,13 +687,13 @@ namespace Order
                     {
                         string symbol_string = Util.GetSymbolName(futOptOrder.Symbol);
                         string error_message = Util.GetNewOrderErrorMsg(rv);
-                        Func.SystemLogger(Define.LogStatus.LOG, (object)this, (string[])new string[1] { $"[CloseFutureOptionPositionNetQty] [New Order] error message = {error_message} symbol = {futOptOrder.Symbol}" });
+                        Func.SystemLogger(Define.LogStatus.LOG, (object)this, new string[1] { $"[CloseFutureOptionPositionNetQty] [New Order] error message = {error_message} symbol = {futOptOrder.Symbol}" });
                     }
                 }
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.ERROR, (object)this, (string[])new string[1] { ex.Message + Environment.NewLine + ex.StackTrace });
+                Func.SystemLogger(Define.LogStatus.ERROR, (object)this, new string[1] { ex.Message + Environment.NewLine + ex.StackTrace });
             }
         }
         #endregion
