@@ -371,7 +371,7 @@ namespace OptionTrader
 
                 if (od.CallPut == "") //期貨
                 {
-                    if (od.Side == (int)Define.SIDE.Buy)
+                    if (od.Side == Define.SIDE.Buy)
                     {
                         PL = S - price;
                     }
@@ -398,7 +398,7 @@ namespace OptionTrader
                     call = Math.Max(S - strikePrice, 0);
                     put = Math.Max(strikePrice - S, 0);
                         
-                    if (od.Side == (int)Define.SIDE.Buy)
+                    if (od.Side == Define.SIDE.Buy)
                     {
                         if (od.CallPut.ToLower() == Define.CP_C_LOWER)
                         {
@@ -580,7 +580,7 @@ namespace OptionTrader
                     PL3 = (AvgPrice - S) * (Math.Abs(od.Position)) * Common.target_point_value;
                 }
 
-                if (od.Side == (int)Define.SIDE.Buy)
+                if (od.Side == Define.SIDE.Buy)
                 {
                     PL2 = (S - price) * (od.Qty) * Common.target_point_value;
                 }
@@ -643,11 +643,11 @@ namespace OptionTrader
                     }
                 }
 
-                if (od.Side == (int)Define.SIDE.Buy)
+                if (od.Side == Define.SIDE.Buy)
                 {
                     PL2 = (THEORY_PL - price) * (od.Qty) * point_value;
                 }
-                else if (od.Side == (int)Define.SIDE.Sell)
+                else if (od.Side == Define.SIDE.Sell)
                 {
                     PL2 = (price - THEORY_PL) * (od.Qty) * point_value;
                 }
@@ -712,11 +712,11 @@ namespace OptionTrader
                         }
                     }
 
-                    if (orderData.Side == (int)Define.SIDE.Buy)
+                    if (orderData.Side == Define.SIDE.Buy)
                     {
                         PL2 = (S - price) * (orderData.Qty) * Common.target_point_value;
                     }
-                    else if (orderData.Side == (int)Define.SIDE.Sell)
+                    else if (orderData.Side == Define.SIDE.Sell)
                     {
                         PL2 = (price - S) * (orderData.Qty) * Common.target_point_value;
                     }
@@ -764,11 +764,11 @@ namespace OptionTrader
                         }
                     }
 
-                    if (orderData.Side == (int)Define.SIDE.Buy)
+                    if (orderData.Side == Define.SIDE.Buy)
                     {
                         PL2 = (THEORY_PL - price) * (orderData.Qty) * point_value;
                     }
-                    else if (orderData.Side == (int)Define.SIDE.Sell)
+                    else if (orderData.Side == Define.SIDE.Sell)
                     {
                         PL2 = (price - THEORY_PL) * (orderData.Qty) * point_value;
                     }
@@ -931,7 +931,7 @@ namespace OptionTrader
                             // valued against its limit price.
                             if (orderData.OrderType == (int)Define.ORDER_TYPE.Market)
                             {
-                                if (orderData.Side == (int)Define.SIDE.Buy)
+                                if (orderData.Side == Define.SIDE.Buy)
                                 {
                                     PL2 = S - ask;
                                 }
@@ -942,7 +942,7 @@ namespace OptionTrader
                             }
                             else
                             {
-                                if (orderData.Side == (int)Define.SIDE.Buy)
+                                if (orderData.Side == Define.SIDE.Buy)
                                 {
                                     PL2 = S - limit;
                                 }
@@ -991,7 +991,7 @@ namespace OptionTrader
                             double IV = 0;
                             // A pending buy takes SIV and a sell takes BIV. A zero or unparsable
                             // value falls back to PIV, then to the underlying's PIV.
-                            if (orderData.Side == (int)Define.SIDE.Buy)
+                            if (orderData.Side == Define.SIDE.Buy)
                             {
                                 if (null != orderData.SIV)
                                 {
@@ -1030,7 +1030,7 @@ namespace OptionTrader
                             //20190830 修正理論價推算
                             if (orderData.OrderType == (int)Define.ORDER_TYPE.Market) //解決用市價掛單時，理論價尤法改變的問題
                             {
-                                if (orderData.Side == (int)Define.SIDE.Buy)
+                                if (orderData.Side == Define.SIDE.Buy)
                                 {
                                     PL2 = (decimal)THEO - ask;
                                 }
@@ -1041,7 +1041,7 @@ namespace OptionTrader
                             }
                             else
                             {
-                                if (orderData.Side == (int)Define.SIDE.Buy)
+                                if (orderData.Side == Define.SIDE.Buy)
                                 {
                                     PL2 = (decimal)THEO - limit;
                                 }
@@ -1141,7 +1141,7 @@ namespace OptionTrader
                         {
                             if (orderData.OrderType == (int)Define.ORDER_TYPE.Market)
                             {
-                                if (orderData.Side == (int)Define.SIDE.Buy)
+                                if (orderData.Side == Define.SIDE.Buy)
                                 {
                                     PL2 = S - ask;
                                 }
@@ -1152,7 +1152,7 @@ namespace OptionTrader
                             }
                             else
                             {
-                                if (orderData.Side == (int)Define.SIDE.Buy)
+                                if (orderData.Side == Define.SIDE.Buy)
                                 {
                                     PL2 = S - limit;
                                 }
@@ -1214,7 +1214,7 @@ namespace OptionTrader
                         if (orderData.Qty != 0)
                         {
                             double IV = 0;
-                            if (orderData.Side == (int)Define.SIDE.Buy)
+                            if (orderData.Side == Define.SIDE.Buy)
                             {
                                 if (null != orderData.SIV)
                                 {
@@ -1264,7 +1264,7 @@ namespace OptionTrader
                             //20190830 修正理論價推算
                             if (orderData.OrderType == (int)Define.ORDER_TYPE.Market) //解決用市價掛單時，理論價尤法改變的問題
                             {
-                                if (orderData.Side == (int)Define.SIDE.Buy)
+                                if (orderData.Side == Define.SIDE.Buy)
                                 {
                                     PL2 = (decimal)price - ask;
                                 }
@@ -1275,7 +1275,7 @@ namespace OptionTrader
                             }
                             else
                             {
-                                if (orderData.Side == (int)Define.SIDE.Buy)
+                                if (orderData.Side == Define.SIDE.Buy)
                                 {
                                     PL2 = (decimal)price - limit;
                                 }

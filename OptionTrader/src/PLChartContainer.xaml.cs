@@ -678,9 +678,9 @@ namespace OptionTrader
 
                         // P/L is shown as whole units. Greek values keep four decimals.
                         if (m_greeks_type == "")
-                            PL = (decimal)Math.Round(PL, 0, MidpointRounding.AwayFromZero);
+                            PL = Math.Round(PL, 0, MidpointRounding.AwayFromZero);
                         else
-                            PL = (decimal)Math.Round(PL, 4, MidpointRounding.AwayFromZero);
+                            PL = Math.Round(PL, 4, MidpointRounding.AwayFromZero);
 
                         PLInfo.infoData.VolShock = PricePLList.settingData.VolShock;
                         // Chart type 0 draws the full crosshair and labels. Other types only fill
@@ -1050,7 +1050,7 @@ namespace OptionTrader
                                                     {
                                                         decimal.TryParse(od.ReferencePrice, out price);
                                                     }
-                                                    totalCost += price * (int)od.Qty * Common.point_value;
+                                                    totalCost += price * od.Qty * Common.point_value;
                                                 }
                                             }
                                             else
@@ -1061,7 +1061,7 @@ namespace OptionTrader
                                                     {
                                                         decimal.TryParse(od.ReferencePrice, out price);
                                                     }
-                                                    totalCost += price * (int)od.Qty * Common.point_value;
+                                                    totalCost += price * od.Qty * Common.point_value;
                                                 }
                                             }
                                         }
@@ -1076,7 +1076,7 @@ namespace OptionTrader
                                                     {
                                                         decimal.TryParse(od.ReferencePrice, out price);
                                                     }
-                                                    totalCost -= price * (int)od.Qty * Common.point_value;
+                                                    totalCost -= price * od.Qty * Common.point_value;
                                                 }
                                             }
                                             else
@@ -1087,7 +1087,7 @@ namespace OptionTrader
                                                     {
                                                         decimal.TryParse(od.ReferencePrice, out price);
                                                     }
-                                                    totalCost -= price * (int)od.Qty * Common.point_value;
+                                                    totalCost -= price * od.Qty * Common.point_value;
                                                 }
                                             }
                                         }
@@ -1096,7 +1096,7 @@ namespace OptionTrader
                                             decimal price = 0;
                                             if (decimal.TryParse(od.AvgPrice, out price))
                                             {
-                                                totalCost += price * (int)od.Position * Common.point_value;
+                                                totalCost += price * od.Position * Common.point_value;
                                             }
                                         }
                                     }

@@ -136,7 +136,7 @@ namespace OptionTrader
         {
             // Blank while a vol shock is applied or when the change is zero; a positive value gets
             // an explicit plus, so 2.5 shows "+2.5%".
-            get { return VolShock != 0 ? "" : ((Percent == 0) ? "" : ((decimal)Percent > 0 ? "+" : "") + Percent.ToString() + "%"); }
+            get { return VolShock != 0 ? "" : ((Percent == 0) ? "" : (Percent > 0 ? "+" : "") + Percent.ToString() + "%"); }
             set
             {
             }
@@ -181,7 +181,7 @@ namespace OptionTrader
 
                 // Colour code follows the sign of PL: 0 for zero, 1 for gain, 2 for loss; it is
                 // updated only when PL actually changes.
-                PLColor = (_PL == 0) ? (int)0 : ((_PL > 0) ? (int)1 : (int)2);
+                PLColor = (_PL == 0) ? 0 : ((_PL > 0) ? 1 : 2);
             }
         }
         public string PLString
@@ -311,7 +311,7 @@ namespace OptionTrader
         {
             // A dash means no shock; a positive shock is shown with a plus, for example 5 shows
             // "+5%".
-            get { return VolShock == 0 ? "-" : (((decimal)VolShock > 0 ? "+" : "") + VolShock.ToString() + "%"); }
+            get { return VolShock == 0 ? "-" : ((VolShock > 0 ? "+" : "") + VolShock.ToString() + "%"); }
             set
             {
             }

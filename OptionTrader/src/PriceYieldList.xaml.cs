@@ -1134,7 +1134,7 @@ namespace OptionTrader
                                     if (Common.option_style == "0") //European
                                     {
                                         string callput = orderData1.CallPut.ToLower();
-                                        double rate = (double)Common.market_rate;
+                                        double rate = Common.market_rate;
 
                                         // Days remaining after the chosen days have passed,
                                         // converted by Common.CalcTime into the time unit the
@@ -1145,8 +1145,8 @@ namespace OptionTrader
                                         decimal pl2 = 0;
                                         decimal pl3 = 0;
 
-                                        decimal d1 = (decimal)_price;
-                                        decimal d2 = (decimal)orderData1.GetStrikePrice();
+                                        decimal d1 = _price;
+                                        decimal d2 = orderData1.GetStrikePrice();
 
                                         //Position
                                         if (callput == "")
@@ -1154,9 +1154,9 @@ namespace OptionTrader
                                             if (orderData1.Position != 0)
                                             {
                                                 if (orderData1.Position > 0)
-                                                    pl2 = (decimal)d1 - avgPrice;
+                                                    pl2 = d1 - avgPrice;
                                                 else
-                                                    pl2 = -(decimal)d1 + avgPrice;
+                                                    pl2 = -d1 + avgPrice;
 
                                                 pl2 = pl2 * Math.Abs(orderData1.Position) * Common.target_point_value;
                                             }
@@ -1168,16 +1168,16 @@ namespace OptionTrader
                                                 if (orderData1.OrderType == 1)
                                                 {
                                                     if (orderData1.Side == 1)
-                                                        pl3 = (decimal)d1 - ask;
+                                                        pl3 = d1 - ask;
                                                     else
-                                                        pl3 = -(decimal)d1 + bid;
+                                                        pl3 = -d1 + bid;
                                                 }
                                                 else
                                                 {
                                                     if (orderData1.Side == 1)
-                                                        pl3 = (decimal)d1 - limitPrice;
+                                                        pl3 = d1 - limitPrice;
                                                     else
-                                                        pl3 = -(decimal)d1 + limitPrice;
+                                                        pl3 = -d1 + limitPrice;
                                                 }
 
                                                 pl3 = pl3 * orderData1.Qty * Common.target_point_value;
@@ -1264,7 +1264,7 @@ namespace OptionTrader
                                     {
 
                                         string callput = orderData1.CallPut.ToLower();
-                                        double rate = (double)Common.market_rate;
+                                        double rate = Common.market_rate;
                                         double d5 = Common.left_day - settingData.PassDay;
                                         d5 = Common.CalcTime((int)d5);
 
@@ -1272,8 +1272,8 @@ namespace OptionTrader
                                         decimal pl2 = 0;
                                         decimal pl3 = 0;
 
-                                        decimal d1 = (decimal)_price;
-                                        decimal d2 = (decimal)orderData1.GetStrikePrice();
+                                        decimal d1 = _price;
+                                        decimal d2 = orderData1.GetStrikePrice();
 
                                         //Position
                                         if (callput == "")
@@ -1281,9 +1281,9 @@ namespace OptionTrader
                                             if (orderData1.Position != 0)
                                             {
                                                 if (orderData1.Position > 0)
-                                                    pl2 = (decimal)d1 - avgPrice;
+                                                    pl2 = d1 - avgPrice;
                                                 else
-                                                    pl2 = -(decimal)d1 + avgPrice;
+                                                    pl2 = -d1 + avgPrice;
 
                                                 pl2 = pl2 * Math.Abs(orderData1.Position) * Common.target_point_value;
                                             }
@@ -1292,16 +1292,16 @@ namespace OptionTrader
                                                 if (orderData1.OrderType == 1)
                                                 {
                                                     if (orderData1.Side == 1)
-                                                        pl3 = (decimal)d1 - ask;
+                                                        pl3 = d1 - ask;
                                                     else
-                                                        pl3 = -(decimal)d1 + bid;
+                                                        pl3 = -d1 + bid;
                                                 }
                                                 else
                                                 {
                                                     if (orderData1.Side == 1)
-                                                        pl3 = (decimal)d1 - limitPrice;
+                                                        pl3 = d1 - limitPrice;
                                                     else
-                                                        pl3 = -(decimal)d1 + limitPrice;
+                                                        pl3 = -d1 + limitPrice;
                                                 }
 
                                                 pl3 = pl3 * orderData1.Qty * Common.target_point_value;

@@ -154,7 +154,7 @@ namespace OptionTrader
                             {
                                 if (posData.IsShow && posData.IsAnalysis && posData.Symbol == od.Symbol && Common.m_trade_account != null && posData.BrokerID == Common.m_trade_account.BrokerID && posData.Account == Common.m_trade_account.Account && od.Position != 0)
                                 {
-                                    StrategyAnalysis.analysisData.PositionPL += (decimal)posData.DayPL;
+                                    StrategyAnalysis.analysisData.PositionPL += posData.DayPL;
                                 }
                             }
                         }
@@ -646,7 +646,7 @@ namespace OptionTrader
                 {
                     // The grid row is found by the last dot-separated part of the symbol. Any
                     // symbol without ".C." counts as a put.
-                    PriceData pd = (PriceData)Common.priceDatas.FirstOrDefault(x => x.PriceString == od.Symbol.Substring(od.Symbol.LastIndexOf(".") + 1));
+                    PriceData pd = Common.priceDatas.FirstOrDefault(x => x.PriceString == od.Symbol.Substring(od.Symbol.LastIndexOf(".") + 1));
 
                     if (pd != null)
                     {

@@ -861,7 +861,7 @@ namespace OptionTrader
                 // t and r are the same for every strike, but they are read again on each pass.
                 double t = Common.CalcTime(Common.select_left_day);
                 double r = Common.market_rate;
-                total_price += (decimal)((call_price - put_price) * (decimal)Math.Exp(r * t) + call.StrikePrice);
+                total_price += (call_price - put_price) * (decimal)Math.Exp(r * t) + call.StrikePrice;
             }
             // An empty call list returns 0.
             if (list_call.Count != 0)
