@@ -1960,7 +1960,7 @@ namespace FutureMarginTransfer
 
                                         val.TradeAmount = lAmount;
                                         val.FunCode = lFunCode;
-                                        TradeAPI.NewBankFutTransfer((int)lFunCode, val);
+                                        TradeAPI.NewBankFutTransfer(lFunCode, val);
 
                                         // Passwords are cleared right after submission, so each
                                         // transfer needs them typed again.
@@ -2268,7 +2268,7 @@ namespace FutureMarginTransfer
                         string accKey = account.BrokerID + "-" + account.Account;
                         if (account != null && dict_MarginData.ContainsKey(accKey))
                         {
-                            ADIMargin MarginData = (ADIMargin)dict_MarginData[accKey];
+                            ADIMargin MarginData = dict_MarginData[accKey];
                             if (MarginData != null)
                             {
                                 // Fields are joined with "[,]". The trailing "1" is sent as the
@@ -3012,7 +3012,7 @@ namespace FutureMarginTransfer
                                 val.Password = this.pbPassword2.Password;
                                 val.BankPassword = this.pbPassword1.Password;
                             }
-                            TradeAPI.NewBankFutTransfer((int)funcCode, val);
+                            TradeAPI.NewBankFutTransfer(funcCode, val);
 
                             Func.SystemLogger(I4Framework.Define.LogStatus.DEBUG, this, new string[] {
                                 "[TransferInOut] NewBankFutTransfer funcCode=" + funcCode
