@@ -68,16 +68,16 @@ namespace APPManager
                         {
                             ptype = "CHILD";
 
-                            foreach (var arr1 in exec_param.Split(','))
+                            foreach (var execParam in exec_param.Split(','))
                             {
-                                var arr2 = arr1.Split('=');
-                                if (arr2.Length > 1 && arr2[0].ToUpper() == "WINNAME")
+                                var nameValue = execParam.Split('=');
+                                if (nameValue.Length > 1 && nameValue[0].ToUpper() == "WINNAME")
                                 {
-                                    if (String.IsNullOrEmpty(arr2[1]))
+                                    if (String.IsNullOrEmpty(nameValue[1]))
                                     {
                                         break;
                                     }
-                                    appName += " - " + arr2[1];
+                                    appName += " - " + nameValue[1];
                                     break;
                                 }
                             }
@@ -910,18 +910,18 @@ namespace APPManager
                     if (!string.IsNullOrEmpty(exec_param))
                     {
                         // 改為data code中有PID值比較
-                        foreach (var arr1 in exec_param.Split(','))
+                        foreach (var execParam in exec_param.Split(','))
                         {
-                            var arr2 = arr1.Split('=');
-                            if (arr2.Length > 1)
+                            var nameValue = execParam.Split('=');
+                            if (nameValue.Length > 1)
                             {
-                                if (arr2[0].ToUpper() == "WINTYPE")
+                                if (nameValue[0].ToUpper() == "WINTYPE")
                                 {
-                                    var wintype = arr2[1].ToUpper();
+                                    var wintype = nameValue[1].ToUpper();
                                 }
-                                else if (arr2[0].ToUpper() == "PID")
+                                else if (nameValue[0].ToUpper() == "PID")
                                 {
-                                    if (int.TryParse(arr2[1], out parent_pid))
+                                    if (int.TryParse(nameValue[1], out parent_pid))
                                     {
                                         if (appId == "Master2")
                                         {

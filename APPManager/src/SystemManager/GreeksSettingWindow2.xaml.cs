@@ -557,14 +557,14 @@ namespace APPManager.SystemManager
                         // from segment 3 so adjusted and plain contracts share a key.
                         if (key.Contains(".C."))
                         {
-                            string[] arr2 = key.Split('.');
-                            if (arr2.Length > 4)
+                            string[] symbolParts = key.Split('.');
+                            if (symbolParts.Length > 4)
                             {
-                                string product = arr2[2] + "." + arr2[3] + "." + arr2[4];
+                                string product = symbolParts[2] + "." + symbolParts[3] + "." + symbolParts[4];
                                 string post_string = TCoreAPI.Util.GetInstrumentInfo(key).SetPRIADJ;
-                                if (post_string != "" && arr2[3].EndsWith(post_string))
+                                if (post_string != "" && symbolParts[3].EndsWith(post_string))
                                 {
-                                    product = arr2[2] + "." + arr2[3].Replace(post_string, "") + "." + arr2[4];
+                                    product = symbolParts[2] + "." + symbolParts[3].Replace(post_string, "") + "." + symbolParts[4];
                                 }
                                 // Each leaf contributes at most its first new product. Once a
                                 // product is already known, the loop stops scanning that leaf.
@@ -739,7 +739,7 @@ namespace APPManager.SystemManager
                 string value = fields[1];
                 if (!key.Contains("HOT"))
                 {
-                    string key2 = key;
+                    string monthKey = key;
                     string callClassifications = QuoteAPI.GetSymbolClassifications(m_param1, m_param2, product, key, "Call");
                     if (callClassifications != "")
                     {
@@ -747,20 +747,20 @@ namespace APPManager.SystemManager
                         foreach (var callEntry in callEntries)
                         {
                             string[] callFields = callEntry.Split(',');
-                            string key3 = callFields[0];
+                            string callSymbol = callFields[0];
                             // m_symbol ends as the last call symbol inspected. The DCOREGREEKS.RSP
                             // handler matches incoming symbols against it.
-                            m_symbol = key3;
-                            string[] arr = key3.Split('.');
+                            m_symbol = callSymbol;
+                            string[] arr = callSymbol.Split('.');
                             if (arr.Length > 4)
                             {
                                 string product2 = arr[2] + "." + arr[3] + "." + arr[4];
-                                string post_string = TCoreAPI.Util.GetInstrumentInfo(key3).SetPRIADJ;
+                                string post_string = TCoreAPI.Util.GetInstrumentInfo(callSymbol).SetPRIADJ;
                                 if (post_string != "" && arr[3].EndsWith(post_string))
                                 {
                                     product2 = arr[2] + "." + arr[3].Replace(post_string, "") + "." + arr[4];
                                 }
-                                dict_month_product[key2] = product2;
+                                dict_month_product[monthKey] = product2;
 
                                 // The exchange class is the first three segments, such as
                                 // "TC.O.DCE". It is looked up in the tables filled in the
