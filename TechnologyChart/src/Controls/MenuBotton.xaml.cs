@@ -91,8 +91,8 @@ namespace TechnologyChart.Controls
             }
             set
             {
-                object value1 = GetValue(SelectedItemProperty);
-                if (value1 != null && value1.Equals(value))
+                object currentValue = GetValue(SelectedItemProperty);
+                if (currentValue != null && currentValue.Equals(value))
                 {
                     return;
                 }
@@ -112,8 +112,8 @@ namespace TechnologyChart.Controls
             get { return GetValue(SelectedItemTagProperty); }
             set
             {
-                object value1 = GetValue(SelectedItemTagProperty);
-                if (value1 != null && value1.Equals(value))
+                object currentValue = GetValue(SelectedItemTagProperty);
+                if (currentValue != null && currentValue.Equals(value))
                 {
                     return;
                 }
