@@ -2976,9 +2976,9 @@ namespace DeltaSpiritLevel.ViewModels
 
                             if (m_targetPrice != long.MinValue)
                             {
-                                temp_DDelta += ((decimal)optionData.Delta / 1e10M / Common.delta_multiple) * (decimal)optionData.PointValue * (decimal)qty * (decimal)m_targetPrice;
+                                temp_DDelta += ((decimal)optionData.Delta / 1e10M / Common.delta_multiple) * (decimal)optionData.PointValue * (decimal)qty * m_targetPrice;
 
-                                temp_PctDGamma += (decimal)0.01M * (decimal)optionData.Gamma / 1e10M * optionData.PointValue * (decimal)qty * (decimal)m_targetPrice * (decimal)m_targetPrice;
+                                temp_PctDGamma += 0.01M * (decimal)optionData.Gamma / 1e10M * optionData.PointValue * (decimal)qty * m_targetPrice * m_targetPrice;
                             }
 
                             temp_DTheta += ((decimal)optionData.Theta / 1e10M) * optionData.PointValue * (decimal)qty;
@@ -3011,7 +3011,7 @@ namespace DeltaSpiritLevel.ViewModels
                             
                             if (m_targetPrice != long.MinValue)
                             {
-                                temp_DDelta += ((decimal)underlyingDatas[0].QtyDelta / 1e10M / Common.delta_multiple) * m_pointValue_option * (decimal)m_targetPrice;
+                                temp_DDelta += ((decimal)underlyingDatas[0].QtyDelta / 1e10M / Common.delta_multiple) * m_pointValue_option * m_targetPrice;
                             }
 
                             HedgeCost += underlyingDatas[0].HedgeCost_Order;
@@ -4186,7 +4186,7 @@ namespace DeltaSpiritLevel.ViewModels
 
                     if (m_targetPrice != long.MinValue)
                     {
-                        detailData.DDelta = (decimal)(((decimal)underlyingDatas[0].QtyDelta / 1e10M / Common.delta_multiple) * m_pointValue_option * (decimal)m_targetPrice);
+                        detailData.DDelta = ((decimal)underlyingDatas[0].QtyDelta / 1e10M / Common.delta_multiple) * m_pointValue_option * m_targetPrice;
                     }
 
                     if (TradingAccount2_2 != null)
@@ -4222,7 +4222,7 @@ namespace DeltaSpiritLevel.ViewModels
 
                     if (m_targetPrice != long.MinValue)
                     {
-                        detailData.DDelta = (decimal)((decimal)optionData.Delta / 1e10M / Common.delta_multiple) * (decimal)optionData.PointValue * (decimal)optionData.Qty * (decimal)m_targetPrice;
+                        detailData.DDelta = ((decimal)optionData.Delta / 1e10M / Common.delta_multiple) * (decimal)optionData.PointValue * (decimal)optionData.Qty * m_targetPrice;
                     }
 
 
