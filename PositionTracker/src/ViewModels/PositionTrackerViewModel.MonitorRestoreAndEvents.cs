@@ -768,7 +768,7 @@ namespace PositionTracker.ViewModels
                                 // which is shown as it is.
                                 DateTime d2 = Convert.ToDateTime(DateTime.Now.ToString("yyyy/MM/dd"));
                                 var days = d1.Subtract(d2).Days;
-                                tradagedays = (int)days;
+                                tradagedays = days;
                             }
                             // In mode 1 a month with no stored expiry date still gets a title,
                             // showing 0 days.
@@ -792,7 +792,7 @@ namespace PositionTracker.ViewModels
                                 DateTime d1 = Convert.ToDateTime("20" + lastdate); //存取到期日資訊
                                 DateTime d2 = Convert.ToDateTime(DateTime.Now.ToString("yyyy/MM/dd"));
                                 var days = d1.Subtract(d2).Days;
-                                tradagedays2 = (int)days;
+                                tradagedays2 = days;
                             }
                             // Mode 2 shows both counts as "trading/calendar", for example "12/17".
                             // A side whose lookup is missing stays at 0.
