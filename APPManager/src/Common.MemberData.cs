@@ -608,48 +608,48 @@ namespace APPManager
                         MainContent.quotePreference.Reload(false);
                     }
 
-                    Dictionary<string, string> dict_1 = new Dictionary<string, string>();
-                    Dictionary<string, string> dict_2 = new Dictionary<string, string>();
+                    Dictionary<string, string> ivChangeTypes = new Dictionary<string, string>();
+                    Dictionary<string, string> priceChangeTypes = new Dictionary<string, string>();
 
                     foreach (string key in MainContent.quotePreference.dict_product_setting_default.Keys)
                     {
-                        string value = MainContent.quotePreference.dict_product_setting_default[key]["IV_CHANGE"];
-                        dict_1[key] = value;
-                        string value2 = MainContent.quotePreference.dict_product_setting_default[key]["CHANGE"];
-                        dict_2[key] = value2;
+                        string ivChange = MainContent.quotePreference.dict_product_setting_default[key]["IV_CHANGE"];
+                        ivChangeTypes[key] = ivChange;
+                        string priceChange = MainContent.quotePreference.dict_product_setting_default[key]["CHANGE"];
+                        priceChangeTypes[key] = priceChange;
                     }
                     foreach (string key in MainContent.quotePreference.dict_product_setting.Keys)
                     {
-                        string value = MainContent.quotePreference.dict_product_setting[key]["IV_CHANGE"];
-                        dict_1[key] = value; // 自定設定會覆蓋 1.中文檔 2.TCore設定 3.各商品預設改變
-                        string value2 = MainContent.quotePreference.dict_product_setting[key]["CHANGE"];
-                        dict_2[key] = value2;
+                        string ivChange = MainContent.quotePreference.dict_product_setting[key]["IV_CHANGE"];
+                        ivChangeTypes[key] = ivChange; // 自定設定會覆蓋 1.中文檔 2.TCore設定 3.各商品預設改變
+                        string priceChange = MainContent.quotePreference.dict_product_setting[key]["CHANGE"];
+                        priceChangeTypes[key] = priceChange;
                     }
 
-                    JObject jsonObj_1 = new JObject();
-                    JObject jsonObj_2 = new JObject();
-                    foreach (KeyValuePair<string, string> entry in dict_1)
+                    JObject ivChangeJson = new JObject();
+                    JObject priceChangeJson = new JObject();
+                    foreach (KeyValuePair<string, string> entry in ivChangeTypes)
                     {
                         if (!entry.Key.Contains("-2")) // -2:當沖
                         {
-                            jsonObj_1[entry.Key] = entry.Value;
+                            ivChangeJson[entry.Key] = entry.Value;
                         }
                     }
 
-                    foreach (KeyValuePair<string, string> entry in dict_2)
+                    foreach (KeyValuePair<string, string> entry in priceChangeTypes)
                     {
                         if (!entry.Key.Contains("-2")) // -2:當沖
                         {
-                            jsonObj_2[entry.Key] = entry.Value;
+                            priceChangeJson[entry.Key] = entry.Value;
                         }
                     }
 
-                    string jsonString_1 = jsonObj_1.ToString(Newtonsoft.Json.Formatting.None);
-                    string jsonString_2 = jsonObj_2.ToString(Newtonsoft.Json.Formatting.None);
-                    MainContent.memberAPI.SetGeneralService("IV_CHANGE_TYPE", jsonString_1);
-                    MainContent.memberAPI.SetGeneralService("PRICE_CHANGE_TYPE", jsonString_2);
-                    I4Framework.Func.SystemLogger(LogStatus.DEBUG, "Common", new string[] { "[SetGeneralService] IV_CHANGE_TYPE = " + jsonString_1 });
-                    I4Framework.Func.SystemLogger(LogStatus.DEBUG, "Common", new string[] { "[SetGeneralService] PRICE_CHANGE_TYPE = " + jsonString_2 });
+                    string ivChangeText = ivChangeJson.ToString(Newtonsoft.Json.Formatting.None);
+                    string priceChangeText = priceChangeJson.ToString(Newtonsoft.Json.Formatting.None);
+                    MainContent.memberAPI.SetGeneralService("IV_CHANGE_TYPE", ivChangeText);
+                    MainContent.memberAPI.SetGeneralService("PRICE_CHANGE_TYPE", priceChangeText);
+                    I4Framework.Func.SystemLogger(LogStatus.DEBUG, "Common", new string[] { "[SetGeneralService] IV_CHANGE_TYPE = " + ivChangeText });
+                    I4Framework.Func.SystemLogger(LogStatus.DEBUG, "Common", new string[] { "[SetGeneralService] PRICE_CHANGE_TYPE = " + priceChangeText });
                 }
             }
             catch (Exception ex)
