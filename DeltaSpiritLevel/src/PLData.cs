@@ -1710,7 +1710,7 @@ namespace DeltaSpiritLevel
                 // 300 this becomes 4800. A zero Delta throws on the decimal division, and a result
                 // beyond int range throws OverflowException.
                 int qty = (int)Math.Abs((deltaDif / ((decimal)Delta / (decimal)10000000000)) * Common.delta_multiple) / buyAmount * buyAmount;
-                HedgeQty = (int)qty;
+                HedgeQty = qty;
             }
             else
             {
