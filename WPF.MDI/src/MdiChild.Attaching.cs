@@ -276,12 +276,12 @@ namespace WPF.MDI
                 // and never shows the overlay.
                 if (menuList[selectedIdx].RegionType.ToString().Contains("PositionTrackerView") && StartUpParam == "1")
                 {
-                    SendAddNewTab(null, null, true, 0);
+                    SendAddNewTab(null, null, true, AddTabMode.OnlyAdd);
                     return;
                 }
                 else if (String.IsNullOrEmpty(menuList[selectedIdx].MdiChildMaskRegionType))
                 {
-                    SendAddNewTab(null, null, true, 0);
+                    SendAddNewTab(null, null, true, AddTabMode.OnlyAdd);
                 }
                 else
                 {

@@ -200,7 +200,7 @@ namespace WPF.MDI
                             // The new tab is added first. Its settings are applied later because
                             // its container is only available after the dispatcher has processed
                             // the addition.
-                            SendAddNewTab(null, mdiChildContent.Tag.ToString(), false, 0);
+                            SendAddNewTab(null, mdiChildContent.Tag.ToString(), false, AddTabMode.OnlyAdd);
 
                             string SettingString = "";
                             ITempWidget tempWidgetInstance = mdiChildContent as Puzzle.Predefine.Interfaces.ITempWidget;
