@@ -649,7 +649,7 @@ namespace WidgetsContainer.Views
                                 // AddType 0 publishes the widget as a tab to an existing window,
                                 // and AddType 1 builds a new MdiChild. Any other value does
                                 // nothing.
-                                if (data.AddType == 0) //complete for tabpage
+                                if (data.AddType == WPF.MDI.AddTabMode.OnlyAdd) //complete for tabpage
                                 {
                                     // The start time is only used to report the resolve duration
                                     // in the debug log.
@@ -785,7 +785,7 @@ namespace WidgetsContainer.Views
                                         }
                                     }
                                 }
-                                else if (data.AddType == 1)
+                                else if (data.AddType == WPF.MDI.AddTabMode.MdiChild)
                                 {
                                     {
                                         //1.publish widget can be attached
