@@ -1182,10 +1182,10 @@ namespace ExeAgreement.ViewModels
                 if (dict_acc_info.ContainsKey(SelectTradingAccount.BrokerId + "-" + SelectTradingAccount.AccountId))
                 {
 
-                    string[] item = dict_acc_info[SelectTradingAccount.BrokerId + "-" + SelectTradingAccount.AccountId].Split(',');
+                    string[] fields = dict_acc_info[SelectTradingAccount.BrokerId + "-" + SelectTradingAccount.AccountId].Split(',');
                     need_qty = true;
                     //1:Need input quantity as default -1:Normal
-                    if (item[1] == "-1")
+                    if (fields[1] == "-1")
                     {
                         need_qty = false;
                     }
@@ -1195,7 +1195,7 @@ namespace ExeAgreement.ViewModels
 
                     idx_id = -1;
                     // A field that is not a number gives -1, so cancels send ID empty.
-                    if (!int.TryParse(item[2], out idx_id))
+                    if (!int.TryParse(fields[2], out idx_id))
                     {
                         idx_id = -1;
                     }
@@ -1206,10 +1206,10 @@ namespace ExeAgreement.ViewModels
                     // contains "ALL", "SSE" or "SZSE". Otherwise it is already the first strategy
                     // pair. A strategy whose text contains one of these words in that position
                     // would be read as the market field.
-                    if (item[3] == "" || item[3].Contains("ALL") || item[3].Contains("SSE") || item[3].Contains("SZSE"))
+                    if (fields[3] == "" || fields[3].Contains("ALL") || fields[3].Contains("SSE") || fields[3].Contains("SZSE"))
                     {
                         nstep = 4;
-                        string marketField = item[3];
+                        string marketField = fields[3];
                         // An empty or blank market field hides the market selector (argument 2).
                         // Otherwise only the buttons named in its ':' list are shown. Example:
                         // "ALL:SSE" shows All and SSE and hides SZSE.
@@ -1228,9 +1228,9 @@ namespace ExeAgreement.ViewModels
 
                     // Each remaining field is "id:name". The id goes to Tag and is sent as
                     // STRATEGY_ID, and the name is shown in the combo.
-                    for (int index = nstep; index < item.Length; index++)
+                    for (int index = nstep; index < fields.Length; index++)
                     {
-                        var idAndName = item[index].Split(':');
+                        var idAndName = fields[index].Split(':');
                         string id = idAndName[0];
                         string name = idAndName[1];
                         ComboBoxItem comboBoxItem = new ComboBoxItem();
