@@ -168,10 +168,10 @@ public class ExerciseStatusModule : IModule
         try
         {
             String strProduct = "";
-            String[] atmpString = _Symbol.Split('.');
-            if (atmpString.Length >= 3)
+            String[] symbolFields = _Symbol.Split('.');
+            if (symbolFields.Length >= 3)
             {
-                String strProductID = atmpString[2];
+                String strProductID = symbolFields[2];
                 // A per-product spread label is tried first, keyed by spread type and field 2,
                 // e.g. "TCoreAPI.SpreadType.k3.X".
                 strProduct = Func.GetResource("TCoreAPI.SpreadType.k" + _SpreadType + "." + strProductID, "").ToString();
@@ -233,25 +233,25 @@ public class ExerciseStatusModule : IModule
                     // When the legs have no product names, the names are cut from the symbol text.
                     // Fields 3 onward of the first leg are rejoined with '.', then the raw second
                     // leg is added. For example, "TC.F.X.2403^2406" gives "2403 & 2406".
-                    String[] atmpString1 = _Symbol.Split('^');
-                    if (atmpString1.Length > 1)
+                    String[] legs = _Symbol.Split('^');
+                    if (legs.Length > 1)
                     {
-                        strProduct1 = atmpString1[0];
-                        String[] atmpString2 = strProduct1.Split('.');
-                        if (atmpString2.Length > 3)
+                        strProduct1 = legs[0];
+                        String[] firstLegFields = strProduct1.Split('.');
+                        if (firstLegFields.Length > 3)
                         {
                             strProduct1 = "";
-                            for (int i = 3; i < atmpString2.Length; i++)
+                            for (int i = 3; i < firstLegFields.Length; i++)
                             {
                                 if (strProduct1.Length > 0)
                                     strProduct1 += ".";
-                                strProduct1 += atmpString2[i];
+                                strProduct1 += firstLegFields[i];
                             }
                         }
                         // A first leg with three or fewer fields is used whole.
                         if (strProduct1 == "")
-                            strProduct1 = atmpString1[0];
-                        strProduct2 = atmpString1[1];
+                            strProduct1 = legs[0];
+                        strProduct2 = legs[1];
                         _Product += " " + strProduct1 + " & " + strProduct2;
                     }
                     else
@@ -279,24 +279,24 @@ public class ExerciseStatusModule : IModule
                 else
                 {
                     // Same cutting rule as above, applied to symbol names.
-                    string[] atmpString1 = _Symbol.Split('^');
-                    if (atmpString1.Length > 1)
+                    string[] legs = _Symbol.Split('^');
+                    if (legs.Length > 1)
                     {
-                        strSymbol1 = atmpString1[0];
-                        String[] astrTmp = strSymbol1.Split('.');
-                        if (astrTmp.Length > 3)
+                        strSymbol1 = legs[0];
+                        String[] firstLegFields = strSymbol1.Split('.');
+                        if (firstLegFields.Length > 3)
                         {
                             strSymbol1 = "";
-                            for (int i = 3; i < astrTmp.Length; i++)
+                            for (int i = 3; i < firstLegFields.Length; i++)
                             {
                                 if (strSymbol1.Length > 0)
                                     strSymbol1 += ".";
-                                strSymbol1 += astrTmp[i];
+                                strSymbol1 += firstLegFields[i];
                             }
                         }
                         if (strSymbol1 == "")
-                            strSymbol1 = atmpString1[0];
-                        strSymbol2 = atmpString1[1];
+                            strSymbol1 = legs[0];
+                        strSymbol2 = legs[1];
                         _ProductName += " " + strSymbol1 + " & " + strSymbol2;
                     }
                     else
