@@ -207,24 +207,24 @@ namespace CombReport
                         // the first three dot segments of the first part. For example,
                         // "TC.F.X.Y.Z^W" gives "<label> Y.Z & W". A first part of three or fewer
                         // segments stays whole.
-                        string[] parr = _Symbol.Split(new char[] { '^' });
-                        if (parr.Length > 1)
+                        string[] legs = _Symbol.Split(new char[] { '^' });
+                        if (legs.Length > 1)
                         {
-                            _ProductA = parr[0];
-                            string[] aar = _ProductA.Split(new char[] { '.' });
-                            if (aar.Length > 3)
+                            _ProductA = legs[0];
+                            string[] firstLegFields = _ProductA.Split(new char[] { '.' });
+                            if (firstLegFields.Length > 3)
                             {
                                 _ProductA = "";
-                                for (int ai = 3; ai < aar.Length; ai++)
+                                for (int ai = 3; ai < firstLegFields.Length; ai++)
                                 {
                                     if (_ProductA.Length > 0)
                                         _ProductA += ".";
-                                    _ProductA += aar[ai];
+                                    _ProductA += firstLegFields[ai];
                                 }
                             }
                             if (_ProductA == "")
-                                _ProductA = parr[0];
-                            _ProductB = parr[1];
+                                _ProductA = legs[0];
+                            _ProductB = legs[1];
                             _Product = _Product + " " + _ProductA + " & " + _ProductB;
                         }
                         else
@@ -246,24 +246,24 @@ namespace CombReport
                     }
                     else
                     {
-                        string[] parr = _Symbol.Split(new char[] { '^' });
-                        if (parr.Length > 1)
+                        string[] legs = _Symbol.Split(new char[] { '^' });
+                        if (legs.Length > 1)
                         {
-                            _ProductNameA = parr[0];
-                            string[] aar = _ProductNameA.Split(new char[] { '.' });
-                            if (aar.Length > 3)
+                            _ProductNameA = legs[0];
+                            string[] firstLegFields = _ProductNameA.Split(new char[] { '.' });
+                            if (firstLegFields.Length > 3)
                             {
                                 _ProductNameA = "";
-                                for (int ai = 3; ai < aar.Length; ai++)
+                                for (int ai = 3; ai < firstLegFields.Length; ai++)
                                 {
                                     if (_ProductNameA.Length > 0)
                                         _ProductNameA += ".";
-                                    _ProductNameA += aar[ai];
+                                    _ProductNameA += firstLegFields[ai];
                                 }
                             }
                             if (_ProductNameA == "")
-                                _ProductNameA = parr[0];
-                            _ProductNameB = parr[1];
+                                _ProductNameA = legs[0];
+                            _ProductNameB = legs[1];
                             _ProductName = _ProductName + " " + _ProductNameA + " & " + _ProductNameB;
                         }
                         else
