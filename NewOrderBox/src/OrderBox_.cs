@@ -156,7 +156,7 @@ namespace NewOrderBox
                             // warns.
                             if (p > 0)
                             {
-                                if (side == 1 && enable1_buy == "1" && ratio1 > 0) // 買單
+                                if (side == I4Framework.Define.SIDE.Buy && enable1_buy == "1" && ratio1 > 0) // 買單
                                 {
                                     // With p = 100 and a ratio of 5, p1 = 105, so a buy at 105 or
                                     // higher warns. A ratio of 0 or less turns the buy test off.
@@ -167,7 +167,7 @@ namespace NewOrderBox
                                         ret = true;
                                     }
                                 }
-                                else if (side == 2 && enable1_sell == "1" && ratio2 > 0) // 賣單
+                                else if (side == I4Framework.Define.SIDE.Sell && enable1_sell == "1" && ratio2 > 0) // 賣單
                                 {
                                     // With p = 100 and a ratio of 5, p2 = 95, so a sell at 95 or
                                     // lower warns. A ratio of 0 or less turns the sell test off.
@@ -183,12 +183,12 @@ namespace NewOrderBox
                             {
                                 // With no positive reference price at all, every order on an
                                 // enabled side warns, whatever the ratio.
-                                if (side == 1 && enable1_buy == "1")
+                                if (side == I4Framework.Define.SIDE.Buy && enable1_buy == "1")
                                 {
                                     TCoreAPI.Logger.Debug(this, $"[CheckOrderPriceShift] 1-1... p <= 0");
                                     ret = true;
                                 }
-                                else if (side == 2 && enable1_sell == "1")
+                                else if (side == I4Framework.Define.SIDE.Sell && enable1_sell == "1")
                                 {
                                     TCoreAPI.Logger.Debug(this, $"[CheckOrderPriceShift] 1-2... p <= 0");
                                     ret = true;
@@ -284,14 +284,14 @@ namespace NewOrderBox
                                     referencePrice_down = 0;
                                 }
 
-                                if (side == 1) // 漲停
+                                if (side == I4Framework.Define.SIDE.Buy) // 漲停
                                 {
                                     if (price >= referencePrice_up) // 漲停或超過漲停
                                     {
                                         ret = true;
                                     }
                                 }
-                                else if (side == 2) // 跌停
+                                else if (side == I4Framework.Define.SIDE.Sell) // 跌停
                                 {
                                     if (price <= referencePrice_down) // 跌停或超過跌停
                                     {
@@ -518,7 +518,7 @@ namespace NewOrderBox
                     // a filled buy with 5 points, this is a sell with StopPrice "FILLED-5T". For a
                     // filled sell, it is a buy at "FILLED+5T".
                     string stopPrice = "";
-                    if (side == 1)
+                    if (side == I4Framework.Define.SIDE.Buy)
                     {
                         futopt.Side = 2; //-->反向--> SHORT
                         stopPrice = "FILLED-" + stopLossPoint + "T";
@@ -590,7 +590,7 @@ namespace NewOrderBox
                     // Take-profit mirrors the stop. For a filled buy with 5 points, this is a sell
                     // at "FILLED+5T". For a filled sell, it is a buy at "FILLED-5T".
                     string price = "";
-                    if (side == 1)
+                    if (side == I4Framework.Define.SIDE.Buy)
                     {
                         futopt.Side = 2; //-->反向--> SHORT
                         price = "FILLED+" + stopProfitPoint + "T";
@@ -607,7 +607,7 @@ namespace NewOrderBox
                     // the same tick offset.
                     futopt.TouchPrice = price;
                     futopt.TouchField = 1;
-                    if (futopt.Side == 2) //-->反向--> SHORT
+                    if (futopt.Side == I4Framework.Define.SIDE.Sell) //-->反向--> SHORT
                     {
                         futopt.TouchCondition = 2;
                     }
