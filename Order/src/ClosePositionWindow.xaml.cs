@@ -472,7 +472,7 @@ namespace Order
                         newOrder.Price = TCoreAPI.Util.ConvertToTrade(pdata.Symbol, pdata.Bid).ToString();
                         if (tick != 0)
                         {
-                            if (side == 1)
+                            if (side == Define.SIDE.Buy)
                             {//多平
                                 newOrder.OrderType = (int)NOP10OrderType.LIMITCHASE;
                                 TCoreAPI.Util.InstrumentInfo info = TCoreAPI.Util.GetInstrumentInfo(pdata.Symbol);
@@ -486,7 +486,7 @@ namespace Order
                                 string chasePrice = tickSize2.ToString() + "|" + tick.ToString() + "|1" + "|" + "M";
                                 newOrder.ChasePrice = chasePrice;
                             }
-                            else if (side == 2)
+                            else if (side == Define.SIDE.Sell)
                             {//空平
                                 newOrder.OrderType = (int)NOP10OrderType.FOK_OR_LIMIT;
                                 newOrder.Synthetic = 1;
@@ -494,7 +494,7 @@ namespace Order
                         }
                         else
                         {
-                            if (side == 1)
+                            if (side == Define.SIDE.Buy)
                             {
                                 newOrder.OrderType = (int)NOP10OrderType.FAK_OR_LIMIT;
                                 newOrder.Synthetic = 1;
@@ -512,12 +512,12 @@ namespace Order
                         newOrder.Price = TCoreAPI.Util.ConvertToTrade(pdata.Symbol, pdata.Ask).ToString();
                         if (tick != 0)
                         {
-                            if (side == 1)
+                            if (side == Define.SIDE.Buy)
                             {//多平
                                 newOrder.OrderType = (int)NOP10OrderType.FOK_OR_LIMIT;
                                 newOrder.Synthetic = 1;
                             }
-                            else if (side == 2)
+                            else if (side == Define.SIDE.Sell)
                             {//空平
                                 newOrder.OrderType = (int)NOP10OrderType.LIMITCHASE;
                                 TCoreAPI.Util.InstrumentInfo info = TCoreAPI.Util.GetInstrumentInfo(pdata.Symbol);
@@ -531,7 +531,7 @@ namespace Order
                         }
                         else
                         {
-                            if (side == 1)
+                            if (side == Define.SIDE.Buy)
                             {
                                 newOrder.OrderType = (int)NOP10OrderType.FOK_OR_LIMIT;
                                 newOrder.Synthetic = 1;
@@ -557,12 +557,12 @@ namespace Order
                 string Prefix = "";
                 // Side 1 closes a long position, so it sells. Side 2 closes a short position, so
                 // it buys.
-                if (side == 1)
+                if (side == Define.SIDE.Buy)
                 {
                     newOrder.Side = (int)TCTradeWrapperAPILib.NOPSide.TCNOPSIDE_SELL;
                     Prefix = "Sell";
                 }
-                else if (side == 2)
+                else if (side == Define.SIDE.Sell)
                 {
                     newOrder.Side = (int)TCTradeWrapperAPILib.NOPSide.TCNOPSIDE_BUY;
                     Prefix = "Buy";
@@ -680,7 +680,7 @@ namespace Order
                         newOrder.Price = TCoreAPI.Util.ConvertToTrade(pdata.Symbol, pdata.Bid).ToString();
                         if (tick != 0)
                         {
-                            if (side == 1)
+                            if (side == Define.SIDE.Buy)
                             {//多平
                                 newOrder.OrderType = (int)NOP10OrderType.LIMITCHASE;
                                 TCoreAPI.Util.InstrumentInfo info = TCoreAPI.Util.GetInstrumentInfo(pdata.Symbol);
@@ -691,7 +691,7 @@ namespace Order
                                 string chasePrice = tickSize2.ToString() + "|" + tick.ToString() + "|1" + "|" + "M";
                                 newOrder.ChasePrice = chasePrice;
                             }
-                            else if (side == 2)
+                            else if (side == Define.SIDE.Sell)
                             {//空平
                                 newOrder.OrderType = (int)NOP10OrderType.FOK_OR_LIMIT;
                                 newOrder.Synthetic = 1;
@@ -699,7 +699,7 @@ namespace Order
                         }
                         else
                         {
-                            if (side == 1)
+                            if (side == Define.SIDE.Buy)
                             {
                                 newOrder.OrderType = (int)NOP10OrderType.FAK_OR_LIMIT;
                                 newOrder.Synthetic = 1;
@@ -717,12 +717,12 @@ namespace Order
                         newOrder.Price = TCoreAPI.Util.ConvertToTrade(pdata.Symbol, pdata.Ask).ToString();
                         if (tick != 0)
                         {
-                            if (side == 1)
+                            if (side == Define.SIDE.Buy)
                             {//多平
                                 newOrder.OrderType = (int)NOP10OrderType.FOK_OR_LIMIT;
                                 newOrder.Synthetic = 1;
                             }
-                            else if (side == 2)
+                            else if (side == Define.SIDE.Sell)
                             {//空平
                                 newOrder.OrderType = (int)NOP10OrderType.LIMITCHASE;
                                 TCoreAPI.Util.InstrumentInfo info = TCoreAPI.Util.GetInstrumentInfo(pdata.Symbol);
@@ -736,7 +736,7 @@ namespace Order
                         }
                         else
                         {
-                            if (side == 1)
+                            if (side == Define.SIDE.Buy)
                             {
                                 newOrder.OrderType = (int)NOP10OrderType.FOK_OR_LIMIT;
                                 newOrder.Synthetic = 1;
@@ -761,12 +761,12 @@ namespace Order
                 }
                 Func.SystemLogger(Define.LogStatus.INFORMATION, this, "[CloseFutureOptionPosition] brokerid=" + userBrokerId + " account=" + userAccount + " symbol=" + newOrder.Symbol + " GetOrderTypeMatrix break...");
                 string Prefix = "";
-                if (side == 1)
+                if (side == Define.SIDE.Buy)
                 {
                     newOrder.Side = (int)TCTradeWrapperAPILib.NOPSide.TCNOPSIDE_SELL;
                     Prefix = "Sell";
                 }
-                else if (side == 2)
+                else if (side == Define.SIDE.Sell)
                 {
                     newOrder.Side = (int)TCTradeWrapperAPILib.NOPSide.TCNOPSIDE_BUY;
                     Prefix = "Buy";
@@ -776,7 +776,7 @@ namespace Order
                 // the normal position. The second is a day-trade close of the remainder.
                 int idx_long = 0;
                 int idx_dayTrade = 0;
-                if (side == 1)
+                if (side == Define.SIDE.Buy)
                 {
                     //不含沖銷多方庫存
                     idx_long = pdata.LongAvailable;

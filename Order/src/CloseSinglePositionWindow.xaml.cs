@@ -186,11 +186,11 @@ namespace Order
                                 switch (this.OrderType)
                                 {
                                     case "2":       //Limit
-                                        if (this.m_side == 2)
+                                        if (this.m_side == Define.SIDE.Sell)
                                         {
                                             textBox_price.Text = orderData.Bid;
                                         }
-                                        else if (this.m_side == 1)
+                                        else if (this.m_side == Define.SIDE.Buy)
                                         {
                                             textBox_price.Text = orderData.Ask;
                                         }
@@ -557,12 +557,12 @@ namespace Order
 
                 string tmpUserKey2Msg = "";
                 //side
-                if (side == 1)
+                if (side == Define.SIDE.Buy)
                 {
                     item.Side = 2;      //Side(BS_S)
                     tmpUserKey2Msg = "Sell";
                 }
-                else if (side == 2)
+                else if (side == Define.SIDE.Sell)
                 {
                     item.Side = 1;      //Side(BS_B);
                     tmpUserKey2Msg = "Buy";
@@ -593,10 +593,10 @@ namespace Order
                             // example, a tick size of 0.5 gives 5,000,000,000 per tick, and tick =
                             // 2 on a buy adds 10,000,000,000.
                             var _tick = (long)(_tickSize * 10000000000);
-                            if (item.Side == 1)
+                            if (item.Side == Define.SIDE.Buy)
                             {
                             }
-                            else if (item.Side == 2)
+                            else if (item.Side == Define.SIDE.Sell)
                             {
                                 //賣出//使用相反tick
                                 tick = tick * (-1);
@@ -1171,11 +1171,11 @@ namespace Order
                         // The price is prefilled from the bid or ask by side. With no side, it
                         // uses the last trade only if that parses as a number, and finally the
                         // reference price.
-                        if (this.m_side == 2)
+                        if (this.m_side == Define.SIDE.Sell)
                         {
                             textBox_price.Text = orderData.Bid;
                         }
-                        else if (this.m_side == 1)
+                        else if (this.m_side == Define.SIDE.Buy)
                         {
                             textBox_price.Text = orderData.Ask;
                         }

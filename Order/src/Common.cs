@@ -771,8 +771,8 @@ namespace Order
 
                     string str = "";
                     Order.Side = Side;
-                    if (Side == 1) str = "Buy";
-                    else if (Side == 2) str = "Sell";
+                    if (Side == Define.SIDE.Buy) str = "Buy";
+                    else if (Side == Define.SIDE.Sell) str = "Sell";
                     str += " Qty=" + Qty;
 
                     var jo = new JObject();
@@ -914,8 +914,8 @@ namespace Order
 
                 string str = "";
                 Order.Side = Side;
-                if (Side == 1) str = "Buy";
-                else if (Side == 2) str = "Sell";
+                if (Side == Define.SIDE.Buy) str = "Buy";
+                else if (Side == Define.SIDE.Sell) str = "Sell";
                 str += " Qty=" + Qty;
 
                 var jo = new JObject();

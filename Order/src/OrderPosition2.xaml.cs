@@ -210,7 +210,7 @@ namespace Order
                     case 1:
                         stock.OrderType = 2;
                         stock.TimeInForce = 1;
-                        if (side == 1)
+                        if (side == Define.SIDE.Buy)
                             stock.Price = ConvertToTrade(stock.Symbol, pdata.Bid).ToString();
                         else
                             stock.Price = ConvertToTrade(stock.Symbol, pdata.Ask).ToString();
@@ -226,7 +226,7 @@ namespace Order
                         // Closing a long moves the reference price down by tick steps, and closing
                         // a short moves it up. For example, tick 2 on side 1 calls GetPriceByTick
                         // with -2.
-                        if (side == 1)
+                        if (side == Define.SIDE.Buy)
                             ref_price = GetPriceByTick(stock.Symbol, ref_price, tick * -1);
                         else
                             ref_price = GetPriceByTick(stock.Symbol, ref_price, tick);
@@ -250,12 +250,12 @@ namespace Order
                 // side 1 closes a long, so the order sells (Side 2). side 2 closes a short, so it
                 // buys (Side 1). Any other value leaves Side unset, and the note holds only "
                 // Qty=...".
-                if (side == 1)
+                if (side == Define.SIDE.Buy)
                 {
                     stock.Side = 2;
                     sa = "Sell";
                 }
-                else if (side == 2)
+                else if (side == Define.SIDE.Sell)
                 {
                     stock.Side = 1;
                     sa = "Buy";
@@ -383,7 +383,7 @@ namespace Order
                     case 1:
                         futopt.OrderType = 2;
                         futopt.TimeInForce = 1;
-                        if (side == 1)
+                        if (side == Define.SIDE.Buy)
                             futopt.Price = ConvertToTrade(futopt.Symbol, pdata.Bid).ToString();
                         else
                             futopt.Price = ConvertToTrade(futopt.Symbol, pdata.Ask).ToString();
@@ -394,7 +394,7 @@ namespace Order
                         futopt.TimeInForce = 1;
                         decimal ref_price = 0;
                         Decimal.TryParse(pdata.TradingPrice, out ref_price);
-                        if (side == 1)
+                        if (side == Define.SIDE.Buy)
                             ref_price = GetPriceByTick(futopt.Symbol, ref_price, tick * -1);
                         else
                             ref_price = GetPriceByTick(futopt.Symbol, ref_price, tick);
@@ -415,12 +415,12 @@ namespace Order
                 }
 
                 var sa = "";
-                if (side == 1)
+                if (side == Define.SIDE.Buy)
                 {
                     futopt.Side = 2;
                     sa = "Sell";
                 }
-                else if (side == 2)
+                else if (side == Define.SIDE.Sell)
                 {
                     futopt.Side = 1;
                     sa = "Buy";

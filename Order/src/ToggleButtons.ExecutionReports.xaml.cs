@@ -96,7 +96,7 @@ namespace Order
                 // Open (leaves) quantities are kept per side, keyed by "BrokerID-Account" and then
                 // by ReportID. The map for the account is created the first time it is needed.
                 Dictionary<string, int> dict_workQty = null;
-                if (report.Side == 1)
+                if (report.Side == Define.SIDE.Buy)
                 {
                     //買進
                     if (!Common.dict_acc_reportID_workBuyQty.ContainsKey(report.BrokerID + "-" + report.Account))
@@ -109,7 +109,7 @@ namespace Order
                         dict_workQty = Common.dict_acc_reportID_workBuyQty[report.BrokerID + "-" + report.Account];
                     }
                 }
-                else if (report.Side == 2)
+                else if (report.Side == Define.SIDE.Sell)
                 {
                     //賣出
                     if (!Common.dict_acc_reportID_workSellQty.ContainsKey(report.BrokerID + "-" + report.Account))
@@ -130,12 +130,12 @@ namespace Order
                 {
                     dict_workQty = new Dictionary<string, int>();
 
-                    if (report.Side == 1)
+                    if (report.Side == Define.SIDE.Buy)
                     {
                         //買進
                         Common.dict_acc_reportID_workBuyQty[report.BrokerID + "-" + report.Account] = dict_workQty;
                     }
-                    else if (report.Side == 2)
+                    else if (report.Side == Define.SIDE.Sell)
                     {
                         //賣出
                         Common.dict_acc_reportID_workSellQty[report.BrokerID + "-" + report.Account] = dict_workQty;
@@ -636,7 +636,7 @@ namespace Order
                 Common.dict_reportID_symbol[report.ReportID] = report.Symbol;
 
                 Dictionary<string, int> dict_workQty = null;
-                if (report.Side == 1)
+                if (report.Side == Define.SIDE.Buy)
                 {
                     //買進
                     if (!Common.dict_acc_reportID_workBuyQty.ContainsKey(report.BrokerID + "-" + report.Account))
@@ -649,7 +649,7 @@ namespace Order
                         dict_workQty = Common.dict_acc_reportID_workBuyQty[report.BrokerID + "-" + report.Account];
                     }
                 }
-                else if (report.Side == 2)
+                else if (report.Side == Define.SIDE.Sell)
                 {
                     //賣出
                     if (!Common.dict_acc_reportID_workSellQty.ContainsKey(report.BrokerID + "-" + report.Account))
@@ -667,12 +667,12 @@ namespace Order
                 {
                     dict_workQty = new Dictionary<string, int>();
 
-                    if (report.Side == 1)
+                    if (report.Side == Define.SIDE.Buy)
                     {
                         //買進
                         Common.dict_acc_reportID_workBuyQty[report.BrokerID + "-" + report.Account] = dict_workQty;
                     }
-                    else if (report.Side == 2)
+                    else if (report.Side == Define.SIDE.Sell)
                     {
                         //賣出
                         Common.dict_acc_reportID_workSellQty[report.BrokerID + "-" + report.Account] = dict_workQty;

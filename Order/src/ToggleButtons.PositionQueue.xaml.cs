@@ -776,7 +776,7 @@ namespace Order
                                     // always shown as negative. The no-value marker becomes 0
                                     // first, so a missing cost shows as 0 rather than a huge
                                     // negative number.
-                                    if (position.Side == 2)
+                                    if (position.Side == Define.SIDE.Sell)
                                     {
                                         decimal positionCost = p.PositionCost == long.MinValue ? 0 : p.PositionCost;
                                         p.PositionCost = -Math.Abs(positionCost);

@@ -567,7 +567,7 @@ namespace Order
                             Sum_SumShortQty += pd.SumShortQty;
                             // Net quantity: Side 1 adds and every other side subtracts. Example: 5
                             // on side 1 and 3 on another side give 2.
-                            if (pd.Side == 1)
+                            if (pd.Side == Define.SIDE.Buy)
                             {
                                 Sum_Qty += pd.Qty;
                             }

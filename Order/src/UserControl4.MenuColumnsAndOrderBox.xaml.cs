@@ -843,7 +843,7 @@ namespace Order
                                 window = FastOrderBox.MutilControl.ShowOrderBox(pdata.Account, pdata.BrokerID, pdata.Symbol, 0);
                             }
                         }
-                        else if (side == 1)
+                        else if (side == I4Framework.Define.SIDE.Buy)
                         {
                             window = FastOrderBox.MutilControl.ShowOrderBox(pdata.Account, pdata.BrokerID, pdata.Symbol, pdata.LongAvailable);
                         }
@@ -886,7 +886,7 @@ namespace Order
                         {
                             NewOrderBox.MutilControl.ShowOrderBox(0, pdata.Account, pdata.BrokerID, pdata.Symbol, qty, side, "", BrokerAccountList, 0, 0);
                         }
-                        else if (side == 1)
+                        else if (side == I4Framework.Define.SIDE.Buy)
                         {
                             NewOrderBox.MutilControl.ShowOrderBox(0, pdata.Account, pdata.BrokerID, pdata.Symbol, qty, side, "", BrokerAccountList, 0, 0);
                         }
@@ -917,7 +917,7 @@ namespace Order
                                 NewOrderBox.MutilControl.ShowOrderBox(1, pdata.Account, pdata.BrokerID, pdata.Symbol, 1, 1, "", BrokerAccountList, 0, 0);
                             }
                         }
-                        else if (side == 1)
+                        else if (side == I4Framework.Define.SIDE.Buy)
                         {
                             NewOrderBox.MutilControl.ShowOrderBox(1, pdata.Account, pdata.BrokerID, pdata.Symbol, pdata.LongAvailable, side, "", BrokerAccountList, 0, 0);
                         }
@@ -928,7 +928,7 @@ namespace Order
                     }
                     else if (type == 2)
                     {
-                        if (side == 1)
+                        if (side == I4Framework.Define.SIDE.Buy)
                         {
                             NewOrderBox.MutilControl.ShowOrderBox(2, pdata.Account, pdata.BrokerID, pdata.Symbol, pdata.Covered, side, "", BrokerAccountList, 0, 0);
                         }

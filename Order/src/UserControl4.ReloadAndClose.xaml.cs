@@ -397,7 +397,7 @@ namespace Order
                     case 1: //最佳BuySell價
                         stockOrder.OrderType = 2;
                         stockOrder.TimeInForce = 1;
-                        if (side == 1)//Sell
+                        if (side == Define.SIDE.Buy)//Sell
                         {
                             // A sell is limited at the bid and a buy at the ask.
                             stockOrder.Price = Util.ConvertToTrade(pdata.Symbol, pdata.Bid).ToString();
@@ -417,7 +417,7 @@ namespace Order
                             // the price is then counted in ticks from 0. A sell moves down by tick
                             // ticks and a buy moves up.
                             decimal.TryParse(pdata.TradingPrice, out y_price);
-                            if (side == 1)//Sell
+                            if (side == Define.SIDE.Buy)//Sell
                             {
                                 y_price = Util.GetPriceByTick(pdata.Symbol, y_price, -tick);
                             }
@@ -445,12 +445,12 @@ namespace Order
                 // Caller side 1 means sell and becomes order Side 2; side 2 means buy and becomes
                 // Side 1. Any other value leaves Side unset and the message text without a
                 // direction.
-                if (side == 1)//Sell
+                if (side == Define.SIDE.Buy)//Sell
                 {
                     stockOrder.Side = 2;
                     side_text = "Sell";
                 }
-                else if (side == 2) //Buy
+                else if (side == Define.SIDE.Sell) //Buy
                 {
                     stockOrder.Side = 1;
                     side_text = "Buy";
@@ -579,7 +579,7 @@ namespace Order
                     case 1: //最佳BuySell價
                         futOptOrder.OrderType = 2;
                         futOptOrder.TimeInForce = 1;
-                        if (side == 1)//Sell
+                        if (side == Define.SIDE.Buy)//Sell
                         {
                             futOptOrder.Price = Util.ConvertToTrade(pdata.Symbol, pdata.Bid).ToString();
                         }
@@ -597,7 +597,7 @@ namespace Order
                             // Same rule as the stock path: an unparsable TradingPrice counts from
                             // 0, a sell moves down tick ticks and a buy moves up.
                             decimal.TryParse(pdata.TradingPrice, out y_price);
-                            if (side == 1)//Sell
+                            if (side == Define.SIDE.Buy)//Sell
                             {
                                 y_price = Util.GetPriceByTick(pdata.Symbol, y_price, -tick);
                             }
@@ -622,12 +622,12 @@ namespace Order
                         break;
                 }
                 string side_text = "";
-                if (side == 1)//Sell
+                if (side == Define.SIDE.Buy)//Sell
                 {
                     futOptOrder.Side = 2;
                     side_text = "Sell";
                 }
-                else if (side == 2) //Buy
+                else if (side == Define.SIDE.Sell) //Buy
                 {
                     futOptOrder.Side = 1;
                     side_text = "Buy";

@@ -2011,7 +2011,7 @@ namespace Order
                             OrderBox box = new OrderBox((int)WindowType.OrderBox, account, broker_id, symbol, qty, side, "", null, price_type, "0", false);
                             orderBoxWin.Content = box;
                         }
-                        else if (side == 1)
+                        else if (side == Define.SIDE.Buy)
                         {
                             //空單
                             OrderBox box = new OrderBox((int)WindowType.OrderBox, account, broker_id, symbol, qty, side, "", null, price_type, "0", false);
@@ -2042,7 +2042,7 @@ namespace Order
                                 orderBoxWin.Content = box;
                             }
                         }
-                        else if (side == 1)
+                        else if (side == Define.SIDE.Buy)
                         {
                             OrderBox box = new OrderBox((int)WindowType.CloseBox, account, broker_id, symbol, pdata.LongAvailable, side, "", null, price_type, "0", false);
                             orderBoxWin.Content = box;
@@ -2057,7 +2057,7 @@ namespace Order
                     else if (type == 2)
                     {
                         //澗平倉
-                        if (side == 1)
+                        if (side == Define.SIDE.Buy)
                         {
                             OrderBox box = new OrderBox((int)WindowType.CoveredBox, account, broker_id, symbol, pdata.Covered, side, "", null, price_type, "0", false);
                             orderBoxWin.Content = box;
@@ -2088,7 +2088,7 @@ namespace Order
                                 //多單
                                 ob.SetData((int)WindowType.OrderBox, account, broker_id, symbol, qty, side, "", null, price_type, "0", false);
                             }
-                            else if (side == 1)
+                            else if (side == Define.SIDE.Buy)
                             {
                                 //空單
                                 ob.SetData((int)WindowType.OrderBox, account, broker_id, symbol, qty, side, "", null, price_type, "0", false);
@@ -2113,7 +2113,7 @@ namespace Order
                                     ob.SetData((int)WindowType.CloseBox, account, broker_id, symbol, pdata.ShortAvailable, side, "", null, price_type, "0", false);
                                 }
                             }
-                            else if (side == 1)
+                            else if (side == Define.SIDE.Buy)
                             {
                                 ob.SetData((int)WindowType.CloseBox, account, broker_id, symbol, pdata.LongAvailable, side, "", null, price_type, "0", false);
                             }
@@ -2126,7 +2126,7 @@ namespace Order
                         else if (type == 2)
                         {
                             //澗平倉
-                            if (side == 1)
+                            if (side == Define.SIDE.Buy)
                             {
                                 ob.SetData((int)WindowType.CoveredBox, account, broker_id, symbol, pdata.Covered, side, "", null, price_type, "0", false);
                             }
@@ -3025,7 +3025,7 @@ namespace Order
                             _Sum_SumShortQty += data.SumShortQty;
                             // Side 1 adds quantity and other sides subtract it. For example, 5 on
                             // side 1 and 3 on the other side gives a net Sum_Qty of 2.
-                            if (data.Side == 1)
+                            if (data.Side == Define.SIDE.Buy)
                             {
                                 _Sum_paired_long_short += data.Qty;
                             }
