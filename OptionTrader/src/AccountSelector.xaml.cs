@@ -3086,7 +3086,7 @@ namespace OptionTrader
                                     if (dict_account_position_Quantity.ContainsKey(position.BrokerID + "-" + position.Account))
                                     {
                                         int qty = position.Quantity;
-                                        if (position.Side == 2) qty += qty;
+                                        if (position.Side == Define.SIDE.Sell) qty += qty;
                                         dict_account_position_Quantity[position.BrokerID + "-" + position.Account][symbol] = qty;
                                     }
                                     else
@@ -3128,7 +3128,7 @@ namespace OptionTrader
                                     if (dict_account_position_Quantity.ContainsKey(position.BrokerID + "-" + position.Account))
                                     {
                                         int qty = position.Quantity;
-                                        if (position.Side == 2) qty += qty;
+                                        if (position.Side == Define.SIDE.Sell) qty += qty;
                                         dict_account_position_Quantity[position.BrokerID + "-" + position.Account][symbol] = qty;
                                     }
                                     else

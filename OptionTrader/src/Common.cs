@@ -303,7 +303,7 @@ namespace OptionTrader
             if (!decimal.TryParse(od.PointValue, out pointValue))
                 pointValue = 1;
             decimal amount = price * od.Qty * pointValue;
-            return od.Side == 1 ? amount : -amount;
+            return od.Side == Define.SIDE.Buy ? amount : -amount;
         }
 
         public static int getColorType(int type, long value, long reference, long upper, long lower)

@@ -688,7 +688,7 @@ namespace OptionTrader
                 {
                     try
                     {
-                        if (od.Symbol.StartsWith("TC.S.") && od.Side == 2)//賣出
+                        if (od.Symbol.StartsWith("TC.S.") && od.Side == Define.SIDE.Sell)//賣出
                         {
                             int realQty = 0;
                             int availableQty = 0;
@@ -739,7 +739,7 @@ namespace OptionTrader
                                         // Sell-side positions are negated, so only net longs count
                                         // toward list_matched.
                                         realQty = pd.Qty;
-                                        if (pd.Side == 2)
+                                        if (pd.Side == Define.SIDE.Sell)
                                         {
                                             realQty = -pd.Qty;
                                         }
@@ -1131,7 +1131,7 @@ namespace OptionTrader
                             long tprice = ConvertToTrade(od.Symbol, od.StopPrice);
                             tOrder.TouchPrice = tprice.ToString();
                             tOrder.TouchField = 1;//LTP
-                            if(od.Side == 1)
+                            if(od.Side == Define.SIDE.Buy)
                             {
                                 tOrder.TouchCondition = (int)TouchCondition.LargeEqual;
                             }
@@ -1148,7 +1148,7 @@ namespace OptionTrader
                             long tprice2 = ConvertToTrade(od.Symbol, od.LimitPrice);
                             tOrder.Price = tprice2.ToString();
                             tOrder.TouchField = 1;//LTP
-                            if (od.Side == 1)
+                            if (od.Side == Define.SIDE.Buy)
                             {
                                 tOrder.TouchCondition = (int)TouchCondition.LargeEqual;
                             }
@@ -1164,11 +1164,11 @@ namespace OptionTrader
                         if (!ret.Contains("HIT:"))
                         {
                             tOrder.OrderType = 2;
-                            if (tOrder.Side == 1)
+                            if (tOrder.Side == Define.SIDE.Buy)
                             {
                                 tOrder.Price = "ASK+0T";
                             }
-                            else if (tOrder.Side == 2)
+                            else if (tOrder.Side == Define.SIDE.Sell)
                             {
                                 tOrder.Price = "BID+0T";
                             }
@@ -1181,11 +1181,11 @@ namespace OptionTrader
                         if (!ret.Contains("JOIN:"))
                         {
                             tOrder.OrderType = 2;
-                            if (tOrder.Side == 1)
+                            if (tOrder.Side == Define.SIDE.Buy)
                             {
                                 tOrder.Price = "BID+0T";
                             }
-                            else if (tOrder.Side == 2)
+                            else if (tOrder.Side == Define.SIDE.Sell)
                             {
                                 tOrder.Price = "ASK+0T";
                             }
@@ -1425,7 +1425,7 @@ namespace OptionTrader
                                 long tprice = ConvertToTrade(data.Symbol, data.StopPrice);
                                 tOrder.TouchPrice = tprice.ToString();
                                 tOrder.TouchField = 1;//LTP
-                                if (data.Side == 1)
+                                if (data.Side == Define.SIDE.Buy)
                                 {
                                     tOrder.TouchCondition = (int)TouchCondition.LargeEqual;
                                 }
@@ -1442,7 +1442,7 @@ namespace OptionTrader
                                 long tprice2 = ConvertToTrade(data.Symbol, data.LimitPrice);
                                 tOrder.Price = tprice2.ToString();
                                 tOrder.TouchField = 1;//LTP
-                                if (data.Side == 1)
+                                if (data.Side == Define.SIDE.Buy)
                                 {
                                     tOrder.TouchCondition = (int)TouchCondition.LargeEqual;
                                 }
@@ -1456,11 +1456,11 @@ namespace OptionTrader
                             if (!ret.Contains("HIT:"))
                             {
                                 tOrder.OrderType = 2;
-                                if (tOrder.Side == 1)
+                                if (tOrder.Side == Define.SIDE.Buy)
                                 {
                                     tOrder.Price = "ASK+0T";
                                 }
-                                else if (tOrder.Side == 2)
+                                else if (tOrder.Side == Define.SIDE.Sell)
                                 {
                                     tOrder.Price = "BID+0T";
                                 }
@@ -1471,11 +1471,11 @@ namespace OptionTrader
                             if (!ret.Contains("JOIN:"))
                             {
                                 tOrder.OrderType = 2;
-                                if (tOrder.Side == 1)
+                                if (tOrder.Side == Define.SIDE.Buy)
                                 {
                                     tOrder.Price = "BID+0T";
                                 }
-                                else if (tOrder.Side == 2)
+                                else if (tOrder.Side == Define.SIDE.Sell)
                                 {
                                     tOrder.Price = "ASK+0T";
                                 }
@@ -1548,7 +1548,7 @@ namespace OptionTrader
                         // 3 gives QTY=-3.
                         if (uID != "" && qty != 0 && price != "")
                         {
-                            tOrder.GroupID = "GROUPID=" + uID + "|STRATEGY=" + data.StrategyNo + "|QTY=" + (data.Side == 1 ? qty : -qty) + "|PRICE=" + price;
+                            tOrder.GroupID = "GROUPID=" + uID + "|STRATEGY=" + data.StrategyNo + "|QTY=" + (data.Side == Define.SIDE.Buy ? qty : -qty) + "|PRICE=" + price;
                         }
                         tOrder.GroupType = 1;
                     }
@@ -1708,7 +1708,7 @@ namespace OptionTrader
                                 long tprice = ConvertToTrade(data.Symbol, data.StopPrice);
                                 tOrder.TouchPrice = tprice.ToString();
                                 tOrder.TouchField = 1;//LTP
-                                if (data.Side == 1)
+                                if (data.Side == Define.SIDE.Buy)
                                 {
                                     tOrder.TouchCondition = (int)TouchCondition.LargeEqual;
                                 }
@@ -1725,7 +1725,7 @@ namespace OptionTrader
                                 long tprice2 = ConvertToTrade(data.Symbol, data.LimitPrice);
                                 tOrder.Price = tprice2.ToString();
                                 tOrder.TouchField = 1;//LTP
-                                if (data.Side == 1)
+                                if (data.Side == Define.SIDE.Buy)
                                 {
                                     tOrder.TouchCondition = (int)TouchCondition.LargeEqual;
                                 }
@@ -1824,7 +1824,7 @@ namespace OptionTrader
 
                         if (uID != "" && qty != 0 && price != "")
                         {
-                            tOrder.GroupID = "GROUPID=" + uID + "|STRATEGY=" + data.StrategyNo + "|QTY=" + (data.Side == 1 ? qty : -qty) + "|PRICE=" + price;
+                            tOrder.GroupID = "GROUPID=" + uID + "|STRATEGY=" + data.StrategyNo + "|QTY=" + (data.Side == Define.SIDE.Buy ? qty : -qty) + "|PRICE=" + price;
                         }
                         tOrder.GroupType = 1;
                     }
@@ -2181,14 +2181,14 @@ namespace OptionTrader
 
                     if (Common.IsSSE)
                     {
-                        text_description.Text = text_description.Text.Replace("[buysell]", od.Side == 1 ? Func.GetResource("OptionTrader.k1024", "Buy").ToString() : Func.GetResource("OptionTrader.k1025", "Sell").ToString())
+                        text_description.Text = text_description.Text.Replace("[buysell]", od.Side == Define.SIDE.Buy ? Func.GetResource("OptionTrader.k1024", "Buy").ToString() : Func.GetResource("OptionTrader.k1025", "Sell").ToString())
                             .Replace("[qty]", od.OrderQty.ToString()).Replace("[date]", od.EndDate)
                             .Replace("[product]", TCoreAPI.Util.GetProductShowNameWithSetPRIADJ(od.Symbol, tSetPRIADJ))
                             .Replace("[callput]", od.CallPut.ToLower() == "c" ? Func.GetResource("OptionTrader.k100311", "Call").ToString() : Func.GetResource("OptionTrader.k100321", "Put").ToString());
                     }
                     else
                     {
-                        text_description.Text = text_description.Text.Replace("[buysell]", od.Side == 1 ? Func.GetResource("OptionTrader.k1024", "Buy").ToString() : Func.GetResource("OptionTrader.k1025", "Sell").ToString())
+                        text_description.Text = text_description.Text.Replace("[buysell]", od.Side == Define.SIDE.Buy ? Func.GetResource("OptionTrader.k1024", "Buy").ToString() : Func.GetResource("OptionTrader.k1025", "Sell").ToString())
                             .Replace("[qty]", od.OrderQty.ToString()).Replace("[date]", od.EndDate)
                             .Replace("[product]", TCoreAPI.Util.GetProductShowNameWithSetPRIADJ(od.Symbol, tSetPRIADJ))
                             .Replace("[callput]", od.CallPut.ToLower() == "c" ? Func.GetResource("OptionTrader.k10031", "Call").ToString() : Func.GetResource("OptionTrader.k10032", "Put").ToString());
@@ -2212,7 +2212,7 @@ namespace OptionTrader
                         else
                         {
                             long tBidPrice = ConvertToTrade(od2.Symbol, od2.LimitPrice);
-                            if (od2.Side == 2)
+                            if (od2.Side == Define.SIDE.Sell)
                             {
                                 tBidPrice = -(tBidPrice);
                             }
@@ -2309,7 +2309,7 @@ namespace OptionTrader
                     OrderData od = cb.Tag as OrderData;
                     if (od != null)
                     {
-                        if (od.Side == 1)
+                        if (od.Side == Define.SIDE.Buy)
                         {
                             od.Side = 2;
                         }
@@ -2787,7 +2787,7 @@ namespace OptionTrader
                                 // sells in trade units. For example, buying at 120 and selling at
                                 // 80 gives 40. Selling at 120 and buying at 80 gives -40, which
                                 // the Math.Abs below turns into 40.
-                                if (od.Side == 2)
+                                if (od.Side == Define.SIDE.Sell)
                                 {
                                     tTradingPrice = -(tTradingPrice);
                                     tLimitPrice = -(tLimitPrice);

@@ -1040,26 +1040,26 @@ namespace OptionTrader
                         this.LimitPrice = this.Mid;
                         break;
                     case 1:
-                        if (this.Side == 1)
+                        if (this.Side == I4Framework.Define.SIDE.Buy)
                         {
                             this.LimitPrice = this.Ask;
                         }
                         else
                         {
-                            if (this.Side == 2)
+                            if (this.Side == I4Framework.Define.SIDE.Sell)
                             {
                                 this.LimitPrice = this.Bid;
                             }
                         }
                         break;
                     case 2:
-                        if (this.Side == 1)
+                        if (this.Side == I4Framework.Define.SIDE.Buy)
                         {
                             this.LimitPrice = this.Bid;
                         }
                         else
                         {
-                            if (this.Side == 2)
+                            if (this.Side == I4Framework.Define.SIDE.Sell)
                             {
                                 this.LimitPrice = this.Ask;
                             }
@@ -1073,11 +1073,11 @@ namespace OptionTrader
                     case 5:
                         if (forceUpdatePrice && string.IsNullOrEmpty(this.LimitPrice))
                         {
-                            if (Side == 1)
+                            if (Side == I4Framework.Define.SIDE.Buy)
                             {
                                 this.LimitPrice = this.Ask;
                             }
-                            else if (Side == 2)
+                            else if (Side == I4Framework.Define.SIDE.Sell)
                             {
                                 this.LimitPrice = this.Bid;
                             }
@@ -1546,7 +1546,7 @@ namespace OptionTrader
                             {
                                 if (data.Group == this.Group && data.IsDetail)
                                 {
-                                    if (data.Side == 1)
+                                    if (data.Side == I4Framework.Define.SIDE.Buy)
                                     {
                                         data.Side = 2;
                                     }
@@ -3590,7 +3590,7 @@ namespace OptionTrader
                     delta = 1;
                 }
                 decimal result = delta * this.Qty;
-                if (this.Side == 2)
+                if (this.Side == I4Framework.Define.SIDE.Sell)
                 {
                     result = result * -1;
                 }
@@ -3615,7 +3615,7 @@ namespace OptionTrader
                 }
                 decimal gamma = this.Ori_Gamma;
                 decimal result = gamma * this.Qty;
-                if (this.Side == 2)
+                if (this.Side == I4Framework.Define.SIDE.Sell)
                 {
                     result = result * -1;
                 }
@@ -3644,7 +3644,7 @@ namespace OptionTrader
                 }
                 decimal theta = this.Ori_Theta;
                 decimal result = theta * this.Qty;
-                if (this.Side == 2)
+                if (this.Side == I4Framework.Define.SIDE.Sell)
                 {
                     result = result * -1;
                 }
@@ -3667,7 +3667,7 @@ namespace OptionTrader
                 }
                 decimal vega = this.Ori_Vega;
                 decimal result = vega * this.Qty;
-                if (this.Side == 2)
+                if (this.Side == I4Framework.Define.SIDE.Sell)
                 {
                     result = result * -1;
                 }
@@ -3696,7 +3696,7 @@ namespace OptionTrader
                 if (decimal.TryParse(this.Delta, out delta))
                 {
                     decimal _result = delta * this.Qty;
-                    if (this.Side == 2)
+                    if (this.Side == I4Framework.Define.SIDE.Sell)
                     {
                         _result = _result * -1;
                     }
@@ -3723,7 +3723,7 @@ namespace OptionTrader
                 if (decimal.TryParse(this.Gamma, out gamma))
                 {
                     decimal _result = gamma * this.Qty;
-                    if (this.Side == 2)
+                    if (this.Side == I4Framework.Define.SIDE.Sell)
                     {
                         _result = _result * -1;
                     }
@@ -3750,7 +3750,7 @@ namespace OptionTrader
                 if (decimal.TryParse(this.Theta, out theta))
                 {
                     decimal _result = theta * this.Qty;
-                    if (this.Side == 2)
+                    if (this.Side == I4Framework.Define.SIDE.Sell)
                     {
                         _result = _result * -1;
                     }
@@ -3777,7 +3777,7 @@ namespace OptionTrader
                 if (decimal.TryParse(this.Vega, out vega))
                 {
                     decimal _result = vega * this.Qty;
-                    if (this.Side == 2)
+                    if (this.Side == I4Framework.Define.SIDE.Sell)
                     {
                         _result = _result * -1;
                     }

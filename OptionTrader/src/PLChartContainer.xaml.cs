@@ -293,12 +293,12 @@ namespace OptionTrader
                                     dBuffer = int.Parse(od.PositionString);
 
                                 if (od.Qty != 0)
-                                    dBuffer2 = (od.Side == 1) ? od.Qty : -od.Qty;
+                                    dBuffer2 = (od.Side == Define.SIDE.Buy) ? od.Qty : -od.Qty;
                             }
                             else
                             {
                                 int qtySideInt = 0;
-                                if (od.Side == 1)
+                                if (od.Side == Define.SIDE.Buy)
                                     qtySideInt = 1; // 買進
                                 else
                                     qtySideInt = -1; // 賣出
@@ -448,7 +448,7 @@ namespace OptionTrader
                             if (od.CallPut == "")
                             {
                                 int qtySideInt = 0;
-                                if (od.Side == 1)
+                                if (od.Side == Define.SIDE.Buy)
                                     qtySideInt = 1; // 買進
                                 else
                                     qtySideInt = -1; // 賣出
@@ -464,7 +464,7 @@ namespace OptionTrader
                                 string sCP = (od.CallPut == "C") ? "c" : "p";
                                 double x = (double)od.GetStrikePrice();
                                 int qtySideInt = 0;
-                                if (od.Side == 1)
+                                if (od.Side == Define.SIDE.Buy)
                                     qtySideInt = 1; // 買進
                                 else
                                     qtySideInt = -1; // 賣出
@@ -522,7 +522,7 @@ namespace OptionTrader
                                     double iv = 0;
                                     // 先從委託的svalue/bvalue抓先, 抓不到再抓一般報價的
 
-                                    if (od.Side == 1)
+                                    if (od.Side == Define.SIDE.Buy)
                                     {
                                         if (od.SIV != null)
                                             double.TryParse(od.SIV.Replace("%", ""), out iv);
@@ -1039,7 +1039,7 @@ namespace OptionTrader
                                     foreach (OrderData od in orderDatas)
                                     {
 
-                                        if (od.Side == 1)
+                                        if (od.Side == Define.SIDE.Buy)
                                         {
                                             decimal price = 0;
                                             if (od.OrderType == 1)
@@ -1295,7 +1295,7 @@ namespace OptionTrader
                     {
                         decimal.TryParse(TCoreAPI.Util.GetInstrumentInfo(od.Symbol).PointValue, out decBuffer);
                         decimal qty1 = (decimal)od.Qty;
-                        if (od.Side == 2)
+                        if (od.Side == Define.SIDE.Sell)
                         {
                             qty1 = -qty1;
                         }

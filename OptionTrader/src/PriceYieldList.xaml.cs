@@ -953,7 +953,7 @@ namespace OptionTrader
 
                     int qty = 0;
                     int position = 0;
-                    if (orderData.Side == 1)
+                    if (orderData.Side == Define.SIDE.Buy)
                         qty = orderData.OrderQty;
                     else
                         qty = -orderData.OrderQty;
@@ -1030,9 +1030,9 @@ namespace OptionTrader
                                         // Side 1 gains when the price rises above the order price,
                                         // and Side 2 gains when it falls below. Any other side
                                         // adds nothing.
-                                        if (orderData1.Side == 1)
+                                        if (orderData1.Side == Define.SIDE.Buy)
                                             pl3 = (pricePLData.Price - po) * orderData1.Qty * Common.target_point_value;
-                                        else if (orderData1.Side == 2)
+                                        else if (orderData1.Side == Define.SIDE.Sell)
                                             pl3 = (po - pricePLData.Price) * orderData1.Qty * Common.target_point_value;
 
 
@@ -1055,9 +1055,9 @@ namespace OptionTrader
                                             else if (orderData1.Position < 0)
                                                 pl2 = (subOrderAvgPrice - tempGrk) * Math.Abs(orderData1.Position) * mutiplev;
                                         }
-                                        if (orderData1.Side == 1)
+                                        if (orderData1.Side == Define.SIDE.Buy)
                                             pl3 = (tempGrk - po) * orderData1.Qty * mutiplev;
-                                        else if (orderData1.Side == 2)
+                                        else if (orderData1.Side == Define.SIDE.Sell)
                                             pl3 = (po - tempGrk) * orderData1.Qty * mutiplev;
 
 
@@ -1167,14 +1167,14 @@ namespace OptionTrader
                                                 // Other order types use the limit price.
                                                 if (orderData1.OrderType == 1)
                                                 {
-                                                    if (orderData1.Side == 1)
+                                                    if (orderData1.Side == Define.SIDE.Buy)
                                                         pl3 = d1 - ask;
                                                     else
                                                         pl3 = -d1 + bid;
                                                 }
                                                 else
                                                 {
-                                                    if (orderData1.Side == 1)
+                                                    if (orderData1.Side == Define.SIDE.Buy)
                                                         pl3 = d1 - limitPrice;
                                                     else
                                                         pl3 = -d1 + limitPrice;
@@ -1214,7 +1214,7 @@ namespace OptionTrader
                                                 // and from BIV otherwise. If that is empty or 0, it
                                                 // falls back to PIV and then to the underlying's
                                                 // PIV.
-                                                if (orderData1.Side == 1)
+                                                if (orderData1.Side == Define.SIDE.Buy)
                                                 {
                                                     if (orderData1.SIV != null)
                                                         double.TryParse(orderData1.SIV.Replace("%", ""), out iv);
@@ -1240,14 +1240,14 @@ namespace OptionTrader
 
                                                 if (orderData1.OrderType == 1)
                                                 {
-                                                    if (orderData1.Side == 1)
+                                                    if (orderData1.Side == Define.SIDE.Buy)
                                                         pl3 = (decimal)d4 - ask;
                                                     else
                                                         pl3 = -(decimal)d4 + bid;
                                                 }
                                                 else
                                                 {
-                                                    if (orderData1.Side == 1)
+                                                    if (orderData1.Side == Define.SIDE.Buy)
                                                         pl3 = (decimal)d4 - limitPrice;
                                                     else
                                                         pl3 = -(decimal)d4 + limitPrice;
@@ -1291,14 +1291,14 @@ namespace OptionTrader
                                             {
                                                 if (orderData1.OrderType == 1)
                                                 {
-                                                    if (orderData1.Side == 1)
+                                                    if (orderData1.Side == Define.SIDE.Buy)
                                                         pl3 = d1 - ask;
                                                     else
                                                         pl3 = -d1 + bid;
                                                 }
                                                 else
                                                 {
-                                                    if (orderData1.Side == 1)
+                                                    if (orderData1.Side == Define.SIDE.Buy)
                                                         pl3 = d1 - limitPrice;
                                                     else
                                                         pl3 = -d1 + limitPrice;
@@ -1349,7 +1349,7 @@ namespace OptionTrader
                                             if (orderData1.Qty != 0)
                                             {
                                                 double iv = 0;
-                                                if (orderData1.Side == 1)
+                                                if (orderData1.Side == Define.SIDE.Buy)
                                                 {
                                                     if (orderData1.SIV != null)
                                                         double.TryParse(orderData1.SIV.Replace("%", ""), out iv);
@@ -1387,14 +1387,14 @@ namespace OptionTrader
 
                                                 if (orderData1.OrderType == 1)
                                                 {
-                                                    if (orderData1.Side == 1)
+                                                    if (orderData1.Side == Define.SIDE.Buy)
                                                         pl3 = (decimal)d4 - ask;
                                                     else
                                                         pl3 = -(decimal)d4 + bid;
                                                 }
                                                 else
                                                 {
-                                                    if (orderData1.Side == 1)
+                                                    if (orderData1.Side == Define.SIDE.Buy)
                                                         pl3 = (decimal)d4 - limitPrice;
                                                     else
                                                         pl3 = -(decimal)d4 + limitPrice;

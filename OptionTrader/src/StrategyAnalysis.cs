@@ -147,7 +147,7 @@ namespace OptionTrader
                     }
                 }
                 decimal pl = (value - entry) * od.Qty * pointValue;
-                total += od.Side == 1 ? pl : -pl;
+                total += od.Side == Define.SIDE.Buy ? pl : -pl;
             }
             return total;
         }

@@ -203,7 +203,7 @@ namespace OptionTrader
 
                     if (current != null)
                     {
-                        if (current.Side == 1)
+                        if (current.Side == Define.SIDE.Buy)
                         {
                             current.Side = 2;
                         }
@@ -508,7 +508,7 @@ namespace OptionTrader
                     string limitPrice = "";
                     // The ladder is centred on the ask for Side 1 and on the bid otherwise. If the
                     // quote does not parse, the centre is 0.
-                    if (data.Side == 1)
+                    if (data.Side == Define.SIDE.Buy)
                     {
                         limitPrice = data.Ask;
                     }
@@ -810,7 +810,7 @@ namespace OptionTrader
                     string limitPrice = "";
                     // The limit ladder uses the same centre as the stop ladder: the ask for Side 1
                     // and the bid otherwise.
-                    if (data.Side == 1)
+                    if (data.Side == Define.SIDE.Buy)
                     {
                         limitPrice = data.Ask;
                     }

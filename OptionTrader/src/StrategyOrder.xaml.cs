@@ -451,7 +451,7 @@ namespace OptionTrader
                         Common.flag_RendSendOrder = true;
                     }
                     // Side 1 becomes 2, and any other value, 2 included, becomes 1.
-                    if (orderData.Side == 1)
+                    if (orderData.Side == Define.SIDE.Buy)
                     {
                         orderData.Side = 2;
                     }
