@@ -379,7 +379,7 @@ namespace WPF.MDI
                         Width = rect.Width,
                         Height = rect.Height,
                         BorderThickness = new Thickness(1),
-                        BorderBrush = new SolidColorBrush(Color.FromRgb(MinimizedWidth, MinimizedWidth, 80)),
+                        BorderBrush = new SolidColorBrush(Color.FromRgb(PreviewBorderRedGreen, PreviewBorderRedGreen, 80)),
                         Background = new SolidColorBrush(Color.FromArgb(30, 221, 221, 100)),
                         Effect = new DropShadowEffect()
                         {

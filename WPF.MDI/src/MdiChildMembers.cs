@@ -124,7 +124,7 @@ namespace WPF.MDI
         private static List<double> list_workingArea_h, list_workingArea_v;
         private static string browserMode;
         /// <summary>Red and green of the border of a minimized child's preview box.</summary>
-        private const int MinimizedWidth = 160;
+        private const int PreviewBorderRedGreen = 160;
         #endregion
 
         #region template parts (found in OnApplyTemplate)
