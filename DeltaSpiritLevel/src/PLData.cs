@@ -1115,11 +1115,11 @@ namespace DeltaSpiritLevel
             {
                 // 1 and 2 follow the Side convention. Anything else, including the default 0,
                 // shows blank.
-                if (HedgeSide == 1)
+                if (HedgeSide == (int)Puzzle.Predefine.Domains.Side.Buy)
                 {
                     return Func.GetResource("DeltaSpiritLevel.Buy", "买").ToString();
                 }
-                else if (HedgeSide == 2)
+                else if (HedgeSide == (int)Puzzle.Predefine.Domains.Side.Sell)
                 {
                     return Func.GetResource("DeltaSpiritLevel.Sell", "卖").ToString();
                 }
@@ -1177,7 +1177,7 @@ namespace DeltaSpiritLevel
                 }
                 else if (viewModel.OrderTypeString2 == "HIT")
                 {
-                    if (HedgeSide == 1)
+                    if (HedgeSide == (int)Puzzle.Predefine.Domains.Side.Buy)
                     {
                         return Ask * HedgeQty;
                     }
@@ -1189,7 +1189,7 @@ namespace DeltaSpiritLevel
                 }
                 else if (viewModel.OrderTypeString2 == "JOIN")
                 {
-                    if (HedgeSide == 1)
+                    if (HedgeSide == (int)Puzzle.Predefine.Domains.Side.Buy)
                     {
                         return Bid * HedgeQty;
                     }
@@ -1220,7 +1220,7 @@ namespace DeltaSpiritLevel
                 }
                 else if (viewModel.OrderTypeString1 == "HIT")
                 {
-                    if (HedgeSide == 1)
+                    if (HedgeSide == (int)Puzzle.Predefine.Domains.Side.Buy)
                     {
                         return Ask * Qty;
                     }
@@ -1232,7 +1232,7 @@ namespace DeltaSpiritLevel
                 }
                 else if (viewModel.OrderTypeString1 == "JOIN")
                 {
-                    if (HedgeSide == 1)
+                    if (HedgeSide == (int)Puzzle.Predefine.Domains.Side.Buy)
                     {
                         return Bid * Qty;
                     }
@@ -1269,7 +1269,7 @@ namespace DeltaSpiritLevel
             }
         }
 
-        private int _Side = 1;
+        private int _Side = (int)Puzzle.Predefine.Domains.Side.Buy;
         /// <summary>
         /// 1=Buy，2=Sell
         /// </summary>  
@@ -1694,11 +1694,11 @@ namespace DeltaSpiritLevel
 
                 // HedgeSide must be 1 or 2 before this runs. Otherwise buyAmount stays 0 and the
                 // integer division below throws DivideByZeroException.
-                if (HedgeSide == 1)//买整数倍
+                if (HedgeSide == (int)Puzzle.Predefine.Domains.Side.Buy)//买整数倍
                 {
                     buyAmount = BUnit;
                 }
-                else if (HedgeSide == 2)//卖整数倍
+                else if (HedgeSide == (int)Puzzle.Predefine.Domains.Side.Sell)//卖整数倍
                 {
                     buyAmount = SUnit;
                     

@@ -2960,7 +2960,7 @@ namespace DeltaSpiritLevel.ViewModels
                         // A zero or negative quantity contributes nothing.
                         if (qty > 0)
                         {
-                            if (optionData.Side == 2)
+                            if (optionData.Side == (int)Puzzle.Predefine.Domains.Side.Sell)
                             {
                                 qty = -qty;
                             }
@@ -2999,7 +2999,7 @@ namespace DeltaSpiritLevel.ViewModels
                         int qty = underlyingDatas[0].Qty;
                         if (qty > 0)
                         {
-                            if (underlyingDatas[0].Side == 2)
+                            if (underlyingDatas[0].Side == (int)Puzzle.Predefine.Domains.Side.Sell)
                             {
                                 qty = -qty;
                             }
@@ -3095,22 +3095,22 @@ namespace DeltaSpiritLevel.ViewModels
                         {
                             if (needToAdd >= 0)
                             {
-                                item.HedgeSide = 1;
+                                item.HedgeSide = (int)Puzzle.Predefine.Domains.Side.Buy;
                             }
                             else
                             {
-                                item.HedgeSide = 2;
+                                item.HedgeSide = (int)Puzzle.Predefine.Domains.Side.Sell;
                             }
                         }
                         else
                         {
                             if (needToAdd >= 0)
                             {
-                                item.HedgeSide = 2;
+                                item.HedgeSide = (int)Puzzle.Predefine.Domains.Side.Sell;
                             }
                             else
                             {
-                                item.HedgeSide = 1;
+                                item.HedgeSide = (int)Puzzle.Predefine.Domains.Side.Buy;
                             }
                         }
                         item.CalcHedgeQty();
@@ -3120,11 +3120,11 @@ namespace DeltaSpiritLevel.ViewModels
                     {
                         if (needToAdd >= 0)
                         {
-                            underlyingDatas[0].HedgeSide = 1;
+                            underlyingDatas[0].HedgeSide = (int)Puzzle.Predefine.Domains.Side.Buy;
                         }
                         else
                         {
-                            underlyingDatas[0].HedgeSide = 2;
+                            underlyingDatas[0].HedgeSide = (int)Puzzle.Predefine.Domains.Side.Sell;
                         }
 
                         underlyingDatas[0].CalcHedgeQty();
@@ -3173,7 +3173,7 @@ namespace DeltaSpiritLevel.ViewModels
                     {
                         if (item.IsChecked && item.Delta != long.MinValue && item.Qty > 0)
                         {
-                            if (item.Side == 1)
+                            if (item.Side == (int)Puzzle.Predefine.Domains.Side.Buy)
                             {
                                 temp += item.Delta * item.Qty;
                             }
@@ -3188,7 +3188,7 @@ namespace DeltaSpiritLevel.ViewModels
                     {
                         if (item.IsChecked && item.Delta != long.MinValue && item.Qty > 0)
                         {
-                            if (item.Side == 1)
+                            if (item.Side == (int)Puzzle.Predefine.Domains.Side.Buy)
                             {
                                 temp += item.Delta * item.Qty;
                             }
@@ -3844,7 +3844,7 @@ namespace DeltaSpiritLevel.ViewModels
                                 OrderData orderData = new OrderData();
                                 orderData.Symbol = optionData.Symbol;
 
-                                if (optionData.Side == 1)
+                                if (optionData.Side == (int)Puzzle.Predefine.Domains.Side.Buy)
                                 {
                                     orderData.BSType = BSType.Buy;
                                 }
@@ -4005,7 +4005,7 @@ namespace DeltaSpiritLevel.ViewModels
                             OrderData orderData = new OrderData();
                             orderData.Symbol = rowData.Symbol;
 
-                            if (rowData.Side == 1)
+                            if (rowData.Side == (int)Puzzle.Predefine.Domains.Side.Buy)
                             {
                                 orderData.BSType = BSType.Buy;
                             }
@@ -4230,7 +4230,7 @@ namespace DeltaSpiritLevel.ViewModels
 
                     // Sell orders flip delta and dollar delta after they are computed from a
                     // positive quantity.
-                    if (optionData.Side == 2)
+                    if (optionData.Side == (int)Puzzle.Predefine.Domains.Side.Sell)
                     {
                         detailData.Delta *= -1;
 

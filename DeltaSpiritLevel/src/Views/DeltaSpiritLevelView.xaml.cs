@@ -799,15 +799,15 @@ namespace DeltaSpiritLevel.Views
                 OptionData optionData = comboBox.Tag as OptionData;
                 if (optionData != null)
                 {
-                    if (optionData.Side == 1)
+                    if (optionData.Side == (int)Puzzle.Predefine.Domains.Side.Buy)
                     {
-                        optionData.Side = 2;
+                        optionData.Side = (int)Puzzle.Predefine.Domains.Side.Sell;
                     }
                     else
                     {
-                        if (optionData.Side == 2)
+                        if (optionData.Side == (int)Puzzle.Predefine.Domains.Side.Sell)
                         {
-                            optionData.Side = 1;
+                            optionData.Side = (int)Puzzle.Predefine.Domains.Side.Buy;
                         }
                     }
                 }
@@ -818,15 +818,15 @@ namespace DeltaSpiritLevel.Views
                         UnderlyingData underlyingData = comboBox.Tag as UnderlyingData;
                         if (underlyingData != null)
                         {
-                            if (underlyingData.Side == 1)
+                            if (underlyingData.Side == (int)Puzzle.Predefine.Domains.Side.Buy)
                             {
-                                underlyingData.Side = 2;
+                                underlyingData.Side = (int)Puzzle.Predefine.Domains.Side.Sell;
                             }
                             else
                             {
-                                if (underlyingData.Side == 2)
+                                if (underlyingData.Side == (int)Puzzle.Predefine.Domains.Side.Sell)
                                 {
-                                    underlyingData.Side = 1;
+                                    underlyingData.Side = (int)Puzzle.Predefine.Domains.Side.Buy;
                                 }
                             }
                         }

@@ -137,7 +137,7 @@ namespace DeltaSpiritLevel.Views
                         tb_side.Margin = new Thickness(0, 2, 0, 0);
                         // A Side of 1 is shown in the buy colour, and every other value is shown
                         // in the sell colour.
-                        tb_side.Foreground = (Side == 1) ? Func.GetResource("OM_FG_Buy", null) as SolidColorBrush : Func.GetResource("OM_FG_Sell", null) as SolidColorBrush;
+                        tb_side.Foreground = (Side == (int)Puzzle.Predefine.Domains.Side.Buy) ? Func.GetResource("OM_FG_Buy", null) as SolidColorBrush : Func.GetResource("OM_FG_Sell", null) as SolidColorBrush;
                         tb_side.FontSize = 13;
                         tb_side.Text = SideString;
                         this.stackPanel_side.Children.Add(tb_side);
