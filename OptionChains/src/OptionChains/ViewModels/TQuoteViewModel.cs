@@ -2484,18 +2484,18 @@ namespace OptionChains.ViewModels
                                             }
                                         }
 
-                                        bool flag = false;
+                                        bool isLast = false;
                                         // isLast is true only for the last month in the list. That
                                         // run subscribes the underlyings and all visible options
                                         // for every month.
                                         if (list_month.Last() == currentMonth)
                                         {
-                                            flag = true;
+                                            isLast = true;
                                         }
 
                                         // AddType 0 is the first build: rows, title rows and the
                                         // initial window.
-                                        SetOptionData(currentMonth, flag, 0);
+                                        SetOptionData(currentMonth, isLast, 0);
 
                                         // The last month built decides IsSSE.
                                         if (s.Contains(".SSE.") || s.Contains(".SZSE."))

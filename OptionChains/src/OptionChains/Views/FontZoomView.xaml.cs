@@ -19,10 +19,10 @@ namespace OptionChains.Views
         public FontZoomView()
         {
             InitializeComponent();
-            // The two tables are parallel: arr[i] is the label shown for font size arr2[i], so
+            // The two tables are parallel: percentLabels[i] is the label shown for font size fontSizes[i], so
             // both must keep the same length and order.
-            list = arr.ToList();
-            list2 = arr2.ToList();
+            percentLabelList = percentLabels.ToList();
+            fontSizeList = fontSizes.ToList();
             text.Text = Func.GetResource("OptionChains.Zoom", "缩放").ToString();
             this.Loaded += FontZoomView_Loaded;
         }
@@ -31,10 +31,10 @@ namespace OptionChains.Views
         /// Labels must match text_percent exactly, since the handlers find the current step by
         /// string lookup; "100%" is also hard-coded in the XAML and btn_100_Click.
         /// </summary>
-        private string[] arr = { "50%", "67%", "75%", "80%", "90%", "100%", "110%", "125%", "150%" };
-        private int[] arr2 = { 7, 8, 9, 10, 12, 13, 15, 17, 20 };
-        private List<string> list;
-        private List<int> list2;
+        private string[] percentLabels = { "50%", "67%", "75%", "80%", "90%", "100%", "110%", "125%", "150%" };
+        private int[] fontSizes = { 7, 8, 9, 10, 12, 13, 15, 17, 20 };
+        private List<string> percentLabelList;
+        private List<int> fontSizeList;
         private void FontZoomView_Loaded(object sender, RoutedEventArgs e)
         {
             SetShowPercent();
@@ -47,13 +47,13 @@ namespace OptionChains.Views
                 string text = text_percent.Text;
                 // At the last step ("150%") there is nothing to step up to, so the click does
                 // nothing.
-                if (list.Last() == text) { return; }
+                if (percentLabelList.Last() == text) { return; }
 
-                int index = list.IndexOf(text);
-                if (index < 0 || index > list.Count - 1) { return; }
+                int index = percentLabelList.IndexOf(text);
+                if (index < 0 || index > percentLabelList.Count - 1) { return; }
                 index++;
 
-                text_percent.Text = list[index];
+                text_percent.Text = percentLabelList[index];
                 ChangeFontSize();
             }
             catch (Exception ex)
@@ -66,15 +66,15 @@ namespace OptionChains.Views
             try
             {
                 string text = text_percent.Text;
-                if (list.First() == text) { return; }
+                if (percentLabelList.First() == text) { return; }
 
-                int index = list.IndexOf(text);
-                // A label not in the list (-1) or the first step stops here, so list[index] below
+                int index = percentLabelList.IndexOf(text);
+                // A label not in the list (-1) or the first step stops here, so percentLabelList[index] below
                 // stays in range.
                 if (index <= 0) { return; }
                 index--;
 
-                text_percent.Text = list[index];
+                text_percent.Text = percentLabelList[index];
                 ChangeFontSize();
             }
             catch (Exception ex)
@@ -99,12 +99,12 @@ namespace OptionChains.Views
             try
             {
                 string text = text_percent.Text;
-                int index = list.IndexOf(text);
+                int index = percentLabelList.IndexOf(text);
                 if (index >= 0)
                 {
-                    // The size comes from arr2 at the label's position, e.g. "125%" gives 17, and
+                    // The size comes from fontSizes at the label's position, e.g. "125%" gives 17, and
                     // that number is what is written to the file.
-                    int size = arr2[index];
+                    int size = fontSizes[index];
                     string iniFile = Prop.AppRootPath + "UserSetting.ini";
                     TCoreAPI.Util.WriteString("OptionChains", "FontSize", size.ToString(), iniFile);
                     // The setting is written before the message goes out, so whatever handles the
@@ -129,10 +129,10 @@ namespace OptionChains.Views
                 if (System.IO.File.Exists(iniFile) && 
                     int.TryParse(TCoreAPI.Util.ReadString("OptionChains", "FontSize", "13", iniFile), out value))
                 {
-                    // A size that is not in arr2 gives -1, list[-1] throws, and the catch leaves
+                    // A size that is not in fontSizes gives -1, percentLabelList[-1] throws, and the catch leaves
                     // the label unchanged.
-                    int index = list2.IndexOf(value);
-                    text_percent.Text = list[index];
+                    int index = fontSizeList.IndexOf(value);
+                    text_percent.Text = percentLabelList[index];
                 }
             }
             catch (Exception ex)

@@ -2077,7 +2077,7 @@ namespace OptionChains.Views
 
         private void UnSubAll(object state)
         {
-            bool flag = (bool)state;
+            bool fromUnloadTimer = (bool)state;
 
             // The underlying symbol is kept before unsubscribing because SubAll needs it to
             // subscribe again. If no symbol was ever set, the previous value stays.
@@ -2090,7 +2090,7 @@ namespace OptionChains.Views
             // true comes only from the unload timer. That path saves the fact that it
             // unsubscribed, so the next Loaded knows to call SubAll. false is a plain reset during
             // a month or product change, and it leaves the flag as it is.
-            if (flag)
+            if (fromUnloadTimer)
             {
                 // This guard makes the timer path run at most once per unload cycle, even if the
                 // timer is somehow triggered twice before Loaded clears the flag.

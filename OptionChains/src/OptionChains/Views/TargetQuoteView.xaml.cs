@@ -211,9 +211,9 @@ namespace OptionChains.Views
                 // call has nothing stored, so it skips the teardown and only adds.
                 if (this.m_list_month.Count > 0)
                 {
-                    String str1 = string.Join(",", this.m_list_month);
-                    String str2 = string.Join(",", list);
-                    if (str1 != str2)
+                    String shownMonths = string.Join(",", this.m_list_month);
+                    String newMonths = string.Join(",", list);
+                    if (shownMonths != newMonths)
                     {
                         // Only tagged borders are removed; untagged children defined in XAML stay,
                         // so the fixed first column and its labels survive a rebuild.
