@@ -1857,7 +1857,7 @@ namespace OptionChains
                 if (this._MaxBarValue.Equals((double)0))
                     this.BarValueRatio = 0;
                 else
-                    this.BarValueRatio = (double)this._BarValue / (double)this._MaxBarValue;
+                    this.BarValueRatio = this._BarValue / this._MaxBarValue;
             }
         }
 
@@ -1879,7 +1879,7 @@ namespace OptionChains
                 if (this._MaxBarValue.Equals((double)0))
                     this.BarValueRatio = 0;
                 else
-                    this.BarValueRatio = (double)this._BarValue / (double)this._MaxBarValue;
+                    this.BarValueRatio = this._BarValue / this._MaxBarValue;
             }
         }
 
