@@ -32,8 +32,8 @@ namespace OptionSheets.Views
         {
             string INI_PATH = I4Framework.Prop.AppManagerPath + "SlicedSetting_default.ini";
             INI_PATH = new System.IO.FileInfo(INI_PATH).FullName;
-            string[] str = TCoreAPI.Util.ReadSections(INI_PATH);
-            string[] str1;
+            string[] sections = TCoreAPI.Util.ReadSections(INI_PATH);
+            string[] keys;
             string slicemode = "";
 
             // The product key keeps the first four dot-separated parts and adds ".*". For example,
@@ -53,39 +53,39 @@ namespace OptionSheets.Views
             {
                 // The section list was read before the file existence check. Both must hold,
                 // otherwise the result stays empty.
-                if (str != null && System.IO.File.Exists(INI_PATH))
+                if (sections != null && System.IO.File.Exists(INI_PATH))
                 {
                     if (brokergroup_and_account != null && brokergroup_and_account != "-")
                     {
                         // Section and key presence is tested with Contains, a substring match, not
                         // equality. Any section name containing "group-account" selects this
                         // branch, but the values are then read from the exact section name.
-                        if (str.Any(s => s.Contains(brokergroup_and_account)))
+                        if (sections.Any(s => s.Contains(brokergroup_and_account)))
                         {
-                            str1 = TCoreAPI.Util.ReadKeys(brokergroup_and_account, INI_PATH);
-                            if (str1 != null)
+                            keys = TCoreAPI.Util.ReadKeys(brokergroup_and_account, INI_PATH);
+                            if (keys != null)
                             {
                                 // Only the first matching group is tried. If a key containing the
                                 // symbol exists but reading it yields empty, the product and
                                 // category keys are not consulted.
-                                if (str1.Any(s => s.Contains(symbol)))
+                                if (keys.Any(s => s.Contains(symbol)))
                                 {
                                     slicemode = TCoreAPI.Util.ReadValue(brokergroup_and_account, symbol, INI_PATH, "");
                                 }
-                                else if (str1.Any(s => s.Contains(strProduct)))
+                                else if (keys.Any(s => s.Contains(strProduct)))
                                 {
                                     slicemode = TCoreAPI.Util.ReadValue(brokergroup_and_account, strProduct, INI_PATH, "");
                                 }
                                 else if (symbol.StartsWith("TC.F"))
                                 {
-                                    if (str1.Any(s => s.Contains("FUTURE")))
+                                    if (keys.Any(s => s.Contains("FUTURE")))
                                     {
                                         slicemode = TCoreAPI.Util.ReadValue(brokergroup_and_account, "FUTURE", INI_PATH, "");
                                     }
                                 }
                                 else if (symbol.StartsWith("TC.O"))
                                 {
-                                    if (str1.Any(s => s.Contains("OPTION")))
+                                    if (keys.Any(s => s.Contains("OPTION")))
                                     {
                                         slicemode = TCoreAPI.Util.ReadValue(brokergroup_and_account, "OPTION", INI_PATH, "");
                                     }
@@ -99,14 +99,14 @@ namespace OptionSheets.Views
                                     string BondsType = TCoreAPI.Util.GetBondsType(symbol);
                                     if (BondsType == "")
                                     {
-                                        if (str1.Any(s => s.Contains("STOCK")))
+                                        if (keys.Any(s => s.Contains("STOCK")))
                                         {
                                             slicemode = TCoreAPI.Util.ReadValue(brokergroup_and_account, "STOCK", INI_PATH, "");
                                         }
                                     }
                                     else if (BondsType == "0")
                                     {
-                                        if (str1.Any(s => s.Contains("BOND")))
+                                        if (keys.Any(s => s.Contains("BOND")))
                                         {
                                             slicemode = TCoreAPI.Util.ReadValue(brokergroup_and_account, "BOND", INI_PATH, "");
                                         }
@@ -130,27 +130,27 @@ namespace OptionSheets.Views
                         }
                         else
                         {
-                            str1 = TCoreAPI.Util.ReadKeys("ALL", INI_PATH);
-                            if (str1 != null)
+                            keys = TCoreAPI.Util.ReadKeys("ALL", INI_PATH);
+                            if (keys != null)
                             {
-                                if (str1.Any(s => s.Contains(symbol)))
+                                if (keys.Any(s => s.Contains(symbol)))
                                 {
                                     slicemode = TCoreAPI.Util.ReadValue("ALL", symbol, INI_PATH, "");
                                 }
-                                else if (str1.Any(s => s.Contains(strProduct)))
+                                else if (keys.Any(s => s.Contains(strProduct)))
                                 {
                                     slicemode = TCoreAPI.Util.ReadValue("ALL", strProduct, INI_PATH, "");
                                 }
                                 else if (symbol.StartsWith("TC.F"))
                                 {
-                                    if (str1.Any(s => s.Contains("FUTURE")))
+                                    if (keys.Any(s => s.Contains("FUTURE")))
                                     {
                                         slicemode = TCoreAPI.Util.ReadValue("ALL", "FUTURE", INI_PATH, "");
                                     }
                                 }
                                 else if (symbol.StartsWith("TC.O"))
                                 {
-                                    if (str1.Any(s => s.Contains("OPTION")))
+                                    if (keys.Any(s => s.Contains("OPTION")))
                                     {
                                         slicemode = TCoreAPI.Util.ReadValue("ALL", "OPTION", INI_PATH, "");
                                     }
@@ -160,14 +160,14 @@ namespace OptionSheets.Views
                                     string BondsType = TCoreAPI.Util.GetBondsType(symbol); ;
                                     if (BondsType == "")
                                     {
-                                        if (str1.Any(s => s.Contains("STOCK")))
+                                        if (keys.Any(s => s.Contains("STOCK")))
                                         {
                                             slicemode = TCoreAPI.Util.ReadValue("ALL", "STOCK", INI_PATH, "");
                                         }
                                     }
                                     else if (BondsType == "0")
                                     {
-                                        if (str1.Any(s => s.Contains("BOND")))
+                                        if (keys.Any(s => s.Contains("BOND")))
                                         {
                                             slicemode = TCoreAPI.Util.ReadValue("ALL", "BOND", INI_PATH, "");
                                         }
@@ -189,27 +189,27 @@ namespace OptionSheets.Views
                     }
                     else
                     {
-                        str1 = TCoreAPI.Util.ReadKeys("ALL", INI_PATH);
-                        if (str1 != null)
+                        keys = TCoreAPI.Util.ReadKeys("ALL", INI_PATH);
+                        if (keys != null)
                         {
-                            if (str1.Any(s => s.Contains(symbol)))
+                            if (keys.Any(s => s.Contains(symbol)))
                             {
                                 slicemode = TCoreAPI.Util.ReadValue("ALL", symbol, INI_PATH, "");
                             }
-                            else if (str1.Any(s => s.Contains(strProduct)))
+                            else if (keys.Any(s => s.Contains(strProduct)))
                             {
                                 slicemode = TCoreAPI.Util.ReadValue("ALL", strProduct, INI_PATH, "");
                             }
                             else if (symbol.StartsWith("TC.F"))
                             {
-                                if (str1.Any(s => s.Contains("FUTURE")))
+                                if (keys.Any(s => s.Contains("FUTURE")))
                                 {
                                     slicemode = TCoreAPI.Util.ReadValue("ALL", "FUTURE", INI_PATH, "");
                                 }
                             }
                             else if (symbol.StartsWith("TC.O"))
                             {
-                                if (str1.Any(s => s.Contains("OPTION")))
+                                if (keys.Any(s => s.Contains("OPTION")))
                                 {
                                     slicemode = TCoreAPI.Util.ReadValue("ALL", "OPTION", INI_PATH, "");
                                 }
@@ -219,14 +219,14 @@ namespace OptionSheets.Views
                                 string BondsType = TCoreAPI.Util.GetBondsType(symbol); ;
                                 if (BondsType == "")
                                 {
-                                    if (str1.Any(s => s.Contains("STOCK")))
+                                    if (keys.Any(s => s.Contains("STOCK")))
                                     {
                                         slicemode = TCoreAPI.Util.ReadValue("ALL", "STOCK", INI_PATH, "");
                                     }
                                 }
                                 else if (BondsType == "0")
                                 {
-                                    if (str1.Any(s => s.Contains("BOND")))
+                                    if (keys.Any(s => s.Contains("BOND")))
                                     {
                                         slicemode = TCoreAPI.Util.ReadValue("ALL", "BOND", INI_PATH, "");
                                     }
