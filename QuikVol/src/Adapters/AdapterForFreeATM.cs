@@ -276,21 +276,21 @@ namespace QuikVol.Adapters
 
                 // Skipping five parts drops the month prefix and the call/put flag, leaving the
                 // strike, to which the ADJ text is added.
-                string str2 = string.Join(".", query.Skip(5)) + query_ADJ;
-                string str3 = string.Join(".", strArray3.Skip(5)) + strArray3_ADJ;
+                string callStrike = string.Join(".", query.Skip(5)) + query_ADJ;
+                string putStrike = string.Join(".", strArray3.Skip(5)) + strArray3_ADJ;
                 if (_monthBySymbol.TryGetValue(sym1, out string month))
                 {
-                    string str4 = GlobalFunctions.ConvertMonthDisplay(month);
+                    string monthDisplayName = GlobalFunctions.ConvertMonthDisplay(month);
                     
                     // query[2] is checked here as the weekly variety, while elsewhere the variety
                     // is read from index 3.
                     if (GlobalFunctions.CheckVarietyIsTXWeek(query[2]))
                     {
-                        symbolName = string.Format("{0}W{1} C.{2} + P.{3}", str4, query[2][2], str2, str3);
+                        symbolName = string.Format("{0}W{1} C.{2} + P.{3}", monthDisplayName, query[2][2], callStrike, putStrike);
                     }
                     else
                     {
-                        symbolName = str4 + " C." + str2 + " + P." + str3;
+                        symbolName = monthDisplayName + " C." + callStrike + " + P." + putStrike;
                     }
                     
                 }
