@@ -320,8 +320,8 @@ public partial class VolCurveManagerView : IMasterOpenWidget
                 {
                     case EventPlatformChannelEnum.AddNewTab:
                     {
-                        var obj1 = obj as AddNewTabEventPlatformArgs;
-                        if (eventPlatformArgs.Args is List<ClassTypeInfo> arrVariety) ApplyClass(arrVariety, obj1.IsAddNewTab);
+                        var addNewTabArgs = obj as AddNewTabEventPlatformArgs;
+                        if (eventPlatformArgs.Args is List<ClassTypeInfo> arrVariety) ApplyClass(arrVariety, addNewTabArgs.IsAddNewTab);
 
                         break;
                     }
