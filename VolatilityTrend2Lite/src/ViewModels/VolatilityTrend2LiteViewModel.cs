@@ -1795,7 +1795,7 @@ namespace VolatilityTrend2Lite.ViewModels
                             // Raw prices are integers scaled by 10^10. The division is done in
                             // decimal before converting, so 12345000000000 becomes exactly 1234.5.
                             // Int64.MinValue marks a missing price.
-                            dValue = (Double)((decimal)objData.TradingPrice / (decimal)(10000000000));
+                            dValue = (Double)((decimal)objData.TradingPrice / GlobalDefine.TCORE_PRICE);
                         }
                         if (GlobalFunction.CanDraw(m_arrTradingTimeInfo, dtTemp) == true)
                         {
@@ -1885,7 +1885,7 @@ namespace VolatilityTrend2Lite.ViewModels
                         }
                         if (objData.Close != Int64.MinValue)
                         {
-                            dValue = (Double)((decimal)objData.Close / (decimal)(10000000000));
+                            dValue = (Double)((decimal)objData.Close / GlobalDefine.TCORE_PRICE);
                         }
 
                         if (GlobalFunction.CanDraw(m_arrTradingTimeInfo, dtTemp) == true)
@@ -2014,7 +2014,7 @@ namespace VolatilityTrend2Lite.ViewModels
 
                         if (objTempData.TradingPrice != Int64.MinValue)
                         {
-                            f = (Double)((decimal)objTempData.TradingPrice / (decimal)(10000000000));
+                            f = (Double)((decimal)objTempData.TradingPrice / GlobalDefine.TCORE_PRICE);
                         }
                         // Only ticks of a chart's first sub-symbol drive the next-bar countdown,
                         // so several months do not fight over it.
@@ -2089,7 +2089,7 @@ namespace VolatilityTrend2Lite.ViewModels
                         }
                         if (objTempData.TradingPrice != Int64.MinValue)
                         {
-                            f = (Double)((decimal)objTempData.TradingPrice / (decimal)(10000000000));
+                            f = (Double)((decimal)objTempData.TradingPrice / GlobalDefine.TCORE_PRICE);
                         }
                         if (TechnicalChart.IsFirstSubSymbol(strTempSymbol))
                         {
