@@ -289,17 +289,17 @@ namespace VolatilityTrend2.ViewModels
                 SetTemplateNameList(newList);
             }
             var items = TradingTimes.ToArray();
-            var list2 = new List<string>();
+            var sessions = new List<string>();
             foreach (var item in items)
             {
                 // Times are written without zero padding, so 8:5:0 is stored as "8:5:0". This
                 // still parses, because ApplyTemplate uses int.Parse on each part.
                 var val = $"{item.Title},{item.IsEnable},{item.StartHour}:{item.StartMinute}:{item.StartSecond}~{item.EndHour}:{item.EndMinute}:{item.EndSecond}";
-                list2.Add(val);
+                sessions.Add(val);
             }
             // The session list is stored under the template name, while the names themselves are
             // kept in the "Template_Name_List" key. Both live in the same settings section.
-            SetTemplate(name, String.Join(";", list2));
+            SetTemplate(name, String.Join(";", sessions));
             m_objTemplateUpdatedEvent?.Publish();
         }
 
