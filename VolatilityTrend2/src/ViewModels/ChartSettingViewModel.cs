@@ -396,12 +396,11 @@ namespace VolatilityTrend2.ViewModels
             string val = "";
             foreach (var item in tradingTimes)
             {
-                var itemCustomTradingTime = item as CustomTradingTimeSettingViewModel;
                 // Only enabled sessions are included, and seconds are left out. For example
                 // 08:45:00 to 13:45:00 becomes "08:45~13:45", with sessions joined by ';'. If no
                 // session is enabled, the result is an empty string.
-                if (itemCustomTradingTime.IsEnable)
-                    val += $"{itemCustomTradingTime.StartHour:00}:{itemCustomTradingTime.StartMinute:00}~{itemCustomTradingTime.EndHour:00}:{itemCustomTradingTime.EndMinute:00};";
+                if (item.IsEnable)
+                    val += $"{item.StartHour:00}:{item.StartMinute:00}~{item.EndHour:00}:{item.EndMinute:00};";
             }
 
             if (string.IsNullOrEmpty(val))

@@ -1077,13 +1077,13 @@ namespace VolatilityTrend2.ViewModels
                     {
                         // Spd
                         if (objData.TradingPrice != long.MinValue)
-                            m_mapContractInfo[objData.Symbol][i].Spd = GlobalFunction.ConvertValueByTickSize(objData.TradingPrice / (decimal)10000000000, m_dTickSize);
+                            m_mapContractInfo[objData.Symbol][i].Spd = GlobalFunction.ConvertValueByTickSize(objData.TradingPrice / GlobalDefine.TCORE_PRICE, m_dTickSize);
                         else
                             m_mapContractInfo[objData.Symbol][i].Spd = "-";
 
                         // Spd changed
                         if(objData.TradingPrice != long.MinValue && objData.ReferencePrice != long.MinValue)
-                            m_mapContractInfo[objData.Symbol][i].SpdChangeFromYesterday = GlobalFunction.ConvertValueByTickSize((objData.TradingPrice - objData.ReferencePrice) / (decimal)10000000000, m_dTickSize);
+                            m_mapContractInfo[objData.Symbol][i].SpdChangeFromYesterday = GlobalFunction.ConvertValueByTickSize((objData.TradingPrice - objData.ReferencePrice) / GlobalDefine.TCORE_PRICE, m_dTickSize);
                         else
                             m_mapContractInfo[objData.Symbol][i].SpdChangeFromYesterday = "-";
                     }

@@ -366,7 +366,7 @@ namespace VolatilityTrend2.ViewModels
 									// Prices carry ten implied decimals: 123450000000 becomes
 									// 12.345. Decimal division avoids rounding before the cast to
 									// double.
-									dLastValue = (double)((decimal)objSecData.TradingPrice / 10000000000m);
+									dLastValue = (double)((decimal)objSecData.TradingPrice / GlobalDefine.TCORE_PRICE);
 								}
 
 								listLineData.Add(new LineData() { TradeingTime = localDateWithTimeZone, Value = dLastValue });
@@ -533,7 +533,7 @@ namespace VolatilityTrend2.ViewModels
 								if (objMinKData.Close != long.MinValue)
 								{
 									// Ten implied decimals, as in the second-level handler.
-									dLastValue = (double)((decimal)objMinKData.Close / 10000000000m);
+									dLastValue = (double)((decimal)objMinKData.Close / GlobalDefine.TCORE_PRICE);
 								}
 
 								listLineData.Add(new LineData() { TradeingTime = localDateWithTimeZone, Value = dLastValue });

@@ -363,9 +363,9 @@ namespace VolatilityTrend2.ViewModels
                 if (quoteData.TradingPrice != long.MinValue)
                 {
                     // TradingPrice is a fixed-point long scaled by 10^10, so dividing by the
-                    // decimal 10000000000M keeps full precision before the double cast; for
+                    // decimal GlobalDefine.TCORE_PRICE keeps full precision before the double cast; for
                     // example 1234500000000 becomes 123.45.
-                    newPrice = (double)(quoteData.TradingPrice / 10000000000M);
+                    newPrice = (double)(quoteData.TradingPrice / GlobalDefine.TCORE_PRICE);
                 }
 
                 // Only the first sub-symbol of the underlying chart advances the next bar time, so
@@ -482,7 +482,7 @@ namespace VolatilityTrend2.ViewModels
                 {
                     // Same 10^10 fixed-point scaling as underlying quotes: 987650000000 becomes
                     // 98.765, and long.MinValue leaves NaN.
-                    lastPrice = (double)(quoteData.TradingPrice / 10000000000M);
+                    lastPrice = (double)(quoteData.TradingPrice / GlobalDefine.TCORE_PRICE);
                 }
 
                 // The pattern match picks the concrete chart type so the matching AddRealtimeData
