@@ -29,7 +29,7 @@ namespace OptionTrader
                 Common.scenarioType = 2;
                 ChangeScenarioType();
                 int targetIndex = -1;
-                foreach (OrderData current in Common.orderDatas)
+                foreach (OrderData leg in Common.orderDatas)
                 {
                     string targetSymbol = "";
                     if (Common.target_symbol_underlying.StartsWith("TC.S."))
@@ -44,9 +44,9 @@ namespace OptionTrader
                     {
                         targetSymbol = Common.target_symbol_future;
                     }
-                    if (current.Symbol == targetSymbol && current.Position == 0)
+                    if (leg.Symbol == targetSymbol && leg.Position == 0)
                     {
-                        targetIndex = Common.orderDatas.IndexOf(current);
+                        targetIndex = Common.orderDatas.IndexOf(leg);
                         break;
                     }
                 }
@@ -174,9 +174,9 @@ namespace OptionTrader
             try
             {
                 bool hasPosition = false;
-                foreach (OrderData current in Common.orderDatas)
+                foreach (OrderData leg in Common.orderDatas)
                 {
-                    if (current.Position != 0)
+                    if (leg.Position != 0)
                     {
                         hasPosition = true;
                         break;
@@ -297,9 +297,9 @@ namespace OptionTrader
                     }
                 }
                 bool hasPosition = false;
-                foreach (OrderData current in Common.orderDatas)
+                foreach (OrderData leg in Common.orderDatas)
                 {
-                    if (current.Position != 0)
+                    if (leg.Position != 0)
                     {
                         hasPosition = true;
                         break;

@@ -732,96 +732,96 @@ namespace OptionTrader
 				// row-specific entry, because its rows are not option contracts.
 				if (dataGrid == this.dataGrid_Price)
 				{
-					MenuItem menuItem = dataGrid.ContextMenu.Items[0] as MenuItem;
-					if (menuItem != null)
+					MenuItem firstItem = dataGrid.ContextMenu.Items[0] as MenuItem;
+					if (firstItem != null)
 					{
-						menuItem.Visibility = Visibility.Collapsed;
+						firstItem.Visibility = Visibility.Collapsed;
 					}
-					MenuItem menuItem2 = dataGrid.ContextMenu.Items[1] as MenuItem;
-					if (menuItem2 != null)
+					MenuItem secondItem = dataGrid.ContextMenu.Items[1] as MenuItem;
+					if (secondItem != null)
 					{
-						menuItem2.Visibility = Visibility.Collapsed;
+						secondItem.Visibility = Visibility.Collapsed;
 					}
-					Separator separator2 = dataGrid.ContextMenu.Items[6] as Separator;
-					Separator separator3 = dataGrid.ContextMenu.Items[4] as Separator;
-					if (separator2 != null)
+					Separator separatorAt6 = dataGrid.ContextMenu.Items[6] as Separator;
+					Separator separatorAt4 = dataGrid.ContextMenu.Items[4] as Separator;
+					if (separatorAt6 != null)
 					{
-						separator2.Visibility = Visibility.Collapsed;
+						separatorAt6.Visibility = Visibility.Collapsed;
 					}
-					if (separator3 != null)
+					if (separatorAt4 != null)
 					{
-						separator3.Visibility = Visibility.Collapsed;
+						separatorAt4.Visibility = Visibility.Collapsed;
 					}
-					foreach (object current in ((IEnumerable)dataGrid.ContextMenu.Items))
+					foreach (object entry in ((IEnumerable)dataGrid.ContextMenu.Items))
 					{
-						MenuItem menuItem3 = current as MenuItem;
-						if (menuItem3 != null && menuItem3.Tag != null && (menuItem3.Tag.ToString() == "3" || menuItem3.Tag.ToString() == "4" || menuItem3.Tag.ToString() == "5" || menuItem3.Tag.ToString() == "6" || menuItem3.Tag.ToString() == "7" || menuItem3.Tag.ToString() == "8" || menuItem3.Tag.ToString() == "GreeksCalc" || menuItem3.Tag.ToString() == "RFQ"))
+						MenuItem rowItem = entry as MenuItem;
+						if (rowItem != null && rowItem.Tag != null && (rowItem.Tag.ToString() == "3" || rowItem.Tag.ToString() == "4" || rowItem.Tag.ToString() == "5" || rowItem.Tag.ToString() == "6" || rowItem.Tag.ToString() == "7" || rowItem.Tag.ToString() == "8" || rowItem.Tag.ToString() == "GreeksCalc" || rowItem.Tag.ToString() == "RFQ"))
 						{
-							menuItem3.Visibility = Visibility.Collapsed;
+							rowItem.Visibility = Visibility.Collapsed;
 						}
 					}
 					return;
 				}
-				foreach (object current2 in ((IEnumerable)dataGrid.ContextMenu.Items))
+				foreach (object entry in ((IEnumerable)dataGrid.ContextMenu.Items))
 				{
-					MenuItem menuItem4 = current2 as MenuItem;
-					if (menuItem4 != null)
+					MenuItem item = entry as MenuItem;
+					if (item != null)
 					{
 						if (Common.scenarioType == 1)
 						{
-							if (menuItem4.Tag != null && (menuItem4.Tag.ToString() == "7" || menuItem4.Tag.ToString() == "8"))
+							if (item.Tag != null && (item.Tag.ToString() == "7" || item.Tag.ToString() == "8"))
 							{
-								menuItem4.Visibility = Visibility.Visible;
+								item.Visibility = Visibility.Visible;
 							}
 						}
-						else if (menuItem4.Tag != null && (menuItem4.Tag.ToString() == "7" || menuItem4.Tag.ToString() == "8"))
+						else if (item.Tag != null && (item.Tag.ToString() == "7" || item.Tag.ToString() == "8"))
 						{
-							menuItem4.Visibility = Visibility.Collapsed;
+							item.Visibility = Visibility.Collapsed;
 						}
 						// Without a target row, the row-specific entries are disabled and dimmed
 						// rather than hidden, so the menu layout stays the same.
 						if (this.temp_option_data == null)
 						{
-							if (menuItem4.Tag != null && (menuItem4.Tag.ToString() == "3" || menuItem4.Tag.ToString() == "4" || menuItem4.Tag.ToString() == "5" || menuItem4.Tag.ToString() == "6" || menuItem4.Tag.ToString() == "7" || menuItem4.Tag.ToString() == "8" || menuItem4.Tag.ToString() == "GreeksCalc" || menuItem4.Tag.ToString() == "RFQ"))
+							if (item.Tag != null && (item.Tag.ToString() == "3" || item.Tag.ToString() == "4" || item.Tag.ToString() == "5" || item.Tag.ToString() == "6" || item.Tag.ToString() == "7" || item.Tag.ToString() == "8" || item.Tag.ToString() == "GreeksCalc" || item.Tag.ToString() == "RFQ"))
 							{
-								menuItem4.IsEnabled = false;
-								menuItem4.Foreground = (new BrushConverter().ConvertFromString("#383838") as SolidColorBrush);
+								item.IsEnabled = false;
+								item.Foreground = (new BrushConverter().ConvertFromString("#383838") as SolidColorBrush);
 							}
 						}
 						else
 						{
-							menuItem4.IsEnabled = true;
-							menuItem4.Foreground = (Func.GetResource("DataGridFG") as SolidColorBrush);
+							item.IsEnabled = true;
+							item.Foreground = (Func.GetResource("DataGridFG") as SolidColorBrush);
 							// In the submenus under tags 7 and 8, calls hide sub-items 1 and 5 and
 							// puts hide sub-items 0 and 4.
 							if (dataGrid == this.dataGrid_Call)
 							{
-								if (menuItem4.Tag.ToString() == "7" || menuItem4.Tag.ToString() == "8")
+								if (item.Tag.ToString() == "7" || item.Tag.ToString() == "8")
 								{
-									MenuItem menuItem5 = menuItem4.Items[1] as MenuItem;
-									MenuItem menuItem6 = menuItem4.Items[5] as MenuItem;
-									menuItem5.Visibility = Visibility.Collapsed;
-									menuItem6.Visibility = Visibility.Collapsed;
+									MenuItem subItem1 = item.Items[1] as MenuItem;
+									MenuItem subItem5 = item.Items[5] as MenuItem;
+									subItem1.Visibility = Visibility.Collapsed;
+									subItem5.Visibility = Visibility.Collapsed;
 								}
 							}
-							else if (menuItem4.Tag.ToString() == "7" || menuItem4.Tag.ToString() == "8")
+							else if (item.Tag.ToString() == "7" || item.Tag.ToString() == "8")
 							{
-								MenuItem menuItem7 = menuItem4.Items[0] as MenuItem;
-								MenuItem menuItem8 = menuItem4.Items[4] as MenuItem;
-								menuItem7.Visibility = Visibility.Collapsed;
-								menuItem8.Visibility = Visibility.Collapsed;
+								MenuItem subItem0 = item.Items[0] as MenuItem;
+								MenuItem subItem4 = item.Items[4] as MenuItem;
+								subItem0.Visibility = Visibility.Collapsed;
+								subItem4.Visibility = Visibility.Collapsed;
 							}
 							// Tag 6 is disabled in scenario type 1. The loop stops here, so items
 							// after tag 6 keep their previous state.
-							if (menuItem4.Tag != null && menuItem4.Tag.ToString() == "6")
+							if (item.Tag != null && item.Tag.ToString() == "6")
 							{
 								if (Common.scenarioType == 1)
 								{
-									menuItem4.IsEnabled = false;
+									item.IsEnabled = false;
 								}
 								else
 								{
-									menuItem4.IsEnabled = true;
+									item.IsEnabled = true;
 								}
 								break;
 							}
