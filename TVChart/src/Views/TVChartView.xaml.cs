@@ -616,7 +616,7 @@ namespace TVChart.Views
         {
             try
             {
-                this.textBox.Text = (string)this.webView.Source.ToString();
+                this.textBox.Text = this.webView.Source.ToString();
                 // The page reports back by changing the URL fragment. A URL with no '#' is one
                 // this panel set itself, or carries no message.
                 if (string.IsNullOrWhiteSpace(this.webView.Source.ToString()) || this.webView.Source.ToString().IndexOf('#') < 0)
