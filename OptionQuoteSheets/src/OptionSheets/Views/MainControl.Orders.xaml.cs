@@ -342,14 +342,13 @@ namespace OptionSheets.Views
                     {
                         if (dict_ask.ContainsKey(symbol))
                         {
-                            string v0 = dict_ask[symbol];
-                            decimal v0_1;
-                            v0_1 = 0;
-                            bool r = decimal.TryParse(v0, out v0_1);
-                            if (r)
+                            string priceText = dict_ask[symbol];
+                            decimal price;
+                            price = 0;
+                            if (decimal.TryParse(priceText, out price))
                             {
                                 hasCostValue = true;
-                                cost1 += v0_1 * p_qty * p_symbol_pointvalue;
+                                cost1 += price * p_qty * p_symbol_pointvalue;
                             }
                         }
                     }
@@ -357,14 +356,13 @@ namespace OptionSheets.Views
                     {
                         if (dict_mid.ContainsKey(symbol))
                         {
-                            string v0 = dict_mid[symbol];
-                            decimal v0_1;
-                            v0_1 = 0;
-                            bool r = decimal.TryParse(v0, out v0_1);
-                            if (r)
+                            string priceText = dict_mid[symbol];
+                            decimal price;
+                            price = 0;
+                            if (decimal.TryParse(priceText, out price))
                             {
                                 hasCostValue = true;
-                                cost1 += v0_1 * p_qty * p_symbol_pointvalue;
+                                cost1 += price * p_qty * p_symbol_pointvalue;
                             }
                         }
                     }
@@ -376,14 +374,13 @@ namespace OptionSheets.Views
                     {
                         if (dict_bid.ContainsKey(symbol))
                         {
-                            string v0 = dict_bid[symbol];
-                            decimal v0_1;
-                            v0_1 = 0;
-                            bool r = decimal.TryParse(v0, out v0_1);
-                            if (r)
+                            string priceText = dict_bid[symbol];
+                            decimal price;
+                            price = 0;
+                            if (decimal.TryParse(priceText, out price))
                             {
                                 hasCostValue = true;
-                                cost1 -= v0_1 * p_qty * p_symbol_pointvalue;
+                                cost1 -= price * p_qty * p_symbol_pointvalue;
                             }
                         }
                     }
@@ -391,14 +388,13 @@ namespace OptionSheets.Views
                     {
                         if (dict_mid.ContainsKey(symbol))
                         {
-                            string v0 = dict_mid[symbol];
-                            decimal v0_1;
-                            v0_1 = 0;
-                            bool r = decimal.TryParse(v0, out v0_1);
-                            if (r)
+                            string priceText = dict_mid[symbol];
+                            decimal price;
+                            price = 0;
+                            if (decimal.TryParse(priceText, out price))
                             {
                                 hasCostValue = true;
-                                cost1 -= v0_1 * p_qty * p_symbol_pointvalue;
+                                cost1 -= price * p_qty * p_symbol_pointvalue;
                             }
                         }
                     }
@@ -476,14 +472,14 @@ namespace OptionSheets.Views
                     {
                         symbol_TradingPrice = (decimal)dict_tradingPrice_long[symbol_underlyingid] / (decimal)(10000000000);
                     }
-                    long v0 = 0;
-                    long v1 = 0;
-                    if (dict_delta_long.TryGetValue(symbol, out v0))
+                    long rawDelta = 0;
+                    long rawVega = 0;
+                    if (dict_delta_long.TryGetValue(symbol, out rawDelta))
                     {
                         // long.MinValue marks a delta with no value. Such a leg is skipped and
                         // does not set hasBuyDelta, so the total stays "-" when no leg has a
                         // usable value.
-                        if (v0 != long.MinValue && symbol_TradingPrice > 0)
+                        if (rawDelta != long.MinValue && symbol_TradingPrice > 0)
                         {
                             hasBuyDelta = true;
                             decimal p_symbol_pointvalue = GetPointValue(symbol);
@@ -492,20 +488,20 @@ namespace OptionSheets.Views
                             // price is divided by 10000000000 too. A leg adds delta only when that
                             // underlying price is known and positive, so a missing underlying
                             // leaves the leg out instead of adding zero.
-                            decimal symbol_delta = (decimal)v0 / (decimal)(10000000000) / 100 * p_symbol_pointvalue * p_qty * symbol_TradingPrice;
+                            decimal symbol_delta = (decimal)rawDelta / (decimal)(10000000000) / 100 * p_symbol_pointvalue * p_qty * symbol_TradingPrice;
                             Buy_Delta_N += symbol_delta;
                         }
                     }
-                    if (dict_vega_long.TryGetValue(symbol, out v1))
+                    if (dict_vega_long.TryGetValue(symbol, out rawVega))
                     {
-                        if (v1 != long.MinValue)
+                        if (rawVega != long.MinValue)
                         {
                             hasBuyVega = true;
                             decimal p_symbol_pointvalue = GetPointValue(symbol);
                             // Vega uses no underlying price, so it is counted even when the
                             // underlying price is missing. It is divided by 10000000000 and then
                             // scaled by point value and quantity.
-                            decimal symbol_vega = (decimal)v1 / (decimal)(10000000000) * p_symbol_pointvalue * p_qty;
+                            decimal symbol_vega = (decimal)rawVega / (decimal)(10000000000) * p_symbol_pointvalue * p_qty;
                             Buy_Vega_N += symbol_vega;
                         }
                     }
@@ -520,28 +516,28 @@ namespace OptionSheets.Views
                     {
                         symbol_TradingPrice = (decimal)dict_tradingPrice_long[symbol_underlyingid] / (decimal)(10000000000);
                     }
-                    long v0 = 0;
-                    long v1 = 0;
-                    if (dict_delta_long.TryGetValue(symbol, out v0))
+                    long rawDelta = 0;
+                    long rawVega = 0;
+                    if (dict_delta_long.TryGetValue(symbol, out rawDelta))
                     {
-                        if (v0 != long.MinValue && symbol_TradingPrice > 0)
+                        if (rawDelta != long.MinValue && symbol_TradingPrice > 0)
                         {
                             hasSellDelta = true;
                             decimal p_symbol_pointvalue = GetPointValue(symbol);
-                            decimal symbol_delta = (decimal)v0 / (decimal)(10000000000) / 100 * p_symbol_pointvalue * p_qty * symbol_TradingPrice;
+                            decimal symbol_delta = (decimal)rawDelta / (decimal)(10000000000) / 100 * p_symbol_pointvalue * p_qty * symbol_TradingPrice;
                             // Sell legs get the opposite sign, so Sell_Delta_N and Sell_Vega_N
                             // show the short exposure as negative values.
                             symbol_delta *= -1;
                             Sell_Delta_N += symbol_delta;
                         }
                     }
-                    if (dict_vega_long.TryGetValue(symbol, out v1))
+                    if (dict_vega_long.TryGetValue(symbol, out rawVega))
                     {
-                        if (v1 != long.MinValue)
+                        if (rawVega != long.MinValue)
                         {
                             hasSellVega = true;
                             decimal p_symbol_pointvalue = GetPointValue(symbol);
-                            decimal symbol_vega = (decimal)v1 / (decimal)(10000000000) * p_symbol_pointvalue * p_qty;
+                            decimal symbol_vega = (decimal)rawVega / (decimal)(10000000000) * p_symbol_pointvalue * p_qty;
                             symbol_vega *= -1;
                             Sell_Vega_N += symbol_vega;
                         }
