@@ -819,7 +819,7 @@ namespace StrategySetting.ViewModels
                 var tempList3 = item.dict_SymbolQty.Keys.ToList();
                 foreach (var key in tempList3)
                 {
-                    var tempParam1 = item.dict_SymbolQty[key];
+                    var legQty = item.dict_SymbolQty[key];
 
                     try
                     {
@@ -833,7 +833,7 @@ namespace StrategySetting.ViewModels
 
                     MyStruct temp = new MyStruct
                     {
-                        Qty = tempParam1,
+                        Qty = legQty,
                         Bid = 0,
                         Ask = 0,
                     };
@@ -843,9 +843,9 @@ namespace StrategySetting.ViewModels
                     // bid volumes 2 and 4 leaves 3, then -1, so the second level's price is used.
                     // If the book runs out or reaches a non-positive price first, that side stays
                     // 0.
-                    if (tempParam1 > 0)
+                    if (legQty > 0)
                     {
-                        int tempQty = Math.Abs(tempParam1);
+                        int tempQty = Math.Abs(legQty);
 
                         for (int i = 0; i < dict_symbol_bid[key].Count; i++)
                         {
@@ -865,7 +865,7 @@ namespace StrategySetting.ViewModels
                         }
 
 
-                        tempQty = Math.Abs(tempParam1);
+                        tempQty = Math.Abs(legQty);
                         for (int i = 0; i < dict_symbol_ask[key].Count; i++)
                         {
                             long value = dict_symbol_ask[key][i];
@@ -890,7 +890,7 @@ namespace StrategySetting.ViewModels
                         // fills the leg's Ask and the ask book fills its Bid. With the signed
                         // quantity, this makes a short leg subtract from the strategy. A quantity
                         // of 0 takes the top level whenever that level's volume is not negative.
-                        int tempQty = Math.Abs(tempParam1);
+                        int tempQty = Math.Abs(legQty);
 
                         for (int i = 0; i < dict_symbol_bid[key].Count; i++)
                         {
@@ -910,7 +910,7 @@ namespace StrategySetting.ViewModels
                         }
 
 
-                        tempQty = Math.Abs(tempParam1);
+                        tempQty = Math.Abs(legQty);
                         for (int i = 0; i < dict_symbol_ask[key].Count; i++)
                         {
                             long value = dict_symbol_ask[key][i];
@@ -1023,7 +1023,7 @@ namespace StrategySetting.ViewModels
                 var tempList4 = item.dict_SymbolQty.Keys.ToList();
                 foreach (var key in tempList4)
                 {
-                    var tempParam1 = item.dict_SymbolQty[key];
+                    var legQty = item.dict_SymbolQty[key];
 
                     try
                     {
@@ -1033,7 +1033,7 @@ namespace StrategySetting.ViewModels
                             if (decimal.TryParse(theory, out var decTheory1))
                             {
                                 isTheoryHasValue = true;
-                                strategyTheory += decTheory1 * tempParam1;
+                                strategyTheory += decTheory1 * legQty;
                             }
 
                         }
