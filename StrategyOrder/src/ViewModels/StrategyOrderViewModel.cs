@@ -659,10 +659,10 @@ namespace StrategyOrder.ViewModels
                 {
                     if (item.Qty <= 0)
                     {
-                        int v = -24;
-                        string errMsg = Util.GetNewOrderErrorMsg(v);
+                        int errorCode = -24;
+                        string errMsg = Util.GetNewOrderErrorMsg(errorCode);
                         commonLogs.Debug(this, $"[SendOrder] Qty<=0 --> show -24 error");
-                        if (v < 0)
+                        if (errorCode < 0)
                         {
                             // Shown asynchronously on the UI thread because this method can be
                             // called off it. Centring on the screen covers a minimised or tiny

@@ -860,13 +860,13 @@ namespace StrategyOrder.Views
                                      if (File.Exists(Common.file_history))
                                      {
                                          var item_code = Common.ConvertFromHOT(symbol);
-                                         var r = Util.ReadString(StrategyGuid + "_" + OrderGuid, "OrderSetting_" + item_code + "," + broker_acc, "", Common.file_history, "utf-8", 1024);
-                                         if (!string.IsNullOrEmpty(r))
+                                         var orderSetting = Util.ReadString(StrategyGuid + "_" + OrderGuid, "OrderSetting_" + item_code + "," + broker_acc, "", Common.file_history, "utf-8", 1024);
+                                         if (!string.IsNullOrEmpty(orderSetting))
                                          {
                                              int openClose = -1;
                                              int timeInForce = -1;
                                              int priceType = -1;
-                                             if (JsonConvert.DeserializeObject(r) is JObject obj)
+                                             if (JsonConvert.DeserializeObject(orderSetting) is JObject obj)
                                              {
                                                  if (obj["OrderType"] != null)
                                                  {
