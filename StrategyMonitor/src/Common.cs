@@ -72,10 +72,10 @@ namespace StrategyMonitor
                 string file = Prop.AppGlobalRootPath + "UserSetting.ini";
                 if (File.Exists(file))
                 {
-                    var v = Util.ReadString("Common", "ShowNewOrderPlaceCountMessage", "", file);
-                    if (!String.IsNullOrEmpty(v))
+                    var setting = Util.ReadString("Common", "ShowNewOrderPlaceCountMessage", "", file);
+                    if (!String.IsNullOrEmpty(setting))
                     {
-                        strResult = v;
+                        strResult = setting;
                     }
                 }
                 // The dialog is shown only when the value is exactly "1".
