@@ -2562,13 +2562,13 @@ namespace M2UIControl.ViewModels
             {
                 if (mode == ChartMode.Percentage)
                 {
-                    var vv = data as FormulaLineData;
-                    if (vv != null)
+                    var formulaData = data as FormulaLineData;
+                    if (formulaData != null)
                     {
-                        var vvv = datum as FormulaLineData;
-                        if (vvv != null && !string.IsNullOrEmpty(vv.Formula))
+                        var formulaDatum = datum as FormulaLineData;
+                        if (formulaDatum != null && !string.IsNullOrEmpty(formulaData.Formula))
                         {
-                            return CalculateFormulaPercentageValue(vv, vvv);
+                            return CalculateFormulaPercentageValue(formulaData, formulaDatum);
                         }
                     }
                 }
@@ -3994,9 +3994,9 @@ namespace M2UIControl.ViewModels
                 {
                     if (df.Count > iIndex)
                     {
-                        var kk = df.XValues[iIndex];
-                        var vv = df.YValues[iIndex];
-                        dValue = new KeyValuePair<DateTime, double>(kk, vv);
+                        var xValue = df.XValues[iIndex];
+                        var yValue = df.YValues[iIndex];
+                        dValue = new KeyValuePair<DateTime, double>(xValue, yValue);
                     }
                 }
 
