@@ -2879,10 +2879,10 @@ namespace OptionChains.ViewModels
                             if (!dict_optionDataC.ContainsKey(month + "," + price))
                             {
                                 // The call symbol is taken from whichever side this entry was.
-                                string s3 = s.Replace(".P.", ".C.");
-                                OptionData optionData = new OptionData(s3, price, this);
-                                commonLogs.Debug(this, "new OptionData " + s3 + " " + price);
-                                optionData.PointValue = TCoreAPI.Util.GetSingleInstrumentInfo("6", s3);
+                                string callSymbol = s.Replace(".P.", ".C.");
+                                OptionData optionData = new OptionData(callSymbol, price, this);
+                                commonLogs.Debug(this, "new OptionData " + callSymbol + " " + price);
+                                optionData.PointValue = TCoreAPI.Util.GetSingleInstrumentInfo("6", callSymbol);
                                 if (dict_month_TDate.ContainsKey(month) && dict_month_TDate[month] >= 0)
                                 {
                                     optionData.LeftDay1 = dict_month_TDate[month];
@@ -2893,15 +2893,15 @@ namespace OptionChains.ViewModels
                                 }
 
                                 optionData.Month = month;
-                                dict_symbol[s3] = optionData;
+                                dict_symbol[callSymbol] = optionData;
                                 dict_optionDataC[month + "," + price] = optionData;
                             }
 
                             if (!dict_optionDataP.ContainsKey(month + "," + price))
                             {
-                                string s4 = s.Replace(".C.", ".P.");
-                                OptionData optionDataP = new OptionData(s4, price, this);
-                                optionDataP.PointValue = TCoreAPI.Util.GetSingleInstrumentInfo("6", s4);
+                                string putSymbol = s.Replace(".C.", ".P.");
+                                OptionData optionDataP = new OptionData(putSymbol, price, this);
+                                optionDataP.PointValue = TCoreAPI.Util.GetSingleInstrumentInfo("6", putSymbol);
                                 if (dict_month_TDate.ContainsKey(month) && dict_month_TDate[month] >= 0)
                                 {
                                     optionDataP.LeftDay1 = dict_month_TDate[month];
@@ -2912,7 +2912,7 @@ namespace OptionChains.ViewModels
                                 }
 
                                 optionDataP.Month = month;
-                                dict_symbol[s4] = optionDataP;
+                                dict_symbol[putSymbol] = optionDataP;
                                 dict_optionDataP[month + "," + price] = optionDataP;
                             }
                         }
@@ -3156,10 +3156,10 @@ namespace OptionChains.ViewModels
                                         {
                                             list_sub_symbols.Add(s);
                                         }
-                                        string s2 = optionData.Symbol.Replace(".P.", ".C.");
-                                        if (!list_sub_symbols.Contains(s2))
+                                        string callSymbol = optionData.Symbol.Replace(".P.", ".C.");
+                                        if (!list_sub_symbols.Contains(callSymbol))
                                         {
-                                            list_sub_symbols.Add(s2);
+                                            list_sub_symbols.Add(callSymbol);
                                         }
                                     }
                                 }
@@ -3463,10 +3463,10 @@ namespace OptionChains.ViewModels
                                         {
                                             list_sub.Add(s);
                                         }
-                                        string s2 = optionData.Symbol.Replace(".P.", ".C.");
-                                        if (!list_sub.Contains(s2))
+                                        string callSymbol = optionData.Symbol.Replace(".P.", ".C.");
+                                        if (!list_sub.Contains(callSymbol))
                                         {
-                                            list_sub.Add(s2);
+                                            list_sub.Add(callSymbol);
                                         }
                                     }
                                 }
@@ -3613,10 +3613,10 @@ namespace OptionChains.ViewModels
                                                 {
                                                     list_sub.Add(s);
                                                 }
-                                                string s2 = optionData2.Symbol.Replace(".P.", ".C.");
-                                                if (!list_sub.Contains(s2))
+                                                string callSymbol = optionData2.Symbol.Replace(".P.", ".C.");
+                                                if (!list_sub.Contains(callSymbol))
                                                 {
-                                                    list_sub.Add(s2);
+                                                    list_sub.Add(callSymbol);
                                                 }
                                             }
                                         }
@@ -3630,10 +3630,10 @@ namespace OptionChains.ViewModels
                                                 {
                                                     list_sub.Add(s);
                                                 }
-                                                string s2 = optionData3.Symbol.Replace(".P.", ".C.");
-                                                if (!list_sub.Contains(s2))
+                                                string callSymbol = optionData3.Symbol.Replace(".P.", ".C.");
+                                                if (!list_sub.Contains(callSymbol))
                                                 {
-                                                    list_sub.Add(s2);
+                                                    list_sub.Add(callSymbol);
                                                 }
                                             }
                                         }
@@ -3647,10 +3647,10 @@ namespace OptionChains.ViewModels
                                                 {
                                                     list_sub.Add(s);
                                                 }
-                                                string s2 = optionData4.Symbol.Replace(".P.", ".C.");
-                                                if (!list_sub.Contains(s2))
+                                                string callSymbol = optionData4.Symbol.Replace(".P.", ".C.");
+                                                if (!list_sub.Contains(callSymbol))
                                                 {
-                                                    list_sub.Add(s2);
+                                                    list_sub.Add(callSymbol);
                                                 }
                                             }
                                         }
@@ -3664,10 +3664,10 @@ namespace OptionChains.ViewModels
                                                 {
                                                     list_sub.Add(s);
                                                 }
-                                                string s2 = optionData5.Symbol.Replace(".P.", ".C.");
-                                                if (!list_sub.Contains(s2))
+                                                string callSymbol = optionData5.Symbol.Replace(".P.", ".C.");
+                                                if (!list_sub.Contains(callSymbol))
                                                 {
-                                                    list_sub.Add(s2);
+                                                    list_sub.Add(callSymbol);
                                                 }
                                             }
                                         }
@@ -3681,10 +3681,10 @@ namespace OptionChains.ViewModels
                                                 {
                                                     list_sub.Add(s);
                                                 }
-                                                string s2 = optionData6.Symbol.Replace(".P.", ".C.");
-                                                if (!list_sub.Contains(s2))
+                                                string callSymbol = optionData6.Symbol.Replace(".P.", ".C.");
+                                                if (!list_sub.Contains(callSymbol))
                                                 {
-                                                    list_sub.Add(s2);
+                                                    list_sub.Add(callSymbol);
                                                 }
                                             }
                                         }
