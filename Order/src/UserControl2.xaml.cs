@@ -2996,17 +2996,17 @@ namespace Order
                 item.Icon = img;
                 rlt.Items.Add(item);
 
-                System.Windows.Controls.MenuItem item3 = new System.Windows.Controls.MenuItem();
-                item3.Header = I4Framework.Func.GetResource("TradeReport.k62", "Column Setting").ToString();
-                item3.Tag = 3;
-                item3.FontSize = 14;
-                item3.Click += subitem_Click;
+                System.Windows.Controls.MenuItem exportItem = new System.Windows.Controls.MenuItem();
+                exportItem.Header = I4Framework.Func.GetResource("TradeReport.k62", "Column Setting").ToString();
+                exportItem.Tag = 3;
+                exportItem.FontSize = 14;
+                exportItem.Click += subitem_Click;
                 img = new Image();
                 img.Source = I4Framework.Func.GetImageFromFile(this, I4Framework.Prop.AppDictionariesAPath + "Images/csv.png", System.Drawing.Imaging.ImageFormat.Png, true);
                 img.Height = 18;
                 img.Width = 18;
-                item3.Icon = img;
-                rlt.Items.Add(item3);
+                exportItem.Icon = img;
+                rlt.Items.Add(exportItem);
 
                 rlt.Items.Add(new System.Windows.Controls.Separator());
 

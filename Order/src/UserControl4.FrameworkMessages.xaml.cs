@@ -644,15 +644,15 @@ namespace Order
             {
                 MenuItem subitem;
 
-                MenuItem item1 = new MenuItem();
-                item1.Header = Func.GetResource("PositionReport.Menu.k00", "Open...").ToString();//開啟交易
-                item1.Tag = 0;
-                item1.FontSize = 14.0;
-                item1.Click += subitem_Click;
+                MenuItem openItem = new MenuItem();
+                openItem.Header = Func.GetResource("PositionReport.Menu.k00", "Open...").ToString();//開啟交易
+                openItem.Tag = 0;
+                openItem.FontSize = 14.0;
+                openItem.Click += subitem_Click;
 
                 if (this.OrderManager_Jalrelor != "1")
                 {
-                    cm.Items.Add(item1);
+                    cm.Items.Add(openItem);
                 }
                 // In M2 mode the MC Chart and DomTrader entries are not built; Order Box is still
                 // added under Open.
@@ -676,7 +676,7 @@ namespace Order
 
 
                         subitem2.Click += subitem_Click;
-                        item1.Items.Add(subitem2);
+                        openItem.Items.Add(subitem2);
                     }
 
                     if (this.OrderManager_Jalrelor != "1")
@@ -691,7 +691,7 @@ namespace Order
                         Icon.Width = 16;
                         subitem.Icon = Icon;
                         subitem.Click += subitem_Click;
-                        item1.Items.Add(subitem);
+                        openItem.Items.Add(subitem);
                     }
                 }
 
@@ -706,7 +706,7 @@ namespace Order
                 Icon5.Height = 16;
                 Icon5.Width = 16;
                 subitem5.Icon = Icon5;
-                item1.Items.Add(subitem5);
+                openItem.Items.Add(subitem5);
 
                 if (this.OrderManager_Jalrelor != "1")
                 {
@@ -725,17 +725,17 @@ namespace Order
                 subitem.Icon = Icon2;
                 cm.Items.Add(subitem);
 
-                MenuItem item3 = new MenuItem();
-                item3.Header = Func.GetResource("TradeReport.k62", "Column Setting").ToString();
-                item3.Tag = 3;
-                item3.FontSize = 14.0;
-                item3.Click += subitem_Click;
+                MenuItem exportItem = new MenuItem();
+                exportItem.Header = Func.GetResource("TradeReport.k62", "Column Setting").ToString();
+                exportItem.Tag = 3;
+                exportItem.FontSize = 14.0;
+                exportItem.Click += subitem_Click;
                 System.Windows.Controls.Image Icon3 = new System.Windows.Controls.Image();
                 Icon3.Source = Func.GetImageFromFile(this, Prop.AppDictionariesAPath + @"Images/csv.png", ImageFormat.Png);
                 Icon3.Height = 16;
                 Icon3.Width = 16;
-                item3.Icon = Icon3;
-                cm.Items.Add(item3);
+                exportItem.Icon = Icon3;
+                cm.Items.Add(exportItem);
 
 
 
@@ -774,26 +774,26 @@ namespace Order
                 }
 
                 cm.Items.Add(new Separator());
-                MenuItem item6 = new MenuItem();
-                item6.Header = Func.GetResource("ColumnSettingWindow.k0100", "Column Setting").ToString();
-                item6.Tag = 2;
-                item6.FontSize = 14.0;
-                item6.Click += subitem_Click;
+                MenuItem columnSettingItem = new MenuItem();
+                columnSettingItem.Header = Func.GetResource("ColumnSettingWindow.k0100", "Column Setting").ToString();
+                columnSettingItem.Tag = 2;
+                columnSettingItem.FontSize = 14.0;
+                columnSettingItem.Click += subitem_Click;
                 System.Windows.Controls.Image Icon6 = new System.Windows.Controls.Image();
                 Icon6.Source = Func.GetImageFromFile(this, Prop.AppDictionariesAPath + @"Images/tool.png", ImageFormat.Png);
                 Icon6.Height = 16;
                 Icon6.Width = 16;
-                item6.Icon = Icon6;
-                cm.Items.Add(item6);
+                columnSettingItem.Icon = Icon6;
+                cm.Items.Add(columnSettingItem);
 
                 cm.Items.Add(new Separator());
 
-                MenuItem item7 = new MenuItem();
-                item7.Header = Func.GetResource("Margin.k00", "Print log").ToString();
-                item7.Tag = "log";
-                item7.FontSize = 14.0;
-                item7.Click += subitem_Click;
-                cm.Items.Add(item7);
+                MenuItem logItem = new MenuItem();
+                logItem.Header = Func.GetResource("Margin.k00", "Print log").ToString();
+                logItem.Tag = "log";
+                logItem.FontSize = 14.0;
+                logItem.Click += subitem_Click;
+                cm.Items.Add(logItem);
 
             }
             catch (Exception ex)

@@ -1388,46 +1388,46 @@ namespace Order
             {
                 // Menu order matters. Index 0 must stay the freeze item. Tags "1", "2", "3",
                 // "log", "rtd", "rtd_this" and "CopyAccount" select the branch in item_Click.
-                MenuItem item1 = new MenuItem();
-                item1.Header = Func.GetResource("TradeReport.k60", "").ToString();//凍結列
-                item1.Tag = "1";
-                item1.FontSize = 14;
-                item1.Click += item_Click;
+                MenuItem freezeItem = new MenuItem();
+                freezeItem.Header = Func.GetResource("TradeReport.k60", "").ToString();//凍結列
+                freezeItem.Tag = "1";
+                freezeItem.FontSize = 14;
+                freezeItem.Click += item_Click;
                 Image image = new Image();
                 image.Source = Func.GetImageFromFile(this, Prop.AppDictionariesAPath + "Images/column_lock.png", System.Drawing.Imaging.ImageFormat.Png, true);
                 image.Height = 18;
                 image.Width = 18;
-                item1.Icon = image;
-                menu.Items.Add(item1);
+                freezeItem.Icon = image;
+                menu.Items.Add(freezeItem);
 
-                MenuItem item2 = new MenuItem();
-                item2.Header = Func.GetResource("TradeReport.k62", "Column Setting").ToString();//欄位設定
-                item2.Tag = "3";
-                item2.FontSize = 14;
-                item2.Click += item_Click;
+                MenuItem exportItem = new MenuItem();
+                exportItem.Header = Func.GetResource("TradeReport.k62", "Column Setting").ToString();//欄位設定
+                exportItem.Tag = "3";
+                exportItem.FontSize = 14;
+                exportItem.Click += item_Click;
                 image = new Image();
                 image.Source = Func.GetImageFromFile(this, Prop.AppDictionariesAPath + "Images/csv.png", System.Drawing.Imaging.ImageFormat.Png, true);
                 image.Height = 18;
                 image.Width = 18;
-                item2.Icon = image;
-                menu.Items.Add(item2);
+                exportItem.Icon = image;
+                menu.Items.Add(exportItem);
 
                 string openRTD = Func.GetAppGlobalPermanentData("OrderManagerRTD", "0").ToString();//開啟RTD
 
                 if (openRTD == "1")
                 {
-                    MenuItem item3 = new MenuItem();
-                    item3.Header = Func.GetResource("TradeReport.k83", "Copy this RTD tag").ToString();//copy this rtd tag
-                    item3.Tag = "rtd_this";
-                    item3.FontSize = 14;
-                    item3.Click += item_Click;
-                    menu.Items.Add(item3);
-                    MenuItem item4 = new MenuItem();
-                    item4.Header = Func.GetResource("TradeReport.k82", "Copy all RTD tag").ToString();//copy all rtd tag
-                    item4.Tag = "rtd";
-                    item4.FontSize = 14;
-                    item4.Click += item_Click;
-                    menu.Items.Add(item4);
+                    MenuItem copyRtdThisItem = new MenuItem();
+                    copyRtdThisItem.Header = Func.GetResource("TradeReport.k83", "Copy this RTD tag").ToString();//copy this rtd tag
+                    copyRtdThisItem.Tag = "rtd_this";
+                    copyRtdThisItem.FontSize = 14;
+                    copyRtdThisItem.Click += item_Click;
+                    menu.Items.Add(copyRtdThisItem);
+                    MenuItem copyAllRtdItem = new MenuItem();
+                    copyAllRtdItem.Header = Func.GetResource("TradeReport.k82", "Copy all RTD tag").ToString();//copy all rtd tag
+                    copyAllRtdItem.Tag = "rtd";
+                    copyAllRtdItem.FontSize = 14;
+                    copyAllRtdItem.Click += item_Click;
+                    menu.Items.Add(copyAllRtdItem);
                 }
 
 
@@ -1437,17 +1437,17 @@ namespace Order
                 item_CopyAccount.Click += item_Click;
                 menu.Items.Add(item_CopyAccount);
                 menu.Items.Add(new Separator());
-                MenuItem item5 = new MenuItem();
-                item5.Header = Func.GetResource("ColumnSettingWindow.k0100", "Column Setting").ToString();//欄位設定
-                item5.Tag = "2";
-                item5.FontSize = 14;
-                item5.Click += item_Click;
+                MenuItem columnSettingItem = new MenuItem();
+                columnSettingItem.Header = Func.GetResource("ColumnSettingWindow.k0100", "Column Setting").ToString();//欄位設定
+                columnSettingItem.Tag = "2";
+                columnSettingItem.FontSize = 14;
+                columnSettingItem.Click += item_Click;
                 image = new Image();
                 image.Source = Func.GetImageFromFile(this, Prop.AppDictionariesAPath + "Images/tool.png", System.Drawing.Imaging.ImageFormat.Png, true);
                 image.Height = 18;
                 image.Width = 18;
-                item5.Icon = image;
-                menu.Items.Add(item5);
+                columnSettingItem.Icon = image;
+                menu.Items.Add(columnSettingItem);
 
                 menu.Items.Add(new Separator());
                 string isVisible_autoRefresh = Func.GetAppGlobalPermanentData("ShowSetting_MarginAutoRefresh", "1");
@@ -1511,12 +1511,12 @@ namespace Order
                     }
                 }
 
-                MenuItem item6 = new MenuItem();
-                item6.Header = Func.GetResource("Margin.k00", "Print log").ToString();//Log Print
-                item6.Tag = "log";
-                item6.FontSize = 14;
-                item6.Click += item_Click;
-                menu.Items.Add(item6);
+                MenuItem logItem = new MenuItem();
+                logItem.Header = Func.GetResource("Margin.k00", "Print log").ToString();//Log Print
+                logItem.Tag = "log";
+                logItem.FontSize = 14;
+                logItem.Click += item_Click;
+                menu.Items.Add(logItem);
 
             }
             catch (Exception ex)
