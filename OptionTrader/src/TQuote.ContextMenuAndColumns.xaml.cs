@@ -27,10 +27,10 @@ namespace OptionTrader {
             System.Windows.Controls.ContextMenu menu = new System.Windows.Controls.ContextMenu();
             try
             {
-                MenuItem item1 = new MenuItem();
-                item1.Header = Func.GetResource("OptionTrader.k0509", "RFQ"); // "RFQ";               
-                item1.Tag = "RFQ";
-                item1.FontSize = 14f;
+                MenuItem rfqItem = new MenuItem();
+                rfqItem.Header = Func.GetResource("OptionTrader.k0509", "RFQ"); // "RFQ";               
+                rfqItem.Tag = "RFQ";
+                rfqItem.FontSize = 14f;
                 var img2 = new Image();
                 if (Common.strAppExtendedResources == "Dark")
                 {
@@ -42,35 +42,35 @@ namespace OptionTrader {
                 }
                 img2.Height = 16;
                 img2.Width = 16;
-                item1.Icon = img2;
-                item1.Click += item_Click;
-                menu.Items.Add(item1);
+                rfqItem.Icon = img2;
+                rfqItem.Click += item_Click;
+                menu.Items.Add(rfqItem);
 
                 // RFQ is hidden only when EnableRTQ is "0". It is shown when the setting is
                 // absent, because the default is "1".
                 if (Func.GetAppGlobalPermanentData("EnableRTQ", "1", false) == "0")
                 {
-                    item1.Visibility = Visibility.Collapsed;
+                    rfqItem.Visibility = Visibility.Collapsed;
                 }
                 else
                 {
-                    item1.Visibility = Visibility.Visible;
+                    rfqItem.Visibility = Visibility.Visible;
                 }
 
-                MenuItem item2 = new MenuItem();
-                item2.Header = Func.GetResource("GreeksCalculator.Title.k00", "期權計算器") + ""; //"GreeksCalculator";
+                MenuItem greeksCalcItem = new MenuItem();
+                greeksCalcItem.Header = Func.GetResource("GreeksCalculator.Title.k00", "期權計算器") + ""; //"GreeksCalculator";
               
-                item2.Tag = "GreeksCalc";
-                item2.FontSize = 14f;
+                greeksCalcItem.Tag = "GreeksCalc";
+                greeksCalcItem.FontSize = 14f;
                 
-                item2.Click += item_Click;
+                greeksCalcItem.Click += item_Click;
 
                 // The Greeks calculator entry is hidden when GreeksList is empty.
                 if (string.IsNullOrEmpty(GreeksList))
                 {
-                    item2.Visibility = Visibility.Collapsed;
+                    greeksCalcItem.Visibility = Visibility.Collapsed;
                 }
-                menu.Items.Add(item2);
+                menu.Items.Add(greeksCalcItem);
                 
                 if (!Common.IsM2)
                 {
@@ -123,17 +123,17 @@ namespace OptionTrader {
                 // default is empty, so the entry is off unless set.
                 if (Func.GetAppGlobalPermanentData("EnableZJOptionReport", "", false) == "1")
                 {
-                    MenuItem item11 = new MenuItem();
-                    item11.Header = Func.GetResource("OptionTrader.k0510", "ZJ Option Report");
-                    item11.Tag = "ZJOptionReport";
-                    item11.FontSize = 14f;
+                    MenuItem zjOptionReportItem = new MenuItem();
+                    zjOptionReportItem.Header = Func.GetResource("OptionTrader.k0510", "ZJ Option Report");
+                    zjOptionReportItem.Tag = "ZJOptionReport";
+                    zjOptionReportItem.FontSize = 14f;
                     Image img11 = new Image();
                     img11.Source = Func.GetImageFromFile(this, Prop.AppDictionariesAPath + "Images/A00137.png", System.Drawing.Imaging.ImageFormat.Png, true);
                     img11.Height = 16d;
                     img11.Width = 16d;
-                    item11.Icon = img11;
-                    item11.Click += item_Click;
-                    menu.Items.Add(item11);
+                    zjOptionReportItem.Icon = img11;
+                    zjOptionReportItem.Click += item_Click;
+                    menu.Items.Add(zjOptionReportItem);
                 }
 
                 menu.Items.Add(new Separator());
