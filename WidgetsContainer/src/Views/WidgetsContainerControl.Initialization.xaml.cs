@@ -677,8 +677,8 @@ namespace WidgetsContainer.Views
                 cuKey = cuKey.OpenSubKey("Software\\Microsoft\\Office", true);
                 if (cuKey != null)
                 {
-                    string[] ss = cuKey.GetSubKeyNames();
-                    foreach (string s in ss)
+                    string[] officeVersionKeys = cuKey.GetSubKeyNames();
+                    foreach (string s in officeVersionKeys)
                     {
                         double version = 0;
                         // Only subkeys whose names parse as numbers are treated as installed
@@ -720,8 +720,8 @@ namespace WidgetsContainer.Views
                 cuKey = cuKey.OpenSubKey("Software\\kingsoft\\Office", true);
                 if (cuKey != null)
                 {
-                    string[] ss = cuKey.GetSubKeyNames();
-                    foreach (string s in ss)
+                    string[] officeVersionKeys = cuKey.GetSubKeyNames();
+                    foreach (string s in officeVersionKeys)
                     {
                         double version = 0;
                         if (double.TryParse(s, out version))
