@@ -2112,13 +2112,13 @@ namespace DeltaSpiritLevel.ViewModels
                                     for (int i=0; i<list_price_data.Count;i++)
                                     {
                                         PriceData priceData = list_price_data[i];
-                                        OptionData optionData1 = list_option_data_c[i];
-                                        OptionData optionData2 = list_option_data_p[i];
+                                        OptionData callData = list_option_data_c[i];
+                                        OptionData putData = list_option_data_p[i];
 
 
                                         priceDatas.Add(priceData);
-                                        optionDatas_call.Add(optionData1);
-                                        optionDatas_put.Add(optionData2);
+                                        optionDatas_call.Add(callData);
+                                        optionDatas_put.Add(putData);
                                     }
                                 }
                                 else
@@ -2126,8 +2126,8 @@ namespace DeltaSpiritLevel.ViewModels
                                     for (int i = 0; i < list_price_data.Count; i++)
                                     {
                                         PriceData priceData = list_price_data[i];
-                                        OptionData optionData1 = list_option_data_c[i];
-                                        OptionData optionData2 = list_option_data_p[i];
+                                        OptionData callData = list_option_data_c[i];
+                                        OptionData putData = list_option_data_p[i];
 
                                         if (!priceDatas.Contains(priceData))
                                         {
@@ -2136,23 +2136,23 @@ namespace DeltaSpiritLevel.ViewModels
                                                 if (priceDatas[j].Price > priceData.Price)
                                                 {
                                                     priceDatas.Insert(j, priceData);
-                                                    optionDatas_call.Insert(j, optionData1);
-                                                    optionDatas_put.Insert(j, optionData2);
+                                                    optionDatas_call.Insert(j, callData);
+                                                    optionDatas_put.Insert(j, putData);
 
                                                     break;
                                                 }
                                                 else if(j == priceDatas.Count - 1)
                                                 {
                                                     priceDatas.Insert(j + 1, priceData);
-                                                    optionDatas_call.Insert(j + 1, optionData1);
-                                                    optionDatas_put.Insert(j + 1, optionData2);
+                                                    optionDatas_call.Insert(j + 1, callData);
+                                                    optionDatas_put.Insert(j + 1, putData);
                                                     break;
                                                 }
                                                 else if(priceDatas[j].Price < priceData.Price && priceDatas[j + 1].Price > priceData.Price)
                                                 {
                                                     priceDatas.Insert(j+1, priceData);
-                                                    optionDatas_call.Insert(j+1, optionData1);
-                                                    optionDatas_put.Insert(j+1, optionData2);
+                                                    optionDatas_call.Insert(j+1, callData);
+                                                    optionDatas_put.Insert(j+1, putData);
                                                     break;
                                                 }
 
