@@ -105,13 +105,13 @@ namespace Order
                     if (pd.IsShow)
                     {
                         // 找出這個部位的複合商品代碼，並且再List裡面,才可被加入下拉選單
-                        bool b11 = false;
+                        bool productListed = false;
 
                         // When no product structures were read (missing file or no matching keys),
                         // every shown position is let through.
                         if (list_product_structure.Count == 0)
                         {
-                            b11 = true;
+                            productListed = true;
                         }
                         else
                         {
@@ -119,13 +119,13 @@ namespace Order
                             {
                                 if (pd.Symbol.StartsWith(product_structure))
                                 {
-                                    b11 = true;
+                                    productListed = true;
                                     break;
                                 }
                             }
                         }
 
-                        if (b11 == true)
+                        if (productListed == true)
                         {
 
                             // The account list is keyed by "BrokerID,Account" to keep it free of
