@@ -3542,15 +3542,15 @@ namespace Order
                                                 // below compares against the same four parts.
                                                 symbols.Add(position.Symbol + "," + position.GetItemData("OptCombID") + "," + position.GetItemData("SpreadTypeString") + "," + position.Side);
 
-                                                string str1 = position.GetItemData("CombLongPosition");
-                                                string str2 = position.GetItemData("CombShortPosition");
-                                                int.TryParse(str1, out i_LongQty);
-                                                int.TryParse(str2, out i_ShortQty);
-                                                string str3 = position.GetItemData("LongSelfCloseVolume");
-                                                string str4 = position.GetItemData("ShortSelfCloseVolume");
+                                                string combLongPosition = position.GetItemData("CombLongPosition");
+                                                string combShortPosition = position.GetItemData("CombShortPosition");
+                                                int.TryParse(combLongPosition, out i_LongQty);
+                                                int.TryParse(combShortPosition, out i_ShortQty);
+                                                string longSelfCloseVolume = position.GetItemData("LongSelfCloseVolume");
+                                                string shortSelfCloseVolume = position.GetItemData("ShortSelfCloseVolume");
 
-                                                int.TryParse(str3, out i_LongSelfCloseVolume);
-                                                int.TryParse(str4, out i_ShortSelfCloseVolume);
+                                                int.TryParse(longSelfCloseVolume, out i_LongSelfCloseVolume);
+                                                int.TryParse(shortSelfCloseVolume, out i_ShortSelfCloseVolume);
 
                                                 strLog2 += "|" + TCoreAPI.Util.GetProductShowName2(position.Symbol) + "," + position.SumLongQty + "," + position.SumShortQty + "," + position.Quantity + "," + position.Side + ",OptCombID=" + position.GetItemData("OptCombID");
                                             }

@@ -1815,31 +1815,31 @@ namespace Order
                             // and shows columns 3 to 5.
                             if (tagVal.IndexOf(":") > 0)
                             {
-                                string[] str1 = tagVal.Split(':');
-                                if (str1[0].Contains(','))
+                                string[] tagParts = tagVal.Split(':');
+                                if (tagParts[0].Contains(','))
                                 {
-                                    string[] str2 = str1[0].Split(',');
-                                    if (str2[0] == "0")       //依照,區隔功能是否呈現
+                                    string[] flags = tagParts[0].Split(',');
+                                    if (flags[0] == "0")       //依照,區隔功能是否呈現
                                     {
                                         grid_buttons.Visibility = Visibility.Collapsed;
                                     }
                                     // With a comma present, the second flag is required. "0,"
                                     // works, but "0" alone plus a colon takes the else branch.
-                                    if (str2[1] == "0")
+                                    if (flags[1] == "0")
                                     {
                                         showAccount = false;        //是否顯示 所屬帳號 欄位
                                     }
                                 }
                                 else
                                 {
-                                    if (str1[0] == "0")       //功能區塊全部設定
+                                    if (tagParts[0] == "0")       //功能區塊全部設定
                                     {
                                         grid_buttons.Visibility = Visibility.Collapsed;
                                     }                                   
                                 }
-                                if (str1[1].Trim() != "")
+                                if (tagParts[1].Trim() != "")
                                 {
-                                    cols = str1[1].Split(',');           //此視窗呈現之欄位
+                                    cols = tagParts[1].Split(',');           //此視窗呈現之欄位
                                 }
                             }                            
                             else
