@@ -138,16 +138,16 @@ namespace VolatilityTrend2.ViewModels
             List<string> arrSplit = new List<string>(Util.ReadString("VolatilityTrend2", "ColumnVisibility", "", GlobalDefine.USER_SETTING_PATH).Split(';'));
             ColumnVisibility = new List<bool>();
 
-            // 87 must stay equal to the number of table columns bound by index to
+            // COLUMN_COUNT must stay equal to the number of table columns bound by index to
             // ColumnVisibility. Changing the column count discards the saved layouts.
-            if (arrSplit.Count != 87)
+            if (arrSplit.Count != GlobalDefine.COLUMN_COUNT)
             {
-                for (int i = 0; i < 87; i++)
+                for (int i = 0; i < GlobalDefine.COLUMN_COUNT; i++)
                     ColumnVisibility.Add(true);
             }
             else
             {
-                for (int i = 0; i < 87; i++)
+                for (int i = 0; i < GlobalDefine.COLUMN_COUNT; i++)
                 {
                     bool isTry;
                     if (bool.TryParse(arrSplit[i], out isTry))

@@ -70,7 +70,7 @@ namespace VolatilityTrend2.ViewModels
                 }
 
                 // 新增功能Chart時，可顯示在配置裡沒有的Chart位置，讓使用者重新設定
-                for (int i = 1; i <= 18; i++)
+                for (int i = 1; i <= GlobalDefine.CHART_COUNT; i++)
                 {
                     if (!objList.Any(objValue => ((int)objValue == i)))
                     {

@@ -49,7 +49,7 @@ namespace VolatilityTrend2.Views
                 {
                     if (graphViewModel == null || graphViewModel.IsSupportPercentileCharts || !graphViewModel.IsPercentileChart(graphViewModel.GetChart(jArray[i].Value<int>())))
                     {
-                        if (jArray[i].Value<int>() <= 18)
+                        if (jArray[i].Value<int>() <= GlobalDefine.CHART_COUNT)
                         {
                             ChartIndex.Add(jArray[i].Value<int>());
                         }
@@ -57,7 +57,7 @@ namespace VolatilityTrend2.Views
                 }
                 // Any chart from 1 to 18 missing from the saved array is then appended in numeric
                 // order. For example, saved [5,2] gives 5,2,1,3,4,6,…,18.
-                for (int i = 1; i <= 18; i++)
+                for (int i = 1; i <= GlobalDefine.CHART_COUNT; i++)
                 {
                     if (graphViewModel == null || graphViewModel.IsSupportPercentileCharts || !graphViewModel.IsPercentileChart(graphViewModel.GetChart(i)))
                     {
@@ -106,7 +106,7 @@ namespace VolatilityTrend2.Views
                 // numbers up to 18 are written.
                 foreach (var var in ChartIndex)
                 {
-                    if (var <= 18)
+                    if (var <= GlobalDefine.CHART_COUNT)
                     {
                         jArray.Add(var);
                     }
