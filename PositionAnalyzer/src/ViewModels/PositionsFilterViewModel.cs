@@ -1020,7 +1020,7 @@ namespace PositionAnalyzer.ViewModels
                             Symbol = objPositionItemViewModel.Symbol,
                             Position = objPositionItemViewModel.NetPos,
                             Quantity = objPositionItemViewModel.Quantity,
-                            Side = objPositionItemViewModel.BSType == BSType.Buy ? 1 : 2,
+                            Side = objPositionItemViewModel.BSType == BSType.Buy ? (int)SIDE_TYPE.BUY : (int)SIDE_TYPE.SEL,
                             AvgPrice = objPositionItemViewModel.AvgPrice,
                             CallPut = objPositionItemViewModel.CallPut
                         };
@@ -1074,7 +1074,7 @@ namespace PositionAnalyzer.ViewModels
                                 Symbol = objPositionItemViewModel.Symbol,
                                 Position = objPositionItemViewModel.NetPos,
                                 Quantity = dBuyQty,
-                                Side = 1,
+                                Side = (int)SIDE_TYPE.BUY,
                                 AvgPrice = dBuyAvgPrice.Value,
                                 CallPut = objPositionItemViewModel.CallPut
                             };
@@ -1102,7 +1102,7 @@ namespace PositionAnalyzer.ViewModels
                                 Symbol = objPositionItemViewModel.Symbol,
                                 Position = objPositionItemViewModel.NetPos,
                                 Quantity = dSellQty,
-                                Side = 2,
+                                Side = (int)SIDE_TYPE.SEL,
                                 AvgPrice = dSellAvgPrice.Value,
                                 CallPut = objPositionItemViewModel.CallPut
                             };
