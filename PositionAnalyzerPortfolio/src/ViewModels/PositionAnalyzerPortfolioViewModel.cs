@@ -1024,11 +1024,11 @@ namespace PositionAnalyzerPortfolio.ViewModels
                 {
                     // The price on the other side of the book: ask for a buy, bid for a sell; any
                     // other side leaves the price at 0.
-                    if (querySymbolParameters.Side == 1) // Buy
+                    if (querySymbolParameters.Side == (int)Puzzle.Predefine.Domains.Side.Buy) // Buy
                     {
                         _askPriceMap.TryGetValue(querySymbolParameters.Symbol, out tempPrice);
                     }
-                    else if (querySymbolParameters.Side == 2) // Sell
+                    else if (querySymbolParameters.Side == (int)Puzzle.Predefine.Domains.Side.Sell) // Sell
                     {
                         _bidPriceMap.TryGetValue(querySymbolParameters.Symbol, out tempPrice);
                     }
