@@ -113,11 +113,11 @@ namespace OptionSheets.Views
                         // decimals, and a missing value shows "-".
                         switch (viewModel.GammaTypeIndex) {
                             case 0: dict_Gamma[symbol] = gammaValue; break;
-                            case 1: if (gammaValueLong != long.MinValue) { dict_Gamma[symbol] = Math.Round(gammaValueDecimal * tick_size_value * 1, 4).ToString(); } else { dict_Gamma[symbol] = "-"; } break;
-                            case 2: if (gammaValueLong != long.MinValue) { dict_Gamma[symbol] = Math.Round(gammaValueDecimal * tick_size_value * 10, 4).ToString(); } else { dict_Gamma[symbol] = "-"; } break;
-                            case 3: if (gammaValueLong != long.MinValue) { dict_Gamma[symbol] = Math.Round(gammaValueDecimal * tick_size_value * 100, 4).ToString(); } else { dict_Gamma[symbol] = "-"; } break;
-                            case 4: if (gammaValueLong != long.MinValue) { dict_Gamma[symbol] = Math.Round(gammaValueDecimal * trading_price * 0.001M, 4).ToString(); } else { dict_Gamma[symbol] = "-"; } break;
-                            case 5: if (gammaValueLong != long.MinValue) { dict_Gamma[symbol] = Math.Round(gammaValueDecimal * trading_price * 0.01M, 4).ToString(); } else { dict_Gamma[symbol] = "-"; } break;
+                            case 1: if (gammaValueLong != long.MinValue) { dict_Gamma[symbol] = Math.Round(gammaValueDecimal * tick_size_value * 1, UserControl2.greeks_digit).ToString(); } else { dict_Gamma[symbol] = "-"; } break;
+                            case 2: if (gammaValueLong != long.MinValue) { dict_Gamma[symbol] = Math.Round(gammaValueDecimal * tick_size_value * 10, UserControl2.greeks_digit).ToString(); } else { dict_Gamma[symbol] = "-"; } break;
+                            case 3: if (gammaValueLong != long.MinValue) { dict_Gamma[symbol] = Math.Round(gammaValueDecimal * tick_size_value * 100, UserControl2.greeks_digit).ToString(); } else { dict_Gamma[symbol] = "-"; } break;
+                            case 4: if (gammaValueLong != long.MinValue) { dict_Gamma[symbol] = Math.Round(gammaValueDecimal * trading_price * 0.001M, UserControl2.greeks_digit).ToString(); } else { dict_Gamma[symbol] = "-"; } break;
+                            case 5: if (gammaValueLong != long.MinValue) { dict_Gamma[symbol] = Math.Round(gammaValueDecimal * trading_price * 0.01M, UserControl2.greeks_digit).ToString(); } else { dict_Gamma[symbol] = "-"; } break;
                             default: dict_Gamma[symbol] = gammaValue; break;
                         }
 
@@ -170,11 +170,11 @@ namespace OptionSheets.Views
                         switch (viewModel.VannaTypeIndex)
                         {
                             case 0: dict_Vanna[symbol] = vannaValue; break;
-                            case 1: if (vannaValueLong != long.MinValue) { dict_Vanna[symbol] = Math.Round(vannaValueDecimal * tick_size_value * 1, 4).ToString(); } else { dict_Vanna[symbol] = "-"; } break;
-                            case 2: if (vannaValueLong != long.MinValue) { dict_Vanna[symbol] = Math.Round(vannaValueDecimal * tick_size_value * 10, 4).ToString(); } else { dict_Vanna[symbol] = "-"; } break;
-                            case 3: if (vannaValueLong != long.MinValue) { dict_Vanna[symbol] = Math.Round(vannaValueDecimal * tick_size_value * 100, 4).ToString(); } else { dict_Vanna[symbol] = "-"; } break;
-                            case 4: if (vannaValueLong != long.MinValue) { dict_Vanna[symbol] = Math.Round(vannaValueDecimal * trading_price * 0.001M, 4).ToString(); } else { dict_Vanna[symbol] = "-"; } break;
-                            case 5: if (vannaValueLong != long.MinValue) { dict_Vanna[symbol] = Math.Round(vannaValueDecimal * trading_price * 0.01M, 4).ToString(); } else { dict_Vanna[symbol] = "-"; } break;
+                            case 1: if (vannaValueLong != long.MinValue) { dict_Vanna[symbol] = Math.Round(vannaValueDecimal * tick_size_value * 1, UserControl2.greeks_digit).ToString(); } else { dict_Vanna[symbol] = "-"; } break;
+                            case 2: if (vannaValueLong != long.MinValue) { dict_Vanna[symbol] = Math.Round(vannaValueDecimal * tick_size_value * 10, UserControl2.greeks_digit).ToString(); } else { dict_Vanna[symbol] = "-"; } break;
+                            case 3: if (vannaValueLong != long.MinValue) { dict_Vanna[symbol] = Math.Round(vannaValueDecimal * tick_size_value * 100, UserControl2.greeks_digit).ToString(); } else { dict_Vanna[symbol] = "-"; } break;
+                            case 4: if (vannaValueLong != long.MinValue) { dict_Vanna[symbol] = Math.Round(vannaValueDecimal * trading_price * 0.001M, UserControl2.greeks_digit).ToString(); } else { dict_Vanna[symbol] = "-"; } break;
+                            case 5: if (vannaValueLong != long.MinValue) { dict_Vanna[symbol] = Math.Round(vannaValueDecimal * trading_price * 0.01M, UserControl2.greeks_digit).ToString(); } else { dict_Vanna[symbol] = "-"; } break;
                             default: dict_Vanna[symbol] = vannaValue; break;
                         }
 
@@ -213,11 +213,11 @@ namespace OptionSheets.Views
                         switch (viewModel.VommaTypeIndex)
                         {
                             case 0: dict_Vomma[symbol] = vommaValue; break;
-                            case 1: if (vommaValueLong != long.MinValue) { dict_Vomma[symbol] = Math.Round(vommaValueDecimal * tick_size_value * 1, 4).ToString(); } else { dict_Vomma[symbol] = "-"; } break;
-                            case 2: if (vommaValueLong != long.MinValue) { dict_Vomma[symbol] = Math.Round(vommaValueDecimal * tick_size_value * 10, 4).ToString(); } else { dict_Vomma[symbol] = "-"; } break;
-                            case 3: if (vommaValueLong != long.MinValue) { dict_Vomma[symbol] = Math.Round(vommaValueDecimal * tick_size_value * 100, 4).ToString(); } else { dict_Vomma[symbol] = "-"; } break;
-                            case 4: if (vommaValueLong != long.MinValue) { dict_Vomma[symbol] = Math.Round(vommaValueDecimal * trading_price * 0.001M, 4).ToString(); } else { dict_Vomma[symbol] = "-"; } break;
-                            case 5: if (vommaValueLong != long.MinValue) { dict_Vomma[symbol] = Math.Round(vommaValueDecimal * trading_price * 0.01M, 4).ToString(); } else { dict_Vomma[symbol] = "-"; } break;
+                            case 1: if (vommaValueLong != long.MinValue) { dict_Vomma[symbol] = Math.Round(vommaValueDecimal * tick_size_value * 1, UserControl2.greeks_digit).ToString(); } else { dict_Vomma[symbol] = "-"; } break;
+                            case 2: if (vommaValueLong != long.MinValue) { dict_Vomma[symbol] = Math.Round(vommaValueDecimal * tick_size_value * 10, UserControl2.greeks_digit).ToString(); } else { dict_Vomma[symbol] = "-"; } break;
+                            case 3: if (vommaValueLong != long.MinValue) { dict_Vomma[symbol] = Math.Round(vommaValueDecimal * tick_size_value * 100, UserControl2.greeks_digit).ToString(); } else { dict_Vomma[symbol] = "-"; } break;
+                            case 4: if (vommaValueLong != long.MinValue) { dict_Vomma[symbol] = Math.Round(vommaValueDecimal * trading_price * 0.001M, UserControl2.greeks_digit).ToString(); } else { dict_Vomma[symbol] = "-"; } break;
+                            case 5: if (vommaValueLong != long.MinValue) { dict_Vomma[symbol] = Math.Round(vommaValueDecimal * trading_price * 0.01M, UserControl2.greeks_digit).ToString(); } else { dict_Vomma[symbol] = "-"; } break;
                             default: dict_Vomma[symbol] = vommaValue; break;
                         }
 
@@ -256,7 +256,7 @@ namespace OptionSheets.Views
                         // 3200 gives 64. The result is rounded to a whole number, not to 4 places
                         // like the raw greeks.
                         decimal calcDGamma = gammaValueDecimal * pointValue * trading_price;
-                        string calcDGammaStr = Math.Round(calcDGamma, 0).ToString();
+                        string calcDGammaStr = Math.Round(calcDGamma, UserControl2.dollar_greeks_digit).ToString();
                         // The unit cases match the raw greeks, but here case 0 and the default
                         // show the $ value instead of an original string. They still show "-" when
                         // the source long is missing.
@@ -303,7 +303,7 @@ namespace OptionSheets.Views
                         }
 
                         decimal calcDVanna = vannaValueDecimal * pointValue * trading_price;
-                        string calcDVannaStr = Math.Round(calcDVanna, 0).ToString();
+                        string calcDVannaStr = Math.Round(calcDVanna, UserControl2.dollar_greeks_digit).ToString();
                         switch (viewModel.DVannaTypeIndex)
                         {
                             case 0: if (vannaValueLong != long.MinValue) { dict_DVanna[symbol] = calcDVannaStr; } else { dict_DVanna[symbol] = "-"; } break;
@@ -345,7 +345,7 @@ namespace OptionSheets.Views
                         }
 
                         decimal calcDVomma = vommaValueDecimal * pointValue * trading_price;
-                        string calcDVommaStr = Math.Round(calcDVomma, 0).ToString();
+                        string calcDVommaStr = Math.Round(calcDVomma, UserControl2.dollar_greeks_digit).ToString();
                         switch (viewModel.DVommaTypeIndex)
                         {
                             case 0: if (vommaValueLong != long.MinValue) { dict_DVomma[symbol] = calcDVommaStr; } else { dict_DVomma[symbol] = "-"; } break;
@@ -389,7 +389,7 @@ namespace OptionSheets.Views
                         // Speed has no raw-unit grid in this method. It only feeds the $Speed
                         // column.
                         decimal calcDSpeed = speedValueDecimal * pointValue * trading_price;
-                        string calcDSpeedStr = Math.Round(calcDSpeed, 0).ToString();
+                        string calcDSpeedStr = Math.Round(calcDSpeed, UserControl2.dollar_greeks_digit).ToString();
                         switch (viewModel.DSpeedTypeIndex)
                         {
                             case 0: if (speedValueLong != long.MinValue) { dict_DSpeed[symbol] = calcDSpeedStr; } else { dict_DSpeed[symbol] = "-"; } break;
