@@ -207,14 +207,14 @@ namespace Order
                             // set.
                             var list_show = Common.accountGroupDetail[sel_brokerAcc];
 
-                            foreach (string item1 in list_show)
+                            foreach (string groupEntry in list_show)
                             {
                                 // Group detail entries take the form "broker:account" and are
                                 // rewritten as "broker-account", so "B1:123" becomes "B1-123".
                                 // This must match the form of the individual button tags, because
                                 // both go into the same shown-account list. Entries without a
                                 // colon are skipped.
-                                string[] detail_temp = item1.Split(':');
+                                string[] detail_temp = groupEntry.Split(':');
 
                                 if (detail_temp.Length > 1)
                                 {
@@ -229,26 +229,26 @@ namespace Order
 
                     // Anything shown before but no longer selected is queued for removal. For
                     // example, if {A,B} was shown before and {B,C} is selected now, A is removed.
-                    foreach (string item1 in list_originalShow)
+                    foreach (string brokerAccount in list_originalShow)
                     {
-                        if (!list_showReport.Contains(item1))
+                        if (!list_showReport.Contains(brokerAccount))
                         {
-                            if (!list_del_report_array.Contains(item1))
+                            if (!list_del_report_array.Contains(brokerAccount))
                             {
-                                list_del_report_array.Add(item1);
+                                list_del_report_array.Add(brokerAccount);
                             }
                         }
                     }
 
                     // Anything selected now but not shown before is queued for adding. In the same
                     // example, C is added. B is in both lists and stays as it is.
-                    foreach (string item1 in list_showReport)
+                    foreach (string brokerAccount in list_showReport)
                     {
-                        if (!list_originalShow.Contains(item1))
+                        if (!list_originalShow.Contains(brokerAccount))
                         {
-                            if (!list_add_report_array.Contains(item1))
+                            if (!list_add_report_array.Contains(brokerAccount))
                             {
-                                list_add_report_array.Add(item1);
+                                list_add_report_array.Add(brokerAccount);
                             }
                         }
                     }
@@ -434,9 +434,9 @@ namespace Order
                         string sel_brokerAcc = tb.Tag.ToString();
                         var list_show = Common.accountGroupDetail[sel_brokerAcc];
 
-                        foreach (string item1 in list_show)
+                        foreach (string groupEntry in list_show)
                         {
-                            string[] detail_temp = item1.Split(':');
+                            string[] detail_temp = groupEntry.Split(':');
 
                             if (detail_temp.Length > 1)
                             {
@@ -454,19 +454,19 @@ namespace Order
 
                 // This click's diff goes into fresh lists. Each tag appears once, so no duplicate
                 // check is needed here; the apply step checks again anyway.
-                foreach (string item1 in list_originalShow)
+                foreach (string brokerAccount in list_originalShow)
                 {
-                    if (!list_showReport.Contains(item1))
+                    if (!list_showReport.Contains(brokerAccount))
                     {
-                        list_del_report_array.Add(item1);
+                        list_del_report_array.Add(brokerAccount);
                     }
                 }
 
-                foreach (string item1 in list_showReport)
+                foreach (string brokerAccount in list_showReport)
                 {
-                    if (!list_originalShow.Contains(item1))
+                    if (!list_originalShow.Contains(brokerAccount))
                     {
-                        list_add_report_array.Add(item1);
+                        list_add_report_array.Add(brokerAccount);
                     }
                 }
 
