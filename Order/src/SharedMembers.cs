@@ -1,4 +1,5 @@
-// Stand-ins for members of Order's own classes that its code calls and no other file holds.
+// Members of the order app's classes that its other files share: the report queues and margin maps, comparers,
+// grid helpers, and the fields and methods the windows' handlers call.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
