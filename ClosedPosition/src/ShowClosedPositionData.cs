@@ -1037,11 +1037,11 @@ namespace ClosedPosition
             {
                 // A buy row is labelled with the close-short text (CloseSide2) and a sell row with
                 // the close-long text (CloseSide1). Any other Side, including 0, shows "-".
-                if (Side == 1)
+                if (Side == (int)Puzzle.Predefine.Domains.Side.Buy)
                 {
                     return Func.GetResource("ClosedPosition.CloseSide2", "平空").ToString();
                 }
-                else if (Side == 2)
+                else if (Side == (int)Puzzle.Predefine.Domains.Side.Sell)
                 {
                     return Func.GetResource("ClosedPosition.CloseSide1", "平多").ToString();
                 }
