@@ -2726,7 +2726,7 @@ namespace PositionTracker
         {
             get
             {
-                if (Side == 1)
+                if (Side == (int)Puzzle.Predefine.Domains.Side.Buy)
                 {
                     return Ask;
                 }
