@@ -70,7 +70,7 @@ namespace PositionCoveredConvert
             
             // Every row is short, so the side is fixed at 2; BuySell shows any side other than 1
             // as sell.
-            this.Side = 2;
+            this.Side = (int)Puzzle.Predefine.Domains.Side.Sell;
         }
 
         /// <summary>
@@ -241,7 +241,7 @@ namespace PositionCoveredConvert
         {
             get
             {
-                if (this.Side == 1)
+                if (this.Side == (int)Puzzle.Predefine.Domains.Side.Buy)
                     return I4Framework.Func.GetResource("PositionCoveredConvert.Buy", (object)"买　").ToString();
                 else
                     return I4Framework.Func.GetResource("PositionCoveredConvert.Sell", (object)"　卖").ToString();
