@@ -264,26 +264,26 @@ namespace PositionDissolve.ViewModels
                 switch (tmp)
                 {
                     case 1://权利仓(多头)VerticalSpread(B)
-                        side = 1;
+                        side = (int)Puzzle.Predefine.Domains.Side.Buy;
                         break;
                     case 2://权利仓(多头)RiskReversal(B)
-                        side = 1;
+                        side = (int)Puzzle.Predefine.Domains.Side.Buy;
                         break;
                     case 3://权利仓(多头)Straddle(B)
-                        side = 1;
+                        side = (int)Puzzle.Predefine.Domains.Side.Buy;
                         break;
                     case 4://权利仓(多头)Strangle(B)
-                        side = 1;
+                        side = (int)Puzzle.Predefine.Domains.Side.Buy;
                         break;
                     case 5://义务仓(空头)VerticalSpread(S)
-                        side = 2;
+                        side = (int)Puzzle.Predefine.Domains.Side.Sell;
                         break;
                     case 6://义务仓(空头)Straddle(S)
-                        side = 2;
+                        side = (int)Puzzle.Predefine.Domains.Side.Sell;
                         break;
                 }
             }
-            if (side == 1)
+            if (side == (int)Puzzle.Predefine.Domains.Side.Buy)
             {
                 // Available quantity is the larger of the combination's two sums.
                 p2.LongAvailable = Math.Max(p.SumLongQty, p.SumShortQty);
@@ -1462,11 +1462,11 @@ namespace PositionDissolve.ViewModels
                             // side 2.
                             if (p.SumLongQty > p.SumShortQty)
                             {
-                                side = 1;
+                                side = (int)Puzzle.Predefine.Domains.Side.Buy;
                             }
                             else
                             {
-                                side = 2;
+                                side = (int)Puzzle.Predefine.Domains.Side.Sell;
                             }
                             // A combination's size is the larger of its two sums. The requested
                             // quantity is spread over combinations in dictionary order. Example:
