@@ -270,7 +270,7 @@ namespace FlashOrderBox.Views
                 // always reflected. The last argument picks the native list (0) or the synthetic
                 // list (1).
                 dict_orderTypeMatrix.Clear();
-                string res = (string)AccountAPI.GetTimeInForce(SelectedAccount.BrokerID, SelectedAccount.Account, Symbol, 0);
+                string res = AccountAPI.GetTimeInForce(SelectedAccount.BrokerID, SelectedAccount.Account, Symbol, 0);
                 commonLogs.Debug(this, "[NewOrder] GetOrderTypeMatrix brokerid=" + SelectedAccount.BrokerID + " account=" + SelectedAccount.Account + " symbol=" + Symbol + " result=" + res);
                 // The matrix text has the form "TYPE:TIF,TIF;TYPE:TIF". For example,
                 // "LIMIT:ROD,IOC;MARKET:IOC;" maps LIMIT to [ROD, IOC] and MARKET to [IOC]. Empty
@@ -290,7 +290,7 @@ namespace FlashOrderBox.Views
                 // synthetic, and each branch below falls back to it when the native matrix lacks
                 // the type.
                 dict_orderTypeMatrix_synthetic.Clear();
-                string res2 = (string)AccountAPI.GetTimeInForce(SelectedAccount.BrokerID, SelectedAccount.Account, Symbol, 1);
+                string res2 = AccountAPI.GetTimeInForce(SelectedAccount.BrokerID, SelectedAccount.Account, Symbol, 1);
                 commonLogs.Debug(this, "[NewOrder] GetOrderTypeMatrix synthetic=1 brokerid=" + SelectedAccount.BrokerID + " account=" + SelectedAccount.Account + " symbol=" + Symbol + " result=" + res2);
                 foreach (string item in res2.Split(';'))
                 {

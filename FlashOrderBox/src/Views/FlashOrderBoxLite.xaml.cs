@@ -535,7 +535,7 @@ namespace FlashOrderBox.Views
                 // UpdateListPriceUnit takes, e.g. 123.45 becomes 1234500000000. A price with more
                 // than ten decimals loses the extra digits in the cast, and a value above about
                 // 922,337,337 overflows Int64.
-                var newPrice = (Int64)(((decimal)(m_price)) * 10000000000);
+                var newPrice = (Int64)((m_price) * 10000000000);
                 UpdateListPriceUnit(newPrice, m_symbol);
                 UpdateBidAskList_Greeks_Color(m_symbol, AskPriceVolume, BidPriceVolume, true);
             }
@@ -608,7 +608,7 @@ namespace FlashOrderBox.Views
                         // 7 ticks up and row 14 is 7 ticks down. A price of 0 or less from
                         // GetPriceByTick leaves the row unpriced.
                         int nCenterIndex = nGridDataCount / 2;
-                        Int64 newPrice = (Int64)(((decimal)(m_price)) * 10000000000);
+                        Int64 newPrice = (Int64)((m_price) * 10000000000);
                         int NoOfRowsInList = QuoteDataGridItemsSource.Count;
 
                         bool bAddRow = false;

@@ -42,7 +42,7 @@ public partial class FlashOrderBoxView : SimpleSymbolWidget
             if (aa.Tag == null)
                 return;
             this.strRpWinPrice = aa.Tag.ToString();
-            TextBlock ss = ((aa.Children[0] as Viewbox) as Viewbox).Child as TextBlock;
+            TextBlock ss = (aa.Children[0] as Viewbox).Child as TextBlock;
             if (ss.Foreground.ToString() == "#FFD0492D")
                 this.nRpSide = 1;
             else if (ss.Foreground.ToString() == "#FF68AC4E")
@@ -486,11 +486,11 @@ public partial class FlashOrderBoxView : SimpleSymbolWidget
                             // Buy follow-ups step downward and sell follow-ups step upward, by
                             // ATM_Gear ticks times the order index, so with a gear of 2 the third
                             // buy order sits 6 ticks below the entered price.
-                            nGear = (-1) * ((int)this.viewModel.ATM_Gear * i);
+                            nGear = (-1) * (this.viewModel.ATM_Gear * i);
                         }
                         else
                         {
-                            nGear = (int)this.viewModel.ATM_Gear * i;
+                            nGear = this.viewModel.ATM_Gear * i;
                         }
 
                         // Prices are carried as integers scaled by 10^10 (1.25 becomes

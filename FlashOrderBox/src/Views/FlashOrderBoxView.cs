@@ -549,7 +549,7 @@ namespace FlashOrderBox.Views
             orderTypeMatrixPlatform.Subscribe(OnOrderTypeMatrixUpdate);
 
             SendStatisticsDataPlatform =
-                eventPlatformFactory.FetchEventPlatform((EventPlatformChannelEnum)EventPlatformChannelEnum.FlashOrderBox_SendStatisticsData);
+                eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.FlashOrderBox_SendStatisticsData);
 
             //初始化事件订阅
             SubscriptionEvent();
