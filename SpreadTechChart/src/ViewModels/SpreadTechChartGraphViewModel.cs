@@ -2176,9 +2176,9 @@ namespace SpreadTechChart.ViewModels
                 // Tick period always gets an empty range, whatever was asked for.
                 return new SciChart.Data.Model.IndexRange();
             }
-            int min = (int)newRange.Min;
-            int max = (int)newRange.Max;
-            int diff = (int)newRange.Diff;
+            int min = newRange.Min;
+            int max = newRange.Max;
+            int diff = newRange.Diff;
 
             int goodMax = max;
             // The minimum window is 30 divided by the period value. Example: period value 5 keeps
