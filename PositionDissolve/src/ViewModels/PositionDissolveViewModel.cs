@@ -258,10 +258,10 @@ namespace PositionDissolve.ViewModels
             p2.AccountID = p.AccountID;
             p2.Exchange = p.Exchange;
             int side = 0;
-            int tmp;
-            if (int.TryParse(p.OptCombCode, out tmp))
+            int combCode;
+            if (int.TryParse(p.OptCombCode, out combCode))
             {
-                switch (tmp)
+                switch (combCode)
                 {
                     case 1://权利仓(多头)VerticalSpread(B)
                         side = (int)Puzzle.Predefine.Domains.Side.Buy;
@@ -377,11 +377,11 @@ namespace PositionDissolve.ViewModels
                     var keys = this.dict_acc_combposition[account].Keys.ToList();
                     foreach (var key in keys)
                     {
-                        string tmp = key.Split(',')[1];
-                        if (!list_OptCombID.Contains(tmp))
+                        string optCombId = key.Split(',')[1];
+                        if (!list_OptCombID.Contains(optCombId))
                         {
                             this.dict_acc_combposition[account].Remove(key);
-                            Logger.Debug(this, $"[OrderService_OnCombPosition] remove OptCombID={tmp}");
+                            Logger.Debug(this, $"[OrderService_OnCombPosition] remove OptCombID={optCombId}");
                         }
                     }
                 }
@@ -390,8 +390,8 @@ namespace PositionDissolve.ViewModels
                     var keys = this.dict_acc_position[account].Keys.ToList();
                     foreach (var key in keys)
                     {
-                        string tmp = key.Split(',')[1];
-                        if (!list_OptCombID.Contains(tmp))
+                        string optCombId = key.Split(',')[1];
+                        if (!list_OptCombID.Contains(optCombId))
                         {
                             this.dict_acc_position[account].Remove(key);
                         }
