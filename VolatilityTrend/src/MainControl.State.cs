@@ -18,7 +18,7 @@ using static I4Framework.Define;
 namespace VolatilityTrend
 {
     /// <summary>
-    /// Stands in for the rest of MainControl that MainControl.cs and MainControl.xaml.cs use but do not hold: its
+    /// The part of MainControl that MainControl.cs and MainControl.xaml.cs use and do not hold themselves: its
     /// state, constructor and chart/setting helpers. Lines: "Calld", "Putd", "MonthIV" (charted month m_strMonth),
     /// "Month2IV" (next month m_strMonth2), "CrossIV" (their spread); a line's points are buffered in its list_* until
     /// InitLineLast marks it ready.

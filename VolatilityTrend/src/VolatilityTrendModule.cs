@@ -7,7 +7,7 @@ using Puzzle.Predefine.Interfaces.Menu;
 namespace VolatilityTrend
 {
     /// <summary>
-    /// Stands in for a module of the volatility trend (MainControl), which nothing else starts: it joins it to the
+    /// The volatility trend's module: it joins MainControl, which nothing else starts, to the
     /// workspace with a menu entry, the way VolCurveManager and VolatilityTrend2 join.
     /// </summary>
     public class VolatilityTrendModule : IModule

@@ -21,7 +21,7 @@ namespace OptionSkew.ViewModels
     /// <summary>
     /// The skew widget's view model (the view's DataContext): holds the chart settings the chart managers
     /// read, one ChartManager per expiry month of the product, and the settings
-    /// dictionary the view saves and restores. Stands in for the view model that the view, ChartManager and the volume view models use.
+    /// dictionary the view saves and restores. The view, ChartManager and the volume view models use it.
     /// </summary>
     public class OptionSkewViewModel : BindableBase, IDisposable
     {
