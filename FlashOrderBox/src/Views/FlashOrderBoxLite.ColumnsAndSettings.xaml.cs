@@ -491,57 +491,57 @@ namespace FlashOrderBox.Views
                 item.Click += Item_Click;
 
                 #region 交易按钮
-                MenuItem parent2 = new MenuItem();
-                this.list_menuItem.Add(parent2);
-                parent2.Header = I4Framework.Func.GetResource(@"FlashOrderBox.Menu4", @"显示全平反向按钮").ToString(); ;
-                parent2.Tag = "FlatReverseButton";
+                MenuItem flatReverseItem = new MenuItem();
+                this.list_menuItem.Add(flatReverseItem);
+                flatReverseItem.Header = I4Framework.Func.GetResource(@"FlashOrderBox.Menu4", @"显示全平反向按钮").ToString(); ;
+                flatReverseItem.Tag = "FlatReverseButton";
 
                 #region 全平
-                MenuItem item2 = new MenuItem();
-                item2.IsCheckable = true;
-                item2.StaysOpenOnClick = true;
+                MenuItem subItem = new MenuItem();
+                subItem.IsCheckable = true;
+                subItem.StaysOpenOnClick = true;
                 if (FlashOrderBoxLite_ShowFlatButton == "1")
-                    item2.IsChecked = true;
-                item2.Header = I4Framework.Func.GetResource(@"FlashOrderBox.Flat", @"全平").ToString();
-                item2.Tag = "FlatButton";
-                item2.Click += Item_Click;
-                parent2.Items.Add(item2);
+                    subItem.IsChecked = true;
+                subItem.Header = I4Framework.Func.GetResource(@"FlashOrderBox.Flat", @"全平").ToString();
+                subItem.Tag = "FlatButton";
+                subItem.Click += Item_Click;
+                flatReverseItem.Items.Add(subItem);
                 #endregion
 
                 #region 平净仓
-                item2 = new MenuItem();
-                item2.IsCheckable = true;
-                item2.StaysOpenOnClick = true;
+                subItem = new MenuItem();
+                subItem.IsCheckable = true;
+                subItem.StaysOpenOnClick = true;
                 if (FlashOrderBoxLite_ShowCloseNetButton == "1")
-                    item2.IsChecked = true;
-                item2.Header = I4Framework.Func.GetResource(@"FlashOrderBox.CloseNet", @"平净仓").ToString();
-                item2.Tag = "CloseNetButton";
-                item2.Click += Item_Click;
-                parent2.Items.Add(item2);
+                    subItem.IsChecked = true;
+                subItem.Header = I4Framework.Func.GetResource(@"FlashOrderBox.CloseNet", @"平净仓").ToString();
+                subItem.Tag = "CloseNetButton";
+                subItem.Click += Item_Click;
+                flatReverseItem.Items.Add(subItem);
                 #endregion
 
                 #region 锁净仓
-                item2 = new MenuItem();
-                item2.IsCheckable = true;
-                item2.StaysOpenOnClick = true;
+                subItem = new MenuItem();
+                subItem.IsCheckable = true;
+                subItem.StaysOpenOnClick = true;
                 if (FlashOrderBoxLite_ShowLockNetButton == "1")
-                    item2.IsChecked = true;
-                item2.Header = I4Framework.Func.GetResource(@"FlashOrderBox.LockNet", @"锁净仓").ToString();
-                item2.Tag = "LockNetButton";
-                item2.Click += Item_Click;
-                parent2.Items.Add(item2);
+                    subItem.IsChecked = true;
+                subItem.Header = I4Framework.Func.GetResource(@"FlashOrderBox.LockNet", @"锁净仓").ToString();
+                subItem.Tag = "LockNetButton";
+                subItem.Click += Item_Click;
+                flatReverseItem.Items.Add(subItem);
                 #endregion
 
                 #region 反向
-                item2 = new MenuItem();
-                item2.IsCheckable = true;
-                item2.StaysOpenOnClick = true;
+                subItem = new MenuItem();
+                subItem.IsCheckable = true;
+                subItem.StaysOpenOnClick = true;
                 if (FlashOrderBoxLite_ShowReverseButton == "1")
-                    item2.IsChecked = true;
-                item2.Header = I4Framework.Func.GetResource(@"FlashOrderBox.Reverse", @"反向").ToString();
-                item2.Tag = "ReverseButton";
-                item2.Click += Item_Click;
-                parent2.Items.Add(item2);
+                    subItem.IsChecked = true;
+                subItem.Header = I4Framework.Func.GetResource(@"FlashOrderBox.Reverse", @"反向").ToString();
+                subItem.Tag = "ReverseButton";
+                subItem.Click += Item_Click;
+                flatReverseItem.Items.Add(subItem);
                 #endregion
                 #endregion
 

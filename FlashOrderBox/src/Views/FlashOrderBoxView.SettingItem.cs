@@ -82,50 +82,50 @@ namespace FlashOrderBox.Views
 					list_menuItem.Add(menuItem);
 					menuItem.Header = Func.GetResource("FlashOrderBox.Menu4", "显示全平反向按钮").ToString();
 					menuItem.Tag = "FlatReverseButton";
-					var menuItem1 = new MenuItem();
-					menuItem1.IsCheckable = true;
-					menuItem1.StaysOpenOnClick = true;
+					var subItem = new MenuItem();
+					subItem.IsCheckable = true;
+					subItem.StaysOpenOnClick = true;
 					if (FlashOrderBox_ShowFlatButton == "1")
 					{
-						menuItem1.IsChecked = true;
+						subItem.IsChecked = true;
 					}
-					menuItem1.Header = Func.GetResource("FlashOrderBox.Flat", "全平").ToString();
-					menuItem1.Tag = "FlatButton";
-					menuItem1.Click += Item_Click;
-					menuItem.Items.Add(menuItem1);
-					menuItem1 = new MenuItem();
-					menuItem1.IsCheckable = true;
-					menuItem1.StaysOpenOnClick = true;
+					subItem.Header = Func.GetResource("FlashOrderBox.Flat", "全平").ToString();
+					subItem.Tag = "FlatButton";
+					subItem.Click += Item_Click;
+					menuItem.Items.Add(subItem);
+					subItem = new MenuItem();
+					subItem.IsCheckable = true;
+					subItem.StaysOpenOnClick = true;
 					if (FlashOrderBox_ShowCloseNetButton == "1")
 					{
-						menuItem1.IsChecked = true;
+						subItem.IsChecked = true;
 					}
-					menuItem1.Header = Func.GetResource("FlashOrderBox.CloseNet", "平净仓").ToString();
-					menuItem1.Tag = "CloseNetButton";
-					menuItem1.Click += Item_Click;
-					menuItem.Items.Add(menuItem1);
-					menuItem1 = new MenuItem();
-					menuItem1.IsCheckable = true;
-					menuItem1.StaysOpenOnClick = true;
+					subItem.Header = Func.GetResource("FlashOrderBox.CloseNet", "平净仓").ToString();
+					subItem.Tag = "CloseNetButton";
+					subItem.Click += Item_Click;
+					menuItem.Items.Add(subItem);
+					subItem = new MenuItem();
+					subItem.IsCheckable = true;
+					subItem.StaysOpenOnClick = true;
 					if (FlashOrderBox_ShowLockNetButton == "1")
 					{
-						menuItem1.IsChecked = true;
+						subItem.IsChecked = true;
 					}
-					menuItem1.Header = Func.GetResource("FlashOrderBox.LockNet", "锁净仓").ToString();
-					menuItem1.Tag = "LockNetButton";
-					menuItem1.Click += Item_Click;
-					menuItem.Items.Add(menuItem1);
-					menuItem1 = new MenuItem();
-					menuItem1.IsCheckable = true;
-					menuItem1.StaysOpenOnClick = true;
+					subItem.Header = Func.GetResource("FlashOrderBox.LockNet", "锁净仓").ToString();
+					subItem.Tag = "LockNetButton";
+					subItem.Click += Item_Click;
+					menuItem.Items.Add(subItem);
+					subItem = new MenuItem();
+					subItem.IsCheckable = true;
+					subItem.StaysOpenOnClick = true;
 					if (FlashOrderBox_ShowReverseButton == "1")
 					{
-						menuItem1.IsChecked = true;
+						subItem.IsChecked = true;
 					}
-					menuItem1.Header = Func.GetResource("FlashOrderBox.Reverse", "反向").ToString();
-					menuItem1.Tag = "ReverseButton";
-					menuItem1.Click += Item_Click;
-					menuItem.Items.Add(menuItem1);
+					subItem.Header = Func.GetResource("FlashOrderBox.Reverse", "反向").ToString();
+					subItem.Tag = "ReverseButton";
+					subItem.Click += Item_Click;
+					menuItem.Items.Add(subItem);
 					// 顯示自動追價
 					if (Func.GetAppGlobalPermanentData("EnableChasingSetting", "0", false) == "1")
 					{
