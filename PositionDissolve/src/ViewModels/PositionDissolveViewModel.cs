@@ -499,9 +499,9 @@ namespace PositionDissolve.ViewModels
                                     var keys = this.dict_acc_position[account].Keys.ToList();
                                     foreach (var key2 in keys)
                                     {
-                                        string tmp2 = key2.Split(',')[0];
+                                        string keySymbol = key2.Split(',')[0];
                                         Position position;
-                                        if (tmp2 == it && this.dict_acc_position[account].TryGetValue(key2, out position))
+                                        if (keySymbol == it && this.dict_acc_position[account].TryGetValue(key2, out position))
                                         {
                                             qtyLong += position.LongAvailable;
                                             qtyShort += position.ShortAvailable;
@@ -731,7 +731,7 @@ namespace PositionDissolve.ViewModels
                         // not be longer than that segment.
                         string symbol3 = symbol[0] + "." + symbol[1].Replace("2", "") + "." + symbol[2] + "." + symbol[3].Substring(0, symbol[3].Length - setPRIADJ.Length);
                         string symbol4 = symbol[0] + "." + symbol[1].Replace("2", "") + "2." + symbol[2] + "." + symbol[3].Substring(0, symbol[3].Length - setPRIADJ.Length);
-                        string tmp = symbol[3].Substring(0, symbol[3].Length - setPRIADJ.Length);
+                        string classTypeCode = symbol[3].Substring(0, symbol[3].Length - setPRIADJ.Length);
                         bool found = false;
                         if (list_product.Contains(symbol3) || list_product.Contains(symbol4) || 
                             list_product.Contains(symbol3 + setPRIADJ) || list_product.Contains(symbol4 + setPRIADJ))
@@ -746,7 +746,7 @@ namespace PositionDissolve.ViewModels
                             bool found2 = false;
                             foreach (ComboBoxItem item in ListClassType)
                             {
-                                if (item.Tag.ToString() == tmp)
+                                if (item.Tag.ToString() == classTypeCode)
                                 {
                                     found2 = true;
                                     break;
@@ -754,18 +754,18 @@ namespace PositionDissolve.ViewModels
                             }
                             if (!found2)
                             {
-                                if (!list_classType.Contains(tmp))
+                                if (!list_classType.Contains(classTypeCode))
                                 {
-                                    list_classType.Add(tmp);
+                                    list_classType.Add(classTypeCode);
                                     // Exchange and class-type codes are cached per class type for
                                     // GetSymbolClassifications.
                                     SymbolInfoBase info = this.SymbolInfoService.GetSymbolInfo(p.Symbol);
                                     Tuple<string, string> classinfo = Tuple.Create(info.ExchangeInfo.Code, info.ClassTypeInfo.Code);
-                                    dict_classType[tmp] = classinfo;
+                                    dict_classType[classTypeCode] = classinfo;
                                 }
                                 ComboBoxItem newItem = new ComboBoxItem();
-                                newItem.Tag = tmp;
-                                newItem.Content = tmp;
+                                newItem.Tag = classTypeCode;
+                                newItem.Content = classTypeCode;
                                 ListClassType.Add(newItem);
                             }
                         }
@@ -863,10 +863,10 @@ namespace PositionDissolve.ViewModels
                     if (list.Count > 0)
                     {
                         symbol = Util.GetUnderlying(list[0].Symbol);
-                        string tmp = Util.GetSingleInstrumentInfo("2", symbol);
+                        string instrumentInfo = Util.GetSingleInstrumentInfo("2", symbol);
                         // Decimal places are counted after the first '.' of the underlying's
                         // field. Without a '.', the whole string is counted.
-                        decimals = tmp.Substring(tmp.IndexOf('.') + 1).Length;
+                        decimals = instrumentInfo.Substring(instrumentInfo.IndexOf('.') + 1).Length;
                     }
 
                     for (int i = 0; i < list.Count; i++)
