@@ -286,10 +286,10 @@ namespace PositionModule.Views
                 // ObservableCollection of DataGridColumnSetting is ignored.
                 if (Group.ToString() == "PositionModule_ChangeColumnShowHide" + this.GetHashCode())
                 {
-                    var tmp = MsgData as ObservableCollection<global::PositionModule.DataStruct.DataGridColumnSetting>;
-                    if (tmp != null)
+                    var columnSettings = MsgData as ObservableCollection<global::PositionModule.DataStruct.DataGridColumnSetting>;
+                    if (columnSettings != null)
                     {
-                        ChangeGridVisibleByRecord(tmp);
+                        ChangeGridVisibleByRecord(columnSettings);
                     }
                     return;
                 }
@@ -1124,12 +1124,12 @@ namespace PositionModule.Views
                     // fallbacks below run only when the right click was not on a cell or header.
                     if (columnIdx < 0)
                     {
-                        var tmp = e.OriginalSource;
-                        FrameworkElement fe = tmp as FrameworkElement;
+                        var source = e.OriginalSource;
+                        FrameworkElement fe = source as FrameworkElement;
                         if (fe != null)
                         {
-                            var tmp2 = fe.DataContext as PositionViewData;
-                            if (tmp2 != null)
+                            var rowData = fe.DataContext as PositionViewData;
+                            if (rowData != null)
                             {
                                 // For a data row the current cell's column decides. Otherwise the
                                 // clicked element's DataContext is matched against header text,
@@ -1209,15 +1209,15 @@ namespace PositionModule.Views
                         string header = "";
                         if (cell is DataGridColumnHeader)
                         {
-                            var tmp = GridCoumngTag.GetTag(((cell as DataGridColumnHeader).Column));
-                            if (tmp is string)
-                                header = tmp.ToString();
+                            var columnTag = GridCoumngTag.GetTag(((cell as DataGridColumnHeader).Column));
+                            if (columnTag is string)
+                                header = columnTag.ToString();
                         }
                         else if (cell is System.Windows.Controls.DataGridCell)
                         {
-                            var tmp = GridCoumngTag.GetTag((cell as System.Windows.Controls.DataGridCell).Column);
-                            if (tmp is string)
-                                header = tmp.ToString();
+                            var columnTag = GridCoumngTag.GetTag((cell as System.Windows.Controls.DataGridCell).Column);
+                            if (columnTag is string)
+                                header = columnTag.ToString();
                         }
                         string quantity = "";
                         // Bid, Ask and any other column not listed give a quantity of "0". The
