@@ -326,7 +326,7 @@ namespace PositionTracker
 			}
 			catch (Exception ex)
 			{
-				PositionTrackerModule.WriteLog("[PositionTracker][ExportCsv][ERROR] :" + ex?.ToString(), 3);
+				PositionTrackerModule.WriteLog("[PositionTracker][ExportCsv][ERROR] :" + ex?.ToString(), (int)NLoggerLevel.Error);
 				Func.SystemLogger(LogStatus.Exception, null, ex.Message + Environment.NewLine + ex.StackTrace);
 			}
 		}
@@ -420,7 +420,7 @@ namespace PositionTracker
 			}
 			catch (Exception ex)
 			{
-				PositionTrackerModule.WriteLog("[PositionTracker][ExportCsv][ERROR] :" + ex?.ToString(), 3);
+				PositionTrackerModule.WriteLog("[PositionTracker][ExportCsv][ERROR] :" + ex?.ToString(), (int)NLoggerLevel.Error);
 				Func.SystemLogger(LogStatus.Exception, null, ex.Message + Environment.NewLine + ex.StackTrace);
 			}
 		}

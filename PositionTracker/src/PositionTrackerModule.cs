@@ -412,7 +412,7 @@ namespace PositionTracker
             // An empty list is logged at info level and still returned.
             if (monthList.Count == 0)
             {
-                WriteLog($"{sClassTypeInfo} no list", 0);
+                WriteLog($"{sClassTypeInfo} no list", (int)NLoggerLevel.Info);
             }
             return monthList;
         }

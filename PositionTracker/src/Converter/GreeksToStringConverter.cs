@@ -61,7 +61,7 @@ namespace PositionTracker.Converter
             {
                 // Any exception is logged at level 3 and the cell shows "-" instead of breaking
                 // the binding.
-                PositionTrackerModule.WriteLog(ex.Message + Environment.NewLine + ex.StackTrace, 3);
+                PositionTrackerModule.WriteLog(ex.Message + Environment.NewLine + ex.StackTrace, (int)NLoggerLevel.Error);
             }
             return "-";
         }

@@ -393,7 +393,7 @@ namespace PositionTracker.ViewModels
                     // of the rebuilt list.
                     if (pos.GroupName.IsNullOrEmpty())
                     {
-                        PositionTrackerModule.WriteLog($"[FilterUpdate] null:{pos.PositionKey}", 3);
+                        PositionTrackerModule.WriteLog($"[FilterUpdate] null:{pos.PositionKey}", (int)NLoggerLevel.Error);
                         continue;
                     }
                     List<PositionData> targetData = null;
@@ -901,7 +901,7 @@ namespace PositionTracker.ViewModels
                 }
                 catch (Exception e)
                 {
-                    PositionTrackerModule.WriteLog(e.Message + Environment.NewLine + e.StackTrace, 3);
+                    PositionTrackerModule.WriteLog(e.Message + Environment.NewLine + e.StackTrace, (int)NLoggerLevel.Error);
                 }
             }
         }

@@ -317,7 +317,7 @@ namespace PositionTracker.ViewModels
             {
                 // Failures are logged rather than thrown, so a removal error does not break
                 // whoever asked to close the position.
-                PositionTrackerModule.WriteLog(ex.Message + Environment.NewLine + ex.StackTrace, 3);
+                PositionTrackerModule.WriteLog(ex.Message + Environment.NewLine + ex.StackTrace, (int)NLoggerLevel.Error);
     }
         }
         /// <summary>
@@ -450,7 +450,7 @@ namespace PositionTracker.ViewModels
 
 
                                                 }
-                                                PositionTrackerModule.WriteLog("[OnPositionTrack] ChgColor:" + accRow.Symbol + ", " + accRow.QtyDeltaString + ", " + accRow.Quantity.ToString() + ", " + accRow.DDeltaColor.Color.ToString(), 1);
+                                                PositionTrackerModule.WriteLog("[OnPositionTrack] ChgColor:" + accRow.Symbol + ", " + accRow.QtyDeltaString + ", " + accRow.Quantity.ToString() + ", " + accRow.DDeltaColor.Color.ToString(), (int)NLoggerLevel.Debug);
                                             }));
 
                                     }

@@ -564,7 +564,7 @@ namespace PositionTracker.ViewModels
                         _mapAccToMonthGreeks[sAccount] = _dicSumPosGreek;
 
                         foreach (string sKey in _dicSumPosGreek.Keys)
-                            PositionTrackerModule.WriteLog("[_mapAccToMonthGreeks][" + sAccount + "]" + sKey, 3);
+                            PositionTrackerModule.WriteLog("[_mapAccToMonthGreeks][" + sAccount + "]" + sKey, (int)NLoggerLevel.Error);
 
                     }
                     else

@@ -407,7 +407,7 @@ namespace PositionTracker.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    PositionTrackerModule.WriteLog(ex.Message + Environment.NewLine + ex.StackTrace, 3);
+                    PositionTrackerModule.WriteLog(ex.Message + Environment.NewLine + ex.StackTrace, (int)NLoggerLevel.Error);
                 }
             }
         }
@@ -654,7 +654,7 @@ namespace PositionTracker.ViewModels
             }
             catch (Exception ex)
             {
-                PositionTrackerModule.WriteLog(ex.Message + Environment.NewLine + ex.StackTrace, 3);
+                PositionTrackerModule.WriteLog(ex.Message + Environment.NewLine + ex.StackTrace, (int)NLoggerLevel.Error);
             }
         }
 

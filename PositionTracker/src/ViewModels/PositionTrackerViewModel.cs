@@ -254,7 +254,7 @@ namespace PositionTracker.ViewModels
             }
             catch (Exception ex)
             {
-                PositionTrackerModule.WriteLog(ex.Message + Environment.NewLine + ex.StackTrace, 3);
+                PositionTrackerModule.WriteLog(ex.Message + Environment.NewLine + ex.StackTrace, (int)NLoggerLevel.Error);
             }
         }
 
@@ -405,7 +405,7 @@ namespace PositionTracker.ViewModels
             }
             catch (Exception ex)
             {
-                PositionTrackerModule.WriteLog(String.Format("[{0}] {1}", "PositionTrackerViewModel", ex.Message), 3);
+                PositionTrackerModule.WriteLog(String.Format("[{0}] {1}", "PositionTrackerViewModel", ex.Message), (int)NLoggerLevel.Error);
             }
         }
 
@@ -903,7 +903,7 @@ namespace PositionTracker.ViewModels
             }
             catch (Exception ex)
             {
-                PositionTrackerModule.WriteLog(ex.Message + Environment.NewLine + ex.StackTrace, 3);
+                PositionTrackerModule.WriteLog(ex.Message + Environment.NewLine + ex.StackTrace, (int)NLoggerLevel.Error);
             }
             // The flag is set even after an exception, so anything waiting on it is not held
             // forever.

@@ -428,7 +428,7 @@ namespace PositionTracker.Views
             }
             catch (Exception ex)
             {
-                PositionTrackerModule.WriteLog($"{ex.Message}{Environment.NewLine}{ex.StackTrace}", 3);
+                PositionTrackerModule.WriteLog($"{ex.Message}{Environment.NewLine}{ex.StackTrace}", (int)NLoggerLevel.Error);
             }
         }
 
@@ -462,7 +462,7 @@ namespace PositionTracker.Views
             }
             catch (Exception ex)
             {
-                PositionTrackerModule.WriteLog($"{ex.ToString()}", 1);
+                PositionTrackerModule.WriteLog($"{ex.ToString()}", (int)NLoggerLevel.Debug);
             }
         }
 
@@ -505,7 +505,7 @@ namespace PositionTracker.Views
             }
             catch (Exception ex)
             {
-                PositionTrackerModule.WriteLog($"{ex.ToString()}", 1);
+                PositionTrackerModule.WriteLog($"{ex.ToString()}", (int)NLoggerLevel.Debug);
             }
         }
 
@@ -523,7 +523,7 @@ namespace PositionTracker.Views
             }
             catch (Exception ex)
             {
-                PositionTrackerModule.WriteLog($"{ex.ToString()}", 1);
+                PositionTrackerModule.WriteLog($"{ex.ToString()}", (int)NLoggerLevel.Debug);
             }
         }
 
@@ -646,7 +646,7 @@ namespace PositionTracker.Views
                     case "4":
                         // The log line records the Items collection's type name rather than its
                         // rows.
-                        PositionTrackerModule.WriteLog($"[PositionTracker][匯出CSV] : {DetailGrid.Items?.ToString()}", 0);
+                        PositionTrackerModule.WriteLog($"[PositionTracker][匯出CSV] : {DetailGrid.Items?.ToString()}", (int)NLoggerLevel.Info);
                         Common.ExportCsv(DetailGrid, $"Position Tracker");
                         break;
                     case "5": //複製
@@ -715,11 +715,11 @@ namespace PositionTracker.Views
                         ShowSettingWindow(MonthPoint, MonthGrid);
                         break;
                     case "13":
-                        PositionTrackerModule.WriteLog($"[PositionTracker][匯出CSV] : {TotalGrid.Items?.ToString()}", 0);
+                        PositionTrackerModule.WriteLog($"[PositionTracker][匯出CSV] : {TotalGrid.Items?.ToString()}", (int)NLoggerLevel.Info);
                         Common.ExportCsvSummary(TotalGrid, $"Position Tracker");
                         break;
                     case "130":
-                        PositionTrackerModule.WriteLog($"[PositionTracker][匯出CSV] : {SubtotalGrid.Items?.ToString()}", 0);
+                        PositionTrackerModule.WriteLog($"[PositionTracker][匯出CSV] : {SubtotalGrid.Items?.ToString()}", (int)NLoggerLevel.Info);
                         Common.ExportCsvSummary(SubtotalGrid, $"Position Tracker");
                         break;
                     case "Hedge":

@@ -396,7 +396,7 @@ namespace PositionTracker.Views
                 // The incoming list is copied so that later changes by the publisher do not affect
                 // this view.
                 list_filter_account = list_acount.ToList();
-                PositionTrackerModule.WriteLog("[FilterAccount] [" + this.GetHashCode().ToString() + "] " + list_filter_account.Count.ToString(), 0);
+                PositionTrackerModule.WriteLog("[FilterAccount] [" + this.GetHashCode().ToString() + "] " + list_filter_account.Count.ToString(), (int)NLoggerLevel.Info);
 
                 // Going from empty to empty changes nothing, so the view model is not asked to
                 // refilter.
@@ -406,7 +406,7 @@ namespace PositionTracker.Views
                 }
 
 
-                PositionTrackerModule.WriteLog("[PositionTracker][DoFilterAccount]", 0);
+                PositionTrackerModule.WriteLog("[PositionTracker][DoFilterAccount]", (int)NLoggerLevel.Info);
                 this.viewModel.DoFilterAccount();
             }
         }

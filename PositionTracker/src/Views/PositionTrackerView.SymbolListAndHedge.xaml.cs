@@ -972,7 +972,7 @@ namespace PositionTracker.Views
                         bIsSorting = false;
                     }));
                 }
-                PositionTrackerModule.WriteLog(string.Format("[PositionListSort][PositionListsCount][After] : {0}", viewModel.PositionLists.Count), 1);
+                PositionTrackerModule.WriteLog(string.Format("[PositionListSort][PositionListsCount][After] : {0}", viewModel.PositionLists.Count), (int)NLoggerLevel.Debug);
             }
             catch (Exception e)
             {

@@ -55,7 +55,7 @@ namespace PositionTracker.Views
                         FilterAccount(obj);
                         break;
                     case EventPlatformChannelEnum.AddNewTab:
-                        PositionTrackerModule.WriteLog("[ClassTypeInfoSelected] [" + this.GetHashCode() + "] ", 0);
+                        PositionTrackerModule.WriteLog("[ClassTypeInfoSelected] [" + this.GetHashCode() + "] ", (int)NLoggerLevel.Info);
                         // The add-new-tab and merge flags exist only on
                         // AddNewTabEventPlatformArgs; a plain EventPlatformArgs yields false for
                         // both, so the selection is loaded into this panel rather than opening
@@ -192,7 +192,7 @@ namespace PositionTracker.Views
 
                                 for (int i = 0; i < selectClass.Count; i++)
                                 {
-                                    PositionTrackerModule.WriteLog($@"[OnEventPlatformMessage]{selectClass[i].Name}, {selectClass[i].Code}, {selectClass[i].ClissifyName}, {selectClass[i].ExchangeInfo.Code}", 1);
+                                    PositionTrackerModule.WriteLog($@"[OnEventPlatformMessage]{selectClass[i].Name}, {selectClass[i].Code}, {selectClass[i].ClissifyName}, {selectClass[i].ExchangeInfo.Code}", (int)NLoggerLevel.Debug);
 
                                     string type = (selectClass[i].SymbolType == SymbolType.Operations) ? SymbolType.Otc.ToString() : selectClass[i].SymbolType.ToString();
                                     string key = type + "." + selectClass[i].ExchangeInfo.Code + "." + selectClass[i].Code;
@@ -297,7 +297,7 @@ namespace PositionTracker.Views
                             {
                                 for (int i = 0; i < selectClass.Count; i++)
                                 {
-                                    PositionTrackerModule.WriteLog($@"[OnEventPlatformMessage]{selectClass[i].Name}, {selectClass[i].Code}, {selectClass[i].ClissifyName}, {selectClass[i].ExchangeInfo.Code}", 1);
+                                    PositionTrackerModule.WriteLog($@"[OnEventPlatformMessage]{selectClass[i].Name}, {selectClass[i].Code}, {selectClass[i].ClissifyName}, {selectClass[i].ExchangeInfo.Code}", (int)NLoggerLevel.Debug);
                                     // Without merge, only the first product is loaded into this
                                     // panel, and every later product opens in its own tab.
                                     if (i == 0)
@@ -582,7 +582,7 @@ namespace PositionTracker.Views
                         {
                             for (int i = 0; i < classinfo.Count; i++)
                             {
-                                PositionTrackerModule.WriteLog($@"[OnEventPlatformMessage]{classinfo[i].Name}, {classinfo[i].Code}, {classinfo[i].ClissifyName}, {classinfo[i].ExchangeInfo.Code}", 1);
+                                PositionTrackerModule.WriteLog($@"[OnEventPlatformMessage]{classinfo[i].Name}, {classinfo[i].Code}, {classinfo[i].ClissifyName}, {classinfo[i].ExchangeInfo.Code}", (int)NLoggerLevel.Debug);
 
                                 string type = (classinfo[i].SymbolType == SymbolType.Operations) ? SymbolType.Otc.ToString() : classinfo[i].SymbolType.ToString();
                                 string key = type + "." + classinfo[i].ExchangeInfo.Code + "." + classinfo[i].Code;

@@ -384,7 +384,7 @@ namespace PositionTracker.Views
         /// </summary>
         void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            PositionTrackerModule.WriteLog("[Unload] [" + this.GetHashCode().ToString() + "] ", 0);
+            PositionTrackerModule.WriteLog("[Unload] [" + this.GetHashCode().ToString() + "] ", (int)NLoggerLevel.Info);
 
             _IsLoaded = false;
             viewModel.SetLoaded(_IsLoaded);
