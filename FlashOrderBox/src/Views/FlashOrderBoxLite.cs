@@ -185,7 +185,7 @@ namespace FlashOrderBox.Views {
         /// <summary>
         /// Group-account counterpart of OnPositionTrack, with the same filter and the same effect.
         /// </summary>
-        private void OnGrpAcctPositionTrack(Puzzle.Predefine.Domains.Services.Order.Position pos, string arg2, bool isLast) {
+        private void OnGrpAcctPositionTrack(Puzzle.Predefine.Domains.Services.Order.Position pos, string txId, bool isLast) {
             if (m_tradingAccount == default(Puzzle.Predefine.Domains.Services.Order.TradingAccount)) {
                 return;
             }
@@ -213,7 +213,7 @@ namespace FlashOrderBox.Views {
         /// Copies the position's Greek strings into SelectedAccount. It does nothing until both an
         /// account and a symbol are set.
         /// </summary>
-        private void OnPositionTrack(Puzzle.Predefine.Domains.Services.Order.Position pos, string arg2, bool isLast) {
+        private void OnPositionTrack(Puzzle.Predefine.Domains.Services.Order.Position pos, string txId, bool isLast) {
             if (m_tradingAccount == default(Puzzle.Predefine.Domains.Services.Order.TradingAccount)) {
                 return;
             }

@@ -928,7 +928,7 @@ namespace FlashOrderBox.Views
             PART_NumberSetterControlPopup.IsOpen = !PART_NumberSetterControlPopup.IsOpen;
         }
 
-        private void PART_NumberSetterControl_Closed(NumberSetterControl arg1)
+        private void PART_NumberSetterControl_Closed(NumberSetterControl numberSetter)
         {
             PART_NumberSetterControlPopup.IsOpen = false;
         }

@@ -274,7 +274,7 @@ namespace FlashOrderBox.Views
         /// all match the selected trading account. With no account or no symbol, the update is
         /// ignored.
         /// </summary>
-        private void OnGrpAcctPositionTrack(Position pos, string arg2, bool isLast)
+        private void OnGrpAcctPositionTrack(Position pos, string txId, bool isLast)
         {
             if (m_tradingAccount == null)
                 return;
@@ -300,7 +300,7 @@ namespace FlashOrderBox.Views
         /// Single-account version of the group handler above, with the same filtering and the same
         /// one-time column sizing.
         /// </summary>
-        private void OnPositionTrack(Position pos, string arg2, bool isLast)
+        private void OnPositionTrack(Position pos, string txId, bool isLast)
         {
             if (m_tradingAccount == null)
                 return;
