@@ -186,7 +186,7 @@ namespace SpreadTrade.Views
             this.PART_NumberSetterControlPopup.IsOpen = !this.PART_NumberSetterControlPopup.IsOpen;
         }
 
-        private void PART_NumberSetterControl_Closed(NumberSetterControl arg1)
+        private void PART_NumberSetterControl_Closed(NumberSetterControl numberSetter)
         {
             this.PART_NumberSetterControlPopup.IsOpen = false;
         }
