@@ -274,15 +274,15 @@ namespace SpreadTechChart.ViewModels
         /// <summary>
         /// Live report push: update the map, then refresh the counts and the button states.
         /// </summary>
-        private void OrderService_OnSpreadReport(SpreadReport arg1, string arg2, bool arg3)
+        private void OrderService_OnSpreadReport(SpreadReport report, string txId, bool isLast)
         {
-            HandleSpreadReport(arg1);
+            HandleSpreadReport(report);
             RaiseBuySellChanged();
         }
 
-        private void OrderService_OnQuerySpreadReport(SpreadReport arg1, string arg2, bool arg3)
+        private void OrderService_OnQuerySpreadReport(SpreadReport report, string txId, bool isLast)
         {
-            HandleSpreadReport(arg1);
+            HandleSpreadReport(report);
             RaiseBuySellChanged();
         }
         #endregion
