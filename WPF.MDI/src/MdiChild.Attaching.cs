@@ -204,7 +204,7 @@ namespace WPF.MDI
                 // closed owner would fail.
                 if (win.Owner != null)
                 {
-                    Window owner = win.Owner as Window;
+                    Window owner = win.Owner;
                     if (owner != null && owner.IsLoaded) { owner.Activate(); }
                 }
             }
