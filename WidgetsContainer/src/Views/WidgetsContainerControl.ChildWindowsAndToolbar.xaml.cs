@@ -724,7 +724,7 @@ public partial class WidgetsContainerControl : UserControl
             // from a different entry than the one that set it.
             foreach (var item in list_widget_menu)
             {
-                MenuItem widgetItem = item as MenuItem;
+                MenuItem widgetItem = item;
                 if (widgetItem != null)
                 {
                     if (widgetItem.Items.Count > 0)
@@ -818,7 +818,7 @@ public partial class WidgetsContainerControl : UserControl
             list_menu_apps = list_menu_apps.OrderBy(x => x.Tag.ToString()).ToList();
             foreach (var item in list_menu_apps.ToList())
             {
-                MenuItem menuItem = item as MenuItem;
+                MenuItem menuItem = item;
                 if (menuItem != null)
                 {
                     if (menuItem.Tag != null)
@@ -881,7 +881,7 @@ public partial class WidgetsContainerControl : UserControl
 
             foreach (var item in list_menu_apps_mc)
             {
-                MenuItem menuItem = item as MenuItem;
+                MenuItem menuItem = item;
                 if (menuItem != null)
                 {
                     if (menuItem.Tag != null)

@@ -542,7 +542,7 @@ namespace WidgetsContainer.Views
                         // The widget groups, and menuItem_setting that took the Setting group's entries (InitializeMenu).
                         foreach (var item in list_widget_menu.Append(menuItem_setting))
                         {
-                            MenuItem find_submenu = item as MenuItem;
+                            MenuItem find_submenu = item;
                             if (find_submenu != null)
                             {
                                 foreach (var item2 in find_submenu.Items)

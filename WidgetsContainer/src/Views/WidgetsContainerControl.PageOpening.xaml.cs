@@ -211,7 +211,7 @@ namespace WidgetsContainer.Views
                 //取消前面螢幕已經被勾選過的Checkbox
                 foreach (var item in list_widget_menu)
                 {
-                    MenuItem selMenu = item as MenuItem;
+                    MenuItem selMenu = item;
                     if (selMenu != null)
                     {
                         if (selMenu.Items.Count > 0)
@@ -308,7 +308,7 @@ namespace WidgetsContainer.Views
                         // during AddToFavorites do not break the enumeration.
                         foreach (var item in list_widget_menu)
                         {
-                            MenuItem menu = item as MenuItem;
+                            MenuItem menu = item;
 
                             if (menu != null && menu.Items.Count > 0)
                             {

@@ -591,7 +591,7 @@ namespace WidgetsContainer.Views
                 {
                     foreach (var menu in list_widget_menu)
                     {
-                        System.Windows.Controls.MenuItem MenuItem = menu as System.Windows.Controls.MenuItem;
+                        System.Windows.Controls.MenuItem MenuItem = menu;
                         if (MenuItem != null && MenuItem != null && MenuItem.Items.Count > 0)
                         {
                             foreach (var item in MenuItem.Items)
