@@ -189,7 +189,7 @@ namespace NewOrderBox
                                 SetData(0, m_account, m_brokerid, m_symbol, 0, terms, "", null, 0, "0", false);
                             }
                             UpdatePositionQty(tag);
-                            // 20190827-#288 套用最新設定
+                            // 套用最新設定
                             SlicedSetting(orderData.BrokerGroup + "-" + orderData.Account, m_symbol);
                             IcebergSetting(orderData.BrokerGroup + "-" + orderData.Account, m_symbol);
                         }
@@ -199,7 +199,7 @@ namespace NewOrderBox
                             if (MutilControl.accountGroupMap.ContainsKey(tag)) // 判斷是選帳號群組列表或是帳號列表
                             {
                                 UpdatePositionQty(tag);
-                                // 20190827-#288 套用最新設定
+                                // 套用最新設定
                                 SlicedSetting(orderData.BrokerGroup + "-" + orderData.Account, m_symbol);
                                 IcebergSetting(orderData.BrokerGroup + "-" + orderData.Account, m_symbol);
                             }
@@ -207,7 +207,7 @@ namespace NewOrderBox
                             else if (MutilControl.accountMap.ContainsKey(tag))
                             {
                                 UpdatePositionQty(tag);
-                                // 20190827-#288 套用最新設定
+                                // 套用最新設定
                                 SlicedSetting(orderData.BrokerGroup + "-" + orderData.Account, m_symbol);
                                 IcebergSetting(orderData.BrokerGroup + "-" + orderData.Account, m_symbol);
                             }
@@ -232,7 +232,7 @@ namespace NewOrderBox
                     // the account fields settle, including after they are cleared.
                     ShowHideLock(orderData.BrokerID, orderData.Account, m_symbol);
                     SetBuySellMarketButton();
-                    ChangeCoverSetting(m_symbol, m_side); // 20200414-#903 新功能:Cover下單，切換下單帳戶
+                    ChangeCoverSetting(m_symbol, m_side); // 新功能:Cover下單，切換下單帳戶
                     // 20181224 當combobox_account改變會迴圈所有的 OrderType 以判斷要開啟Market或者Limit 的combobox
                     GetOrderTypeMatrix();
 
@@ -248,7 +248,7 @@ namespace NewOrderBox
                         IsTAS = false;
                     }
 
-                    // 20190313-OP-005 上海 & 上能 開啟新倉與平倉
+                    // 上海 & 上能 開啟新倉與平倉
                     string brokerGroup = "";
                     if (item != null)
                     {
@@ -291,7 +291,7 @@ namespace NewOrderBox
                             CBItemClose.Visibility = Visibility.Hidden;
                         }
                     }
-                    else // 20190430-#172 當symbol非上期所/上能時，將新開/平倉 的combobox選項從列表中去掉
+                    else // 當symbol非上期所/上能時，將新開/平倉 的combobox選項從列表中去掉
                     {
                         ComboBoxItem CBItemOpen;
                         CBItemOpen = combobox_PositionEffect.Items[5] as ComboBoxItem;
@@ -343,7 +343,7 @@ namespace NewOrderBox
                         intUpDown_disclose.Value = now_iceberg_qty;
                         ComboBox_slice.SelectedIndex = now_iceberg_type;
 
-                        // 20190910-J-NEW-001 Sliced 下單不可使用 OCO 出場 - 方法1：AppConfig.xml 新增 SlicedCanOTOCO item
+                        // Sliced 下單不可使用 OCO 出場 - 方法1：AppConfig.xml 新增 SlicedCanOTOCO item
                         if (m_symbol.StartsWith("TC.S."))
                         {
                             grid_stopLossProfit.Visibility = Visibility.Hidden;
@@ -387,7 +387,7 @@ namespace NewOrderBox
                             intUpDown_disclose.IsEnabled = false;
                         }
 
-                        // 20200213-DC-003[#732]-新增兩項 “Retry IOC, Retry FOK” 的輸入框之一 "Limit when submitting" 
+                        // 新增兩項 “Retry IOC, Retry FOK” 的輸入框之一 "Limit when submitting"
                         if (item.Tag.ToString() == "RETRY_IOC" || item.Tag.ToString() == "RETRY_FOK")
                         {
                             string TIFString = "";
@@ -407,12 +407,12 @@ namespace NewOrderBox
                             orderData.RetrySettingVisibility = Visibility.Visible;
                         }
 
-                        // 20190910-J-NEW-001 Sliced 下單不可使用 OCO 出場，顯示為灰色
+                        // Sliced 下單不可使用 OCO 出場，顯示為灰色
                         if (m_symbol.StartsWith("TC.S."))
                         {
                             grid_stopLossProfit.Visibility = Visibility.Hidden;
                         }
-                        else if (Func.GetAppCommonProperty("EnableStopLossProfit", "1").ToString() == "1") // 20190930-J-NEW-001
+                        else if (Func.GetAppCommonProperty("EnableStopLossProfit", "1").ToString() == "1")
                         {
                             grid_stopLossProfit.Visibility = Visibility.Visible;
                         }
@@ -466,7 +466,7 @@ namespace NewOrderBox
                 }
                 else
                 {
-                    // 20190910-J-NEW-001 Sliced 下單不可使用 OCO 出場 - 方法1：AppConfig.xml 新增 SlicedCanOTOCO item
+                    // Sliced 下單不可使用 OCO 出場 - 方法1：AppConfig.xml 新增 SlicedCanOTOCO item
                     if (checkBox_iceberg.IsChecked == true)
                     {
                         if (Func.GetAppGlobalPermanentData("SlicedCanOTOCO", "1", false) == "0")
@@ -480,7 +480,7 @@ namespace NewOrderBox
                             intUpDown_stopProfit.Value = 0;
                         }
                     }
-                    else if (Func.GetAppCommonProperty("EnableStopLossProfit", "1").ToString() == "1") // 20190930-J-NEW-001
+                    else if (Func.GetAppCommonProperty("EnableStopLossProfit", "1").ToString() == "1")
                     {
                         grid_stopLossProfit.Visibility = Visibility.Visible;
                     }
@@ -579,7 +579,7 @@ namespace NewOrderBox
                 if (checkBox_stopProfit.IsChecked == true)
                 { if (Func.GetAppCommonProperty("DontShowStopLossProfimeltaZolert", "0").ToString() == "0")
                     {
-                        // 20190819-J-UX-002 停利、停損勾選時跳出視窗提醒是否繼續
+                        // 停利、停損勾選時跳出視窗提醒是否繼續
                         DialogWindow messagebox = new DialogWindow(false);
                         messagebox.Width = 450; messagebox.Height = 250;
                         // The box must sit directly in a Window; another parent throws on the
@@ -594,7 +594,6 @@ namespace NewOrderBox
                         messagebox.ShowDialog();
                         if (messagebox.DialogResult == true)
                         {
-                            // 20200103-DC-UX-003
                             intUpDown_stopProfit.Value = GetDefaultTick();
 
                             if (messagebox.checkBox.IsChecked == true)
@@ -615,7 +614,6 @@ namespace NewOrderBox
                     }
                     else
                     {
-                        // 20200103-DC-UX-003
                         intUpDown_stopProfit.Value = GetDefaultTick();
                     }
                 }
@@ -641,7 +639,7 @@ namespace NewOrderBox
                 { 
                     if (Func.GetAppCommonProperty("DontShowStopLossProfimeltaZolert", "0").ToString() == "0")
                     {
-                        // 20190819-J-UX-002 停利、停損勾選時跳出視窗提醒是否繼續
+                        // 停利、停損勾選時跳出視窗提醒是否繼續
                         DialogWindow messagebox = new DialogWindow(false);
                         messagebox.Width = 450; messagebox.Height = 250;
                         messagebox.Owner = (Window)this.Parent;
@@ -652,7 +650,6 @@ namespace NewOrderBox
                         messagebox.ShowDialog();
                         if (messagebox.DialogResult == true)
                         {
-                            // 20200103-DC-UX-003
                             intUpDown_stopLoss.Value = GetDefaultTick();
 
                             if (messagebox.checkBox.IsChecked == true)
@@ -669,7 +666,6 @@ namespace NewOrderBox
                     }
                     else
                     {
-                        // 20200103-DC-UX-003
                         intUpDown_stopLoss.Value = GetDefaultTick();
                     }
                 }
@@ -790,7 +786,7 @@ namespace NewOrderBox
                 // step.
                 iPrice = (long)(Util.GetPriceByTick(m_symbol, price, direction) * (decimal)Math.Pow(10, 10));
 
-                // 傳統期權：限制交易價格不得高於漲停價格與低於跌停價格 20210702-OP-021
+                // 傳統期權：限制交易價格不得高於漲停價格與低於跌停價格
                 if (IsTAS && PriceUpLimit != long.MinValue && PriceDnLimit != long.MinValue)
                 {
                     iPrice = Math.Min(iPrice, PriceUpLimit);

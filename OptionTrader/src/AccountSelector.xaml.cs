@@ -2635,7 +2635,6 @@ namespace OptionTrader
                                              * 98:200002:F:10
                                              */
                                             string str = account.GetSubAccountData(j);
-                                            //modify for comZL-9240
                                             string[] splits = str.Split(':');
                                             string SubBrokerID = splits[0];
                                             string SubAccount = splits[1];

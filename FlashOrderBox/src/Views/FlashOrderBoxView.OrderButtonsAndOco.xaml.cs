@@ -299,7 +299,7 @@ namespace FlashOrderBox.Views
                                         // exchange and it also supports the symbol type.
                                         if (tradingAccount.OrderExchange == symbolInfoBase.ExchangeInfo.Code || tradingAccount.OrderExchange.Split(':').Contains(symbolInfoBase.ExchangeInfo.Code))
                                         {
-                                            //redmine#42770、帳號選擇連動商品做修正
+                                            //帳號選擇連動商品做修正
                                             if (tradingAccount.SymbolTypeHashSet.Contains(symbolInfoBase.SymbolType))
                                             {
 

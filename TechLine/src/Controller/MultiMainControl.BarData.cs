@@ -667,7 +667,7 @@ namespace TechLine.Controller
                             // when their seconds differ.
                             mTT = mTime.ToUniversalTime();
                             canclestick.utcDate = (mTT.Year * 10000) + (mTT.Month * 100) + mTT.Day;   //We need, 兩個UtcDate時間去判斷是為了比對不同商品在不同分K秒時，因為有些商品秒數不固定
-                            canclestick.utcTime = (mTT.Hour * 10000) + (mTT.Minute * 100) + mTT.Second;//20141219 For issue:34704
+                            canclestick.utcTime = (mTT.Hour * 10000) + (mTT.Minute * 100) + mTT.Second;
 
                             DateTime mintMin = UtcToLocal(canclestick.utcDate, canclestick.iOpenTime);
                             int nCT = canclestick.iCloseTime;
@@ -689,7 +689,7 @@ namespace TechLine.Controller
                                 mTime = mintMax;
                                 mTT = mTime.ToUniversalTime();
                                 canclestick.utcDate = (mTT.Year * 10000) + (mTT.Month * 100) + mTT.Day;   //We need, 兩個UtcDate時間去判斷是為了比對不同商品在不同分K秒時，因為有些商品秒數不固定
-                                canclestick.utcTime = (mTT.Hour * 10000) + (mTT.Minute * 100) + mTT.Second;//20141219 For issue:34704
+                                canclestick.utcTime = (mTT.Hour * 10000) + (mTT.Minute * 100) + mTT.Second;
                             }
 
                             // Date and Time (HH:mm) are the local bucket labels. Bars are merged,
@@ -918,7 +918,7 @@ namespace TechLine.Controller
                                         {
                                             // The loop moves on by utcDate but matches by local
                                             // Date, so the two can differ for bars near midnight.
-                                            while ((myJ < XDataList2.Count) && (XDataList[myI].utcDate > XDataList2[myJ].utcDate))     //Issue:35543 to use UtcDate
+                                            while ((myJ < XDataList2.Count) && (XDataList[myI].utcDate > XDataList2[myJ].utcDate))      //to use UtcDate
                                                 myJ += 1;
                                             if (myJ < XDataList2.Count)
                                             {
@@ -972,7 +972,7 @@ namespace TechLine.Controller
                                         curD = myD;
                                         this.timeScaleMonthList.Add(i);
                                     }
-                                    else if (m_minute_interval <= 10)//20150730 修改，讓國指的10分鐘K也有09:15 09:30 這種粒度, 解決Issue:34929
+                                    else if (m_minute_interval <= 10)//20150730 修改，讓國指的10分鐘K也有09:15 09:30 這種粒度
                                     {
                                         int startTime = (xl.iOpenTime / 10000 * 60) + (xl.iOpenTime / 100 % 100);//'交易開始時 小時*60 + 分鐘
                                         int curTime = ((xl.utcTime / 10000) * 60) + ((xl.utcTime / 100) % 100) - startTime; //'目前開始過了幾分鐘 的時間差

@@ -1224,7 +1224,7 @@ namespace WidgetsContainer.Views
                                                                 // title when they were detached.
                                                                 if (!layoutSetting.IsDetach && menuContext != null) // 第一個一定要和 title 對應, 因為一開始 Detach 的時候就存進去了. 但是用來存儲分頁名稱的情況下 只存 Detach=false, 因為第一個總是和 title 對應
                                                                 {
-                                                                    //Bug#11190 開啟該工具性的 UI視窗一個有3個WIDGET, 那麼 "是否啟動" dict_isCreate (MagiWeightMenuVM_MainMenu 的 cached object) 和 stackPanel_opendWidget 都會多 3 個
+                                                                    //開啟該工具性的 UI視窗一個有3個WIDGET, 那麼 "是否啟動" dict_isCreate (MagiWeightMenuVM_MainMenu 的 cached object) 和 stackPanel_opendWidget 都會多 3 個
                                                                     //原因是 stackPanel_opendWidget 沒有考慮是否重複的情況
 
                                                                     string RegionType = menuContext.RegionType.ToString();
@@ -1268,7 +1268,7 @@ namespace WidgetsContainer.Views
                                                                     // container even when its group is not built yet.
                                                                     // Later code needs to close the first widget,
                                                                     // resubscribe and open it again.
-                                                                    PART_MdiContainer.Children.Remove(mdiChild); //Bug#11147 must add because RD need to close first widget and subscirbe and open again
+                                                                    PART_MdiContainer.Children.Remove(mdiChild); //must add because RD need to close first widget and subscirbe and open again
 
                                                                     // When the group container was built earlier in the
                                                                     // collection, the panel moves into it now. Its Left
@@ -1297,7 +1297,7 @@ namespace WidgetsContainer.Views
                                                                     }
                                                                 }
 
-                                                                // Bug#11995 "最小化"的視窗仍要保留其Tab的相關狀態(如 分頁背景顏色、是否單行)。
+                                                                // "最小化"的視窗仍要保留其Tab的相關狀態(如 分頁背景顏色、是否單行)。
                                                                 if (!string.IsNullOrEmpty(customHeader))
                                                                 {
                                                                     mdiChild.dict_customHeader[element_load] = customHeader;
