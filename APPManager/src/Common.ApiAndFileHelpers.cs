@@ -200,7 +200,7 @@ namespace APPManager
         public static TCTradeAdvAPILib.OrderStatusItems Get_TCTradeAdvAPILib_OrderStatusItems() => new TCTradeAdvAPILib.OrderStatusItems();
         public static TCQuoteAdvAPILib.GreeksParameters Get_TCQuoteAdvAPILib_GreeksParameters() => new TCQuoteAdvAPILib.GreeksParameters();
 
-        // The RSA key of the app service keys and saved passwords is not in the first commit: like the other secrets
+        // The RSA key of the app service keys and saved passwords is not in the source: like the other secrets
         // of Common (pass_code, mc_service_key), it stands as a placeholder, so nothing is decrypted with it.
         private static string rsa_key_xml = "<RSA_KEY_XML>";
 

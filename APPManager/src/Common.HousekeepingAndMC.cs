@@ -113,7 +113,7 @@ namespace APPManager
         #region account, password
 
         /// <summary>The per-character mask of the login and connection windows' password boxes. Its key
-        /// is not in the first commit (like the other secrets of Common): the character is kept as is,
+        /// is not in the source (like the other secrets of Common): the character is kept as is,
         /// so EncryptChar/DecryptChar leave the password unchanged.</summary>
         public static char EncryptChar(char ch)
         {

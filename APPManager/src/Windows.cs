@@ -10,7 +10,7 @@ using APPManager.SystemManager;
 namespace APPManager
 {
     /// <summary>Shown while the program runs in a remote desktop (type 1) or a virtual machine (type 0, vmName):
-    /// the authorisation that would let it go on is the member service's and is not in the first commit,
+    /// the authorisation that would let it go on is the member service's and is not in the source,
     /// so the window only offers to close the system.</summary>
     public class RemoteVirtualAuthWindow : Window
     {
