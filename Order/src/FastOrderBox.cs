@@ -1,4 +1,4 @@
-// Stands in for the fast order box (namespace FastOrderBox), a library no project here builds; Order opens it from the
+// The fast order box (namespace FastOrderBox), a library no other project here builds; Order opens it from the
 // positions grid (UserControl4.MenuColumnsAndOrderBox ShowOrderBox when OrderBoxType is "1"): a window holding NewOrderBox's
 // order ticket prefilled with the position's account, broker, symbol and quantity.
 using System.Collections.Generic;

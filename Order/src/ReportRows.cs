@@ -1,4 +1,4 @@
-// Stand-ins for the rows of Order's report grids (lock, combination, cover quantity) that its code uses.
+// The rows of Order's report grids (lock, combination, cover quantity) that its code uses.
 using System.ComponentModel;
 using System.Windows;
 
