@@ -36,8 +36,12 @@ namespace FlashOrderBox.Converter
 
 		public object ConvertBack(object value , Type targetType , object parameter , System.Globalization.CultureInfo culture)
 		{
-			// With an unrecognised or null parameter, ConvertBack falls back to Set. It runs even
-			// when a button is unchecked, and returns that button's own mode.
+			// A button being unchecked (false) leaves the mode as the checked button set it.
+			if(value is bool isChecked && !isChecked)
+			{
+				return Binding.DoNothing;
+			}
+			// With an unrecognised or null parameter, ConvertBack falls back to Set.
 			NumberSetterOperatingTypeEnum returnValue = NumberSetterOperatingTypeEnum.Set;
 
 			if(parameter != null)
