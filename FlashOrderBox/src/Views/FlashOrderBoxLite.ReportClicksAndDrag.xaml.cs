@@ -315,8 +315,8 @@ namespace FlashOrderBox.Views
             if (parentGrid != null)
             {
                 // Forwards the click to the row's grid handler and marks the event handled so the
-                // grid's own handler does not fire a second time. The sell handler also calls the
-                // Bid handler here.
+                // grid's own handler does not fire a second time. The sell handler calls the Ask
+                // handler.
                 Grid_MouseLeftButtonDown_Bid(parentGrid, null);
             }
 
@@ -338,7 +338,7 @@ namespace FlashOrderBox.Views
             Grid parentGrid = textBlock.Parent as Grid;
             if (parentGrid != null)
             {
-                Grid_MouseLeftButtonDown_Bid(parentGrid, null);
+                Grid_MouseLeftButtonDown_Ask(parentGrid, null);
             }
 
             e.Handled = true;

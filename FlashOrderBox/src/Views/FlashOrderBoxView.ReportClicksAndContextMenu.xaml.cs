@@ -389,7 +389,7 @@ namespace FlashOrderBox.Views
                 Grid grid = textBlock.Parent as Grid;
                 if (grid != null)
                 {
-                    Grid_MouseLeftButtonDown_Bid(grid, null);
+                    Grid_MouseLeftButtonDown_Ask(grid, null);
                 }
             }
 
