@@ -1083,31 +1083,28 @@ namespace NewOrderBox
                                 string str_mid = TCoreAPI.Util.CalcMidPrice(quote.Symbol, str_bid, str_ask, str_trading_price);
                                 symbolData.Mid = str_mid;
 
+                                fiveData.Bid1 = str_bid1;
+                                fiveData.Bid2 = str_bid2;
+                                fiveData.Bid3 = str_bid3;
+                                fiveData.Bid4 = str_bid4;
+                                fiveData.Ask1 = str_ask1;
+                                fiveData.Ask2 = str_ask2;
+                                fiveData.Ask3 = str_ask3;
+                                fiveData.Ask4 = str_ask4;
+                                fiveData.BidVolume1 = int_bidqty1;
+                                fiveData.BidVolume2 = int_bidqty2;
+                                fiveData.BidVolume3 = int_bidqty3;
+                                fiveData.BidVolume4 = int_bidqty4;
+                                fiveData.AskVolume1 = int_askqty1;
+                                fiveData.AskVolume2 = int_askqty2;
+                                fiveData.AskVolume3 = int_askqty3;
+                                fiveData.AskVolume4 = int_askqty4;
+
                                 #endregion
 
                                 #region 自動填入
-                                // The option depth ladder is only refreshed while an auto-fill is
-                                // pending. It is copied in the same step, before the flag is
-                                // cleared.
                                 if (needSetPrice)
                                 {
-                                    fiveData.Bid1 = str_bid1;
-                                    fiveData.Bid2 = str_bid2;
-                                    fiveData.Bid3 = str_bid3;
-                                    fiveData.Bid4 = str_bid4;
-                                    fiveData.Ask1 = str_ask1;
-                                    fiveData.Ask2 = str_ask2;
-                                    fiveData.Ask3 = str_ask3;
-                                    fiveData.Ask4 = str_ask4;
-                                    fiveData.BidVolume1 = int_bidqty1;
-                                    fiveData.BidVolume2 = int_bidqty2;
-                                    fiveData.BidVolume3 = int_bidqty3;
-                                    fiveData.BidVolume4 = int_bidqty4;
-                                    fiveData.AskVolume1 = int_askqty1;
-                                    fiveData.AskVolume2 = int_askqty2;
-                                    fiveData.AskVolume3 = int_askqty3;
-                                    fiveData.AskVolume4 = int_askqty4;
-
                                     needSetPrice = false;
                                     this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
                                     {
