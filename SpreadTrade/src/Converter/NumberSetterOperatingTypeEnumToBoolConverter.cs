@@ -37,7 +37,12 @@ namespace SpreadTrade.Converter
         }
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // The returned mode comes from the parameter alone. A null or unrecognised parameter
+            // A button being unchecked (false) leaves the mode as the checked button set it.
+            if (value is bool isChecked && !isChecked)
+            {
+                return Binding.DoNothing;
+            }
+            // The returned mode comes from the parameter. A null or unrecognised parameter
             // gives Set.
             NumberSetterOperatingTypeEnum Result = NumberSetterOperatingTypeEnum.Set;
             if (parameter != null)
