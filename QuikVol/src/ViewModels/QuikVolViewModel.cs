@@ -1894,9 +1894,10 @@ namespace QuikVol.ViewModels
             {
                 WriteLog(ex.ToString(), true);
             }
-            // Unlike the one-second handler, this call is not in a finally block. An exception is
-            // caught above, so it still runs in that case, but the early return on -1 skips it.
-            UnsubHistoryData(lineName, IntervalType.Minute);
+            finally
+            {
+                UnsubHistoryData(lineName, IntervalType.Minute);
+            }
         }
 
         /// <summary> IV模式的收秒線資料 </summary>
@@ -2104,9 +2105,10 @@ namespace QuikVol.ViewModels
             {
                 WriteLog(ex.ToString(), true);
             }
-            // Not in a finally block. The early return for a count of -1 skips this, so the query
-            // flag stays set for this line.
-            UnsubHistoryData(lineName, IntervalType.Minute);
+            finally
+            {
+                UnsubHistoryData(lineName, IntervalType.Minute);
+            }
         }
 
         /// <summary> 走勢圖的收秒線 </summary>
