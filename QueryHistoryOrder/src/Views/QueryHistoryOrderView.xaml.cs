@@ -184,14 +184,14 @@ namespace QueryHistoryOrder.Views
         {
             ResetPageMode();
             // Dates are kept as yyyyMMdd strings, e.g. 15 Feb 2024 becomes "20240215". A cleared
-            // picker has no value and .Value throws here.
-            startdate = datePicker_start.SelectedDate.Value.ToString("yyyyMMdd");
+            // picker gives null, and DoQuery then sends nothing.
+            startdate = datePicker_start.SelectedDate?.ToString("yyyyMMdd");
         }
 
         private void datePicker_end_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
             ResetPageMode();
-            enddate = datePicker_end.SelectedDate.Value.ToString("yyyyMMdd");
+            enddate = datePicker_end.SelectedDate?.ToString("yyyyMMdd");
         }
 
         /// <summary>
