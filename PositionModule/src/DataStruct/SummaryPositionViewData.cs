@@ -26,6 +26,11 @@ namespace PositionModule.DataStruct
         /// </summary>
         private Worker_Position worker_Position;
 
+        /// <summary>
+        /// Held while worker_Position is checked and created, so tasks that arrive together start one worker.
+        /// </summary>
+        private readonly object workerLock = new object();
+
         #endregion Private Fields
 
         #region Public Properties
@@ -149,14 +154,17 @@ namespace PositionModule.DataStruct
 
                         // The first Add starts the worker thread; later calls only wake it through
                         // its pause event.
-                        if (worker_Position == null)
+                        lock (workerLock)
                         {
-                            worker_Position = new Worker_Position(this);
-                            worker_Position.Start();
-                        }
-                        else
-                        {
-                            worker_Position.Resume();
+                            if (worker_Position == null)
+                            {
+                                worker_Position = new Worker_Position(this);
+                                worker_Position.Start();
+                            }
+                            else
+                            {
+                                worker_Position.Resume();
+                            }
                         }
 
                     }
@@ -248,14 +256,17 @@ namespace PositionModule.DataStruct
                             PositionQueue.Enqueue(e.PropertyName);
                         }
 
-                            if (worker_Position == null)
+                            lock (workerLock)
                             {
-                                worker_Position = new Worker_Position(this);
-                                worker_Position.Start();
-                            }
-                            else
-                            {
-                                worker_Position.Resume();
+                                if (worker_Position == null)
+                                {
+                                    worker_Position = new Worker_Position(this);
+                                    worker_Position.Start();
+                                }
+                                else
+                                {
+                                    worker_Position.Resume();
+                                }
                             }
 
                             break;
