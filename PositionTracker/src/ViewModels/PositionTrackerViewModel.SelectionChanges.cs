@@ -531,7 +531,7 @@ namespace PositionTracker.ViewModels
                             greekRow.QtyRho = sumGreeks.D_TdRho;
                             greekRow.QtyCharm = sumGreeks.D_TdCharm;
                             greekRow.QtyVanna = sumGreeks.D_TdVanna;
-                            greekRow.PctVanna = sumGreeks.D_1PctVanna;
+                            greekRow.PctVanna = sumGreeks.D_1PctTdVanna;
                             greekRow.QtyVomma = sumGreeks.D_TdVomma;
                             greekRow.QtySpeed = sumGreeks.D_TdSpeed;
                             greekRow.QtyZomma = sumGreeks.D_TdZomma;
