@@ -35,11 +35,16 @@ namespace PositionTracker.Views
                 {
                     userTotalColumnVisiible = Func.GetAppCommonProperty("PositionTracker_TotalColumnVisible", "").ToString();
                 }
+                string userTotalColumnIndex = Util.ReadString(Session, "PositionTracker_TotalColumnIndex", "", path, "utf-8");
+                if (Utility.IsNullOrEmpty(userTotalColumnIndex))
+                {
+                    userTotalColumnIndex = Func.GetAppCommonProperty("PositionTracker_TotalColumnIndex", "").ToString();
+                }
 
-                // When the user's visibility string already equals the default, nothing is touched
-                // and nothing is saved. The handler must be reattached here because this return
-                // skips the reattach at the end of the method.
-                if (userTotalColumnVisiible == defaultTotalColumn_Visiible)
+                // When the user's visibility and order strings already equal the defaults, nothing
+                // is touched and nothing is saved. The handler must be reattached here because this
+                // return skips the reattach at the end of the method.
+                if (userTotalColumnVisiible == defaultTotalColumn_Visiible && userTotalColumnIndex == Func.GetAppCommonDefaultProperty("PositionTracker_TotalColumnIndex", "").ToString())
                 {
                     TotalGrid.ColumnDisplayIndexChanged += TotalGrid_ColumnDisplayIndexChanged;
                     return;
