@@ -117,8 +117,7 @@ namespace OptionChains.ViewModels
                 }
 
                 // The HOT conversion must run after the subscriptions, because it also records
-                // IsHOT, and ConvertToHOT depends on that value later. A null symbol would throw
-                // here in Split.
+                // IsHOT, and ConvertToHOT depends on that value later. A null symbol stays null.
                 RealSymbol = ConvertFromHOT(_Symbol);
 
                 // The position quantities are refreshed after the symbol is stored, presumably so
@@ -794,13 +793,13 @@ namespace OptionChains.ViewModels
         /// Resolves a rolling front-month alias to a concrete contract. The symbol is split on
         /// dots, and a fifth segment of "HOT" or "HOT2" is replaced by the instrument's HotMonth or
         /// HotMonth2. IsHOT is reset to 0 on every call, so it always describes the last symbol
-        /// converted. Symbols with fewer than five segments are returned unchanged.
+        /// converted. Symbols with fewer than five segments, and null, are returned unchanged.
         /// </summary>
         private string ConvertFromHOT(string strSymbol)
         {
             string strResult = strSymbol;
             IsHOT = 0;
-            string[] idx = strSymbol.Split('.');
+            string[] idx = (strSymbol ?? "").Split('.');
             if (idx.Length > 4)
             {
                 if (idx[4] == "HOT")
