@@ -1554,21 +1554,22 @@ namespace DeltaSpiritLevel.ViewModels
             {
                 TCoreAPI.Logger.Debug(this, "[GetSymbols] start");
 
-                ResetSelection();
-
-                UnSubAll();
-
-                ClearData();
-
                 if (SelectedClassType != null)
                 {
-                    // An unchanged class and month stops here, after ClearData has already run.
+                    // An unchanged class and month stops here, keeping the loaded series and its
+                    // subscriptions.
                     if (m_classTypeCode_month == SelectedClassType.Code + "," + SelectedMonth)
                     {
                         return;
                     }
                     else
                     {
+                        ResetSelection();
+
+                        UnSubAll();
+
+                        ClearData();
+
                         m_classTypeCode_month = SelectedClassType.Code + "," + SelectedMonth;
 
                         new Thread(() =>
