@@ -554,8 +554,7 @@ namespace TCoreOrderService
                         else
                         {
                             // sTryExcessEquity was already divided by 10^6 in
-                            // ConvertMarginDataToString, so this divides a second time.
-                            parsePol /= 1000000;
+                            // ConvertMarginDataToString.
                             switch (_gobalSetting.MarginIsIntegerType)
                             {
                                 case MarginIsIntegerTypeEnum.Decimal:
