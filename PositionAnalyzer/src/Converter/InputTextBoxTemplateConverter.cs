@@ -15,12 +15,12 @@ namespace PositionAnalyzer.Converter
         #region Fields
 
         /// <summary>
-        /// loginWindowTextBoxTemplateOnfocus
+        /// loginWindowTextBoxTemplateDisabled
         /// </summary>
         private static readonly ControlTemplate loginWindowTextBoxTemplateDisabled;
 
         /// <summary>
-        /// loginWindowTextBoxTemplateDisabled
+        /// loginWindowTextBoxTemplateOnfocus
         /// </summary>
         private static readonly ControlTemplate loginWindowTextBoxTemplateOnfocus;
 
@@ -38,11 +38,8 @@ namespace PositionAnalyzer.Converter
             if (CommonServiceLocator.ServiceLocator.IsLocationProviderSet)
             {
                 IStyleManager styleManager = CommonServiceLocator.ServiceLocator.Current.GetInstance<IStyleManager>();
-                // The field names are crossed with the resource keys: the "Disabled" field holds
-                // the Onfocus template and the "Onfocus" field holds the Disabled template.
-                // Convert is written against the field names.
-                loginWindowTextBoxTemplateDisabled = styleManager.GetControlTemplate("LoginWindowTextBoxTemplateOnfocus");
-                loginWindowTextBoxTemplateOnfocus = styleManager.GetControlTemplate("LoginWindowTextBoxTemplateDisabled");
+                loginWindowTextBoxTemplateDisabled = styleManager.GetControlTemplate("LoginWindowTextBoxTemplateDisabled");
+                loginWindowTextBoxTemplateOnfocus = styleManager.GetControlTemplate("LoginWindowTextBoxTemplateOnfocus");
             }
         }
 

@@ -24,8 +24,8 @@ internal class InputTextBoxTemplateConverter : IValueConverter
         if (ServiceLocator.IsLocationProviderSet)
         {
             IStyleManager styleManager = ServiceLocator.Current.GetInstance<IStyleManager>();
-            loginWindowTextBoxTemplateDisabled = styleManager.GetControlTemplate("LoginWindowTextBoxTemplateOnfocus");
-            loginWindowTextBoxTemplateOnfocus = styleManager.GetControlTemplate("LoginWindowTextBoxTemplateDisabled");
+            loginWindowTextBoxTemplateDisabled = styleManager.GetControlTemplate("LoginWindowTextBoxTemplateDisabled");
+            loginWindowTextBoxTemplateOnfocus = styleManager.GetControlTemplate("LoginWindowTextBoxTemplateOnfocus");
         }
     }
 
