@@ -81,8 +81,9 @@ namespace TimeAndSales.ViewModels
         {
             this.quoteService = quoteService;
             this.symbolInfoService = symbolInfoService;            
-            // Lets WPF read ItemsSource while the background task changes it. The lock object is a
-            // field initializer, so it already exists here.
+            // Lets WPF read ItemsSource while the background task changes it; every change to
+            // ItemsSource holds this lock. The lock object is a field initializer, so it already
+            // exists here.
             BindingOperations.EnableCollectionSynchronization(this.ItemsSource, uiThreadLockObject);
 
             quoteService.OnSubSecurityClear += QuoteService_OnSubSecurityClear;
@@ -101,7 +102,7 @@ namespace TimeAndSales.ViewModels
 
             this.symbol = symbol;
             currentCount = 0;
-            ItemsSource.Clear();
+            lock (uiThreadLockObject) ItemsSource.Clear();
             IsLoading = true;
             this.Start();
         }
@@ -189,13 +190,13 @@ namespace TimeAndSales.ViewModels
                         // currentCount becomes 250.
                         matchListDataList = GetMatchListDataList(symbol, count - firstDataCount, count - 1);
                         if (matchListDataList == null) { return; }
-                        AddToItemsSource(matchListDataList);
+                        lock (uiThreadLockObject) AddToItemsSource(matchListDataList);
                         Loaded?.Invoke(this);
                         matchListDataList = GetMatchListDataList(symbol, 0, count - firstDataCount - 1);
                         // Older part missing: drop everything; IsLoading stays true, so the next
                         // event reloads from scratch.
-                        if (matchListDataList == null) { ItemsSource.Clear(); return; }
-                        AddToItemsSource(matchListDataList);                        
+                        if (matchListDataList == null) { lock (uiThreadLockObject) ItemsSource.Clear(); return; }
+                        lock (uiThreadLockObject) AddToItemsSource(matchListDataList);                        
                         this.IsLoading = false;
                     }
                     else
@@ -204,7 +205,7 @@ namespace TimeAndSales.ViewModels
                         // so 252 ends first.
                         matchListDataList = GetMatchListDataList(symbol, currentCount, count - 1);
                         if (matchListDataList == null) { return; }
-                        InsertToItemsSource(matchListDataList);
+                        lock (uiThreadLockObject) InsertToItemsSource(matchListDataList);
                         if (isFirstData) Loaded?.Invoke(this);
                     }
                     // Advanced only after a complete batch, so a failed fetch is retried on the

@@ -43,6 +43,7 @@ namespace FrontEnd.Tests.TimeAndSales
             Set("firstDataCount", 100);
             Set("hihgLightQty", 10);
             Set("<ItemsSource>k__BackingField", new ObservableCollection<TimeSalesData>());
+            Set("uiThreadLockObject", new object());
             Set("quoteService", quoteService);
             Set("symbolInfoService", symbolInfoService);
             MethodInfo onClear = typeof(TimeAndSalesViewModel).GetMethod("QuoteService_OnSubSecurityClear", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -85,6 +86,22 @@ namespace FrontEnd.Tests.TimeAndSales
             Assert.Equal(500, viewModel.ItemsSource[0].Qty);
             Assert.Same(viewModel.ItemsSource[1], viewModel.ItemsSource[0].PreviousNode);
             Assert.Equal(new DateTime(2024, 1, 15, 9, 2, 10, DateTimeKind.Utc).ToLocalTime().ToString("HH:mm:ss"), viewModel.ItemsSource[0].FilledDatetimeString);
+        }
+
+        [Fact]
+        public void ShowTrades_RowsWaitWhileTheViewHoldsTheCollectionsLock()
+        {
+            AddTick("TC.F.TWF.FITX", 100, 99, 101, 1);
+            viewModel.Symbol = "TC.F.TWF.FITX";
+            // The lock the constructor registers with WPF, which takes it while it reads the rows.
+            object viewLock = typeof(TimeAndSalesViewModel).GetField("uiThreadLockObject", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(viewModel);
+            lock (viewLock)
+            {
+                quotes.Raise("OnMatchListData", "TC.F.TWF.FITX", 0, 0, 1);
+                Thread.Sleep(300);
+                Assert.Empty(viewModel.ItemsSource);
+            }
+            Assert.True(SpinWait.SpinUntil(() => viewModel.ItemsSource.Count == 1, 5000));
         }
 
         [Fact]
