@@ -224,12 +224,12 @@ namespace StrategySetting
                 }
 
                 _Qty = value;
-                this.Notify("Qty");
-                Common.SaveStrategy(this);
                 if (_Qty > 9999999)
                 {
                     _Qty = 9999999;
                 }
+                this.Notify("Qty");
+                Common.SaveStrategy(this);
             }
         }
 
