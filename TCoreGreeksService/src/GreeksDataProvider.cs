@@ -298,14 +298,15 @@ namespace TCoreGreeksService
                 SubGreeks(m_arrSymbol[i]);
             }
 
-            // This blocks the caller with no timeout until the count of result entries equals the
-            // count of symbols. If some symbol never gets a stored reply, it never returns.
+            // This blocks the caller until the count of result entries equals the count of
+            // symbols, or for at most 10 seconds: a symbol that never gets a stored reply (none
+            // arrives, or each has no underlying price) is then left out of the result.
             SpinWait.SpinUntil(() =>
             {
                 return m_arrSymbol.Count == m_mapResult.Count;
-            });
+            }, 10000);
 
-            // Unsubscribing happens only after every reply has arrived.
+            // Unsubscribing happens once every reply has arrived or the wait has run out.
             UnSubAllGreeks();
 
             return m_mapResult;

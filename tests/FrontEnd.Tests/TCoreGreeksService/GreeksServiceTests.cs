@@ -68,5 +68,28 @@ namespace FrontEnd.Tests.TCoreGreeksService
                 Assert.Equal(99m, groups[-0.5m].UnderlyingPrice);
             }
         }
+
+        /// <summary>A symbol whose replies carry no underlying price in their first group never gets a table; the wait still ends and gives what came back.</summary>
+        [Fact]
+        public void TheWaitForGreeksEndsWhenASymbolIsNeverAnswered()
+        {
+            IGreeksService service = new global::TCoreGreeksService.GreeksService();
+            using (IGreeksDataProvider provider = service.GetGreeksDataProvider(100m, "20260101", "20260301", 1, 0.5m, 0m, 0.2, "TC.F.TWF.TXF.202603"))
+            {
+                string greeksType = (string)provider.GetType().GetField("m_strGreeksType", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(provider);
+                provider.AddSymbol("TC.O.TWF.TXO.202603.C.20000");
+                provider.AddSymbol("TC.O.TWF.TXO.202603.P.20000");
+                var ask = Task.Run(() => provider.GetGreeksAndPnlAsync());
+                var clock = Stopwatch.StartNew();
+                while (!ask.IsCompleted && clock.ElapsedMilliseconds < 15000)
+                {
+                    TCQuoteAPIEx.FeedQuoteData(3, (int)DataType.GREEKS, Reply("TC.O.TWF.TXO.202603.C.20000", greeksType, new Dictionary<int, long> { [8] = 100 * TenBillion }));
+                    TCQuoteAPIEx.FeedQuoteData(3, (int)DataType.GREEKS, Reply("TC.O.TWF.TXO.202603.P.20000", greeksType, new Dictionary<int, long>()));
+                    ask.Wait(50);
+                }
+                Assert.True(ask.IsCompleted, "the wait for greeks never ended");
+                Assert.Equal(new[] { "TC.O.TWF.TXO.202603.C.20000" }, ask.Result.Keys);
+            }
+        }
     }
 }
