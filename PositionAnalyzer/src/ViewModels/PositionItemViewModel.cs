@@ -1351,11 +1351,9 @@ namespace PositionAnalyzer.ViewModels
         public ICommand DeleteCommand => m_objDeleteCommand;
 
         /// <summary>
-        /// Runs the row's symbol-change handling: the quantity step and the month, strike and
-        /// call/put choices follow the current Symbol.
+        /// This exposes the same command instance as DeleteCommand, so invoking it raises Delete.
         /// </summary>
-        private readonly RelayCommand m_objSymbolChangeCommand;
-        public ICommand SymbolChangeCommand => m_objSymbolChangeCommand;
+        public ICommand SymbolChangeCommand => m_objDeleteCommand;
         #endregion
 
         #region Symbol 相關
@@ -1467,7 +1465,6 @@ namespace PositionAnalyzer.ViewModels
             // in a constructor.
             m_objTranscationCommand = new RelayCommand(OnTranscation);
             m_objDeleteCommand = new RelayCommand(OnDelete);
-            m_objSymbolChangeCommand = new RelayCommand(OnSymbolChanged);
         }
         #endregion
 
