@@ -145,8 +145,8 @@ namespace SpreadManager.Views
 
         /// <summary>
         /// Each selected spread is duplicated key by key under a fresh Guid, with " Copy" (or its
-        /// localized text) appended to the name and the modified time reset to now. Other keys,
-        /// Symbol included, keep their values.
+        /// localized text) appended to the name, the modified time reset to now and the Guid in
+        /// SpreadSymbol replaced by the new one. Other keys keep their values.
         /// </summary>
         private void btn_copySpread_Click(object sender, RoutedEventArgs e)
         {
@@ -170,6 +170,11 @@ namespace SpreadManager.Views
                             if (Key == "Modified")
                             {
                                 Value = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss").ToString();
+                            }
+                            // The service symbol carries the section's Guid, so the copy gets its own.
+                            if (Key == "SpreadSymbol")
+                            {
+                                Value = Value.Replace(spreadItem.Guid, NewGuid);
                             }
                             Util.WriteString(NewGuid, Key, Value, file, "utf-8");
                         }
