@@ -268,7 +268,7 @@ namespace SpreadOrderTicket.ViewModels
                 {
                     bool bCancel = false;
                     // The dialog runs through the dispatcher and Wait(). Exceptions inside it are
-                    // logged and then treated as not cancelled, so the order still goes out.
+                    // logged and treated as cancelled, so no unconfirmed order goes out.
                     view.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(delegate
                     {
                         try
@@ -295,6 +295,7 @@ namespace SpreadOrderTicket.ViewModels
                         catch (Exception ex)
                         {
                             Func.SystemLogger(Define.LogStatus.MSG, this, ex.Message + Environment.NewLine + ex.StackTrace);
+                            bCancel = true;
                         }
                     })).Wait();
 
