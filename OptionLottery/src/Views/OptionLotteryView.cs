@@ -165,8 +165,8 @@ namespace OptionLottery.Views
 
                 bool bIsStart = false;
                 bool bIsAllSaved = true;
-                // Stops at the first tab that is either running or has never been saved. Which
-                // flag gets set depends on the order of the tabs.
+                // Stops at the first running tab. A tab never saved only marks the set unsaved,
+                // so a running tab after it still blocks the close.
                 foreach (TabItemViewModel tab in ViewModel.listTabItem)
                 {
                     if ((tab.userControl as OpenLotteryView).m_bIsStart)
@@ -177,7 +177,6 @@ namespace OptionLottery.Views
                     if (!m_listIsSaveTabName.Contains(tab.Header))
                     {
                         bIsAllSaved = false;
-                        break;
                     }
                 }
                 if (bIsStart == true)
