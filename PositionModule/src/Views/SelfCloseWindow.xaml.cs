@@ -146,7 +146,7 @@ namespace PositionModule.Views
             try
             {
                 // Value is nullable, and .Value throws on null; the exception is logged and the
-                // dialog still closes with DialogResult true.
+                // dialog stays open.
                 int intQty = IntUpDown_Qty.Value.Value;
                 // The flag stays 0 when neither side is checked; long sends 1 and short sends 3.
                 int intSelfCloseFlag = 0;
@@ -166,15 +166,12 @@ namespace PositionModule.Views
                 int intTradeTool = 1;
                 OrderService.GeneralQuery(intTradeTool, "SELFCLOSE", strValue, 1, strParameter);
                 Func.SystemLogger(Define.LogStatus.information, this, new string[] { $"TradeAPI.GeneralQuery SELFCLOSE {strValue} {strParameter}" });
+                this.DialogResult = true;
             }
             catch (Exception ex)
             {
                 CommonLogs.Error($"{ex.Message}{Environment.NewLine}{ex.StackTrace}");
             }
-
-            // This runs outside the try, so the dialog closes as accepted even when building or
-            // sending the request failed.
-            this.DialogResult = true;
         }
 
         /// <summary>
