@@ -840,9 +840,8 @@ namespace OptionTrader
                     }
                 }
                 decimal put_price = 0.0m;
-                // The put side reverses this order: the reference price comes first and the trade
-                // price last.
-                decimal.TryParse(put.ReferencePrice, out put_price);
+                // The put price is taken in the same order.
+                decimal.TryParse(put.TradingPrice, out put_price);
                 if (put_price == 0.0m)
                 {
                     decimal bid = 0.0m;
@@ -855,7 +854,7 @@ namespace OptionTrader
                     }
                     else
                     {
-                        decimal.TryParse(put.TradingPrice, out put_price);
+                        decimal.TryParse(put.ReferencePrice, out put_price);
                     }
                 }
                 // t and r are the same for every strike, but they are read again on each pass.
