@@ -17,12 +17,12 @@ namespace VolCurveManager.Converters
             return mode == checkMode;
         }
         /// <summary>
-        /// Returns the parameter whether the control was checked or unchecked, so every toggle
-        /// selects that mode.
+        /// Returns the parameter when the control is checked, so checking it selects that mode; an
+        /// unchecked control writes nothing back and leaves the newly chosen mode in place.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return (ATMDisplayMode)parameter;
+            return true.Equals(value) ? (ATMDisplayMode)parameter : Binding.DoNothing;
         }
     }
 }
