@@ -473,7 +473,7 @@ namespace Order
                 //-- 委託量
                 int qty = intUpDown_qty.Value.Value;
                 //-- b/s
-                int order_type = 2;     //1:+1, 2:-1
+                int order_type = positionData.Side;     //1:long (sells), 2:short (buys)
                 
                 int tick = intUpDown_tick.Value.Value;
                 //-- 是否為商品交易指令
