@@ -33,7 +33,8 @@ namespace Order
         private ObservableCollection<FieldData> fData;
 
         /// <summary>
-        /// When both are set, parent_report takes precedence in SetGroupWindow_IsVisibleChanged.
+        /// When both are set, parent_report takes precedence in SetGroupWindow_IsVisibleChanged and
+        /// btn_submit_Click.
         /// </summary>
         public UserControl2 parent_report;
         public UserControl4 parent_position;
@@ -165,6 +166,14 @@ namespace Order
                         grouplist.Add(parent_position.group_list[i]);
                     }
                 }
+                else if (parent_position2 != null)
+                {
+                    for (int i = 0; i < parent_position2.group_list.Count; i++)
+                    {
+                        SetGroupList(parent_position2.group_list[i]);
+                        grouplist.Add(parent_position2.group_list[i]);
+                    }
+                }
             }
         }
 
@@ -267,7 +276,8 @@ namespace Order
 
         /// <summary>
         /// Maps each chosen name back to its index in fData and then to a property name; names not
-        /// found in fData add nothing.
+        /// found in fData add nothing. The position view applies the result through its SetGroup;
+        /// the order report has no such method, so its choice is not applied.
         /// </summary>
         private void btn_submit_Click(object sender, RoutedEventArgs e)
         {
@@ -342,6 +352,10 @@ namespace Order
                 }
             }
 
+            if (parent_report == null && parent_position2 != null)
+            {
+                parent_position2.SetGroup(buttonlist, grouplist);
+            }
             this.Hide();
         }
 
