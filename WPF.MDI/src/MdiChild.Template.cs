@@ -115,6 +115,9 @@ namespace WPF.MDI
             // Tag carries the menu contexts for this window; only the first entry's RegionType
             // decides the per-view rules below, and a null or empty list skips them.
             var menuContexts = this.Tag as List<MenuContext>;
+            // Set when the rules below hide attach and detach, so the detach setup further down
+            // does not show them again.
+            bool bAttachDetachHidden = false;
             if (menuContexts != null && menuContexts.Count > 0)
             {
                 // With browserMode "0", chart, IV rank, OI and watch-list views cannot be
@@ -127,6 +130,7 @@ namespace WPF.MDI
                     || menuContexts[0].RegionType.ToString().Contains("OIList")
                     || menuContexts[0].RegionType.ToString().Contains("WatchListView"))
                     {
+                        bAttachDetachHidden = true;
                         // menuItem_attach has not been looked up yet in this call, so on the first
                         // template application it is still null here and only the buttons are
                         // affected.
@@ -152,6 +156,7 @@ namespace WPF.MDI
                 {
                     if (menuContexts[0].RegionType.ToString().Contains("IVRankList")) 
                     {
+                        bAttachDetachHidden = true;
                         if (menuItem_attach != null)
                         {
                             menuItem_attach.Visibility = Visibility.Collapsed;
@@ -259,11 +264,11 @@ namespace WPF.MDI
                         if (attachButton != null)
                         {
                             // Attach is offered in non-mini mode or for a child window; in mini
-                            // mode it is hidden. For a single-widget app it is left as it was
-                            // hidden above.
+                            // mode it is hidden. A single-widget app, or a view the rules above
+                            // barred from attaching, keeps it hidden.
                             if (miniMode == "0" || IsChildWindow)
                             {
-                                if (bSingleWidgetApp == false)
+                                if (bSingleWidgetApp == false && !bAttachDetachHidden)
                                 {
                                     attachButton.Visibility = Visibility.Visible;
                                 }
@@ -322,7 +327,7 @@ namespace WPF.MDI
                         {
                             if (miniMode == "0" || IsChildWindow)
                             {
-                                if (bSingleWidgetApp == false)
+                                if (bSingleWidgetApp == false && !bAttachDetachHidden)
                                 {
                                     attachButton.Visibility = Visibility.Visible;
                                 }
@@ -332,7 +337,7 @@ namespace WPF.MDI
                                 attachButton.Visibility = Visibility.Collapsed;
                             }
                         }
-                        if (detachButton != null)
+                        if (detachButton != null && !bAttachDetachHidden)
                         {
                             detachButton.Visibility = Visibility.Visible;
                         }
