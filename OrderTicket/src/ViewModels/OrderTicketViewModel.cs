@@ -4098,8 +4098,8 @@ namespace OrderTicket.ViewModels
 
                         I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.DEBUG, this, "[NewOrder] OrderConfirmWindow ShowDialog...");
                         orderConfirmWindow.ShowDialog();
-                        // Only an explicit No cancels. An exception while building the window is
-                        // logged and the order still proceeds.
+                        // An explicit No cancels. An exception while building the window is
+                        // logged and cancels too, so no unconfirmed order goes out.
                         if (orderConfirmWindow.DialogResult.HasValue && orderConfirmWindow.DialogResult == false)
                         {
                             I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.DEBUG, this, "[NewOrder] OrderConfirmWindow DialogResult=false --> return");
@@ -4110,6 +4110,7 @@ namespace OrderTicket.ViewModels
                 catch (Exception ex)
                 {
                     commonLogs.Error(ex.Message + Environment.NewLine + ex.StackTrace);
+                    return;
                 }
                 // check trade cost
                 if (!string.IsNullOrEmpty(txid))
