@@ -35,6 +35,8 @@ namespace ColorDialog
             m_objLanguage.Cancel = strCancel;
             m_objLanguage.Title = strTitle;
             m_objLanguage.Thickness = strThickness;
+            // The bindings were read when DataContext was set in the constructor, so they are told to read again.
+            m_objLanguage.Refresh();
         }
 
         #region 数据

@@ -1,10 +1,22 @@
+using System.ComponentModel;
+
 namespace ColorDialog.DataStruct
 {
     /// <summary>
     /// 语言类
     /// </summary>
-    internal class Language
+    internal class Language : INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Tells the bindings to read every caption again (an empty name stands for all properties).
+        /// </summary>
+        public void Refresh()
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(string.Empty));
+        }
+
         /// <summary>
         /// 确认
         /// </summary>
