@@ -761,7 +761,7 @@ namespace SymbolPicker.ViewModels
         }
 
         /// <summary>
-        /// 递归，获取选中的ClassTypeInfoModel（最后一层）
+        /// 递归，获取所有的ClassTypeInfoModel（不论是否选中）
         /// </summary>
         /// <param name="node"></param>
         /// <param name="result"></param>
@@ -772,10 +772,8 @@ namespace SymbolPicker.ViewModels
                 result.Add(node);
             }
 
-            // Children are walked with GetSelected, so below the first level only checked class
-            // and month nodes are added, not every class.
             for (int i = 0; i < node.Items.Count; ++i)
-                GetSelected(node.Items[i], result);
+                GetAll(node.Items[i], result);
         }
 
         protected override void OnSymbolInfoUpdate()
