@@ -190,22 +190,19 @@ namespace SymbolPicker.Views
                                 {
                                     foreach (var item in _viewModel.ItemsSource)
                                     {
+                                        bool groupMatched = false;
                                         foreach (var item1 in item.Items)
                                         {
                                             if (item1.Info!=null && item1.Info is ClassTypeInfo)
                                             {
                                                 ClassTypeInfo tmp = item1.Info as ClassTypeInfo;
                                                 // A class of a different symbol type is disabled and
-                                                // unchecked, along with its top-level group.
+                                                // unchecked. Its top-level group stays enabled if any
+                                                // class under it matches, whatever their order.
                                                 if (seledted.SymbolType != tmp.SymbolType)
                                                 {
                                                     item1.IsEnabled = false;
-                                                    // The group's state is overwritten by every class
-                                                    // under it, so the last class visited wins. For
-                                                    // example, leaves A (match) then B (no match) leave
-                                                    // the group disabled, while B then A leave it
-                                                    // enabled.
-                                                    item.IsEnabled = false;
+                                                    item.IsEnabled = groupMatched;
                                                     item1.IsChecked = false;
                                                     continue;
                                                 }
@@ -217,18 +214,19 @@ namespace SymbolPicker.Views
                                                     {
                                                         item1.IsEnabled = true;
                                                         item.IsEnabled = true;
+                                                        groupMatched = true;
                                                     }
                                                     else
                                                     {
                                                         item1.IsEnabled = false;
-                                                        item.IsEnabled = false;
+                                                        item.IsEnabled = groupMatched;
                                                         item1.IsChecked = false;
                                                     }
                                                 }
                                                 else
                                                 {
                                                     item1.IsEnabled = false;
-                                                    item.IsEnabled = false;
+                                                    item.IsEnabled = groupMatched;
                                                     item1.IsChecked = false;
                                                 }
                                             }
@@ -245,7 +243,7 @@ namespace SymbolPicker.Views
                                                         if (seledted.SymbolType != tmp.SymbolType)
                                                         {
                                                             item2.IsEnabled = false;
-                                                            item.IsEnabled = false;
+                                                            item.IsEnabled = groupMatched;
                                                             item2.IsChecked = false;
                                                             continue;
                                                         }
@@ -255,18 +253,19 @@ namespace SymbolPicker.Views
                                                             {
                                                                 item2.IsEnabled = true;
                                                                 item.IsEnabled = true;
+                                                                groupMatched = true;
                                                             }
                                                             else
                                                             {
                                                                 item2.IsEnabled = false;
-                                                                item.IsEnabled = false;
+                                                                item.IsEnabled = groupMatched;
                                                                 item2.IsChecked = false;
                                                             }
                                                         }
                                                         else
                                                         {
                                                             item2.IsEnabled = false;
-                                                            item.IsEnabled = false;
+                                                            item.IsEnabled = groupMatched;
                                                             item2.IsChecked = false;
                                                         }
                                                     }
@@ -283,7 +282,7 @@ namespace SymbolPicker.Views
                                                                 if (seledted.SymbolType != tmp.SymbolType)
                                                                 {
                                                                     item3.IsEnabled = false;
-                                                                    item.IsEnabled = false;
+                                                                    item.IsEnabled = groupMatched;
                                                                     item3.IsChecked = false;
                                                                     continue;
                                                                 }
@@ -293,11 +292,12 @@ namespace SymbolPicker.Views
                                                                     {
                                                                         item3.IsEnabled = true;
                                                                         item.IsEnabled = true;
+                                                                        groupMatched = true;
                                                                     }
                                                                     else
                                                                     {
                                                                         item3.IsEnabled = false;
-                                                                        item.IsEnabled = false;
+                                                                        item.IsEnabled = groupMatched;
                                                                         item3.IsChecked = false;
                                                                     }
                                                                 }
@@ -305,7 +305,7 @@ namespace SymbolPicker.Views
                                                             else
                                                             {
                                                                 item3.IsEnabled = false;
-                                                                item.IsEnabled = false;
+                                                                item.IsEnabled = groupMatched;
                                                                 item3.IsChecked = false;
                                                             }
                                                         }
