@@ -1034,21 +1034,22 @@ namespace VolCurveManager.ViewModels
                 }
 
                 TCoreSymbolInfo objSymbolInfo = GlobalFunction.ParseTCoreSymbol(m_mapUnderlying[strMonth]);
-                // The key rule here must match the one in OnQuoteData, or the wait above never
-                // ends.
+                // The key rule here must match the one in OnQuoteData, or the wait below always
+                // runs out.
                 if (objSymbolInfo.Type == "S" || (objSymbolInfo.Type == "F" && string.IsNullOrEmpty(objSymbolInfo.Month)))
                 {
-                    // Blocks this thread until OnQuoteData has stored a price, with no timeout.
+                    // Blocks this thread until OnQuoteData has stored a price, or for at most 10
+                    // seconds: with no price the lookup below throws and null is returned.
                     // Spot and continuous-future underlyings are keyed by variety, and dated
                     // futures by display month. This method must therefore run off the UI thread,
                     // and the underlying must already be subscribed.
-                    SpinWait.SpinUntil(() => m_mapTradingPrice.ContainsKey(objSymbolInfo.Variety));
+                    SpinWait.SpinUntil(() => m_mapTradingPrice.ContainsKey(objSymbolInfo.Variety), 10000);
                     GetParIndex(m_mapCallSymbols[strMonth], m_mapTradingPrice[objSymbolInfo.Variety], ref iIndex, ref bIsMatchPrice);
                     WriteLog(string.Format("[{0}] -> {1}", objSymbolInfo.Variety, m_mapTradingPrice[objSymbolInfo.Variety]));
                 }
                 else
                 {
-                    SpinWait.SpinUntil(() => m_mapTradingPrice.ContainsKey(strMonth));
+                    SpinWait.SpinUntil(() => m_mapTradingPrice.ContainsKey(strMonth), 10000);
                     GetParIndex(m_mapCallSymbols[strMonth], m_mapTradingPrice[strMonth], ref iIndex, ref bIsMatchPrice);
                     WriteLog(string.Format("[{0}] -> {1}", strMonth, m_mapTradingPrice[strMonth]));
                 }
@@ -1644,7 +1645,7 @@ namespace VolCurveManager.ViewModels
 
                 decimal dTradingPrice;
                 // With no trade yet ("-"), the previous close stands in. If both are missing the
-                // tick is dropped, so no price is stored and GetOTMSymbols keeps waiting.
+                // tick is dropped, so no price is stored and GetOTMSymbols waits until it gives up.
                 if (objData.TradingPriceString == "-")
                 {
                     if (objData.YClosedPriceString == "-")
