@@ -211,8 +211,8 @@ namespace Order
                 }
                 else
                 {
-                    // Throws if the box is empty; the exception is logged and the request is not
-                    // sent.
+                    // Throws if the box is empty; the exception is logged, the request is not
+                    // sent and the dialog stays open.
                     qty = intUpDown_qty.Value.Value;
 
                     if (radioBtn_1.IsChecked == true)
@@ -246,16 +246,12 @@ namespace Order
 
                 ToggleButtons.TradeAPI.GeneralQuery(TradeMode, "SELFCLOSE", param, 1, accountNo);
                 Func.SystemLogger(LogStatus.INFO, this, "自對沖 TradeAPI.GeneralQuery SELFCLOSE " + param + " " + accountNo);
-
+                this.DialogResult = true;
             }
             catch (Exception ex)
             {
                 Func.SystemLogger(LogStatus.EXCEPTION, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
-
-            // Outside the try, so the dialog closes with a true result even when building or
-            // sending the request threw.
-            this.DialogResult = true;
         }
 
         private void Window_KeyDown(object sender, KeyEventArgs e)
