@@ -35,8 +35,9 @@ namespace ColorDialog
             m_objLanguage.Cancel = strCancel;
             m_objLanguage.Title = strTitle;
             m_objLanguage.Thickness = strThickness;
-            // The bindings were read when DataContext was set in the constructor, so they are told to read again.
-            m_objLanguage.Refresh();
+            // The bindings read the captions when the constructor set DataContext, so it is set again.
+            DataContext = null;
+            DataContext = m_objLanguage;
         }
 
         #region 数据

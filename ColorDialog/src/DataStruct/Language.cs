@@ -1,22 +1,10 @@
-using System.ComponentModel;
-
 namespace ColorDialog.DataStruct
 {
     /// <summary>
     /// 语言类
     /// </summary>
-    internal class Language : INotifyPropertyChanged
+    internal class Language
     {
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        /// <summary>
-        /// Tells the bindings to read every caption again (an empty name stands for all properties).
-        /// </summary>
-        public void Refresh()
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(string.Empty));
-        }
-
         /// <summary>
         /// 确认
         /// </summary>
