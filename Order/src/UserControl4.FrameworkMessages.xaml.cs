@@ -480,12 +480,12 @@ namespace Order
                     else
                     {
                         // A saved currency that is not in the list falls back to index 0.
-                        int selectCurrencyIndex = currencyToSystems.IndexOf(Common.PositionnCurreccy);
                         this.Dispatcher.BeginInvoke(
                                DispatcherPriority.Normal,
                                 new ThreadStart(
                                 () =>
                                 {
+                                    int selectCurrencyIndex = currencyToSystems.IndexOf(Common.PositionnCurreccy);
                                     if(selectCurrencyIndex >= 0)
                                     {
                                         positionDataContext.SelectCurrencyIndex = selectCurrencyIndex;

@@ -1109,9 +1109,9 @@ namespace Order
                 else
                 {
                     // Falls back to the first currency when the stored choice is not in the list.
-                    int index = currencyToSystems.IndexOf(Common.MarginCurreccy);
                     this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Threading.ThreadStart(() =>
                     {
+                        int index = currencyToSystems.IndexOf(Common.MarginCurreccy);
                         if (index >= 0)
                         {
                             marginDataContext.SelectCurrencyIndex = index;
