@@ -155,8 +155,8 @@ namespace OptionTrader
         {
             if (timer_updateMargin == null)
             {
-                // A single one-shot timer: it fires once after 500 ms and has no period. Once it
-                // exists, later calls start nothing, so UpdateExcessEquity runs once per instance.
+                // A one-shot timer: it fires once after 500 ms. Later calls start nothing while a
+                // run is pending; UpdateExcessEquity clears it, so a later message starts a new run.
                 timer_updateMargin = new Timer(UpdateExcessEquity, null, 500, Timeout.Infinite);
             }
         }
@@ -168,6 +168,12 @@ namespace OptionTrader
         {
             try
             {
+                if (timer_updateMargin != null)
+                {
+                    timer_updateMargin.Dispose();
+                    timer_updateMargin = null;
+                }
+
                 if (Common.m_trade_account == null)
                 {
                     return;
