@@ -606,6 +606,8 @@ namespace TechLine.Controller
                     }
                     IsExtendDataRecovering = false;
                     IsRecoverNoData = false;
+                    int oldType = m_type;
+                    int oldMinuteInterval = m_minute_interval;
                     m_start_date_k = start_date_k;
                     m_type = type;
                     m_day_count_minK = nDays;
@@ -639,12 +641,11 @@ namespace TechLine.Controller
                         }
                         return;
                     }
-                    // This shortcut only runs when type or interval differs from the stored
-                    // fields. Those fields were already set to the new values above, so this test
-                    // can be false even when a change was asked for.
+                    // This shortcut only runs when type or interval differs from the values held
+                    // before the fields were set above.
                     if (bForce == false && m_symbol == symbol && (IsKDataReady == true) && bDaysChanged == false)
                     {
-                        if (this.m_type != type || this.m_minute_interval != minute_interval)
+                        if (oldType != this.m_type || oldMinuteInterval != this.m_minute_interval)
                         {
                             this.SystemLogger(LogStatus.NORMAL, this, "[OrderData] No need recovery:" + m_Name + ":Days:" + nDays + ":" + symbol + ":" + "3");
 
