@@ -32,13 +32,20 @@ namespace WPF.MDI
             return;
           }
         }
-        // The panel leaves the container at once; detaching and closing run later at Background
+        // Closing, leaving the container, detaching and closing run later at Background
         // priority, after the current input is handled.
-        Container.Children.Remove(this);
         this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new System.Threading.ThreadStart(() =>
         {
           try
           {
+            var eventArgs = new ClosingEventArgs(ClosingEvent);
+            this.RaiseEvent(eventArgs);
+            // A listener cancelling the Closing event stops the close and leaves the panel in place.
+            if (eventArgs.Cancel)
+            {
+              return;
+            }
+            Container.Children.Remove(this);
             if (isDetach == true && detach_win != null)
             {
               // Closing the detached window must not put this panel back into the container.
@@ -51,14 +58,6 @@ namespace WPF.MDI
               {
                 win.UpdateAllGroupButton();
               }
-            }
-            var eventArgs = new ClosingEventArgs(ClosingEvent);
-            this.RaiseEvent(eventArgs);
-            // A listener cancelling the Closing event stops the close, but the panel has already
-            // been removed from the container.
-            if (eventArgs.Cancel)
-            {
-              return;
             }
             this.CloseMdiWindow();
 
