@@ -2564,12 +2564,12 @@ namespace OptionTrader
                             {
                                 // Type-0 disclose quantities are scaled by the ratio of the
                                 // increments. For example, 20 with increment 10 becomes 10 for a
-                                // leg with increment 5. Type 1 copies the value negated.
+                                // leg with increment 5. Type 1 copies the value as is.
                                 od2.DiscloseQty = (int)((double)od.DiscloseQty * od2.DiscloseQtyIncrement / od.DiscloseQtyIncrement);
                             }
                             else if (od2.DiscloseQtyType == 1 && od.DiscloseQtyType == 1)
                             {
-                                od2.DiscloseQty = -(od.DiscloseQty);
+                                od2.DiscloseQty = od.DiscloseQty;
                             }
                         }
                     }
