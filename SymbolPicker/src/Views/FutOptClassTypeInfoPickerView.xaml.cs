@@ -321,9 +321,8 @@ namespace SymbolPicker.Views
                             filtered = true;
                         }
                     }
-                    // With no filtering selection, only first-level classes that have a
-                    // TradableTime, and their groups, are enabled again. Deeper nodes keep
-                    // whatever state the last filter left.
+                    // With no filtering selection, classes down to the third level that have a
+                    // TradableTime, and their groups, are enabled again.
                     if (!filtered)
                     {
                         foreach (var item in _viewModel.ItemsSource)
@@ -337,6 +336,31 @@ namespace SymbolPicker.Views
                                     {
                                         item1.IsEnabled = true;
                                         item.IsEnabled = true;
+                                    }
+                                }
+                                if (!(item1.Info is ClassTypeInfo))
+                                {
+                                    foreach (var item2 in item1.Items)
+                                    {
+                                        if (item2.Info is ClassTypeInfo tmp2)
+                                        {
+                                            if (tmp2.TradableTime != null)
+                                            {
+                                                item2.IsEnabled = true;
+                                                item.IsEnabled = true;
+                                            }
+                                        }
+                                        else
+                                        {
+                                            foreach (var item3 in item2.Items)
+                                            {
+                                                if (item3.Info is ClassTypeInfo tmp3 && tmp3.TradableTime != null)
+                                                {
+                                                    item3.IsEnabled = true;
+                                                    item.IsEnabled = true;
+                                                }
+                                            }
+                                        }
                                     }
                                 }
                             }
