@@ -8,6 +8,6 @@ namespace OptionSheets.Views
         private Enum.OPERATION_TYPE operation_type;
 
         /// <summary>The last traded price per option (scaled long) the break-price alert compares with.</summary>
-        private Dictionary<string, long> dict_opt_tradeingPrice_long_last = new Dictionary<string, long>();
+        private System.Collections.Concurrent.ConcurrentDictionary<string, long> dict_opt_tradeingPrice_long_last = new System.Collections.Concurrent.ConcurrentDictionary<string, long>();
     }
 }

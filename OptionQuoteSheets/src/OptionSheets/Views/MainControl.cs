@@ -507,12 +507,9 @@ namespace OptionSheets.Views
                                     precent = Math.Round(((decimal_price - div) / div), 4) * 100;
                                 }
 
-                                // Swaps the current and last price entries for this symbol after
-                                // the change has been computed. Running the reset twice without a
-                                // new price therefore swaps them back.
-                                long temp = d;
-                                dict_opt_tradeingPrice_long_last[symb] = dict_opt_tradingPrice_long[symb];
-                                dict_opt_tradingPrice_long[symb] = temp;
+                                // Records the current price as the last price for this symbol after
+                                // the change has been computed.
+                                dict_opt_tradeingPrice_long_last[symb] = decimal_price;
 
 
 
