@@ -901,7 +901,10 @@ namespace Order
                             }
 
 
-                            if(cbitem.Tag != null)
+                            // Only the types that CloseFutureOptionPosition builds an order for are
+                            // offered. The others, such as stop or 5LVLMTL, would go out with no
+                            // order type and no price, and this window has no stop price box.
+                            if(cbitem.Tag != null && new[] { "1", "2", "10", "11", "22", "24" }.Contains(cbitem.Tag.ToString()))
                             {
                                 // The resource key is built from the numeric tag. The raw type
                                 // name is used when no translation exists.
