@@ -1141,6 +1141,11 @@ namespace DeltaSpiritLevel.ViewModels
                     }
                 }
 
+                // The shown lists are rebuilt from what is left in the cache, which also recomputes
+                // quantities, P&L and Greeks.
+                dict_position1.Clear();
+                dict_position2.Clear();
+                GetPositionFromCache();
 
 
 
