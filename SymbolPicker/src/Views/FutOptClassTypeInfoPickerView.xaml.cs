@@ -271,8 +271,7 @@ namespace SymbolPicker.Views
                                                     }
                                                     else
                                                     {
-                                                        // At this depth a class with no TradableTime keeps
-                                                        // its current state. A node without ClassTypeInfo is
+                                                        // A node without ClassTypeInfo at this depth is
                                                         // disabled and unchecked instead of being searched.
                                                         foreach (var item3 in item2.Items)
                                                         {
@@ -300,6 +299,12 @@ namespace SymbolPicker.Views
                                                                         item.IsEnabled = groupMatched;
                                                                         item3.IsChecked = false;
                                                                     }
+                                                                }
+                                                                else
+                                                                {
+                                                                    item3.IsEnabled = false;
+                                                                    item.IsEnabled = groupMatched;
+                                                                    item3.IsChecked = false;
                                                                 }
                                                             }
                                                             else
