@@ -894,6 +894,14 @@ namespace OptionLottery.Views
             catch (System.Exception ex)
             {
                 WriteLog(string.Format("{0}", ex),true);
+                // Releases the screen lock as the normal path does.
+                System.Windows.Application.Current.Dispatcher.Invoke(
+                new System.Action(() =>
+                {
+                    ReadBorder.Visibility = Visibility.Collapsed;
+                    MainDockPanel.IsEnabled = true;
+                }
+                ));
             }
         }
 
