@@ -3704,44 +3704,44 @@ namespace Order
                                             }
                                             if (posData.FrozenMargin != long.MinValue)
                                             {
-                                                Common.m_dict_FrozenMargin[posData.Account + posData.Symbol] = tempValue;
+                                                Common.m_dict_FrozenMargin[posData.Account + posData.Symbol] = posData.FrozenMargin;
                                             }
                                             if (posData.Commission != long.MinValue)
                                             {
-                                                Common.m_dict_Commission[posData.Account + posData.Symbol] = tempValue;
+                                                Common.m_dict_Commission[posData.Account + posData.Symbol] = posData.Commission;
                                             }
                                             if (posData.OpenAmount != long.MinValue)
                                             {
-                                                Common.m_dict_OpenAmount[posData.Account + posData.Symbol] = tempValue;
+                                                Common.m_dict_OpenAmount[posData.Account + posData.Symbol] = posData.OpenAmount;
                                             }
                                             if (posData.CloseAmount != long.MinValue)
                                             {
-                                                Common.m_dict_CloseAmount[posData.Account + posData.Symbol] = tempValue;
+                                                Common.m_dict_CloseAmount[posData.Account + posData.Symbol] = posData.CloseAmount;
                                             }
                                             if (posData.CloseProfitByDate != long.MinValue)
                                             {
-                                                Common.m_dict_CloseProfitByDate[posData.Account + posData.Symbol] = tempValue;
+                                                Common.m_dict_CloseProfitByDate[posData.Account + posData.Symbol] = posData.CloseProfitByDate;
                                             }
                                             if (posData.CloseProfitByTrade != long.MinValue)
                                             {
-                                                Common.m_dict_CloseProfitByTrade[posData.Account + posData.Symbol] = tempValue;
+                                                Common.m_dict_CloseProfitByTrade[posData.Account + posData.Symbol] = posData.CloseProfitByTrade;
                                             }
                                             if (posData.PreMargin != long.MinValue)
                                             {
-                                                Common.m_dict_PreMargin[posData.Account + posData.Symbol] = tempValue;
+                                                Common.m_dict_PreMargin[posData.Account + posData.Symbol] = posData.PreMargin;
                                             }
                                             if (posData.FrozenCash != long.MinValue)
                                             {
-                                                Common.m_dict_FrozenCash[posData.Account + posData.Symbol] = tempValue;
+                                                Common.m_dict_FrozenCash[posData.Account + posData.Symbol] = posData.FrozenCash;
                                             }
                                             if (posData.CashIn != long.MinValue)
                                             {
-                                                Common.m_dict_CashIn[posData.Account + posData.Symbol] = tempValue;
+                                                Common.m_dict_CashIn[posData.Account + posData.Symbol] = posData.CashIn;
                                             }
                                             Common.m_dict_StrikeFrozen[posData.Account + posData.Symbol] = posData.StrikeFrozen;
                                             if (posData.StrikeFrozenAmount != long.MinValue)
                                             {
-                                                Common.m_dict_StrikeFrozenAmount[posData.Account + posData.Symbol] = tempValue;
+                                                Common.m_dict_StrikeFrozenAmount[posData.Account + posData.Symbol] = posData.StrikeFrozenAmount;
                                             }
                                             Common.m_dict_AbandonFrozen[posData.Account + posData.Symbol] = posData.AbandonFrozen;
                                             Common.m_dict_CombLongPosition[posData.Account + posData.Symbol] = posData.CombLongPosition;
