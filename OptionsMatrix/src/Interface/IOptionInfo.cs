@@ -14,6 +14,7 @@ namespace OptionsMatrix.Interface
         DateTime ExpireDate { get; }
         string ExpireDaysString { get; }
         int ExpireDays { get; set; }
+        int ExpireDays_TDate { get; set; }
         string Volume { get; }
         void UpdateInfo(OptionSymbolInfo optionSymbolInfo);
         string IV { get; set; }        

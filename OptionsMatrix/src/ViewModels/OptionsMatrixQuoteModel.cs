@@ -312,13 +312,17 @@ namespace OptionsMatrix.ViewModels
         }
 
         /// <summary>
-        /// The dictionaries are shared, so months belonging to other views are dropped here.
+        /// The dictionaries are shared, so months belonging to other views are dropped here. Type 0
+        /// passes trading days, any other type calendar days.
         /// </summary>
         private void CalcLeftDay(string _month, int _leftday)
         {
             if (this.OptionInfo.Month == _month)
             {
-                this.OptionInfo.ExpireDays = _leftday;
+                if (OptionsMatrixView.gobalSetting.LeftDayType == 0)
+                    this.OptionInfo.ExpireDays_TDate = _leftday;
+                else
+                    this.OptionInfo.ExpireDays = _leftday;
             }
         }
         /// <summary>
