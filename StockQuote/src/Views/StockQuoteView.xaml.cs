@@ -359,7 +359,7 @@ namespace StockQuote.Views
             m_objViewModel.Start();
             // The default account must be known before SetProductForDefaultAccount hands the
             // product to the window.
-            m_tradingAcc = mdiWindow.GetDefaultAccount();
+            m_tradingAcc = mdiWindow?.GetDefaultAccount();
             SetProductForDefaultAccount();
             if (this.mdiWindow != null && m_classTypeInfo != null)
             {
