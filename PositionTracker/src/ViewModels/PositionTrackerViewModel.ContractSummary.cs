@@ -389,14 +389,17 @@ namespace PositionTracker.ViewModels
 										if (NewAdd)
 										{
 											needRefrashUI = true;
-											System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
-											{
-												// nSel is the list count captured before the
-												// children were added, so nSel + 1 places the header
-												// after the first new child rather than at the end.
-												PositionLists.Insert(nSel + 1, waitInsertPD[pData.GroupName]);
-											}), null);
 										}
+										System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
+										{
+											// nSel is the list count captured before the
+											// children were added, so nSel + 1 places the header
+											// after the first new child rather than at the end.
+											// With no child passing the filter the header still
+											// goes in, hidden, so a later pass can show it.
+											waitInsertPD[pData.GroupName].IsVisibility = NewAdd;
+											PositionLists.Insert(nSel + 1, waitInsertPD[pData.GroupName]);
+										}), null);
 
 										StartSortGrid(3000);
 										System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -450,9 +453,7 @@ namespace PositionTracker.ViewModels
 											}
 										}
 									}
-									// For a new group that is expanded but has no filtered
-									// children, ChidlRows is still increased, yet no header is
-									// inserted.
+									// ChidlRows counts every new child, filtered or not.
 									pData.ChidlRows += NewLists.Count;
 								}
 							}
