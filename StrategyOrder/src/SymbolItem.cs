@@ -1559,6 +1559,7 @@ namespace StrategyOrder
             {
                 try
                 {
+                    Puzzle.Predefine.Domains.Services.Order.TradingAccount account = null;
                     if (!string.IsNullOrEmpty(BrokerAcc))
                     {
                         foreach (var candidate in Common.list_tradingAccount.ToList())
@@ -1568,16 +1569,17 @@ namespace StrategyOrder
                             // the shared account list.
                             if (candidate.BrokerId + "-" + candidate.AccountId == BrokerAcc)
                             {
-                                Account = candidate;
+                                account = candidate;
                             }
                         }
                     }
                     // With no BrokerAcc, or when no account matched, the default account for the
                     // symbol and spread flag is used.
-                    if (Account == null)
+                    if (account == null)
                     {
-                        Account = Common.GetAccount(Symbol, IsSpread);
+                        account = Common.GetAccount(Symbol, IsSpread);
                     } 
+                    Account = account;
 
 
 
