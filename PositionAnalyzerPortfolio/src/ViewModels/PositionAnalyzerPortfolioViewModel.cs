@@ -455,7 +455,8 @@ namespace PositionAnalyzerPortfolio.ViewModels
         }
 
         /// <summary>
-        /// Asks for one underlying's implied vol and blocks a pool thread until OnGreeks answers.
+        /// Asks for one underlying's implied vol and blocks a pool thread until OnGreeks answers,
+        /// or for at most 10 seconds, after which the IV is 0 and the greeks are unsubscribed.
         /// The wait is on a single shared event, so requests must not overlap; the callers await
         /// them one after another.
         /// </summary>
@@ -470,7 +471,10 @@ namespace PositionAnalyzerPortfolio.ViewModels
 
                 _quoteService.SubGreeks(symbol);
 
-                _autoResetEvent.WaitOne();
+                if (!_autoResetEvent.WaitOne(10000))
+                {
+                    _quoteService.UnSubGreeks(symbol);
+                }
 
                 iv = _ivMap[symbol];
 
