@@ -1,6 +1,7 @@
 using Puzzle.Predefine.Enum.Services.Order;
 using System;
 using System.Threading;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -1035,7 +1036,8 @@ namespace StrategyOrder
                 Notify("EnableSide");
             }
         }
-        private Dictionary<string, List<string>> dict_orderTypeMatrix = new Dictionary<string, List<string>>();
+        // Rebuilt on UpdateAccount's worker threads while UI callbacks read it.
+        private ConcurrentDictionary<string, List<string>> dict_orderTypeMatrix = new ConcurrentDictionary<string, List<string>>();
         /// <summary>
         /// Rebuilds the open/close choices for the current symbol and side while trying to keep the
         /// user's choice. It can run on the worker thread started by UpdateAccount or on whichever
@@ -1389,9 +1391,9 @@ namespace StrategyOrder
                     }
                     if (!string.IsNullOrEmpty(tabtag))
                     {
-                        if (dict_orderTypeMatrix.ContainsKey(tabtag))
+                        if (dict_orderTypeMatrix.TryGetValue(tabtag, out List<string> list_timeinforce))
                         {
-                            foreach (string str in dict_orderTypeMatrix[tabtag])
+                            foreach (string str in list_timeinforce)
                             {
                                 ComboBoxItem item = new ComboBoxItem();
                                 item.FontSize = 13;
