@@ -100,9 +100,14 @@ namespace TimeAndSales.ViewModels
             this.Stop();
             if(symbolInfoService.GetSymbolInfo(symbol) == null) return;
 
-            this.symbol = symbol;
-            currentCount = 0;
-            lock (uiThreadLockObject) ItemsSource.Clear();
+            // Under the rows' lock, which a task still fetching the old symbol takes to check the
+            // symbol before each change, so it adds no rows and sets no currentCount after this.
+            lock (uiThreadLockObject)
+            {
+                this.symbol = symbol;
+                currentCount = 0;
+                ItemsSource.Clear();
+            }
             IsLoading = true;
             this.Start();
         }
@@ -190,13 +195,13 @@ namespace TimeAndSales.ViewModels
                         // currentCount becomes 250.
                         matchListDataList = GetMatchListDataList(symbol, count - firstDataCount, count - 1);
                         if (matchListDataList == null) { return; }
-                        lock (uiThreadLockObject) AddToItemsSource(matchListDataList);
+                        lock (uiThreadLockObject) { if (symbol != this.symbol) return; AddToItemsSource(matchListDataList); }
                         Loaded?.Invoke(this);
                         matchListDataList = GetMatchListDataList(symbol, 0, count - firstDataCount - 1);
                         // Older part missing: drop everything; IsLoading stays true, so the next
                         // event reloads from scratch.
-                        if (matchListDataList == null) { lock (uiThreadLockObject) ItemsSource.Clear(); return; }
-                        lock (uiThreadLockObject) AddToItemsSource(matchListDataList);                        
+                        if (matchListDataList == null) { lock (uiThreadLockObject) if (symbol == this.symbol) ItemsSource.Clear(); return; }
+                        lock (uiThreadLockObject) { if (symbol != this.symbol) return; AddToItemsSource(matchListDataList); }                        
                         this.IsLoading = false;
                     }
                     else
@@ -205,12 +210,12 @@ namespace TimeAndSales.ViewModels
                         // so 252 ends first.
                         matchListDataList = GetMatchListDataList(symbol, currentCount, count - 1);
                         if (matchListDataList == null) { return; }
-                        lock (uiThreadLockObject) InsertToItemsSource(matchListDataList);
+                        lock (uiThreadLockObject) { if (symbol != this.symbol) return; InsertToItemsSource(matchListDataList); }
                         if (isFirstData) Loaded?.Invoke(this);
                     }
                     // Advanced only after a complete batch, so a failed fetch is retried on the
                     // next event.
-                    currentCount = count;
+                    lock (uiThreadLockObject) if (symbol == this.symbol) currentCount = count;
                 }
                 catch (Exception ex)
                 {

@@ -174,6 +174,27 @@ namespace FrontEnd.Tests.TimeAndSales
         }
 
         [Fact]
+        public void SymbolSync_OldSymbolsTaskStillFetchingAtTheSwitch_AddsNothingToTheNewSymbol()
+        {
+            AddTick("TC.F.TWF.FITX", 100, 99, 101, 1);
+            AddTick("TC.F.TWF.FITX", 100, 99, 101, 2);
+            viewModel.Symbol = "TC.F.TWF.FITX";
+            var fetching = new ManualResetEventSlim();
+            var release = new ManualResetEventSlim();
+            var answer = quotes.Answers["GetMatchListData"];
+            quotes.Answers["GetMatchListData"] = a => { fetching.Set(); release.Wait(); return answer(a); };
+            quotes.Raise("OnMatchListData", "TC.F.TWF.FITX", 0, 0, 2);
+            Assert.True(fetching.Wait(5000));
+
+            viewModel.Symbol = "TC.S.TWSE.2330";
+            release.Set();
+            Thread.Sleep(300);
+            Assert.Empty(viewModel.ItemsSource);
+            // The stale task left currentCount at 0, so the new symbol's rows all load.
+            Announce("TC.S.TWSE.2330", 2);
+        }
+
+        [Fact]
         public void QtyFilter_ThresholdChangeNotifiesTheViewUnderTheNameItFiltersOn()
         {
             var changed = new List<string>();
