@@ -245,9 +245,11 @@ namespace TimeAndSales.ViewModels
                     // The bottom row is newer: it becomes NextNode and this row its PreviousNode.
                     timeSalesData.NextNode = ItemsSource[ItemsSource.Count - 1];
                     timeSalesData.NextNode.PreviousNode = timeSalesData;
-                    if (timeSalesData.NextNode.OriginalBid >= timeSalesData.OriginalPrice) { timeSalesData.PriceColor = 1; }
-                    else if (timeSalesData.NextNode.OriginalAsk <= timeSalesData.OriginalPrice) { timeSalesData.PriceColor = 2; }
-                    else { timeSalesData.PriceColor = 0; }
+                    // The newer row's colour, from its own bid/ask against this row's price, as
+                    // InsertToItemsSource colours a new row.
+                    if (timeSalesData.NextNode.OriginalBid >= timeSalesData.OriginalPrice) { timeSalesData.NextNode.PriceColor = 1; }
+                    else if (timeSalesData.NextNode.OriginalAsk <= timeSalesData.OriginalPrice) { timeSalesData.NextNode.PriceColor = 2; }
+                    else { timeSalesData.NextNode.PriceColor = 0; }
                     // PriceGroup flips 0/1 on each price change; prices 10,10,11,11,10 give
                     // 0,0,1,1,0.
                     if (timeSalesData.OriginalPrice == timeSalesData.NextNode.OriginalPrice)

@@ -77,8 +77,8 @@ namespace FrontEnd.Tests.TimeAndSales
             Assert.False(viewModel.IsLoading);
             Assert.Equal(1, loaded);
             Assert.Equal(Enumerable.Range(1, 130).Reverse(), viewModel.ItemsSource.Select(r => r.Qty));
-            // Loaded older rows are coloured by where their price stands against the newer row's bid/ask, across both batches.
-            Assert.Equal(new[] { 0, 2, 1, 1 }, viewModel.ItemsSource.Take(4).Select(r => r.PriceColor));
+            // Loaded rows are coloured as inserted ones, by their own bid/ask against the older row's price, across both batches.
+            Assert.Equal(new[] { 2, 1, 1, 2, 2 }, new[] { 0, 1, 2, 3, 99 }.Select(i => viewModel.ItemsSource[i].PriceColor));
             Assert.Same(viewModel.ItemsSource[99], viewModel.ItemsSource[100].NextNode);
 
             AddTick("TC.F.TWF.FITX", 110, 99, 105, 500);
