@@ -215,7 +215,7 @@ namespace TCoreOrderService
         public static string OrderStrategyFile;
         public static string OrderSpreadFile;
         public static string OrderStrategyHistoryFile;
-        public static Dictionary<string, Dictionary<string, StrategyReport>> dict_strategy_report;
+        public static Dictionary<string, Dictionary<string, StrategyReport>> dict_strategy_report = new Dictionary<string, Dictionary<string, StrategyReport>>();
         private StrategyReportWorker strategyReportWorker;
         private static ConcurrentQueue<string> queue_strategy_report;
         private RPTExecutionReport m_RPTExecutionReport;
