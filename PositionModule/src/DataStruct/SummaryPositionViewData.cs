@@ -103,9 +103,9 @@ namespace PositionModule.DataStruct
 
         }
         /// <summary>
-        /// Runs on a thread-pool task, so the caller returns before handlers are detached and the
-        /// dictionary is emptied; the displayed totals are not recomputed here and keep their last
-        /// values.
+        /// Waits for its thread-pool task, so handlers are detached and the dictionary is emptied
+        /// before the caller's Adds of a fresh set of positions; the displayed totals are not
+        /// recomputed here and keep their last values.
         /// </summary>
         public void Clear()
         {
@@ -121,7 +121,7 @@ namespace PositionModule.DataStruct
                     dictionary.Clear();
                 }
                 catch (Exception ex) { Logger.Exception(this, ex); }
-            });
+            }).Wait();
 
 
         }
