@@ -104,8 +104,8 @@ namespace PositionModule.DataStruct
         }
         /// <summary>
         /// Waits for its thread-pool task, so handlers are detached and the dictionary is emptied
-        /// before the caller's Adds of a fresh set of positions; the displayed totals are not
-        /// recomputed here and keep their last values.
+        /// before the caller's Adds of a fresh set of positions; the totals are then recomputed, so
+        /// they drop the cleared positions at once.
         /// </summary>
         public void Clear()
         {
@@ -119,6 +119,7 @@ namespace PositionModule.DataStruct
                         _view.PropertyChanged -= PositionViewData_PropertyChanged;
                     }
                     dictionary.Clear();
+                    SumAll();
                 }
                 catch (Exception ex) { Logger.Exception(this, ex); }
             }).Wait();
