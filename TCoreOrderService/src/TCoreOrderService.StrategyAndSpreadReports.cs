@@ -12,6 +12,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Timers;
 using System.Windows;
@@ -248,12 +249,16 @@ namespace TCoreOrderService
                     }
 
                     string strId = $"{strategyReport.BrokerID}-{strategyReport.Account}";
-                    // The first report seen for a key becomes the aggregate object itself. Later
+                    // A copy of the first report seen for a key becomes the aggregate. Later
                     // reports only update its fields, so the aggregate's SendQty, OrderType and
-                    // the like come from that first report.
+                    // the like come from that first report. The copy keeps a first report that is
+                    // already a fill apart from the aggregate, so the fields set below never
+                    // overwrite it as a child.
                     if (dict_strategy_report[strategy].ContainsKey(cmbSymbol + "," + strId) == false)
                     {
-                        dict_strategy_report[strategy][cmbSymbol + "," + strId] = strategyReport;
+                        var aggregate = (StrategyReport)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(strategyReport, null);
+                        aggregate.AllReports = new Dictionary<string, StrategyReport>();
+                        dict_strategy_report[strategy][cmbSymbol + "," + strId] = aggregate;
                     }
 
                     // SubNew reports create the aggregate but are not stored, so they never count

@@ -1,3 +1,5 @@
+using System.IO;
+using System.Reflection;
 using FrontEnd.Tests.RenneTix;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
@@ -76,6 +78,32 @@ namespace FrontEnd.Tests.TCoreOrderService
             Assert.False(orders.CheckBreakRefPrice("TC.F.TWF.MXF.202603", 114m, 100m, (int)BSType.Buy));
             Assert.True(orders.CheckBreakRefPrice("TC.F.TWF.MXF.202603", 84m, 100m, (int)BSType.Sell));
             Assert.False(orders.CheckBreakRefPrice("TC.F.TWF.MXF.202603", 86m, 100m, (int)BSType.Sell));
+        }
+
+        /// <summary>A strategy leg's fills roll up into one report whose average price weighs each fill by its quantity, also when the
+        /// leg's first report is a fill: 100 x1, 110 x1 and 130 x2 give 470/4 = 117.</summary>
+        [Fact]
+        public void AStrategyLegsAveragePriceWeighsEachFillByItsQuantity()
+        {
+            var orders = (Service)TradingServices.Get<IOrderService>();
+            string dir = Path.Combine(Path.GetTempPath(), "FrontEnd.Tests.StrategyReports");
+            Directory.CreateDirectory(dir);
+            Service.OrderStrategyFile = Path.Combine(dir, "OrderStrategy.ini");
+            Service.OrderStrategyHistoryFile = Path.Combine(dir, "OrderStrategyHistory.ini");
+            File.WriteAllText(Service.OrderStrategyFile, "[S1]\nName=Spread\n");
+            File.Delete(Service.OrderStrategyHistoryFile);
+            // The report work set that the login builds first (Init), which the rolled-up report is fed to.
+            typeof(Service).GetMethod("FeedReportReset", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(orders, new object[] { "" });
+
+            long[] prices = { 100, 110, 130 };
+            int[] qtys = { 1, 1, 2 };
+            for (int i = 0; i < prices.Length; i++)
+            {
+                orders.HandleStrategyReport(new StrategyReport { Strategy = "S1_1", Symbol = "TC.F.TWF.TXF.202603", BrokerID = "B", Account = "A",
+                    ReportID = "R" + i, ExecType = (int)TCTradeWrapperAPILib.eTCReportExecType.Cum, AvgPrice = prices[i], CumQty = qtys[i] });
+            }
+
+            Assert.Equal(117, Service.dict_strategy_report["S1_1"]["TC.F.TWF.TXF.202603,B-A"].AvgPrice);
         }
     }
 }
