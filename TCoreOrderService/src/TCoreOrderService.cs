@@ -217,10 +217,10 @@ namespace TCoreOrderService
         public static string OrderStrategyHistoryFile;
         public static Dictionary<string, Dictionary<string, StrategyReport>> dict_strategy_report = new Dictionary<string, Dictionary<string, StrategyReport>>();
         private StrategyReportWorker strategyReportWorker;
-        private static ConcurrentQueue<string> queue_strategy_report;
+        private static ConcurrentQueue<string> queue_strategy_report = new ConcurrentQueue<string>();
         private RPTExecutionReport m_RPTExecutionReport;
         private SlicedReportWorker slicedgyReportWorker;
-        private static ConcurrentQueue<string> queue_sliced_report;
+        private static ConcurrentQueue<string> queue_sliced_report = new ConcurrentQueue<string>();
         private RPTExecutionReport m_RPTExecutionReport_sliced2;
         private RPTExecutionReport m_RPTExecutionReport_sliced;
         private RptFilledOrder m_RptFilledOrder;
