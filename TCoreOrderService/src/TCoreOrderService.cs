@@ -140,9 +140,9 @@ namespace TCoreOrderService
         /// </summary>
         private bool _isProcessMessageServiceInitialized;
 
-        private static ConcurrentDictionary<string, string> _productShowNameDict_;
-        private static ConcurrentDictionary<string, string> _productNameDict_;
-        private static ConcurrentDictionary<string, string> _productDict_;
+        private static ConcurrentDictionary<string, string> _productShowNameDict_ = new ConcurrentDictionary<string, string>();
+        private static ConcurrentDictionary<string, string> _productNameDict_ = new ConcurrentDictionary<string, string>();
+        private static ConcurrentDictionary<string, string> _productDict_ = new ConcurrentDictionary<string, string>();
 
         /// <summary>
         /// 商品資訊集合讀寫開關
@@ -182,16 +182,16 @@ namespace TCoreOrderService
         private static readonly ConcurrentDictionary<string, InstrumentInfo> infoDictionary;
         private static PositionUpdateWorker qPosUptWorker;
         private static CombPositionUpdateWorker qCombPosUptWorker;
-        private static ConcurrentQueue<string> _queueRtPosUpt;
-        private static ConcurrentQueue<string> _queueGreeksPosUpt;
-        private static ConcurrentDictionary<string, int> _dctPosRtUpt;
-        private static ConcurrentDictionary<string, int> _dctPosGreeksUpt;
-        private static ConcurrentQueue<string> _queueCombPosUpt;
-        private static ConcurrentDictionary<string, int> _dctPosCombUpt;
+        private static ConcurrentQueue<string> _queueRtPosUpt = new ConcurrentQueue<string>();
+        private static ConcurrentQueue<string> _queueGreeksPosUpt = new ConcurrentQueue<string>();
+        private static ConcurrentDictionary<string, int> _dctPosRtUpt = new ConcurrentDictionary<string, int>();
+        private static ConcurrentDictionary<string, int> _dctPosGreeksUpt = new ConcurrentDictionary<string, int>();
+        private static ConcurrentQueue<string> _queueCombPosUpt = new ConcurrentQueue<string>();
+        private static ConcurrentDictionary<string, int> _dctPosCombUpt = new ConcurrentDictionary<string, int>();
         private static PositionUpdateWorker qGrpPosUptWorker;
-        private static ConcurrentDictionary<string, int> _dctGrpPosUpt;
-        private static ConcurrentQueue<string> _queueGrpPosUpt;
-        public static ConcurrentDictionary<string, string> dict_brokerGroup;
+        private static ConcurrentDictionary<string, int> _dctGrpPosUpt = new ConcurrentDictionary<string, int>();
+        private static ConcurrentQueue<string> _queueGrpPosUpt = new ConcurrentQueue<string>();
+        public static ConcurrentDictionary<string, string> dict_brokerGroup = new ConcurrentDictionary<string, string>();
         /// <summary>
         /// This is a wait time for cancel handling, in the units its timer consumer expects.
         /// </summary>
@@ -227,9 +227,9 @@ namespace TCoreOrderService
         private SoundPlayer soundPlayer_alert;
         private RPTExecutionReport m_RPTExecutionReport_strategy;
         private System.Threading.Timer reloadTimer_queryCombReport;
-        public static List<string> list_showLoading_closedPosition;
-        public static ConcurrentDictionary<string, string> dict_display_price;
-        public static ConcurrentDictionary<string, string> dict_display_money;
+        public static List<string> list_showLoading_closedPosition = new List<string>();
+        public static ConcurrentDictionary<string, string> dict_display_price = new ConcurrentDictionary<string, string>();
+        public static ConcurrentDictionary<string, string> dict_display_money = new ConcurrentDictionary<string, string>();
         private static string DisplayUnitString_100000000;
         private static string DisplayUnitString_10000;
         private static string QuoteMultiplier;
