@@ -12,7 +12,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Timers;
 using System.Windows;
@@ -256,7 +255,7 @@ namespace TCoreOrderService
                     // overwrite it as a child.
                     if (dict_strategy_report[strategy].ContainsKey(cmbSymbol + "," + strId) == false)
                     {
-                        var aggregate = (StrategyReport)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(strategyReport, null);
+                        var aggregate = strategyReport.GetClone();
                         aggregate.AllReports = new Dictionary<string, StrategyReport>();
                         dict_strategy_report[strategy][cmbSymbol + "," + strId] = aggregate;
                     }

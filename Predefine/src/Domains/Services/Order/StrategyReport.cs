@@ -12,6 +12,13 @@ namespace Puzzle.Predefine.Domains.Services.Order
     {
         public Dictionary<string,StrategyReport> AllReports = new();
         /// <summary>
+        /// A shallow copy of this report; the copy shares AllReports until it is given its own.
+        /// </summary>
+        public StrategyReport GetClone()
+        {
+            return (StrategyReport)MemberwiseClone();
+        }
+        /// <summary>
         /// The setter is empty, so values that are assigned are thrown away. The total is always
         /// summed again on each read. For example, children with CumQty 3 and 4 give 7. An empty
         /// AllReports gives 0.
