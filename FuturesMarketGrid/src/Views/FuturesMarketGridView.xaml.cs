@@ -805,9 +805,8 @@ namespace FuturesMarketGrid.Views
                     this.PART_DataGrid.ColumnReordered += DataGridColumnReordered;
                 }
 
-                // This assumes mdiWindow is set by the time the view loads. When it is null, the
-                // exception is caught and logged and the rest of this handler is skipped.
-                m_tradingAcc = mdiWindow.GetDefaultAccount();
+                // Without a host window yet there is no default account, as in the lines below.
+                m_tradingAcc = mdiWindow?.GetDefaultAccount();
                 SetProductForDefaultAccount();
                 if (this.mdiWindow != null && m_classTypeInfo != null)
                 {

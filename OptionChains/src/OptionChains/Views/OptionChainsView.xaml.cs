@@ -797,9 +797,8 @@ namespace OptionChains.Views
             }
 
             SetSettingItem();
-            // mdiWindow is used here without a null check, unlike the lines around it, so
-            // SetMdiWindow must have been called before the first Loaded.
-            m_tradingAcc = mdiWindow.GetDefaultAccount();
+            // Without a host window yet there is no default account, as in the lines around it.
+            m_tradingAcc = mdiWindow?.GetDefaultAccount();
             SetProductForDefaultAccount();
 
             //從DefaultAccount_{ExchangeInfo.Code}_{ClassTypeInfo.Code}裡面讀取並ChangeSelectedAccount，輸入正確的交易帳號設定
