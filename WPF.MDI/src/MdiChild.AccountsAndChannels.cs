@@ -764,7 +764,7 @@ namespace WPF.MDI
         /// <param name="obj"></param>
         private void OnCloseMdiChildByWidgetContainer(object obj)
         {
-            // Invoke blocks the publishing thread until the close has run on the UI thread.
+            // Invoke blocks the publishing thread until the close is queued on the UI thread.
             this.Dispatcher.Invoke(new Action(() =>
             {          
                 closeButton_Click(null, null);                
