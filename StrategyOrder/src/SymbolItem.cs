@@ -1490,7 +1490,7 @@ namespace StrategyOrder
                     {
                         foreach (ComboBoxItem item in ListTimeInForce)
                         {
-                            if (item.Tag.ToString() == this.Order_TimeInForce.ToString())
+                            if (item.Tag?.ToString() == this.Order_TimeInForce.ToString())
                             {
                                 TimeInForceIndex = ListTimeInForce.IndexOf(item);
                                 break;
