@@ -477,7 +477,7 @@ namespace Order
                 
                 int tick = intUpDown_tick.Value.Value;
                 //-- 是否為商品交易指令
-                Boolean isProductTrans = true;
+                Boolean isProductTrans = false;
                 //-- 商品交易指令所需字串
 
                 if (Symbol.StartsWith("TC.F.") ||
@@ -494,7 +494,8 @@ namespace Order
                     isProductTrans = CloseFutureOptionPosition(positionData, qty, order_type, OrderType, tick, extCommands);
                 }
                 // The window closes whenever the call returns true, including after a rejection
-                // dialog has been shown.
+                // dialog has been shown. No order is built for other symbols, so the window stays
+                // open.
                 if (isProductTrans)
                 {
                     this.Close();
