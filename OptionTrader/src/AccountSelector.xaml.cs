@@ -3078,20 +3078,19 @@ namespace OptionTrader
                                     TradeAPI.GetAccountData(dataType, i, accMask, position);
                                     if (position.Symbol == "") continue;
                                     string symbol = position.Symbol;
-                                    // In data types 6 and 14, a Side of 2 stores twice the
-                                    // reported quantity, for example 5 becomes 10. This applies
-                                    // only when the account already has an entry; the first row
-                                    // for an account stores Quantity as reported.
+                                    // In data types 6 and 14, a Side of 2 stores the reported
+                                    // quantity negated, for example 5 becomes -5, for the first
+                                    // row of an account as for the later ones.
+                                    int qty = position.Quantity;
+                                    if (position.Side == Define.SIDE.Sell) qty = -qty;
                                     if (dict_account_position_Quantity.ContainsKey(position.BrokerID + "-" + position.Account))
                                     {
-                                        int qty = position.Quantity;
-                                        if (position.Side == Define.SIDE.Sell) qty += qty;
                                         dict_account_position_Quantity[position.BrokerID + "-" + position.Account][symbol] = qty;
                                     }
                                     else
                                     {
                                         Dictionary<string, int> dict = new Dictionary<string, int>();
-                                        dict[symbol] = position.Quantity;
+                                        dict[symbol] = qty;
                                         dict_account_position_Quantity[position.BrokerID + "-" + position.Account] = dict;
                                     }
 
@@ -3124,16 +3123,16 @@ namespace OptionTrader
                                     TradeAPI.GetAccountData(dataType, i, accMask, position);
                                     if (position.Symbol == "") continue;
                                     string symbol = position.Symbol;
+                                    int qty = position.Quantity;
+                                    if (position.Side == Define.SIDE.Sell) qty = -qty;
                                     if (dict_account_position_Quantity.ContainsKey(position.BrokerID + "-" + position.Account))
                                     {
-                                        int qty = position.Quantity;
-                                        if (position.Side == Define.SIDE.Sell) qty += qty;
                                         dict_account_position_Quantity[position.BrokerID + "-" + position.Account][symbol] = qty;
                                     }
                                     else
                                     {
                                         Dictionary<string, int> dict = new Dictionary<string, int>();
-                                        dict[symbol] = position.Quantity;
+                                        dict[symbol] = qty;
                                         dict_account_position_Quantity[position.BrokerID + "-" + position.Account] = dict;
                                     }
 
