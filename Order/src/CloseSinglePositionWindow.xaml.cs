@@ -521,9 +521,9 @@ namespace Order
         /// <returns></returns>
         private Boolean CloseFutureOptionPosition(PositionData pdata, int qty, int side, string order_type, int tick, string extCommands)
         {
-            // The result starts as true and no path below changes it, so the caller always closes
-            // the window unless an exception escapes earlier.
-            Boolean result = true;
+            // The result turns true only once the order has been handed to NewOrder2, so the
+            // caller keeps the window open when building the order throws or nothing is sent.
+            Boolean result = false;
 
             try
             {
@@ -656,6 +656,7 @@ namespace Order
                     // A negative return code means the order was rejected. It is turned into a
                     // readable message and shown in a modal dialog owned by the main window.
                     int iRet = TradeAPI.NewOrder2(9, item);
+                    result = true;
                     Func.SystemLogger(Define.LogStatus.DEBUG, this,
                         "[CloseFutureOptionPosition] brokerid=" + brokerid + " account=" + account +
                         " symbol=" + item.Symbol + " NewOrder2 end...");
