@@ -253,11 +253,22 @@ namespace SpreadTechChart.ViewModels.Indicators
 
                         lock (SourceDictLockObject)
                         {
+                            // SourceDataDict is keyed by raw time, which need not fall on the main
+                            // chart's bar times; each point is found under the bar it is drawn in
+                            // (rounded up as in AddRagneData), the bar's last point winning.
+                            Dictionary<DateTime, DataModel> barDataDict = new Dictionary<DateTime, DataModel>();
+                            foreach (var item in SourceDataDict)
+                            {
+                                var barTime = PeriodType == PeriodType.OneDay ? item.Key.Date : item.Key;
+                                var mod = barTime.Minute % (int)PeriodType;
+                                barDataDict[mod != 0 ? barTime.AddMinutes((int)PeriodType - mod) : barTime] = item.Value;
+                            }
+
                             foreach (DateTime dateTime in dateTimes)
                             {
-                                if (SourceDataDict.ContainsKey(dateTime))
+                                if (barDataDict.ContainsKey(dateTime))
                                 {
-                                    valueDict[dateTime] = new DataModel { TradingTime = SourceDataDict[dateTime].TradingTime, Value = SourceDataDict[dateTime].Value };
+                                    valueDict[dateTime] = new DataModel { TradingTime = barDataDict[dateTime].TradingTime, Value = barDataDict[dateTime].Value };
                                 }
                                 else if(SourceDataDict.Count == 0 || dateTime < SourceDataDict.Keys.Last())
                                 {
