@@ -689,8 +689,9 @@ namespace FlashOrderBox.Views
 
         private void btn_buy_limit_Click(object sender, RoutedEventArgs e)
         {
-            // m_data is null when no ladder row is selected. The limit and stop buttons rely on
-            // being reachable only while a row is selected.
+            // m_data is null when no ladder row is selected. The selection can be cleared while
+            // the limit and stop buttons are still shown, and then the click sends nothing.
+            if (this.m_data == null) return;
             string strPrice = this.m_data.Price;
 
             commonLogs.Debug(this, "[btn_buy_limit_Click] strPrice = " + strPrice);
@@ -702,6 +703,7 @@ namespace FlashOrderBox.Views
 
         private void btn_buy_stop_Click(object sender, RoutedEventArgs e)
         {
+            if (this.m_data == null) return;
             string strPrice = this.m_data.Price;
 
             commonLogs.Debug(this, "[btn_buy_stop_Click] strPrice = " + strPrice);
@@ -742,6 +744,7 @@ namespace FlashOrderBox.Views
 
         private void btn_sell_limit_Click(object sender, RoutedEventArgs e)
         {
+            if (this.m_data == null) return;
             string strPrice = this.m_data.Price;
 
             commonLogs.Debug(this, "[btn_sell_limit_Click] strPrice = " + strPrice);
@@ -753,6 +756,7 @@ namespace FlashOrderBox.Views
 
         private void btn_sell_stop_Click(object sender, RoutedEventArgs e)
         {
+            if (this.m_data == null) return;
             string strPrice = this.m_data.Price;
 
             commonLogs.Debug(this, "[btn_sell_stop_Click] strPrice = " + strPrice);
