@@ -58,14 +58,20 @@ namespace OptionTrader
 
                 // idx points at an existing held-position row (Position != 0) for this symbol.
                 // Such a row is replaced in place instead of being added a second time, and it is
-                // not subscribed again.
+                // not subscribed again. idx2 points at a second such row; when the position has
+                // both legs, the long leg takes idx and the short leg idx2.
                 int idx = -1;
+                int idx2 = -1;
                 foreach (OrderData orderdata in Common.orderDatas)
                 {
                     if (orderdata.Symbol == pd.Symbol && orderdata.Position != 0)
                     {
+                        if (idx >= 0)
+                        {
+                            idx2 = Common.orderDatas.IndexOf(orderdata);
+                            break;
+                        }
                         idx = Common.orderDatas.IndexOf(orderdata);
-                        break;
                     }
                 }
                 // An empty CallPut marks a futures position. It has no IV or greeks, so those
@@ -166,6 +172,7 @@ namespace OptionTrader
                         }
                         od.ChangeOrderTypeByOrderType2();
                         od.TimeInForce = 1;
+                        if (pd.SumLongQty > 0) idx = idx2;
                         lock (Common.orderDatas)
                         {
                             if (idx >= 0)
@@ -279,6 +286,7 @@ namespace OptionTrader
                         od.dataobj = od;
                         od.ChangeOrderTypeByOrderType2();
                         od.TimeInForce = 1;
+                        if (pd.SumLongQty > 0) idx = idx2;
                         lock (Common.orderDatas)
                         {
                             if (idx >= 0)
