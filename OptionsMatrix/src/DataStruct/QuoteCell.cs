@@ -375,9 +375,7 @@ namespace OptionsMatrix.DataStruct
                     ValueChange = this.greeksData.ImpVolChangeString;
                     break;
                 case ColumnValueSourceTypeEnum.ImpliedvolatilityChangePercent:
-                    // ImpliedvolatilityChangePercent reads the same field as
-                    // ImpliedvolatilityChange.
-                    Value = this.greeksData.ImpVolChangeString;
+                    Value = this.greeksData.ImpVolChangePercentString;
                     ValueChange = this.greeksData.ImpVolChangeString;
                     break;
                 case ColumnValueSourceTypeEnum.STD:
