@@ -89,8 +89,8 @@ namespace CombPositionModule.ViewModels
         }
 
         /// <summary>
-        /// Unsubscribes and leaves only the summary row. The position caches are emptied so a later
-        /// SetServiceEvents starts with no stale keys.
+        /// Runs when the view is disposed: unsubscribes, leaves only the summary row, empties the
+        /// position caches and ends both loops.
         /// </summary>
         public void UnSetServiceEvents()
         {
@@ -109,6 +109,11 @@ namespace CombPositionModule.ViewModels
 
                 m_dicSymbol_DataViewModel.Clear();
                 m_dicPositionData.Clear();
+
+                // The view is disposed, so both loops end. Stop joins and the position loop invokes
+                // onto the UI thread, so they are stopped off it; the position loop first, since
+                // its last pass may still start the sum loop.
+                ThreadPool.QueueUserWorkItem(o => { worker_Position?.Stop(); sum_Position?.Stop(); });
             }
             catch (Exception ex) { WriteLog($"{ex}", true); }
         }
@@ -570,7 +575,7 @@ namespace CombPositionModule.ViewModels
         }
         public void Start()
         {
-            _thread = new Thread(Job);
+            _thread = new Thread(Job) { IsBackground = true };
             _thread.Start();
         }
 
@@ -616,7 +621,7 @@ namespace CombPositionModule.ViewModels
         }
         public void Start()
         {
-            _thread = new Thread(Job);
+            _thread = new Thread(Job) { IsBackground = true };
             _thread.Start();
         }
 
