@@ -738,7 +738,12 @@ namespace StockQuote.Views
                             }
                         }
                     }
-                    InitialTab(arrClassTypeInfo);
+                    // InitialTab takes its product from the first class, so with none it is
+                    // skipped and the view stays empty as on a first start.
+                    if (arrClassTypeInfo.Count > 0)
+                    {
+                        InitialTab(arrClassTypeInfo);
+                    }
                     // If no saved class resolved, the window shows its search mask.
                     if (arrClassTypeInfo.Count == 0)
                     {
