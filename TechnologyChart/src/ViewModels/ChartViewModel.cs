@@ -840,8 +840,10 @@ namespace TechnologyChart.ViewModels
         /// <param name="timeSpan">价格跨度天数</param>
         public void ApplyMainChart(SymbolInfoBase symbolInfo, RenderableSeriesTypeEnum renderableSeriesType, KTypeEnum kType, int interval, TimeSpan timeSpan = default)
         {
-            // 如果图表视图模型的数组大于0就重置k线数据获取者和主渲染序列
-            if (SciChartSurfaceViewModelItemsSource.Count > 0)
+            // With panes left, or a group controller kept after every pane was emptied, the old
+            // data makers and main render series are reset, so ApplyKType below only sets the
+            // period (rebuilding the controller would take the read lock inside the write lock).
+            if (SciChartSurfaceViewModelItemsSource.Count > 0 || kDataMakerGroupController != null)
             {
                 //先移除旧的图表但不释放(最后如果释放可能导致重新加载的新图表不可使用)
                 try
