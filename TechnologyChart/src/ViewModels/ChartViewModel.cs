@@ -1215,7 +1215,8 @@ namespace TechnologyChart.ViewModels
         {
             uiloadReaderWriterLockSlim.ReadThreadSafe(() =>
             {
-                for (int index = 0; index < SciChartSurfaceViewModelItemsSource.Count; index++)
+                // Walks backwards: a pane left empty removes itself from the list (OnEmpty).
+                for (int index = SciChartSurfaceViewModelItemsSource.Count - 1; index >= 0; index--)
                 {
                     SciChartSurfaceViewModelItemsSource[index].DeleteAllIndicator();
                 }
