@@ -942,7 +942,7 @@ namespace StrategyOrder.Views
                                                  {
                                                      foreach (ComboBoxItem cbi in item.ListTimeInForce)
                                                      {
-                                                         if (cbi.Tag.ToString() == item.Order_TimeInForce.ToString())
+                                                         if (cbi.Tag?.ToString() == item.Order_TimeInForce.ToString())
                                                          {
                                                              item.TimeInForceIndex = item.ListTimeInForce.IndexOf(cbi);
                                                              break;
